@@ -1,0 +1,20 @@
+using ZalroNo.DesignCodes.Eurocode2.Durability;
+namespace ZalroNo.Section.DesignCodes.Checks.Engine;
+
+/// <summary>The reading of the member's exposure and refinement inputs, over the shared
+/// DurabilityInputParameters.</summary>
+public sealed record ExposureReading(
+    ExposureClass ExposureClass,
+    FreezeThawClass? FreezeThaw,
+    bool IsAutomatic,
+    double? ManualMaxCrackWidth_mm,
+    DurabilityInputParameters Durability,
+    ManualMaxCrackWidthControl ManualMaxSetIn,
+    CrackSafetyFactorReading CrackSafetyFactor)
+{
+    /// <summary>The exposure class plus the optional freeze-thaw refinement: "X + Y" when
+    /// FreezeThaw is set, else just the bare class.</summary>
+    public string Label => FreezeThaw is { } ft
+        ? $"{ExposureClass} + {ft}"
+        : ExposureClass.ToString();
+}

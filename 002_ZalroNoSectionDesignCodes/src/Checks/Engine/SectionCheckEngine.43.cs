@@ -1,0 +1,156 @@
+using ZalroNo.Section.DesignCodes.AnalysisAdapters;
+using ZalroNo.Section.DesignCodes.Checks.Engine;
+using ZalroNo.Section.DesignCodes.Checks.Engine.Contexts;
+using ZalroNo.Section.DesignCodes.Checks.Engine.Fire;
+using ZalroNo.Section.DesignCodes.Checks.Engine.PostTensioning;
+using ZalroNo.Section.DesignCodes.Checks.Engine.SLS;
+using ZalroNo.Section.DesignCodes.Checks.Engine.ULS;
+using ZalroNo.Section.DesignCodes.Checks.TableOnly;
+using ZalroNo.Section.DesignCodes.Concretes;
+using ZalroNo.Section.DesignCodes.DesignSituations;
+using ZalroNo.Section.DesignCodes.DesignSituations.Long.PostTensioning;
+using ZalroNo.Section.DesignCodes.DesignSituations.Long.PostTensioning.Cases;
+using ZalroNo.Section.DesignCodes.DesignSituations.Long.Serviceability;
+using ZalroNo.Section.DesignCodes.DesignSituations.Long.Ultimate;
+using ZalroNo.Section.DesignCodes.Durability;
+using ZalroNo.Section.DesignCodes.Eurocode2;
+using ZalroNo.Section.DesignCodes.Eurocode2.BarStrut;
+using ZalroNo.Section.DesignCodes.Eurocode2.BarTie;
+using ZalroNo.Section.DesignCodes.Eurocode2.BaseSupport;
+using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
+using ZalroNo.Section.DesignCodes.Eurocode2.ConcreteCover;
+using ZalroNo.Section.DesignCodes.Eurocode2.ConcreteQuality;
+using ZalroNo.Section.DesignCodes.Eurocode2.Crack;
+using ZalroNo.Section.DesignCodes.Eurocode2.Durability.ExposureClasses;
+using ZalroNo.Section.DesignCodes.Eurocode2.Durability.ExposureConditions;
+using ZalroNo.Section.DesignCodes.Eurocode2.Durability.ExposureConditions.Abrasion;
+using ZalroNo.Section.DesignCodes.Eurocode2.Durability.ExposureConditions.AggressiveChemical;
+using ZalroNo.Section.DesignCodes.Eurocode2.Durability.ExposureConditions.ChlorideInduced;
+using ZalroNo.Section.DesignCodes.Eurocode2.Durability.ExposureConditions.FreezeThaw;
+using ZalroNo.Section.DesignCodes.Eurocode2.Durability.ExposureConditions.Xc;
+using ZalroNo.Section.DesignCodes.Eurocode2.Fire;
+using ZalroNo.Section.DesignCodes.Eurocode2.Fire.ColumnFire.Annex;
+using ZalroNo.Section.DesignCodes.Eurocode2.Fire.Models;
+using ZalroNo.Section.DesignCodes.Eurocode2.HollowCorePlank.EN1168;
+using ZalroNo.Section.DesignCodes.Eurocode2.ShearAndTorsion;
+using ZalroNo.Section.DesignCodes.Eurocode2.ShearAndTorsion.ShearStrength;
+using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
+using ZalroNo.Section.DesignCodes.Eurocode2.SLS.Definitions;
+using ZalroNo.Section.DesignCodes.Fire;
+using ZalroNo.Section.DesignCodes.Loads;
+using ZalroNo.Section.DesignCodes.MemberData;
+using ZalroNo.Section.DesignCodes.Reinforcement.Shears;
+using ZalroNo.Section.DesignCodes.Services;
+using ZalroNo.Section.DesignCodes.SLS.Definitions;
+using ZalroNo.Section.DesignCodes.ULS.Definitions;
+using ZalroNo.Section.DesignCodes.ULS.HollowCorePlank.EN1168.BaseShear;
+using ZalroNo.Section.DesignCodes.ULS.HollowCorePlank.EN1168.Spalling;
+using ZalroNo.Section.DesignCodes.ULS.HollowCorePlank.WebShear;
+using ZalroNo.Section.DesignCodes.ULS.Shears;
+using ZalroNo.Section.Domain.Outlines;
+using ZalroNo.Section.DomainObjects.Expressions;
+using static ZalroNo.Section.DesignCodes.Concretes.ConcreteStrengthCoefficients;
+using static ZalroNo.Section.DesignCodes.ULS.SizeEffectModels;
+using static ZalroNo.Section.Services.SectionService;
+
+namespace ZalroNo.Section.DesignCodes.Checks.Engine;
+
+/// <summary>
+/// The core section check engine. The actual calculations that turn a <see cref="SectionCheckInput"/> into a list of <see cref="DesignCheckResult"/>, for every design check type.
+/// </summary>
+public static partial class SectionCheckEngine
+{
+    #region One member's family of checks
+
+    /// <summary>
+    /// EN 1992-1-2 tabulated fire resistance, read by the family of tables that fits the section's fire outline.
+    /// </summary>
+    internal static IEnumerable<DesignCheckResult> CalculateFireChecks(SectionCheckInput basis, RichResultsBuilder rich, CancellationToken ct)
+    {
+        var column = new FireRow("Fire resistance, column", HasTable: true);
+        // A copy of the column row with the same heading and HasTable set to false; `with` leaves
+        // column itself unchanged.
+        var noColumnTable = column with { HasTable = false };
+        var beam = new FireRow("Fire resistance, beam", HasTable: true);
+        var wall = new FireRow("Fire resistance, wall", HasTable: true);
+
+        // The switch has no discard arm, so an outline not listed throws SwitchExpressionException
+        // at run time rather than yielding no fire results. Each arm pairs the check types it
+        // reports with a function that builds the rows for a given class. A rectangular wall is
+        // read from both the wall table and the exposed-wall table, and a rectangle and a circle
+        // share the column tables. I-girders and drawn outlines get a single declining message
+        // instead of rows.
+        var family = basis.Project.FireSection.Value.Outline switch
+        {
+            FireOutline.RectangularWall => new FireFamily([.. BeamFireChecks, .. WallFireChecks],
+                @class => [.. FireRows(basis, rich, WallTableCapability(@class)), .. FireRows(basis, rich, WallExposedTableCapability(@class))]),
+
+            FireOutline.Rectangle => new FireFamily([.. BeamFireChecks, .. ColumnFireChecks],
+                @class => FireRows(basis, rich, ColumnFireCapability(@class))),
+
+            FireOutline.Circle => new FireFamily([.. BeamFireChecks, .. ColumnFireChecks],
+                @class => FireRows(basis, rich, ColumnFireCapability(@class))),
+
+            FireOutline.TSection t => new FireFamily([.. BeamFireChecks, .. ColumnFireChecks],
+                @class => ResultsFor(AssessTSectionFire(basis, t, TSectionSpan(basis, t), @class), rich)),
+
+            FireOutline.InvertedT i => new FireFamily([.. BeamFireChecks, .. ColumnFireChecks],
+                @class => FireRows(basis, rich, NoColumnTable(i.InFire is InFireFace.Top or InFireFace.Bottom, rich, InvertedTBeamFireCapability(basis, i, @class)))),
+
+            FireOutline.SlabStrip => new FireFamily([.. SlabStripFireChecks, .. WallFireChecks], @class => FireRows(basis, rich, WallTableCapability(@class))),
+
+            FireOutline.HollowCore => new FireFamily(HollowCoreFireChecks, @class => FireRows(basis, rich, HollowCoreTableCapability(@class))),
+
+            // The a_eff and d_eff of a bottom flange are not computed yet, so the check is declined.
+            FireOutline.IGirder => Fire("Not verified: a bottom flange needs $d_{eff}$ and $a_{eff}$ by EN 1992-1-2 §5.6.1(5)-(6), which are not evaluated."),
+
+            FireOutline.CustomOutline => Fire("Not verified: Tables 5.5 and 5.6 read the width of a section in EN 1992-1-2 Figure 5.4 (§5.6.1(3)), and a drawn outline has none."),
+        };
+
+        // This method is an iterator, so the outline switch above runs only when the caller first
+        // enumerates. Any exception from it surfaces at that point, not at the call.
+        foreach (var result in FireRows(basis, rich, family.Types, family.Rows))
+            yield return result;
+    }
+
+    #endregion
+
+    #region CalculateHollowCoreEn1168Checks
+
+    /// <summary>EN 1168 web shear and, for a pre-tensioned plank, spalling.</summary>
+    internal static IEnumerable<DesignCheckResult> CalculateHollowCoreEn1168Checks(SectionCheckInput input, RichResultsBuilder rich, CancellationToken ct)
+    {
+        // A project without a plank yields an empty sequence, so neither web shear nor spalling is
+        // reported.
+        var plank = input.Project.Plank.Value;
+        if (plank is null)
+            yield break;
+
+        // When a plank is present, web shear is always the first result. A topping switches it to
+        // the topped variant of the check.
+        yield return input.Project.Topping is null
+            ? CalculateHollowCoreWebShearCheck(input, rich, plank, ct)
+            : CalculateHollowCoreToppedWebShearCheck(input, rich, plank, ct);
+
+        // Spalling is checked for a pre-tensioned plank only.
+        var isPreTensioned = input.Project.Tensioning switch
+        {
+            TendonTensioning.PreTensioned => true,
+            TendonTensioning.PostTensionedBonded or TendonTensioning.PostTensionedUnbonded => false,
+        };
+
+        // The tensioning switch above has no discard arm, so an unlisted tensioning kind throws. A
+        // pre-tensioned plank without prestress data yields only the web shear result.
+        if (isPreTensioned && input.Prestress is { } prestress)
+            yield return CalculateHollowCoreSpallingCheck(input, rich, plank, prestress);
+    }
+
+    #endregion
+
+    private enum ReinforcementLimitStatus
+    {
+        PerCase = 0,
+        NetCompression = 1,
+        NoCaseData = 2,
+    }
+}

@@ -1,0 +1,10 @@
+namespace ZalroNo.Section.DesignCodes.Checks;
+
+/// <summary>How the governing case is picked among the evaluated ones.</summary>
+internal enum GoverningPick {
+    /// <summary>
+    /// FirstEvaluated is 0, so an unset GoverningPick is FirstEvaluated.
+    /// </summary>
+    FirstEvaluated,
+    StrictlyAboveZero,
+}

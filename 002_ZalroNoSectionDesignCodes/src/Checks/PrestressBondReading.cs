@@ -1,0 +1,21 @@
+using System.Collections.Immutable;
+using ZalroNo.Section.DomainObjects.Expressions;
+
+namespace ZalroNo.Section.DesignCodes.Checks;
+
+/// <summary>One bond line's reading.</summary>
+/// <param name="Line">The name of the bond line.</param>
+/// <param name="Walk">The steps walked for this reading; empty when no walk ran.</param>
+public sealed record PrestressBondReading(string Line, ImmutableArray<StepExpr> Walk)
+{
+    /// <summary>The input this reading was taken at.</summary>
+    internal required ICheckInput ReadAt { get; init; }
+
+    /// <summary>The characteristic prestress reading behind this resolution.</summary>
+    public required CharacteristicPrestressReading Characteristic { get; init; }
+
+    /// <summary>
+    /// The limit check this reading resolves to.
+    /// </summary>
+    public required LimitCheck Gate { get; init; }
+}

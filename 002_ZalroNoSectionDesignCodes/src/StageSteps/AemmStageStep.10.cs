@@ -1,0 +1,5 @@
+namespace ZalroNo.Section.DesignCodes.StageSteps;
+
+public sealed partial class AemmStageStep
+{
+}

@@ -1,0 +1,25 @@
+using ZalroNo.Section.DomainObjects.Sections;
+using ZalroNo.Section.DomainObjects.Strains;
+using ZalroNo.Section.DomainObjects.Stresses;
+using ZalroNo.Section.NumericExtensions;
+
+using System.Diagnostics.CodeAnalysis;
+
+using ZalroNo.Section.DomainObjects.Expressions.EvaluationContracts;
+using ZalroNo.Section.DomainObjects.Expressions;
+
+namespace ZalroNo.Section.DesignCodes.StageSteps;
+
+/// <summary>
+/// Semantic kind of stage increment for strain-dependent factors.
+/// </summary>
+public abstract record IncrementKind {
+    /// <summary>
+    /// The private constructor limits derivation to the nested Sudden and Gradual records, so a
+    /// switch over these two covers every kind.
+    /// </summary>
+    private IncrementKind() { }
+
+    public sealed record Sudden(CalcExpr StressStrengthRatio) : IncrementKind;
+    public sealed record Gradual() : IncrementKind;
+}

@@ -1,0 +1,59 @@
+using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.DesignCodes.EN1168;
+
+namespace ZalroNo.Section.Core.Projections;
+
+/// <summary>
+/// Labels, notes and source figures for the hollow-core web shear method setting. Rail lists
+/// default first, so the enum's default value must be one the Name switch handles, or naming it
+/// throws.
+/// </summary>
+public static class HollowCoreWebShearMethodCopy
+{
+    public const string SettingTitle = "Web shear tension expression";
+    public const string ChoiceLine = "General applies to uncracked regions.";
+
+    /// <summary>
+    /// Only the general method carries a note, and the other two return an empty string. Like Name,
+    /// this switch has no discard arm, so a new method value throws until both switches list it.
+    /// </summary>
+    public static string Note(HollowCoreWebShearMethod method)
+        => method switch
+        {
+            HollowCoreWebShearMethod.Clause433General => ChoiceLine,
+            HollowCoreWebShearMethod.Approximate => string.Empty,
+            HollowCoreWebShearMethod.ExactCentroid => string.Empty,
+        };
+
+    public static string Name(HollowCoreWebShearMethod method) => method switch
+    {
+        HollowCoreWebShearMethod.Approximate => "EN 1168 simplified",
+        HollowCoreWebShearMethod.Clause433General => "EN 1168 general",
+        HollowCoreWebShearMethod.ExactCentroid => "Eq. (6.4) at the centroid",
+    };
+
+    /// <summary>
+    /// The figures the web shear expressions are drawn from, each under the title of the
+    /// clause or table it is quoted from.
+    /// </summary>
+    public static readonly System.Collections.Generic.IReadOnlyList<StandardTableFigure> Sources =
+    [
+        new("pack://application:,,,/ZalroNo Section;component/Assets/EN1168_Clause4_3_3_2_2_1.png",
+            Title: "EN 1168 §4.3.3.2.2.1: General verification procedure",
+            Caption: "Sources for the web shear expressions",
+            FillsFrame: true),
+        new("pack://application:,,,/ZalroNo Section;component/Assets/EN1168_Figure3.png",
+            Title: "EN 1168 §4.3.3.2.2.2, Figure 3",
+            Caption: "The 35° failure line",
+            FillsFrame: true),
+        new("pack://application:,,,/ZalroNo Section;component/Assets/Pajari2005_Table6.png",
+            Title: "Pajari (2005), VTT Research Notes 2292, Table 6",
+            Caption: "Pajari (2005), Table 6"),
+    ];
+
+    /// <summary>The choice's own reading: its three labels, with their notes and sources.</summary>
+    public static readonly RailChoiceCopy<HollowCoreWebShearMethod> Rail = new(
+        SettingTitle,
+        [default, HollowCoreWebShearMethod.Clause433General, HollowCoreWebShearMethod.ExactCentroid],
+        Name, new RailChoiceCaption<HollowCoreWebShearMethod>.SourceFigures(Note, Sources));
+}

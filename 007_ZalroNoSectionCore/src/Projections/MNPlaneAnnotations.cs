@@ -1,0 +1,1 @@
+namespace ZalroNo.Section.Core.Projections;

@@ -1,0 +1,91 @@
+using ZalroNo.Section.Core.Helpers;
+using ZalroNo.Section.Core.Localization;
+using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.Core.State;
+using ZalroNo.Section.Core.Validation;
+using ZalroNo.Section.DesignCodes.Loads;
+
+namespace ZalroNo.Section.Core.Projections;
+
+/// <summary>
+/// The slab guard's "removed" list, exported before the clear removes them (v4.6):
+/// after the change the same fields read "undefined" on screen, but the list-and-confirm
+/// flow (Requirement 3.5) needs them named while the forces still exist. Requirement 3.6's
+/// list covers exactly the actions rule 2.5 deletes - M, V and T.
+/// </summary>
+public static class OutOfScopeForcesNotice
+{
+    /// <summary>
+    /// The notice for one advance, or null when it has nothing to say: a rejected advance
+    /// changed nothing, and one that cleared nothing names nothing removed either.
+    /// </summary>
+    public static string? For(
+        StateEmission before, StateEmission after, CoordinateConvention convention)
+    {
+        // Only a member-type change can clear forces, so an advance with any other cause,
+        // including a rejected one, produces no notice.
+        if (after.Cause != StateChangeKind.MemberType)
+            return null;
+        var memberType = after.State.MemberType;
+        // Re-selecting the same member type clears nothing, and a type that keeps every action,
+        // such as a beam, is out of scope. This guard also keeps Designed's beam arm from being
+        // reached.
+        if (memberType == before.State.MemberType
+            || !DesignActions.CarriesOnlyOneWayActions(memberType))
+            return null;
+        var cleared = Cleared(before.State, after.State, convention);
+        // If M, V and T all already read 0 in every row and basic load, nothing was lost, so there
+        // is no notice.
+        return cleared.Count == 0
+            ? null
+            : ProjectionCopy.OutOfScopeForcesRemoved(cleared, Designed(memberType));
+    }
+
+    /// <summary>
+    /// Requirement 3.6's list, in the order the clear lists the fields: M, V, T. "Lost" is
+    /// derived here, from the same forces the clear acts on, rather than carried on the
+    /// emission. A field that carried a non-zero value in a load combination or a basic load
+    /// before the change and carries none after it is named; a field that already carried 0
+    /// contributed nothing removed, so it is simply not named.
+    /// </summary>
+    private static List<string> Cleared(
+        ApplicationState before, ApplicationState after, CoordinateConvention convention)
+    {
+        var cleared = new List<string>();
+        Add(c => c.My_kNm, b => b.My_kNm, "M" + AxisLatex.VerticalAxisSubscript(convention));
+        Add(c => c.Vx_kN, b => b.Vx_kN, "V" + AxisLatex.HorizontalAxisSubscript(convention));
+        Add(c => c.T_kNm, b => b.T_kNm, "T");
+        return cleared;
+
+        void Add(
+            Func<LoadCombinationState, double> ofRow,
+            Func<BasicLoadState, double> ofLoad,
+            string letter)
+        {
+            // A force is named only if some row or load carried it before the change and none
+            // carries it after. One that survives anywhere in the new state is not named.
+            if (Carries(before, ofRow, ofLoad) && !Carries(after, ofRow, ofLoad))
+                cleared.Add(letter);
+        }
+
+        // One non-zero combination row or basic load is enough to count. Empty collections count
+        // as carrying nothing.
+        static bool Carries(
+            ApplicationState state,
+            Func<LoadCombinationState, double> ofRow,
+            Func<BasicLoadState, double> ofLoad) =>
+            state.LoadCombinations.Items.Any(c => ofRow(c) != 0)
+            || state.BasicLoads.Items.Any(b => ofLoad(b) != 0);
+    }
+
+    /// <summary>
+    /// The beam arm throws because For returns early for any member type that keeps all actions.
+    /// </summary>
+    private static string Designed(MemberType memberType) => memberType switch
+    {
+        MemberType.SlabStrips => "a slab strip's",
+        MemberType.HollowCoreSlabs => "a hollow core slab's",
+        MemberType.Beam => throw new InvalidOperationException(
+            "A beam is designed for every action, so no out-of-scope forces notice describes one."),
+    };
+}

@@ -1,0 +1,112 @@
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using ZalroNo.Desktop.Reactive;
+using ZalroNo.Section.Analysis;
+using ZalroNo.Section.Core.Models.DesignChecks;
+using ZalroNo.Section.Core.Projections;
+using ZalroNo.Section.Core.State;
+using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DomainObjects.LoadCases;
+using DynamicData;
+using ReactiveUI;
+
+namespace ZalroNo.Section.Core.Services;
+
+/// <summary>
+/// Holds the latest design-check verdicts for the host project.
+/// </summary>
+public sealed class DesignCheckRunProvider : IDesignCheckRunProvider, IDisposable
+{
+    // The entry is born with no results at all: there is nothing to show until the first run lands.
+    private readonly BehaviorSubject<Computed<DesignCheckRun>> _results = new(Computed<DesignCheckRun>.Empty);
+    private readonly CompositeDisposable _disposables = [];
+
+    /// <summary>
+    /// The pipeline is subscribed on construction, so results start arriving without any further
+    /// call.
+    /// </summary>
+    public DesignCheckRunProvider(IDesignCheckService designCheckService)
+    {
+        // Made once per provider and captured by the readiness check, so each load-case change
+        // reuses the same instance rather than a fresh one.
+        var generated = new CombinationProjection.ExpansionMemo();
+
+        // A cold load carries no deactivated checks and no last read results of its own.
+        var runObservable = SectionIntegrity.CreateDesignCheckRunObservable(
+            designCheckService,
+            designCheckService.SettingsChanged
+                .Select(static s => s with
+                {
+                    DesignCheckSettings = s.DesignCheckSettings with
+                    {
+                        DeactivatedChecks = System.Collections.Immutable.ImmutableSortedSet<DesignCheckType>.Empty
+                    },
+                    LastReadResults = null
+                })
+                .CombineLatest(
+                    designCheckService.CalculateSlsStress
+                        .Select(static p => p.Ghost),
+                    designCheckService.CoordinateConvention,
+                    designCheckService.StrandDetailing,
+                    static (state, prestress, convention, strandDetailing) => (state, prestress, convention, strandDetailing)),
+            designCheckService.LoadCasesChanged,
+            // A run is only worth doing once an ultimate combination has results.
+            set => set.GetAllLoadCombinationsWithResults(generated.CasesFor(set.Generated))
+                .Any(static lc => lc.LimitState == LimitState.Uls),
+            async (combined, section, surface, stress, ct) =>
+                await designCheckService.CalculateAllChecksAsync(
+                    new DesignCheckSnapshot(
+                        combined.Item1,
+                        section,
+                        surface,
+                        (stress ?? SlsStressResults.Empty).Evaluated,
+                        combined.Item2,
+                        (stress ?? SlsStressResults.Empty).Outcomes)
+                    {
+                        StrandDetailing = combined.Item4
+                    },
+                    ct));
+
+        // Re-applying the activation is pure arithmetic over the last run and the current selection,
+        // so it is tied to the deactivation set and the run alone and never rebuilds the upstream chain.
+        var activation = designCheckService.CalculationChanged
+            .Select(static s => s.DesignCheckSettings.DeactivatedChecks)
+            .DistinctUntilChanged();
+
+        // CombineLatest emits nothing until both the run and the deactivation set have produced a
+        // value, then re-emits when either changes, so toggling a check refilters the last run
+        // without recomputing it.
+        _disposables.Add(runObservable
+            .CombineLatest(activation, (computed, deact) =>
+            {
+                // Only a success carrying a run is refiltered; any other outcome goes through as
+                // it is.
+                if (computed.Outcome is Outcome<DesignCheckRun>.Success { Value: { } run })
+                {
+                    // The rest of the entry is kept; only the outcome is swapped.
+                    return computed with
+                    {
+                        Outcome = new Outcome<DesignCheckRun>.Success(designCheckService.ReapplyActivation(run, deact))
+                    };
+                }
+
+                return computed;
+            })
+            // Runs complete on the thread pool, so the verdicts are marshalled to the UI thread.
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(_results.OnNext));
+    }
+
+    /// <inheritdoc />
+    public IObservable<Computed<DesignCheckRun>> Results => _results.AsObservable();
+
+    /// <inheritdoc />
+    public Computed<DesignCheckRun> Current => _results.Value;
+
+    /// <summary>
+    /// Only the subscription is released; _results is never completed here, so Current keeps
+    /// returning the last entry afterwards.
+    /// </summary>
+    public void Dispose() => _disposables.Dispose();
+}

@@ -1,0 +1,211 @@
+using System.Collections.Generic;
+using System.Linq;
+using ZalroNo.Section.Core.Models.Codes;
+using static ZalroNo.Section.DesignCodes.Eurocode2.BearingResistance.BearingComponentsResult;
+using ZalroNo.UI.Models;
+using ZalroNo.UI.Services;
+using ZalroNo.Section.Core.Models.Grades;
+using ZalroNo.Section.DomainObjects.DesignCodes;
+using ZalroNo.Section.DesignCodes.EN12697;
+using ZalroNo.UI.Mathematics.Areas;
+using ZalroNo.Section.DomainObjects;
+using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
+using static ZalroNo.Section.DesignCodes.Fire.FireAxisDistanceResult;
+using static ZalroNo.Section.DesignCodes.EN1168.HollowCoreFireThicknessResult;
+using static ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsConcreteStressResult.SlsStressPhase;
+using ZalroNo.Section.DesignCodes.EN1168;
+using static ZalroNo.Section.DesignCodes.Eurocode2.Detailing.LinkDirections;
+using ZalroNo.Section.DesignCodes.Eurocode1.LateralLoads.Facade;
+using ZalroNo.Section.Core.Services.Popups;
+using ZalroNo.Section.Core.Models.LoadCases;
+using Path = System.IO.Path;
+using ZalroNo.Section.Core.State.Review;
+using ZalroNo.Section.DesignCodes.Checks.MemberRows;
+using ZalroNo.Section.NumericExtensions;
+using ZalroNo.Section.DesignCodes.EN1992_3.ANNEX_A;
+using ZalroNo.Section.Core.Models.DesignChecks;
+using ZalroNo.Section.Core.State;
+using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
+using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
+using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
+using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
+using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
+using ZalroNo.Section.DesignCodes.Fire;
+using ZalroNo.Section.DomainObjects.Expressions;
+
+namespace ZalroNo.Section.Core.Services;
+
+public partial class DesignCheckService : IDesignCheckService, IStrutAngleProposer
+{
+    /// <summary>The decision-panel content for one check: the same derivation the report prints.</summary>
+    private List<CalculationStep> GetCalculationSteps(DesignCheckBasis basis, RichResults rich, DesignCheckType checkType,
+        DesignCheckResult result, LoadCombinationState? governingLoadCase)
+    {
+        // The section state feeds the shear arm, the slab check that picks per-metre units for
+        // concrete stress, and the steel stress derivation.
+        var state = basis.State;
+        // Read once here and used only by the shear arm, alongside whether the state has biaxial
+        // ULS shear.
+        var convention = Convention;
+
+        IEnumerable<CalculationStep> items = checkType switch
+        {
+            DesignCheckType.Bending => GetBendingCalculationSteps(result, governingLoadCase,
+                                                                  result.Popup as BendingDesignResult,
+                                                                  basis.AxisLetters),
+            DesignCheckType.Shear => result.Popup is ShearDesignResult shear && rich.GoverningShearAxis is { } axis
+                ? GetShearCalculationSteps(shear, axis, state.HasBiaxialUlsShear(), convention)
+                : [],
+            DesignCheckType.Torsion => result.Popup is TorsionDesignResult torsion
+                ? GetTorsionCalculationSteps(torsion)
+                : [],
+            DesignCheckType.ShearTorsionInteraction => result.Popup is { } interaction
+                                                           ? interaction switch
+                                                           {
+                                                               CombinedShearTorsionResult smeared => GetShearTorsionInteractionCalculationSteps(smeared, basis.DesignCode.Version.TorsionClauses),
+                                                               ShearTorsionNeglectGateResult gate => GetTorsionNeglectedGateCalculationSteps(gate),
+                                                               _ => [],
+                                                           }
+                                                           : [],
+            DesignCheckType.TorsionLinks => result.Popup is TorsionLinksResult links
+                                                ? GetTorsionLinksCalculationSteps(links, basis.DesignCode.Version.TorsionClauses)
+                                                : [],
+            DesignCheckType.ConcreteStress => governingLoadCase is not null && result.Popup is SlsConcreteStressResult stress
+                ? GetConcreteStressCalculationSteps(governingLoadCase, stress,
+                                                    StressBasisFor(basis, governingLoadCase.Id),
+                                                    PerMetreUnits.For(state.IsSlab))
+                : [],
+            DesignCheckType.ConcreteStressQuasiPermanent
+                => governingLoadCase is not null && result.Popup is SlsConcreteStressResult stress
+                ? GetConcreteStressQuasiPermanentCalculationSteps(governingLoadCase, stress,
+                                                                  StressBasisFor(basis, governingLoadCase.Id),
+                                                                  PerMetreUnits.For(state.IsSlab),
+                                                                  result.NonLinearCreepFactor,
+                                                                  result.SectionAtLoading)
+                : [],
+            DesignCheckType.SteelStress when result.Popup is BarAnchorageStressResult anchorage
+                => PopupBuilder.Build(anchorage, "Utilisation"),
+            DesignCheckType.SteelStress => governingLoadCase is not null
+                                           && result.Popup is SlsSteelStressResult stress
+                ? GetSteelStressCalculationSteps(state, governingLoadCase, stress,
+                                                 StressBasisFor(basis, governingLoadCase.Id))
+                : [],
+            DesignCheckType.CrackWidth when result.Popup is BarAnchorageStressResult anchorage
+                => PopupBuilder.Build(anchorage, "Utilisation"),
+            DesignCheckType.CrackWidth => GetCrackWidthCalculationSteps(result, basis, rich),
+            DesignCheckType.ReinforcementLimits => result.Popup is ReinforcementLimitsResult limits
+                ? PopupBuilder.Build(limits, "Governing utilisation", showSymbolic: false)
+                : [],
+            DesignCheckType.MinimumReinforcement => GetDetailingCalculationSteps(checkType, basis),
+            DesignCheckType.StirrupsProvided when result.Popup is StirrupsProvidedResult { Directions: ByDirection { Checked.Count: > 1 } byDirection }
+                => [new CalculationStep("Governing shear direction", byDirection.GoverningShearLatex),
+                    .. PopupBuilder.Build(result.Popup, "Utilisation")],
+            DesignCheckType.MaximumWedgeAngle or DesignCheckType.StirrupsProvided or DesignCheckType.QuasiPermanentStress
+                or DesignCheckType.WestergaardThinPlate or DesignCheckType.MaximumStrutSlenderness
+                => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation"),
+            DesignCheckType.PrestressTransferConcrete => result.Popup switch
+            {
+                TransferConcreteStressResult transfer => transfer.Reading switch
+                {
+                    StressReading.Walked walker
+                        => [.. PopupBuilder.InputSteps(transfer.Utilization.Denominator, "Inputs"),
+                            .. PopupBuilder.InputSteps(walker.SectionInputs, walker.SectionHeading),
+                            .. PopupBuilder.Build(transfer, "Utilisation ratio", showSymbolic: false, equilibrium: walker.Equilibrium)],
+                    StressReading.Staged or StressReading.Stated
+                        => PopupBuilder.Build(transfer, "Utilisation ratio"),
+                },
+                { } other => PopupBuilder.Build(other, "Utilisation ratio"),
+                null => [],
+            },
+            DesignCheckType.InitialCrackWidth or DesignCheckType.ShearReinforcement or DesignCheckType.TransverseRebarAtContact
+                or DesignCheckType.ShearTensionFlange or DesignCheckType.ChordBar
+               => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
+            DesignCheckType.InitialDecompression => result.Popup is null
+                ? []
+                : [.. PopupBuilder.Build(result.Popup, "Utilisation ratio"),
+                   .. CrackWidthLimitBesideDecompression(basis)],
+            DesignCheckType.MinimumReinforcementCrackControl => result.Popup is SlsMinReinforcementCrackControlResult minimum
+                ? PopupBuilder.Build(minimum, "Utilisation ratio", reducedArea: [minimum.As_min.Expr])
+                : [],
+            DesignCheckType.BrittleFailure => result.Popup switch
+            {
+                BrittleFailureResult annexB when result.Standing.WithholdsFigure
+                    => [new CalculationStep("Method E, for information", "",
+                                            "Not required here: method B is met, so this derivation decides nothing.", true),
+                        .. PopupBuilder.Build(annexB, "Utilisation ratio", reducedArea: [annexB.ReducedTendonArea])],
+                BrittleFailureResult hyperstatic
+                    => PopupBuilder.Build(hyperstatic, "Utilisation ratio", reducedArea: [hyperstatic.ReducedTendonArea]),
+                null when result.Standing.WithholdsFigure
+                    => result.Disclosure?.DetailNote is { } notHyperstatic
+                        ? [new CalculationStep(notHyperstatic, "", null, true)]
+                        : [],
+                _ => [],
+            },
+            DesignCheckType.InterfaceShear => result.Popup is InterfaceShearResult iface
+                ? PopupBuilder.Build(iface, "Utilisation ratio")
+                : [],
+            DesignCheckType.LongitudinalChordAdequacy =>
+                result.Popup switch
+                {
+                    LongitudinalChordAdequacyResult chord => GetLongitudinalChordCalculationSteps(chord),
+                    StrainPlaneChordResult plane => GetLongitudinalChordCalculationSteps(plane),
+                    _ => [],
+                },
+            DesignCheckType.ShortTermLoadSequence or DesignCheckType.MaximumRebarDiameter
+                or DesignCheckType.AnchorageLength or DesignCheckType.PrestressFlangeGeometry
+                => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
+            DesignCheckType.ShearAsLimitSlabMode => [],
+            DesignCheckType.ReinforcedWebFlangeShear => result.Popup switch
+            {
+                ReinforcedWebFlangeShearResult rwf
+                    => PopupBuilder.Build(rwf, "Utilisation ratio", reducedArea: [rwf.ExemptionLimit.Expr], equilibrium: [rwf.ExemptionLimit.Expr]),
+                { } other => PopupBuilder.Build(other, "Utilisation ratio"),
+                null => [],
+            },
+            DesignCheckType.BondReductions => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
+            DesignCheckType.HollowCoreFireThickness => result.Popup is HollowCoreFireThicknessResult hollowCore
+                ? PopupBuilder.Build(hollowCore, "Utilisation ratio",
+                                     reducedArea: [.. hollowCore.LimitChecks.Select(l => l.Limit)])
+                : [],
+            DesignCheckType.FireMechanicalBasicRule or DesignCheckType.FireMechanicalConservativeRule
+                or DesignCheckType.FireThermalBasicRule or DesignCheckType.FireThermalShearBase
+                or DesignCheckType.FireThermalShearWithLinks
+                => result.Popup is FireAxisDistanceResult fire
+                    ? PopupBuilder.Build(fire, "Utilisation ratio",
+                                         reducedArea: [.. fire.LimitChecks.SelectMany(l => new Expr[] { l.Subject, l.Limit })])
+                    : [],
+            DesignCheckType.LocalBuckling => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
+            DesignCheckType.PrestressTransferTension => result.Popup is null
+                ? []
+                : PopupBuilder.Build(result.Popup, "Tensile stress over tensile strength"),
+            DesignCheckType.PrestressAnchorageZone => result.Popup is null
+                ? []
+                : PopupBuilder.Build(result.Popup, "Tensile stress over tensile strength"),
+            DesignCheckType.ChordAdequacy => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
+            DesignCheckType.MemberLedgeTie => result.Popup is LedgeTieResult tie
+                ? PopupBuilder.Build(tie, "Utilisation ratio", reducedArea: [tie.StrutInclination])
+                : [],
+            DesignCheckType.MemberGravityBearing
+                or DesignCheckType.MemberLateralStability
+                or DesignCheckType.MemberScreedBearingSafety
+                or DesignCheckType.MemberRafterLateralStability
+                or DesignCheckType.MemberColumnStability
+                or DesignCheckType.MemberWindGirtStrength
+                or DesignCheckType.MemberWindGirtDeflection
+                or DesignCheckType.MemberBlockingFaceFixity
+                or DesignCheckType.MemberThermalExpansion
+                => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
+            DesignCheckType.BeamLateralStability => result.Popup is BeamLateralStabilityResult beam
+                ? PopupBuilder.Build(beam, "Utilisation ratio",
+                                     reducedArea: beam.Imperfection is { } imperfection ? [imperfection] : null)
+                : [],
+            DesignCheckType.MemberSideBearingSeat or DesignCheckType.MemberBearingLength
+                => result.Popup is BearingLengthResult bearingSeat ? PopupBuilder.Build(bearingSeat, "Utilisation ratio", reducedArea: [bearingSeat.RelativeStress]) : [],
+        };
+
+        // The arms produce arrays, collection expressions and PopupBuilder sequences. Spreading
+        // them into a new list gives the caller one concrete List whichever arm ran.
+        return [.. items];
+    }
+}

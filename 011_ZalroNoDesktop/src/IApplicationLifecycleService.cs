@@ -1,0 +1,11 @@
+using ZalroNo.Update;
+
+namespace ZalroNo.Desktop;
+
+/// <summary>
+/// Implementers must also satisfy IRestartConfirmation alongside Shutdown.
+/// </summary>
+public interface IApplicationLifecycleService : IRestartConfirmation
+{
+    void Shutdown();
+}

@@ -1,0 +1,9 @@
+namespace ZalroNo.Desktop;
+
+public interface IClipboardService
+{
+    /// <summary>
+    /// Replaces the clipboard text.
+    /// </summary>
+    void SetText(string text);
+}

@@ -1,0 +1,11 @@
+namespace ZalroNo.Desktop.Notifications;
+
+/// <summary>
+/// ToastContainer throws for any value outside these three members.
+/// </summary>
+public enum ToastType
+{
+    Success = 0,
+    Info = 1,
+    Warning = 2,
+}

@@ -1,0 +1,26 @@
+using System.Windows.Controls;
+using BeamEC2.WPF.ViewModels.Reinforcement;
+using Splat;
+
+namespace BeamEC2.WPF.Views.Reinforcement;
+
+/// <summary>
+/// Interaction logic for CrossSectionsView.xaml
+/// </summary>
+public partial class CrossSectionsView : UserControl
+{
+    #region Constructors
+
+    /// <summary>
+    ///   Initializes a new instance of the CrossSectionsView class.
+    /// </summary>
+    public CrossSectionsView()
+    {
+        // The view model is resolved from the locator after the XAML has loaded; if it is not
+        // registered the view shows without data.
+        InitializeComponent();
+        DataContext = Locator.Current.GetService<CrossSectionsViewModel>();
+    }
+
+    #endregion
+}

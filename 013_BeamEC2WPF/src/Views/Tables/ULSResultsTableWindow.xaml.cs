@@ -1,0 +1,27 @@
+using ZalroNo.Telemetry;
+using BeamEC2.WPF.ViewModels;
+using BeamEC2.WPF.ViewModels.Tables;
+using MahApps.Metro.Controls;
+using Splat;
+
+namespace BeamEC2.WPF.Views.Tables;
+
+/// <summary>
+/// Interaction logic for ULSResultsTableWindow.xaml
+/// </summary>
+public partial class ULSResultsTableWindow : MetroWindow
+{
+    /// <summary>
+    /// Shows ULS results; telemetry may be missing, in which case the page view is simply not
+    /// recorded.
+    /// </summary>
+    public ULSResultsTableWindow()
+    {
+        ITelemetryService? telemetry = Locator.Current.GetService<ITelemetryService>();
+        InitializeComponent();
+
+        ULSResultsTableViewModel viewModel = Locator.Current.GetService<ULSResultsTableViewModel>()!;
+        DataContext = viewModel;
+        telemetry?.TrackPageView(nameof(ULSResultsTableWindow));
+        }
+}

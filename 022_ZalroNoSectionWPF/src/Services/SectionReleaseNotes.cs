@@ -1,0 +1,19 @@
+using ZalroNo.Update;
+
+namespace ZalroNo.Section.WPF.Services;
+
+/// <summary>
+/// The Section wiring for the "What's New?" dialog: which product's notes to fetch and where
+/// they are hosted.
+/// </summary>
+public static class SectionReleaseNotes
+{
+    /// <summary>
+    /// One shared instance is created on first use, and every caller receives that same instance.
+    /// </summary>
+    public static ReleaseNotesOptions Options { get; } = new()
+    {
+        BlobBaseUrl = "https://releases.example/section/releases",
+        ProductName = "Section"
+    };
+}
