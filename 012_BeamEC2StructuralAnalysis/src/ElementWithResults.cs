@@ -83,7 +83,7 @@ public class ElementWithResults
             // jumps by the load there. Example: 10 kN at 2 m gives left 0, right -10 kN relative
             // to the left value.
             if (px < x || (px.AlmostEqual(x) &&
-                           xLocal.SectionSide == SectionSide.RightSide))
+                           xLocal.SectionSide == SectionSide.Right))
             {
                 shearForce += -force2;
             }
@@ -153,7 +153,7 @@ public class ElementWithResults
             // A point moment at x is applied only on the right side, giving a jump by its negated
             // value.
             if (px < x || (px.AlmostEqual(x) &&
-                           xLocal.SectionSide == SectionSide.RightSide))
+                           xLocal.SectionSide == SectionSide.Right))
             {
                 moment += moment1;
             }

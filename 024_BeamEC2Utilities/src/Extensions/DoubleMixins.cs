@@ -53,7 +53,7 @@ namespace BeamEC2.Utilities.Extensions
         /// Example: (1, 2) gives "#,##0.0##", so 1234.5 shows as "1 234.5" and 2 as "2.0". With the
         /// defaults, 2 shows as "2".
         /// </summary>
-        public static string GetFormatString(int mandatoryDecimals = 0, int optionalDecimals = 1)
+        public static string GetFormatString(this int mandatoryDecimals, int optionalDecimals = 1)
         {
             var mandatory = new string('0', mandatoryDecimals);
             var optional = new string('#', optionalDecimals);

@@ -110,7 +110,7 @@ public static class UnitsNetMixins {
     /// unit. No conversion is made.
     /// </summary>
     public static UnitValue ToUnitValue<TUnitType>(this IQuantity<TUnitType> quantity, string unit, int mandatoryDecimals = 0, int optionalDecimals = 1, string comment = "")
-        where TUnitType : struct, Enum => new(quantity.Value, unit, mandatoryDecimals.GetFormatString(optionalDecimals), comment);
+        where TUnitType : struct, Enum => new((double)quantity.Value, unit, mandatoryDecimals.GetFormatString(optionalDecimals), comment);
 
     /// <summary>
     /// An empty unit string gives a dimensionless value.

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using BeamEC2.Utilities.Extensions;
 using UnitsNet;
 
 namespace BeamEC2.Utilities.Helpers
@@ -34,7 +35,7 @@ namespace BeamEC2.Utilities.Helpers
         /// <param name="b">Second value.</param>
         /// <returns>The smaller of the two quantities.</returns>
         public static TQuantity Min<TQuantity>(TQuantity a, TQuantity b)
-            where TQuantity : IQuantity, IComparable<TQuantity>
+            where TQuantity : IQuantity, IComparable, IComparable<TQuantity>
             => UnitMath.Min(a, b);
 
         /// <summary>
@@ -45,7 +46,7 @@ namespace BeamEC2.Utilities.Helpers
         /// <param name="b">Second value.</param>
         /// <returns>The greater of the two quantities.</returns>
         public static TQuantity Max<TQuantity>(TQuantity a, TQuantity b)
-            where TQuantity : IQuantity, IComparable<TQuantity>
+            where TQuantity : IQuantity, IComparable, IComparable<TQuantity>
             => UnitMath.Max(a, b);
 
         /// <summary>
@@ -58,7 +59,7 @@ namespace BeamEC2.Utilities.Helpers
         /// <returns>The value, unless it lies outside the min and max values, in which case the relevant value
         /// is returned instead.</returns>
         public static TQuantity Clamp<TQuantity>(TQuantity val, TQuantity min, TQuantity max)
-            where TQuantity : IQuantityOfType<TQuantity>, IComparable<TQuantity>
+            where TQuantity : IQuantity, IComparable, IComparable<TQuantity>
             => UnitMath.Clamp(val, min, max);
 
         /// <summary>
@@ -67,7 +68,7 @@ namespace BeamEC2.Utilities.Helpers
         /// <param name="val">The value for which to calculate the absolute value.</param>
         /// <returns>The absolute value of the quantity.</returns>
         public static TQuantity Abs<TQuantity>(TQuantity val)
-            where TQuantity : ILinearQuantity<TQuantity>
+            where TQuantity : IQuantity
             => val.Abs();
     }
 }

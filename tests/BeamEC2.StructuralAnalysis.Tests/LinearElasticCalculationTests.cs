@@ -1,0 +1,57 @@
+using BeamEC2.StructuralAnalysis;
+using BeamEC2.StructuralAnalysis.Interfaces;
+using BeamEC2.Utilities;
+using UnitsNet;
+
+namespace BeamEC2.StructuralAnalysis.Tests;
+
+public class LinearElasticCalculationTests
+{
+    private record UniformLoad(Length X0_Global, Length X1_Global, ForcePerLength Amplitude, bool IsInactivated = false) : IUniformLoad;
+
+    private static Node Support(double xMeters, ref int index) => new(
+        Length.FromMeters(xMeters),
+        new TranslationalDegreeOfFreedom(index++, false, ForcePerLength.Zero),
+        new RotationalDegreeOfFreedom(index++, true, RotationalStiffness.Zero));
+
+    private static LinearElasticCalculation TwoEqualSpans(double span)
+    {
+        var index = 0;
+        var n0 = Support(0, ref index);
+        var n1 = Support(span, ref index);
+        var n2 = Support(2 * span, ref index);
+        return new LinearElasticCalculation([new Element(n0, n1, 1e7, 1, 1), new Element(n1, n2, 1e7, 1, 1)]);
+    }
+
+    [Fact]
+    public void TwoEqualSpansUnderUniformLoadGiveWL2Over8AtTheMiddleSupport()
+    {
+        // w = 10 kN/m, L = 6 m: |M_B| = wL²/8 = 45 kNm; end reactions 3wL/8 = 22.5 kN, so shear beside A is 22.5 kN.
+        var calculation = TwoEqualSpans(6);
+        Assert.False(calculation.IsStaticallyDeterminate);
+        var load = new UniformLoad(Length.Zero, Length.FromMeters(12), ForcePerLength.FromKilonewtonsPerMeter(10));
+        var result = calculation.Solve(new LoadSet([load], Guid.NewGuid()));
+
+        Assert.Equal(45, Math.Abs(result.GetMoment(new XKey(Length.FromMeters(6))).KilonewtonMeters), 3);
+        Assert.Equal(22.5, Math.Abs(result.GetShearForce(XKey.Right(Length.FromMeters(0.001))).Kilonewtons), 1);
+        // Midspan of a span: M = 3wL/8·L/2 − w(L/2)²/2 = 67.5 − 45 = 22.5 kNm.
+        Assert.Equal(22.5, Math.Abs(result.GetMoment(new XKey(Length.FromMeters(3))).KilonewtonMeters), 3);
+    }
+
+    [Fact]
+    public void ABeamWithOneSupportIsRefusedAsUnstable()
+    {
+        var index = 0;
+        var n0 = Support(0, ref index);
+        var n1 = new Node(Length.FromMeters(5), new TranslationalDegreeOfFreedom(index++, true, ForcePerLength.Zero),
+            new RotationalDegreeOfFreedom(index++, true, RotationalStiffness.Zero));
+        Assert.Throws<SingularStiffnessMatrixException>(() => new LinearElasticCalculation([new Element(n0, n1, 1e7, 1, 1)]));
+    }
+
+    [Fact]
+    public void AnElementWithoutStiffnessIsRefused()
+    {
+        var index = 0;
+        Assert.Throws<InvalidElementException>(() => new Element(Support(0, ref index), Support(5, ref index), 0, 1, 1));
+    }
+}
