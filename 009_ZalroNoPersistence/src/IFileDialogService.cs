@@ -8,10 +8,10 @@ public interface IFileDialogService
     /// <summary>
     /// Shows an open file dialog and returns the selected path, or null if cancelled.
     /// </summary>
-    string? ShowOpenDialog(string filter, string title = "Open");
+    string? ShowOpenDialog(string filter, string windowTitle = "Open");
 
     /// <summary>
     /// Shows a save file dialog and returns the selected path, or null if cancelled.
     /// </summary>
-    string? ShowSaveDialog(string filter, string title = "Save As", string? defaultFileName = null, string? initialDirectory = null);
+    string? ShowSaveDialog(string filter, string windowTitle = "Save As", string? initialFileName = null, string? initialDirectory = null);
 }

@@ -130,6 +130,12 @@ public class ReleaseNotesService
     }
 
     /// <summary>
+    /// Fetches a version's release notes into the local cache, so they can be read without a
+    /// connection.
+    /// </summary>
+    public Task CacheAsync(string version) => GetReleaseNotesMarkdownAsync(version);
+
+    /// <summary>
     /// Gets release notes for the current version.
     /// </summary>
     public async Task<string?> GetCurrentVersionNotesAsync()

@@ -32,7 +32,7 @@ public sealed class VelopackUpdatePort : IUpdatePort
     /// <summary>
     /// Each feed gets its own resuming downloader, and feed requests time out after 30 seconds.
     /// </summary>
-    internal static SimpleWebSource FeedSource(string updateUrl, ILogger? logger = null) => new(updateUrl, new ResumingFileDownloader(logger: logger), timeoutInSeconds: 30d);
+    internal static SimpleWebSource FeedSource(string updateUrl, ILogger? logger = null) => new(updateUrl, new ResumingFileDownloader(logger: logger), timeout: 30d);
 
     /// <inheritdoc />
     public bool IsInstalled => _locator.CurrentlyInstalledVersion is not null;
@@ -54,7 +54,7 @@ public sealed class VelopackUpdatePort : IUpdatePort
     {
         // A new manager per check pins the requested channel. Downgrades are refused, so a channel
         // whose newest release is older than the installed one yields nothing.
-        var manager = new UpdateManager(_feed, new UpdateOptions
+        var manager = new UpdateManager(_feed, new Velopack.UpdateOptions
         {
             ExplicitChannel = channel.FeedName,
             AllowVersionDowngrade = false
@@ -110,5 +110,6 @@ public sealed class VelopackUpdatePort : IUpdatePort
         update as VelopackPendingUpdate
         ?? throw new ArgumentException($"This port can only download and apply an update it found itself, not a {update.GetType().Name}.", nameof(update));
 
-    private sealed record VelopackPendingUpdate(UpdateManager Manager, UpdateInfo Info) : PendingUpdate;
+    private sealed record VelopackPendingUpdate(UpdateManager Manager, UpdateInfo Info)
+        : PendingUpdate(Info.TargetFullRelease.Version.ToString(), Info.TargetFullRelease.Size);
 }
