@@ -1,0 +1,32 @@
+// Stand-in for the ACadSharp package, which is not served here. Written from its callers and the DXF format.
+namespace ACadSharp.Types.Units;
+
+/// <summary>The drawing units $INSUNITS can state, by their DXF values.</summary>
+public enum UnitsType
+{
+    Unitless = 0,
+    Inches = 1,
+    Feet = 2,
+    Miles = 3,
+    Millimeters = 4,
+    Centimeters = 5,
+    Meters = 6,
+    Kilometers = 7,
+    Microinches = 8,
+    Mils = 9,
+    Yards = 10,
+    Angstroms = 11,
+    Nanometers = 12,
+    Microns = 13,
+    Decimeters = 14,
+    Decameters = 15,
+    Hectometers = 16,
+    Gigameters = 17,
+    AstronomicalUnits = 18,
+    LightYears = 19,
+    Parsecs = 20,
+    USSurveyFeet = 21,
+    USSurveyInch = 22,
+    USSurveyYard = 23,
+    USSurveyMile = 24,
+}
