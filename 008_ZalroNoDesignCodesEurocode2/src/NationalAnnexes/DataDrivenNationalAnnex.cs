@@ -200,17 +200,17 @@ public sealed class DataDrivenNationalAnnex(NationalAnnexProfile profile) : IEur
 
     #region NA.2
     /// <remarks>Profile-driven: an exposure ladder with one per-class maximum.</remarks>
-    public Option<Length> GetMaxCrackWidth(ExposureClass exposureClass) => profile.SimpleCrackWidth.For(exposureClass);
+    public Length? GetMaxCrackWidth(ExposureClass exposureClass) => profile.SimpleCrackWidth.For(exposureClass);
     #endregion
 
-    public (string reference, bool isDetermined) GetMinimumConcreteGrade(ExposureClass exposureClass) => profile.ConcreteGrade.For(exposureClass);
+    public (string Grade, bool HadFlag) GetMinimumConcreteGrade(ExposureClass exposureClass) => profile.ConcreteGrade.For(exposureClass);
 
     /// <summary>
     /// A profile without an entry returns null rather than a value.
     /// </summary>
     public double? GetMaximumVctEkv(ExposureClass exposureClass) => profile.MaximumVctEkv?.For(exposureClass);
 
-    public (string reference, bool isDetermined) GetMinimumConcreteGrade(FreezeThawClass freezeThawClass) => profile.ConcreteGradeXf.For(freezeThawClass);
+    public (string Grade, bool HadFlag) GetMinimumConcreteGrade(FreezeThawClass freezeThawClass) => profile.ConcreteGradeXf.For(freezeThawClass);
 
     public double? GetMaximumVctEkv(FreezeThawClass freezeThawClass) => profile.MaximumVctEkvXf?.For(freezeThawClass);
 

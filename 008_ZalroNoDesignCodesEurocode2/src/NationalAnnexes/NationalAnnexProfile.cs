@@ -1,4 +1,3 @@
-using ZalroNo.DesignCodes.Eurocode2.Tables;
 using UnitsNet;
 
 namespace ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;

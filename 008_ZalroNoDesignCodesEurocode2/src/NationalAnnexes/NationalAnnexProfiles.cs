@@ -157,10 +157,10 @@ public static class NationalAnnexProfiles
         IsStructuralClassUsed = true,
         UsesSafetyClassFactor = false,
         KFactor = new KFactorCurve(
-            f_ywk: 300,
-            f_uwk: 800,
-            kAt300: 1.0,
-            kAt800: 0.65),
+            LoBreakMm: 300,
+            HiBreakMm: 800,
+            Lo: 1.0,
+            Hi: 0.65),
         // 7.3.4(3) recommends k3 = 3.4 unless a NA says otherwise.
         CrackSpacingK3Model = new CrackSpacingK3Model.Constant(3.4),
         VMinCoefficient = 0.035,
@@ -273,10 +273,10 @@ public static class NationalAnnexProfiles
         IsStructuralClassUsed = true,
         UsesSafetyClassFactor = false,
         KFactor = new KFactorCurve(
-            f_ywk: 300,
-            f_uwk: 800,
-            kAt300: 1.0,
-            kAt800: 0.65),
+            LoBreakMm: 300,
+            HiBreakMm: 800,
+            Lo: 1.0,
+            Hi: 0.65),
         VMinCoefficient = 0.035,
         // NA.17.4(1): stepped by aggregate size, 0.15 / 0.18 around 16 mm.
         CRdcModel = new CRdcModel.SteppedAggregate(0.15, 0.18, Length.FromMillimeters(16)),
@@ -285,10 +285,10 @@ public static class NationalAnnexProfiles
             Pressure.FromMegapascals(65)),
         BarClearSpacingK1 = new BarClearSpacingK1(2.0, 1.5),
         InclinedBranchStrainLimit = new InclinedBranchStrainLimit.PerDuctilityClass(
-            A: new InclinedBranchEnd(0.010, 1.01),
-            B: new InclinedBranchEnd(0.020, 1.02),
-            C: new InclinedBranchEnd(0.030, 1.04),
-            Citation: "Table NA.3.5(901)"),
+            ClassA: new InclinedBranchEnd(0.010, 1.01),
+            ClassB: new InclinedBranchEnd(0.020, 1.02),
+            ClassC: new InclinedBranchEnd(0.030, 1.04),
+            Reference: "Table NA.3.5(901)"),
         MomentRedistributionLimits = MomentRedistributionLimits.Recommended,
         // 9.2.2(5).
         MinimumShearReinforcementCoefficient = new MinimumShearReinforcementCoefficient.National(
@@ -312,11 +312,11 @@ public static class NationalAnnexProfiles
         ColumnMaximumReinforcement = new MaximumReinforcement.AreaFraction(0.08),
         // NA: 15φ, or 400 mm, in heavy columns; else EC2 20φ / 400 mm.
         ColumnLinkSpacing = new ColumnLinkSpacing.ReducedInHeavyColumns(
-            smallBarMultiple: 15,
-            maximumSpacing: Length.FromMillimeters(400),
-            heavySectionEquivalentArea: 0.6,
-            heavySectionMinimumAreaFraction: 0.04,
-            requiredYieldStrength: Pressure.FromMegapascals(55)),
+            barDiameterFactor: 15,
+            cap: Length.FromMillimeters(400),
+            reductionFactor: 0.6,
+            steelRatio: 0.04,
+            highStrength: Pressure.FromMegapascals(55)),
         ColumnMinimumBarDiameter = Length.FromMillimeters(12),
         WallMinimumVerticalReinforcement = RecommendedWallMinimumVerticalReinforcement,
         WallMaximumVerticalReinforcement =
@@ -325,8 +325,8 @@ public static class NationalAnnexProfiles
         UpperPrestressFactor = RecommendedUpperPrestressFactor,
         ServiceabilityStressLimits = ServiceabilityStressLimits.Recommended,
         PrestressBondedCrackControlScheme = new PrestressBondedCrackControlScheme.NorwegianTableNA71N(
-            LimitingWidth: Length.FromMillimeters(0.3),
-            QuasiPermanentWidth: Length.FromMillimeters(0.2)),
+            x0MaxCrackWidth: Length.FromMillimeters(0.3),
+            maxCrackWidth: Length.FromMillimeters(0.2)),
         CrackSpacingK3Model = new CrackSpacingK3Model.Constant(3.4),
         // Tables NA.4.4N/NA.4.5N, structural class S4.
         SimpleCover = new ExposureTable<Length>()
@@ -346,8 +346,8 @@ public static class NationalAnnexProfiles
         SimpleCrackWidth = NorwegianCrackWidth(),
         // Table NA.7.1N note a.
         CrackWidthCoverScaling = new CrackWidthCoverScaling.CoverRatio(
-            Threshold: 1.3,
-            ExposureClasses: new ExposureTable<bool> { X0 = false, XC1 = true, XC2 = true, XC3 = true, XC4 = true, XD1 = true, XD2 = true, XD3 = true, XS1 = true, XS2 = true, XS3 = true }),
+            cap: 1.3,
+            scalesReinforcedRow: new ExposureTable<bool> { X0 = false, XC1 = true, XC2 = true, XC3 = true, XC4 = true, XD1 = true, XD2 = true, XD3 = true, XS1 = true, XS2 = true, XS3 = true }),
         // Table NA.7.1N note b: XD3/XS3 use the frequent and
         // quasi-permanent combinations.
         ReinforcedCrackWidthCombination = ReinforcedCrackWidthCombination.QuasiPermanentInEveryClass with
@@ -398,10 +398,10 @@ public static class NationalAnnexProfiles
         UnbondedTendonStressIncrease = Pressure.Zero,
         PrestressingSteelSafetyFactor = 1.2,
         KFactor = new KFactorCurve(
-            f_ywk: 300,
-            f_uwk: 800,
-            kAt300: 1.0,
-            kAt800: 0.65),
+            LoBreakMm: 300,
+            HiBreakMm: 800,
+            Lo: 1.0,
+            Hi: 0.65),
         CrackSpacingK3Model = new CrackSpacingK3Model.CoverScaled("DS/EN 1992-1-1 DK NA:2024 §7.3.4(3)"),
         VMinCoefficient = 0.03517241379310345,
         CRdcModel = new CRdcModel.Constant(0.18),
@@ -528,10 +528,10 @@ public static class NationalAnnexProfiles
         UsesSafetyClassFactor = false,
         // SFS-EN 1992-1-1 NA Table NA.2.
         KFactor = new KFactorCurve(
-            f_ywk: 300,
-            f_uwk: 800,
-            kAt300: 1.20,
-            kAt800: 0.80),
+            LoBreakMm: 300,
+            HiBreakMm: 800,
+            Lo: 1.20,
+            Hi: 0.80),
         // NA 7.3.4(3).
         CrackSpacingK3Model = new CrackSpacingK3Model.Constant(3.4),
         VMinCoefficient = 0.0338,
@@ -621,10 +621,10 @@ public static class NationalAnnexProfiles
         IsStructuralClassUsed = false,
         UsesSafetyClassFactor = true,
         KFactor = new KFactorCurve(
-            f_ywk: 200,
-            f_uwk: 680,
-            kAt300: 0.90,
-            kAt800: 0.50),
+            LoBreakMm: 200,
+            HiBreakMm: 680,
+            Lo: 0.90,
+            Hi: 0.50),
         // EKS 11 Avd. D kap. 2.1.1 Allmänt råd 22: k3 = 7·φ / c ≤ 1.0.
         CrackSpacingK3Model = new CrackSpacingK3Model.PhiOverCover("EKS 11 Avd. D kap. 2.1.1 Allmänt råd 22 §"),
         VMinCoefficient = 0.035,

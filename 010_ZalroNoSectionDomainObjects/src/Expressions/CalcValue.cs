@@ -56,7 +56,7 @@ public readonly struct CalcValue<T> : ICalcResult where T : IQuantity
     public static T operator /(CalcValue<T> calc, double divisor)
     {
         var v = calc.Value;
-        return (T)Quantity.From(v.Value / divisor, v.Unit);
+        return (T)Quantity.From((double)v.Value / divisor, v.Unit);
     }
 
     /// <summary>
@@ -65,7 +65,7 @@ public readonly struct CalcValue<T> : ICalcResult where T : IQuantity
     public static T operator *(CalcValue<T> calc, double multiplier)
     {
         var v = calc.Value;
-        return (T)Quantity.From(v.Value * multiplier, v.Unit);
+        return (T)Quantity.From((double)v.Value * multiplier, v.Unit);
     }
 
     public static T operator *(double multiplier, CalcValue<T> calc)

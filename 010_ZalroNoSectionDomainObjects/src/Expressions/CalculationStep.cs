@@ -121,15 +121,15 @@ namespace ZalroNo.Section.DomainObjects.Expressions
         {
             // Assignment step
             if (EffectiveFormula == null)
-                return Symbol + " = " + Expression.ToNumeric(prefs, showSI: true);
+                return Symbol + " = " + Expression.ToNumeric(prefs, showUnits: true);
 
             // Integral rows leave out the substituted-numbers part, the same as in ToLaTeX().
             if (EffectiveFormula is IntegralExpr)
-                return $"{Symbol} = {EffectiveFormula!.ToSymbol()} = {Expression.ToNumeric(prefs, showSI: true)}";
+                return $"{Symbol} = {EffectiveFormula!.ToSymbol()} = {Expression.ToNumeric(prefs, showUnits: true)}";
 
             var symbolic   = EffectiveFormula!.ToSymbol();
-            var numeric    = Substituted(EffectiveFormula!.ToNumeric(prefs));
-            var result     = Expression.ToNumeric(prefs, showSI: true);
+            var numeric    = Substituted(EffectiveFormula!.ToNumeric(prefs, false));
+            var result     = Expression.ToNumeric(prefs, showUnits: true);
             return $"{Symbol} = {symbolic} = {numeric} = {result}";
         }
         /// <summary>
@@ -165,12 +165,12 @@ namespace ZalroNo.Section.DomainObjects.Expressions
             {
                 // The numbers inside the formula use the preferences without the SI flag. Only the
                 // final result carries the SI annotation.
-                var numeric = Substituted(EffectiveFormula.ToNumeric(prefs));
-                var result  = Expression.ToNumeric(prefs, showSI: true);
+                var numeric = Substituted(EffectiveFormula.ToNumeric(prefs, false));
+                var result  = Expression.ToNumeric(prefs, showUnits: true);
                 return $"{Symbol} = {numeric} = {result}";
             }
 
-            return Symbol + " = " + Expression.ToNumeric(prefs, showSI: true);
+            return Symbol + " = " + Expression.ToNumeric(prefs, showUnits: true);
         }
 
         /// <summary>

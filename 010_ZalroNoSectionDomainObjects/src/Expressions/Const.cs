@@ -5,7 +5,7 @@ public record Const(double Value, string? Unit = null) : Expr {
 
     public override double Evaluate() => Value;
 
-    public override string ToSymbol() => FormatWithUnit(Value, Unit, showUnits: true);
+    public override string ToSymbol() => FormatWithUnit(Value, Unit, showUnit: true);
 
     /// <summary>
     /// A literal is a leaf with no child expressions.
@@ -13,7 +13,7 @@ public record Const(double Value, string? Unit = null) : Expr {
     public override IReadOnlyList<Expr> Children => Array.Empty<Expr>();
 
     /// <summary>A literal always renders with its unit.</summary>
-    public override string ToNumeric(bool showUnits) => FormatWithUnit(Value, Unit, showUnits: true);
+    public override string ToNumeric(bool showUnits) => FormatWithUnit(Value, Unit, showUnit: true);
 
     protected override double? SubstitutedValue => Value;
 }

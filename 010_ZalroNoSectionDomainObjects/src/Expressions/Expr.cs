@@ -123,7 +123,7 @@ public abstract record Expr
         => v.ToString("N0", DisplayDecimals.LatexNumberFormat);
 
     /// <summary>The single place a fraction of one becomes display text. A non-finite fraction takes the significant-figure branch.</summary>
-    protected static string FormatRatio(double fraction, RatioDisplay display, bool latex)
+    protected static string FormatRatio(double fraction, RatioDisplay display, bool latex = true)
     {
         // A non-finite fraction goes to FormatValue without a percent or per-mille sign.
         if (!double.IsFinite(fraction)) return FormatValue(fraction);

@@ -184,7 +184,7 @@ public static class ExprExtensions
                 $"a CalcValue<{typeof(T).Name}>.");
 
         // The conversion must target a unit of the quantity the value is typed as.
-        if (UnitsNet.Quantity.From(0d, (UnitsNet.UnitKey)unit) is not T)
+        if (UnitsNet.Quantity.From(0d, unit) is not T)
         {
             // A zero quantity is built in the target unit only to learn its quantity type. A unit
             // of another quantity fails here rather than pairing a T with a foreign unit.

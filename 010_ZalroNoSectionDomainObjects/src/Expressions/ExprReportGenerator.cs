@@ -176,7 +176,7 @@ public static class ExprReportGenerator
         Var v => CalculationStep.FromVar(v),
         NamedExpr n => CalculationStep.FromNamedExpr(n),
         IQuantityVar q => new CalculationStep(
-            Symbol: q.Symbol, Target: node, Substituted: default),
+            q.Symbol, node),
         _ => throw new InvalidOperationException(
             $"Unexpected node type: {node.GetType().Name}")
     };

@@ -173,7 +173,7 @@ public record NamedExpr(
         if (Inner is Const)
             return $"{Symbol.ToLaTeX()} = {Result}";
         // A bare name or integral goes straight to its result
-        if (Inner is Var or IQuantityVar or IntegralExpr)
+        if (Inner is Expressions.Var or IQuantityVar or IntegralExpr)
             return $"{Symbol.ToLaTeX()} = {FormulaStage(Inner)}{Result}";
         // Composite: formula, substituted numbers and result
         return $"{Symbol.ToLaTeX()} = {FormulaStage(Inner)}{Numeric} = {Result}";
@@ -189,7 +189,7 @@ public record NamedExpr(
         // value, not from this entry's cached one.
         if (body is Const)
             return $"{Symbol.ToLaTeX()} = {FormatPresented(body.Evaluate())}";
-        if (body is Var or IQuantityVar or IntegralExpr)
+        if (body is Expressions.Var or IQuantityVar or IntegralExpr)
             return $"{Symbol.ToLaTeX()} = {FormulaStage(body)}{FormatPresented(body.Evaluate())}";
         return $"{Symbol.ToLaTeX()} = {FormulaStage(body)}{Substituted(body, body.ToNumeric())} = {FormatPresented(body.Evaluate())}";
     }
@@ -231,7 +231,7 @@ public record NamedExpr(
     private string FormatWithCustomDecimals(double value)
         => MandatoryDecimals is null
             ? FormatValueForUnit(value, Unit)
-            : DisplayDecimals.StatedDecimalsForLatex(value, MandatoryDecimals.Value, OptionalDecimals ?? 0);
+            : DisplayDecimals.StatedDecimalsForLatex(value, MandatoryDecimals.Value, OptionalDecimals ?? 0, DisplayDecimals.LatexNumberFormat);
 
     /// <summary>
     /// This agrees with FormatPresented on the inner value, because Evaluate has already applied

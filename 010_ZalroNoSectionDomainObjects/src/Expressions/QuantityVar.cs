@@ -15,7 +15,7 @@ public record QuantityVar<T>(SymbolDef Symbol, T Quantity) : Expr, IQuantityVar 
     /// Evaluate yields the value in the quantity's own stored unit, unconverted, while every
     /// displayed form converts to the preferred unit first.
     /// </summary>
-    public override double Evaluate() => Quantity.Value;
+    public override double Evaluate() => (double)Quantity.Value;
     public override IReadOnlyList<Expr> Children => [];
     public override string ToSymbol() => Symbol.ToLaTeX();
     public string ToSymbolic(string? subscriptSuffix) => Symbol.ToLaTeX(subscriptSuffix);

@@ -159,7 +159,7 @@ public record StepExpr(
             return presented;
         // Names, integrals and named quantities show only name and value, even when candidates are
         // substituted.
-        if (SubstitutesCandidates && arm is not (Var or IQuantityVar or IntegralExpr or NamedExpr))
+        if (SubstitutesCandidates && arm is not (Expressions.Var or IQuantityVar or IntegralExpr or NamedExpr))
             return $"{arm.ToSymbol()} \\, {{=}} \\, {arm.ToNumeric()} \\, {{=}} \\, {presented}";
         return arm.ToSymbol() + " \\, {=} \\, " + presented;
     }

@@ -70,7 +70,7 @@ public record Var : Expr, ISymbolicExpr
     /// </summary>
     public override string ResultPlainText =>
         Display != RatioDisplay.None
-            ? Expr.FormatRatio(Value, Display, unitDecorated: false)
+            ? Expr.FormatRatio(Value, Display, latex: false)
             : MandatoryDecimals != null
                 ? Expr.FormatResultPlainText(Expr.FormatValueWithDecimals(Value, MandatoryDecimals.Value, OptionalDecimals ?? 0), Unit)
                 : Expr.FormatResultPlainText(Value, Unit);

@@ -231,8 +231,8 @@ public sealed class BoundaryRing
         var points = new List<Point>();
 
         points.AddRange(ring.Select(c => new Point(
-            Length.FromMillimeters(c.X_mm),
-            Length.FromMillimeters(c.Y_mm))));
+            Length.FromMillimeters(c.X),
+            Length.FromMillimeters(c.Y))));
 
         return Create(points);
     }

@@ -167,6 +167,6 @@ public abstract record ConcreteBody
 		                                                                                                                          .Var($"A_c,{index + 1}", outline.Area.SquareMillimeters, "mm²")
 		                                                                                                                          with
 		                                                                                                                          { Label = "area of the piece" })
-		                                                                                  .Aggregate((sum, piece) => sum + piece), description, Expressions.UnitConversion.SquareMillimeters);
+		                                                                                  .Cast<Expressions.Expr>().Aggregate((sum, piece) => sum + piece), description, Expressions.UnitConversion.SquareMillimeters);
 	}
 }

@@ -28,7 +28,7 @@ public sealed class VoidedOutline
         LeftPerimeter = perimeters.Left;
         RightPerimeter = perimeters.Right;
         MinimumWebWidth = MinimumWebWidthOf(polygon);
-        SecondMomentOfAreaX = AreaMomentOfInertia.FromMetersToTheFourth(PolygonSecondMoments.AboutCentroid(polygon).Ix);
+        SecondMomentOfAreaX = AreaMomentOfInertia.FromMetersToTheFourth(PolygonSecondMoments.AboutCentroid(polygon).I_vv);
     }
 
     public Polygon Polygon { get; }

@@ -47,12 +47,12 @@ public sealed class DesignCompressiveStrength
         Pressure f_ck,
         double gamma_c) =>
         new(reduction.Evaluate(), gamma_c, f_ck, Expressions.Expr.Step(
-            target: "f_cd",
-            value:
+            symbol: "f_cd",
+            inner:
             reduction *
             (Expressions.Expr.Var("f_ck", f_ck, PressureUnit.Megapascal)
                 with { Label = "characteristic concrete strength" }) /
             (Expressions.Expr.Var("γ_c", gamma_c) with { Label = "partial factor for concrete" }),
-            label: "Design compressive strength",
-            unit: Expressions.UnitConversion.Megapascals) with { EurocodeRef = clause });
+            description: "Design compressive strength",
+            conversion: Expressions.UnitConversion.Megapascals) with { EurocodeRef = clause });
 }

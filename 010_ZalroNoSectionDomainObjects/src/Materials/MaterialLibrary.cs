@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 
-using ZalroNo.DesignCodes.Standards;
 
 namespace ZalroNo.Section.DomainObjects.Materials;
 

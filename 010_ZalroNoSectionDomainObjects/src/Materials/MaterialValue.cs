@@ -15,7 +15,7 @@ public sealed record MaterialValue<T>(T Value, MaterialValueSource Source, strin
 {
     /// <summary>The document the value is cited from; <paramref name="codeReference"/> where the value names none.</summary>
     public string CitedIn(string codeReference) =>
-        Source is MaterialValueSource.Published or MaterialValueSource.Catalogue
+        Source is MaterialValueSource.Published or MaterialValueSource.PublishedMinimum
             ? Reference ?? throw new InvalidOperationException(
                 $"A value published in another standard has to name the document it is stated in.")
             : Reference ?? codeReference;
@@ -25,5 +25,5 @@ public sealed record MaterialValue<T>(T Value, MaterialValueSource Source, strin
     /// being stored beside Source.
     /// </summary>
     [JsonIgnore]
-    public bool IsABound => Source is MaterialValueSource.Overridden or MaterialValueSource.Published;
+    public bool IsABound => Source is MaterialValueSource.UserSupplied or MaterialValueSource.Published;
 }

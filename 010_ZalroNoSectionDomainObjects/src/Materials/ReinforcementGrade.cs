@@ -82,7 +82,7 @@ public sealed record ReinforcementGrade
     /// How the steel is formed — hot-rolled or cold-worked. Defaults to
     /// <see cref="ReinforcementForming.UnspecifiedByStandard"/>: a grade need not name one.
     /// </summary>
-    public ReinforcementForming Forming { get; init; } = ReinforcementForming.UnspecifiedByStandard.Instance;
+    public ReinforcementForming Forming { get; init; } = ReinforcementForming.UnspecifiedByStandard.Anonymous;
 
     /// <summary>
     /// The elastic modulus, as the grade carries it. Optional, and <i>typically unused</i>: when

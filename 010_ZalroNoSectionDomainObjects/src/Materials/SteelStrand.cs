@@ -10,6 +10,13 @@ namespace ZalroNo.Section.DomainObjects.Materials;
 /// </summary>
 public record SteelStrand : Steel
 {
+    public SteelStrand(StressStrainProfiles.SteelStressStrainProfile StressStrainProfile, Pressure PrestressStress, TendonMakeup Makeup)
+        : base(StressStrainProfile, MeanDensity, IsMeshed: false)
+    {
+        this.PrestressStress = PrestressStress;
+        this.Makeup = Makeup;
+    }
+
     /// <summary>
     /// GetPrestressStrain divides this by the profile's elastic modulus, so 1000 MPa over 200 GPa
     /// gives 0.005. Left unset, it is zero, and so is the strain.

@@ -17,7 +17,7 @@ public record SlabStripSectionConfig(
     /// The effective width, defaulting to 1 meter (per-meter width).
     /// </summary>
     public Length EffectiveStripWidth =>
-        LinearQuantityExtensions.Equals(StripWidth, default(Length), 1.Millimeters())
+        StripWidth.Equals(default(Length), 1.Millimeters())
         ? 1d.Meters()
         : StripWidth;
 
@@ -47,7 +47,7 @@ public record CompositeSlabStripConfig(
     /// The effective width, defaulting to 1 meter (per-meter width).
     /// </summary>
     public Length EffectiveStripWidth =>
-        LinearQuantityExtensions.Equals(StripWidth, default(Length), 1.Millimeters())
+        StripWidth.Equals(default(Length), 1.Millimeters())
         ? 1d.Meters()
         : StripWidth;
 

@@ -101,7 +101,7 @@ public sealed record StirrupConfig
         var xs = new List<Length> { leftLegX };
         xs.AddRange(
             StirrupLegLayout.IntermediateLegXsMm(leftLegX.Millimeters, legSpan.Millimeters, LegCount)
-                .Select(Length.FromMillimeters));
+                .Select(mm => Length.FromMillimeters(mm)));
         // Both hooks are always emitted. When the span is zero or negative, no interior legs are
         // added and only these two remain.
         xs.Add(leftLegX + legSpan);

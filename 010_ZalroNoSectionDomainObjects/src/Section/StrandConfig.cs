@@ -33,7 +33,7 @@ public record StrandConfig(
 
         // Area per strand = force / stress / count. For example, 1000 kN at 1000 MPa over 10
         // strands gives 100 mm².
-        var individualStrandArea = targetForce / strand.PrestressStress / layout.StrandCount;
+        var individualStrandArea = Area.FromSquareMeters(targetForce.Newtons / strand.PrestressStress.Pascals) / layout.StrandCount;
 
         return new StrandConfig(
             layout,

@@ -14,7 +14,7 @@ public sealed class BilinearHardeningProfile : SteelStressStrainProfile
         List<Pressure> stresses,
         Pressure yieldStrength,
         Pressure breakingStrength)
-        : base(strains, stresses, yieldStrength)
+        : base(strains, stresses, yieldStrength, HasYieldPlateau: false, StrainLimit: null)
     {
         BreakingStrength = breakingStrength;
     }

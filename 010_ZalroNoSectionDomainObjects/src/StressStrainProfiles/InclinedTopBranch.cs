@@ -58,7 +58,7 @@ public abstract record InclinedTopBranch
         // A fraction scales this grade's own ε_uk. A table picks one column entry by the grade's
         // ductility class and carries it as given.
         return strainLimit.Match<InclinedTopBranch>(
-            fraction: fraction => new OnTheKLine(grade.HardeningRatio.Value, epsilonUk, fraction.Factor),
+            fractionOfUltimateStrain: fraction => new OnTheKLine(grade.HardeningRatio.Value, epsilonUk, fraction.Factor),
             perDuctilityClass: table => grade.Ductility.Match<InclinedTopBranch>(
                 FromTableEntry(table.ClassA, table),
                 FromTableEntry(table.ClassB, table),

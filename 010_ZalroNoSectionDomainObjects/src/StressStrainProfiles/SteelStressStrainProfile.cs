@@ -86,6 +86,13 @@ public sealed record StrandDesignCurveParameters(
 public sealed class StrandDesignCurve : SteelStressStrainProfile
 {
     /// <summary>
+    /// The design strength f_pd is the yield strength, and the curve stops rising at ε_ud.
+    /// </summary>
+    public StrandDesignCurve(List<double> strains, List<Pressure> stresses, StrandDesignCurveParameters parameters)
+        : base(strains, stresses, parameters.F_pd, HasYieldPlateau: false, StrainLimit: parameters.EpsilonUd)
+        => Parameters = parameters;
+
+    /// <summary>
     /// The design inputs the curve was folded from.
     /// </summary>
     public StrandDesignCurveParameters Parameters { get; }

@@ -55,10 +55,10 @@ public class StressStrainProfile
     public virtual IReadOnlyList<double> KinkStrains => UniqueStrains;
 
     public virtual Pressure GetStress(double strain) =>
-        Pascals(_stressInterpolation.Interpolate(strain));
+        _stressInterpolation.Interpolate(strain).Pascals();
 
     public virtual Pressure TangentModulus(double strain) =>
-        Pascals(_stressInterpolation.Differentiate(strain));
+        _stressInterpolation.Differentiate(strain).Pascals();
 
     public virtual double StressInPascals(double strain) =>
         GetStress(strain).Pascals;

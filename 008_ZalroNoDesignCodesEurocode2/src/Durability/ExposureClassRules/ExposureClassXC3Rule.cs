@@ -46,10 +46,10 @@ public sealed class ExposureClassXC3Rule : IExposureClassRule
     public Length? GetMaximumCrackWidth(LifeClass lifeClass,
         CorrosionSensitivity sensitivity) => (sensitivity, lifeClass) switch
     {
-        (CorrosionSensitivity.NotSensitive, LifeClass.L20) => null,
-        (CorrosionSensitivity.NotSensitive, LifeClass.L50)
+        (CorrosionSensitivity.NonSensitive, LifeClass.L20) => null,
+        (CorrosionSensitivity.NonSensitive, LifeClass.L50)
             => new Length(0.4, LengthUnit.Millimeter),
-        (CorrosionSensitivity.NotSensitive, LifeClass.L100)
+        (CorrosionSensitivity.NonSensitive, LifeClass.L100)
             => new Length(0.3, LengthUnit.Millimeter),
 
         (CorrosionSensitivity.Sensitive, LifeClass.L20)
@@ -59,7 +59,7 @@ public sealed class ExposureClassXC3Rule : IExposureClassRule
         (CorrosionSensitivity.Sensitive, LifeClass.L100)
             => new Length(0.2, LengthUnit.Millimeter),
 
-        (CorrosionSensitivity.NotSensitive or CorrosionSensitivity.Sensitive, _)
+        (CorrosionSensitivity.NonSensitive or CorrosionSensitivity.Sensitive, _)
             => throw new ArgumentOutOfRangeException(nameof(lifeClass)),
         _ => throw new ArgumentOutOfRangeException(nameof(sensitivity))
     };
