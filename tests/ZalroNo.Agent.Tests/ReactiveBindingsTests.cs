@@ -1,5 +1,5 @@
 using ReactiveUI;
-using ReactiveUI.Builder;
+using Splat;
 using Splat;
 
 namespace ZalroNo.Agent.Tests;
@@ -37,9 +37,7 @@ public class ReactiveBindingsTests
     [Fact]
     public void A_view_binding_is_recorded_with_its_two_ends()
     {
-        RxAppBuilder.CreateReactiveUIBuilder()
-            .WithRegistration(r => r.RegisterConstant<IPropertyBindingHook>(ReactiveBindings.Instance))
-            .BuildApp();
+        Locator.CurrentMutable.RegisterConstant<IPropertyBindingHook>(ReactiveBindings.Instance);
         var member = new Member();
         var view = new View { ViewModel = member };
 

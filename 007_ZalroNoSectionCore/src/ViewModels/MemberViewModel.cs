@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using ZalroNo.Section.Core.Helpers;
 using ZalroNo.Section.Core.Services;

@@ -1,6 +1,6 @@
 using System.Collections.Immutable;
 using System.Reactive;
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;

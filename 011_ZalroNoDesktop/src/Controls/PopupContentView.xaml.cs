@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using ZalroNo.UI.Extensions;
 using ZalroNo.UI.Models;
 
 namespace ZalroNo.Desktop.Controls;

@@ -107,6 +107,7 @@ public partial class ToastContainer : UserControl
             ToastType.Success => (Icons.CheckmarkCircle, Color.FromRgb(14, 107, 14)),
             ToastType.Warning => (Icons.Warning, Color.FromRgb(160, 96, 0)),
             ToastType.Info => (Icons.Info, Color.FromRgb(0, 90, 158)),
+            ToastType.Error => (Icons.ErrorCircle, Color.FromRgb(209, 52, 56)),
             _ => throw new ArgumentOutOfRangeException(nameof(message)),
         };
         var iconBrush = new SolidColorBrush(color);

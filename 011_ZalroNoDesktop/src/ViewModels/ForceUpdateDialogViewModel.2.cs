@@ -1,6 +1,6 @@
 using System;
 using System.Reactive.Concurrency;
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using ZalroNo.Update;

@@ -1,7 +1,6 @@
 using System;
 using System.Reactive;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Reactive.Concurrency;
 using System.Runtime.CompilerServices;
@@ -114,19 +113,19 @@ namespace ZalroNo.Desktop.ViewModels
             var (isDownloading, hasError) = status switch
             {
                 UpdateStatus.Downloading      => (true, false),
-                UpdateStatus.DownloadFailed   => (false, true),
+                UpdateStatus.Error            => (false, true),
                 UpdateStatus.Idle             => (false, false),
-                UpdateStatus.CheckingForUpdates => (false, false),
-                UpdateStatus.DownloadCompleted  => (false, false),
-                UpdateStatus.ApplyingUpdate    => (false, false),
+                UpdateStatus.Checking       => (false, false),
+                UpdateStatus.Available      => (false, false),
+                UpdateStatus.ReadyToInstall => (false, false),
                 _ => throw new SwitchExpressionException(status)
             };
             IsDownloading = isDownloading;
             HasError = hasError;
 
-            // ApplyingUpdate switches the Update button into install mode for the next
+            // ReadyToInstall switches the Update button into install mode for the next
             // ExecuteUpdateAsync call.
-            if (status == UpdateStatus.ApplyingUpdate)
+            if (status == UpdateStatus.ReadyToInstall)
             {
                 IsReadyToInstall = true;
                 ProgressText = "Update ready to install";
@@ -146,13 +145,13 @@ namespace ZalroNo.Desktop.ViewModels
             if (IsReadyToInstall)
             {
                 ProgressText = "Installing update...";
-                var outcome = await _updateService.ApplyUpdateAndRestartAsync(UpdateSurface.Native);
+                var outcome = await _updateService.ApplyUpdateAndRestartAsync(UpdateSurface.ForceUpdateDialog);
 
                 switch (outcome)
                 {
                     // A deferred restart keeps install mode, so pressing Update again retries the
                     // install.
-                    case RestartOutcome.RestartDeferred:
+                    case RestartOutcome.Declined:
                         ProgressText = "Update ready to install";
                         break;
                     case RestartOutcome.Failed:

@@ -1,7 +1,7 @@
 using System;
 using System.Reactive;
 using System.Reactive.Concurrency;
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ZalroNo.Update;
 using ReactiveUI;

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
@@ -66,7 +65,7 @@ namespace ZalroNo.Desktop.ViewModels
 		/// <summary>
 		/// Applying this also resets the bound texts to these values while hidden.
 		/// </summary>
-		private static readonly BannerState Hidden = new BannerState(false, BannerMode.Ready, "", "", UpdateBannerAction.None, "Later", null, DefaultLinkText, null);
+		private static readonly BannerState Hidden = new BannerState(false, BannerMode.UpdateReady, "", "", UpdateBannerAction.None, "Later", null, DefaultLinkText, null);
 
 		private IDisposable? _nagTimerSubscription;
 		private IDisposable? _reminderSubscription;
@@ -187,7 +186,7 @@ namespace ZalroNo.Desktop.ViewModels
 				// A trigger that brought the banner back is used up here, so a later re-show after
 				// this dismissal is reported as Reminder instead.
 				_pendingTrigger = null;
-				if (dismissed == BannerMode.Downloading)
+				if (dismissed == BannerMode.UpdateDownloading)
 				{
 					// A download being put off has its own subject, so it doesn't hide the other banners.
 					_downloadDismissed.OnNext(true);
@@ -199,19 +198,19 @@ namespace ZalroNo.Desktop.ViewModels
 				// notification, a Ready after a failure, or a bring-back trigger clears
 				// _dismissed.
 				_dismissed.OnNext(true);
-				if (dismissed == BannerMode.Required)
+				if (dismissed == BannerMode.UpdateRequired)
 				{
 					// Required comes back every 15 minutes until it is dealt with.
 					StartNagTimer();
 				}
-				else if (dismissed == BannerMode.Ready)
+				else if (dismissed == BannerMode.UpdateReady)
 				{
 					StartReminder();
 				}
 			});
-			// Enabled whenever the service is ReadyToApply, even while the banner is hidden or put
-			// off. It reports the Menu surface; the banner's own button reports Banner.
-			RestartCommand = ReactiveCommand.CreateFromTask(async () => await _updateService.ApplyUpdateAndRestartAsync(UpdateSurface.Menu), _updateService.Status.Select(s => s == UpdateStatus.ReadyToApply).ObserveOn(RxSchedulers.MainThreadScheduler));
+			// Enabled whenever the service is ReadyToInstall, even while the banner is hidden or put
+			// off. It reports the TitleBar surface, where its button sits; the banner's own button reports Banner.
+			RestartCommand = ReactiveCommand.CreateFromTask(async () => { await _updateService.ApplyUpdateAndRestartAsync(UpdateSurface.TitleBar); }, _updateService.Status.Select(s => s == UpdateStatus.ReadyToInstall).ObserveOn(RxSchedulers.MainThreadScheduler));
 			ShowReleaseNotesCommand = ReactiveCommand.CreateFromTask(ShowReleaseNotesAsync, this.WhenAnyValue(x => x.ReleaseNotesText).Select(text => text != null));
 
 			// The seed lets CombineLatest emit before any policy arrives. With no policy source,
@@ -237,7 +236,7 @@ namespace ZalroNo.Desktop.ViewModels
 				.DisposeWith(_disposables);
 
 			_updateService.Status
-				.Where(s => s == UpdateStatus.ReadyToApply)
+				.Where(s => s == UpdateStatus.ReadyToInstall)
 				.ObserveOn(RxSchedulers.MainThreadScheduler)
 				.Subscribe(_ =>
 				{
@@ -262,7 +261,7 @@ namespace ZalroNo.Desktop.ViewModels
 
 			_updateService.Status
 				.ObserveOn(RxSchedulers.MainThreadScheduler)
-				.Subscribe(s => _staged = s == UpdateStatus.ReadyToApply)
+				.Subscribe(s => _staged = s == UpdateStatus.ReadyToInstall)
 				.DisposeWith(_disposables);
 			policyEvents
 				.ObserveOn(RxSchedulers.MainThreadScheduler)
@@ -325,7 +324,7 @@ namespace ZalroNo.Desktop.ViewModels
 			var banner = ComputeBanner(i) with { Offered = i.UpdateInfo };
 
 			// The staged update gets its waiting text whenever it isn't what the banner asks for right now.
-			var readyToApply = i.Status == UpdateStatus.ReadyToApply && (banner is not { IsVisible: true, Action: UpdateBannerAction.Restart });
+			var readyToApply = i.Status == UpdateStatus.ReadyToInstall && (banner is not { IsVisible: true, Action: UpdateBannerAction.Restart });
 			return readyToApply
 				? banner with { WaitingUpdateText = i.UpdateInfo == null ? "Restart to update" : $"Restart to update to {i.UpdateInfo.Version}" }
 				: banner;
@@ -334,9 +333,9 @@ namespace ZalroNo.Desktop.ViewModels
 		private BannerState ComputeBanner(BannerInputs inputs)
 		{
 			// A staged update that hasn't been put off: offer the restart.
-			if (inputs.Status == UpdateStatus.ReadyToApply && !inputs.Dismissed && !inputs.DownloadDismissed)
+			if (inputs.Status == UpdateStatus.ReadyToInstall && !inputs.Dismissed && !inputs.DownloadDismissed)
 			{
-				var mode = BannerMode.Ready;
+				var mode = BannerMode.UpdateReady;
 				// A policy message replaces the version text; the reopen note is added to
 				// whichever is used.
 				var message = inputs.Policy is { ShowWarning: true, Message: { } warningMessage }
@@ -371,26 +370,26 @@ namespace ZalroNo.Desktop.ViewModels
 			{
 				var (retryLabel, retryAction) = ResolveRetryAction(inputs, "Try Again");
 
-				return new BannerState(true, BannerMode.Failed,
+				return new BannerState(true, BannerMode.UpdateFailed,
 					"Automatic update failed. Please download the latest version manually.",
 					retryLabel, retryAction,
 					"Dismiss", _manualDownloadUrl, DeriveLinkText(_manualDownloadUrl), null);
 			}
 
 			// A version policy warning with nothing on its way: offer the update.
-			if (inputs.Policy.ShowWarning && !inputs.Dismissed && (!_isInstalled || inputs.Status == UpdateStatus.ChecksComplete || inputs.UserUpdateInFlight))
+			if (inputs.Policy.ShowWarning && !inputs.Dismissed && (!_isInstalled || inputs.Status == UpdateStatus.Idle || inputs.UserUpdateInFlight))
 			{
 				// SoftMinimum becomes Required, which nags again after dismissal. Every other
 				// level is a Warning, which stays dismissed.
 				var mode = inputs.Policy.EnforcementLevel == EnforcementLevel.SoftMinimum
-					? BannerMode.Required
-					: BannerMode.Warning;
+					? BannerMode.UpdateRequired
+					: BannerMode.UpdateWarning;
 
 				var (retryLabel, retryAction) = ResolveRetryAction(inputs, "Update Now");
 
 				return new BannerState(true, mode, inputs.Policy.Message ?? DefaultPolicyMessage(inputs.Policy),
 					retryLabel, retryAction,
-					mode == BannerMode.Required ? "Dismiss" : "Remind Me Later",
+					mode == BannerMode.UpdateRequired ? "Dismiss" : "Remind Me Later",
 					_manualDownloadUrl, DeriveLinkText(_manualDownloadUrl), null);
 			}
 
@@ -398,7 +397,7 @@ namespace ZalroNo.Desktop.ViewModels
 			// can put off.
 			if (inputs.Status == UpdateStatus.Downloading && !inputs.Dismissed && !inputs.DownloadDismissed)
 			{
-				return new BannerState(true, BannerMode.Downloading,
+				return new BannerState(true, BannerMode.UpdateDownloading,
 					inputs.UpdateInfo == null ? "A new version is downloading." : $"Version {inputs.UpdateInfo.Version} is downloading.",
 					"", UpdateBannerAction.None,
 					"Later", null, DefaultLinkText, inputs.DownloadProgress);
@@ -481,7 +480,7 @@ namespace ZalroNo.Desktop.ViewModels
 
 			// A staged update brought back by a trigger reports that trigger; a re-offer after a dismissal
 			// is a Reminder; anything else is First.
-			string trigger = _pendingTrigger is { } pending && state.Mode == BannerMode.Ready
+			string trigger = _pendingTrigger is { } pending && state.Mode == BannerMode.UpdateReady
 				? pending
 				: _dismissedOffers.Contains(OfferKey(toVersion)) ? "Reminder" : "First";
 			_pendingTrigger = null;
@@ -517,11 +516,11 @@ namespace ZalroNo.Desktop.ViewModels
 
 		private static string ModeName(BannerMode mode) => mode switch
 		{
-			BannerMode.Ready => "Ready",
-			BannerMode.Downloading => "Downloading",
-			BannerMode.Failed => "Failed",
-			BannerMode.Required => "Required",
-			BannerMode.Warning => "Warning",
+			BannerMode.UpdateReady => "Ready",
+			BannerMode.UpdateDownloading => "Downloading",
+			BannerMode.UpdateFailed => "Failed",
+			BannerMode.UpdateRequired => "Required",
+			BannerMode.UpdateWarning => "Warning",
 			_ => throw new System.Runtime.CompilerServices.SwitchExpressionException(mode),
 		};
 
@@ -544,7 +543,7 @@ namespace ZalroNo.Desktop.ViewModels
 			switch (_action.Value)
 			{
 				case UpdateBannerAction.Restart:
-					// Reported as the Banner surface, unlike RestartCommand's Menu.
+					// Reported as the Banner surface, unlike RestartCommand's TitleBar.
 					await _updateService.ApplyUpdateAndRestartAsync(UpdateSurface.Banner);
 					break;
 				case UpdateBannerAction.Download:
@@ -616,6 +615,25 @@ namespace ZalroNo.Desktop.ViewModels
 		{
 			_nagTimerSubscription?.Dispose();
 			_nagTimerSubscription = null;
+		}
+
+		private void StartUserInitiatedUpdate()
+		{
+			// The primary button shows Busy until the check, and any download it starts, has run.
+			_userUpdateInFlight.OnNext(true);
+			_ = RunAsync();
+
+			async Task RunAsync()
+			{
+				try
+				{
+					await _updateService.CheckForUpdatesAsync();
+				}
+				finally
+				{
+					EndUserInitiatedUpdate();
+				}
+			}
 		}
 
 		private void EndUserInitiatedUpdate()

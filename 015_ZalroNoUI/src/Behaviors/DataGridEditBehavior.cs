@@ -37,6 +37,19 @@ public static class DataGridEditBehavior
     // 텍스트 입력으로 BeginEdit가 호출된 직후 PreparingCellForEdit에서 전체 선택을 건너뜀
     internal static bool SkipSelectAll { get; set; }
 
+    /// <summary>
+    /// The text typed to open a template column's editor. Its text box does not receive that
+    /// keystroke, so it takes it from here, once.
+    /// </summary>
+    internal static string? PendingTypedChar { get; set; }
+
+    internal static string? ConsumePendingTypedChar()
+    {
+        var pending = PendingTypedChar;
+        PendingTypedChar = null;
+        return pending;
+    }
+
     public static bool GetEnableSingleClickEdit(DependencyObject obj) => (bool)obj.GetValue(EnableSingleClickEditProperty);
 
     public static void SetEnableSingleClickEdit(DependencyObject obj, bool value) => obj.SetValue(EnableSingleClickEditProperty, value);

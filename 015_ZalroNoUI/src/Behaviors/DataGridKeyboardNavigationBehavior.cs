@@ -154,6 +154,8 @@ public static class DataGridKeyboardNavigationBehavior
         // Tells the edit behaviour not to select all, so the typed character passed to BeginEdit
         // is not replaced by the selection.
         DataGridEditBehavior.SkipSelectAll = true;
+        // A template column's text box takes the typed character up when it loads.
+        DataGridEditBehavior.PendingTypedChar = cellInfo.Column is DataGridTemplateColumn ? e.Text : null;
         if (dataGrid.BeginEdit(e))
         {
             e.Handled = true;
@@ -163,6 +165,7 @@ public static class DataGridKeyboardNavigationBehavior
             // Edit was refused (for example by the read-only row handler), so the flag is cleared
             // here rather than leaking into a later click edit.
             DataGridEditBehavior.SkipSelectAll = false;
+            DataGridEditBehavior.PendingTypedChar = null;
         }
     }
 

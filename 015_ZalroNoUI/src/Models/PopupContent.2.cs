@@ -37,9 +37,8 @@ public sealed record PopupContent(
         string stepHeading = "",
         string titleSymbol = "")
     {
-        // The third argument is passed positionally; its meaning depends on the CalculationStep
-        // constructor, so keep the argument order if that signature changes.
-        CalculationStep formulaStep = new(stepHeading, formula, true);
+        // IsFirstSection is passed by name: CalculationStep's third parameter is Annotation.
+        CalculationStep formulaStep = new(stepHeading, formula, IsFirstSection: true);
         // Symbol comes from titleSymbol, so a caller who omits it gets an empty symbol rather than
         // the title.
         return new PopupContent(

@@ -42,7 +42,7 @@ public sealed record ThemePalette (ThemeRoles Light, ThemeRoles Dark)
             BorderStub: Hex("#DDDADF"),        BgStubFill: Hex("#EFEDF0"),      BgOccupiedError: Hex("#29D13438"),
 
             BorderIdle: Hex("#E0DEE0"),        FgIdle: Hex("#E0DEE0"),
-            Pill: new(Radius: 4, Dy: 1, Opacity: 0.12)
+            Pill: new(BlurRadius: 4, ShadowDepth: 1, Opacity: 0.12)
         ),
         Dark: new(
             BgDefault: Hex("#141316"),         BgDeviceBody: Hex("#1C1A1F"),    BgDeviceFace: Hex("#201E24"),
@@ -64,7 +64,7 @@ public sealed record ThemePalette (ThemeRoles Light, ThemeRoles Dark)
             BorderStub: Hex("#3A373E"),        BgStubFill: Hex("#252328"),      BgOccupiedError: Hex("#3DFF7578"),
 
             BorderIdle: Hex("#2E2A33"),        FgIdle: Hex("#2E2A33"),
-            Pill: new(Radius: 8, Dy: 2, Opacity: 0.4)
+            Pill: new(BlurRadius: 8, ShadowDepth: 2, Opacity: 0.4)
         )
     );
 

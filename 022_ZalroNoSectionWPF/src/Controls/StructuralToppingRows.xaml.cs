@@ -3,7 +3,6 @@ using ZalroNo.Section.Core.ViewModels.Geometry;
 using ZalroNo.Section.WPF.Helpers;
 using ReactiveUI;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;

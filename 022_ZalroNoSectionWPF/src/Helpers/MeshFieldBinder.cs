@@ -1,5 +1,4 @@
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using ZalroNo.Section.WPF.ViewModels.Visualization;
 using ZalroNo.Section.WPF.Views.Visualization;
 using ReactiveUI;

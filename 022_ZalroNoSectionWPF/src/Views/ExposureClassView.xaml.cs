@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Windows.Controls;
 using ZalroNo.Desktop.Notifications;

@@ -1,6 +1,5 @@
 using System;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using ZalroNo.Desktop.Markup;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.ViewModels;

@@ -5,7 +5,6 @@ using ReactiveUI;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Linq;
-using System.Reactive.Disposables.Fluent;
 using static ZalroNo.Desktop.UI.Bind.RefusedEditBinding;
 
 namespace ZalroNo.Section.WPF.Views

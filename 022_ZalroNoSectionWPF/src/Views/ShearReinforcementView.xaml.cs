@@ -6,7 +6,7 @@ using ReactiveUI;
 using ZalroNo.Desktop.Notifications;
 using ZalroNo.Section.WPF.Helpers;
 using ZalroNo.Section.Core.ViewModels;
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 using ZalroNo.Section.Core.Models;
 using ZalroNo.Section.WPF.Services;
 using ZalroNo.UI;

@@ -1,6 +1,6 @@
 namespace ZalroNo.Section.WPF.Windows;
 
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;

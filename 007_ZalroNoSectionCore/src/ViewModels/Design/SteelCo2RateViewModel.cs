@@ -1,5 +1,4 @@
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using ZalroNo.DesignCodes.Sustainability;
 using ZalroNo.Section.Core.Models.Design;

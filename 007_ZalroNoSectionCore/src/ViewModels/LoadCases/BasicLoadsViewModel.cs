@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 using ZalroNo.Section.Core.Extensions;

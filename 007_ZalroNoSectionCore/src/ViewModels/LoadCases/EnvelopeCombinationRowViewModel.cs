@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using ZalroNo.Section.Core.Helpers;
 using ZalroNo.Section.Core.Projections;

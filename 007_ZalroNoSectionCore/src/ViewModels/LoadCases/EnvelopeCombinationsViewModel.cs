@@ -6,7 +6,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using ZalroNo.Section.Core.Helpers;
 using ZalroNo.Section.Core.Projections;

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using ZalroNo.Desktop.Reactive;
 using ZalroNo.Section.Core.Models.DesignChecks;

@@ -3,7 +3,6 @@ namespace ZalroNo.Section.Core.ViewModels.Materials;
 using System.Collections.Immutable;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Concurrency;
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 using ZalroNo.Section.Core.Helpers;
 using ZalroNo.Section.Core.Services.Popups;
 using ZalroNo.Section.Core.State;

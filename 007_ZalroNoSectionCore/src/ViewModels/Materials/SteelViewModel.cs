@@ -9,7 +9,6 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Concurrency;
-using System.Reactive.Disposables.Fluent;
 using ReactiveUI.SourceGenerators;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Helpers;

@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using System.Diagnostics;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using ZalroNo.Section.Core.Helpers;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using ZalroNo.Section.Core.Helpers;
 using ZalroNo.Section.Core.Localization;
 using ZalroNo.Section.Core.Projections;

@@ -16,7 +16,6 @@ using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using ZalroNo.Section.DomainObjects.Formatting;
 using QuickLayout = ZalroNo.Section.Core.Services.Design.ReinforcementLayoutGenerator;
-using System.Reactive.Disposables.Fluent;
 
 namespace ZalroNo.Section.Core.ViewModels.Reinforcement;
 

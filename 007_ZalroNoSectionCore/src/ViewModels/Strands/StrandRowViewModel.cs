@@ -1,7 +1,6 @@
 using System;
 using System.Reactive;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using ZalroNo.Section.Core.Helpers;

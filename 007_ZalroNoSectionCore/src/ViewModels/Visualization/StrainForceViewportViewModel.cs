@@ -5,7 +5,6 @@ using ZalroNo.Section.Core.Visualization;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 
 namespace ZalroNo.Section.Core.ViewModels.Visualization;
 

@@ -1,5 +1,4 @@
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 
 using BeamEC2.Core.Material.Concrete.ExposureClass.Enums;

@@ -11,7 +11,6 @@ using ICommand = System.Windows.Input.ICommand;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using ZalroNo.Section.WPF.Helpers;
 using ZalroNo.UI.Behaviors;
 using ReactiveMarbles.ObservableEvents;

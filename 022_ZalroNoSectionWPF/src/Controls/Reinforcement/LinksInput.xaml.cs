@@ -2,7 +2,6 @@ using System;
 using System.Collections.Immutable;
 using System.Reactive;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using ZalroNo.Section.Core.ViewModels;

@@ -1,4 +1,4 @@
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ZalroNo.Section.Core.ViewModels;
 using ZalroNo.Section.WPF.Helpers;

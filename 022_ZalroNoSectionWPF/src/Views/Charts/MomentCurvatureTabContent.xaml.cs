@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -2,7 +2,7 @@ using ZalroNo.Section.Core.ViewModels.Design;
 using ZalroNo.Section.WPF.Helpers;
 using ReactiveUI;
 using System;
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 using System.Windows.Controls;
 
 namespace ZalroNo.Section.WPF.Views.Design;

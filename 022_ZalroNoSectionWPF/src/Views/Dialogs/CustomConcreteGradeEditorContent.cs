@@ -3,7 +3,6 @@ using ZalroNo.Section.WPF.Helpers;
 using ReactiveUI;
 using System;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;

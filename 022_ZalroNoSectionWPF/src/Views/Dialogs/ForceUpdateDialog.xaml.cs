@@ -2,7 +2,7 @@ using ZalroNo.Desktop.ViewModels;
 using ZalroNo.Section.WPF.Helpers;
 using ReactiveUI;
 using System;
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -4,7 +4,6 @@ using ZalroNo.Section.WPF.ViewModels;
 using ReactiveUI;
 using System.Diagnostics;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Windows;
 

@@ -1,4 +1,4 @@
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 
 using ZalroNo.Section.WPF.ViewModels;
 

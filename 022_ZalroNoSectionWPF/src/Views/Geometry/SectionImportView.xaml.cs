@@ -6,7 +6,7 @@ using ReactiveMarbles.ObservableEvents;
 using System;
 using System.ComponentModel;
 using System.Reactive;
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Data;

@@ -8,7 +8,7 @@ using System.Windows.Shapes;
 using System.Windows.Media.Media3D;
 using System.Windows.Controls.Primitives;
 using System.Reactive.Linq;
-using System.Reactive.Disposables.Fluent;
+using System.Reactive.Disposables;
 using ZalroNo.Section.Core.Models;
 using ZalroNo.Section.Core.ViewModels.PrecastElement;
 using ZalroNo.Section.WPF.ViewModels.Visualization;

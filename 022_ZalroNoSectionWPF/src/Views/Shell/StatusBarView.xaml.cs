@@ -4,7 +4,6 @@ using ZalroNo.Section.Core.ViewModels.Shell;
 using ZalroNo.Section.WPF.Helpers;
 using ReactiveUI;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,6 +1,5 @@
 using System.CodeDom.Compiler;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;

@@ -8,7 +8,6 @@ using ZalroNo.Section.WPF.ViewModels.Visualization;
 using ReactiveUI;
 using System.Reactive;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -8,7 +8,6 @@ using ZalroNo.Section.WPF.ViewModels.Visualization;
 using ReactiveUI;
 using Serilog;
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 
 namespace ZalroNo.Section.WPF.Views.Visualization;

@@ -1,5 +1,4 @@
 using System.Reactive.Disposables;
-using System.Reactive.Disposables.Fluent;
 using ZalroNo.Section.Core.ViewModels.Results;
 using ZalroNo.Section.WPF.Helpers;
 using ReactiveUI;
