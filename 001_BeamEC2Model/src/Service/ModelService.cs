@@ -97,7 +97,7 @@ public class ModelService : ReactiveObject
             [],                             // Empty load combinations
             [],                             // Empty envelope combinations
             calculationSettings: new(),     // Default calculation settings
-            baselineEdge: BaselineEdge.Bottom); // Default baseline edge is bottom of beam
+            baselineEdge: BaselineEdge.BottomFlat); // Default baseline edge is bottom of beam
 
         // Both the model change and the manual trigger end up as a Unit signal, so WithLatestFrom
         // can attach the current BeamModel to either. WhenAnyValue emits the initial model at
@@ -148,12 +148,12 @@ public class ModelService : ReactiveObject
 
         // The three properties subscribe to the same published stream. Because of RefCount, the
         // calculation runs once per model for all of them rather than three times.
-        DesignSections = designCheckResult.Select(x => x.BeamCalculation.DesignSections).ToPropertyEx(this, x => x.DesignSections);
-        Validation = designCheckResult.Select(x => x.Validation).ToPropertyEx(this, x => x.Validation);
+        designCheckResult.Select(x => x.BeamCalculation.DesignSections).ToPropertyEx(this, x => x.DesignSections);
+        designCheckResult.Select(x => x.Validation).ToPropertyEx(this, x => x.Validation);
         // Calculation is filled on every emission, including invalid and failed models, so
         // consumers must check the calculation's error state and not only whether the value is
         // null.
-        Calculation = designCheckResult.Select(x => x).ToPropertyEx(this, x => x.Calculation);
+        designCheckResult.Select(x => x).ToPropertyEx(this, x => x.Calculation);
     }
 
     /// <summary>

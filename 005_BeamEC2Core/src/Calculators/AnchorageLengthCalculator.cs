@@ -216,7 +216,7 @@ public static class AnchorageLengthCalculator
                                                                        x => x.ToUnitValue());
         // Basic required anchorage length lb,rqd = (φ/4)·σsd/fbd. Example: φ16, σsd = 435 MPa, fbd
         // = 2.7 MPa gives 4·161 ≈ 644 mm.
-        var l_bd3 = Calculation<Length>.Success(phi.Result / 4.0 * (sigma_sd_Calculation / f_bd),
+        var l_bd3 = Calculation<Length>.Success(phi.Result / 4.0 * (sigma_sd_Calculation.Result / f_bd),
                                                 $"l{"b,rqd".Sub()}",
                                                 $"\\frac{{ {phi.Symbol} }}{{ 4.0 }} \\cdot \\frac{{ \\sigma{"sd".Sub()} }}{{ {f_bd.Symbol} }}",
                                                 $"\\frac{{ {phi.ResStr} }}{{ 4.0 }} \\cdot \\frac{{ {sigma_sd_Calculation.ResStr} }}{{ {f_bd.ResStr} }}",

@@ -51,7 +51,7 @@ public static class EffectiveHeightCalculator
 
         // With no steel required, d is taken to the centre of a single notional bar. For example,
         // 500 - 30 - 0.5·16 = 462 mm. Areas below 0.1 mm² count as zero.
-        if (As <= Area.Zero || Precision.AlmostEqual(As.SquareMillimeters, 0, accuracy: 0.1))
+        if (As <= Area.Zero || Precision.AlmostEqual(As.SquareMillimeters, 0, maximumAbsoluteError: 0.1))
         {
             var d = height - edgeCover - 0.5 * phi_l;
             return Calculation<Length>.Success(d,
@@ -89,14 +89,14 @@ public static class EffectiveHeightCalculator
         {
             // Layer i sits i·sy above the first layer's centre, which lies at cover plus half a
             // bar.
-            layers.Add(new ReinforcementLayer(barsPerRow, phi_l, edgeCover + 0.5 * phi_l + i * sy));
+            layers.Add(new ReinforcementLayer(barsPerRow, phi_l, edgeCover + 0.5 * phi_l + i * sy, 1));
         }
 
         // add filling layer
         var fillingBars = barCount - filledLayersCount * barsPerRow;
         // The filling layer is always added, so the list is never empty. Its bar count can equal
         // barsPerRow when the bars divide evenly.
-        layers.Add(new ReinforcementLayer(fillingBars, phi_l, edgeCover + 0.5 * phi_l + filledLayersCount * sy));
+        layers.Add(new ReinforcementLayer(fillingBars, phi_l, edgeCover + 0.5 * phi_l + filledLayersCount * sy, 1));
 
         return GetEffectiveHeight(height, layers);
     }

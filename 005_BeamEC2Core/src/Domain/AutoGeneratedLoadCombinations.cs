@@ -1,4 +1,4 @@
-using static BeamEC2.Core.Domain.LoadCombination;
+using BeamEC2.Core.Domain.LoadCombination;
 
 namespace BeamEC2.Core.Domain;
 

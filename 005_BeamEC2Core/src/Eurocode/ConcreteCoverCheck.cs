@@ -74,8 +74,8 @@ public static class ConcreteCoverCheck
     {
         var calc = new EurocodeConcreteCoverCalculation(
             nationalAnnex,
-            barDiameter: barDiameter,
-            phi_w: shearDiameter,
+            longitudinalDiameter: barDiameter,
+            shearDiameter: shearDiameter,
             nominalAggregateSize: nominalAggregateSize,
             exposureClass: exposureClass,
             exposureClassParameters: exposureClassParameters);
@@ -87,10 +87,10 @@ public static class ConcreteCoverCheck
                          calc.c_nom_w.Result + shearDiameter >= calc.c_nom_l.Result;
 
         return new BarCoverRequirement(
-            RequiredZ: calc.RequiredBarCover + 0.5 * barDiameter,
-            GoverningCover: useStirrup ? calc.c_nom_w!.Result : calc.c_nom_l.Result,
-            ShearDiameter: shearDiameter,
-            BindingIsStirrup: useStirrup);
+            RequiredDistanceToEdge: calc.RequiredBarCover + 0.5 * barDiameter,
+            RequiredCover: useStirrup ? calc.c_nom_w!.Result : calc.c_nom_l.Result,
+            StirrupDiameter: shearDiameter,
+            StirrupGoverns: useStirrup);
     }
 
     /// <summary>
@@ -118,7 +118,7 @@ public static class ConcreteCoverCheck
             $@"\eta{"l".Sub()}",
             $@"\frac{{ {worst.Calculation.c_nom_l.Symbol} }}{{ {worst.Cnom_l.Symbol} }}",
             $@"\frac{{ {worst.Calculation.c_nom_l.ResStr} }}{{ {worst.Cnom_l.ResStr} }}",
-            s => (s * 100).ToUnitValue("\\%", decimals: 0),
+            s => (s * 100).ToUnitValue("\\%", optionalDecimals: 0),
             [
                 [LatexEquationLine.Text("Longitudinal bars, measured to the bar surface:")],
                 worst.Calculation.c_nom_l.LatexEquationLines,
@@ -140,7 +140,7 @@ public static class ConcreteCoverCheck
                 $"\\eta",
                 $@"\frac{{ {worst.Calculation.c_nom_l.Symbol} }}{{ {worst.Cnom_l.Symbol} }}",
                 $@"\frac{{ {worst.Calculation.c_nom_l.ResStr} }}{{ {worst.Cnom_l.ResStr} }}",
-                s => (s * 100).ToUnitValue("\\%", decimals: 0),
+                s => (s * 100).ToUnitValue("\\%", optionalDecimals: 0),
                 [
                     relevantDurability,
                     [LatexEquationLine.Text("Longitudinal bars, measured to the bar surface:")],
@@ -156,14 +156,14 @@ public static class ConcreteCoverCheck
             govern.Cnom_l.Result - phi_w,
             $@"c{"w".Sub()}",
             $@"z - \frac{{\phi}}{{2}} - \phi{"w".Sub()}",
-            $@"{govern.DistanceToEdge.ToUnitValue().ToLaTeX(withUnit: false)} - \frac{{ {govern.BarDiameter.ToUnitValue().ToLaTeX(withUnit: false)} }}{{2}} - {phi_w.ToUnitValue().ToLaTeX(withUnit: false)}",
+            $@"{govern.DistanceToEdge.ToUnitValue().ToLaTeX(includeUnit: false)} - \frac{{ {govern.BarDiameter.ToUnitValue().ToLaTeX(includeUnit: false)} }}{{2}} - {phi_w.ToUnitValue().ToLaTeX(includeUnit: false)}",
             x => x.ToUnitValue());
         var crossBar = Calculation<double>.Success(
             Utilization(c_nom_w.Result, c_wPro.Result),
             $@"\eta{"w".Sub()}",
             $@"\frac{{ {c_nom_w.Symbol} }}{{ {c_wPro.Symbol} }}",
             $@"\frac{{ {c_nom_w.ResStr} }}{{ {c_wPro.ResStr} }}",
-            s => (s * 100).ToUnitValue("\\%", decimals: 0),
+            s => (s * 100).ToUnitValue("\\%", optionalDecimals: 0),
             [
                 [LatexEquationLine.Text("Stirrup, wrapping the outermost bars and measured to its own surface:")],
                 c_nom_w.LatexEquationLines,
@@ -175,7 +175,7 @@ public static class ConcreteCoverCheck
             "\\eta",
             $@"\max \left\{{ {crossBar.Symbol} ; {longitudinal.Symbol} \right\}}",
             $@"\max \left\{{ {crossBar.ResStr} ; {longitudinal.ResStr} \right\}}",
-            s => (s * 100).ToUnitValue("\\%", decimals: 0),
+            s => (s * 100).ToUnitValue("\\%", optionalDecimals: 0),
             [
                 relevantDurability,
                 crossBar.LatexEquationLines,
@@ -202,8 +202,8 @@ public static class ConcreteCoverCheck
                 var bar = layer.MaxDiameter.ToUnit(Unit);
                 var calc = new EurocodeConcreteCoverCalculation(
                     nationalAnnex,
-                    barDiameter: bar,
-                    phi_w: phi_w,
+                    longitudinalDiameter: bar,
+                    shearDiameter: phi_w,
                     nominalAggregateSize: nominalAggregateSize,
                     exposureClass: exposureClass,
                     exposureClassParameters: exposureClassParameters);
@@ -212,7 +212,7 @@ public static class ConcreteCoverCheck
                     Calculation<Length>.Success(s_l - 0.5 * bar,
                         $@"c{"l".Sub()}",
                         $@"z - \frac{{\phi}}{{2}}",
-                        $"{s_l.ToUnitValue().ToLaTeX(withUnit: false)} - \\frac{{ {bar.ToUnitValue().ToLaTeX(withUnit: false)} }}{{2}}",
+                        $"{s_l.ToUnitValue().ToLaTeX(includeUnit: false)} - \\frac{{ {bar.ToUnitValue().ToLaTeX(includeUnit: false)} }}{{2}}",
                         x => x.ToUnitValue());
                 
                 return (s_l, bar, calc, cSource);

@@ -57,16 +57,16 @@ public static class EffectiveFlange
     
     var l0 = Calculation<Length>.Success(value: region.L0,
                                          symbol: "l" + StringMixins.Sub("0"),
-                                         formula: region.Rule,
-                                         numbers: region.Numbers,
-                                         u: x => x.ToUnitValue());
+                                         symbolicExpression: region.Rule,
+                                         numericExpression: region.Numbers,
+                                         resFormat: x => x.ToUnitValue());
 
     // b_i is half of b - b_w, so this assumes a symmetric flange.
     var bi = Calculation<Length>.Success(value: .5 * (b_f - b_w),
                                          symbol: "b" + StringMixins.Sub("i"),
-                                         formula: @"\frac{ b - b" + StringMixins.Sub("w") + " }{ 2 }",
-                                         numbers: @$"\frac{{ {Mm(b_f)} - {Mm(b_w)} }}{{ 2 }}",
-                                         u: x => x.ToUnitValue());
+                                         symbolicExpression: @"\frac{ b - b" + StringMixins.Sub("w") + " }{ 2 }",
+                                         numericExpression: @$"\frac{{ {Mm(b_f)} - {Mm(b_w)} }}{{ 2 }}",
+                                         resFormat: x => x.ToUnitValue());
 
     // The three limits for one flange side; for b_i = 400, l0 = 4200 they are 500, 840 and 400, so
     // b_eff,i = 400.
@@ -75,9 +75,9 @@ public static class EffectiveFlange
     var beffi = Calculation<Length>.Success(
              value: beffCandidates.Min(),
              symbol: "b" + StringMixins.Sub("eff,i"),
-             formula: @$"\mathrm{{min}}\left( 0.2 \cdot {bi.Symbol} + 0.1 \cdot {l0.Symbol} ;\; 0.2 \cdot {l0.Symbol} ;\; {bi.Symbol} \right)",
-             numbers: @$"\mathrm{{min}}\left( {Mm(beffCandidates[0])} ;\; {Mm(beffCandidates[1])} ;\; {Mm(beffCandidates[2])} \right)",
-             u: x => x.ToUnitValue(),
+             symbolicExpression: @$"\mathrm{{min}}\left( 0.2 \cdot {bi.Symbol} + 0.1 \cdot {l0.Symbol} ;\; 0.2 \cdot {l0.Symbol} ;\; {bi.Symbol} \right)",
+             numericExpression: @$"\mathrm{{min}}\left( {Mm(beffCandidates[0])} ;\; {Mm(beffCandidates[1])} ;\; {Mm(beffCandidates[2])} \right)",
+             resFormat: x => x.ToUnitValue(),
              l0.LatexEquationLines, bi.LatexEquationLines);
 
     // Both sides are taken as equal because b_i is half the total overhang. The total is then
@@ -86,9 +86,9 @@ public static class EffectiveFlange
     return Calculation<Length>
       .Success(new[] { b, b_f }.Min(),
                symbol: "b" + StringMixins.Sub("eff"),
-               formula: @$"\mathrm{{min}}\left( b{StringMixins.Sub("w")} + 2 \cdot {beffi.Symbol} ;\; b \right)",
-               numbers: @$"\mathrm{{min}}\left( {Mm(b_w)} + 2 \cdot {Mm(beffi.Result)} ;\; {Mm(b_f)} \right)",
-               u: x => x.ToUnitValue(),
+               symbolicExpression: @$"\mathrm{{min}}\left( b{StringMixins.Sub("w")} + 2 \cdot {beffi.Symbol} ;\; b \right)",
+               numericExpression: @$"\mathrm{{min}}\left( {Mm(b_w)} + 2 \cdot {Mm(beffi.Result)} ;\; {Mm(b_f)} \right)",
+               resFormat: x => x.ToUnitValue(),
                beffi.LatexEquationLines);
   }
 

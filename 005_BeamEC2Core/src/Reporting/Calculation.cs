@@ -16,7 +16,7 @@ namespace BeamEC2.Core.Reporting;
 [DataContract]
 [Migratable("1606147643")]
 [DebuggerStepThrough]
-public class Calculation<T> where T : IComparable<T>
+public partial class Calculation<T> where T : IComparable<T>
 {
     public static Calculation<T> SymbolOnly(T value, string symbol, Func<T, UnitValue> resultFormatter)
     {
@@ -112,10 +112,10 @@ public class Calculation<T> where T : IComparable<T>
     }
 
 
-    public static Calculation<T> operator *(Calculation<T> a, Calculation<double> b) => (T)(object)(a * b.Result)!;
+    public static Calculation<T> operator *(Calculation<T> a, Calculation<double> b) => (T)(object)((dynamic)a.Result * b.Result)!;
     public static T operator *(double multiplier, Calculation<T> calculation) => calculation * multiplier;
     public static T operator *(int multiplier, Calculation<T> calculation) => calculation * Convert.ToDouble(multiplier);
-    public static T operator +(T a, Calculation<T> b) => b + a;
+    public static T operator +(T a, Calculation<T> b) => (T)((dynamic)a + b.Result);
 
     #region Comparison
     /// <summary>

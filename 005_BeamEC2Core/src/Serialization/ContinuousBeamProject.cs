@@ -130,7 +130,7 @@ public class ContinuousBeamProject
                     // Pairs whose LoadCaseId matches no load case are left unchanged.
                     if (dict.TryGetValue(LoadCaseId, out string Id))
                     {
-                        item1["LoadCase"] = $@"{{ ""$ref"": ""{Id}"" }} }}";
+                        item1["LoadCase"] = new JObject { ["$ref"] = Id };
                     }
                 }
             }

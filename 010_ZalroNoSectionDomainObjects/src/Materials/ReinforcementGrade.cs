@@ -92,7 +92,7 @@ public sealed record ReinforcementGrade
     public required MaterialOverride<double> EsOverride { get; init; }
 
     /// <summary>Any free text — issuer, commercial designation, reservations.</summary>
-    public string Description { get; init; }
+    public string? Description { get; init; }
 
     /// <summary>
     /// A grade characterised by its <b>code values</b>: <see cref="Forming"/> left at its default and

@@ -49,7 +49,7 @@ using BeamEC2.WPF.Services;
                 .ToList())
             .ToPropertyEx(this, x => x.ULSDesignChecks, []);
 
-            SLSDesignChecks = this.WhenAnyValue(x => x.SelectedDesignSection)
+            this.WhenAnyValue(x => x.SelectedDesignSection)
                 .Where(x => x != null)
                 .Select(section => section!.SLSDesignChecks
                 .Select(x => new DesignCheckViewModel(
@@ -61,7 +61,7 @@ using BeamEC2.WPF.Services;
                 .ToList())
                 .ToPropertyEx(this, x => x.SLSDesignChecks, []);
 
-            DetailingDesignChecks = this.WhenAnyValue(x => x.SelectedDesignSection)
+            this.WhenAnyValue(x => x.SelectedDesignSection)
                 .Where(x => x != null)
                 .Select(section => section!.DetailingDesignChecks
                 .Select(x => new DesignCheckViewModel(

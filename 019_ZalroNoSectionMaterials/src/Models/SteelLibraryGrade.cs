@@ -20,7 +20,7 @@ public sealed record SteelLibraryGrade
     /// <summary>
     /// Not required, so a grade built without it keeps the type's default value.
     /// </summary>
-    public MaterialLibrary Library { get; init; }
+    public MaterialLibrary? Library { get; init; }
 
     public required ReinforcementGrade Grade { get; init; }
 

@@ -298,10 +298,10 @@ public class CrossSectionReinforcement
         var areaCalc = f2 < 1
             ? CreatePartialAnchoringCalculation(totalArea, reinforcementLayers, bondStr)
             : Calculation<Area>.Custom(
-                currentResult: totalArea,
+                value: totalArea,
                 symbol: $"A{"sl".Sub()}",
-                unitValue: z => z.ToUnitValue(),
-                resStr: bondStr.Replace("ϕ", @"}\phi\text{"));
+                resultFormatter: z => z.ToUnitValue(),
+                customText: bondStr.Replace("ϕ", @"}\phi\text{"));
 
         return (areaCalc, bondStr);
     }
@@ -321,10 +321,10 @@ public class CrossSectionReinforcement
         if (partialAnchored.Count == 0)
         {
             return Calculation<Area>.Custom(
-                currentResult: effectiveArea,
+                value: effectiveArea,
                 symbol: $"A{"sl".Sub()}",
-                unitValue: z => z.ToUnitValue(),
-                resStr: reinfStr.Replace("ϕ", @"}\phi\text{"));
+                resultFormatter: z => z.ToUnitValue(),
+                customText: reinfStr.Replace("ϕ", @"}\phi\text{"));
         }
 
         // Case 1: Single partially anchored layer
@@ -339,16 +339,16 @@ public class CrossSectionReinforcement
 
                 var calc = LatexEquationLine.Custom(
                     symbol: $"A{"sl,nom".Sub()}",
-                    result: totalArea.ToUnitValue(),
-                    resStr: reinfStr.Replace("ϕ", @"}\phi\text{"));
+                    value: totalArea.ToUnitValue(),
+                    customText: reinfStr.Replace("ϕ", @"}\phi\text{"));
 
                 return Calculation<Area>.Success(
-                    effectiveArea: effectiveArea,
+                    value: effectiveArea,
                     symbol: $"A{"sl,eff".Sub()}",
-                    equation: $@"\min\left(\frac{{x - x{"0".Sub()}}}{{l{"bd".Sub()}}}, \frac{{x{"1".Sub()} - x}}{{l{"bd".Sub()}}}\right) \cdot A{"sl,nom".Sub()}",
-                    resStr: $@"{f2.ToUnitValue(2, 2).ToLaTeX()} \cdot {totalArea.ToUnitValue().ToLaTeX()}",
-                    unitValue: z => z.ToUnitValue(),
-                    latexCalculations: [calc]
+                    symbolicExpression: $@"\min\left(\frac{{x - x{"0".Sub()}}}{{l{"bd".Sub()}}}, \frac{{x{"1".Sub()} - x}}{{l{"bd".Sub()}}}\right) \cdot A{"sl,nom".Sub()}",
+                    numericExpression: $@"{f2.ToUnitValue(2, 2).ToLaTeX()} \cdot {totalArea.ToUnitValue().ToLaTeX()}",
+                    resFormat: z => z.ToUnitValue(),
+                    previousLatexEquationLines: [calc]
                 );
             }
 
@@ -360,8 +360,8 @@ public class CrossSectionReinforcement
 
             var nominalAreaCalc = LatexEquationLine.Custom(
                 symbol: $"A{"sl,nom".Sub()}",
-                result: totalArea.ToUnitValue(),
-                resStr: reinfStr.Replace("ϕ", @"}\phi\text{"));
+                value: totalArea.ToUnitValue(),
+                customText: reinfStr.Replace("ϕ", @"}\phi\text{"));
 
             string equation;
             string resultStr;
@@ -387,20 +387,20 @@ public class CrossSectionReinforcement
                 .ToList();
 
             return Calculation<Area>.Success(
-                effectiveArea: effectiveArea,
+                value: effectiveArea,
                 symbol: $"A{"sl,eff".Sub()}",
-                equation: equation,
-                resStr: resultStr,
-                unitValue: z => z.ToUnitValue(),
-                latexCalculations: allCalcs
+                symbolicExpression: equation,
+                numericExpression: resultStr,
+                resFormat: z => z.ToUnitValue(),
+                previousLatexEquationLines: allCalcs
             );
         }
 
         // Case 2: Multiple partially anchored layers - sum their effective areas
         var nominalAreaCalc2 = LatexEquationLine.Custom(
             symbol: $"A{"sl,nom".Sub()}",
-            result: totalArea.ToUnitValue(),
-            resStr: reinfStr.Replace("ϕ", @"}\phi\text{"));
+            value: totalArea.ToUnitValue(),
+            customText: reinfStr.Replace("ϕ", @"}\phi\text{"));
 
         // Each partially anchored layer contributes one term. These are joined with " + " to form
         // the numeric part of the sum equation.
@@ -430,12 +430,12 @@ public class CrossSectionReinforcement
         var result = string.Join(" + ", resultParts);
 
         return Calculation<Area>.Success(
-            effectiveArea: effectiveArea,
+            value: effectiveArea,
             symbol: $"A{"sl,eff".Sub()}",
-            equation: sumEquation,
-            resStr: result,
-            unitValue: z => z.ToUnitValue(),
-            latexCalculations: [nominalAreaCalc2]
+            symbolicExpression: sumEquation,
+            numericExpression: result,
+            resFormat: z => z.ToUnitValue(),
+            previousLatexEquationLines: [nominalAreaCalc2]
         );
     }
 

@@ -26,8 +26,8 @@ public class Span: DomainObject
         Length length, 
         Support leftSupport,
         Support rightSupport,
-        double leftEndConnectionRigidityRatio,
-        double rightEndConnectionRigidityRatio,
+        double leftEndConnectionRigidityRatio = 1.0,
+        double rightEndConnectionRigidityRatio = 1.0,
         Length? heightOverride = null
     )
         :this(Guid.NewGuid(), length, leftSupport, rightSupport, leftEndConnectionRigidityRatio, rightEndConnectionRigidityRatio, heightOverride)

@@ -16,8 +16,8 @@ namespace BeamEC2.Core.Domain.LoadCombination
 		/// The id comes from the name through getId, so the caller decides whether a name maps to
 		/// an existing id or a new one.
 		/// </summary>
-		public EnvelopeCombination(Func<string, Guid> getId, string name, IReadOnlyCollection<Guid> loadCombinations, bool calculateULS = false, bool calculateACC = false, bool calculateSLSCrackWidth = false, bool calculateSLSDeflection = false )
-			:this(getId.Invoke( name), name, calculateULS, calculateACC, calculateSLSCrackWidth, calculateSLSDeflection, loadCombinations)
+		public EnvelopeCombination(Func<string, Guid> getId, string name, IReadOnlyCollection<Guid> loadCombinations, bool addLd = false, bool addLi = false, bool addSls = false, bool addFreq = false )
+			:this(getId.Invoke( name), name, addLd, addLi, addSls, addFreq, loadCombinations)
 		{
 		}
 

@@ -16,9 +16,9 @@ public class LoadComb : LoadCaseCombinationBase, ILoadCombination
     public static LoadComb AutoGenerate(
         Func<string, Guid> getId, string name, IReadOnlyCollection<LoadCase> loadCases,
         Func<LoadCase, LoadFactorPair> loadFactorRule,
-        bool calculateULS = false, bool calculateACC = false, bool calculateSLSCrackWidth = false,
-        bool calculateSLSDeflection = false
-    ) => new(getId.Invoke(name), name, calculateULS, calculateACC, calculateSLSCrackWidth, calculateSLSDeflection,
+        bool addLd = false, bool addLi = false, bool addSls = false,
+        bool addFreq = false
+    ) => new(getId.Invoke(name), name, addLd, addLi, addSls, addFreq,
         loadFactorPairs: loadCases.Select(x => loadFactorRule.Invoke(x)).ToList(),
         excludedLoadFactorPairs: [], loadFactorRule);
 
@@ -142,7 +142,7 @@ public class LoadComb : LoadCaseCombinationBase, ILoadCombination
                                        if (_loadFactorRule is null)
                                        {
                                            return lcfp?.UpdateWith(loadCase: lc) ??
-                                                  new LoadFactorPair(lc);
+                                                  new LoadFactorPair(lc, 1.0, lc.Duration == Enums.LoadCaseDuration.Permanent ? 1.0 : 0.0);
                                        }
 
                                        return lcfp?.UpdateWith(loadCase: lc) ??

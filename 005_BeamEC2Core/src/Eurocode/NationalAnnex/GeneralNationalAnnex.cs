@@ -597,7 +597,7 @@ public class GeneralNationalAnnex : INationalAnnex
     /// The moment redistribution factors k1 to k6 come from the shared general annex data.
     /// Overriding this one property changes all six.
     /// </summary>
-    protected virtual MomentRedistributionLimits MomentRedistributionLimits => NationalAnnex.General().MomentRedistributionLimits;
+    protected virtual MomentRedistributionLimits MomentRedistributionLimits => ZalroNo.DesignCodes.Eurocode2.NationalAnnexes.NationalAnnex.General().MomentRedistributionLimits;
 
     public double chp55_k_1 => MomentRedistributionLimits.K1;
 
@@ -709,6 +709,8 @@ public class GeneralNationalAnnex : INationalAnnex
 
     public virtual Length phi_large => 32.0.Millimeters();
 
+    public virtual double K(double rho) => 2.0;
+
     #endregion
 
     #region 8.4 Anchorage of reinforcement
@@ -734,7 +736,7 @@ public class GeneralNationalAnnex : INationalAnnex
         return 0.04 * A_c;
     }
 
-    public virtual Calculation<double> rho_w_min(Pressure fck, Pressure fyk, FireResistanceClass? fireResistanceClass)
+    public virtual Calculation<double> rho_w_min(Pressure fck, Pressure fyk, FireResistanceClass fireResistanceClass)
     {
         // The strengths are in MPa. For example, fck = 25 and fyk = 500 give 0.08 * 5 / 500 =
         // 0.0008, which is shown as 0.80‰.
@@ -784,6 +786,11 @@ public class GeneralNationalAnnex : INationalAnnex
             _ => throw new NotImplementedException(nameof(reliabilityClass))
         };
     }
+
+    /// <summary>
+    /// The general annex has no security classes, so the factor is one.
+    /// </summary>
+    public virtual double GetSecurityClassFactor(SecurityClass securityClass) => 1.0;
 
     public virtual Calculation<Pressure> CrackStress(Pressure fctm, Pressure fctk005, double crackSafetyFactor)
     {

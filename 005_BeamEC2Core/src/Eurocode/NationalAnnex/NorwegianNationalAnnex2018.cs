@@ -44,7 +44,7 @@ public class NorwegianNationalAnnex2018 : GeneralNationalAnnex
     /// favourable share, and only the leading one skips Psi0.
     /// </summary>
     public override LoadFactorPair Get610EQU(LoadCase loadCase, double securityClassFactor, LoadCase? mainVariableLoadCase = null) =>
-        loadCase.Duration == LoadDuration.Permanent ? (loadCase, 1.2, 0.9) :
+        loadCase.Duration == LoadCaseDuration.Permanent ? (loadCase, 1.2, 0.9) :
         loadCase == mainVariableLoadCase            ? (loadCase, securityClassFactor * 1.5, 0) :
                                                       (loadCase, securityClassFactor * 1.5 * loadCase.Psi0, 0);
 
@@ -52,7 +52,7 @@ public class NorwegianNationalAnnex2018 : GeneralNationalAnnex
     /// This combination has no leading variable load, so every variable load is reduced by Psi0.
     /// </summary>
     public override LoadFactorPair Get610aSTR(LoadCase loadCase, double securityClassFactor) =>
-        loadCase.Duration == LoadDuration.Permanent ? (loadCase, 1.35, 1) :
+        loadCase.Duration == LoadCaseDuration.Permanent ? (loadCase, 1.35, 1) :
                                                       (loadCase, securityClassFactor * 1.5 * loadCase.Psi0, 0);
 
     /// <summary>
@@ -60,7 +60,7 @@ public class NorwegianNationalAnnex2018 : GeneralNationalAnnex
     /// rather than 0.9.
     /// </summary>
     public override LoadFactorPair Get610bSTR(LoadCase loadCase, double securityClassFactor, LoadCase? mainVariableLoadCase = null) =>
-        loadCase.Duration == LoadDuration.Permanent ? (loadCase, 1.2, 1) :
+        loadCase.Duration == LoadCaseDuration.Permanent ? (loadCase, 1.2, 1) :
         loadCase == mainVariableLoadCase            ? (loadCase, securityClassFactor * 1.5, 0) :
                                                       (loadCase, securityClassFactor * 1.5 * loadCase.Psi0, 0);
 

@@ -143,15 +143,15 @@ public class SwedishNationalAnnexEKS10 : GeneralNationalAnnex
 
     public override Area A_s_max(Area A_c)
     {
-        // Infinity means no upper limit on longitudinal reinforcement is applied.
-        return Area.FromSquareMeters(double.PositiveInfinity);
+        // The largest area means no upper limit on longitudinal reinforcement is applied.
+        return Area.FromSquareMeters(double.MaxValue);
     }
 
     public override Calculation<double> rho_w_min(Pressure fck, Pressure fyk, FireResistanceClass fireResistanceClass)
     {
         // For these fire classes the minimum is zero and the report says so instead of showing the
         // formula.
-        if (fireResistanceClass == FireResistanceClass.NoRequirement || fireResistanceClass == FireResistanceClass.R15)
+        if (fireResistanceClass == FireResistanceClass.R0 || fireResistanceClass == FireResistanceClass.R15)
         {
             var res = 0.0;
             var symbol = @$"\rho{StringMixins.Sub("w,min")}";
@@ -162,7 +162,7 @@ public class SwedishNationalAnnexEKS10 : GeneralNationalAnnex
 
             return Calculation<double>.Success(res, symbol, idText, resText, resUnit,
                 new Equation<LatexEquationLine>(
-                    LatexEquationLine.Custom("\\text{Fire resistance class}", new UnitValue(0, fireResistanceClass.ToString()), ""),
+                    LatexEquationLine.Custom("\\text{Fire resistance class}", new UnitValue(0, fireResistanceClass.ToString(), ""), ""),
                      LatexEquationLine.Custom(@$"\rho{StringMixins.Sub("w,min")}",
                         0.0.ToUnitValue("\\text{‰}", 1, 2), $"No minimum reinforcement required for {fireResistanceClass}")
                 ));

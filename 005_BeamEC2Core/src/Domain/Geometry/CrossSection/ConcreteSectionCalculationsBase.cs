@@ -5,6 +5,7 @@ using MathNet.Numerics;
 using MathNet.Numerics.RootFinding;
 using UnitsNet;
 using UnitsNet.Units;
+using BeamEC2.Core.Domain.Analysis.Eurocode;
 using BeamEC2.Core.Eurocode.NationalAnnex;
 using BeamEC2.Core.Material.Concrete;
 using BeamEC2.Core.Material.Concrete.ConcreteQuality;

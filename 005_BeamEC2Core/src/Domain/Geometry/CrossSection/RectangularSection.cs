@@ -92,7 +92,7 @@ namespace BeamEC2.Core.Domain.Geometry.CrossSection
 			var symbol = "h" + "0".Sub();
 			var code = "2 \\cdot \\frac{ A" + "c".Sub() + " }{ u }";
 			var latex =
-				$"2 \\cdot \\frac{{ {Area.ToUnitValue(0, 1).ToLaTeX(includeUnits: false)} }}{{ {perimeter.ToUnitValue(0, 1).ToLaTeX(includeUnits: false)} }}";
+				$"2 \\cdot \\frac{{ {Area.ToUnitValue(0, 1).ToLaTeX(includeUnit: false)} }}{{ {perimeter.ToUnitValue(0, 1).ToLaTeX(includeUnit: false)} }}";
 
 			return Calculation<Length>.Success(h0, symbol, code, latex, x => x.ToUnitValue(0, 1));
 		}

@@ -37,7 +37,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
 
     #region public
 
-    public override (Calculation<Torque> MRd, Calculation<Length> CompressionBlockHeight) Get_MRd(
+    public override (Calculation<Torque>, Calculation<Length>) Get_MRd(
         CrossSectionReinforcement reinforcement,
         Pressure fyd,
         Pressure fcd,
@@ -93,11 +93,11 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
                 )
                 : (
                     Calculation<Torque>.Success(
-                        result: MRd,
-                        resultSymbol: $@"M{"Rd".Sub()}",
-                        equationSymbol: @$"{nomLHSStr} \cdot \left( {d.Symbol} - \beta \cdot {x_ULSCalc.Symbol} \right)",
-                        equationSymbolWithResult: @$"{nomLHSStrWithRes} \cdot \left( {d.ResStr} - {beta.RoundToDisplayStringLatex()} \cdot {x_ULSCalc.ResStr} \right)",
-                        inLatexFormat: x => x.ToUnitValue(1),
+                        value: MRd,
+                        symbol: $@"M{"Rd".Sub()}",
+                        symbolicExpression: @$"{nomLHSStr} \cdot \left( {d.Symbol} - \beta \cdot {x_ULSCalc.Symbol} \right)",
+                        numericExpression: @$"{nomLHSStrWithRes} \cdot \left( {d.ResStr} - {beta.RoundToDisplayStringLatex()} \cdot {x_ULSCalc.ResStr} \right)",
+                        resFormat: x => x.ToUnitValue(1),
                         x_ULSCalc.LatexEquationLines.Concat(d.LatexEquationLines).ToList()),
                     x_ULSCalc
                 );
@@ -164,7 +164,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
         }
     }
 
-    public override (Calculation<Area> AcMin, Calculation<double> k) GetMinimumLongitudinalReinforcement732(
+    public override (Calculation<Area>, Calculation<double>) GetMinimumLongitudinalReinforcement732(
         INationalAnnex nationalAnnex, bool considerPureTension)
     {
         // Without pure tension, Act is half the section (the tension zone under bending). Under
@@ -172,17 +172,17 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
         // bending and 180 000 mm² under pure tension.
         var AcMin = !considerPureTension
             ? Calculation<Area>.Success(
-                result: 0.5 * h * b,
-                resultSymbol: $"A{"ct".Sub()}",
-                equationSymbol: "0.5 \\cdot " + Height.Symbol + " \\cdot " + _b.Symbol,
-                equationSymbolWithResult: "0.5 \\cdot " + Height.ResStr + " \\cdot " + _b.ResStr,
-                inLatexFormat: x => x.ToUnitValue())
+                value: 0.5 * h * b,
+                symbol: $"A{"ct".Sub()}",
+                symbolicExpression: "0.5 \\cdot " + Height.Symbol + " \\cdot " + _b.Symbol,
+                numericExpression: "0.5 \\cdot " + Height.ResStr + " \\cdot " + _b.ResStr,
+                resFormat: x => x.ToUnitValue())
             : Calculation<Area>.Success(
-                result: h * b,
-                resultSymbol: $"A{"ct".Sub()}",
-                equationSymbol: Height.Symbol + " \\cdot " + _b.Symbol,
-                equationSymbolWithResult: Height.ResStr + " \\cdot " + _b.ResStr,
-                inLatexFormat: x => x.ToUnitValue());
+                value: h * b,
+                symbol: $"A{"ct".Sub()}",
+                symbolicExpression: Height.Symbol + " \\cdot " + _b.Symbol,
+                numericExpression: Height.ResStr + " \\cdot " + _b.ResStr,
+                resFormat: x => x.ToUnitValue());
 
         var k = nationalAnnex.chp732_k(Height);
 
@@ -195,11 +195,11 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
     protected override Calculation<Area> Get_Ac_ef(Calculation<Length> hc_ef)
     {
         var Ac_ef = Calculation<Area>.Success(
-            result: hc_ef.Result * b,
-            resultSymbol: $"A{"c,eff".Sub()}",
-            equationSymbol: hc_ef.Symbol + " \\cdot " + _b.Symbol,
-            equationSymbolWithResult: hc_ef.ResStr + " \\cdot " + _b.ResStr,
-            inLatexFormat: x => x.ToUnitValue(),
+            value: hc_ef.Result * b,
+            symbol: $"A{"c,eff".Sub()}",
+            symbolicExpression: hc_ef.Symbol + " \\cdot " + _b.Symbol,
+            numericExpression: hc_ef.ResStr + " \\cdot " + _b.ResStr,
+            resFormat: x => x.ToUnitValue(),
             hc_ef.LatexEquationLines);
 
         return Ac_ef;
@@ -252,11 +252,11 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
         // sumA_s, which switches to alpha − 1 for layers in compression.
         if (!reinforcement.HasMoreThanOneLayer)
             return Calculation<Area>.Success(
-                result: b * x_II + sumA_s,
-                resultSymbol: $@"A{"II".Sub()}",
-                equationSymbol: @$"{_b.Symbol} \cdot {x_II.Symbol} + {alpha.Symbol} \cdot {reinforcement.Area.Symbol}",
-                equationSymbolWithResult: @$"{_b.ResStr} \cdot {x_II.ResStr} + {alpha.ResStr} \cdot {reinforcement.Area.ResStr}",
-                inLatexFormat: x => x.ToUnitValue(),
+                value: b * x_II + sumA_s,
+                symbol: $@"A{"II".Sub()}",
+                symbolicExpression: @$"{_b.Symbol} \cdot {x_II.Symbol} + {alpha.Symbol} \cdot {reinforcement.Area.Symbol}",
+                numericExpression: @$"{_b.ResStr} \cdot {x_II.ResStr} + {alpha.ResStr} \cdot {reinforcement.Area.ResStr}",
+                resFormat: x => x.ToUnitValue(),
                 reinforcement.Area.LatexEquationLines);
 
         var A_II = b * x_II + sumA_s;

@@ -1,3 +1,5 @@
+using BeamEC2.Core.Domain.Analysis.Eurocode;
+
 namespace BeamEC2.Core.Domain.Geometry.CrossSection;
 
 public record struct SLS_CrossSectionCalculation(Calculation<double> IsCracked,

@@ -64,8 +64,8 @@ public class SlabStripSection : RectangularSection
         return Calculation<Length>.Success(
             value: h0,
             symbol: symbol,
-            formulaLaTeX: latex,
-            substitutedFormulaLaTeX: substitutedLatex,
+            symbolicExpression: latex,
+            numericExpression: substitutedLatex,
             x => x.ToUnitValue()
         );
     }

@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using Newtonsoft.Json;
 using BeamEC2.Utilities.Extensions;
 using BeamEC2.Utilities.Helpers;
 using Weingartner.Json.Migration;

@@ -1,4 +1,3 @@
-using BeamEC2.Application.Results;
 using BeamEC2.Core.Domain.Geometry.Reinforcement;
 using BeamEC2.Core.Eurocode.NationalAnnex;
 using BeamEC2.Core.Gecko.ExpressionHandling;
@@ -95,7 +94,7 @@ namespace BeamEC2.Core.Domain.Geometry.CrossSection
 
             Latex = $@"{reinforcementArea.Symbol} \cdot f" + "yd".Sub();
 
-            valueLatex = $@"{reinforcementArea.Symbol} \cdot {fyd.ToUnitValue().ToLaTeX(tex: false)}";
+            valueLatex = $@"{reinforcementArea.Symbol} \cdot {fyd.ToUnitValue().ToLaTeX(includeUnit: false)}";
 
             // The first guess assumes all steel yields and the stress block stays in the web of
             // width bw. Example: As = 1000 mm², fyd = 435 N/mm², α·fcd = 10 N/mm² and bw = 300 mm
@@ -103,7 +102,7 @@ namespace BeamEC2.Core.Domain.Geometry.CrossSection
             Length x_ultemp = reinforcementArea.Result * fyd.NewtonsPerSquareMeter / (alpha * fcd.NewtonsPerSquareMeter * bw);
             string x_ULSSymbol = $@"x" + "ULS".Sub();
             string x_ULSLatex = $@"\frac{{ {Latex} }}{{ \alpha \cdot f{"cd".Sub()} \cdot {_bw.Symbol} }}";
-            string x_ULSValueLatex = $@"\frac{{ {valueLatex} }}{{ {alpha.RoundToDisplayStringLatex(1, 2)} \cdot {fcd.ToUnitValue().ToLaTeX(tex: false)} \cdot {_bw.ResStr} }}";
+            string x_ULSValueLatex = $@"\frac{{ {valueLatex} }}{{ {alpha.RoundToDisplayStringLatex(1, 2)} \cdot {fcd.ToUnitValue().ToLaTeX(includeUnit: false)} \cdot {_bw.ResStr} }}";
             Calculation<Length> x_ULS = Calculation<Length>.Success(x_ultemp, x_ULSSymbol, x_ULSLatex, x_ULSValueLatex, x => x.ToUnitValue(1, 0, ""), reinforcementArea.LatexEquationLines);
 
 
@@ -317,7 +316,7 @@ namespace BeamEC2.Core.Domain.Geometry.CrossSection
         /// Calculation objects for the tensile concrete area and the coefficient k_c containing all information about calculation steps and final results.
         /// </returns>
 
-        public override (Calculation<Area> A_ct, Calculation<double> k_c) GetMinimumLongitudinalReinforcement732(INationalAnnex nationalAnnex, bool considerPureTension)
+        public override (Calculation<Area>, Calculation<double>) GetMinimumLongitudinalReinforcement732(INationalAnnex nationalAnnex, bool considerPureTension)
         {
             Calculation<Area> A_ct;
             if (!considerPureTension)
@@ -435,7 +434,7 @@ namespace BeamEC2.Core.Domain.Geometry.CrossSection
                     $@"{_bw.ResStr} \cdot {x_II.ResStr}
                         + {alpha.ResStr} \cdot {reinforcement.Area.ResStr}" :
                     $@"{_bw.ResStr} \cdot {x_II.ResStr}
-                        + {steelArea.SquareMeters().SquareMillimeters.ToUnitValue(6, 0).ToLaTeX(tex: false)}",
+                        + {steelArea.SquareMeters().SquareMillimeters.ToUnitValue(6, 0).ToLaTeX(includeUnit: false)}",
                 x => x.ToUnitValue());
             }
             else
@@ -459,7 +458,7 @@ namespace BeamEC2.Core.Domain.Geometry.CrossSection
                         + {alpha.ResStr} \cdot {reinforcement.Area.ResStr}" :
                     $@"\left({_bw.ResStr} \cdot {_hw.ResStr}
                         + \left({x_II.ResStr} - {_hw.ResStr}\right) \cdot {_b.ResStr}
-                        + {steelArea.SquareMeters().SquareMillimeters.ToUnitValue(6, 0).ToLaTeX(tex: false)}"
+                        + {steelArea.SquareMeters().SquareMillimeters.ToUnitValue(6, 0).ToLaTeX(includeUnit: false)}"
                 ,
                 x => x.ToUnitValue());
             }
@@ -558,7 +557,7 @@ namespace BeamEC2.Core.Domain.Geometry.CrossSection
             // strip of width b − bw between hw and x_II adds its own centroid at (hw + x_II)/2.
             if (x_II < hw)
             {
-                var result = ((bw * x_II / 2d * x_II) + steel.CubicMeters()) / (Area)A_II;
+                var result = ((bw * x_II / 2d * x_II.Result) + steel.CubicMeters()) / (Area)A_II;
 
                 return Calculation<Length>.Success(
                     result,
@@ -593,7 +592,7 @@ namespace BeamEC2.Core.Domain.Geometry.CrossSection
             else
             {
                 var result = ((b - bw) * (x_II - hw) * (0.5 * (hw + x_II))
-                    + (bw * x_II / 2d * x_II)
+                    + (bw * x_II / 2d * x_II.Result)
                     + steel.CubicMeters()) / (Area)A_II;
 
 

@@ -6,7 +6,7 @@ namespace BeamEC2.Core.Domain.Geometry.Reinforcement;
 /// <summary>
 /// A group of reinforcement layers that share the same distance to edge.
 /// </summary>
-public readonly struct GroupedReinforcementLayer
+public readonly partial struct GroupedReinforcementLayer
 {
     /// <summary>
     /// Layers sharing a distance to edge are treated as one row; bar counts and spacing describe

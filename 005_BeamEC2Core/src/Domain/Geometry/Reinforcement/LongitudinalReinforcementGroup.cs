@@ -143,8 +143,8 @@ namespace BeamEC2.Core.Domain.Geometry.Reinforcement
             a.GetValue(this.a),
             b.GetValue(this.b),
             R.GetValue(this.R),
-            spacing._valueHasBeenSet ? null : numberOfBars.GetValue(NumberOfBars), 
-            numberOfBars._valueHasBeenSet ? null : spacing.GetValue(Spacing),
+            spacing.HasValue ? null : numberOfBars.GetValue(NumberOfBars), 
+            numberOfBars.HasValue ? null : spacing.GetValue(Spacing),
             leftAnchorage.GetValue(LeftAnchorage),
             rightAnchorage.GetValue(RightAnchorage));
 

@@ -9,7 +9,6 @@ using BeamEC2.Utilities.Helpers;
 using BeamEC2.Core.Reporting;
 using Newtonsoft.Json;
 using UnitsNet;
-using static BeamEC2.Core.Reporting.LatexHelpers;
 using StringMixins = BeamEC2.Utilities.Extensions.StringMixins;
 using Weingartner.Json.Migration;
 using LengthMixin = BeamEC2.Utilities.Extensions.LengthMixin;

@@ -1,0 +1,32 @@
+using System.Runtime.Serialization;
+using BeamEC2.Utilities.Extensions;
+using UnitsNet;
+
+namespace BeamEC2.Core.Material.Concrete.ConcreteQuality;
+
+/// <summary>
+/// Fixed data for K30 under the older code named in Name, shared as one lazily created instance.
+/// fcm = fck + 8 MPa and fctm = fctk / 0.7, as for K20.
+/// </summary>
+[DataContract]
+public sealed class ConcreteK30Bbk94 : IConcreteQuality
+{
+    private ConcreteK30Bbk94() { }
+
+    private static readonly Lazy<ConcreteK30Bbk94> lazy = new(() => new ConcreteK30Bbk94());
+
+    public static ConcreteK30Bbk94 Instance => lazy.Value;
+
+    /// <summary>
+    /// Only Name is serialized, so the values below always come from this code.
+    /// </summary>
+    [DataMember]
+    public string Name { get; } = "K30 (BBK 94)";
+
+    public Pressure fck { get; } = 21.5.Megapascals();
+    public Pressure fcm { get; } = (21.5 + 8).Megapascals();
+    public Pressure fctm { get; } = (1.60 / 0.7).Megapascals();
+    public Pressure fctk005 { get; } = (1.60).Megapascals();
+    public Pressure Ecm { get; } = 31.Gigapascals();
+    public double eps_cu { get; } = 0.0035;
+}

@@ -1,0 +1,32 @@
+using System.Runtime.Serialization;
+using BeamEC2.Utilities.Extensions;
+using UnitsNet;
+
+namespace BeamEC2.Core.Material.Concrete.ConcreteQuality;
+
+/// <summary>
+/// Fixed data for K60 under the older code named in Name, shared as one lazily created instance.
+/// fcm = fck + 8 MPa and fctm = fctk / 0.7, as for K20.
+/// </summary>
+[DataContract]
+public sealed class ConcreteK60 : IConcreteQuality
+{
+    private ConcreteK60() { }
+
+    private static readonly Lazy<ConcreteK60> lazy = new(() => new ConcreteK60());
+
+    public static ConcreteK60 Instance => lazy.Value;
+
+    /// <summary>
+    /// Only Name is serialized, so the values below always come from this code.
+    /// </summary>
+    [DataMember]
+    public string Name { get; } = "K60 (BBK 04)";
+
+    public Pressure fck { get; } = 38.0.Megapascals();
+    public Pressure fcm { get; } = (38.0 + 8).Megapascals();
+    public Pressure fctm { get; } = (2.50 / 0.7).Megapascals();
+    public Pressure fctk005 { get; } = (2.50).Megapascals();
+    public Pressure Ecm { get; } = 36.Gigapascals();
+    public double eps_cu { get; } = 0.0035;
+}
