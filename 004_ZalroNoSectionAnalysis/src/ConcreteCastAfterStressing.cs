@@ -213,7 +213,7 @@ internal sealed class ConcreteCastAfterStressing
                 actions.Add( new(
                     Force: UnitsNet.Force.FromNewtons( elasticModulus
                         * triangle.StrainAtStressing( gauss.x, gauss.y ) * gauss.w ),
-                    LocationOnTheSection: new( gauss.x.Meters(), gauss.y.Meters() ) ) );
+                    Location: new( gauss.x.Meters(), gauss.y.Meters() ) ) );
             }
         }
         return actions;
@@ -258,7 +258,7 @@ internal sealed class ConcreteCastAfterStressing
                     double strainHere = strain( gauss.x, gauss.y ) - prestressShare * triangle.StrainAtStressing( gauss.x, gauss.y );
                     actions.Add( new(
                         Force: UnitsNet.Force.FromNewtons( elasticModulus * strainHere * gauss.w ),
-                        LocationOnTheSection: new( gauss.x.Meters(), gauss.y.Meters() ) ) );
+                        Location: new( gauss.x.Meters(), gauss.y.Meters() ) ) );
                 }
             }
         }
@@ -356,7 +356,7 @@ internal sealed class ConcreteCastAfterStressing
                 {
                     actions.Add( new(
                         Force: UnitsNet.Force.FromNewtons( elasticModulus * triangle.StrainAtStressing( gx, gy ) * gw ),
-                        LocationOnTheSection: new( gx.Meters(), gy.Meters() ) ) );
+                        Location: new( gx.Meters(), gy.Meters() ) ) );
                 }
             }
             // x and y are laid again from the triangle because the first clip rewrote them in

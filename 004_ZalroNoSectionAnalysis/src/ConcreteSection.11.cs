@@ -1,4 +1,3 @@
-using ZalroNo.Section.DomainObjects.RebarArrangements;
 using ZalroNo.Section.DomainObjects.StressStrainProfiles;
 using ZalroNo.Section.Analysis.Services;
 

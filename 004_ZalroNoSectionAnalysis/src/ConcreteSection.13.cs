@@ -1,14 +1,6 @@
-using ZalroNo.Section.DomainObjects.BendingResults;
-using ZalroNo.Section.DomainObjects.Forces;
 using ZalroNo.Section.DomainObjects.Geometry;
-using ZalroNo.Section.DomainObjects.Strains;
-using ZalroNo.Section.DomainObjects.StressResultants;
-using ZalroNo.Section.DomainObjects.Stresses;
 using ZalroNo.Section.DomainObjects.StressStrainProfiles;
 using ZalroNo.Section.NumericExtensions;
-using ZalroNo.Section.NumericExtensions.Degrees;
-using ZalroNo.Section.Spatial.EnumerableExtensions;
-using ZalroNo.Section.Spatial.ListExtensions;
 using MathNet.Numerics.Distributions;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;

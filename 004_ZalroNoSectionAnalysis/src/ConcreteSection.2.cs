@@ -58,9 +58,9 @@ public partial class ConcreteSection
             // An infinite ultimate compressive strain means the bar has no strain limit and is
             // skipped.
             _strainLimitedBars = LumpedReinforcementGeometries
-                .Select(bar => bar.StressStrainProfile is InclinedTopBranch branch
-                               && !double.IsPositiveInfinity(branch.UltimateCompressiveStrain)
-                    ? ((Point, InclinedTopBranch)?)(bar.Centroid, branch)
+                .Select(bar => bar.Material.StressStrainProfile is SteelInclinedHardening hardening
+                               && !double.IsPositiveInfinity(hardening.UltimateCompressiveStrain)
+                    ? ((Point, InclinedTopBranch)?)(bar.Centroid, hardening.Branch)
                     : null)
                 .OfType<(Point Centroid, InclinedTopBranch Branch)>()
                 .ToArray();

@@ -661,8 +661,8 @@ public partial class ConcreteSection
             if (depth_m > maxValue)
                 maxPoint = point;
 
-            maxValue = maxValue.Max(depth_m);
-            minValue = minValue.Min(depth_m);
+            maxValue = System.Math.Max(maxValue, depth_m);
+            minValue = System.Math.Min(minValue, depth_m);
         }
 
         // The full depth is the spread of the projections; 0.25 and −0.25 give 0.5 m.
@@ -702,22 +702,22 @@ public partial class ConcreteSection
         double faceDepth = resultantStress.Y.Meters;
         // A point equidistant from both faces counts as tension.
         if (System.Math.Abs(faceDepth - compressionFace) < System.Math.Abs(faceDepth - tensionFace))
-            return BendingSense.Compression;
-        return BendingSense.Tension;
+            return BendingSense.Hogging;
+        return BendingSense.Sagging;
     }
 
     /// <summary>
     /// The face decided by where the elastic centroid lies against the mid-depth between <paramref name="top"/> and
-    /// <paramref name="bottom"/>: above it, <see cref="BendingSense.Compression"/>; at or below it (to displayed
-    /// precision), <see cref="BendingSense.Tension"/>.
+    /// <paramref name="bottom"/>: above it, <see cref="BendingSense.Hogging"/>; at or below it (to displayed
+    /// precision), <see cref="BendingSense.Sagging"/>.
     /// </summary>
     private BendingSense FaceNearerTheElasticCentroid(double top, double bottom)
     {
         Length offset = Length.FromMeters(ElasticCentroid.Y.Meters - (top + bottom) / 2);
         // An offset that displays as zero counts as tension, as does one below mid-depth.
         if (LengthPrecision.ShowsAsZero(offset) || !(offset > Length.Zero))
-            return BendingSense.Tension;
-        return BendingSense.Compression;
+            return BendingSense.Sagging;
+        return BendingSense.Hogging;
     }
     #endregion
 }

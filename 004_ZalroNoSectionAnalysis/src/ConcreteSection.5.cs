@@ -31,7 +31,7 @@ public partial class ConcreteSection
             // Members are grouped one by one by centroid X against the line offset, and one
             // exactly on the line goes to compression. A family wholly on one side yields one
             // group only; an empty family yields none.
-            var bySide = family.Members.GroupBy(m => ElasticMoments.Sum(m).ToTensor().Centroid.X > lineOffset_m);
+            var bySide = family.Members.GroupBy(m => ElasticMoments.Of(m).ToTensor().Centroid.X.Meters > lineOffset_m);
             foreach (var half in bySide)
             {
                 var tensor = ElasticMoments.Sum(half).ToTensor();
@@ -357,7 +357,7 @@ public partial class ConcreteSection
         // The named control points, each tagged with the condition it represents.
         var controlPoints = new List<(double Depth_m, EnvelopeControlPoint? EnvelopePoint)>(nPoints + 4)
         {
-            (double.PositiveInfinity, EnvelopeControlPoint.PureCompression.Instance),
+            (UnboundedDepth_m, EnvelopeControlPoint.PureCompression.Instance),
             (BalancedDepth_m(depthToExtremeReinforcement, yieldStrain, ultimateStrain), EnvelopeControlPoint.Balanced.Instance),
             (pureBendingDepth_m, EnvelopeControlPoint.PureBending.Instance),
         };
@@ -501,12 +501,20 @@ public partial class ConcreteSection
         }
 
         var solution = NeutralAxisSolver.Solve(AtAdmissibleConditions,
-            NeutralAxisBounds.Explicit(lowerBound, upperBound), new SolverOptions(Tolerance: 1e-9, MaximumIterations: 100));
+            NeutralAxisBounds.Explicit(lowerBound, upperBound), new SolverOptions(DepthTolerance: 1e-9, MaxIterations: 100));
 
         // Once a crossing is bracketed, a failure to converge throws instead of returning null.
         if (!solution.Converged) throw new InvalidOperationException($"The depth where the block's zone stops narrowing did not solve: {solution.Outcome}.");
 
         return solution.Depth;
+
+        // How far the narrowing zone's centroid lies past the constant-width zone at this depth, under the
+        // section's own law: positive while the zone narrows, zero where it stops.
+        double AtAdmissibleConditions(double depth_m)
+        {
+            var ctx = new UltimateAnalysisContext(UltimatePlane(extremeFibre_Local, depth_m.Meters(), theta), UltimateConcreteLaw.SectionsOwn.Instance);
+            return IntegrateMeshedGeometries(ctx, extremeFibre_Local, maxDepth).narrowingZone?.TaperPastConstantWidth ?? double.NaN;
+        }
     }
 
     private SolvedEnvelopePoint SolvedEnvelopePointAt(UltimateBendingResults forces, Angle theta, Point extremeFibre_Local, Length depthToExtremeReinforcement, EnvelopeControlPoint? controlPoint)

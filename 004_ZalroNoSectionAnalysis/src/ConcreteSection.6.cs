@@ -39,7 +39,7 @@ public partial class ConcreteSection
 
     internal Length BalancedDepthAt(Angle theta)
     {
-        var extremeFibre_Local = GetCachedExtremeFibre(theta).fibre;
+        var extremeFibre_Local = GetCachedExtremeFibre(theta).Point;
         var (d_t, epsilon_y) = CalculateExtremeReinforcementDepthAndYieldStrain(extremeFibre_Local, theta);
         // A non-positive yield strain is rejected before it reaches the balanced-depth formula.
         if (epsilon_y <= 0.0)
@@ -53,7 +53,7 @@ public partial class ConcreteSection
     /// or none lies below the fibre.
     /// </summary>
     internal Length? TendonDecompressionDepthAt(Angle theta) =>
-        TendonDecompressionDepth(GetCachedExtremeFibre(theta).fibre, theta);
+        TendonDecompressionDepth(GetCachedExtremeFibre(theta).Point, theta);
 
     /// <summary>Largest depth of a bonded tendon below the extreme fibre; null whenever none is bonded.</summary>
     private Length? TendonDecompressionDepth(Point extremeFibre_Local, Angle theta)
@@ -125,17 +125,17 @@ public partial class ConcreteSection
     private protected ReinforcementStrainState ReinforcementStrainAt(StrandGeometry strand, UltimateStrainPlane plane)
     {
         double strainAt = plane.StrainAt(strand.Centroid.X.Meters, strand.Centroid.Y.Meters);
-        var state = new ReinforcementStrainState(strand.Centroid, strand.Area, strainAt, PlaneYieldStrainOf(strand), ReinforcementElement.Strand);
+        var state = new ReinforcementStrainState(strand.Centroid, strand.Area, strainAt, PlaneYieldStrainOf(strand), ReinforcementElement.Strand) { StrainLimit = default };
 
         // A tendon carries no strain limit. Its only end strain is the anchorage cap below.
-        state.StrainLimit = null;
+        state = state with { StrainLimit = null };
 
         // With a capped profile the curve ends at the cap, offset by the effective prestrain at the tendon's position.
-        state.AnchorageCapStrain = (((Steel)strand.Material).StressStrainProfile as AnchorageCappedStrandProfile) is { } capped
+        state = state with { AnchorageCapStrain = (((Steel)strand.Material).StressStrainProfile as AnchorageCappedStrandProfile) is { } capped
             ? -capped.CapStrain + LumpedForceIntegrator.EffectivePrestressStrainOffset(
                 strand.Material,
                 DecompressionStrainAt(strand.Centroid.X.Meters, strand.Centroid.Y.Meters))
-            : null;
+            : null };
 
         return state;
     }
@@ -705,7 +705,7 @@ public partial class ConcreteSection
 
     private SolvedEnvelopePoint SolvedSlicePointAt(UltimateBendingResults forces, UnitsNet.Angle theta, EnvelopeControlPoint? controlPoint = null)
     {
-        var extremeFibre_Local = GetCachedExtremeFibre(theta).fibre;
+        var extremeFibre_Local = GetCachedExtremeFibre(theta).Point;
         var (d_t, _) = CalculateExtremeReinforcementDepthAndYieldStrain(extremeFibre_Local, theta);
         return SolvedEnvelopePointAt(forces, theta, extremeFibre_Local, d_t, controlPoint);
     }

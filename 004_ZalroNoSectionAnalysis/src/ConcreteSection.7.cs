@@ -1,11 +1,8 @@
-using ZalroNo.Section.Analysis.Serialization;
 using ZalroNo.Section.Analysis.Services;
 using ZalroNo.Section.Analysis.Solvers;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Geometry;
-using ZalroNo.Section.DomainObjects.Loads;
 using ZalroNo.Section.DomainObjects.Materials;
-using ZalroNo.Section.DomainObjects.Rebars;
 using ZalroNo.Section.NumericExtensions;
 using Serilog;
 using System;
@@ -373,9 +370,9 @@ public partial class ConcreteSection
         var planeMagnitude = Math.Sqrt(ctx.Kappa * ctx.Kappa + ctx.KappaAcrossTheta * ctx.KappaAcrossTheta);
         // This is the distance from the most compressed fibre: ε_max = 0.0035 at a plane magnitude
         // of 0.02 gives 0.0035 / 0.02 = 0.175 m. Below the strain floor the plane counts as flat
-        // and the distance as infinite.
+        // and the distance as unbounded (UnitsNet holds no infinite length).
         var neutralAxisDist = planeMagnitude < TurningPlaneStrainFloor
-            ? double.PositiveInfinity.Meters()
+            ? UnboundedDepth_m.Meters()
             : (Math.Abs(epsMax) / planeMagnitude).Meters();
 
         var phase = ClassifyPhase(HasACrackedConcreteFibre(new StrainField(ctx.StrainAt)),

@@ -1,12 +1,10 @@
 using ZalroNo.Section.Analysis.Diagnostics;
 using ZalroNo.Section.Analysis.Services;
 using ZalroNo.Section.Analysis.Solvers;
-using ZalroNo.Section.DomainObjects.Actions;
 using ZalroNo.Section.DomainObjects.Axial;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.DomainObjects.StressStrainProfiles;
-using ZalroNo.Section.DomainObjects.StressStrainProfiles.Points;
 using ZalroNo.Section.NumericExtensions;
 using MathNet.Numerics;
 using MathNet.Numerics.RootFinding;
@@ -53,15 +51,15 @@ public partial class ConcreteSection
         var zeroMomentDepth = UltimateBendingCapacityEngine(Force.Zero, theta, ct).depth_NA.Meters;
         // A deeper neutral axis compresses more of the section. The compressive root therefore
         // lies above the zero-moment depth and the tensile root below it.
-        var neutralAxisBounds = sense == AxialSense.Compressive
+        var neutralAxisBounds = sense == AxialSense.Compression
             ? NeutralAxisBounds.Explicit(zeroMomentDepth, bounds.Upper)
             : NeutralAxisBounds.Explicit(bounds.Lower, zeroMomentDepth);
 
         // Compression is negative in this library's sign convention, hence the sign coercion
         // when tagging the result with its demanded axial sense
-        var demandSign = sense == AxialSense.Compressive ? 1 : -1;
+        var demandSign = sense == AxialSense.Compression ? 1 : -1;
         // These words only label the messages built in ResistanceAtBalance.
-        var (demandedSense, otherSense) = sense == AxialSense.Compressive
+        var (demandedSense, otherSense) = sense == AxialSense.Compression
             ? ("compression", "tension")
             : ("tension", "compression");
 
@@ -88,7 +86,7 @@ public partial class ConcreteSection
     private FullyPlasticAxialResistance FullyPlasticAxialResistanceAt(AxialSense sense, Angle theta, NeutralAxisBounds bounds, CancellationToken ct)
     {
         // A tendon is not fixed-stress, so the closed form below - which reads only the fixed-stress plateaux - does not describe it.
-        if (CarriesPrestressingStrands || (sense == AxialSense.Compressive && CompressionPivotStrain is not null))
+        if (CarriesPrestressingStrands || (sense == AxialSense.Compression && CompressionPivotStrain is not null))
         {
             // Under compression a compression pivot caps the strain, so the uniform plateau read
             // below does not apply.
@@ -120,7 +118,7 @@ public partial class ConcreteSection
                 return SaturatedStateFromEngine(sense, theta, bounds, ct);
             }
 
-            if (isConcrete && sense == AxialSense.Tensile)
+            if (isConcrete && sense == AxialSense.Tension)
             {
                 continue;
             }
@@ -128,7 +126,7 @@ public partial class ConcreteSection
             // Under compression every material, reinforcement included, is read at the concrete
             // ultimate strain, so all pieces share one uniform strain. Under tension each profile
             // is read at its own ultimate tensile strain.
-            var stress = (sense == AxialSense.Compressive
+            var stress = (sense == AxialSense.Compression
                           ? profile.GetStress(ConcreteUltimateStrain)
                           : profile.GetStress(profile.UltimateTensileStrain)).Pascals;
 
@@ -188,7 +186,7 @@ public partial class ConcreteSection
             N_Rd: Force.FromNewtons(-forceN),
             AccompanyingMx: Torque.FromNewtonMeters(mx),
             AccompanyingMy: Torque.FromNewtonMeters(my),
-            PlateauTerms: terms);
+            Terms: terms);
     }
 
     /// <summary>
@@ -197,10 +195,10 @@ public partial class ConcreteSection
     /// </summary>
     private FullyPlasticAxialResistance SaturatedStateFromEngine(AxialSense sense, Angle theta, NeutralAxisBounds bounds, CancellationToken ct)
     {
-        // Compression saturates at an unbounded depth, and tension at the shallowest depth the
-        // bounds allow.
-        var depth = sense == AxialSense.Compressive
-            ? Length.FromMeters(double.PositiveInfinity)
+        // Compression saturates at an unbounded depth (UnitsNet holds no infinite length), and
+        // tension at the shallowest depth the bounds allow.
+        var depth = sense == AxialSense.Compression
+            ? Length.FromMeters(UnboundedDepth_m)
             : bounds.Lower.Meters();
         var saturated = UltimateSectionActions(depth, theta, ct);
         // An engine-settled state has no plateau breakdown, so its terms are null.
@@ -760,6 +758,10 @@ public partial class ConcreteSection
         // Meshed reinforcement has no term of its own here, so its presence is flagged instead.
         return new UltimateStateTerms(theta, neutralAxisDepth, extremeFibre_Local.Y, ConcreteUltimateStrain, plane.Pivot, state.ConcreteLaw,
             lumpedTerms, bondedStrandTerms, unbondedTerms, concreteTerm, MeshedReinforcementGeometries.Count > 0);
+
+        // A point's depth below the compression face, normal to the neutral axis at theta.
+        Length DepthFromCompressionFace(Point point) =>
+            extremeFibre_Local.Y - ZalroNo.Section.DomainObjects.Extensions.PointExtensions.ToLocal(point, theta).Y;
     }
 
     /// <summary>

@@ -12,12 +12,10 @@ using UnitsNet;
 using UnitsNet.Units;
 
 using static System.Linq.Enumerable;
-using static ZalroNo.Section.NumericExtensions.MathExtensions;
 using static ZalroNo.Section.NumericExtensions.UnitsNetExtensions;
 
 namespace ZalroNo.Section.Analysis;
 
-using static StandardUnits;
 
 public partial class ConcreteSection
 {
@@ -146,10 +144,11 @@ public partial class ConcreteSection
         var theta = kappa > 0d ? (-Math.Atan2(u[2], u[1])).Radians() : Angle.Zero;
         var depth = OutlineDepthNormalTo(theta);
         // Strain changes by κ per metre normal to the axis, so 0.0035 at κ = 0.01/m puts the axis
-        // 0.35 m away. At zero curvature the distance is infinite, signed by the uniform strain.
+        // 0.35 m away. At zero curvature the distance is unbounded (UnitsNet holds no infinite
+        // length), signed by the uniform strain.
         var neutralAxisDistance = kappa > 0d
             ? maxStrain / kappa
-            : maxStrain >= 0d ? double.PositiveInfinity : double.NegativeInfinity;
+            : maxStrain >= 0d ? UnboundedDepth_m : -UnboundedDepth_m;
 
         // The minimum strain is the maximum less κ times the outline extent, e.g. 0.0035 − 0.02 ×
         // 0.5 = −0.0065.
@@ -392,5 +391,5 @@ public partial class ConcreteSection
 
     private sealed record SteelFamily(ElasticSteel Steel, StiffnessTensor Tensor, IReadOnlyList<CPGeom> Members);
 
-    private readonly partial record struct SliceRoot(Angle Orientation, SolvedEnvelopePoint? Point, SliceCrossing Crossing);
+    private readonly partial record struct SliceRoot;
 }

@@ -1,4 +1,3 @@
-using ZalroNo.Section.Analysis.Strains;
 using ZalroNo.Section.DomainObjects.Bending;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.NumericExtensions;
@@ -6,8 +5,6 @@ using Serilog;
 using UnitsNet;
 using ZalroNo.Section.DomainObjects.Extensions;
 using ZalroNo.Section.DomainObjects.Materials;
-using ZalroNo.Section.Analysis.ConcreteCode;
-using ZalroNo.Section.Analysis.ConcreteCode.DesignComponents;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
@@ -330,7 +327,7 @@ namespace ZalroNo.Section.Analysis
                 {
                     // Concrete with no fibre more than 0.01 mm on the tension side cannot crack in
                     // this direction, so it is skipped.
-                    if (LinearQuantityExtensions.Equals(tensionField.MaxFibreDistance(concGeom.Points, centroid), Length.Zero, 0.01.Millimeters()))
+                    if (tensionField.MaxFibreDistance(concGeom.Points, centroid).Equals(Length.Zero, 0.01.Millimeters()))
                         return (double?)null;
 
                     Pressure E_cm = concGeom.Material.ElasticModulus;
@@ -367,7 +364,7 @@ namespace ZalroNo.Section.Analysis
         /// </summary>
         public static Length CalculateMaxBendingDepth(List<Point> points, Length cLocalV, Angle theta)
         {
-            return GenericMathExtensions.Max(
+            return UnitMath.Max(
                 Length.Zero,
                 points
                     .Select(pt => pt.ToLocal(theta))

@@ -1,6 +1,4 @@
 using ZalroNo.Section.Analysis.Services;
-using ZalroNo.Section.Analysis.Solve;
-using ZalroNo.Section.Analysis.Case;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.Extensions;
 using ZalroNo.Section.DomainObjects.Materials;

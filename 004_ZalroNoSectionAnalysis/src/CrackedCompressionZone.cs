@@ -150,7 +150,7 @@ internal sealed class CrackedCompressionZone : IDisposable
 
                 // Only the part with strain of zero or above is kept, which is the compressed
                 // concrete. A ring that is entirely in tension keeps nothing.
-                var retained = LinearTriangularElement.ClipPolygon(passX, passY, strain, count, 0, keepWhereStrainIsZeroOrAbove: true, dX, dY, crossed);
+                var retained = LinearTriangularElement.ClipPolygon(passX, passY, strain, count, 0, keepAtOrAbove: true, dX, dY, crossed);
                 var ringMoments = PolygonSecondMoments.RingMoments(passX[..retained], passY[..retained], geometry.X_ref, geometry.Y_ref);
                 // The exterior ring adds area and each hole subtracts it.
                 integrated = r == geometry.FirstRing ? integrated + ringMoments : integrated - ringMoments;

@@ -1,12 +1,9 @@
 using System.Buffers;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
-using ZalroNo.Section.DomainObjects.AreaInfo;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.NumericExtensions;
-using ZalroNo.Section.NumericExtensions.Enumerables;
-using ZalroNo.Section.NumericExtensions.Number;
 using MathNet.Numerics.LinearAlgebra.Double;
 using UnitsNet;
 using UnitsNet.Units;

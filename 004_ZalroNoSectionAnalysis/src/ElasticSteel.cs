@@ -1,12 +1,8 @@
 using System.Collections.Immutable;
 
-using ZalroNo.Section.Analysis.DomainObjects.Extensions;
-using ZalroNo.Section.Analysis.DomainObjects.Settings;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Extensions;
 using ZalroNo.Section.DomainObjects.Geometry;
-using ZalroNo.Section.DomainObjects.Reinforcement;
-using ZalroNo.Section.DomainObjects.Settings;
 
 using UnitsNet;
 

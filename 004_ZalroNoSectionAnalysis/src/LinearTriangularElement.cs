@@ -286,10 +286,10 @@ public class LinearTriangularElement
 
             // The first cell has no lower bound, so only the upper clip applies to it.
             if (low > double.NegativeInfinity) // keep {strain >= low}
-                n = ClipPolygon(ax, ay, aStrain, n, low, keepAbove: true, bx, by, bStrain);
+                n = ClipPolygon(ax, ay, aStrain, n, low, keepAtOrAbove: true, bx, by, bStrain);
 
             if (high < double.PositiveInfinity) // then keep {strain <= high}
-                n = ClipPolygon(ax, ay, aStrain, n, high, keepAbove: false, bx, by, bStrain);
+                n = ClipPolygon(ax, ay, aStrain, n, high, keepAtOrAbove: false, bx, by, bStrain);
 
             // Strain is linear, so each cell is the triangle cut by half-planes and stays convex,
             // and a fan from vertex 0 covers it. With n below 3 the loop adds nothing.
@@ -310,7 +310,7 @@ public class LinearTriangularElement
     /// differ, so the divisor (sj - si) is non-zero.
     /// </remarks>
     internal static int ClipPolygon(Span<double> x, Span<double> y, Span<double> s, int n,
-        double threshold, bool keepAbove, Span<double> tx, Span<double> ty, Span<double> ts)
+        double threshold, bool keepAtOrAbove, Span<double> tx, Span<double> ty, Span<double> ts)
     {
         // Output goes to the t-buffers and is then copied back. The t-spans must not overlap x, y
         // and s, and every span needs room for n + 1 entries.
@@ -318,8 +318,8 @@ public class LinearTriangularElement
         for (int i = 0; i < n; i++)
         {
             int j = i + 1 == n ? 0 : i + 1;
-            bool iKept = keepAbove ? s[i] >= threshold : s[i] <= threshold;
-            bool jKept = keepAbove ? s[j] >= threshold : s[j] <= threshold;
+            bool iKept = keepAtOrAbove ? s[i] >= threshold : s[i] <= threshold;
+            bool jKept = keepAtOrAbove ? s[j] >= threshold : s[j] <= threshold;
 
             if (iKept)
             {
@@ -426,7 +426,7 @@ public class LinearTriangularElement
         ax[2] = _x2; ay[2] = _y2; aStrain[2] = s2;
         // This keeps the part with strain at or above the cracking strain. One cut of a triangle
         // leaves at most four vertices, which fits the buffers.
-        int n = ClipPolygon(ax, ay, aStrain, 3, crackingStrain, keepAbove: true, bx, by, bStrain);
+        int n = ClipPolygon(ax, ay, aStrain, 3, crackingStrain, keepAtOrAbove: true, bx, by, bStrain);
 
         SectionForces compression = SectionForces.Zero;
         MomentCurvatureTangent compressionTangent = MomentCurvatureTangent.Zero;
@@ -484,7 +484,7 @@ public class LinearTriangularElement
     private static void FrontCrossing(double xi, double yi, double si, double xj, double yj, double sj,
         double crackingStrain, Span<double> fx, Span<double> fy, ref int m)
     {
-        // This uses the same >= split as the keepAbove clip, so the front matches the clipped
+        // This uses the same >= split as the keepAtOrAbove clip, so the front matches the clipped
         // polygon's boundary. Any crossing after the second is ignored.
         if ((si >= crackingStrain) == (sj >= crackingStrain) || m == 2)
             return;

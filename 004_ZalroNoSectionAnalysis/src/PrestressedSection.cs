@@ -158,7 +158,7 @@ namespace ZalroNo.Section.Analysis
             IEnumerable<CPGeom>? unbondedStrands = null,
             CompoundGeometry? grossConcreteGeometry = null,
             DuctConfig? ductConfig = null)
-            : base(geometry, prestressed: true)
+            : base(geometry, allowStrands: true)
         {
             // Any failure other than a SectionConstructionException is logged and rethrown wrapped
             // in one. SectionConstructionExceptions thrown here pass through as they are.
@@ -437,7 +437,7 @@ namespace ZalroNo.Section.Analysis
                 BondedStrandGeometries,
                 stressFieldRule);
 
-            var concreteStressField = ConcreteStressField.Empty(isItPrestressedSection: true);
+            var concreteStressField = ConcreteStressField.Empty(isCrackedByDefault: true);
             var reinforcementStresses = lumpedReinforcementStresses.Count > 0 ? new ReinforcementStresses(lumpedReinforcementStresses) : ReinforcementStresses.Empty();
             var strandStressesCollection = strandStresses.Count > 0 ? new ReinforcementStresses(strandStresses) : ReinforcementStresses.Empty();
 
@@ -610,7 +610,7 @@ namespace ZalroNo.Section.Analysis
                 ConcreteGeometries,
                 stressFieldRule,
                 GetAnalysisSection,
-                onConcreteFibre: false,
+                isCracked: false,
                 neutralAxisDepth: nadDepth);
 
             // The grout's stress field is drawn into the concrete stress field.
@@ -702,7 +702,7 @@ namespace ZalroNo.Section.Analysis
             // The core takes the axial action as P - N. For example, 100 kN external tension
             // against P = 1500 kN gives 1400 kN. The prestress's own signed moment in theta's
             // orientation is taken off, giving the result as a gross moment.
-            return CalculateCrackingMomentCore(theta, -(externalTensionPositiveN - P), BendingSense.PositiveMoment, MMiT_cg, MMiT_cg_Y)
+            return CalculateCrackingMomentCore(theta, -(externalTensionPositiveN - P), BendingSense.Sagging, MMiT_cg, MMiT_cg_Y)
                 - theta.SignedMomentAbout(P_M_x, P_M_y);
         }
 
@@ -1128,7 +1128,7 @@ namespace ZalroNo.Section.Analysis
             var uncracked = CalculateUncrackedStressCore(totalAxialForce, totalMomentAboutX_atElasticCentroid, totalMomentAboutY_atElasticCentroid);
 
             // A peak stress equal to the mean tensile strength still counts as uncracked.
-            if (uncracked.ConcreteStressField.GetMaxStress().stress <= ConcreteMeanTensileStrength)
+            if (uncracked.ConcreteStressField.GetMaxStress().Item2 <= ConcreteMeanTensileStrength)
                 return uncracked.ReadOn(() => UncrackedSectionState(totalAxialForce, totalMomentAboutX_atElasticCentroid, totalMomentAboutY_atElasticCentroid), HoldsStrands);
 
             return CalculateCrackedStresses(N, M_x, M_y);

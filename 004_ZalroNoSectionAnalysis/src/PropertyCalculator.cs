@@ -130,42 +130,42 @@ public static class PropertyCalculator
         var wyyposExpr = new NamedExpr("W_{yy,+}", cxRight_mm > 0.0 ? iyy_naExpr / cxRightVarExpr : new Const(0.0, null), "mm³");
         var wyynegExpr = new NamedExpr("W_{yy,-}", cxLeft_mm > 0.0 ? iyy_naExpr / cxLeftVarExpr : new Const(0.0, null), "mm³");
         
-        // AcompExpr and A wrap the same area variable.
+        // Area and A_g wrap the same area variable.
         return new GrossGeometricProperties(
-            AcompExpr: new CalcInput<UnitsNet.Area>(ax, UnitsNet.Units.AreaUnit.SquareMillimeter),
+            Area: new CalcInput<UnitsNet.Area>(ax, UnitsNet.Units.AreaUnit.SquareMillimeter),
             Mass: new CalcValue<UnitsNet.LinearDensity>(massExpr, UnitsNet.Units.LinearDensityUnit.KilogramPerMeter),
             ReferencePoint: referencePoint,
-            A: new CalcInput<UnitsNet.Area>(ax, UnitsNet.Units.AreaUnit.SquareMillimeter),
-            Sx: new CalcInput<UnitsNet.Volume>(sxlVar, UnitsNet.Units.VolumeUnit.CubicMillimeter),
-            Sy: new CalcInput<UnitsNet.Volume>(sylVar, UnitsNet.Units.VolumeUnit.CubicMillimeter),
-            Ixx: new CalcInput<UnitsNet.AreaMomentOfInertia>(
+            A_g: new CalcInput<UnitsNet.Area>(ax, UnitsNet.Units.AreaUnit.SquareMillimeter),
+            S_x_g: new CalcInput<UnitsNet.Volume>(sxlVar, UnitsNet.Units.VolumeUnit.CubicMillimeter),
+            S_y_g: new CalcInput<UnitsNet.Volume>(sylVar, UnitsNet.Units.VolumeUnit.CubicMillimeter),
+            I_xx_g: new CalcInput<UnitsNet.AreaMomentOfInertia>(
                 ixxVar, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
-            Iyy: new CalcInput<UnitsNet.AreaMomentOfInertia>(
+            I_yy_g: new CalcInput<UnitsNet.AreaMomentOfInertia>(
                 iyyVar, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
-            Ixy: new CalcInput<UnitsNet.AreaMomentOfInertia>(
+            I_xy_g: new CalcInput<UnitsNet.AreaMomentOfInertia>(
                 ixymVar, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
-            Xc: new CalcInput<UnitsNet.Length>(ycVar, UnitsNet.Units.LengthUnit.Meter),
-            Yc: new CalcInput<UnitsNet.Length>(xcVar, UnitsNet.Units.LengthUnit.Meter),
-            Sxi: new CalcValue<UnitsNet.Volume>(sx_naExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
-            Syi: new CalcValue<UnitsNet.Volume>(sy_naExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
-            Ixxi: new CalcValue<UnitsNet.AreaMomentOfInertia>(ixx_naExpr, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
-            Iyyi: new CalcValue<UnitsNet.AreaMomentOfInertia>(iyy_naExpr, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
-            Ixyi: new CalcValue<UnitsNet.AreaMomentOfInertia>(ixy_naExpr, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
-            Ii11: new CalcInput<UnitsNet.AreaMomentOfInertia>(
+            y_c: new CalcInput<UnitsNet.Length>(ycVar, UnitsNet.Units.LengthUnit.Meter),
+            x_c: new CalcInput<UnitsNet.Length>(xcVar, UnitsNet.Units.LengthUnit.Meter),
+            S_x: new CalcValue<UnitsNet.Volume>(sx_naExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
+            S_y: new CalcValue<UnitsNet.Volume>(sy_naExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
+            I_xx: new CalcValue<UnitsNet.AreaMomentOfInertia>(ixx_naExpr, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
+            I_yy: new CalcValue<UnitsNet.AreaMomentOfInertia>(iyy_naExpr, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
+            I_xy: new CalcValue<UnitsNet.AreaMomentOfInertia>(ixy_naExpr, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
+            I_11: new CalcInput<UnitsNet.AreaMomentOfInertia>(
                 i11Var, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
-            Ii22:  new CalcInput<UnitsNet.AreaMomentOfInertia>(
+            I_22:  new CalcInput<UnitsNet.AreaMomentOfInertia>(
                 i22Var, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
             Phi:   new CalcInput<UnitsNet.Angle>(anglevar, UnitsNet.Units.AngleUnit.Radian),
             
-            Cytop: new CalcInput<UnitsNet.Length>(cyTopVarExpr, UnitsNet.Units.LengthUnit.Meter),
-            Cybot: new CalcInput<UnitsNet.Length>(cyBotVarExpr, UnitsNet.Units.LengthUnit.Meter),
-            Cxright: new CalcInput<UnitsNet.Length>(cxRightVarExpr, UnitsNet.Units.LengthUnit.Meter),
-            Cxleft: new CalcInput<UnitsNet.Length>(cxLeftVarExpr, UnitsNet.Units.LengthUnit.Meter),
+            c_top: new CalcInput<UnitsNet.Length>(cyTopVarExpr, UnitsNet.Units.LengthUnit.Meter),
+            c_bot: new CalcInput<UnitsNet.Length>(cyBotVarExpr, UnitsNet.Units.LengthUnit.Meter),
+            c_right: new CalcInput<UnitsNet.Length>(cxRightVarExpr, UnitsNet.Units.LengthUnit.Meter),
+            c_left: new CalcInput<UnitsNet.Length>(cxLeftVarExpr, UnitsNet.Units.LengthUnit.Meter),
 
-            Wxxpos: new CalcValue<UnitsNet.Volume>(wxxposExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
-            Wxxneg: new CalcValue<UnitsNet.Volume>(wxxnegExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
-            Wyypos: new CalcValue<UnitsNet.Volume>(wyyposExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
-            Wyyneg: new CalcValue<UnitsNet.Volume>(wyynegExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter)
+            W_xx_pos: new CalcValue<UnitsNet.Volume>(wxxposExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
+            W_xx_neg: new CalcValue<UnitsNet.Volume>(wxxnegExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
+            W_yy_pos: new CalcValue<UnitsNet.Volume>(wyyposExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
+            W_yy_neg: new CalcValue<UnitsNet.Volume>(wyynegExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter)
         );
     }
     
@@ -432,45 +432,45 @@ public static class PropertyCalculator
 
         return new GrossElasticProperties(
             ReferencePoint: referencePoint,
+            EA_g: new CalcInput<UnitsNet.Force>(
+                eaVarExpr, UnitsNet.Units.ForceUnit.Kilonewton),
+            ES_x_g: new CalcInput<UnitsNet.Torque>(
+                esxlVarExpr, UnitsNet.Units.TorqueUnit.KilonewtonMillimeter),
+            ES_y_g: new CalcInput<UnitsNet.Torque>(
+                esylVarExpr, UnitsNet.Units.TorqueUnit.KilonewtonMillimeter),
+            EI_xx_g: new CalcExpr(eixxVarExpr, NM2_TO_KNMM2),
+            EI_yy_g: new CalcExpr(eiyyVarExpr, NM2_TO_KNMM2),
+            EI_xy_g: new CalcExpr(eixyVarExpr, NM2_TO_KNMM2),
+            y_c: new CalcInput<UnitsNet.Length>(
+                yrefVar, UnitsNet.Units.LengthUnit.Meter),
+            x_c: new CalcInput<UnitsNet.Length>(
+                xrefVar, UnitsNet.Units.LengthUnit.Meter),
             EA: new CalcInput<UnitsNet.Force>(
                 eaVarExpr, UnitsNet.Units.ForceUnit.Kilonewton),
-            ESx: new CalcInput<UnitsNet.Torque>(
-                esxlVarExpr, UnitsNet.Units.TorqueUnit.KilonewtonMillimeter),
-            ESy: new CalcInput<UnitsNet.Torque>(
-                esylVarExpr, UnitsNet.Units.TorqueUnit.KilonewtonMillimeter),
-            EIxx: new CalcExpr(eixxVarExpr, NM2_TO_KNMM2),
-            EIyy: new CalcExpr(eiyyVarExpr, NM2_TO_KNMM2),
-            EIxy: new CalcExpr(eixyVarExpr, NM2_TO_KNMM2),
-            Xc: new CalcInput<UnitsNet.Length>(
-                yrefVar, UnitsNet.Units.LengthUnit.Meter),
-            Yc: new CalcInput<UnitsNet.Length>(
-                xrefVar, UnitsNet.Units.LengthUnit.Meter),
-            EAi: new CalcInput<UnitsNet.Force>(
-                eaVarExpr, UnitsNet.Units.ForceUnit.Kilonewton),
-            ESxi: new CalcValue<UnitsNet.Torque>(
+            ES_x: new CalcValue<UnitsNet.Torque>(
                 esxlExpr, UnitsNet.Units.TorqueUnit.KilonewtonMillimeter),
-            ESyi: new CalcValue<UnitsNet.Torque>(
+            ES_y: new CalcValue<UnitsNet.Torque>(
                 esylExpr, UnitsNet.Units.TorqueUnit.KilonewtonMillimeter),
-            EIxxi: new CalcExpr(eixxExpr, NM2_TO_KNMM2),
-            EIyyi: new CalcExpr(eiyyExpr, NM2_TO_KNMM2),
-            EIxyi: new CalcExpr(eixyExpr, NM2_TO_KNMM2),
-            EIii1: new CalcExpr(eI11Var, NM2_TO_KNMM2),
-            EIii2: new CalcExpr(eI22Var, NM2_TO_KNMM2),
-            Cytop: new CalcInput<UnitsNet.Length>(
+            EI_xx: new CalcExpr(eixxExpr, NM2_TO_KNMM2),
+            EI_yy: new CalcExpr(eiyyExpr, NM2_TO_KNMM2),
+            EI_xy: new CalcExpr(eixyExpr, NM2_TO_KNMM2),
+            EI_11: new CalcExpr(eI11Var, NM2_TO_KNMM2),
+            EI_22: new CalcExpr(eI22Var, NM2_TO_KNMM2),
+            c_top: new CalcInput<UnitsNet.Length>(
                 cyTopVarExpr, UnitsNet.Units.LengthUnit.Meter),
-            Cybot: new CalcInput<UnitsNet.Length>(
+            c_bot: new CalcInput<UnitsNet.Length>(
                 cyBotVarExpr, UnitsNet.Units.LengthUnit.Meter),
-            Cxright: new CalcInput<UnitsNet.Length>(
+            c_right: new CalcInput<UnitsNet.Length>(
                 cxRightVarExpr, UnitsNet.Units.LengthUnit.Meter),
-            Cxleft: new CalcInput<UnitsNet.Length>(
+            c_left: new CalcInput<UnitsNet.Length>(
                 cxLeftVarExpr, UnitsNet.Units.LengthUnit.Meter),
-            EWxxpos: new CalcValue<UnitsNet.Torque>(
+            EW_xx_pos: new CalcValue<UnitsNet.Torque>(
                 wxxposExpr, UnitsNet.Units.TorqueUnit.KilonewtonMillimeter),
-            EWxxneg: new CalcValue<UnitsNet.Torque>(
+            EW_xx_neg: new CalcValue<UnitsNet.Torque>(
                 wxxnegExpr, UnitsNet.Units.TorqueUnit.KilonewtonMillimeter),
-            EWyypos: new CalcValue<UnitsNet.Torque>(
+            EW_yy_pos: new CalcValue<UnitsNet.Torque>(
                 wyyposExpr, UnitsNet.Units.TorqueUnit.KilonewtonMillimeter),
-            EWyyneg: new CalcValue<UnitsNet.Torque>(
+            EW_yy_neg: new CalcValue<UnitsNet.Torque>(
                 wyynegExpr, UnitsNet.Units.TorqueUnit.KilonewtonMillimeter)
         );
     }

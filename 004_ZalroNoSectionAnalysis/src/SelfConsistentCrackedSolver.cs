@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZalroNo.Section.Analysis.Demands;
 using ZalroNo.Section.Analysis.Diagnostics;
 using ZalroNo.Section.Analysis.Services;
 using ZalroNo.Section.DomainObjects.Geometry;

@@ -76,7 +76,7 @@ internal static class UnsymmetricBending
     /// Splits a moment <paramref name="magnitude"/> about the axis at <paramref name="theta"/> into its
     /// global components <c>(M·cos θ, −M·sin θ)</c>.
     /// </summary>
-    public static (Torque X, Torque Y) MomentAbout(Angle theta, Torque magnitude)
+    public static (Torque X, Torque Y) MomentAbout(this Angle theta, Torque magnitude)
     {
         // SignedMomentAbout of this pair gives back M, since cos² + sin² = 1. SignedMomentAcross
         // of it gives zero, so the two helpers must keep these matching sign conventions.
@@ -87,7 +87,7 @@ internal static class UnsymmetricBending
     /// The signed moment about the axis at <paramref name="theta"/> for a global moment pair:
     /// <c>M_x·cos θ − M_y·sin θ</c>.
     /// </summary>
-    public static Torque SignedMomentAbout(Angle theta, Torque M_x, Torque M_y)
+    public static Torque SignedMomentAbout(this Angle theta, Torque M_x, Torque M_y)
     {
         return M_x * Math.Cos(theta.Radians) - M_y * Math.Sin(theta.Radians);
     }
@@ -96,7 +96,7 @@ internal static class UnsymmetricBending
     /// Splits a moment <paramref name="magnitude"/> across the axis at <paramref name="theta"/> into its
     /// global components <c>(M·sin θ, M·cos θ)</c>.
     /// </summary>
-    public static (Torque X, Torque Y) MomentAcross(Angle theta, Torque magnitude)
+    public static (Torque X, Torque Y) MomentAcross(this Angle theta, Torque magnitude)
     {
         return (magnitude * Math.Sin(theta.Radians), magnitude * Math.Cos(theta.Radians));
     }
@@ -105,7 +105,7 @@ internal static class UnsymmetricBending
     /// The signed moment across the axis at <paramref name="theta"/> for a global moment pair:
     /// <c>M_x·sin θ + M_y·cos θ</c>.
     /// </summary>
-    public static Torque SignedMomentAcross(Angle theta, Torque M_x, Torque M_y)
+    public static Torque SignedMomentAcross(this Angle theta, Torque M_x, Torque M_y)
     {
         return M_x * Math.Sin(theta.Radians) + M_y * Math.Cos(theta.Radians);
     }
@@ -132,7 +132,7 @@ internal static class UnsymmetricBending
         }
 
         // Unit moment about the axis at theta, signed by the bending sense.
-        var magnitude = (sense == BendingSense.Concave ? -1d : 1d).NewtonMeters();
+        var magnitude = (sense == BendingSense.Hogging ? -1d : 1d).NewtonMeters();
         var (M_l_x, M_l_y) = MomentAbout(theta, magnitude);
 
         // The pair is the inverse of [[EI_xx, EI_xy], [EI_xy, EI_yy]] applied to the moment, with

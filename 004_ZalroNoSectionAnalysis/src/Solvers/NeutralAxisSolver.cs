@@ -24,7 +24,7 @@ public static class NeutralAxisSolver
             // Brent reports both failures with the same exception; re-evaluating the residual at
             // the ends separates a missing sign change from running out of iterations.
             var outcome = HasSameSignAtEnds(residual, bounds.Lower, bounds.Upper)
-                ? NeutralAxisOutcome.NoBracketAroundRoot : NeutralAxisOutcome.FailedToConverge;
+                ? NeutralAxisOutcome.NoRootInBracket : NeutralAxisOutcome.SolverFailed;
             return NeutralAxisSolution.NotConverged(outcome, bounds, resolved, exception);
         }
     }
