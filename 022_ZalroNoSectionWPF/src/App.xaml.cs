@@ -295,9 +295,8 @@ public partial class App : Application
                     },
                     sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<VersionPolicyService>>(),
                     VersionHelper.GetCurrentVersion()));
-                // The last-seen provider is resolved as optional here, so a missing registration
-                // gives null instead of throwing.
-                _ = services.AddSingleton<IApplicationLifecycleService>(sp => new LifecycleService(sp.GetService<ILastSeenVersionProvider>()));
+                // The shell view model is resolved only when a restart is asked for.
+                _ = services.AddSingleton<IApplicationLifecycleService>(sp => new WpfApplicationLifecycleService(() => sp.GetRequiredService<MainWindowViewModel>()));
                 _ = services.AddSingleton<IToastService, ToastService>();
                 _ = services.AddSingleton<ILastSeenVersionProvider, WpfLastSeenVersionProvider>();
                 // Both the window and the view model factory are looked up only when called, so

@@ -146,6 +146,10 @@ public partial class MainWindow : ZalroNo.Section.WPF.Controls.ShellWindow, Reac
 
         // Follow the system's light or dark preference.
         SystemThemeFollower.Follow(this, () => _appSettings.Theme, _chartTheme);
+        // The theme menu writes the preference; the view model applies whatever is stored.
+        ThemeLightMenuItem.Click += (_, _) => _appSettings.SetTheme(AppThemePreference.Light);
+        ThemeDarkMenuItem.Click += (_, _) => _appSettings.SetTheme(AppThemePreference.Dark);
+        ThemeSystemMenuItem.Click += (_, _) => _appSettings.SetTheme(AppThemePreference.System);
 
         // DataContext serves the XAML {Binding} on Title, and ViewModel serves the ReactiveUI
         // bindings.
@@ -290,6 +294,16 @@ public partial class MainWindow : ZalroNo.Section.WPF.Controls.ShellWindow, Reac
                 .DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.NavigateCommand, v => v.ForcesNavItem,
                     Observable.Return(NavDestination.Forces))
+                .DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.NavigateCommand, v => v.FireNavItem,
+                    Observable.Return(NavDestination.Fire))
+                .DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.NavigateCommand, v => v.ReportNavItem,
+                    Observable.Return(NavDestination.Report))
+                .DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ShowTheoryManualCommand, v => v.TheoryManualMenuItem)
+                .DisposeWith(d);
+            this.BindCommand(ViewModel, vm => vm.ToggleChatCommand, v => v.ChatToggleButton)
                 .DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.NavigateCommand, v => v.ResultsNavItem,
                     Observable.Return(NavDestination.Results))

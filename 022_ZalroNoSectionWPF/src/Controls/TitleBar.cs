@@ -160,6 +160,49 @@ public sealed class TitleBar : Control
         set => SetValue(LeadingContentProperty, value);
     }
 
+    /// <summary>The main window's caption slots, right of the title: update activity, the chat
+    /// toggle, the appearance switch and the menu.</summary>
+    public static readonly DependencyProperty UtilityContentProperty =
+        DependencyProperty.Register(nameof(UtilityContent), typeof(object), typeof(TitleBar));
+    public static readonly DependencyProperty ChatToggleContentProperty =
+        DependencyProperty.Register(nameof(ChatToggleContent), typeof(object), typeof(TitleBar));
+    public static readonly DependencyProperty AppearanceContentProperty =
+        DependencyProperty.Register(nameof(AppearanceContent), typeof(object), typeof(TitleBar));
+    public static readonly DependencyProperty MenuContentProperty =
+        DependencyProperty.Register(nameof(MenuContent), typeof(object), typeof(TitleBar));
+
+    /// <summary>The group a caption control is laid out with; controls of one group show or fold together.</summary>
+    public static readonly DependencyProperty ControlLayoutGroupProperty =
+        DependencyProperty.RegisterAttached("ControlLayoutGroup", typeof(string), typeof(TitleBar));
+
+    public object? UtilityContent
+    {
+        get => GetValue(UtilityContentProperty);
+        set => SetValue(UtilityContentProperty, value);
+    }
+
+    public object? ChatToggleContent
+    {
+        get => GetValue(ChatToggleContentProperty);
+        set => SetValue(ChatToggleContentProperty, value);
+    }
+
+    public object? AppearanceContent
+    {
+        get => GetValue(AppearanceContentProperty);
+        set => SetValue(AppearanceContentProperty, value);
+    }
+
+    public object? MenuContent
+    {
+        get => GetValue(MenuContentProperty);
+        set => SetValue(MenuContentProperty, value);
+    }
+
+    public static string? GetControlLayoutGroup(DependencyObject element) => (string?)element.GetValue(ControlLayoutGroupProperty);
+
+    public static void SetControlLayoutGroup(DependencyObject element, string? value) => element.SetValue(ControlLayoutGroupProperty, value);
+
     public bool ShowMinimize
     {
         get => (bool)GetValue(ShowMinimizeProperty);

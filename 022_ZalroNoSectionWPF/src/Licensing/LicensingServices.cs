@@ -38,8 +38,8 @@ public static class LicensingServices
 	public static readonly LicensedProduct Section = new(
 		Id: "ZalroNo.Section",
 		DisplayName: "ZalroNo Section",
-		TrialTerms: 30,
-		TrialWindowWithBeamLicense: 90,
+		TrialDays: 30,
+		TrialDaysWithBeamLicense: 90,
 		TrialFileName: "trial.bin");
 
 	/// <summary>
@@ -64,13 +64,13 @@ public static class LicensingServices
 		services.AddSingleton<IMachineFingerprint>(
 			_ => MachineFingerprint.OfThisMachine());
 		services.AddSingleton<ITrialStore>(serviceProvider => new EncryptedFileTrialStore(
-			machineFingerprint: serviceProvider.GetRequiredService<IMachineFingerprint>(),
+			fingerprint: serviceProvider.GetRequiredService<IMachineFingerprint>(),
 			product: product));
 		// The trial term comes from the product: 30 days for Section.
 		services.AddSingleton(serviceProvider => new LocalTrialLicenseService(
 			store: serviceProvider.GetRequiredService<ITrialStore>(),
 			fingerprint: serviceProvider.GetRequiredService<IMachineFingerprint>(),
-			termDays: product.TrialTerms, now: null));
+			terms: product.TrialTerms, timeProvider: null));
 
 		// The trial length, settled against a qualifying license installed on this machine.
 		services.AddSingleton<IQualifyingLicense>(_ => BeamLicenseOnThisMachine.Installed());
@@ -107,14 +107,14 @@ public static class LicensingServices
 			(IReleaseChannelRoute)serviceProvider.GetRequiredService<ISeatBackend>());
 		services.AddSingleton(serviceProvider => new PickedChannel(
 			serviceProvider.GetRequiredService<IReleaseChannelRoute>(),
-			softIdentity: SoftIdentity,
-			machine: serviceProvider.GetRequiredService<IMachineFingerprint>(), null));
+			identity: SoftIdentity,
+			fingerprint: serviceProvider.GetRequiredService<IMachineFingerprint>(), null));
 
 		services.AddSingleton<IFeatureGrantRoute>(serviceProvider =>
 			(IFeatureGrantRoute)serviceProvider.GetRequiredService<ISeatBackend>());
 		services.AddSingleton(serviceProvider => new GrantedFeatures(
 			serviceProvider.GetRequiredService<IFeatureGrantRoute>(), product.Id,
-			softIdentity: SoftIdentity, serviceProvider.GetRequiredService<IMachineFingerprint>(), null));
+			identity: SoftIdentity, serviceProvider.GetRequiredService<IMachineFingerprint>(), null));
 		services.AddSingleton(serviceProvider => PreviewFeatureAccess.AskingTheVendor(
 			serviceProvider.GetRequiredService<GrantedFeatures>()));
 
@@ -123,17 +123,17 @@ public static class LicensingServices
 
 		services.AddSingleton(serviceProvider => new ActivatingLicenseService(
 			trial: serviceProvider.GetRequiredService<LocalTrialLicenseService>(),
-			licensedServiceWith: licenseKey => new FloatingSeatClient(licenseKey,
+			seatClientFor: licenseKey => new FloatingSeatClient(licenseKey,
 				backend: serviceProvider.GetRequiredService<ISeatBackend>(),
 				identity: SeatIdentity.ForThisSession(
 					product: product.Id,
 					fingerprint: serviceProvider.GetRequiredService<IMachineFingerprint>(),
 					softIdentity: SoftIdentity),
 				cache: serviceProvider.GetRequiredService<IEntitlementCache>(),
-				gracePeriod: OfflineGraceTerms.Default,
+				terms: OfflineGraceTerms.Default,
 				heartbeatInterval: FloatingSeatClient.DefaultHeartbeatInterval,
-				now: null),
-			store: serviceProvider.GetRequiredService<ILicenseKeyStore>(),
+				timeProvider: null),
+			keys: serviceProvider.GetRequiredService<ILicenseKeyStore>(),
 			autoActivation: serviceProvider.GetRequiredService<DomainAutoActivation>(),
 			softIdentity: SoftIdentity));
 		// Both interfaces resolve to the one ActivatingLicenseService instance, so an activation
@@ -146,7 +146,7 @@ public static class LicensingServices
 		// Enforcement needs an identified machine and a value bool.TryParse reads as true in any
 		// case; "1", "yes", empty or missing leave it off.
 		services.AddSingleton(serviceProvider => new LicensingEnforcement(
-			enforcing: !(serviceProvider.GetRequiredService<IMachineFingerprint>()
+			enforced: !(serviceProvider.GetRequiredService<IMachineFingerprint>()
 				is UnidentifiedMachine)
 			           && bool.TryParse(
 				           serviceProvider.GetRequiredService<IConfiguration>()[EnforceKey],

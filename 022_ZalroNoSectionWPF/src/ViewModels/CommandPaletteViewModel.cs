@@ -49,7 +49,7 @@ public sealed class CommandPaletteViewModel : IDisposable
             NavItem("Longitudinal", "NavIcon.Reinforcement", NavDestination.Reinforcement),
             NavItem("Shear", "NavIcon.ShearReinforcement", NavDestination.ShearReinforcement),
             NavItem("Prestressing", "NavIcon.Prestressing", NavDestination.Prestressing),
-            NavItem("Forces", "NavIcon.BasicLoads", NavDestination.BasicLoads),
+            NavItem("Forces", "NavIcon.BasicLoads", NavDestination.Forces),
             NavItem("Results", "NavIcon.Results", NavDestination.Results),
             NavItem("Design", "NavIcon.Design", NavDestination.Design),
             NavItem("Settings", "NavIcon.Settings", NavDestination.Settings),

@@ -669,7 +669,7 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
 
     [ReactiveCommand]
     private async Task ShowWhatsNew()
-        => await _dialogHostService.ShowWhatsNewAsync(force: true).ConfigureAwait(true);
+        => await _dialogHostService.ShowWhatsNewAsync(markAsSeen: true).ConfigureAwait(true);
 
     private IObservable<bool> WhenPrecastElementGranted => this.WhenAnyValue(vm => vm.IsPrecastElementGranted);
 
@@ -799,7 +799,7 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
 
         if (!_releaseNotesService.HasUnseenReleaseNotes()) return;
 
-        await _dialogHostService.ShowWhatsNewAsync(force: true).ConfigureAwait(true);
+        await _dialogHostService.ShowWhatsNewAsync(markAsSeen: true).ConfigureAwait(true);
     }
 
     public async Task<AutosaveOffer> RecoverAutosaveAsync()
@@ -1327,7 +1327,7 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
             NavDestination.Fire => _fireFactory(this),
             NavDestination.Reinforcement => _reinforcementFactory(this),
             NavDestination.ShearReinforcement => _shearReinforcementViewModel,
-            NavDestination.Prestress => _prestressingFactory(this),
+            NavDestination.Prestressing => _prestressingFactory(this),
             NavDestination.Forces => _forcesViewModel ??= Keep(_forcesFactory(this)),
             NavDestination.Results => _resultsViewModel,
             NavDestination.Design => _designViewModel ??= Keep(_designFactory(this)),
