@@ -39,7 +39,7 @@ public class BeamModel
         IReadOnlyCollection<EnvelopeCombination> envelopeCombinations,
         LongitudinalReinforcementOption? longitudinalReinforcementOption,
         ShearReinforcementOption? shearReinforcementOption, CalculationSettings calculationSettings,
-        BaselineEdge baselineEdge = BaselineEdge.Bottom)
+        BaselineEdge baselineEdge = BaselineEdge.BottomFlat)
     {
         BaselineEdge = baselineEdge;
         Spans = spans;
@@ -56,7 +56,7 @@ public class BeamModel
             {
                 EffectiveFlangeRegion = governingRegion;
                 EffectiveFlangeWidth = EffectiveFlange.Width(tSection, governingRegion);
-                CrossSection = tSection.UpdateWith(bFlange: EffectiveFlangeWidth.Result);
+                CrossSection = tSection.UpdateWith(flangeWidth: EffectiveFlangeWidth.Result);
             }
         }
 
@@ -119,7 +119,7 @@ public class BeamModel
         {
             // Adjust shear reinforcement groups to ensure they definitely fit within the beam
             var in1 = shearReinforcementOption.ClampTo(Length);
-            shearReinforcementOption = shearReinforcementOption.UpdateWith(groups: in1, steelWeight: GetSteelWeight(in1));
+            shearReinforcementOption = shearReinforcementOption.UpdateWith(reinforcementGroups: new Optional<IEnumerable<ShearReinforcementGroup>>(in1), steelWeight: GetSteelWeight(in1));
         }
 
         ShearReinforcementOption = shearReinforcementOption;
@@ -128,7 +128,7 @@ public class BeamModel
         // beam length.
         HasShortenedBars = LongitudinalReinforcementOption is not null &&
                            LongitudinalReinforcementOption.ReinforcementGroups.Where(x =>
-                                   x.ReinforcementType == ReinforcementType.Longitudinal).Any(grp =>
+                                   x.ReinforcementType == ReinforcementType.A).Any(grp =>
                                    grp.X0 > Length.Zero || grp.X1 < Length);
 
 
@@ -298,7 +298,7 @@ public class BeamModel
             // Each group is weighed with the section at its midpoint, so a group crossing a height
             // change uses a single height.
             var x = (grp.X0 + grp.X1) / 2; // Central longitudinal position of reinforcement group
-            var section = GetSectionAtX(new XKey(x, SectionSide.Center));
+            var section = GetSectionAtX(new XKey(x, SectionSide.Middle));
             return grp.GetSteelWeight(section, ConcreteMaterial).Kilograms;
         });
 

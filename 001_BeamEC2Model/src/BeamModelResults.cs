@@ -2,8 +2,6 @@ using BeamEC2.Core.Domain;
 using BeamEC2.Core.Domain.Enums;
 using BeamEC2.Core.Domain.Geometry;
 using BeamEC2.Core.Domain.LoadCombination;
-using BeamEC2.Core.Domain.Template;
-using BeamEC2.Core.Domain.Template.Base;
 using BeamEC2.Core.Result;
 using BeamEC2.StructuralAnalysis;
 using BeamEC2.StructuralAnalysis.Interfaces;
@@ -272,7 +270,7 @@ namespace BeamEC2.Model
                         // Accidental moments are summed into the variable moment fields like any
                         // non-permanent action. Unlike variable loads, they are always applied in
                         // full to both bounds.
-                        case LoadCaseDuration.Accidental:
+                        case LoadCaseDuration.VariableBound:
                             vmax += shear;
                             vmin += shear;
                             MmaxVariable += moment;
@@ -282,7 +280,7 @@ namespace BeamEC2.Model
                             ymax += deflection;
                             ymin += deflection;
                             break;
-                        case LoadCaseDuration.Variable:
+                        case LoadCaseDuration.VariableFree:
                             // Variable loads count only where they make a result worse. A positive
                             // part adds only to the max values, a negative part adds only to the
                             // min values, and zero adds to neither.
@@ -480,7 +478,7 @@ namespace BeamEC2.Model
                         mmaxPermanentLoadSets.Add(loadSet, moment);
                         mminPermanentLoadSets.Add(loadSet, moment);
                         break;
-                    case LoadCaseDuration.Accidental:
+                    case LoadCaseDuration.VariableBound:
                         // Accidental reactions are put in the variable maps in full. Variable
                         // reactions are put in only on their unfavourable side.
                         vmaxVariableLoadSets.Add(loadSet, force);
@@ -488,7 +486,7 @@ namespace BeamEC2.Model
                         mmaxVariableLoadSets.Add(loadSet, moment);
                         mminVariableLoadSets.Add(loadSet, moment);
                         break;
-                    case LoadCaseDuration.Variable:
+                    case LoadCaseDuration.VariableFree:
                         if (force > Force.Zero)
                             vmaxVariableLoadSets.Add(loadSet, force);
                         if (force < Force.Zero)

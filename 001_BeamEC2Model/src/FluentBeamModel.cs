@@ -11,6 +11,7 @@ using BeamEC2.Core.Domain.Loads;
 using BeamEC2.Core.Eurocode.NationalAnnex;
 using BeamEC2.Core.Interfaces.CrossSection;
 using BeamEC2.Core.Material.Concrete;
+using BeamEC2.Model.Factories;
 using BeamEC2.Model.Service;
 using BeamEC2.Utilities.Extensions;
 using UnitsNet;
@@ -64,14 +65,14 @@ public class FluentBeamModel : ISpanSelectionStage, IHasAddedSpanStage, ICrossSe
         // neighbouring spans share one support and the beam stays continuous.
         var leftSupport = _spans.Any()
             ? _spans.Last().RightSupport
-            : new(_beamLength, leftSupportType, SupportLocation.LeftEnd);
+            : new(_beamLength, leftSupportType, SupportLocation.Left);
 
         // When spans already exist, the requested left type must equal the shared support's type,
         // or an ArgumentException is thrown.
         if (leftSupport.SupportType != leftSupportType)
             throw new ArgumentException();
 
-        _spans.Add(new(length, leftSupport, new(_beamLength + length, rightSupportType, SupportLocation.RightEnd)));
+        _spans.Add(new(length, leftSupport, new(_beamLength + length, rightSupportType, SupportLocation.Right)));
         // The running beam length is the end coordinate of the last span, so the next span and any
         // full-length load start from it.
         _beamLength = _spans.Last().X1;
@@ -124,7 +125,7 @@ public class FluentBeamModel : ISpanSelectionStage, IHasAddedSpanStage, ICrossSe
         _lc = new(
             "",
             duration,
-            LoadCaseType.Static,
+            LoadCaseType.Custom,
             "",
             null,
             null,
@@ -359,7 +360,7 @@ public class FluentBeamModel : ISpanSelectionStage, IHasAddedSpanStage, ICrossSe
         // lets it run beyond the beam ends. With a 20 mm bar, EntireBeam on a 6 m beam gives -1 m
         // to 7 m. The value h - d is taken after any height rebuild above, so with a computed
         // height it always equals cover plus half the diameter.
-        LongitudinalReinforcementGroup group = new(0, _diameter, -50 * _diameter + start, 50 * _diameter + end, _concreteMaterial.LongitudinalReinforcementQuality, h - d, ReinforcementType.Straight);
+        LongitudinalReinforcementGroup group = new(0, _diameter, -50 * _diameter + start, 50 * _diameter + end, _concreteMaterial.LongitudinalReinforcementQuality, h - d, ReinforcementType.A, Length.Zero, Length.Zero, 1, EndAnchorageType.Straight, EndAnchorageType.Straight);
         // The edge set by the last ProvideReinforcementUpperEdge or ProvideReinforcementLowerEdge
         // call decides which list receives the group. Calling this before either one fails,
         // because the delegate is still null.
@@ -368,16 +369,16 @@ public class FluentBeamModel : ISpanSelectionStage, IHasAddedSpanStage, ICrossSe
 
     public IBeamCreationStage WithDefaultCalculationSettings()
     {
-        _calculationSettings = new(yieldStrength: 500.Megapascals());
+        _calculationSettings = new(ReinforcementStress732: 500.Megapascals());
         return this;
     }
 
     public IBeamCreationStage WithCustomCalculationSettings(bool considerShrinkageInStressCalculations,
         bool                                                     considerAllSectionsCracked)
     {
-        _calculationSettings = new(yieldStrength: 500.Megapascals(),
-            considerShrinkageInStressCalculations: considerShrinkageInStressCalculations,
-            considerAllSectionsCracked: considerAllSectionsCracked);
+        _calculationSettings = new(ReinforcementStress732: 500.Megapascals(),
+            ConsiderShrinkageInStressCalculations: considerShrinkageInStressCalculations,
+            ConsiderAllSectionsCracked: considerAllSectionsCracked);
         return this;
     }
 
@@ -394,6 +395,8 @@ public class FluentBeamModel : ISpanSelectionStage, IHasAddedSpanStage, ICrossSe
                 new LoadComb(Guid.NewGuid(), "", true, true, true, true,
                     _loadCases.Select(x => new LoadFactorPair(x, 1.0, 1.0)).ToList(), null, null)
             },
+        envelopeCombinations: [],
         longitudinalReinforcementOption: _longitudinalReinforcementOption,
-        calculationSettings: _calculationSettings ?? new CalculationSettings(yieldStrength: 500.Megapascals()));
+        shearReinforcementOption: null,
+        calculationSettings: _calculationSettings ?? new CalculationSettings(ReinforcementStress732: 500.Megapascals()));
 }

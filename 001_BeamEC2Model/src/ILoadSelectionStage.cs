@@ -49,7 +49,7 @@ namespace BeamEC2.Model
         /// <param name="psi0">Value associated with the load case that is used in ULS load combinations.</param>
         /// <param name="psi1">Value associated with the load case that is used in ACC load combinations (accidental).</param>
         /// <param name="psi2">Value associated with the load case that is used in SLS load combinations (quasi permanent).</param>
-        IHasAddedLoadStage AddLoadCase(LoadCaseDuration duration = LoadCaseDuration.Static, double psi0 = 1, double psi1 = 1, double psi2 = 1);
+        IHasAddedLoadStage AddLoadCase(LoadCaseDuration duration = LoadCaseDuration.Permanent, double psi0 = 1, double psi1 = 1, double psi2 = 1);
 
         /// <summary>
         /// Adds a generic point load to the beam model with representing one or more load cases from the backend.

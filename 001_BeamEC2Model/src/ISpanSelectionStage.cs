@@ -10,6 +10,6 @@ namespace BeamEC2.Model
     /// </summary>
     public interface ISpanSelectionStage
     {
-        IHasAddedSpanStage AddSpan(Length length, SupportType leftSupportType = SupportType.Pinned, SupportType rightSupportType = SupportType.Pinned);
+        IHasAddedSpanStage AddSpan(Length length, SupportType leftSupportType = SupportType.Simple, SupportType rightSupportType = SupportType.Simple);
     }
 }

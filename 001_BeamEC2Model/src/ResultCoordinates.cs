@@ -43,14 +43,14 @@ public class ResultCoordinates
         Length l = model.Length;
         var spans = model.Spans;
         var supports = model.Supports;
-        List<ConcentratedLoadBase> pointLoads = model.PointLoads.Concat(model.PointMoments).ToList();
+        List<ConcentratedLoadBase> pointLoads = model.PointLoads.Concat<ConcentratedLoadBase>(model.PointMoments).ToList();
         var sri = model.ShearReinforcementOption;
         var li = model.LongitudinalReinforcementOption;
 
         // Interior points i/50 of the length for i = 1..49; with the two end keys this gives 51
         // points. For a 10 m beam they fall 0.2 m apart.
         SpanCoordinates = Enumerable.Range(1, 49).Select(i => i / 50.0 * l)
-            .Select((x) => new XKey(x, SectionSide.OnTopOfGrid)).Prepend(XKey.Right(Length.Zero)).Append(XKey.Left(l))
+            .Select((x) => new XKey(x, SectionSide.Middle)).Prepend(XKey.Right(Length.Zero)).Append(XKey.Left(l))
             .ToList();
         SupportCoordinates = supports.SelectMany((sup) =>
             {
@@ -68,7 +68,7 @@ public class ResultCoordinates
                         // Seven points from -Width/2 to +Width/2 in six equal steps. For a 300 mm
                         // support the offsets are -150, -100, -50, 0, 50, 100 and 150 mm.
                         Length deltaX = -sup.Width / 2 + (double)i * sup.Width / (NumberOfSupportWidthExtraPoints - 1);
-                        return new XKey(sup.X + deltaX, SectionSide.OnTopOfGrid);
+                        return new XKey(sup.X + deltaX, SectionSide.Middle);
                     }));
             }).OrderBy(x => x)
             .Where((x) => x > XKey.Center(Length.Zero) && x < XKey.Center(model.Length))
@@ -82,10 +82,10 @@ public class ResultCoordinates
             .ToList();
 
         {
-            // The set holds OnTopOfGrid keys only, which matches the way IsCoordinateFeasible
+            // The set holds Middle keys only, which matches the way IsCoordinateFeasible
             // excludes points where results jump.
-            var discontinuities = supports.Select(x => new XKey(x.X, SectionSide.OnTopOfGrid))
-                .Concat(pointLoads.Select(x => new XKey(x.X_Global, SectionSide.OnTopOfGrid))).ToHashSet();
+            var discontinuities = supports.Select(x => new XKey(x.X, SectionSide.Middle))
+                .Concat(pointLoads.Select(x => new XKey(x.X_Global, SectionSide.Middle))).ToHashSet();
 
             List<XKey> dmin_before = new();
             foreach (var span in spans)
@@ -93,15 +93,15 @@ public class ResultCoordinates
                 // Points at distance dmin from the inner support faces, with dmin taken on the
                 // side of the face that faces into the span.
                 dmin_before.Add(new XKey(span.LeftSupport.X1 + model.dmin(XKey.Right(span.LeftSupport.X1)),
-                    SectionSide.OnTopOfGrid));
+                    SectionSide.Middle));
                 dmin_before.Add(new XKey(span.RightSupport.X0 - model.dmin(XKey.Left(span.RightSupport.X0)),
-                    SectionSide.OnTopOfGrid));
+                    SectionSide.Middle));
             }
 
             var spanSectionsNear0dmin =
                 spans.SelectMany(span => Enumerable.Range(1, NumberOfDesignSectionsPerSpan - 2)
                     .Select(i => span.X0 + i / (NumberOfDesignSectionsPerSpan - 1.0) * span.Length)
-                    .Select((x) => new XKey(x, SectionSide.OnTopOfGrid))
+                    .Select((x) => new XKey(x, SectionSide.Middle))
                     .Prepend(XKey.Right(span.X0)).Append(XKey.Left(span.X1))).Concat(dmin_before)
                 .Concat(LoadCoordinates).Concat(shearReinforcementZones.SelectMany(x => new[]
                     { XKey.Left(x.X0), XKey.Right(x.X0),XKey.Left(x.X1), XKey.Right(x.X1) }));
@@ -120,10 +120,10 @@ public class ResultCoordinates
                 ];
 
                 return baseKeys
-                    .Concat(x.LeftAnchorage == EndAnchorageType.FixedWithHook
+                    .Concat(x.LeftAnchorage == EndAnchorageType.Bent
                         ? [XKey.Left(x.X0 - 0.01.Millimeters()), XKey.Right(x.X0)]
                         : [XKey.Center(x.X0)])
-                    .Concat(x.RightAnchorage == EndAnchorageType.FixedWithHook
+                    .Concat(x.RightAnchorage == EndAnchorageType.Bent
                         ? [XKey.Left(x.X1), XKey.Right(x.X1 + 0.01.Millimeters())]
                         : [XKey.Center(x.X1)]);
             }) ?? Enumerable.Empty<XKey>();
@@ -136,10 +136,10 @@ public class ResultCoordinates
                 ];
 
                 return baseKeys
-                    .Concat(x.LeftAnchorage == EndAnchorageType.FixedWithHook
+                    .Concat(x.LeftAnchorage == EndAnchorageType.Bent
                         ? [XKey.Left(x.X0 - 0.01.Millimeters()), XKey.Right(x.X0)]
                         : [XKey.Center(x.X0)])
-                    .Concat(x.RightAnchorage == EndAnchorageType.FixedWithHook
+                    .Concat(x.RightAnchorage == EndAnchorageType.Bent
                         ? [XKey.Left(x.X1), XKey.Right(x.X1 + 0.01.Millimeters())]
                         : [XKey.Center(x.X1)]);
             }) ?? Enumerable.Empty<XKey>();
@@ -171,7 +171,7 @@ public class ResultCoordinates
         }
 
         // At the left beam end only the right-hand section lies inside the beam, so Left and
-        // OnTopOfGrid keys at zero are rejected.
+        // Middle keys at zero are rejected.
         if (xKey.X.AboutEqual(Length.Zero) && xKey.SectionSide is not SectionSide.Right)
         {
             return false;
@@ -183,7 +183,7 @@ public class ResultCoordinates
             return false;
         }
 
-        // Supports and point loads are stored as OnTopOfGrid keys, so only the exact grid point is
+        // Supports and point loads are stored as Middle keys, so only the exact grid point is
         // dropped and the Left/Right keys beside it remain.
         if (discontinuities.Contains(xKey))
         {

@@ -38,7 +38,7 @@ namespace BeamEC2.Model.Calculators
             INationalAnnex nationalAnnex,
             bool considerPureTension = false,
             CrossSectionReinforcement? oppositeReinforcement = null,
-            RestraintType732 restraintType = RestraintType732.Longitudal,
+            RestraintType732 restraintType = RestraintType732.EndRestraint,
             double restraintFactor = 0.5,
             Calculation<double>? eps_cs = null)
         {
@@ -69,11 +69,11 @@ namespace BeamEC2.Model.Calculators
             // Only when considering pure tension and both sides of openings have reinforcement
             Calculation<double> p_ef = considerPureTension && oppositeReinforcement != null ?
                 Calculation<double>.Success((reinforcement.Area + oppositeReinforcement.Area) / (2 * A_c_ef.Result), "\\rho" + "eff".Sub(), $"\\frac{{ {reinforcement.Area.Symbol} + {oppositeReinforcement.Area.Symbol} }}{{ 2 \\cdot {A_c_ef.Symbol} }}", $"\\frac{{ {reinforcement.Area.ResStr} + {oppositeReinforcement.Area.ResStr} }}{{ 2 \\cdot {A_c_ef.ResStr} }}", (x) => (x * 1000).ToUnitValue("\\text{‰}"), A_c_ef.LatexEquationLines)
-                : Calculation<double>.Success(reinforcement.Area / A_c_ef, "\\rho" + "eff".Sub(), $"\\frac{{ {reinforcement.Area.Symbol} }}{{ {A_c_ef.Symbol} }}", $"\\frac{{ {reinforcement.Area.ResStr} }}{{ {A_c_ef.ResStr} }}", (x) => (x * 1000).ToUnitValue("\\text{‰}"), A_c_ef.LatexEquationLines);
+                : Calculation<double>.Success(reinforcement.Area.Result / A_c_ef.Result, "\\rho" + "eff".Sub(), $"\\frac{{ {reinforcement.Area.Symbol} }}{{ {A_c_ef.Symbol} }}", $"\\frac{{ {reinforcement.Area.ResStr} }}{{ {A_c_ef.ResStr} }}", (x) => (x * 1000).ToUnitValue("\\text{‰}"), A_c_ef.LatexEquationLines);
 
             Calculation<double> eps_sm_cm;
 
-            if (restraintType == RestraintType732.Restrained)
+            if (restraintType == RestraintType732.EdgeRestraint)
             {
                 // If no shrinkage strain is given it is taken as zero, which makes the restrained
                 // crack width zero.
@@ -126,13 +126,13 @@ namespace BeamEC2.Model.Calculators
                 $"{k_3.RoundToDisplayStringLatex(2, 1)} \\cdot {cover.ToUnitValue(0, 1, "").ToLaTeX(false)} + {k1.RoundToDisplayStringLatex(2, 0)} \\cdot {k_1.RoundToDisplayStringLatex(2, 0)} \\cdot {k_4.RoundToDisplayStringLatex(2, 1)} \\cdot \\frac{{ {bar_diameter.ToUnitValue(0, 1, "").ToLaTeX(false)} }}{{ {p_ef.ResStrWithUnit} }}", (x) => x.ToUnitValue(LengthUnit.Millimeter));
 
             // If crack is fully restained cover to longitudal reinforcements is less relevant
-            if (restraintType != RestraintType732.Restrained)
+            if (restraintType != RestraintType732.EdgeRestraint)
             {
                 // When the bar spacing exceeds five times the smallest edge distance, the spacing
                 // formula is replaced by 1.3·(h − x).
                 if (reinforcement.MinimumBarCenterSpacing > 5 * reinforcement.ReinforcementLayers.Min(x => x.DistanceToEdge))
                 {
-                    s_r_max = Calculation<Length>.Success(1.3 * (h - compression_zone), $"s{"r,max".Sub()}", $"1.3 \\left( {h.Symbol} - {compression_zone.Symbol} \\right)",
+                    s_r_max = Calculation<Length>.Success(1.3 * (h.Result - compression_zone.Result), $"s{"r,max".Sub()}", $"1.3 \\left( {h.Symbol} - {compression_zone.Symbol} \\right)",
                         $"1.3 \\left( {h.ResStr} - {compression_zone.ResStr} \\right)", (x) => x.ToUnitValue(LengthUnit.Millimeter));
                 }
             }

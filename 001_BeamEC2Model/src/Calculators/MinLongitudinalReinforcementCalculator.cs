@@ -29,7 +29,7 @@ public class MinLongitudinalReinforcementCalculator
         var A_s_min_raw = (k_c * k_raw.Result * f_ct_eff * k.Result.SquareMillimeters / sigma_s).SquareMillimeters();
         var A_s_min_symbol = "A" + "s,min".Sub();
         var A_s_min_latex = $"\\frac{{ k{"c".Sub()} {k_raw.Symbol} f{"ct,eff".Sub()} {k.Symbol} }}{{ \\sigma{"s".Sub()} }}";
-        var A_s_min_result_latex = $"\\frac{{ {k_c.RoundToDisplayStringLatex(maxDecimals:1, digits:0)} \\cdot {k_raw.ResStr} \\cdot {f_ct_eff.Megapascals.RoundToDisplayStringLatex(maxDecimals:1)} \\cdot {k.ResStr} }}{{ {sigma_s.Megapascals.RoundToDisplayStringLatex(maxDecimals:1)} }}";
+        var A_s_min_result_latex = $"\\frac{{ {k_c.RoundToDisplayStringLatex(mandatoryDecimals:0, optionalDecimals:1)} \\cdot {k_raw.ResStr} \\cdot {f_ct_eff.Megapascals.RoundToDisplayStringLatex(optionalDecimals:1)} \\cdot {k.ResStr} }}{{ {sigma_s.Megapascals.RoundToDisplayStringLatex(optionalDecimals:1)} }}";
         
         return Calculation<Area>.Success(A_s_min_raw,
             A_s_min_symbol,
@@ -59,7 +59,7 @@ public class MinLongitudinalReinforcementCalculator
             var As_min_raw = MathHelper.Max(As_min_a, As_min_b);
             var As_min_symbol = $"A{"s,min".Sub()}";
             var As_min_latex = $"\\max \\left( \\frac{{ 0.26 \\cdot b \\cdot d \\cdot f{"ctm".Sub()} }}{{ f{"yk".Sub()} }} ; 0.0013 \\cdot b \\cdot d \\right)";
-            var As_min_result_latex = $"\\max \\left( \\frac{{ 0.26 \\cdot {b.ToUnitValue().ToLaTeX(includeUnits:false)} \\cdot {d.ToUnitValue().ToLaTeX(includeUnits:false)} \\cdot {fctm.ToUnitValue().ToLaTeX(includeUnits:false)} }}{{ {fyk.ToUnitValue().ToLaTeX(includeUnits:false)} }} ; 0.0013 \\cdot {b.ToUnitValue().ToLaTeX(includeUnits:false)} \\cdot {d.ToUnitValue().ToLaTeX(includeUnits:false)} \\right)";
+            var As_min_result_latex = $"\\max \\left( \\frac{{ 0.26 \\cdot {b.ToUnitValue().ToLaTeX(includeUnit: false)} \\cdot {d.ToUnitValue().ToLaTeX(includeUnit: false)} \\cdot {fctm.ToUnitValue().ToLaTeX(includeUnit: false)} }}{{ {fyk.ToUnitValue().ToLaTeX(includeUnit: false)} }} ; 0.0013 \\cdot {b.ToUnitValue().ToLaTeX(includeUnit: false)} \\cdot {d.ToUnitValue().ToLaTeX(includeUnit: false)} \\right)";
             var As_min = Calculation<Area>.Success(As_min_raw, As_min_symbol, As_min_latex, As_min_result_latex,
                 (x) => x.ToUnitValue(0, 0));
             return As_min;

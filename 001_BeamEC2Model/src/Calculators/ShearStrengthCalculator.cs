@@ -84,9 +84,9 @@ public static class ShearStrengthCalculator
         // never computed.
         if (Asl.Result.SquareMillimeters.AlmostEqual(0, 0.01))
         {
-            Force VRd = vminCalc.Result * (bWeb * d);
+            Force VRd_min = vminCalc.Result * (bWeb * d);
             return Calculation<Force>.Success(
-                VRd.ToUnit(UnitsNet.Units.ForceUnit.Kilonewton),
+                VRd_min.ToUnit(UnitsNet.Units.ForceUnit.Kilonewton),
                 "V" + "Rd,c".Sub(),
                 $"v{"min".Sub()} \\cdot b{"w".Sub()} \\cdot d{"min".Sub()}",
                 $"{vminCalc.ResStr} \\cdot {bWeb.ToUnitValue(0, 1).ToLaTeX()} \\cdot {d.ResStr}",

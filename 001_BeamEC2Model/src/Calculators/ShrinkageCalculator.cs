@@ -38,7 +38,7 @@ public static class ShrinkageCalculator
         var epsCa = Calculation<double>.Success(eps_ca_,
             $"\\varepsilon{"ca".Sub()}(\\infty)",
             $"2.5 \\cdot \\left( f{"ck".Sub()}-10 \\right) \\cdot 10^{{-6}}",
-            $"2.5 \\cdot \\left( {fck.ToUnitValue().ToLaTeX(includeUnits: false)}-10 \\right) \\cdot 10^{{-6}}",
+            $"2.5 \\cdot \\left( {fck.ToUnitValue().ToLaTeX(includeUnit: false)}-10 \\right) \\cdot 10^{{-6}}",
             (x) => (x * 1000).ToUnitValue("\\text{‰}", 1, 3));
 
         // Only whole days of t are used. t = 0 gives 0, and the factor tends to 1 as t grows.
@@ -61,15 +61,15 @@ public static class ShrinkageCalculator
         // rather than returning a result.
         switch (CementClass)
         {
-            case CementClass.S:
+            case CementClass.Slow:
                 alfa_ds_1 = 3;
                 alfa_ds_2 = 0.13;
                 break;
-            case CementClass.N:
+            case CementClass.Normal:
                 alfa_ds_1 = 4;
                 alfa_ds_2 = 0.12;
                 break;
-            case CementClass.R:
+            case CementClass.Rapid:
                 alfa_ds_1 = 6;
                 alfa_ds_2 = 0.11;
                 break;
@@ -87,13 +87,13 @@ public static class ShrinkageCalculator
         // example, RH = 0.5 gives 1.55·(1 − 0.125) ≈ 1.356.
         var beta_RH = Calculation<double>.Success(1.55 * (1 - RH.Cub()), $"\\beta{"RH".Sub()}",
             $"1.55 \\left[ 1 - {{\\left( \\frac{{ RH }}{{ RH{"0".Sub()} }} \\right)}}^3 \\right]",
-            $"1.55 \\left[ 1 - {{\\left( \\frac{{ {(100 * RH).RoundToDisplayStringLatex(maxDecimals:0)} \\% }}{{ 100 \\% }} \\right)}}^3 \\right]",
+            $"1.55 \\left[ 1 - {{\\left( \\frac{{ {(100 * RH).RoundToDisplayStringLatex(optionalDecimals:0)} \\% }}{{ 100 \\% }} \\right)}}^3 \\right]",
             resFormat: (x) => x.ToUnitValue(2, 0));
 
         double eps_cd_0_raw = 0.85 * ((220 + 110 * alfa_ds_1) * Math.Exp(-alfa_ds_2 * fcm.Megapascals / 10)) * 1e-6 * beta_RH;
         var eps_cd_0_symbol = $"\\varepsilon{"cd,0".Sub()}";
         var eps_cd_0_latex = $"0.85 \\left[ \\left( 220 + 110 \\cdot \\alpha{"ds,1".Sub()} \\right) \\cdot \\exp \\left( -\\alpha{"ds,2".Sub()} \\cdot \\frac{{ f{"cm".Sub()} }}{{ f{"cm,0".Sub()} }} \\right) \\right] \\cdot 10^{{-6}} \\cdot {beta_RH.Symbol}";
-        var eps_cd_0_result_latex = $"0.85 \\left[ \\left( 220 + 110 \\cdot {alfa_ds_1.RoundToDisplayStringLatex(maxDecimals:2, digits:0)} \\right) \\cdot \\exp \\left( -{alfa_ds_2.RoundToDisplayStringLatex(maxDecimals:2, digits:0)} \\cdot \\frac{{ {fcm.ToUnitValue().ToLaTeX(includeUnits: false)} }}{{ 10 }} \\right) \\right] \\cdot 10^{{-6}} \\cdot {beta_RH.ResStr}";
+        var eps_cd_0_result_latex = $"0.85 \\left[ \\left( 220 + 110 \\cdot {alfa_ds_1.RoundToDisplayStringLatex(mandatoryDecimals:0, optionalDecimals:2)} \\right) \\cdot \\exp \\left( -{alfa_ds_2.RoundToDisplayStringLatex(mandatoryDecimals:0, optionalDecimals:2)} \\cdot \\frac{{ {fcm.ToUnitValue().ToLaTeX(includeUnit: false)} }}{{ 10 }} \\right) \\right] \\cdot 10^{{-6}} \\cdot {beta_RH.ResStr}";
         
         var epscd0 = Calculation<double>.Success(eps_cd_0_raw, eps_cd_0_symbol, eps_cd_0_latex, eps_cd_0_result_latex,
             (x) => (x * 1000).ToUnitValue("\\text{‰}", 1, 3), [beta_RH.LatexEquationLines]);
@@ -118,7 +118,7 @@ public static class ShrinkageCalculator
         var eps_cd_t_raw = beta_dst_raw*kh*eps_cd_0_raw;
         var eps_cd_t_symbol = $"\\varepsilon{"cd".Sub()}(t)";
         var eps_cd_t_latex = $"{beta_ds_tts.Symbol} \\cdot k{"h".Sub()} \\cdot {epscd0.Symbol}";
-        var eps_cd_t_latex_result = $"{beta_ds_tts.ResStr} \\cdot {kh.RoundToDisplayStringLatex(maxDecimals:2, digits:0)} \\cdot {epscd0.ResStr}";
+        var eps_cd_t_latex_result = $"{beta_ds_tts.ResStr} \\cdot {kh.RoundToDisplayStringLatex(mandatoryDecimals:0, optionalDecimals:2)} \\cdot {epscd0.ResStr}";
         
         var epscdT = Calculation<double>.Success(eps_cd_t_raw, eps_cd_t_symbol, eps_cd_t_latex, eps_cd_t_latex_result,
             (x) => (x * 1000).ToUnitValue("\\text{‰}", 1, 3), [beta_ds_tts.LatexEquationLines.Concat(epscd0.LatexEquationLines).ToList()]);

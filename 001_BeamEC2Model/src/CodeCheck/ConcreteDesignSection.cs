@@ -244,11 +244,11 @@ public class ConcreteDesignSection
         // Under free restraint, the neutral axis depth and concrete stress enter the crack-width
         // calculation as zero. Otherwise the service-state values of this edge are used. The
         // reinforcement stress is always the user-defined setting.
-        SLS_Results sls_ue = calculationSettings.RestraintType732 == RestraintType732.Free
+        SLS_Results sls_ue = calculationSettings.RestraintType732 == RestraintType732.EndRestraint
             ? new SLS_Results(Calculation<double>.Success(2), Calculation<Length>.Success(Length.Zero), 
                 Calculation<Pressure>.Success(Pressure.Zero),sigma_s732)
             : new SLS_Results(Calculation<double>.Success(2), UpperEdgeCalcs.SLSResults.x, UpperEdgeCalcs.SLSResults.sigma_cc,sigma_s732);
-        SLS_Results sls_le = calculationSettings.RestraintType732 == RestraintType732.Free
+        SLS_Results sls_le = calculationSettings.RestraintType732 == RestraintType732.EndRestraint
             ? new SLS_Results(Calculation<double>.Success(2), Calculation<Length>.Success(Length.Zero),
                 Calculation<Pressure>.Success(Pressure.Zero), sigma_s732)
             : new SLS_Results(Calculation<double>.Success(2), LowerEdgeCalcs.SLSResults.x,

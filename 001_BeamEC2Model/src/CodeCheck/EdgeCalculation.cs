@@ -1,6 +1,4 @@
 using BeamEC2.Core.Material.Concrete;
-using BeamEC2.Core.Material.Reinforcement;
-using BeamEC2.Model.CodeCheck.ShearCapacity;
 using BeamEC2.Utilities.Helpers;
 using Serilog.Events;
 using UnitsNet;

@@ -7,6 +7,7 @@ using BeamEC2.Core.Material.Concrete.ReinforcementQuality;
 using BeamEC2.Core.Reporting;
 using BeamEC2.Model.Calculators;
 using BeamEC2.Utilities.Extensions;
+using UnitsNet.Units;
 
 /// <summary>
 /// Longitudinal reinforcement check for one section face: effective depth, steel area, ULS
@@ -161,10 +162,10 @@ public readonly record struct LongReinfCalc {
 			concreteQuality.Ecm,
 			SLSResults,
 			nationalAnnex,
-			considerSectionGeometry: false,
-			relativeBondStrength: null,
+			considerPureTension: false,
+			oppositeReinforcement: null,
 			restraintType: default,
-			minBarDiameterConsideration: 0.5);
+			restraintFactor: 0.5);
 	}
 
 	public Calculation<Length> d { get => this._d; }

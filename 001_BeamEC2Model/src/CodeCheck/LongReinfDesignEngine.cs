@@ -7,7 +7,6 @@ using BeamEC2.Core.Material.Concrete;
 using BeamEC2.Core.Material.Concrete.ConcreteQuality;
 using BeamEC2.Core.Material.Concrete.ReinforcementQuality;
 using BeamEC2.Core.Reporting;
-using BeamEC2.Core.Units;
 using BeamEC2.Model.Calculators;
 using BeamEC2.Utilities;
 using BeamEC2.Utilities.Extensions;
@@ -242,17 +241,17 @@ public static class LongReinfDesignEngine
             concreteQuality, reinforcementQuality,
             phi_creep, shrinkage, nationalAnnex,
             crackSafetyFactor,
-            considerCrackedMomentOfInertia: false,
+            considerSectionCracked: false,
             considerShrinkageInStressCalcs: considerShrinkageInStressCalcs,
-            isCircularSection: false);
+            considerSectionUncracked: false);
 
         var wk = CrackWidthCalculator.GetCrackWidth(
             concreteSectionCalculations, reinforcement,
             concreteQuality.fctm, reinforcementQuality.Es, concreteQuality.Ecm,
             sls_result.Results, nationalAnnex,
-            considerOpposingtensileReinf: false,
-            oppositeLayers: null,
-            restraintType: RestraintType732.First);
+            considerPureTension: false,
+            oppositeReinforcement: null,
+            restraintType: RestraintType732.EndRestraint);
 
         // The crack width utilization is wk / w_max. For example, 0.25 mm against 0.3 mm gives
         // 0.83, which is compared with desiredUtilizationRatio.

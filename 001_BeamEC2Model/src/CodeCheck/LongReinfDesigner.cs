@@ -49,7 +49,7 @@ public class LongReinfDesigner
         // so it is worked out again on every call and labelled with the symbol c_l for reporting.
         var longitudinalRebarSettings = innerLayoutParameters with
         {
-            ActualCover = ((Length?)concreteMaterial.GetRequiredBarCover(isUpperEdge, innerLayoutParameters.ReinforcementDiameter!, designShearDiameter)).SymbolOnly($"c{"l".Sub()}", x => x.ToUnitValue())
+            ActualCover = Calculation<Length>.SymbolOnly(concreteMaterial.GetRequiredBarCover(isUpperEdge, innerLayoutParameters.ReinforcementDiameter!, designShearDiameter), $"c{"l".Sub()}", x => x.ToUnitValue())
         };
         return longitudinalRebarSettings;
     }
@@ -63,24 +63,24 @@ public class LongReinfDesigner
     {
         // Both SLS moments are clipped the same way as the ULS moment. The long-term one is used
         // for bar spacing and the short-term one for bar diameter.
-        return LongReinfDesignEngine.DesignULSandSLS(mULS: -MathHelper.Min(0.Nm(), designSection.MminULS),
-                                                 mSLS_Spacing: -MathHelper.Min(0.Nm(), designSection.Mmin_SLSCrackWidth_long),
-                                                 mSLS_Diameter: -MathHelper.Min(0.Nm(), designSection.Mmin_SLSCrackWidth_short),
+        return LongReinfDesignEngine.DesignULSandSLS(M_ULS: -MathHelper.Min(0.Nm(), designSection.MminULS),
+                                                 M_long: -MathHelper.Min(0.Nm(), designSection.Mmin_SLSCrackWidth_long),
+                                                 M_short: -MathHelper.Min(0.Nm(), designSection.Mmin_SLSCrackWidth_short),
                                                  desiredUtilizationRatio: desiredUtilizationRatio,
-                                                 concreteSection: _modelService.BeamModel.CrossSection.UpperEdgeTensionCalculations,
+                                                 concreteSectionCalculations: _modelService.BeamModel.CrossSection.UpperEdgeTensionCalculations,
                                                  reinforcementLayoutParameters: BarLayout(true, designShearDiameter),
                                                  concreteQuality: _modelService.BeamModel.ConcreteMaterial.ConcreteQuality,
                                                  reinforcementQuality: _modelService.BeamModel.ConcreteMaterial.LongitudinalReinforcementQuality,
                                                  nationalAnnex: _modelService.BeamModel.ConcreteMaterial.NationalAnnex,
-                                                 creep: _modelService.BeamModel.Creep,
+                                                 phi_creep: _modelService.BeamModel.Creep,
                                                  shrinkage: _modelService.BeamModel.Shrinkage,
-                                                 maximumCrackWidth: _modelService.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_UpperEdge.MaximumCrackWidth ?? Length.FromMeters(double.MaxValue),
+                                                 w_max: _modelService.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_UpperEdge.MaximumCrackWidth ?? Length.FromMeters(double.MaxValue),
                                                  crackSafetyFactor: _modelService.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_UpperEdge.CrackSafetyFactor,
-                                                 actualCover: _modelService.BeamModel.ConcreteMaterial.Side_ActualCover,
-                                                 shearReinforcementDiameter: (designSection.ShearReinforcementGroup as ReinforcementGroupBase)?.Diameter ?? 0.m(),
-                                                 isSlabStripDesign: _modelService.BeamModel.CrossSection is SlabStripSection,
-                                                 As_min732: designSection.As_min732_ue,
-                                                 shouldConsiderShrinkageInStressCalculations: _modelService.BeamModel.CalculationSettings.ConsiderShrinkageInStressCalculations,
+                                                 sideCover: _modelService.BeamModel.ConcreteMaterial.Side_ActualCover,
+                                                 shearDiameter: (designSection.ShearReinforcementGroup as ReinforcementGroupBase)?.Diameter ?? 0.m(),
+                                                 isSlabStripSection: _modelService.BeamModel.CrossSection is SlabStripSection,
+                                                 As_min_732: designSection.As_min732_ue,
+                                                 considerShrinkageInStressCalcs: _modelService.BeamModel.CalculationSettings.ConsiderShrinkageInStressCalculations,
                                                  designChecks: _eurocodeCodeChecker.DesignChecks,
                                                  addMinimumReinforcementWithoutTension: addMinimumReinforcementWithoutTension,
                                                  oppositeReinforcement: oppositeReinforcement);
@@ -92,24 +92,24 @@ public class LongReinfDesigner
     /// </summary>
     public Result<CrossSectionReinforcement> DesignULSandSLS_LowerEdge(ConcreteDesignSection designSection, double desiredUtilizationRatio, bool addMinimumReinforcementWithoutTension = false, CrossSectionReinforcement? oppositeReinforcement = null, Length designShearDiameter = default)
     {
-        return LongReinfDesignEngine.DesignULSandSLS(mULS: MathHelper.Max(0.Nm(), designSection.MmaxULS),
-                                                 mSLS_Spacing: MathHelper.Max(0.Nm(), designSection.Mmax_SLSCrackWidth_long),
-                                                 mSLS_Diameter: MathHelper.Max(0.Nm(), designSection.Mmax_SLSCrackWidth_short),
+        return LongReinfDesignEngine.DesignULSandSLS(M_ULS: MathHelper.Max(0.Nm(), designSection.MmaxULS),
+                                                 M_long: MathHelper.Max(0.Nm(), designSection.Mmax_SLSCrackWidth_long),
+                                                 M_short: MathHelper.Max(0.Nm(), designSection.Mmax_SLSCrackWidth_short),
                                                  desiredUtilizationRatio: desiredUtilizationRatio,
-                                                 concreteSection: _modelService.BeamModel.CrossSection.LowerEdgeTensionCalculations,
+                                                 concreteSectionCalculations: _modelService.BeamModel.CrossSection.LowerEdgeTensionCalculations,
                                                  reinforcementLayoutParameters: BarLayout(false, designShearDiameter),
                                                  concreteQuality: _modelService.BeamModel.ConcreteMaterial.ConcreteQuality,
                                                  reinforcementQuality: _modelService.BeamModel.ConcreteMaterial.LongitudinalReinforcementQuality,
                                                  nationalAnnex: _modelService.BeamModel.ConcreteMaterial.NationalAnnex,
-                                                 creep: _modelService.BeamModel.Creep,
+                                                 phi_creep: _modelService.BeamModel.Creep,
                                                  shrinkage: _modelService.BeamModel.Shrinkage,
-                                                 maximumCrackWidth: _modelService.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_LowerEdge.MaximumCrackWidth ?? Length.FromMeters(double.MaxValue),
+                                                 w_max: _modelService.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_LowerEdge.MaximumCrackWidth ?? Length.FromMeters(double.MaxValue),
                                                  crackSafetyFactor: _modelService.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_LowerEdge.CrackSafetyFactor,
-                                                 actualCover: _modelService.BeamModel.ConcreteMaterial.Side_ActualCover,
-                                                 shearReinforcementDiameter: (designSection.ShearReinforcementGroup as ReinforcementGroupBase)?.Diameter ?? _modelService.BeamModel.ConcreteMaterial.Shear_Diameter,
-                                                 isSlabStripDesign: _modelService.BeamModel.CrossSection is SlabStripSection,
-                                                 As_min732: designSection.As_min732_le,
-                                                 shouldConsiderShrinkageInStressCalculations: _modelService.BeamModel.CalculationSettings.ConsiderShrinkageInStressCalculations,
+                                                 sideCover: _modelService.BeamModel.ConcreteMaterial.Side_ActualCover,
+                                                 shearDiameter: (designSection.ShearReinforcementGroup as ReinforcementGroupBase)?.Diameter ?? _modelService.BeamModel.ConcreteMaterial.Shear_Diameter,
+                                                 isSlabStripSection: _modelService.BeamModel.CrossSection is SlabStripSection,
+                                                 As_min_732: designSection.As_min732_le,
+                                                 considerShrinkageInStressCalcs: _modelService.BeamModel.CalculationSettings.ConsiderShrinkageInStressCalculations,
                                                  designChecks: _eurocodeCodeChecker.DesignChecks,
                                                  addMinimumReinforcementWithoutTension: addMinimumReinforcementWithoutTension,
                                                  oppositeReinforcement: oppositeReinforcement);

@@ -97,17 +97,17 @@ public class ReinforcementPlacementIterator
         if (beam.CalculationSettings.DesignWithBBars && extendsX0 && !canExtendX0)
         {
             x0 = 0.m();
-            yield return new LongitudinalReinforcementGroupBuilder(numberOfBars, phi, startCoord: 0.m(), endStraight, distanceToEdge, bentEndAnchorageLength: MathHelper.Min(endBent, beam.MinHeight - 2 * distanceToEdge), Bsk: 32.Millimeters(), ReinforcementType.Bent, EndAnchorageType.None_Straight, EndAnchorageType.Plate, beam.ConcreteMaterial.LongitudinalReinforcementQuality);
+            yield return new LongitudinalReinforcementGroupBuilder(numberOfBars, phi, x0: 0.m(), endStraight, distanceToEdge, b: MathHelper.Min(endBent, beam.MinHeight - 2 * distanceToEdge), R: 32.Millimeters(), ReinforcementType.B, EndAnchorageType.Bent, EndAnchorageType.Straight, beam.ConcreteMaterial.LongitudinalReinforcementQuality);
         }
 
         if (beam.CalculationSettings.DesignWithBBars && extendsX1 && !canExtendX1)
         {
             x1 = beam.Length;
-            yield return new LongitudinalReinforcementGroupBuilder(numberOfBars, phi, beam.Length - endStraight, endCoord: beam.Length, distanceToEdge, bentEndAnchorageLength: MathHelper.Min(endBent, beam.MinHeight - 2 * distanceToEdge), Bsk: 32.Millimeters(), ReinforcementType.Bent, EndAnchorageType.Plate, EndAnchorageType.None_Straight, beam.ConcreteMaterial.LongitudinalReinforcementQuality);
+            yield return new LongitudinalReinforcementGroupBuilder(numberOfBars, phi, beam.Length - endStraight, x1: beam.Length, distanceToEdge, b: MathHelper.Min(endBent, beam.MinHeight - 2 * distanceToEdge), R: 32.Millimeters(), ReinforcementType.B, EndAnchorageType.Straight, EndAnchorageType.Bent, beam.ConcreteMaterial.LongitudinalReinforcementQuality);
         }
 
         // The straight bar is always produced, and it is produced after any bent end bars.
-        yield return new LongitudinalReinforcementGroupBuilder(numberOfBars, phi, startCoord: x0, endCoord: x1, distanceToEdge: distanceToEdge, bentEndAnchorageLength: 0.m(), Bsk: 0.m(), ReinforcementType.Straight, EndAnchorageType.Plate, EndAnchorageType.Plate, beam.ConcreteMaterial.LongitudinalReinforcementQuality);
+        yield return new LongitudinalReinforcementGroupBuilder(numberOfBars, phi, x0: x0, x1: x1, distanceToEdge: distanceToEdge, b: 0.m(), R: 0.m(), ReinforcementType.A, EndAnchorageType.Straight, EndAnchorageType.Straight, beam.ConcreteMaterial.LongitudinalReinforcementQuality);
     }
 
     public void SubtractAreaFromRequiredReinforcement(double addedBars, Length phi, ReinforcementPlacementIterator zone)

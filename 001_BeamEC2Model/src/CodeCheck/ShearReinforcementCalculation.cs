@@ -1,5 +1,3 @@
-using BeamEC2.Core.Eurocode.Calculators.Factories;
-using BeamEC2.Core.Eurocode.Calculators.Reinforcement;
 using BeamEC2.Core.Eurocode.NationalAnnex;
 using BeamEC2.Core.Interfaces.CrossSection;
 using BeamEC2.Core.Material.Concrete;
@@ -59,19 +57,19 @@ public class ShearReinforcementCalculation
                 Asw_s_min,
                 @"\frac{A_{sw}}{s}_{min}",
                 @"\rho" + "w,min".Sub() + " \\cdot b" + "w".Sub(), 
-                rho_w_min.ToUnitValue(decimals: 4).ToLaTeX(units: false) 
-                + " \\cdot " + b.Millimeters.ToUnitValue().ToLaTeX(units: false),
+                rho_w_min.ToUnitValue(mandatoryDecimals: 4).ToLaTeX(includeUnit: false) 
+                + " \\cdot " + b.Millimeters.ToUnitValue().ToLaTeX(includeUnit: false),
                 b => b.ToUnitValue(3,2),
                 new List<LatexEquationLine>
                 {
                     LatexEquationLine.Custom(
-                        variable: @"\rho_{w,min}",
+                        symbol: @"\rho_{w,min}",
                         value: rho_w_min.ToUnitValue(4, 2),
-                        unitRef: "Ref. 9.2.2(5)"
+                        customText: "Ref. 9.2.2(5)"
                     ),
                     LatexEquationLine.Custom(
-                        variable: @"b_w",
-                        value: b.ToUnitValue(), unitRef: "Web width"
+                        symbol: @"b_w",
+                        value: b.ToUnitValue(), customText: "Web width"
                     )
                 });
 

@@ -105,16 +105,16 @@ public class ShearReinforcementResult
                 rho_w,
                 wk,
                 acc,
-                $"\\frac{{ {A_sw.SquareMillimeters.ToUnitValue(1, 0).ToLaTeX(units: false)} }}{{ {s.ToUnitValue().ToLaTeX(units: false)} \\cdot {b.ToUnitValue().ToLaTeX(units: false)} }}",
+                $"\\frac{{ {A_sw.SquareMillimeters.ToUnitValue(1, 0).ToLaTeX(includeUnit: false)} }}{{ {s.ToUnitValue().ToLaTeX(includeUnit: false)} \\cdot {b.ToUnitValue().ToLaTeX(includeUnit: false)} }}",
                 x => (x * 1000).ToUnitValue("\\text{‰}", 1, 2),
 
                 [new List<LatexEquationLine>
                 {
                     LatexEquationLine.Custom(
-                        variable: "A" + "sw".Sub(),
-                        value: A_sw.ToUnit(AreaUnit.SquareMillimeter).ToUnitValue()),
-                    LatexEquationLine.Custom(variable: "s", value: s.ToUnitValue()),
-                    LatexEquationLine.Custom(variable: "b" + "w".Sub(), value: b.ToUnitValue())
+                        symbol: "A" + "sw".Sub(),
+                        value: A_sw.ToUnit(AreaUnit.SquareMillimeter).ToUnitValue(), customText: ""),
+                    LatexEquationLine.Custom(symbol: "s", value: s.ToUnitValue(), customText: ""),
+                    LatexEquationLine.Custom(symbol: "b" + "w".Sub(), value: b.ToUnitValue(), customText: "")
                 }]);
         }
         else
@@ -125,7 +125,7 @@ public class ShearReinforcementResult
                 0,
                 [LatexEquationLine.Text("No shear reinforcement provided")],
 @"\rho" + "w".Sub(),
-x => (x * 1000).ToUnitValue("\\text{‰}", 1, 2));
+x => (x * 1000).ToUnitValue("\\text{‰}", 1, 2), "");
         }
 
         Rho_w_min = concrete.NationalAnnex.rho_w_min(

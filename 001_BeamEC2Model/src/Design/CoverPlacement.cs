@@ -28,10 +28,10 @@ public static class CoverPlacement
             .Where(edge => edge.Edge is not null)
             .Select(edge => ConcreteCoverCheck.GoverningReading(
                 nationalAnnex: concrete.NationalAnnex,
-                edge: edge.Edge!,
-                aggregateSize: concrete.AggregateSize,
-                exposureClassToEdge: edge.ExposureClass,
-                inputParameters: concrete.ExposureClassInputParameters))
+                reinforcement: edge.Edge!,
+                nominalAggregateSize: concrete.AggregateSize,
+                exposureClass: edge.ExposureClass,
+                exposureClassParameters: concrete.ExposureClassInputParameters))
             .Where(reading => reading.HasValue)
             .MaxBy(reading => reading!.Value.Utilization);
     }
@@ -82,8 +82,8 @@ public static class CoverPlacement
         }
 
         return new CoverMove(
-            movedFromUpperEdge: MovesForEdge(beam, option.UpperEdgeReinforcementGroups).ToList(),
-            movedFromLowerEdge: MovesForEdge(beam, option.LowerEdgeReinforcementGroups).ToList());
+            UpperEdge: MovesForEdge(beam, option.UpperEdgeReinforcementGroups).ToList(),
+            LowerEdge: MovesForEdge(beam, option.LowerEdgeReinforcementGroups).ToList());
     }
 
 

@@ -321,8 +321,8 @@ public class ReinforcementDesigner
                 int id = 1;
                 Result<LongitudinalReinforcementOption> result = Result.Ok(new LongitudinalReinforcementOption(
                     $"Option {(char)currentOption}{(reinforcementLayersAdjustment[i] == 0 ? " (Theoretical min)" : "")}",
-                    reinforcementGroups: rein_ue.Select(x => x.Create(id++)).ToList(),
-                    reinforcementGroupsLowerEdge: rein_le_2.Select(x => x.Create(id++)).ToList(), false));
+                    upperEdgeReinforcementGroups: rein_ue.Select(x => x.Create(id++)).ToList(),
+                    lowerEdgeReinforcementGroups: rein_le_2.Select(x => x.Create(id++)).ToList(), false));
 
                 if (!result.IsSuccess)
                 {
@@ -480,14 +480,14 @@ public class ReinforcementDesigner
             // Ends this iteration. The local functions below are only declarations.
             continue;
 
-            bool IsBend(LongitudinalReinforcementGroupBuilder g) => g.ReinforcementType == ReinforcementType.Anchorage && (atFirst ? g.LeftAnchorage : g.RightAnchorage) == EndAnchorageType.StraightWithEndAnchorage;
+            bool IsBend(LongitudinalReinforcementGroupBuilder g) => g.ReinforcementType == ReinforcementType.B && (atFirst ? g.LeftAnchorage : g.RightAnchorage) == EndAnchorageType.Bent;
 
             Length StraightAnchorageLength(LongitudinalReinforcementGroupBuilder g)
             {
                 var reinforcementLayoutParameters = beam.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters;
-                // Sets the diameter on the layout parameters of the material before computing the
+                // Sets the diameter on a copy of the material's layout parameters before computing the
                 // length.
-                reinforcementLayoutParameters.ReinforcementDiameter = g.Diameter;
+                reinforcementLayoutParameters = reinforcementLayoutParameters with { ReinforcementDiameter = g.Diameter };
                 return AnchorageLengthCalculator
                     .GetAnchorageLength(reinforcementLayoutParameters, beam.ConcreteMaterial, (Length)beam.CrossSection.LowerEdgeTensionCalculations.Height, beam.MinHeight - g.DistanceToEdge, true, sigma_sd).Result.Millimeters.RoundUpToNearestMultiple(10).Millimeters();
             }
@@ -495,7 +495,7 @@ public class ReinforcementDesigner
             Length BentAnchorageLength(LongitudinalReinforcementGroupBuilder g)
             {
                 var reinforcementLayoutParameters = beam.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters;
-                reinforcementLayoutParameters.ReinforcementDiameter = g.Diameter;
+                reinforcementLayoutParameters = reinforcementLayoutParameters with { ReinforcementDiameter = g.Diameter };
                 return AnchorageLengthCalculator
                     .GetAnchorageLength(reinforcementLayoutParameters, beam.ConcreteMaterial, (Length)beam.CrossSection.LowerEdgeTensionCalculations.Height, beam.MinHeight - g.DistanceToEdge, false, sigma_sd).Result.Millimeters.RoundUpToNearestMultiple(10).Millimeters();
             }
@@ -543,7 +543,7 @@ public class ReinforcementDesigner
                 distanceToEdge,
                 MathHelper.Min(bentBarAnchorageLength, beamThickness - 2 * distanceToEdge),
                 32.Millimeters(),
-                ReinforcementType.Tensile,
+                ReinforcementType.A,
                 EndAnchorageType.Straight,
                 EndAnchorageType.Straight,
                 beam.ConcreteMaterial.LongitudinalReinforcementQuality);
@@ -567,7 +567,7 @@ public class ReinforcementDesigner
                         distanceToEdge,
                         MathHelper.Min(bentBarAnchorageLength, beamThickness - 2 * distanceToEdge),
                         32.Millimeters(),
-                        ReinforcementType.Tensile,
+                        ReinforcementType.A,
                         EndAnchorageType.Straight,
                         EndAnchorageType.Straight,
                         beam.ConcreteMaterial.LongitudinalReinforcementQuality);
@@ -664,10 +664,10 @@ public class ReinforcementDesigner
                     && prev.DistanceToEdge.AboutEqual(current.DistanceToEdge)
                     && prev.b.AboutEqual(0.Millimeters())
                     && current.b.AboutEqual(0.Millimeters())
-                    && prev.ReinforcementType == ReinforcementType.Tensile
+                    && prev.ReinforcementType == ReinforcementType.A
                     && prev.LeftAnchorage == EndAnchorageType.Straight
                     && prev.RightAnchorage == EndAnchorageType.Straight
-                    && current.ReinforcementType == ReinforcementType.Tensile
+                    && current.ReinforcementType == ReinforcementType.A
                     && current.LeftAnchorage == EndAnchorageType.Straight
                     && current.RightAnchorage == EndAnchorageType.Straight
                     && prev.LeftAnchorage == current.LeftAnchorage
@@ -679,7 +679,7 @@ public class ReinforcementDesigner
                         prev.Diameter,
                         MathHelper.Min(prev.X0, current.X0),
                         MathHelper.Max(prev.X1, current.X1),
-                        prev.DistanceToEdge, prev.b, prev.R, ReinforcementType.Tensile, EndAnchorageType.Straight, EndAnchorageType.Straight, prev.ReinforcementQuality);
+                        prev.DistanceToEdge, prev.b, prev.R, ReinforcementType.A, EndAnchorageType.Straight, EndAnchorageType.Straight, prev.ReinforcementQuality);
                     result.RemoveAt(j);
                     // Restarts the whole scan after each merge, since the new extent may now reach
                     // other groups. Recursion depth grows with the number of merges.
@@ -707,7 +707,7 @@ public class ReinforcementDesigner
         Dictionary<LongitudinalReinforcementGroupBuilder, double> maxReinfPerX = reinforcement.ToDictionary(x => x, x => 0.0);
         HashSet<Guid> doneIds = new();
         // Only tensile groups are merged. All others pass through unchanged through mergedGroups.
-        var tensileOrderedByLength = reinforcement.Where(x => x.ReinforcementType == ReinforcementType.Tensile).OrderBy(x => x.Length);
+        var tensileOrderedByLength = reinforcement.Where(x => x.ReinforcementType == ReinforcementType.A).OrderBy(x => x.Length);
         HashSet<LongitudinalReinforcementGroupBuilder> mergedGroups = new(reinforcement.Except(tensileOrderedByLength));
         foreach (var mergeReinf in tensileOrderedByLength)
         {

@@ -121,8 +121,8 @@ public class ProjectAdapter
         // Missing settings fall back to the low security class and RC1 when picking the factor.
         double securityClassFactor =
             AutoLoadCombineService.GetSecurityClassFactor(
-                _modelService.BeamModel.ConcreteMaterial.NationalAnnex, proj.DraveVanSettings?.SecurityClass ?? SecurityClass.Low,
-                proj.DraveVanSettings?.ReliabilityClass ?? ReliabilityClass.RC1);
+                _modelService.BeamModel.ConcreteMaterial.NationalAnnex, proj.DraveVanSettings?.SecurityClass ?? SecurityClass.One,
+                proj.DraveVanSettings?.ReliabilityClass ?? ReliabilityClass.One);
 
         // The factor above uses the current model's national annex while generation below uses the
         // loaded project's annex; these can differ if they disagree.

@@ -82,8 +82,8 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
         if (!validationResult.IsValid)
         {
             return new ReinforcementDesignResult(
-                longitudinalResult: Result.Fail<List<LongitudinalReinforcementOption>>(validationResult.ValidationMessage),
-                shearResult: Result.Fail<List<ShearReinforcementOption>>(validationResult.ValidationMessage),
+                longitudinalReinforcementCalculation: Result.Fail<List<LongitudinalReinforcementOption>>(validationResult.ValidationMessage),
+                shearReinforcementOCalculation: Result.Fail<List<ShearReinforcementOption>>(validationResult.ValidationMessage),
                 null);
         }
 
@@ -91,8 +91,8 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
         if (model.UlsCombinations.Count == 0 && model.SlsCombinationsCrackWidth.Count == 0 && model.SlsCombinationsDeflection.Count == 0)
         {
             return new ReinforcementDesignResult(
-                longitudinalResult: Result.Fail<List<LongitudinalReinforcementOption>>("No Load Combinations defined for calculation!"),
-                shearResult: Result.Fail<List<ShearReinforcementOption>>(validationResult.ValidationMessage),
+                longitudinalReinforcementCalculation: Result.Fail<List<LongitudinalReinforcementOption>>("No Load Combinations defined for calculation!"),
+                shearReinforcementOCalculation: Result.Fail<List<ShearReinforcementOption>>(validationResult.ValidationMessage),
                 null);
         }
 
@@ -121,8 +121,8 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
             // returns and the deflection failure return do not notify them.
             _designResult.OnNext(Unit.Default);
             return new ReinforcementDesignResult(
-                    longitudinalResult: designLongResult,
-                    shearResult: Result.Fail<List<ShearReinforcementOption>>(designLongResult.Errors.Single().Message),
+                    longitudinalReinforcementCalculation: designLongResult,
+                    shearReinforcementOCalculation: Result.Fail<List<ShearReinforcementOption>>(designLongResult.Errors.Single().Message),
                     null);
         }
 
@@ -148,7 +148,7 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 var tensionStiffening = model.CalculationSettings.IsTensionStiffeningEnabled;
-                var deflectionData = DeflectionCalculator.GetDeflection(updatedBeam, beamCalculation, tensionStiffening, includeSelfweight: true);
+                var deflectionData = DeflectionCalculator.GetDeflection(updatedBeam, beamCalculation, tensionStiffening, calculateWithNonlinearCracking: true);
 
                 // Post-construction: create temporary load case containing all instant combination factor pairs
                 var loadCasesDict = updatedBeam.LoadCases.ToDictionary(x => x.Id, x => x);
@@ -157,14 +157,14 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
                 var instantLoadCase = new LoadComb(
                     id: Guid.NewGuid(),
                     name: "Instant",
-                    isUlsPermanentAndTransient: false,
-                    isUlsAccidental: false,
-                    isUlsFatigue: false,
-                    isSlsDeflection: true,
-                    loadPairs: updatedBeam.SlsCombinationsDeflectionInstant
+                    calculateULS: false,
+                    calculateACC: false,
+                    calculateSLSCrackWidth: false,
+                    calculateSLSDeflection: true,
+                    loadFactorPairs: updatedBeam.SlsCombinationsDeflectionInstant
                         .Select(x => new LoadFactorPair(loadCasesDict[x], 1.0, 1.0))
                         .ToList());
-                var deflectionInstant = DeflectionCalculator.GetDeflection(updatedBeam, beamCalculation, tensionStiffening, true, false, instantLoadCase);
+                var deflectionInstant = DeflectionCalculator.GetDeflection(updatedBeam, beamCalculation, tensionStiffening, true, false, [instantLoadCase]);
 
                 bool deflectionExceeded = CheckDeflectionExceeded(updatedBeam, beamCalculation, deflectionData, deflectionInstant);
 
@@ -178,11 +178,11 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
                 if (reducedRatio < 0.2)
                 {
                     return new ReinforcementDesignResult(
-                        longitudinalResult: Result.Fail<List<LongitudinalReinforcementOption>>(
+                        longitudinalReinforcementCalculation: Result.Fail<List<LongitudinalReinforcementOption>>(
                             $"SLS deflection limits (L/{model.CalculationSettings.DeflectionLimit} total, " +
                             $"L/{model.CalculationSettings.DeflectionLimitMinusDeadload} post-construction) " +
                             $"could not be met. Try a larger cross section or reduce the span."),
-                        shearResult: Result.Fail<List<ShearReinforcementOption>>("Deflection check failed."),
+                        shearReinforcementOCalculation: Result.Fail<List<ShearReinforcementOption>>("Deflection check failed."),
                         null);
                 }
                 
@@ -213,8 +213,8 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
                 // After last attempt: replace warning if deflection still exceeded
                 if (attempt == 7)
                 {
-                    var checkData_ = DeflectionCalculator.GetDeflection(updatedBeam, beamCalculation, tensionStiffening, includeSelfweight: true);
-                    var checkInstant_ = DeflectionCalculator.GetDeflection(updatedBeam, beamCalculation, tensionStiffening, true, false, instantLoadCase );
+                    var checkData_ = DeflectionCalculator.GetDeflection(updatedBeam, beamCalculation, tensionStiffening, calculateWithNonlinearCracking: true);
+                    var checkInstant_ = DeflectionCalculator.GetDeflection(updatedBeam, beamCalculation, tensionStiffening, true, false, [instantLoadCase]);
                     if (CheckDeflectionExceeded(updatedBeam, beamCalculation, checkData_, checkInstant_))
                     {
                         warningMsg = $"Deflection limits (L/{model.CalculationSettings.DeflectionLimit} total, " +
@@ -247,8 +247,8 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
 
         // Update model with updated reinforcement
         _modelService.RefreshModel(
-            designLongitudinalOption: designLongOption,
-            designShearOption: designShearOption);
+            longitudinalReinforcementOption: designLongOption,
+            shearReinforcementOption: designShearOption);
 
         _designResult.OnNext(Unit.Default);
         return calculationResult;
@@ -376,7 +376,7 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
                 // gaps between groups.
                 groups
                     .Add(zone.X0, new ShearReinforcementGroup(id: Guid.NewGuid(), spacing: shearCalcDesign.Spacing, diameter: shearCalcDesign.Diameter, 
-                        x0: zone.X0, x1: zone.X1, quality: _modelService.BeamModel.ConcreteMaterial.ShearReinforcementQuality));
+                        x0: zone.X0, x1: zone.X1, reinforcementQuality: _modelService.BeamModel.ConcreteMaterial.ShearReinforcementQuality));
             }
         }
 
@@ -393,7 +393,7 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
             {
                 groups.Remove(group.X0);
                 groups.Remove(groupNext.X0);
-                groups.Add(group.X0, new ShearReinforcementGroup(id: Guid.NewGuid(), spacing: group.Spacing, diameter: group.Diameter, x0: group.X0, x1: groupNext.X1, quality: _modelService.BeamModel.ConcreteMaterial.ShearReinforcementQuality));
+                groups.Add(group.X0, new ShearReinforcementGroup(id: Guid.NewGuid(), spacing: group.Spacing, diameter: group.Diameter, x0: group.X0, x1: groupNext.X1, reinforcementQuality: _modelService.BeamModel.ConcreteMaterial.ShearReinforcementQuality));
                 // Step back so the merged group at the same index is checked once more.
                 i--;
             }
@@ -406,7 +406,7 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
         if (groupsList.Any())
         {
             // all shear reinforcement groups first shear reinforcement option
-            var option = new ShearReinforcementOption(id: Guid.NewGuid(), groups: groupsList, name: $"Option {groupsList.Count}", isLocked: false, steelWeight: beam.GetSteelWeight(groupsList));
+            var option = new ShearReinforcementOption(id: Guid.NewGuid(), reinforcementGroups: groupsList, name: $"Option {groupsList.Count}", isLocked: false, steelWeight: beam.GetSteelWeight(groupsList));
             shearReinforcementOptions.Add(option);
         }
 
@@ -467,7 +467,7 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
                 throw new Exception();
             }
 
-            var opt = new ShearReinforcementOption(id: Guid.NewGuid(), groups: groupsList, name: $"Option {groupsList.Count}", isLocked: false, steelWeight: beam.GetSteelWeight(groupsList));
+            var opt = new ShearReinforcementOption(id: Guid.NewGuid(), reinforcementGroups: groupsList, name: $"Option {groupsList.Count}", isLocked: false, steelWeight: beam.GetSteelWeight(groupsList));
             shearReinforcementOptions.Add(opt);
         }
 
@@ -528,10 +528,10 @@ public class ConcreteDesignService : ReactiveObject, IEnableLogger
 
         if (VRd_lower.Result >= VRd_upper.Result)
         {
-            return new ShearReinforcementCalculation(VEd, concreteSection, concrete, hl_le, tol_cot_Th: 0.9 * hl_le, VRd_upper, phi_w, considerMinimumReinforcement, desiredUtilizationRatio, fireResistanceClass);
+            return new ShearReinforcementCalculation(VEd, concreteSection, concrete, hl_le, z: 0.9 * hl_le, VRd_upper, phi_w, considerMinimumReinforcement, desiredUtilizationRatio, fireResistanceClass);
         }
 
-        return new ShearReinforcementCalculation(VEd, concreteSection, concrete, effectiveHeight: hl_ue, tol_cot_Th: 0.9 * hl_ue, shearStrength_VRd_c: VRd_lower, phi_w, considerMinimumReinforcement, desiredUtilizationRatio, fireResistanceClass);
+        return new ShearReinforcementCalculation(VEd, concreteSection, concrete, d: hl_ue, z: 0.9 * hl_ue, V_Rdc: VRd_lower, phi_w, considerMinimumReinforcement, desiredUtilizationRatio, fireResistanceClass);
     }
 
     private void UpdateWithOldGuid(BeamEC2.Core.Serialization.ContinuousBeamProject proj)

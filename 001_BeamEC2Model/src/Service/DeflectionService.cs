@@ -103,10 +103,10 @@ public class DeflectionService
             var c = new LoadComb(
                id: Guid.NewGuid(),
                name: "Instant",
-               forShearLink: false,
-               forSlipping: false,
-               forFatigue: false,
-               forDeflection: true,
+               calculateULS: false,
+               calculateACC: false,
+               calculateSLSCrackWidth: false,
+               calculateSLSDeflection: true,
                loadFactorPairs:
                calc.Beam.SlsCombinationsDeflectionInstant.Select(x => new LoadFactorPair(
                   loadCases[x],
@@ -114,8 +114,8 @@ public class DeflectionService
             // Without tension stiffening the instant combination uses the same calculator flags as
             // the excluded result; only the extra combination argument differs.
             var incInst = calc.Beam.CalculationSettings.IsTensionStiffeningEnabled
-                ? DeflectionCalculator.GetDeflection(calc.Beam, calc.BeamCalculation, true, true, false, c)
-                : DeflectionCalculator.GetDeflection(calc.Beam, calc.BeamCalculation, false, true, false, c);
+                ? DeflectionCalculator.GetDeflection(calc.Beam, calc.BeamCalculation, true, true, false, [c])
+                : DeflectionCalculator.GetDeflection(calc.Beam, calc.BeamCalculation, false, true, false, [c]);
             return (calc,
                DeflectionCalculator.GetDeflection(calc.Beam, calc.BeamCalculation, true, true, false),
                DeflectionCalculator.GetDeflection(calc.Beam, calc.BeamCalculation, false, true, false),

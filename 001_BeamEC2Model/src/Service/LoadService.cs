@@ -39,7 +39,7 @@ public class LoadService : ReactiveObject
     /// <summary>
     /// The self-weight load case representing the structure's own weight.
     /// </summary>
-    public static LoadCase SelfWeightLoadCase = new LoadCase("Self Weight", LoadCaseDuration.Permanent, LoadCaseType.SelfWeight, "#FF0000", null, null, true, false, true, 1.0, 1.0, 1.0); 
+    public static LoadCase SelfWeightLoadCase = new LoadCase("Self Weight", LoadCaseDuration.Permanent, LoadCaseType.Custom, "#FF0000", null, null, true, false, true, 1.0, 1.0, 1.0); 
 
     /// <summary>
     /// Gets the dictionary mapping load combination IDs to their LoadComb objects. Only LoadComb instances are included, not EnvelopeCombination instances.
@@ -93,7 +93,7 @@ public class LoadService : ReactiveObject
         // factor of 1.0 and all others 0.0; the first factor is 1.0 for all. The same instance,
         // with the same Id, is re-added every time the basic combination is auto-created.
         _basicComb = new LoadComb(Guid.NewGuid(), "Basic Combination", true, true, true, true,
-            LoadFactorPairs: _modelService.BeamModel.LoadCases.Select(
+            loadFactorPairs: _modelService.BeamModel.LoadCases.Select(
                 lc => new LoadFactorPair(lc, 1.0, lc.Duration == LoadCaseDuration.Permanent ? 1.0 : 0.0)
                 ).ToList());
 
@@ -172,7 +172,7 @@ public class LoadService : ReactiveObject
                 // envelope keeps a reference to a removed Id.
                 var combsWithoutBasic = _modelService.BeamModel.LoadCombinations.RemoveByGuid(basicCombInD).ToList();
                 var newEnvCombinations = RefreshEnvelopeCombinations(combsWithoutBasic);
-                _modelService.RefreshModel(newLoadcombinations: combsWithoutBasic, newEnvelopeCombinations: newEnvCombinations);
+                _modelService.RefreshModel(loadCombinations: combsWithoutBasic, envelopeCombinations: newEnvCombinations);
             }
         }
     }
@@ -226,7 +226,7 @@ public class LoadService : ReactiveObject
     {
         Guard.IsNotNull(loadCombination);
         var newLoadCombinations = _modelService.BeamModel.LoadCombinations.Append(loadCombination).ToList();
-        _modelService.RefreshModel(newLoadcombinations: newLoadCombinations);
+        _modelService.RefreshModel(loadCombinations: newLoadCombinations);
     }
 
     /// <summary>
@@ -247,7 +247,7 @@ public class LoadService : ReactiveObject
         // Envelopes must be filtered against the new list in the same refresh as the combinations,
         // so they never point at a removed combination.
         var newEnvCombinations = RefreshEnvelopeCombinations(newLoadCombinations);
-        _modelService.RefreshModel(newLoadcombinations: newLoadCombinations, newEnvelopeCombinations: newEnvCombinations);
+        _modelService.RefreshModel(loadCombinations: newLoadCombinations, envelopeCombinations: newEnvCombinations);
     }
 
     /// <summary>
@@ -259,7 +259,7 @@ public class LoadService : ReactiveObject
         Guard.IsNotNull(envelopeCombination);
         // Removing an envelope leaves the load combinations untouched.
         var newEnvelopeCombinations = _modelService.BeamModel.EnvelopeCombinations.RemoveByGuid(envelopeCombination).ToList();
-        _modelService.RefreshModel(newEnvelopeCombinations: newEnvelopeCombinations);
+        _modelService.RefreshModel(envelopeCombinations: newEnvelopeCombinations);
     }
 
     /// <summary>
@@ -330,7 +330,7 @@ public class LoadService : ReactiveObject
     {
         var newLoadCombinations = _modelService.BeamModel.LoadCombinations.ReplaceByGuid(newLoadCombination).ToList();
         var newEnvCombinations = RefreshEnvelopeCombinations(newLoadCombinations);
-        _modelService.RefreshModel(newLoadcombinations: newLoadCombinations, newEnvelopeCombinations: newEnvCombinations);
+        _modelService.RefreshModel(loadCombinations: newLoadCombinations, envelopeCombinations: newEnvCombinations);
     }
     /// <summary>
     /// Removes a specific load combination from an envelope combination.
@@ -342,7 +342,7 @@ public class LoadService : ReactiveObject
         // Only this envelope is changed. The load combination itself stays in the model.
         var updatedEnvelopeCombination = envelopeCombination.Remove(loadCombination);
         var newEnvelopeCombinations = _modelService.BeamModel.EnvelopeCombinations.ReplaceByGuid(updatedEnvelopeCombination).ToList();
-        _modelService.RefreshModel(newEnvelopeCombinations: newEnvelopeCombinations);
+        _modelService.RefreshModel(envelopeCombinations: newEnvelopeCombinations);
     }
 
     /// <summary>
@@ -382,7 +382,7 @@ public class LoadService : ReactiveObject
                     sectionForSpan.SelfWeight,
                     span.X0,
                     span.X1,
-                    LoadCoordinates.Span,
+                    LoadCoordinates.LocalRelative,
                     false);
             }).ToList();
 
@@ -390,7 +390,7 @@ public class LoadService : ReactiveObject
         // one uniform load per span is put in their place. The static field is reassigned, so
         // later equality checks against SelfWeightLoadCase compare with this new instance.
         SelfWeightLoadCase = SelfWeightLoadCase.UpdateWith(loads: SelfWeightLoadCase.Loads.Except(SelfWeightLoadCase.SelfWeightLoads).ToList(), 
-            uniformLoads: newLoads);
+            selfWeightLoads: newLoads);
 
         return SelfWeightLoadCase;
     }

@@ -96,6 +96,8 @@ public class ModelService : ReactiveObject
             [],                             // Empty load cases
             [],                             // Empty load combinations
             [],                             // Empty envelope combinations
+            longitudinalReinforcementOption: null,
+            shearReinforcementOption: null,
             calculationSettings: new(),     // Default calculation settings
             baselineEdge: BaselineEdge.BottomFlat); // Default baseline edge is bottom of beam
 
@@ -134,12 +136,12 @@ public class ModelService : ReactiveObject
                 }
                 catch (Exception)
                 {
-                    // Validation is left null here, so a null Validation together with an error
-                    // calculation means an exception was thrown, not that validation failed.
+                    // Validation is left at its default here, so a default Validation together with
+                    // an error calculation means an exception was thrown, not that validation failed.
                     return new DesignCheckResult()
                     {
                         Beam = beam,
-                        BeamCalculation = BeamCalculation.Error(new(isValid: false, $"There was an error during calculation.", []))
+                        BeamCalculation = BeamCalculation.Error(new(IsValid: false, $"There was an error during calculation.", []))
                     };
                 }
             })
@@ -173,7 +175,7 @@ public class ModelService : ReactiveObject
     /// Exposed as a read-only observable property for binding in XAML/MVVM layers.
     /// </remarks>
     [ObservableAsProperty]
-    public ValidationResult? Validation { get; }
+    public ValidationResult Validation { get; }
 
     /// <summary>
     /// Represents the most recent <see cref="BeamCalculationResult"/>.
@@ -210,23 +212,23 @@ public class ModelService : ReactiveObject
             .ReplaceByGuid(newSelfWeightLoadCase)
             .ToList();
         
-        // The drying exposure follows the section type. Switching to a slab strip turns NotExposed
-        // into Exposed, and switching away from a slab strip turns it back to NotExposed. In every
+        // The drying exposure follows the section type. Switching to a slab strip turns FourSided
+        // into TwoSided, and switching away from a slab strip turns it back to FourSided. In every
         // other case the current setting is kept.
         var creepShrinkageParameters = BeamModel.ConcreteMaterial.CreepShrinkageParameters;
-        if (newConcreteSection is SlabStripSection && creepShrinkageParameters.DryingExposed == DryingExposed.NotExposed)
+        if (newConcreteSection is SlabStripSection && creepShrinkageParameters.DryingExposed == DryingExposed.FourSided)
         {
-            creepShrinkageParameters = creepShrinkageParameters with { DryingExposed = DryingExposed.Exposed};
+            creepShrinkageParameters = creepShrinkageParameters with { DryingExposed = DryingExposed.TwoSided};
         }
-        else if (BeamModel.CrossSection is SlabStripSection && creepShrinkageParameters.DryingExposed != DryingExposed.NotExposed)
+        else if (BeamModel.CrossSection is SlabStripSection && creepShrinkageParameters.DryingExposed != DryingExposed.FourSided)
         {
-            creepShrinkageParameters = creepShrinkageParameters with { DryingExposed = DryingExposed.NotExposed};
+            creepShrinkageParameters = creepShrinkageParameters with { DryingExposed = DryingExposed.FourSided};
         }
         
         // The section, the concrete and the load cases are passed in one call, so only one new
         // BeamModel is built and only one recalculation is triggered.
         RefreshModel(
-            section: newConcreteSection,
+            section: new Optional<IConcreteSection>(newConcreteSection),
             concrete: BeamModel.ConcreteMaterial.UpdateWith(creepShrinkageParameters: creepShrinkageParameters),
             loadCases: newLoadCases);
     }

@@ -7,6 +7,7 @@ using BeamEC2.Core.Serialization;
 using BeamEC2.Model.Design;
 using BeamEC2.Model.Serialization;
 using BeamEC2.Utilities.Extensions;
+using BeamEC2.Utilities.Helpers;
 using DynamicData;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -102,7 +103,7 @@ public partial class ReinforcementService : ReactiveObject
 	{
 		// The name counts existing options, so after a removal it can repeat a name already in
 		// use.
-		return new LongitudinalReinforcementOption($"Option {LongitudinalOptions.Count + 1}", [], [], useStandardReinforcement: true);
+		return new LongitudinalReinforcementOption($"Option {LongitudinalOptions.Count + 1}", [], [], isLocked: true);
 	}
 
 	public ShearReinforcementOption GetNewShearOption()
@@ -290,7 +291,7 @@ public partial class ReinforcementService : ReactiveObject
 				// not overlap.
 				if (group.X0 < x0 && group.X1 > x0)
 				{
-					return group.UpdateWith(X1: x0);
+					return group.UpdateWith(x1: x0);
 				}
 				return group;
 			}).Append(new ShearReinforcementGroup(
@@ -303,7 +304,7 @@ public partial class ReinforcementService : ReactiveObject
 						.ToList();
 
 		// Total weight is recomputed from the new list so it matches the groups stored.
-		UpdateReinforcementOption(option.UpdateWith(ReinforcementGroups: newList, TotalReinforcementWeight: Beam.GetSteelWeight(newList)));
+		UpdateReinforcementOption(option.UpdateWith(reinforcementGroups: new Optional<IEnumerable<ShearReinforcementGroup>>(newList), steelWeight: Beam.GetSteelWeight(newList)));
 	}
 
 	/// <summary>
@@ -325,6 +326,6 @@ public partial class ReinforcementService : ReactiveObject
 	{
 		// Except also drops duplicates, and it matches rg by the group type's equality.
 		var list = Beam.ShearReinforcementOption.ReinforcementGroups.Except([rg]).ToList();
-		UpdateReinforcementOption(Beam.ShearReinforcementOption.UpdateWith(ReinforcementGroups: list, TotalReinforcementWeight: Beam.GetSteelWeight(list)));
+		UpdateReinforcementOption(Beam.ShearReinforcementOption.UpdateWith(reinforcementGroups: new Optional<IEnumerable<ShearReinforcementGroup>>(list), steelWeight: Beam.GetSteelWeight(list)));
 	}
 }

@@ -88,7 +88,7 @@ public class ResultService : ReactiveObject
             .Select(res => GetResult(res) as LoadCase is not { } lc
                 ? Observable.Return(false)
                 : lc.WhenAnyValue(x => x.Duration)
-                    .Select(dur => dur is not LoadCaseDuration.Short))
+                    .Select(dur => dur is not LoadCaseDuration.VariableFree))
             .Switch()
             .Publish()
             .RefCount();

@@ -1,5 +1,4 @@
 using System.Reactive.Linq;
-using BeamEC2.Core.Domain.Material.Reinforcement;
 using ReactiveUI;
 using UnitsNet.Units;
 

@@ -1,13 +1,11 @@
 using BeamEC2.Core.Domain;
 using BeamEC2.Core.Domain.Geometry;
-using BeamEC2.Core.Domain.BeamModel;
 using BeamEC2.Core.Domain.LoadCombination;
 using BeamEC2.Core.Domain.Loads;
 using BeamEC2.Core.Extensions;
 using BeamEC2.Utilities;
 using BeamEC2.Utilities.Extensions;
 using BeamEC2.Utilities.Helpers;
-using BeamEC2.Utilities.Serilog;
 using DynamicData;
 using MathNet.Numerics;
 using ReactiveUI;
@@ -43,7 +41,7 @@ namespace BeamEC2.Model.Service
 		{
 			_modelService = modelService ?? Locator.Current.GetService<ModelService>();
 			_settingsService = settingsService ?? Locator.Current.GetService<SettingsService>();
-			BaselineEdge = BaselineEdge.TopChord;
+			BaselineEdge = BaselineEdge.TopFlat;
 			_lastSpan = new();
 		}
 
@@ -72,8 +70,8 @@ namespace BeamEC2.Model.Service
 				.ToList();
 
 			_modelService.RefreshModel(
-				newSpans: newSpans,
-				newLoadCases: updatedLoadCases);
+				spans: new Optional<IReadOnlyCollection<Span>>(newSpans),
+				loadCases: updatedLoadCases);
 
 			// This runs after the commit and may commit a second time.
 			TryNormalizeHeightOverrides(newSpans);
@@ -97,7 +95,7 @@ namespace BeamEC2.Model.Service
 				.WithHeight(firstHeight);
 
 			var resetSpans = spans
-				.Select(s => s.UpdateWith(heightOverride: Optional.Some<Length?>(null))!)
+				.Select(s => s.UpdateWith(heightOverride: new Optional<Length?>(null))!)
 				.ToList();
 
 			// Self-weight is computed again because the section height changed.
@@ -107,9 +105,9 @@ namespace BeamEC2.Model.Service
 				.ToList();
 
 			_modelService.RefreshModel(
-				newSpans: resetSpans,
-				newSection: newSection,
-				newLoadCases: updatedLoadCases);
+				spans: resetSpans,
+				section: new Optional<Core.Interfaces.CrossSection.IConcreteSection>(newSection),
+				loadCases: updatedLoadCases);
 		}
 
 		/// <summary>
@@ -126,10 +124,10 @@ namespace BeamEC2.Model.Service
 				var lastSupport = Beam.Supports.Last();
 				var lastSpan = Spans.Last();
 
-				// The old end support keeps its Guid and becomes a fixed support in the middle of
+				// The old end support keeps its Guid and becomes a simple support in the middle of
 				// the beam.
 				var innerSupport = lastSupport.UpdateWith(
-					default, default, SupportType.Fix, SupportLocation.Mid);
+					default, default, SupportType.Simple, SupportLocation.Middle);
 
 				// The new end support copies the old end support's settings, with a new Guid and a
 				// moment redistribution factor of 1. Example: the last support is at 6000 mm and
@@ -153,10 +151,10 @@ namespace BeamEC2.Model.Service
 			}
 			else
 			{
-				// The first span gets a default support at zero and a fixed support at its bottom
+				// The first span gets a simple support at zero and a simple support at its right
 				// end.
-				var leftSupport = new Support(Length.Zero);
-				var rightSupport = new Support(length, SupportType.Fix, SupportLocation.Bot);
+				var leftSupport = new Support(Length.Zero, SupportType.Simple, SupportLocation.Left);
+				var rightSupport = new Support(length, SupportType.Simple, SupportLocation.Right);
 
 				var span = new Span(length, leftSupport, rightSupport);
 				newSpans = new[] { span }.ToList().AsReadOnly();
@@ -192,8 +190,8 @@ namespace BeamEC2.Model.Service
 			{
 				if (allSpans.Count == 0)
 				{
-					var leftSupport = new Support(Length.Zero);
-					var rightSupport = new Support(length, SupportType.Fix, SupportLocation.Bot);
+					var leftSupport = new Support(Length.Zero, SupportType.Simple, SupportLocation.Left);
+					var rightSupport = new Support(length, SupportType.Simple, SupportLocation.Right);
 					allSpans.Add(new Span(length, leftSupport, rightSupport));
 					continue;
 				}
@@ -204,7 +202,7 @@ namespace BeamEC2.Model.Service
 				var lastSpan = allSpans.Last();
 
 				var innerSupport = lastSupport.UpdateWith(
-					default, default, SupportType.Fix, SupportLocation.Mid);
+					default, default, SupportType.Simple, SupportLocation.Middle);
 
 				var newSupport = lastSupport.UpdateWith(
 					Guid.NewGuid(),
@@ -441,22 +439,22 @@ namespace BeamEC2.Model.Service
 					// The flag is true when the load was past the end of the old beam.
 					var isOutsideNewBeamLength = load.X_Global > oldBeamLength;
 
-					// Example for XUnit with an old beam of 10000 mm and a new beam of 12000 mm: a
-					// load at 2500 mm moves to 3000 mm. The OriginSpan mode keeps the offset from
-					// the start of the span. The CurrentSpan mode scales the offset by the ratio
+					// Example for GlobalRelative with an old beam of 10000 mm and a new beam of 12000
+					// mm: a load at 2500 mm moves to 3000 mm. The LocalAbsolute mode keeps the offset
+					// from the start of the span. The LocalRelative mode scales the offset by the ratio
 					// of new to old span length, but only when the same span is found before and
-					// after. BeamStart keeps the absolute position.
+					// after. GlobalAbsolute keeps the absolute position.
 					var xGlobal = load.LoadCoordinates switch
 					{
-						LoadCoordinates.XSpace_ZeroReferencedToOriginSpan =>
+						LoadCoordinates.LocalAbsolute =>
 							newSpan.X0 + (load.X_Global - oldSpan.X0),
-						LoadCoordinates.XSpace_ZeroReferencedToCurrentSpan =>
+						LoadCoordinates.LocalRelative =>
 							oldSpan.Id == newSpan.Id
 								? newSpan.X0 + (load.X_Global - oldSpan.X0) * newSpan.Length / oldSpan.Length
 								: load.X_Global,
-						LoadCoordinates.XSpace_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalAbsolute =>
 							load.X_Global,
-						LoadCoordinates.XUnit_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalRelative =>
 							load.X_Global * newBeamLength / oldBeamLength,
 						_ => throw new ArgumentOutOfRangeException(nameof(load))
 					};
@@ -468,7 +466,7 @@ namespace BeamEC2.Model.Service
 					// old end but fits the new beam is made active again. Any other load keeps its
 					// current state.
 					var newLoad = load.UpdateWith(
-						x: xGlobal,
+						xGlobal: xGlobal,
 						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
 
 					return newLoad;
@@ -483,15 +481,15 @@ namespace BeamEC2.Model.Service
 
 					var xGlobal = load.LoadCoordinates switch
 					{
-						LoadCoordinates.XSpace_ZeroReferencedToOriginSpan =>
+						LoadCoordinates.LocalAbsolute =>
 							newSpan.X0 + (load.X_Global - oldSpan.X0),
-						LoadCoordinates.XSpace_ZeroReferencedToCurrentSpan =>
+						LoadCoordinates.LocalRelative =>
 							oldSpan.Id == newSpan.Id
 								? newSpan.X0 + (load.X_Global - oldSpan.X0) * newSpan.Length / oldSpan.Length
 								: load.X_Global,
-						LoadCoordinates.XSpace_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalAbsolute =>
 							load.X_Global,
-						LoadCoordinates.XUnit_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalRelative =>
 							load.X_Global * newBeamLength / oldBeamLength,
 						_ => throw new ArgumentOutOfRangeException(nameof(load))
 					};
@@ -499,7 +497,7 @@ namespace BeamEC2.Model.Service
 					var isOutsideOldBeamLength = xGlobal > newBeamLength;
 
 					var newLoad = load.UpdateWith(
-						x: xGlobal,
+						xGlobal: xGlobal,
 						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
 
 					return newLoad;
@@ -522,30 +520,30 @@ namespace BeamEC2.Model.Service
 
 					var xGlobal0 = load.LoadCoordinates switch
 					{
-						LoadCoordinates.XSpace_ZeroReferencedToOriginSpan =>
+						LoadCoordinates.LocalAbsolute =>
 							newSpan.X0 + (load.X0_Global - oldSpan.X0),
-						LoadCoordinates.XSpace_ZeroReferencedToCurrentSpan =>
+						LoadCoordinates.LocalRelative =>
 							oldSpan.Id == newSpan.Id
 								? newSpan.X0 + (load.X0_Global - oldSpan.X0) * newSpan.Length / oldSpan.Length
 								: load.X0_Global,
-						LoadCoordinates.XSpace_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalAbsolute =>
 							load.X0_Global,
-						LoadCoordinates.XUnit_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalRelative =>
 							load.X0_Global * newBeamLength / oldBeamLength,
 						_ => throw new ArgumentOutOfRangeException(nameof(load))
 					};
 
 					var xGlobal1 = load.LoadCoordinates switch
 					{
-						LoadCoordinates.XSpace_ZeroReferencedToOriginSpan =>
+						LoadCoordinates.LocalAbsolute =>
 							newSpan.X0 + (load.X1_Global - oldSpan.X0),
-						LoadCoordinates.XSpace_ZeroReferencedToCurrentSpan =>
+						LoadCoordinates.LocalRelative =>
 							oldSpan.Id == newSpan.Id
 								? newSpan.X0 + (load.X1_Global - oldSpan.X0) * newSpan.Length / oldSpan.Length
 								: load.X1_Global,
-						LoadCoordinates.XSpace_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalAbsolute =>
 							load.X1_Global,
-						LoadCoordinates.XUnit_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalRelative =>
 							load.X1_Global * newBeamLength / oldBeamLength,
 						_ => throw new ArgumentOutOfRangeException(nameof(load))
 					};
@@ -554,8 +552,8 @@ namespace BeamEC2.Model.Service
 					var isOutsideOldBeamLength = xGlobal1 > newBeamLength;
 
 					var newLoad = load.UpdateWith(
-						x0: xGlobal0,
-						x1: xGlobal1,
+						x0Global: xGlobal0,
+						x1Global: xGlobal1,
 						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
 
 					return newLoad;
@@ -572,30 +570,30 @@ namespace BeamEC2.Model.Service
 
 					var xGlobal0 = load.LoadCoordinates switch
 					{
-						LoadCoordinates.XSpace_ZeroReferencedToOriginSpan =>
+						LoadCoordinates.LocalAbsolute =>
 							newSpan.X0 + (load.X0_Global - oldSpan.X0),
-						LoadCoordinates.XSpace_ZeroReferencedToCurrentSpan =>
+						LoadCoordinates.LocalRelative =>
 							oldSpan.Id == newSpan.Id
 								? newSpan.X0 + (load.X0_Global - oldSpan.X0) * newSpan.Length / oldSpan.Length
 								: load.X0_Global,
-						LoadCoordinates.XSpace_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalAbsolute =>
 							load.X0_Global,
-						LoadCoordinates.XUnit_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalRelative =>
 							load.X0_Global * newBeamLength / oldBeamLength,
 						_ => throw new ArgumentOutOfRangeException(nameof(load))
 					};
 
 					var xGlobal1 = load.LoadCoordinates switch
 					{
-						LoadCoordinates.XSpace_ZeroReferencedToOriginSpan =>
+						LoadCoordinates.LocalAbsolute =>
 							newSpan.X0 + (load.X1_Global - oldSpan.X0),
-						LoadCoordinates.XSpace_ZeroReferencedToCurrentSpan =>
+						LoadCoordinates.LocalRelative =>
 							oldSpan.Id == newSpan.Id
 								? newSpan.X0 + (load.X1_Global - oldSpan.X0) * newSpan.Length / oldSpan.Length
 								: load.X1_Global,
-						LoadCoordinates.XSpace_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalAbsolute =>
 							load.X1_Global,
-						LoadCoordinates.XUnit_ZeroReferencedToBeamStart =>
+						LoadCoordinates.GlobalRelative =>
 							load.X1_Global * newBeamLength / oldBeamLength,
 						_ => throw new ArgumentOutOfRangeException(nameof(load))
 					};
@@ -603,8 +601,8 @@ namespace BeamEC2.Model.Service
 					var isOutsideOldBeamLength = xGlobal1 > newBeamLength;
 
 					var newLoad = load.UpdateWith(
-						x0: xGlobal0,
-						x1: xGlobal1,
+						x0Global: xGlobal0,
+						x1Global: xGlobal1,
 						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
 					return newLoad;
 				});

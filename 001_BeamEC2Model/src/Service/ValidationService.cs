@@ -135,8 +135,8 @@ public class ValidationService(
         {
             var isFirstSpan = spanNum == 1;
             var isLastSpan = spanNum == model.Spans.Count;
-            bool hasCantileverLeft = isFirstSpan && span.LeftSupport.SupportType == SupportType.Cantilever;
-            bool hasCantileverRight = isLastSpan && span.RightSupport.SupportType == SupportType.Cantilever;
+            bool hasCantileverLeft = isFirstSpan && span.LeftSupport.SupportType == SupportType.Free;
+            bool hasCantileverRight = isLastSpan && span.RightSupport.SupportType == SupportType.Free;
             
             // An end cantilever is exempt from the span-to-depth check; only the first span's left
             // support and the last span's right support are tested for this.
@@ -214,7 +214,7 @@ public class ValidationService(
         // Only Variable load cases are checked, and a load only counts when a support lies
         // strictly inside it; a load ending exactly on a support is not flagged.
         var distributedLoadWarnings =
-            model.LoadCases.Where(x => x.Duration == LoadCaseDuration.Variable)
+            model.LoadCases.Where(x => x.Duration == LoadCaseDuration.VariableFree)
                 .SelectMany(lc => lc.Loads.OfType<DistributedLoadBase>().Select(dl => (lc, dl)))
                 .Where(x =>
                     model.Supports.Any(sup => x.dl.X0_Global < sup.X && x.dl.X1_Global > sup.X))
@@ -288,7 +288,7 @@ public class ValidationService(
         var max_vct_ekv_lower = GetMaxVctThreshold(model.ConcreteMaterial.ExposureClass_LowerEdge);
         
         // Applies only under the Swedish national annex with exposure-class enforcement on.
-        if (model.ConcreteMaterial.NationalAnnex is NationalAnnex.SwedishNationalAnnexEKS10 && model.ConcreteMaterial.IsExposureClassEnforced)
+        if (model.ConcreteMaterial.NationalAnnex is Core.Eurocode.NationalAnnex.SwedishNationalAnnexEKS10 && model.ConcreteMaterial.IsExposureClassEnforced)
         {
             if (model.ConcreteMaterial.ExposureClassInputParameters.MaxVctEkv > max_vct_ekv_upper)
             {
@@ -299,7 +299,7 @@ public class ValidationService(
             }
         }
         
-        if (model.ConcreteMaterial.NationalAnnex is NationalAnnex.SwedishNationalAnnexEKS10 && model.ConcreteMaterial.IsExposureClassEnforced)
+        if (model.ConcreteMaterial.NationalAnnex is Core.Eurocode.NationalAnnex.SwedishNationalAnnexEKS10 && model.ConcreteMaterial.IsExposureClassEnforced)
         {
             if (model.ConcreteMaterial.ExposureClassInputParameters.MaxVctEkv > max_vct_ekv_lower)
             {
@@ -317,10 +317,10 @@ public class ValidationService(
         return exposure switch
         {
             ConcreteExposureClass.X0 => double.PositiveInfinity,
-            ConcreteExposureClass.X1 => 0.9,
-            ConcreteExposureClass.X2 => 0.6,
-            ConcreteExposureClass.X3 => 0.55,
-            ConcreteExposureClass.X4 => 0.55,
+            ConcreteExposureClass.XC1 => 0.9,
+            ConcreteExposureClass.XC2 => 0.6,
+            ConcreteExposureClass.XC3 => 0.55,
+            ConcreteExposureClass.XC4 => 0.55,
             ConcreteExposureClass.XS1 => 0.45,
             ConcreteExposureClass.XS2 => 0.45,
             ConcreteExposureClass.XS3 => 0.40,
@@ -367,10 +367,10 @@ public class ValidationService(
         return exposure switch
         {
             Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.X0 => (12, "C12/15"),
-            Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.X1 => (20, "C20/25"),
-            Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.X2 => (25, "C25/30"),
-            Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.X3 => (30, "C30/37"),
-            Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.X4 => (30, "C30/37"),
+            Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.XC1 => (20, "C20/25"),
+            Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.XC2 => (25, "C25/30"),
+            Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.XC3 => (30, "C30/37"),
+            Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.XC4 => (30, "C30/37"),
             Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.XS1 => (30, "C30/37"),
             Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.XS2 => (35, "C35/45"),
             Core.Material.Concrete.ExposureClass.Enums.ConcreteExposureClass.XS3 => (35, "C35/45"),

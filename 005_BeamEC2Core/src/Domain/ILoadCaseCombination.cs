@@ -5,7 +5,7 @@ namespace BeamEC2.Core.Domain;
 /// <summary>
 /// Interface for load case combinations that can be included in various design checks.
 /// </summary>
-public interface ILoadCaseCombination : IReactiveObject
+public interface ILoadCaseCombination : IReactiveObject, IDomainObject
 {
     /// <summary>
     /// Each flag selects which design checks include this combination.

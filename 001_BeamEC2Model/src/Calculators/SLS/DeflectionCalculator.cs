@@ -1,7 +1,6 @@
 using BeamEC2.Core.Domain;
 using BeamEC2.Core.Domain.Geometry;
 using BeamEC2.Core.Domain.LoadCombination;
-using BeamEC2.Core.Domain.Results;
 using BeamEC2.Core.Result;
 using BeamEC2.Model.CodeCheck;
 using BeamEC2.Model.Model;
@@ -381,7 +380,7 @@ namespace BeamEC2.Model.Calculators.SLS
             // the first span adds its left support, because each later span's left support is the
             // previous span's right support.
             var nodePositions = xCoordinates.
-                    DistinctBy(x => new XKey(x.X, SectionSide.L)).
+                    DistinctBy(x => new XKey(x.X, SectionSide.Left)).
                     GroupBy(x => beam.GetSpan(x)).
                     SelectMany(spanGroup =>
                     {
@@ -442,8 +441,8 @@ namespace BeamEC2.Model.Calculators.SLS
                     // Each node uses two consecutive indices, translation first and then rotation.
                     return new Node(
                         n.Item1,
-                        new TranslationalDegreeOfFreedom(indx++, isFree: true, ForcePerLength.Zero),
-                        new RotationalDegreeOfFreedom(indx++, isFree: true, RotationalStiffness.Zero));
+                        new TranslationalDegreeOfFreedom(indx++, IsFree: true, ForcePerLength.Zero),
+                        new RotationalDegreeOfFreedom(indx++, IsFree: true, RotationalStiffness.Zero));
                 }
 
                 // Here the translational stiffness is used for the vertical spring type degree of freedom
@@ -457,7 +456,7 @@ namespace BeamEC2.Model.Calculators.SLS
             var calcs = nodes.SkipLast(1).Zip(nodes.Skip(1), (leftNode, rightNode) =>
             {
                 // Each element's stiffness is taken from the section at its midpoint, left side.
-                var xCoord = new XKey(0.5 * (leftNode.X + rightNode.X), SectionSide.L);
+                var xCoord = new XKey(0.5 * (leftNode.X + rightNode.X), SectionSide.Left);
                 var (_, _, _, _, _, _, EI) = GetResults(beam,
                     combinations,
                     _ => 0.0, //dummy function, we do not care for the final curvature, only EI
@@ -512,7 +511,10 @@ namespace BeamEC2.Model.Calculators.SLS
                 }
 
                 // get cracked results
-                List<Element> elements = calcs.Select(elem => new Element(elem.Item1, elem.Item2, elem.Item4)).ToList();
+                // An element ending at a span end takes that span's end connection; inner joints are rigid.
+                List<Element> elements = calcs.Select(elem => new Element(elem.Item1, elem.Item2, elem.Item4,
+                    beam.Spans.FirstOrDefault(span => span.LeftSupport.X == elem.Item1.X)?.LeftEndConnectionRigidityRatio ?? 1.0,
+                    beam.Spans.FirstOrDefault(span => span.RightSupport.X == elem.Item2.X)?.RightEndConnectionRigidityRatio ?? 1.0)).ToList();
 
                 // The beam is re-solved with the current element stiffnesses. The next pass reads
                 // its moments to update the stiffnesses.
@@ -711,8 +713,8 @@ namespace BeamEC2.Model.Calculators.SLS
                     var result = new DeflectionResult(
                         M_max,
                         M_min,
-                        thetaMax: theta_new.Radians().ToUnit(AngleUnit.Milliradian),
-                        thetaMin: theta_new.Radians().ToUnit(AngleUnit.Milliradian),
+                        thetamax: theta_new.Radians().ToUnit(AngleUnit.Milliradian),
+                        thetamin: theta_new.Radians().ToUnit(AngleUnit.Milliradian),
                         ymax: dy_new.Meters().ToUnit(LengthUnit.Meter),
                         ymin: dy_new.Meters().ToUnit(LengthUnit.Meter));
                     calcUpperEdge.Add(x, upperCalc);

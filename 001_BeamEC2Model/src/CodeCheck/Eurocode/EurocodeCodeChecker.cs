@@ -4,9 +4,7 @@ using BeamEC2.Core.Calculators;
 using BeamEC2.Core.Design;
 using BeamEC2.Core.Domain.Geometry;
 using BeamEC2.Core.Domain.Geometry.CrossSection;
-using BeamEC2.Core.Domain.LoadGenerators;
 using BeamEC2.Core.Domain.Loads;
-using BeamEC2.Core.Domain.Results;
 using BeamEC2.Core.Reporting;
 using BeamEC2.Model.Calculators.SLS;
 using BeamEC2.Model.Model.Results;
@@ -99,9 +97,9 @@ public class EurocodeCodeChecker : ReactiveObject
                             UpdateDesignChecks(
                             [
                                 DesignCheck.Create("7.4.1(4)", Calculation<double>.Error(double.PositiveInfinity, errorMessage), "Deflection, Total load",
-                                    DesignCheckType.SLS_control, PlacementOverlap: beam.SlsCombinationsDeflection.Count != 0),
+                                    DesignCheckType.SLS, IsApplicable: beam.SlsCombinationsDeflection.Count != 0),
                                 DesignCheck.Create("7.4.1(5)", Calculation<double>.Error(double.PositiveInfinity, errorMessage), "Deflection, After construction",
-                                    DesignCheckType.SLS_control, PlacementOverlap: beam.SlsCombinationsDeflection.Count != 0),
+                                    DesignCheckType.SLS, IsApplicable: beam.SlsCombinationsDeflection.Count != 0),
                             ]);
                             // This batch holds only "7.4.1" checks, so UpdateDesignChecks keeps
                             // all existing ULS and detailing checks.
@@ -129,9 +127,9 @@ public class EurocodeCodeChecker : ReactiveObject
                                     ? $"Deflection could not be calculated. {deflections.FailureReason}"
                                     : "Deflection could not be calculated.";
                                 designChecks.Add(DesignCheck.Create("7.4.1(4)", Calculation<double>.Error(double.PositiveInfinity, errorMessage), "Deflection, Total load",
-                                    DesignCheckType.SLS_control, PlacementOverlap: beam.SlsCombinationsDeflection.Count != 0));
+                                    DesignCheckType.SLS, IsApplicable: beam.SlsCombinationsDeflection.Count != 0));
                                 designChecks.Add(DesignCheck.Create("7.4.1(5)", Calculation<double>.Error(double.PositiveInfinity, errorMessage), "Deflection, After construction",
-                                    DesignCheckType.SLS_control, PlacementOverlap: beam.SlsCombinationsDeflection.Count != 0));
+                                    DesignCheckType.SLS, IsApplicable: beam.SlsCombinationsDeflection.Count != 0));
                             }
                         }
 
@@ -188,14 +186,14 @@ public class EurocodeCodeChecker : ReactiveObject
         // ULS and SLS utilisation are 0 when no active check of that type exists.
         DesignChecks
             .Connect()
-            .Filter(x => x.IsActivated && x.DesignCheckType == DesignCheckType.ULS_control)
+            .Filter(x => x.IsActivated && x.DesignCheckType == DesignCheckType.ULS)
             .ToCollection()
             .Select(checks => checks.DefaultIfEmpty()
                 .MaxBy(x => x?.Check.Result ?? 0)?.Check.Result ?? 0)
             .ToPropertyEx(this, x => x.UlsUtilization);
         DesignChecks
             .Connect()
-            .Filter(x => x.IsActivated && x.DesignCheckType == DesignCheckType.SLS_control)
+            .Filter(x => x.IsActivated && x.DesignCheckType == DesignCheckType.SLS)
             .ToCollection()
             .Select(checks => checks.DefaultIfEmpty()
                 .MaxBy(x => x?.Check.Result ?? 0)?.Check.Result ?? 0)
@@ -377,8 +375,8 @@ public class EurocodeCodeChecker : ReactiveObject
                         new LatexEquationLine(deflection.ToUnitValue(0, 1), $"y{"max".Sub()} = {deflection.ToUnitValue(0, 1).ToLaTeX()} = \\frac{{ L }}{{ {Precision.Round(span.Length / deflection, 0).RoundToDisplayStringLatex(0, 0)} }}"),
                         new LatexEquationLine(deflection.ToUnitValue(0, 1), $"y{"limit".Sub()} = \\frac{{ L }}{{ {deflLimit} }} = {(span.Length / deflLimit).ToUnitValue().ToLaTeX()}"),
                     }), 
-                "Deflection, Total load", DesignCheckType.SLS_control, 
-                PlacementOverlap: model.Beam.SlsCombinationsDeflection.Count != 0);
+                "Deflection, Total load", DesignCheckType.SLS, 
+                IsApplicable: model.Beam.SlsCombinationsDeflection.Count != 0);
         }
         // The after-construction check measures total minus instant deflection against its own
         // limit. It is skipped without instant results.
@@ -429,8 +427,8 @@ public class EurocodeCodeChecker : ReactiveObject
                                 new LatexEquationLine(deflection.ToUnitValue(0, 1), $"y = y{"total".Sub()} - y{"instant".Sub()} = {deflection.ToUnitValue(0, 1).ToLaTeX()} = \\frac{{ L }}{{ {Precision.Round(span.Length / deflection, 0).RoundToDisplayStringLatex(0, 0)} }}"),
                                 new LatexEquationLine(deflection.ToUnitValue(0, 1), $"y{"limit".Sub()} = \\frac{{ L }}{{ {deflLimit} }} = {(span.Length / deflLimit).ToUnitValue().ToLaTeX()}"),
                             }),
-                        "Deflection, After construction", DesignCheckType.SLS_control,
-                        PlacementOverlap: model.Beam.SlsCombinationsDeflection.Count != 0);
+                        "Deflection, After construction", DesignCheckType.SLS,
+                        IsApplicable: model.Beam.SlsCombinationsDeflection.Count != 0);
             }
         }
     }
@@ -497,7 +495,7 @@ public class EurocodeCodeChecker : ReactiveObject
                 "\\eta",
                 $"\\max \\left( \\frac{{ l{"0t".Sub()} / b }}{{ 50 / \\left( h/b \\right)^{{1/3}} }} ; \\frac{{ h/b }}{{ 2.5 }} \\right)",
                 $"\\max \\left( \\frac{{ {l.RoundToDisplayStringLatex(0, 1)} /{bw.RoundToDisplayStringLatex(0, 1)} }}{{ 50 / \\left( {h.RoundToDisplayStringLatex(0, 1)}/{bw.RoundToDisplayStringLatex(0, 1)} \\right)^{{1/3}} }} ; \\frac{{ {h.RoundToDisplayStringLatex(0, 1)}/{bw.RoundToDisplayStringLatex(0, 1)} }}{{ 2.5 }} \\right)",
-                x => (x * 100).ToUnitValue("\\%")), "Lateral Instability", DesignCheckType.ULS_control,
+                x => (x * 100).ToUnitValue("\\%")), "Lateral Instability", DesignCheckType.ULS,
                 "Note that failing this check does not necessarily mean that the lateral instability will be a problem." +
                 Environment.NewLine + "Also note that this check can be ignored if the beam has sufficient lateral bracing." +
                 Environment.NewLine + "To remove this check, go to \"Calculation Settings\" and uncheck \"Check Lateral instability according to 5.9(3)\"."));
@@ -600,7 +598,7 @@ public class EurocodeCodeChecker : ReactiveObject
                             $"\\frac{{ {ratioString} \\cdot {innerCrit.ResStr} }}{{ {A_sSupport.ResStr} }}",
                             x => (x * 100).ToUnitValue("\\%"), lines)
                         : Calculation<double>.Error(double.PositiveInfinity, "No anchored bottom reinforcement at the support"),
-                    isEndSupport ? "Longitudinal Support Reinforcement" : "Bottom Reinforcement at Intermediate Support", DesignCheckType.ULS_detailing,
+                    isEndSupport ? "Longitudinal Support Reinforcement" : "Bottom Reinforcement at Intermediate Support", DesignCheckType.Detailing,
                     MissingBearingWidthNote(utilization, supportWidth)));
             }
 
@@ -744,7 +742,7 @@ public class EurocodeCodeChecker : ReactiveObject
                                 $"\\frac{{ {betaSpan.RoundToDisplayStringLatex(2, 0)} \\cdot {innerCrit.ResStr} }}{{ {A_sSupport.ResStr} }}",
                                 x => (x * 100).ToUnitValue("\\%"))
                             : Calculation<double>.Error(double.PositiveInfinity, $"No bottom reinforcement at {location}"),
-                        isEndSupport ? "Min. End Anchorage Reinforcement" : "Bottom Reinforcement at Intermediate Support", DesignCheckType.ULS_detailing,
+                        isEndSupport ? "Min. End Anchorage Reinforcement" : "Bottom Reinforcement at Intermediate Support", DesignCheckType.Detailing,
                         isEndSupport ? "Whether those bars can be anchored is 9.2.1.4(2)." : string.Empty));
                 }
 
@@ -832,7 +830,7 @@ public class EurocodeCodeChecker : ReactiveObject
                                 $"\\frac{{ {maxLines[maxLines.Count - 2].Result.ToLaTeX(false)} }}{{ {maxLines[maxLines.Count - 1].Result.ToLaTeX(false)} }}",
                                 x => (x * 100).ToUnitValue("\\%"), maxLines)
                             : Calculation<double>.Error(double.PositiveInfinity, "No bottom bar reaches max(10ϕ, 100 mm) past the line of contact at the support"),
-                        "End Anchorage Length", DesignCheckType.ULS_detailing,
+                        "End Anchorage Length", DesignCheckType.Detailing,
                         $"Anchorage is measured from the line of contact at the support (9.2.1.4(3)).{MissingBearingWidthNote(maxUtilization, maxSupportWidth, Environment.NewLine)}"));
                 }
             }

@@ -187,8 +187,8 @@ public class EurocodeDesignSection
 
         var k = ds.CalculationSettings.CompressiveZoneCondition switch
         {
-            CompressiveZoneCondition._7_1_3_1 => k0,
-            CompressiveZoneCondition._7_1_3_2 => k1,
+            CompressiveZoneCondition._045 => k0,
+            CompressiveZoneCondition._0617 => k1,
             _ => throw new NotImplementedException()
         };
 
@@ -279,16 +279,16 @@ public class EurocodeDesignSection
                                        ConcreteExposureClass.XD1
                                        or ConcreteExposureClass.XD2
                                        or ConcreteExposureClass.XD3
-                                       or ConcreteExposureClass.XF1
-                                       or ConcreteExposureClass.XF2
-                                       or ConcreteExposureClass.XF3);
+                                       or ConcreteExposureClass.XS1
+                                       or ConcreteExposureClass.XS2
+                                       or ConcreteExposureClass.XS3);
         var isCompression_lower = (beam.ConcreteMaterial.ExposureClass_LowerEdge is
             ConcreteExposureClass.XD1
             or ConcreteExposureClass.XD2
             or ConcreteExposureClass.XD3
-            or ConcreteExposureClass.XF1
-            or ConcreteExposureClass.XF2
-            or ConcreteExposureClass.XF3);
+            or ConcreteExposureClass.XS1
+            or ConcreteExposureClass.XS2
+            or ConcreteExposureClass.XS3);
 
         // The limit is 0.6·fck on the absolute stress, so compressive stress counts regardless of
         // its sign. For example, fck = 30 MPa gives 18 MPa, and a stress of 9 MPa gives 0.5.
@@ -727,29 +727,29 @@ public class EurocodeDesignSection
         // The flag marks whether any ULS or accidental combination exists, so the check can be
         // shown as not applicable otherwise.
         yield return DesignCheck.Create("6.1", UtilizationRatio_Moment, "Moment Resistance",
-            DesignCheckType.Code, designCheckDetailTextLatex: string.Empty,
-            anyCombosAny: beam.UlsCombinations.Count > 0 || beam.AccCombinations.Count > 0,
-            reinforcementUpperEdge: DesignSection.ReinforcementUpperEdge,
-            reinforcementLowerEdge: DesignSection.ReinforcementLowerEdge, xKey: DesignSection.XKey);
+            DesignCheckType.ULS, ExtraInfo: string.Empty,
+            IsApplicable: beam.UlsCombinations.Count > 0 || beam.AccCombinations.Count > 0,
+            UpperEdgeReinforcement: DesignSection.ReinforcementUpperEdge,
+            LowerEdgeReinforcement: DesignSection.ReinforcementLowerEdge, LocationCoordinate: DesignSection.XKey);
 
         yield return DesignCheck.Create("6.2.1(5)", UtilizationRatio_ShearForce, "Shear Force Resistance",
-            DesignCheckType.Code, designCheckDetailTextLatex: string.Empty,
-            anyCombosAny: beam.UlsCombinations.Count > 0 || beam.AccCombinations.Count > 0,
-            reinforcementUpperEdge: DesignSection.ReinforcementUpperEdge,
-            reinforcementLowerEdge: DesignSection.ReinforcementLowerEdge, xKey: DesignSection.XKey);
+            DesignCheckType.ULS, ExtraInfo: string.Empty,
+            IsApplicable: beam.UlsCombinations.Count > 0 || beam.AccCombinations.Count > 0,
+            UpperEdgeReinforcement: DesignSection.ReinforcementUpperEdge,
+            LowerEdgeReinforcement: DesignSection.ReinforcementLowerEdge, LocationCoordinate: DesignSection.XKey);
         // The compressive-zone check is emitted only when at least one edge has reinforcement
         // layers.
         if (DesignSection.ReinforcementLowerEdge.ReinforcementLayers.Count != 0 ||
             DesignSection.ReinforcementUpperEdge.ReinforcementLayers.Count != 0)
         {
             yield return DesignCheck.Create("5.6.3(2)", UtilizationRatio_CompressiveZone, "Compressive Zone",
-                DesignCheckType.Code,
-                designCheckDetailTextLatex:
+                DesignCheckType.ULS,
+                ExtraInfo:
                 "Note that the paragraph 5.6.3(2) relates to regions of plastic hinges when designing according to plastic analysis." +
                 Environment.NewLine +
                 "It is however often considered a good engineering practice to limit x/d in linear elastic analysis as well.",
-                anyCombosAny: true, reinforcementUpperEdge: DesignSection.ReinforcementUpperEdge,
-                reinforcementLowerEdge: DesignSection.ReinforcementLowerEdge, xKey: DesignSection.XKey);
+                IsApplicable: true, UpperEdgeReinforcement: DesignSection.ReinforcementUpperEdge,
+                LowerEdgeReinforcement: DesignSection.ReinforcementLowerEdge, LocationCoordinate: DesignSection.XKey);
         }
 
         // The redistribution check is listed only when some span has redistributed support
@@ -757,14 +757,14 @@ public class EurocodeDesignSection
         if (SupportMomentRedistribution.IsRedistributed(beam.Spans.ToList()))
         {
             yield return DesignCheck.Create("5.5(4)", UtilizationRatio_MomentRedistribution, "Moment Redistribution",
-                DesignCheckType.Code,
-                designCheckDetailTextLatex:
+                DesignCheckType.ULS,
+                ExtraInfo:
                 "According to 5.5(4), moments may be redistributed without a rotation capacity check when the ratio δ of the redistributed to the elastic moment stays above a limit." +
                 Environment.NewLine +
                 "Checked at supports and at span peaks where the moment is reduced.",
-                anyCombosAny: beam.UlsCombinations.Count > 0 || beam.AccCombinations.Count > 0,
-                reinforcementUpperEdge: DesignSection.ReinforcementUpperEdge,
-                reinforcementLowerEdge: DesignSection.ReinforcementLowerEdge, xKey: DesignSection.XKey);
+                IsApplicable: beam.UlsCombinations.Count > 0 || beam.AccCombinations.Count > 0,
+                UpperEdgeReinforcement: DesignSection.ReinforcementUpperEdge,
+                LowerEdgeReinforcement: DesignSection.ReinforcementLowerEdge, LocationCoordinate: DesignSection.XKey);
         }
     }
 
@@ -931,7 +931,7 @@ public class EurocodeDesignSection
                         ..etaMinReinf1.LatexEquationLines, LatexEquationLine.Text(""),
                         LatexEquationLine.Text(""),
                         LatexEquationLine.Text(""),
-                        beam.CalculationSettings.RestraintType732 == RestraintType732.PureTension
+                        beam.CalculationSettings.RestraintType732 == RestraintType732.EdgeRestraint
                             ? LatexEquationLine.Text("Crack Width Calculation")
                             : LatexEquationLine.Custom(
                                 $"\\text{{Crack Width Calculation for }}\\sigma{"s".Sub()}",
@@ -974,7 +974,7 @@ public class EurocodeDesignSection
                         ..etaMinReinf2.LatexEquationLines, LatexEquationLine.Text(""),
                         LatexEquationLine.Text(""),
                         LatexEquationLine.Text(""),
-                        beam.CalculationSettings.RestraintType732 == RestraintType732.PureTension
+                        beam.CalculationSettings.RestraintType732 == RestraintType732.EdgeRestraint
                             ? LatexEquationLine.Text("Crack Width Calculation")
                             : LatexEquationLine.Custom(
                                 $"\\text{{Crack Width Calculation for }}\\sigma{"s".Sub()}",
@@ -1011,10 +1011,10 @@ public class EurocodeDesignSection
 
         yield return DesignCheck.Create("8.2", UtilizationRatio_BarSpacing, "Longitudinal Reinforcement Spacing",
             DesignCheckType.Detailing,
-            designCheckDetailTextLatex: string.Empty,
-            anyCombosAny: true, reinforcementUpperEdge: DesignSection.ReinforcementUpperEdge,
-            reinforcementLowerEdge: DesignSection.ReinforcementLowerEdge,
-            xKey: DesignSection.XKey);
+            ExtraInfo: string.Empty,
+            IsApplicable: true, UpperEdgeReinforcement: DesignSection.ReinforcementUpperEdge,
+            LowerEdgeReinforcement: DesignSection.ReinforcementLowerEdge,
+            LocationCoordinate: DesignSection.XKey);
 
         var etaMinimumReinforcement1 = DesignSection.As_min9211_ue / DesignSection.ReinforcementUpperEdge.Area.Result;
         var etaMinimumReinforcement2 = DesignSection.As_min9211_le / DesignSection.ReinforcementLowerEdge.Area.Result;
@@ -1034,10 +1034,10 @@ public class EurocodeDesignSection
                                 DesignSection.XKey.X.ToUnitValue(0, 1, ""), ""))
                             .ToList()
                     ]), "Min. Reinforcement", DesignCheckType.Detailing,
-                designCheckDetailTextLatex: string.Empty,
-                anyCombosAny: true, reinforcementUpperEdge: DesignSection.ReinforcementUpperEdge,
-                reinforcementLowerEdge: DesignSection.ReinforcementLowerEdge,
-                xKey: DesignSection.XKey)
+                ExtraInfo: string.Empty,
+                IsApplicable: true, UpperEdgeReinforcement: DesignSection.ReinforcementUpperEdge,
+                LowerEdgeReinforcement: DesignSection.ReinforcementLowerEdge,
+                LocationCoordinate: DesignSection.XKey)
             : DesignCheck.Create("9.2.1.1", Calculation<double>.Success(
                     etaMinimumReinforcement2, $"\\eta",
                     $"\\frac{{ {DesignSection.As_min9211_le.Symbol} }}{{ {DesignSection.ReinforcementLowerEdge.Area.Symbol} }}",
@@ -1050,10 +1050,10 @@ public class EurocodeDesignSection
                                     DesignSection.XKey.X.ToUnitValue(0, 1, ""), ""))
                             .ToList()
                     ]), "Min. Reinforcement", DesignCheckType.Detailing,
-                designCheckDetailTextLatex: string.Empty,
-                anyCombosAny: true, reinforcementUpperEdge: DesignSection.ReinforcementUpperEdge,
-                reinforcementLowerEdge: DesignSection.ReinforcementLowerEdge,
-                xKey: DesignSection.XKey);
+                ExtraInfo: string.Empty,
+                IsApplicable: true, UpperEdgeReinforcement: DesignSection.ReinforcementUpperEdge,
+                LowerEdgeReinforcement: DesignSection.ReinforcementLowerEdge,
+                LocationCoordinate: DesignSection.XKey);
 
         // The minimum shear reinforcement check applies to everything except slab strips. Slab
         // strips get the spacing check below instead.
@@ -1104,10 +1104,10 @@ public class EurocodeDesignSection
                     "Min. Shear Reinforcement",
                     DesignCheckType.Detailing,
                     $@"Minimum shear reinforcement according to EC2 9.2.2(5){Environment.NewLine}Required even when VEd ≤ VRd,c to ensure ductile failure mode.",
-                    anyCombosAny: true,
-                    reinforcementUpperEdge: DesignSection.ReinforcementUpperEdge,
-                    reinforcementLowerEdge: DesignSection.ReinforcementLowerEdge,
-                    xKey: DesignSection.XKey);
+                    IsApplicable: true,
+                    UpperEdgeReinforcement: DesignSection.ReinforcementUpperEdge,
+                    LowerEdgeReinforcement: DesignSection.ReinforcementLowerEdge,
+                    LocationCoordinate: DesignSection.XKey);
             }
         }
 
@@ -1194,11 +1194,11 @@ public class EurocodeDesignSection
             );
 
         return DesignCheck.Create("4.4.1", reporting, "Concrete Cover", DesignCheckType.Detailing,
-            designCheckDetailTextLatex: string.Empty,
-            anyCombosAny: true,
-            reinforcementUpperEdge: designSection.ReinforcementUpperEdge,
-            reinforcementLowerEdge: designSection.ReinforcementLowerEdge,
-            xKey: designSection.XKey);
+            ExtraInfo: string.Empty,
+            IsApplicable: true,
+            UpperEdgeReinforcement: designSection.ReinforcementUpperEdge,
+            LowerEdgeReinforcement: designSection.ReinforcementLowerEdge,
+            LocationCoordinate: designSection.XKey);
     }
 
     private static Calculation<UnitsNet.Area> GetCombinedReinforcementAreaCalculation(

@@ -5,7 +5,6 @@ using BeamEC2.Core.Domain.Loads;
 using BeamEC2.Core.Domain.LoadCombination;
 using BeamEC2.Core.Result;
 using BeamEC2.Model.CodeCheck;
-using BeamEC2.Model.Input;
 using BeamEC2.StructuralAnalysis;
 using BeamEC2.Utilities;
 using BeamEC2.Utilities.Extensions;
@@ -64,7 +63,7 @@ public class BeamCalculation
                beam.LoadCases,
                beam.LoadCombinations,
                beam.Nodes,
-               redistributedSupportMoments: redistributionFactors);
+               supportMomentFactors: redistributionFactors);
 
          // 6226
          if (!beam.CalculationSettings.IsShearReduction6226Enabled)
@@ -92,7 +91,7 @@ public class BeamCalculation
                }).ToList(),
                beam.LoadCombinations,
                beam.Nodes,
-               redistributedSupportMoments: redistributionFactors);
+               supportMomentFactors: redistributionFactors);
          }
 
          // Zones must exist before ResultCoordinates and the shear splines, which are both built
@@ -112,7 +111,9 @@ public class BeamCalculation
          {
             // Appending SectionalResult.Empty keeps Max defined when there are no ULS
             // combinations.
-            var maxMults = results.DesignSectionCoordinates.ToDictionary(
+            // The Left and Right keys at a support share one x; the spline takes one of them, as a
+            // zero-length segment would interpolate to NaN there.
+            var maxMults = results.DesignSectionCoordinates.DistinctBy(x => x.X_Rounded).ToDictionary(
                x => x,
                x => beam.UlsCombinations
                   .Select(uls => UltimateModelResults.GetSectionalResult(x, uls))
@@ -122,7 +123,7 @@ public class BeamCalculation
 
             // Stored as the maximum of −Mmin, then negated again for the spline, so the spline
             // holds the most negative moment.
-            var minMults = results.DesignSectionCoordinates.ToDictionary(
+            var minMults = results.DesignSectionCoordinates.DistinctBy(x => x.X_Rounded).ToDictionary(
                x => x, 
                x => beam.UlsCombinations
                   .Select(uls => UltimateModelResults.GetSectionalResult(x, uls))
@@ -319,7 +320,7 @@ public class BeamCalculation
       }
 
       Length strutProjection(Length x) =>
-         0.9 * _beam.dmin(new XKey(x, SectionSide.Right)) * beam.ConcreteMaterial.CotTheta;
+         0.9 * _beam.dmin(new XKey(x, SectionSide.Middle)) * beam.ConcreteMaterial.CotTheta;
    }
 
    #region static moment adjustment

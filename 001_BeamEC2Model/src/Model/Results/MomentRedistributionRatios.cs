@@ -101,7 +101,7 @@ public static class MomentRedistributionRatios {
 
                     var supportMoment = moment(elastic, supportLine);
 
-                    var neighbouringMoment = supportLine.SectionSide == SectionSide.BeforeSideSwitch
+                    var neighbouringMoment = supportLine.SectionSide == SectionSide.Left
                         ? ordered.Where(x => x.X < support.X0).Cast<XKey?>().LastOrDefault()
                         : ordered.Where(x => x.X > support.X1).Cast<XKey?>().FirstOrDefault();
                     // A support is skipped when its moment is not positive or when the nearest
@@ -167,9 +167,9 @@ public static class MomentRedistributionRatios {
         var offset = (x.X - support.X).Millimeters;
 
         return offset switch {
-            < -SupportLineToleranceMillimeters => side == SectionSide.BeforeSideSwitch,
-            > SupportLineToleranceMillimeters => side == SectionSide.AfterSideSwitch,
-            _ => x.SectionSide == SectionSide.Both || x.SectionSide == side
+            < -SupportLineToleranceMillimeters => side == SectionSide.Left,
+            > SupportLineToleranceMillimeters => side == SectionSide.Right,
+            _ => x.SectionSide == SectionSide.Middle || x.SectionSide == side
         };
     }
 

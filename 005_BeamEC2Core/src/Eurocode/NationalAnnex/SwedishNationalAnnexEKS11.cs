@@ -61,7 +61,7 @@ public class SwedishNationalAnnexEKS11 : SwedishNationalAnnexEKS10
             // 6.10a contains only the permanent cases, since Get610aSTR would give the variable
             // ones 1.5·Psi0.
             var comb610a = LoadComb.AutoGenerate(getId, UlsCombinationNames.Str610a,
-                permanentLoadCases, lc => Get610aSTR(lc, securityClassFactor));
+                permanentLoadCases, lc => Get610aSTR(lc, securityClassFactor), addLd: true);
             yield return comb610a;
 
             loadCombsToEnvelope.Add(comb610a.Id);
@@ -73,7 +73,7 @@ public class SwedishNationalAnnexEKS11 : SwedishNationalAnnexEKS10
         {
             var comb610B = LoadComb.AutoGenerate(getId,
                 variableLoadCases.Count == 1 ? UlsCombinationNames.Str610b : UlsCombinationNames.Str610b + " - " + mainVariableLoadCase.Name,
-                loadCases, lc => Get610bSTR(lc, securityClassFactor, mainVariableLoadCase));
+                loadCases, lc => Get610bSTR(lc, securityClassFactor, mainVariableLoadCase), addLd: true);
             yield return comb610B;
             loadCombsToEnvelope.Add(comb610B.Id);
         }
@@ -82,6 +82,6 @@ public class SwedishNationalAnnexEKS11 : SwedishNationalAnnexEKS10
         // An envelope is made only from two or more combinations; with a single one it would just
         // repeat that combination.
         if (loadCombsToEnvelope.Count > 1)
-            yield return new EnvelopeCombination(getId, UlsCombinationNames.StrEnvelope, loadCombsToEnvelope);
+            yield return new EnvelopeCombination(getId, UlsCombinationNames.StrEnvelope, loadCombsToEnvelope, addLd: true);
     }
 }
