@@ -16,8 +16,8 @@ public abstract record CheckedInstant
     public static CheckedInstant Of(Stage stage)
         => stage switch
         {
-            Stage.AtRelease or Stage.Lifting or Stage.Storage or Stage.Transport or Stage.Erection => new StageStart(),
-            Stage.InService => new StageEnd()
+            Stage.Transfer or Stage.FinalShort or Stage.Storage or Stage.Transport or Stage.Erection => new StageStart(),
+            Stage.FinalLong => new StageEnd()
         };
 
     public sealed record StageStart : CheckedInstant;

@@ -1,6 +1,5 @@
 using System;
 
-using ZalroNo.Section.DomainObjects.AI;
 
 namespace ZalroNo.Section.Core.AI;
 

@@ -9,6 +9,7 @@ using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Formatting;
 using ZalroNo.UI.Models;
 using UnitsNet;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 
 namespace ZalroNo.Section.Core.Durability;
 

@@ -77,7 +77,7 @@ public abstract record StirrupCage
         /// bar circle in both cases.
         /// </summary>
         public double TransverseLegSpan_mm =>
-            Placement is CagePlacement.Hugging or CagePlacement.FollowsTheBars
+            Placement is CagePlacement.WrapsTheRegion or CagePlacement.FollowsTheBars
                 ? Centerline.Width
                 : Region.Width - 2 * OuterCover_mm - Diameter_mm;
 

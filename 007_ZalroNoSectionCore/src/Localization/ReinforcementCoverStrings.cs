@@ -50,7 +50,7 @@ public static class ReinforcementCoverStrings
 
     public static string CoverColumnTooltipFor(ElementKind kind) => kind switch
     {
-        ElementKind.Bar => CoverColumnTooltip,
+        ElementKind.Rebar => CoverColumnTooltip,
         _               => StrandCoverColumnTooltip,
     };
 

@@ -17,9 +17,9 @@ internal static class BeamLateralStability
         // 2.5. Any other stage throws.
         var (a, b, clause) = stage switch
         {
-            Stage.ReleasedCasting or Stage.Transport or Stage.Erection =>
+            Stage.Storage or Stage.Transport or Stage.Erection =>
                 (70.0, 3.5, "EN 1992-1-1 Eq. (5.40b)"),
-            Stage.CompositeConstruction or Stage.FactoryProduction =>
+            Stage.FinalShort or Stage.FinalLong =>
                 (50.0, 2.5, "EN 1992-1-1 Eq. (5.40a)"),
             _ => throw new ArgumentOutOfRangeException(nameof(stage)),
         };

@@ -87,7 +87,7 @@ internal static class MemberDeflectionLimit
     private static DesignCheckResult Row(CheckContext<SectionCheckInput, IDesignCase> ctx, MemberDeflectionResult worst) =>
         ctx.Row(
             worst.UtilizationRatio,
-            MemberCombinationNames.Of(CombinationEquationKey.FrequentEquilibrium),
+            MemberCombinationNames.Of(CombinationEquationKey.Sls615),
             Guid.Empty,
             worst);
 

@@ -102,7 +102,7 @@ internal abstract record MemberOutline
         (HollowCoreGeometryState Profile, _) => new Plank(Profile),
         (RectangularGeometryState R, MemberType.Beam) => new Beam(R),
         (InvertedTGeometryState T, MemberType.Beam) => new Beam(T),
-        (SlabStripGeometryState { Topping: null } S, MemberType.Strip) => new Strip(S),
+        (SlabStripGeometryState { Topping: null } S, MemberType.Slab) => new Strip(S),
         _ => null
     };
 }

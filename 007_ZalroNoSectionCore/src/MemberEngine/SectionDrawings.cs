@@ -140,7 +140,7 @@ public sealed record SectionStageState(
     /// ordinal is reported in transport when the crack opened in transport;
     /// otherwise the stage at that ordinal from <see cref="SteppedIn"/>.</summary>
     public Stage CrackSetIn(int set)
-        => CrackOpenedInTransport && set == Stages.ChainOrdinal(Stage.Lift)
+        => CrackOpenedInTransport && set == Stages.ChainOrdinal(Stage.Transport)
             ? Stage.Transport
             : Stages.StageAtOrdinal(set, SteppedIn);
 

@@ -1,9 +1,7 @@
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes;
 using ZalroNo.Section.DesignCodes.Checks;
-using ZalroNo.Section.DesignCodes.Concrete.Serviceability.Deflection;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DesignCodes.Prestress.Checks;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Section.Member;
@@ -191,7 +189,7 @@ public static class SectionMember
         if (MemberOutline.Of(profile.Geometry, profile.MemberType) is not MemberOutline.Plank(var hollow)) return (MemberOutline.Of(profile.Geometry, profile.MemberType) is MemberOutline.Beam or MemberOutline.Strip ? [] : [new MemberProfileRefusal.NotAHollowCoreSlab(false)]);
 
         var refusals = ImmutableArray.CreateBuilder<MemberProfileRefusal>();
-        if (profile.MemberType is not MemberType.PretensionedHcUnit) refusals.Add(new MemberProfileRefusal.NotAHollowCoreSlab(true));
+        if (profile.MemberType is not MemberType.HollowCoreSlab) refusals.Add(new MemberProfileRefusal.NotAHollowCoreSlab(true));
         // A height or width exactly at its limit passes; both size refusals can be raised
         // together.
         if (hollow.OverallHeight > DeepestProfile_mm) refusals.Add(new MemberProfileRefusal.TooDeep(hollow.OverallHeight, DeepestProfile_mm));

@@ -3,11 +3,9 @@
 using System.Collections.Immutable;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DesignCodes;
-using ZalroNo.Section.DesignCodes.BillOfMaterials;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
-using ZalroNo.Section.DesignCodes.Curves;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DesignCodes.Stages;
 using ZalroNo.Section.DesignCodes.StageSteps;
@@ -120,7 +118,7 @@ internal sealed partial class SectionStageStep :
 		/// <param name="row">The row to read.</param>
 		/// <returns>True when the row passes.</returns>
 		private static bool Passes(DesignCheckResult row) =>
-			row.Status is DesignCheckStatus.Ok or DesignCheckStatus.Unverified;
+			row.Status is DesignCheckStatus.Pass or DesignCheckStatus.Unverified;
 
 		/// <summary>
 		/// Whether a row passes outright or its horizontal-to-member vertical groups pass.
@@ -221,8 +219,8 @@ internal sealed partial class SectionStageStep :
 			// The `is ... or ...` pattern binds tighter than `&&`, so this reads as both ends
 			// being Ok or Unverified. An Unverified row counts as a pass here, as it does in the
 			// read's own pass rule.
-			return left.Status is DesignCheckStatus.Ok or DesignCheckStatus.Unverified &&
-				   right.Status is DesignCheckStatus.Ok or DesignCheckStatus.Unverified;
+			return left.Status is DesignCheckStatus.Pass or DesignCheckStatus.Unverified &&
+				   right.Status is DesignCheckStatus.Pass or DesignCheckStatus.Unverified;
 		}
 
 		/// <summary>
@@ -243,7 +241,7 @@ internal sealed partial class SectionStageStep :
 			return SectionCheckEngine.LinksRowsOf(
 					_left.TemplateFor(links, zone.From_m), builder)
 				.All(row =>
-					row.Status is DesignCheckStatus.Ok
+					row.Status is DesignCheckStatus.Pass
 						or DesignCheckStatus.Unverified);
 		}
 

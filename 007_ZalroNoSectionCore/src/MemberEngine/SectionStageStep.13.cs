@@ -188,11 +188,11 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         public PrestressedSection SectionOf(Stage stage) => stage switch
         {
             Stage.Transfer => build.Artifacts?.TransferSection ?? SectionAt(transferAge_days),
-            Stage.SurveillanceStage => SectionAt(member.StageChain[stage].StartAge_days),
-            Stage.CompositionStage => SectionAt(member.StageChain[stage].StartAge_days),
-            Stage.MaintenanceStage => SectionAt(member.StageChain[stage].StartAge_days),
-            Stage.ServiceabilityCheckingStage => SectionAt(28.0),
-            Stage.OverloadCheckingStage => SectionAt(28.0)
+            Stage.Storage => SectionAt(member.StageChain[stage].StartAge_days),
+            Stage.Transport => SectionAt(member.StageChain[stage].StartAge_days),
+            Stage.Erection => SectionAt(member.StageChain[stage].StartAge_days),
+            Stage.FinalShort => SectionAt(28.0),
+            Stage.FinalLong => SectionAt(28.0)
         };
 
         /// <summary>
@@ -202,11 +202,11 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         public StageContext ContextOf(Stage stage) => stage switch
         {
             Stage.Transfer => prestress.Transfer,
-            Stage.SurveillanceStage => new StageContext.Transient(member.StageChain[stage].StartAge_days, Strength(stage)),
-            Stage.CompositionStage => new StageContext.Transient(member.StageChain[stage].StartAge_days, Strength(stage)),
-            Stage.MaintenanceStage => new StageContext.Transient(member.StageChain[stage].StartAge_days, Strength(stage)),
-            Stage.ServiceabilityCheckingStage => new StageContext.Persistent(member.StageChain[stage].StartAge_days),
-            Stage.OverloadCheckingStage => new StageContext.Persistent(member.StageChain.EndOf(stage).Age_days)
+            Stage.Storage => new StageContext.Transient(member.StageChain[stage].StartAge_days, Strength(stage)),
+            Stage.Transport => new StageContext.Transient(member.StageChain[stage].StartAge_days, Strength(stage)),
+            Stage.Erection => new StageContext.Transient(member.StageChain[stage].StartAge_days, Strength(stage)),
+            Stage.FinalShort => new StageContext.Persistent(member.StageChain[stage].StartAge_days),
+            Stage.FinalLong => new StageContext.Persistent(member.StageChain.EndOf(stage).Age_days)
         };
 
         private static IEnumerable<ConcreteRegion> Regions(VoidedOutline outline) =>

@@ -1,16 +1,13 @@
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
-using ZalroNo.Section.DesignCodes.Eurocode2.MinimumFlexuralReinforcement;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.StageSteps;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.Core.Visualization;
-using ZalroNo.Section.Core.Visualization.Serialization;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Geometry;
-using ZalroNo.Section.DomainObjects.Geometry.Solids;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.DomainObjects.StressStrainProfiles;
 using ZalroNo.Section.Member;

@@ -247,7 +247,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         /// Topping concrete exists only from the topping stage on and only for a cast topping. Its
         /// age counts from the start of the slab stage. Otherwise this returns null.
         /// </summary>
-        internal StageConcrete ToppingAt(Stage stage) => stage >= Stage.Topping && member.Topping is MemberTopping.Cast cast ? StageConcrete.ForTopping(cast.Concrete, slabInputs.DesignCode.CreateDesignCode().Version, s, member.StageChain[stage].StartAge_days - member.StageChain[Stage.Slab].StartAge_days) : null;
+        internal StageConcrete ToppingAt(Stage stage) => stage >= Stage.Erection && member.Topping is MemberTopping.Cast cast ? StageConcrete.ForTopping(cast.Concrete, slabInputs.DesignCode.CreateDesignCode().Version, s, member.StageChain[stage].StartAge_days - member.StageChain[Stage.Erection].StartAge_days) : null;
 
         internal double StartAge(Stage stage) => member.StageChain[stage].StartAge_days;
 

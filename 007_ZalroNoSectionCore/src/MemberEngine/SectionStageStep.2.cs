@@ -250,7 +250,7 @@ namespace ZalroNo.Section.Core.MemberEngine
         {
             // Anchorage needs the first composite service stage. Where that stage failed, this
             // origin gives no length.
-            if (section.Stages[Stage.ServiceFilmComposite] is not StageOutcome<SectionStageState>.Solved firstService) return null;
+            if (section.Stages[Stage.FinalShort] is not StageOutcome<SectionStageState>.Solved firstService) return null;
 
             // The section at x; each strand's stress is its level's fully bonded, uncracked stress.
             var variant = VariantAt(x_m);

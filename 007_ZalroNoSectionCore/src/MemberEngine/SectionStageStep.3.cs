@@ -1,9 +1,7 @@
 using System.Collections.Immutable;
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.Analysis.Results;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
-using ZalroNo.Section.DesignCodes.Checks.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
 using ZalroNo.Section.DesignCodes.Eurocode2.Stresses;
@@ -14,7 +12,6 @@ using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.DomainObjects.Materials.Prestress;
 using ZalroNo.Section.Member;
-using ZalroNo.Section.Member.Beds;
 using ZalroNo.Section.Member.Strands;
 using NetTopologySuite.Geometries;
 using UnitsNet;
@@ -157,7 +154,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
                     topping.Modulus,
                     topping.TensileStrength,
                     AgeingCoefficient,
-                    [.. Enumerable.Range(Stages.ChainOrdinal(Stage.Working), k - Stages.ChainOrdinal(Stage.Working) + 1).Select(
+                    [.. Enumerable.Range(Stages.ChainOrdinal(Stage.FinalShort), k - Stages.ChainOrdinal(Stage.FinalShort) + 1).Select(
                         applied => ageing.PhiForActionAppliedIn(Stages.StageAtOrdinal(applied, input.Stage))
                             ?? throw new InvalidOperationException(
                                 "The topping needs the creep coefficient for each composite stage."))],
@@ -173,7 +170,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             ModulusAtLoadingDay: concrete.Modulus,
             StrengthAtInitialLoading: concrete.Strength,
             TensileStrengthAtInitialLoading: concrete.TensileStrength,
-            Duration: input.Stage == Stage.Working ? new LoadDuration.ShortTerm() : new LoadDuration.Sustained(),
+            Duration: input.Stage == Stage.FinalShort ? new LoadDuration.ShortTerm() : new LoadDuration.Sustained(),
             Creep: AgeingCoefficient,
             AppliedRoots: [.. Enumerable.Range(0, k + 1).Select(
                 applied => input.Ageing.PhiForActionAppliedIn(Stages.StageAtOrdinal(applied, input.Stage)))],

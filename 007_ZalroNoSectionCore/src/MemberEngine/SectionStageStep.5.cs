@@ -1,21 +1,15 @@
 using System.Collections.Immutable;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.Analysis.Diagnostics;
-using ZalroNo.Section.Analysis.Engine;
-using ZalroNo.Section.Analysis.Section;
 using ZalroNo.Section.Core.Services;
-using ZalroNo.Section.DesignCodes.Catalogues;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DesignCodes.MemberVariant;
-using ZalroNo.Section.DesignCodes.Reports;
 using ZalroNo.Section.DesignCodes.StageSteps;
 using ZalroNo.Section.DomainObjects.Bending;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Sections;
 using ZalroNo.Section.DomainObjects.Strands;
 using ZalroNo.Section.Member;
 using UnitsNet;
@@ -36,7 +30,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         var (section, _, stressPerLevel, sustainedName, sustained, _, earlier) = concrete;
         var toppingProperties = _toppingIn[input.Stage];
         var topping = toppingProperties is { } placed
-            ? variant.Topping.ForChecks(placed, input.Stage == Stage.AtService)
+            ? variant.Topping.ForChecks(placed, input.Stage == Stage.FinalLong)
             : null;
         // With a topping, the template's reduced tendon area is wrapped with the topping and the
         // section body.
@@ -85,9 +79,9 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             run = CasesOf(cases);
         // Flange shear panels and ledge reactions are attached only for an I-beam with UncheckedAt
         // set and at least one flange junction.
-        if (input.Stage == Stage.AtService || _checkedAtUltimate[input.Stage])
+        if (input.Stage == Stage.FinalLong || _checkedAtUltimate[input.Stage])
         {
-            if (run.Project.MemberType == MemberType.IBeam
+            if (run.Project.MemberType == MemberType.Beam
                 && input.UncheckedAt != null
                 && SectionCheckEngine.FlangeJunctionsOf(run) is { Count: > 0 } flowJunctions)
             {
@@ -110,14 +104,14 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             // rows at all. With Every, it gets the service rows only.
             IReadOnlyList<DesignCheckResult> raw = _rows switch
             {
-                StepRows.Every or StepRows.EveryOnTheTrials => input.Stage == Stage.AtService
+                StepRows.Every or StepRows.EveryOnTheTrials => input.Stage == Stage.FinalLong
                     ? variant.LinksVary
                         ? [.. SectionCheckEngine.Run(run, context, richResults, ct), .. SectionCheckEngine.LinksRowsOf(run, richResults)]
                         : SectionCheckEngine.Run(run, context, richResults, ct)
                     : atTheLimitState
                         ? [.. SectionCheckEngine.RunService(run, context, richResults, ct), .. SectionCheckEngine.RunUltimate(run, richResults, ct)]
                         : SectionCheckEngine.RunService(run, context, richResults, ct),
-                StepRows.TheLinksResist => input.Stage != Stage.AtService
+                StepRows.TheLinksResist => input.Stage != Stage.FinalLong
                     ? atTheLimitState
                         ? SectionCheckEngine.RunRowsTheLinksResist(run, richResults, ct)
                         : []
@@ -128,7 +122,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             ImmutableArray<DesignCheckResult> rows = [.. raw.Select(AtThisCut)];
             // Near-support shear adjustments apply only to stages checked at ultimate and to
             // service.
-            if (atTheLimitState || input.Stage == Stage.AtService)
+            if (atTheLimitState || input.Stage == Stage.FinalLong)
             {
                 rows = input.ShearNearASupport switch
                 {
@@ -139,11 +133,11 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             }
             ImmutableArray<DesignCheckResult> stageRows = input.Stage switch
             {
-                Stage.AtTransfer or Stage.InStorage or Stage.InTransport =>
+                Stage.Transfer or Stage.Storage or Stage.Transport =>
                 [
                     .. rows.Select(BeforeErection),
                     .. RowsOf(StrandRowsBeforeErection),
-                    .. input.Stage == Stage.AtTransfer
+                    .. input.Stage == Stage.Transfer
                         && variant.Section.Outline is MemberOutline.Beam
                         && Math.Min(input.X_m, _length_m - input.X_m) <= SamePlace_m
                         && !_slab.Section.Strands.IsEmpty
@@ -156,7 +150,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
                         ? LedgeRows(input, variant, run, cases, linksAt_m, ct)
                         : []
                 ],
-                Stage.AtErection =>
+                Stage.Erection =>
                 [
                     .. rows.Select(AtErection),
                     .. RowsOf(StrandRowsAtErection),
@@ -167,7 +161,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
                         ? LedgeRows(input, variant, run, cases, linksAt_m, ct)
                         : []
                 ],
-                Stage.AfterStructuralComposite =>
+                Stage.FinalShort =>
                 [
                     .. rows.SelectMany(AfterCompositeRows),
                     .. topping is not null ? RowsOf(ToppingRowsAfterComposite) : [],
@@ -178,7 +172,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
                         ? LedgeRows(input, variant, run, cases, linksAt_m, ct)
                         : []
                 ],
-                Stage.AtService =>
+                Stage.FinalLong =>
                 [
                     .. rows.SelectMany(AtServiceRows),
                     .. topping is not null ? RowsOf(ToppingRowsAtService) : [],
@@ -198,7 +192,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             // End anchorage needs full rows, an ultimate or service stage and beam end bars. The
             // cut must also sit at an inner support face or read capped strands.
             if (_rows is not StepRows.TheLinksResist
-                && (atTheLimitState || input.Stage == Stage.AtService)
+                && (atTheLimitState || input.Stage == Stage.FinalLong)
                 && UsesBeamEndBars(variant, run)
                 && (atAnInnerFace || reading.Anchorage is StrandAnchorage.Capped))
             {
@@ -225,7 +219,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             // stability row is added only at that cut and never at transfer.
             var midspan_m = (supports.Left.X_m + supports.Right.X_m) / 2;
             if (_rows is not StepRows.TheLinksResist
-                && input.Stage != Stage.AtTransfer
+                && input.Stage != Stage.Transfer
                 && variant.Section.Outline is MemberOutline.Beam beam
                 && Math.Abs(input.X_m - midspan_m) <= SamePlace_m)
             {

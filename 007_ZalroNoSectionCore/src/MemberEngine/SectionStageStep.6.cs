@@ -317,7 +317,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             // checks), so every one names the load it acts on the section.
             MemberCombinationMoment = actions[caseRow.CaseIndex].MomentDerivation(
                 member.NameOf, row.GoverningLoadCaseName,
-                actions[caseRow.CaseIndex].Combination.LimitState == LimitState.UltimateLimitState
+                actions[caseRow.CaseIndex].Combination.LimitState == LimitState.ULS
                     ? MemberRowsCopy.FactorsCarryTheSafetyClass(member.SafetyClass.GetFactor())
                     : null),
         };

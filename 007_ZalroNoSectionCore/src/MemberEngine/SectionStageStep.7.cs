@@ -28,7 +28,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     /// and Trim drops the trailing space when there is no detail note. The caveat is kept.
     /// </summary>
     private static DesignCheckResult ReadHereForAPointLoad(DesignCheckResult row, double pointLoad_m)
-        => row is { CheckType: DesignCheckType.Shear, Status: DesignCheckStatus.Met or DesignCheckStatus.NotMet }
+        => row is { CheckType: DesignCheckType.Shear, Status: DesignCheckStatus.Pass or DesignCheckStatus.Fail }
             ? row with { Disclosure = DesignCheckDisclosure.For(row.Disclosure?.Caveat,
                 (MemberRowsCopy.ShearReadHereForAPointLoad(pointLoad_m) + " " + row.Disclosure?.DetailNote).Trim()) }
             : row;
@@ -38,8 +38,8 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     /// any existing caveat, and null rows are returned as they are.
     /// </summary>
     private static DesignCheckResult WithWebShearMethodsNamed(DesignCheckResult row, HollowCoreWebShearMethod method)
-        => row is null || row.CheckType != DesignCheckType.ShearResistance || row.Status != DesignCheckStatus.Met
-            || method != HollowCoreWebShearMethod.Basic
+        => row is null || row.CheckType != DesignCheckType.ShearResistance || row.Status != DesignCheckStatus.Pass
+            || method != HollowCoreWebShearMethod.En1168Simplified
             ? row
             : row with { Disclosure = DesignCheckDisclosure.For(row.Disclosure?.Caveat is { } cav
                 ? cav + " Basic method only. The advanced method can give a higher resistance and is not checked. Filled cores at a final bearing add their resistance (EN 1168 Annex F.3)."
@@ -159,7 +159,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             ? SectionCheckEngine.QuasiPermanentBeyondLinearCreep(
                 row, profileCreep, governingSuddenKind.StressStrengthRatio.Value,
                 Stages.Name(Stages.StageAtOrdinal(governingSudden.AppliedInStage, stage)))
-            : row is { Status: DesignCheckStatus.Met, Standing: Judged,
+            : row is { Status: DesignCheckStatus.Pass, Standing: Judged,
                 Popup: SlsConcreteStressResult sls }
                 ? SectionCheckEngine.WithinLinearCreep(row, sls)
                 : row;

@@ -111,7 +111,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     /// </summary>
     public SectionValues Values()
     {
-        PrestressedSection girder = _slab.SectionIn[Stage.Stranded];
+        PrestressedSection girder = _slab.SectionIn[Stage.Transfer];
         return SectionValues.Of(girder, _slab.Topping is null ? null : ToppedSection.Cast(
             girder,
             _slab.Topping.Pieces).Composite);
@@ -219,7 +219,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         {
             Thickness_mm = cast.Thickness_m * 1000,
             Grade = cast.Concrete,
-            CastingAge_days = member.StageChain[Stage.Topped].StartAge_days,
+            CastingAge_days = member.StageChain[Stage.Erection].StartAge_days,
             Roughness = cast.Roughness,
             Mesh = cast.Mesh is { } mesh ? MeshState(mesh) : null
         };
@@ -248,7 +248,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
                 bar.Centroid.X.Meters, bar.Centroid.Y.Meters,
                 bar.Area.SquareMeters, bar.Material.ElasticModulus.Megapascals))];
         LaterConcrete frame = new LaterConcrete(
-            Stages.ChainOrdinal(Stage.Stranded),
+            Stages.ChainOrdinal(Stage.Transfer),
             [.. concrete.Select(
                     piece => new ConcreteRegion.SolidPolygon(Vertices(piece.Polygon.Shell)))],
             [.. bars.Select(bar => bar.Layer)],

@@ -151,11 +151,11 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // Equal start ages leave it no time to harden, so the build is refused before any cut plan
         // is made.
         if (member.Topping is MemberTopping.Cast
-            && stageChain[Stage.FinalUse].StartAge_days == stageChain[Stage.SlabsAndTopping].StartAge_days)
+            && stageChain[Stage.FinalShort].StartAge_days == stageChain[Stage.Erection].StartAge_days)
         {
             return new SectionStepBuild.Refused(
             [
-                MemberCopy.ToppingHasNoTimeToHarden(stageChain[Stage.SlabsAndTopping].StartAge_days),
+                MemberCopy.ToppingHasNoTimeToHarden(stageChain[Stage.Erection].StartAge_days),
             ]);
         }
 
@@ -425,7 +425,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // its bottom, left and right as exposed, and otherwise each side keeps its own flag.
         var exposure = toppingDrying with
         {
-            Mode = DryingExposureMode.Lateral,
+            Mode = DryingExposureMode.BySides,
             TopExposed = false,
             BottomExposed = toppingDrying.Mode is DryingExposureMode.AllSides || toppingDrying.BottomExposed,
             LeftExposed = toppingDrying.Mode is DryingExposureMode.AllSides || toppingDrying.LeftExposed,
@@ -485,7 +485,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // depth, and neither does a result without a capacity d.
         if (atTheFace.Checks.FirstOrDefault(static row => row.CheckType == DesignCheckType.ShearStrength) is
             {
-                Status: DesignCheckStatus.Fit or DesignCheckStatus.Unfit,
+                Status: DesignCheckStatus.Pass or DesignCheckStatus.Fail,
                 Popup: ShearDesignResult
                 {
                     Capacity.D: { } d
@@ -517,7 +517,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // Vacuous and Interference rows count as holding. Any other status on any row makes the
         // whole end fail.
         return rows.All(static row => row.Status
-            is DesignCheckStatus.Fit
+            is DesignCheckStatus.Pass
             or DesignCheckStatus.Vacuous
             or DesignCheckStatus.Interference);
     }

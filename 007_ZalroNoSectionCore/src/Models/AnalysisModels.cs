@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZalroNo.Section.DomainObjects.Engineering;
 using ZalroNo.Section.Materials.Concrete;
 using ZalroNo.Section.Materials.Reinforcement;
 

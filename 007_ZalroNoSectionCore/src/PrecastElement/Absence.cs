@@ -78,9 +78,9 @@ public abstract record Absence
 		return check.Status switch
 		{
 			DesignCheckStatus.Pass or DesignCheckStatus.Fail => null,
-			DesignCheckStatus.NotRun or DesignCheckStatus.Pending => new Absence.NotRun(),
-			DesignCheckStatus.NotComputed => new Absence.NotComputed(),
-			DesignCheckStatus.DoesNotApply => new Absence.DoesNotApply(),
+			DesignCheckStatus.NotRun or DesignCheckStatus.NotRun => new Absence.NotRun(),
+			DesignCheckStatus.NotCalculated => new Absence.NotComputed(),
+			DesignCheckStatus.NotApplicable => new Absence.DoesNotApply(),
 			DesignCheckStatus.NotApplicable => check.NotRun switch
 			{
 				NotRunKind.NotStated => check.MissingInput is { } gap
@@ -105,40 +105,13 @@ public abstract record Absence
 	{
 		MissingInputGap.ReleaseTensileStrength
 			=> new Absence.NotStated(new AwaitedInput.ReleaseTensileStrength()),
-		MissingInputGap.FinalBearings
+		MissingInputGap.BearingSupport
 			=> new Absence.NotStated(new AwaitedInput.FinalBearings()),
 		MissingInputGap.SlabSpan
 			=> new Absence.NotStated(new AwaitedInput.SlabSpan()),
 		MissingInputGap.FireExposure
 			=> new Absence.NotStated(new AwaitedInput.FireExposure()),
-		MissingInputGap.Outstanding
-			or MissingInputGap.ReleaseMaterialAndInsituStrength
-			or MissingInputGap.EffectiveRebarSpacing
-			or MissingInputGap.GlobalImperfectionFactor
-			or MissingInputGap.EffectiveCreepAndShrinkage
-			or MissingInputGap.LocalPrestressedTransfer
-			or MissingInputGap.AcceptanceEudPrestressedCapacityFactor
-			or MissingInputGap.ImperfectionModelFactor
-			or MissingInputGap.FreeEndLoad
-			or MissingInputGap.PrestressDirection
-			or MissingInputGap.HasFixedEndConnection
-			or MissingInputGap.EffectiveCreepScope
-			or MissingInputGap.TopReinforcementPosition
-			or MissingInputGap.BottomReinforcementPosition
-			or MissingInputGap.WestboundSupportMaterialFactor
-			or MissingInputGap.PrimaryReinforcementArea
-			or MissingInputGap.StirrupShearForceCapacity
-			or MissingInputGap.HasOpenings
-			or MissingInputGap.HasCenterAlignment
-			or MissingInputGap.CompressiveSectionCapacity
-			or MissingInputGap.CompressiveMemberBuckling
-			or MissingInputGap.HasHarpedStrands
-			or MissingInputGap.HasDeviationSaddles
-			or MissingInputGap.HasConcreteStrand
-			or MissingInputGap.HasLiftedStrand
-			or MissingInputGap.SidewaysGlobalImperfectionFactor
-			or MissingInputGap.CharacteristicCompressiveParallelStrength
-			or MissingInputGap.CharacteristicCompressiveVerticalStrength
+		_
 				=> new Absence.DoesNotApply(),
 	};
 

@@ -6,7 +6,6 @@ using ZalroNo.Section.Core.ViewModels.PrecastElement;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.Materials;
-using ZalroNo.Section.DesignCodes.Eurocode2.Services;
 using ZalroNo.Section.DesignCodes.Fire;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Materials;
@@ -59,14 +58,14 @@ public static class AssumedInputs
         {
             filled = filled.WithFire(classed with { Exposure = FireExposure });
             assumed.Add(new Assumption(new AwaitedInput.FireExposure(),
-                DesignCheckType.SectionCover, "three sides"));
+                DesignCheckType.DetailingCover, "three sides"));
         }
 
         // Null means no ledge line gained a span, so nothing is recorded against deflection.
         if (FillSlabSpans(filled) is { } spanned)
         {
             filled = spanned;
-            assumed.Add(new Assumption(new AwaitedInput.SlabSpan(), DesignCheckType.Deflection,
+            assumed.Add(new Assumption(new AwaitedInput.SlabSpan(), DesignCheckType.MemberSag,
                 PrecastElementCopy.AssumedSlabSpan(SlabSpan_m)));
         }
 
@@ -78,7 +77,7 @@ public static class AssumedInputs
         if (assumedBearings != bearings)
         {
             filled = filled with { FinalBearings = assumedBearings };
-            assumed.Add(new Assumption(new AwaitedInput.FinalBearings(), DesignCheckType.RealAndMinimumBearing,
+            assumed.Add(new Assumption(new AwaitedInput.FinalBearings(), DesignCheckType.MemberBearingLength,
                 "dry, on a reinforced in-situ C30/37 beam"));
         }
 
@@ -87,7 +86,7 @@ public static class AssumedInputs
         if (ReleaseTensileStrength(filled, basis) is { } strength)
         {
             filled = filled.WithReleaseTensileStrength(strength);
-            assumed.Add(new Assumption(new AwaitedInput.ReleaseTensileStrength(), DesignCheckType.SpallingAtRelease,
+            assumed.Add(new Assumption(new AwaitedInput.ReleaseTensileStrength(), DesignCheckType.HollowCoreSpallingAtRelease,
                 PrecastElementCopy.AssumedReleaseTensileStrength(strength)));
         }
 

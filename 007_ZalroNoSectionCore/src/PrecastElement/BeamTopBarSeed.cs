@@ -9,7 +9,7 @@ using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Validation;
-using ZalroNo.Section.DesignCodes.Checks.StrandDetailing;
+using static ZalroNo.Section.DesignCodes.Checks.StrandDetailing;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.Member;
 

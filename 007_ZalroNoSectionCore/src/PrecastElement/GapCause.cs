@@ -33,12 +33,12 @@ public abstract record GapCause
 		check.Status switch
 		{
 			DesignCheckStatus.Pass or
-			DesignCheckStatus.FailUnderLoad or
-			DesignCheckStatus.DoesNotApply => new NoneGiven(),
+			DesignCheckStatus.Fail or
+			DesignCheckStatus.NotApplicable => new NoneGiven(),
 			DesignCheckStatus.NotChecked or
-			DesignCheckStatus.NotVisited or
-			DesignCheckStatus.CouldNotBeChecked or
-			DesignCheckStatus.Failed =>
+			DesignCheckStatus.NotChecked or
+			DesignCheckStatus.NotChecked or
+			DesignCheckStatus.Fail =>
 				check.Disclosure?.Caveat is "No bending resistance could be resolved for the fire combination." ? new NoFireBendingResistance()
 				: check.Disclosure?.Caveat is { Length: > 0 } caveat ? new Stated(caveat)
 				: new NoneGiven(),

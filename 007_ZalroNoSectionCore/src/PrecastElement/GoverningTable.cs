@@ -39,11 +39,11 @@ namespace ZalroNo.Section.Core.PrecastElement {
             MemberCombinationNames.EquationOf(Check.GoverningLoadCaseName);
 
         /// <summary>The check failed.</summary>
-        public bool Fails => Check.Status == DesignCheckStatus.Fails;
+        public bool Fails => Check.Status == DesignCheckStatus.Fail;
 
         /// <summary>The check's status marks it as not applicable.</summary>
         public bool IsNotApplicable => Check.Status is DesignCheckStatus.NotApplicable
-            or DesignCheckStatus.OutsideParameter;
+            or DesignCheckStatus.OutOfRange;
 
         /// <summary>
         /// The check carries a utilization the report shows, as decided by
@@ -82,7 +82,7 @@ namespace ZalroNo.Section.Core.PrecastElement {
     /// </summary>
     public static class GoverningTable {
         /// <summary>The stage given to checks that run once for the whole member.</summary>
-        public const Stage OncePerMemberStage = Stage.Unspecified;
+        public const Stage OncePerMemberStage = Stage.FinalLong;
 
         /// <summary>
         /// One row per check, at the place it governs, in the table's worst-first order; each row
@@ -200,7 +200,7 @@ namespace ZalroNo.Section.Core.PrecastElement {
             ImmutableArray<DesignCheckResult> oncePerMember) =>
                 OncePerMemberIn(stage, oncePerMember).Where(check =>
                     check is not null && check.IsActivated
-                    && check.Status == DesignCheckStatus.Fails);
+                    && check.Status == DesignCheckStatus.Fail);
 
         /// <summary>
         /// The first ULS row whose combination equation is one of the ULS design equations; null
@@ -208,8 +208,8 @@ namespace ZalroNo.Section.Core.PrecastElement {
         /// </summary>
         public static GoverningRow? GoverningUls(ImmutableArray<GoverningRow> rows) =>
             rows.FirstOrDefault(row =>
-                row.Check.Category == DesignCheckCategory.Uls
-                && row.Equation is CombinationEquationKey.GGd or CombinationEquationKey.GQd);
+                row.Check.Category == DesignCheckCategory.ULS
+                && row.Equation is CombinationEquationKey.Uls610a or CombinationEquationKey.Uls610b);
 
         /// <summary>The worse of two checks, by the same order that picks a check's governing row.</summary>
         internal static DesignCheckResult Worse(DesignCheckResult first, DesignCheckResult second) =>

@@ -36,7 +36,7 @@ public abstract record MemberGap
 
         // A lit station's own placement, plus the record's once-per-crossing checks at none.
         var placed = results.SelectMany(at => at.outcome is StageOutcome<SectionStageState>.Solved resolved ? resolved.Checks.Select(check => (check, (double?)at.X_m, at.stage))
-            : []).Concat(ran.Result.OncePerMember.Select(check => (check, (double?)null, Stage.EsCalculationStage))
+            : []).Concat(ran.Result.OncePerMember.Select(check => (check, (double?)null, GoverningTable.OncePerMemberStage))
         );
 
         // Section gaps always come before check gaps, so zones with no solution are listed ahead
@@ -52,7 +52,7 @@ public abstract record MemberGap
     /// projection says so, or when an activated check reports that no check was available.</summary>
     public static bool CouldNotBeChecked(IGoverningCandidate? check)
         => Projections.DesignRunVerificationProjection.CouldNotBeChecked(check)
-           || check is { IsActivated: true, Status: DesignCheckStatus.CheckNotAvailable };
+           || check is { IsActivated: true, Status: DesignCheckStatus.NotImplemented };
 
     /// <summary>Whether a member's answer is unavailable at a zone, not merely incomplete elsewhere.</summary>
     public static bool FailsTheMember(MemberGap gap)

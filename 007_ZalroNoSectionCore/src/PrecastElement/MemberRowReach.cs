@@ -25,7 +25,7 @@ public static class MemberRowReach
 		var judged = all.Where(DesignCheckNarrativeProjection.IsJudgedOnItsUtilization).ToList();
 		// Each step yields null when nothing matches, handing over to the next; MaxBy keeps the
 		// earliest check on a utilization tie.
-		return judged.Where(check => check.Status == DesignCheckStatus.FailUnderLoad).MaxBy(check => check.Utilization)
+		return judged.Where(check => check.Status == DesignCheckStatus.Fail).MaxBy(check => check.Utilization)
 			?? all.FirstOrDefault(MemberGap.CouldNotBeChecked)
 			?? judged.Where(GoverningCheckProjection.IsCapacityRatio).MaxBy(check => check.Utilization);
 	}

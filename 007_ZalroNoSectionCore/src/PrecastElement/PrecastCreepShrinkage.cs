@@ -148,7 +148,7 @@ public sealed record StageAgeingEntries {
     /// </summary>
     public StageAgeingEntry At(Stage stage) => stage switch {
         Stage.Transfer => Transfer,
-        Stage.Storage1 or Stage.Storage2 => Storage,
+        Stage.Storage or Stage.Transport => Storage,
         Stage.Erection => Erection,
         Stage.FinalShort => FinalShort,
         Stage.FinalLong => FinalLong,
@@ -164,8 +164,8 @@ public sealed record StageAgeingEntries {
     public StageAgeingEntries With(Stage stage, StageAgeingEntry entry) =>
         stage switch {
             Stage.Transfer => this with { Transfer = entry },
-            Stage.Storage1 => this with { Storage = entry },
-            Stage.Storage2 => throw new System.ArgumentOutOfRangeException(nameof(stage), stage, NoAgeingOfItsOwn),
+            Stage.Storage => this with { Storage = entry },
+            Stage.Transport => throw new System.ArgumentOutOfRangeException(nameof(stage), stage, NoAgeingOfItsOwn),
             Stage.Erection => this with { Erection = entry },
             Stage.FinalShort => this with { FinalShort = entry },
             Stage.FinalLong => this with { FinalLong = entry },

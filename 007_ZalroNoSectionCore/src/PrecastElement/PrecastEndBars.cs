@@ -1,5 +1,6 @@
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
+using ZalroNo.Section.DesignCodes.Eurocode2.Anchorage;
 
 namespace ZalroNo.Section.Core.PrecastElement;
 

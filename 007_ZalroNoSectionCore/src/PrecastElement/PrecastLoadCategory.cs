@@ -70,7 +70,7 @@ public abstract record PrecastLoadCategory
 
         [JsonIgnore]
         public override StageWindow NewWindow =>
-            StageWindow.StartingIn(Stage.Final);
+            StageWindow.StartingIn(Stage.FinalShort);
     }
 
     /// 
@@ -85,7 +85,7 @@ public abstract record PrecastLoadCategory
 
         [JsonIgnore]
         public override StageWindow NewWindow =>
-            StageWindow.StartingIn(Stage.Final);
+            StageWindow.StartingIn(Stage.FinalShort);
     }
 
     /// A snow load group, keyed on the EN 1991-1-3 snow zone.
@@ -95,7 +95,7 @@ public abstract record PrecastLoadCategory
 
         [JsonIgnore]
         public override StageWindow NewWindow =>
-            StageWindow.StartingIn(Stage.Final);
+            StageWindow.StartingIn(Stage.FinalShort);
     }
 
     /// 
@@ -107,7 +107,7 @@ public abstract record PrecastLoadCategory
 
         [JsonIgnore]
         public override StageWindow NewWindow =>
-            StageWindow.StartingIn(Stage.Final);
+            StageWindow.StartingIn(Stage.FinalShort);
     }
 
     /// 
@@ -141,7 +141,7 @@ public abstract record PrecastLoadCategory
 
         [JsonIgnore]
         public override StageWindow NewWindow =>
-            new(Stage.During, Stage.During);
+            new(Stage.Erection, Stage.Erection);
     }
 
     /// 
@@ -169,6 +169,6 @@ public abstract record PrecastLoadCategory
 
         [JsonIgnore]
         public override StageWindow NewWindow =>
-            StageWindow.StartingIn(Stage.Final);
+            StageWindow.StartingIn(Stage.FinalShort);
     }
 }

@@ -24,6 +24,7 @@ using ZalroNo.Section.Member;
 using ZalroNo.Section.NumericExtensions;
 using ZalroNo.Section.PrefabCatalog;
 using UnitsNet;
+using ZalroNo.Section.DesignCodes.Eurocode2.Materials;
 
 namespace ZalroNo.Section.Core.PrecastElement;
 

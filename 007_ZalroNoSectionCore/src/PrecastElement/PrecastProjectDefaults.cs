@@ -63,10 +63,10 @@ public static class PrecastProjectDefaults
     /// <summary>The humidity each stage starts at.</summary>
     public static StageHumidity RelativeHumidity { get; } = StageHumidity.NotEntered
         .With(Stage.Transfer, CastingHallAndStockYardHumidity)
-        .With(Stage.CastingBed, CastingHallAndStockYardHumidity)
-        .With(Stage.Final, HeatedBuildingHumidity)
-        .With(Stage.AfterLoading, HeatedBuildingHumidity)
-        .With(Stage.Service, HeatedBuildingHumidity);
+        .With(Stage.Storage, CastingHallAndStockYardHumidity)
+        .With(Stage.FinalShort, HeatedBuildingHumidity)
+        .With(Stage.FinalShort, HeatedBuildingHumidity)
+        .With(Stage.FinalLong, HeatedBuildingHumidity);
 
     /// <summary>The cement class a new project starts from: rapid hardening.</summary>
     public static CementClass RapidHardeningCement { get; } = CementClass.R;

@@ -5,6 +5,7 @@ using System.Reactive.Subjects;
 using ZalroNo.Section.Member;
 using ZalroNo.Telemetry;
 using ReactiveUI;
+using ZalroNo.Section.DesignCodes.Checks;
 
 namespace ZalroNo.Section.Core.PrecastElement;
 

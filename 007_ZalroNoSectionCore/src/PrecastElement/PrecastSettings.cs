@@ -1,3 +1,4 @@
+using System.IO;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.Materials.Services;
 

@@ -37,5 +37,5 @@ public sealed record PrecastTransferStage
     /// <summary>
     /// Where creep is counted from.
     /// </summary>
-    public CreepFromTransferAge CreepCountedFrom { get; init; } = CreepFromTransferAge.Yes;
+    public CreepFromTransferAge CreepCountedFrom { get; init; } = CreepFromTransferAge.ClockAge;
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Text.Json.Serialization;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
-using ZalroNo.Section.DesignCodes.Tr34;
 using ZalroNo.Section.DomainObjects.Materials;
 using UnitsNet;
 

@@ -22,15 +22,15 @@ public static class BeyondMidDepthCrackingCopy
     /// </summary>
     public static string Name(BeyondMidDepthCracking reading) => reading switch
     {
-        BeyondMidDepthCracking.OnlyCracking => "Only on a face that cracks",
-        BeyondMidDepthCracking.NoCreditOtherwise => "Always, as cracked",
+        BeyondMidDepthCracking.DeterminedNotPossible => "Only on a face that cracks",
+        BeyondMidDepthCracking.AlwaysCracked => "Always, as cracked",
     };
 
     public static string Note(BeyondMidDepthCracking reading) => reading switch
     {
-        BeyondMidDepthCracking.OnlyCracking =>
+        BeyondMidDepthCracking.DeterminedNotPossible =>
             "$w_k$ is calculated for a tension face whose steel lies beyond mid-depth only where an SLS combination cracks that face.",
-        BeyondMidDepthCracking.NoCreditOtherwise =>
+        BeyondMidDepthCracking.AlwaysCracked =>
             "$w_k$ is calculated for a tension face whose steel lies beyond mid-depth even where no SLS combination cracks it.",
     };
 
@@ -40,7 +40,7 @@ public static class BeyondMidDepthCrackingCopy
     /// </summary>
     public static readonly RailChoiceCopy<BeyondMidDepthCracking> Rail = new(
         Title: SettingTitle,
-        Options: [BeyondMidDepthCracking.OnlyCracking, BeyondMidDepthCracking.NoCreditOtherwise],
+        Options: [BeyondMidDepthCracking.DeterminedNotPossible, BeyondMidDepthCracking.AlwaysCracked],
         Name: Name,
         Scope: new RailChoiceCaption<BeyondMidDepthCracking>.SelectedOption(Note));
 }

@@ -32,7 +32,7 @@ public static class BondCoefficientCopy
         bond.Surface switch
         {
             BondType.HighBond => Ec2Clause,
-            BondType.GoodBond => Ec2Clause,
-            BondType.ProfiledTendon => ProfiledBondSourceCopy.ClauseReference(bond.ProfiledSource),
+            BondType.Plain => Ec2Clause,
+            BondType.Profiled => ProfiledBondSourceCopy.ClauseReference(bond.ProfiledSource),
         };
 }

@@ -26,15 +26,15 @@ public static class CapacityPointCopy
     /// <summary>Names which load scales to reach the point, per <see cref="UlsUtilizationBasis"/>.</summary>
     public static InlineMathProse Explanation(UlsUtilizationBasis basis) => basis switch
     {
-        UlsUtilizationBasis.IncreasingNAndMProportionally =>
+        UlsUtilizationBasis.ProportionalScale =>
             "Reached with N and M scaled up together until the section fails. " +
             "Utilisation is your load divided by this point; $x_{Rd}$ is measured here." + SettingAffordance,
 
-        UlsUtilizationBasis.HoldingNAndIncreasingMAlongItsDirection =>
+        UlsUtilizationBasis.MomentAtHeldAxial =>
             "Reached with N held at the design value and M increased until the section fails. " +
             "Utilisation is your moment divided by the moment at this point; $x_{Rd}$ is measured here." + SettingAffordance,
 
-        UlsUtilizationBasis.HoldingNAndRemovingM =>
+        UlsUtilizationBasis.AxialForce =>
             "Reached with N held at the design value and M increased until the section fails. " +
             "The axial force governs, so utilisation is your axial force divided by the section's axial " +
             "capacity; $x_{Rd}$ is measured here." + SettingAffordance,

@@ -29,8 +29,8 @@ public static class ColdWorkedCompressionCopy
     /// </summary>
     public static string Name(ColdWorkedCompressionSource source) => source switch
     {
-        ColdWorkedCompressionSource.Ec2Unchanged => "EC2, unchanged",
-        ColdWorkedCompressionSource.TwoThousandsCode => "BBK 04 / NR 1988, halved",
+        ColdWorkedCompressionSource.En1992 => "EC2, unchanged",
+        ColdWorkedCompressionSource.OriginRegulation => "BBK 04 / NR 1988, halved",
     };
 
     /// <summary>
@@ -40,7 +40,7 @@ public static class ColdWorkedCompressionCopy
     public static readonly RailChoiceCopy<ColdWorkedCompressionSource> Rail =
         new(
             "Cold-worked bar in compression",
-            [ColdWorkedCompressionSource.Ec2Unchanged, ColdWorkedCompressionSource.TwoThousandsCode],
+            [ColdWorkedCompressionSource.En1992, ColdWorkedCompressionSource.OriginRegulation],
             Name,
             new RailChoiceCaption<ColdWorkedCompressionSource>.BothBranches(BranchesNote, SourceNote));
 }

@@ -11,7 +11,6 @@ using DynamicData;
 namespace ZalroNo.Section.Core.Projections;
 
 using ZalroNo.Section.Core.ViewModels.LoadCases;
-using ZalroNo.Section.Core.ViewModels.Metrics;
 
 /// <summary>
 /// Column extrema, highlight gating, and throttle — one pipeline for Workbench (merged union)

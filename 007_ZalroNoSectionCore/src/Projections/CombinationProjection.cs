@@ -63,8 +63,8 @@ public static class CombinationProjection
     /// </summary>
     private static ImmutableSortedSet<CombinationEquationKey> EquationsInForce(
         CombinationProjectionInputs inputs) => inputs.FireCombination
-            ? inputs.Intent.SelectedEquationKeys.Add(CombinationEquationKey.AccidentalFire)
-            : inputs.Intent.SelectedEquationKeys.Remove(CombinationEquationKey.AccidentalFire);
+            ? inputs.Intent.SelectedEquationKeys.Add(CombinationEquationKey.AccFire)
+            : inputs.Intent.SelectedEquationKeys.Remove(CombinationEquationKey.AccFire);
 
     /// <summary>
     /// Computes the projected envelope-combination rows - the basic loads of

@@ -4,7 +4,6 @@ using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DomainObjects.Units;
 
 using MemberType = ZalroNo.Section.DesignCodes.Loads.MemberType;
 

@@ -16,7 +16,7 @@ public static class CrackWidthStrainLevelCopy
     public static string Name(CrackWidthStrainLevel level) => level switch
     {
         CrackWidthStrainLevel.TensionSurface => "At the tension surface",
-        CrackWidthStrainLevel.ReinforcementLevel => "At the reinforcement",
+        CrackWidthStrainLevel.Reinforcement => "At the reinforcement",
     };
 
     /// <summary>
@@ -30,7 +30,7 @@ public static class CrackWidthStrainLevelCopy
             "$(\\varepsilon_{sm} - \\varepsilon_{cm})$ is multiplied by $(h - x)/(d - x)$ "
             + "wherever Eq. 7.14 sets the crack spacing.",
 
-        CrackWidthStrainLevel.ReinforcementLevel =>
+        CrackWidthStrainLevel.Reinforcement =>
             "$(\\varepsilon_{sm} - \\varepsilon_{cm})$ is read at the steel, with no factor.",
     };
 
@@ -62,7 +62,7 @@ public static class CrackWidthStrainLevelCopy
     /// </summary>
     public static readonly RailChoiceCopy<CrackWidthStrainLevel> Rail = new(
         Setting: SettingTitle,
-        Options: new[] { CrackWidthStrainLevel.ReinforcementLevel,
+        Options: new[] { CrackWidthStrainLevel.Reinforcement,
             CrackWidthStrainLevel.TensionSurface },
         Name: Name,
         Caption: new RailChoiceCaption<CrackWidthStrainLevel>.SelectedOption(Note))

@@ -28,7 +28,7 @@ namespace ZalroNo.Section.Core.Projections
             var verdict = DesignRunVerificationProjection.Verify(run.Results);
             // A None verdict means nothing of this section was decided, so the card stays silent
             // rather than printing a pass.
-            if (verdict == RunVerification.None)
+            if (verdict == RunVerification.NothingVerified)
             {
                 return null;
             }

@@ -156,7 +156,7 @@ public static class DemandLimitProjection
             // verdict agrees with the status. OK needs a passing division, and Warning needs a
             // failing one. Any two infinite ratios match, whatever their sign.
             if (IsTheResultsEta(pair.Ratio.Ratio, check.Popup.UtilizationRatio) &&
-                pair.Ratio.IsPassing == (check.Status == DesignCheckStatus.OK))
+                pair.Ratio.IsPassing == (check.Status == DesignCheckStatus.Pass))
                 return pair;
         }
 
@@ -179,13 +179,13 @@ public static class DemandLimitProjection
         // SwitchExpressionException. Only OK and Warning checks are paired at all.
         var eta = check.Status switch
         {
-            DesignCheckStatus.OK
+            DesignCheckStatus.Pass
             or DesignCheckStatus.Warning => true,
-            DesignCheckStatus.NG
-            or DesignCheckStatus.CapacityExceeded
+            DesignCheckStatus.Fail
+            or DesignCheckStatus.Fail
             or DesignCheckStatus.MinSpacing
             or DesignCheckStatus.MaxSpacing
-            or DesignCheckStatus.Error => false,
+            or DesignCheckStatus.NotCalculated => false,
         };
 
         // A missing popup, an expression that isn't named, or one not displayed as a ratio yields

@@ -121,11 +121,11 @@ public static class DesignCheckGoverningMechanismProjection
 				limits.MinArm.Minimum.Match(asMin => MinimumAreaMechanism(asMin, limits.MinArm.ReadsTotal),
 					u => u.Cause),
 			LongitudinalReinforcementLimit.MaximumArea => $"The maximum longitudinal reinforcement ($" + limits.As_max.Value.Symbol + "$) governs.",
-			LongitudinalReinforcementLimit.MinimumDiameter => "The minimum longitudinal bar diameter ($\\phi_{min}$) governs.",
-			LongitudinalReinforcementLimit.CornerBarMinimum => "The corner-bar rule of EC2 9.5.2(4) governs.",
-			LongitudinalReinforcementLimit.QuadMinimumWithoutCorners => "The four-bar minimum of EC2 9.5.2(4) for an outline without corners governs.",
-			LongitudinalReinforcementLimit.DualFaceMinimum => "Half the minimum at each face, EC2 9.6.2(2), governs.",
-			LongitudinalReinforcementLimit.VerticalSpacing => "The vertical bar spacing of EC2 9.6.2(3) governs.",
+			LongitudinalReinforcementLimit.MinimumBarDiameter => "The minimum longitudinal bar diameter ($\\phi_{min}$) governs.",
+			LongitudinalReinforcementLimit.CornerBars => "The corner-bar rule of EC2 9.5.2(4) governs.",
+			LongitudinalReinforcementLimit.CircularColumnBarCount => "The four-bar minimum of EC2 9.5.2(4) for an outline without corners governs.",
+			LongitudinalReinforcementLimit.WallFaceArea => "Half the minimum at each face, EC2 9.6.2(2), governs.",
+			LongitudinalReinforcementLimit.WallVerticalBarSpacing => "The vertical bar spacing of EC2 9.6.2(3) governs.",
 		};
 
 	/// <summary>
@@ -140,10 +140,10 @@ public static class DesignCheckGoverningMechanismProjection
 	private static string StirrupDetailingMechanism(StirrupDetailingLimit limit)
 		=> limit switch
 		{
-			StirrupDetailingLimit.MinimumShearRatio => "The minimum stirrup ratio ($\\rho_{w,min}$) governs.",
-			StirrupDetailingLimit.MaximumLongitudinalSpacing => "The maximum stirrup spacing along the member ($s_{l,max}$) governs.",
-			StirrupDetailingLimit.MaximumTransverseSpacing => "The maximum leg spacing across the section ($s_{t,max}$) governs.",
-			StirrupDetailingLimit.MinimumSlabDepth => "The minimum depth of a slab with shear reinforcement ($h_{min}$) governs.",
+			StirrupDetailingLimit.MinimumRatio => "The minimum stirrup ratio ($\\rho_{w,min}$) governs.",
+			StirrupDetailingLimit.LongitudinalSpacing => "The maximum stirrup spacing along the member ($s_{l,max}$) governs.",
+			StirrupDetailingLimit.TransverseLegSpacing => "The maximum leg spacing across the section ($s_{t,max}$) governs.",
+			StirrupDetailingLimit.SlabDepth => "The minimum depth of a slab with shear reinforcement ($h_{min}$) governs.",
 		};
 
 	// Lowers only the first letter, so the sentence can follow a leading clause.
@@ -160,9 +160,9 @@ public static class DesignCheckGoverningMechanismProjection
 	private static string ColumnLinkMechanism(ColumnLinkLimit limit)
 		=> limit switch
 		{
-			ColumnLinkLimit.MinimumDiameter => "The minimum link diameter ($\\phi_{link,min}$) governs.",
-			ColumnLinkLimit.MaximumSpacing or ColumnLinkLimit.PrecededSpacing => "The maximum link spacing along the column ($s_{cl,tmax}$) governs.",
-			ColumnLinkLimit.BarGroupReach => "The distance from a compressed bar to a bar a link holds ($a_r$) governs.",
+			ColumnLinkLimit.Diameter => "The minimum link diameter ($\\phi_{link,min}$) governs.",
+			ColumnLinkLimit.Spacing or ColumnLinkLimit.ReducedSpacing => "The maximum link spacing along the column ($s_{cl,tmax}$) governs.",
+			ColumnLinkLimit.BarRestraint => "The distance from a compressed bar to a bar a link holds ($a_r$) governs.",
 		};
 
 	/// <summary>
@@ -172,11 +172,11 @@ public static class DesignCheckGoverningMechanismProjection
 	private static string? ShearMechanism(ShearGoverningMechanism mechanism)
 		=> mechanism switch
 		{
-			ShearGoverningMechanism.Concrete => "Concrete alone ($V_{Rd,c}$) governs.",
-			ShearGoverningMechanism.RequiredButUnprovided => "The upper limit for a member without shear reinforcement ($V_{Rd,max}$) governs.",
-			ShearGoverningMechanism.Steel => "Stirrup yield ($V_{Rd,s}$) governs.",
+			ShearGoverningMechanism.ConcreteOnly => "Concrete alone ($V_{Rd,c}$) governs.",
+			ShearGoverningMechanism.UpperLimitWithoutShearReinforcement => "The upper limit for a member without shear reinforcement ($V_{Rd,max}$) governs.",
+			ShearGoverningMechanism.StirrupYield => "Stirrup yield ($V_{Rd,s}$) governs.",
 			ShearGoverningMechanism.StrutCrushing => "Strut crushing ($V_{Rd,max}$) governs, so more stirrups will not help.",
-			ShearGoverningMechanism.TorsionExceedsShearCapacity => null,
+			ShearGoverningMechanism.NoTensionChord => null,
 		};
 
 	private static string BendingMechanism(BendingFailureMode mode)
@@ -188,8 +188,8 @@ public static class DesignCheckGoverningMechanismProjection
 	private static string? ShearTorsionMechanism(ShearTorsionGoverningMechanism mechanism)
 		=> mechanism switch
 		{
-			ShearTorsionGoverningMechanism.ShearAloneGoverns => "Shear strut crushing ($V_{Rd,max}$) governs, and torsion is neglected under EC2 6.3.2(5).",
-			ShearTorsionGoverningMechanism.CombinedGoverns => "Strut crushing under combined shear and torsion ($V_{Rd,max}$ and $T_{Rd,max}$) governs, so more reinforcement will not help.",
-			ShearTorsionGoverningMechanism.NotGoverning => null,
+			ShearTorsionGoverningMechanism.ShearAlone => "Shear strut crushing ($V_{Rd,max}$) governs, and torsion is neglected under EC2 6.3.2(5).",
+			ShearTorsionGoverningMechanism.CombinedInteraction => "Strut crushing under combined shear and torsion ($V_{Rd,max}$ and $T_{Rd,max}$) governs, so more reinforcement will not help.",
+			ShearTorsionGoverningMechanism.NoTensionChord => null,
 		};
 }

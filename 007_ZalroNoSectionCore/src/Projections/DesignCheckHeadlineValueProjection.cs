@@ -230,7 +230,7 @@ public static class DesignCheckHeadlineValueProjection
     /// </summary>
     private static HeadlineParts BendingHeadline(BendingDesignResult result) => result.Regime switch
     {
-        BendingRegime.AxialMode => Of(result.N_Rd),
+        BendingRegime.AxialOnly => Of(result.N_Rd),
         BendingRegime.UniaxialMx or BendingRegime.UniaxialMy => DominantMomentHeadline(result),
         BendingRegime.Biaxial => ResultantMomentHeadline(result.Mx_Rd.Value, result.My_Rd.Value),
     };
@@ -278,7 +278,7 @@ public static class DesignCheckHeadlineValueProjection
                // yields null instead of throwing. UniaxialMx and AxialMode never produce this
                // condition.
                Regime: BendingRegime.UniaxialMy or BendingRegime.Biaxial,
-               FailureState.LoadPath: UlsLoadPath.HeldAxialForce
+               FailureState.LoadPath: UlsLoadPath.ConstantAxial
            }
            ? $"at $N_{{Ed}}$ = {((BendingDesignResult)popup).N_Rd.ResultPlainText}"
            : null;

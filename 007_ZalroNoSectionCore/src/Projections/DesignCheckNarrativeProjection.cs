@@ -40,7 +40,7 @@ public static class DesignCheckNarrativeProjection {
     /// </summary>
     public static string Compute(DesignCheckStatus status, RowUtilization utilization,
         DesignCheckType checkType, string displayName, IPopupDesignResult popup, DesignCheckDisclosure disclosure) => status switch {
-            DesignCheckStatus.NotSet => "This check has not been calculated.",
+            DesignCheckStatus.NotCalculated => "This check has not been calculated.",
             DesignCheckStatus.NotApplicable => disclosure?.Caveat ?? "This check is not applicable for the current configuration.",
             DesignCheckStatus.NotRequired => disclosure?.Caveat ?? "This check is not required for the current configuration.",
             DesignCheckStatus.NotImplemented => disclosure?.Caveat ?? "This check is not implemented.",
@@ -50,7 +50,7 @@ public static class DesignCheckNarrativeProjection {
             DesignCheckStatus.Pass when checkType is DesignCheckType.SlsDecompression or DesignCheckType.SlsPermanentCompression or DesignCheckType.ReinforcementInformation
                 => disclosure?.Caveat ?? string.Empty,
             DesignCheckStatus.Pass => string.Empty,
-            DesignCheckStatus.Caution => disclosure?.Caveat ?? string.Empty,
+            DesignCheckStatus.Warning => disclosure?.Caveat ?? string.Empty,
             DesignCheckStatus.Fail => FailLine(disclosure?.Caveat, utilization, checkType, displayName, popup),
         };
 
@@ -240,13 +240,13 @@ public static class DesignCheckNarrativeProjection {
         !hasCalculationSteps && !ShowsDerivation(status);
 
     /// <summary>
-    /// Whether a status carries a verdict. <see cref="DesignCheckStatus.NotSet"/>
+    /// Whether a status carries a verdict. <see cref="DesignCheckStatus.NotCalculated"/>
     /// has run no evaluation; not applicable, not required and not implemented are decisions
     /// rather than verdicts.
     /// </summary>
     public static bool HasVerdict(DesignCheckStatus status) => status switch {
-        DesignCheckStatus.NotSet => false,
-        DesignCheckStatus.Pass or DesignCheckStatus.Fail or DesignCheckStatus.Caution => true,
+        DesignCheckStatus.NotCalculated => false,
+        DesignCheckStatus.Pass or DesignCheckStatus.Fail or DesignCheckStatus.Warning => true,
         DesignCheckStatus.NotApplicable or DesignCheckStatus.NotRequired or DesignCheckStatus.NotImplemented => false,
     };
 
@@ -255,9 +255,9 @@ public static class DesignCheckNarrativeProjection {
     /// other status does not.
     /// </summary>
     public static bool ShowsDerivation(DesignCheckStatus status) => status switch {
-        DesignCheckStatus.NotSet => false,
+        DesignCheckStatus.NotCalculated => false,
         DesignCheckStatus.Pass or DesignCheckStatus.Fail => true,
-        DesignCheckStatus.Caution => false,
+        DesignCheckStatus.Warning => false,
         DesignCheckStatus.NotApplicable or DesignCheckStatus.NotRequired or DesignCheckStatus.NotImplemented => false,
     };
 
@@ -265,9 +265,9 @@ public static class DesignCheckNarrativeProjection {
     /// Whether a status carries a computed utilization: only a pass or a failure does.
     /// </summary>
     public static bool HasComputedUtilization(DesignCheckStatus status) => status switch {
-        DesignCheckStatus.NotSet => false,
+        DesignCheckStatus.NotCalculated => false,
         DesignCheckStatus.Pass or DesignCheckStatus.Fail => true,
-        DesignCheckStatus.Caution => false,
+        DesignCheckStatus.Warning => false,
         DesignCheckStatus.NotApplicable or DesignCheckStatus.NotRequired or DesignCheckStatus.NotImplemented => false,
     };
 
@@ -341,7 +341,7 @@ public static class DesignCheckNarrativeProjection {
         // A flagged utilization shows its figure even for a status that computes none. Otherwise
         // NotSet reads "-" and every other status without a utilization reads "n/a".
         if (!ShowsUtilization(status, flaggedUtilization, standing))
-            return new PercentCell(status == DesignCheckStatus.NotSet ? "-" : "n/a", null);
+            return new PercentCell(status == DesignCheckStatus.NotCalculated ? "-" : "n/a", null);
 
         // An unbounded utilization formats positive infinity here rather than a ratio.
         var shown = PercentText(utilization);
@@ -395,8 +395,8 @@ public static class DesignCheckNarrativeProjection {
     /// </summary>
     public static bool ShowsReasonInPlaceOfBar(DesignCheckStatus status) => status switch {
         DesignCheckStatus.NotApplicable or DesignCheckStatus.NotRequired
-            or DesignCheckStatus.NotImplemented or DesignCheckStatus.Caution => true,
-        DesignCheckStatus.Pass or DesignCheckStatus.Fail or DesignCheckStatus.NotSet => false,
+            or DesignCheckStatus.NotImplemented or DesignCheckStatus.Warning => true,
+        DesignCheckStatus.Pass or DesignCheckStatus.Fail or DesignCheckStatus.NotCalculated => false,
     };
 
     /// <summary>
@@ -421,11 +421,11 @@ public static class DesignCheckNarrativeProjection {
         checkType == DesignCheckType.Availability ? "NO PRODUCT STANDARD" : status switch {
             DesignCheckStatus.Pass => "PASS",
             DesignCheckStatus.Fail => "FAIL",
-            DesignCheckStatus.Caution => "WARN",
+            DesignCheckStatus.Warning => "WARN",
             DesignCheckStatus.NotApplicable => "N/A",
             DesignCheckStatus.NotRequired => "N/A",
             DesignCheckStatus.NotImplemented => "NOT IMPLEMENTED",
-            DesignCheckStatus.NotSet => "NOT CALCULATED",
+            DesignCheckStatus.NotCalculated => "NOT CALCULATED",
         };
 
     /// <summary>
@@ -442,8 +442,8 @@ public static class DesignCheckNarrativeProjection {
         DesignCheckStatus.NotApplicable => "Not applicable",
         DesignCheckStatus.NotRequired => "Not required",
         DesignCheckStatus.NotImplemented => "Not implemented",
-        DesignCheckStatus.NotSet => "Not calculated",
-        DesignCheckStatus.Caution => "Not evaluated",
+        DesignCheckStatus.NotCalculated => "Not calculated",
+        DesignCheckStatus.Warning => "Not evaluated",
         DesignCheckStatus.Pass or DesignCheckStatus.Fail => string.Empty,
     };
 
@@ -454,8 +454,8 @@ public static class DesignCheckNarrativeProjection {
         DesignCheckStatus.NotApplicable => disclosure?.Caveat ?? "This check does not apply to the current section and loads.",
         DesignCheckStatus.NotRequired => disclosure?.Caveat ?? "This check is not required for the current section.",
         DesignCheckStatus.NotImplemented => disclosure?.Caveat ?? "This check is not implemented.",
-        DesignCheckStatus.NotSet => "This check has not been calculated.",
-        DesignCheckStatus.Caution => disclosure?.Caveat ?? "This check could not be completed for the current section and loads.",
+        DesignCheckStatus.NotCalculated => "This check has not been calculated.",
+        DesignCheckStatus.Warning => disclosure?.Caveat ?? "This check could not be completed for the current section and loads.",
         DesignCheckStatus.Pass or DesignCheckStatus.Fail => string.Empty,
     };
 }

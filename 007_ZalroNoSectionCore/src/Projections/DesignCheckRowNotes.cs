@@ -213,7 +213,7 @@ public static class DesignCheckRowNotes
     // stating it is that verdict's note.
     private static bool StandsInForAVerdict(DesignCheckResult result) =>
         result.FlaggedUtilization ||
-        result.Status == DesignCheckStatus.NotEvaluated ||
+        result.Status == DesignCheckStatus.NotCalculated ||
         DesignCheckNarrativeProjection.ShowsReasonInPlaceOfBar(result.Status);
 
     /// <summary>

@@ -20,7 +20,7 @@ public static class DesignLoadingAgeCopy
     public static string Name(DesignLoadingAge age) => age switch
     {
         DesignLoadingAge.AnyAge => "Any age (default)",
-        DesignLoadingAge.ThreeMonthsOrLater => "3 months or later",
+        DesignLoadingAge.AtLeastThreeMonths => "3 months or later",
         _ => throw new System.Runtime.CompilerServices.SwitchExpressionException(age)
     };
 
@@ -28,13 +28,13 @@ public static class DesignLoadingAgeCopy
     {
         DesignLoadingAge.AnyAge =>
             Ktc(age) + ": the design loading may act within 3 months of casting.",
-        DesignLoadingAge.ThreeMonthsOrLater =>
+        DesignLoadingAge.AtLeastThreeMonths =>
             Ktc(age) + ": no design loading acts within 3 months of casting.",
         _ => throw new System.Runtime.CompilerServices.SwitchExpressionException(age)
     };
 
     /// <summary>
-    /// Explains why the <see cref="DesignLoadingAge.ThreeMonthsOrLater"/> setting does not
+    /// Explains why the <see cref="DesignLoadingAge.AtLeastThreeMonths"/> setting does not
     /// hold for the given early loadings, naming each loading age that is set.
     /// </summary>
     public static string? EarlyLoading(EarlyLoadings early)
@@ -50,7 +50,7 @@ public static class DesignLoadingAgeCopy
         ];
         // Each set loading age adds one clause, joined by "and"; the advice says "it" for one and
         // "both" for two. The 90 days are the 3 months, written without culture.
-        return $"{Ktc(DesignLoadingAge.ThreeMonthsOrLater)} needs every design loading to wait 3 months, but " +
+        return $"{Ktc(DesignLoadingAge.AtLeastThreeMonths)} needs every design loading to wait 3 months, but " +
                $"{string.Join(" and ", offenders)}. Choose Any age, or set " +
                $"{(offenders.Length == 1 ? "it" : "both")} to {90d.ToString(System.Globalization.CultureInfo.InvariantCulture)} days or later.";
     }

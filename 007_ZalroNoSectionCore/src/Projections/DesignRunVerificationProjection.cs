@@ -24,7 +24,7 @@ public static partial class DesignRunVerificationProjection
         {
             // A check that CouldNotBeChecked accepts counts as a failure, so the run cannot pass
             // with it left undone.
-            if (r.Status is DesignCheckStatus.Failed || CouldNotBeChecked(r))
+            if (r.Status is DesignCheckStatus.Fail || CouldNotBeChecked(r))
                 anyFailed = true;
 
             // A check that actually decided something. One withheld, or one that addressed this
@@ -45,7 +45,7 @@ public static partial class DesignRunVerificationProjection
     /// </summary>
     public static ShortOfAVerdict? WhyUnverified(IGoverningCandidate row) => row.Status switch
     {
-        DesignCheckStatus.Error => ShortOfAVerdict.CouldNotBeComputed,
+        DesignCheckStatus.NotCalculated => ShortOfAVerdict.CouldNotBeComputed,
         DesignCheckStatus.NotDesigned when CheckFamily.IsFire(row.CheckType) => ShortOfAVerdict.FireNotChecked,
 
         // NotDesigned on anything else, and every conclusive or non-conclusive result, speak for
@@ -69,8 +69,8 @@ public static partial class DesignRunVerificationProjection
     /// </summary>
     public static DesignCheckStatus Status(RunVerification verification) => verification switch
     {
-        RunVerification.Failed => DesignCheckStatus.Failed,
-        RunVerification.Verified => DesignCheckStatus.Passed,
+        RunVerification.Failed => DesignCheckStatus.Fail,
+        RunVerification.Verified => DesignCheckStatus.Pass,
         RunVerification.NothingVerified => DesignCheckStatus.NotStarted,
         _ => throw new System.Runtime.CompilerServices.SwitchExpressionException(verification)
     };

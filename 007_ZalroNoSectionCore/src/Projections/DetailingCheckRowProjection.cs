@@ -37,9 +37,9 @@ public static class DetailingCheckRowProjection
         var clause = DesignCheckClause.Full(row.Ec2Paragraph);
         return row.Status switch
         {
-            DesignCheckStatus.NotChecked => CouldNotBeChecked(name, clause, row),
-            DesignCheckStatus.Passes or DesignCheckStatus.Fails => new(name, clause,
-                [.. CheckDetailSegment.Prose(CaveatThenDetailNote(row.Disclosure))], DetailingCheckVerdicts.Of(row.Status == DesignCheckStatus.Passes)),
+            DesignCheckStatus.NotCalculated => CouldNotBeChecked(name, clause, row),
+            DesignCheckStatus.Pass or DesignCheckStatus.Fail => new(name, clause,
+                [.. CheckDetailSegment.Prose(CaveatThenDetailNote(row.Disclosure))], DetailingCheckVerdicts.Of(row.Status == DesignCheckStatus.Pass)),
             _ => null,
         };
     }

@@ -36,11 +36,11 @@ public sealed record DuctilityProvenance(double Value, string ProducedBy, string
     static DuctilityProvenance Of(MaterialValue<double> quantity, DuctilityClass ductility, string codeReference, int decimals) =>
         quantity.Source switch
         {
-            MaterialValueSource.MinimumForClass => new(Math.Round(quantity.Value, decimals), GradeWording.DuctilityShort(ductility) + " minimum", quantity.CitedIn(codeReference), false),
+            MaterialValueSource.CodeMinimum => new(Math.Round(quantity.Value, decimals), GradeWording.DuctilityShort(ductility) + " minimum", quantity.CitedIn(codeReference), false),
             MaterialValueSource.PublishedMinimum => new(Math.Round(quantity.Value, decimals), "minimum", quantity.CitedIn(codeReference), false),
-            MaterialValueSource.PublishedAtEpsilonUk => new(Math.Round(quantity.Value, decimals), "", quantity.CitedIn(codeReference), false),
-            MaterialValueSource.Engineers => TheEngineers(Math.Round(quantity.Value, decimals), decimals),
-            MaterialValueSource.Computed or MaterialValueSource.TabulatedCompanion => throw new ArgumentOutOfRangeException(nameof(quantity), quantity.Source,
+            MaterialValueSource.Published => new(Math.Round(quantity.Value, decimals), "", quantity.CitedIn(codeReference), false),
+            MaterialValueSource.UserSupplied => TheEngineers(Math.Round(quantity.Value, decimals), decimals),
+            MaterialValueSource.Expression or MaterialValueSource.Tabulated => throw new ArgumentOutOfRangeException(nameof(quantity), quantity.Source,
                 "A ductility value is a class minimum, a published minimum or the engineer's own - so there is no row wording for one the code tabulated or computed."),
         };
 }

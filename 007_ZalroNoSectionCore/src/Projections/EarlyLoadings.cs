@@ -42,10 +42,10 @@ namespace ZalroNo.Section.Core.Projections
 
             switch (designLoadingAge)
             {
-                case DesignLoadingAge.AtCharacteristicStrengthAge:
+                case DesignLoadingAge.AtLeastThreeMonths:
                     loadings = null;
                     break;
-                case DesignLoadingAge.InsideThreeMonths:
+                case DesignLoadingAge.AnyAge:
                     loadings = InsideThreeMonths(creep, prestress);
                     break;
                 default:

@@ -51,7 +51,7 @@ internal static class EnvelopeCombinationAssembly
         string prefix = NamePrefix(combination.Equation, set);
 
         // Permanent-only rows return before numbering, so they never get an index or labels.
-        if (combination.Equation == CombinationEquationKey.PermanentOnlySystematic)
+        if (combination.Equation == CombinationEquationKey.UlsPermanentOnly)
             return $"{prefix} - Permanent only";
 
         var parts = new List<string>();

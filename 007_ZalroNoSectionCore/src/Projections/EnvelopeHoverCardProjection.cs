@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZalroNo.Section.Core.Serialization;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
 using ZalroNo.Section.DomainObjects.Formatting;

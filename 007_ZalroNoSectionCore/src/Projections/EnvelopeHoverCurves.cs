@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZalroNo.Section.Core.Serialization;
 using ZalroNo.Section.Core.Services;
 
 namespace ZalroNo.Section.Core.Projections;

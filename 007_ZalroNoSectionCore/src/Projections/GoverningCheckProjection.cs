@@ -22,7 +22,7 @@ public static class GoverningCheckProjection
 
 		// A detailing ratio is a provided value over its minimum, not a load over a capacity: a member can pass
 		// and still be the worst number in the group, so a failed row there outranks a passing one here.
-		return WorstFirst(ranked.Where(c => c.Status == DesignCheckStatus.Failed))
+		return WorstFirst(ranked.Where(c => c.Status == DesignCheckStatus.Fail))
 				   .FirstOrDefault()
 		   ?? WorstFirst(ranked.Where(IsCapacityRatio))
 				   .FirstOrDefault();
@@ -44,11 +44,11 @@ public static class GoverningCheckProjection
 	// governing check is whether the member fails, which detailing never answers.
 	private static int StrengthBeforeCompliance(DesignCheckCategory category) => category switch
 	{
-		DesignCheckCategory.Flexural => 0,
-		DesignCheckCategory.Shear => 1,
-		DesignCheckCategory.Axial => 2,
-		DesignCheckCategory.Serviceability => 3,
-		DesignCheckCategory.Compliance => 4
+		DesignCheckCategory.ULS => 0,
+		DesignCheckCategory.Prestress => 1,
+		DesignCheckCategory.CiriaC766 => 2,
+		DesignCheckCategory.SLS => 3,
+		DesignCheckCategory.Detailing => 4
 	};
 
 	/// <summary>The one detailing note the results card makes when a passing detailing share tops the ranking; null otherwise.</summary>
@@ -63,8 +63,8 @@ public static class GoverningCheckProjection
 		// The note fires when a passing compliance row's shown ratio equals or exceeds the
 		// headline. Rows whose figure is withheld are excluded, since the card could not point at
 		// their number.
-		var detailingEngages = checks.Any(c => c.Category is DesignCheckCategory.Compliance &&
-											   c.Status is DesignCheckStatus.Passed &&
+		var detailingEngages = checks.Any(c => c.Category is DesignCheckCategory.Detailing &&
+											   c.Status is DesignCheckStatus.Pass &&
 											   DesignCheckNarrativeProjection.IsJudgedOnItsUtilization(c) &&
 											   !DesignCheckNarrativeProjection.WithholdsFigureOnItsRow(c) &&
 											   c.Utilization is RowUtilization.Measured m && m.Ratio >= headline.Ratio);
@@ -84,12 +84,12 @@ public static class GoverningCheckProjection
 	{
 		// When a strength check already governs, it is the force verdict itself and there is
 		// nothing to add beside it.
-		if (governing.Category is not DesignCheckCategory.Compliance)
+		if (governing.Category is not DesignCheckCategory.Detailing)
 			return null;
 
 		// This reruns the same ranking over flexural, axial and shear rows only. The result is
 		// null when none of them qualifies.
-		return Select(checks.Where(c => c.Category is DesignCheckCategory.Flexural or DesignCheckCategory.Axial or DesignCheckCategory.Shear));
+		return Select(checks.Where(c => c.Category is DesignCheckCategory.ULS or DesignCheckCategory.CiriaC766 or DesignCheckCategory.Prestress));
 	}
 
 	/// <summary>The verdict's own words: why the force checks could not be, when they could not be.</summary>
@@ -121,8 +121,8 @@ public static class GoverningCheckProjection
 	{
 		// Unverified rows are gathered only when the picked force check did not fail. A failure is
 		// already the verdict, so it is not qualified by what went untested.
-		if (force.Status is not DesignCheckStatus.Failed)
-			return DesignRunVerificationProjection.Unverified(checks.Where(c => c.Category is DesignCheckCategory.Flexural or DesignCheckCategory.Axial or DesignCheckCategory.Shear)
+		if (force.Status is not DesignCheckStatus.Fail)
+			return DesignRunVerificationProjection.Unverified(checks.Where(c => c.Category is DesignCheckCategory.ULS or DesignCheckCategory.CiriaC766 or DesignCheckCategory.Prestress)
 																		   .Cast<IGoverningCandidate>());
 
 		// The empty list sends ForceChecksVerdict down the plain path.
@@ -145,9 +145,9 @@ public static class GoverningCheckProjection
 	/// </summary>
 	public static bool IsCapacityRatio(IGoverningCandidate check) =>
 		check.Category
-			 is DesignCheckCategory.Flexural
-				or DesignCheckCategory.Axial
-				or DesignCheckCategory.Shear &&
+			 is DesignCheckCategory.ULS
+				or DesignCheckCategory.CiriaC766
+				or DesignCheckCategory.Prestress &&
 		   check.Utilization is RowUtilization.Measured && check.Standing switch
 		   {
 			   RowStanding.Judged => !DesignCheckNarrativeProjection.WithholdsFigureOnItsRow(check),

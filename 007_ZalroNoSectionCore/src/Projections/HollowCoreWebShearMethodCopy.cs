@@ -20,16 +20,16 @@ public static class HollowCoreWebShearMethodCopy
     public static string Note(HollowCoreWebShearMethod method)
         => method switch
         {
-            HollowCoreWebShearMethod.Clause433General => ChoiceLine,
-            HollowCoreWebShearMethod.Approximate => string.Empty,
-            HollowCoreWebShearMethod.ExactCentroid => string.Empty,
+            HollowCoreWebShearMethod.En1168General => ChoiceLine,
+            HollowCoreWebShearMethod.En1168Simplified => string.Empty,
+            HollowCoreWebShearMethod.Eq64AtTheCentroid => string.Empty,
         };
 
     public static string Name(HollowCoreWebShearMethod method) => method switch
     {
-        HollowCoreWebShearMethod.Approximate => "EN 1168 simplified",
-        HollowCoreWebShearMethod.Clause433General => "EN 1168 general",
-        HollowCoreWebShearMethod.ExactCentroid => "Eq. (6.4) at the centroid",
+        HollowCoreWebShearMethod.En1168Simplified => "EN 1168 simplified",
+        HollowCoreWebShearMethod.En1168General => "EN 1168 general",
+        HollowCoreWebShearMethod.Eq64AtTheCentroid => "Eq. (6.4) at the centroid",
     };
 
     /// <summary>
@@ -54,6 +54,6 @@ public static class HollowCoreWebShearMethodCopy
     /// <summary>The choice's own reading: its three labels, with their notes and sources.</summary>
     public static readonly RailChoiceCopy<HollowCoreWebShearMethod> Rail = new(
         SettingTitle,
-        [default, HollowCoreWebShearMethod.Clause433General, HollowCoreWebShearMethod.ExactCentroid],
+        [default, HollowCoreWebShearMethod.En1168General, HollowCoreWebShearMethod.Eq64AtTheCentroid],
         Name, new RailChoiceCaption<HollowCoreWebShearMethod>.SourceFigures(Note, Sources));
 }

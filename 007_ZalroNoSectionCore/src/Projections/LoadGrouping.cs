@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Combinations;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.LoadCases.CombinationGrouping;
 
 namespace ZalroNo.Section.Core.Projections;
 
@@ -49,7 +48,7 @@ public abstract record LoadGrouping
     /// bad grouping fails only on the first read of Side or ResolvedMemberId.
     /// </summary>
     private static LoadGroupingSide SideOf(LimitState limitState) =>
-        limitState == LimitState.Uls ? LoadGroupingSide.Uls
+        limitState == LimitState.ULS ? LoadGroupingSide.Uls
         : limitState.IsSls() ? LoadGroupingSide.Sls
         : throw new ArgumentOutOfRangeException(nameof(limitState), limitState,
             "Only ULS and SLS combinations are load groupings.");

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.LoadCases.CombinationGrouping;
 
 namespace ZalroNo.Section.Core.Projections;
 

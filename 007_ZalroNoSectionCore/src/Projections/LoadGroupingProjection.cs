@@ -1,6 +1,5 @@
 using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.State;
-using ZalroNo.Section.Core.Structures;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DomainObjects.LoadCases;
 
@@ -26,7 +25,7 @@ public static class LoadGroupingProjection
             return LoadGroupingPicker.Empty;
         }
 
-        var uls = loadCases.Where(lc => lc.LimitState == LimitState.Uls).ToList();
+        var uls = loadCases.Where(lc => lc.LimitState == LimitState.ULS).ToList();
         var sls = loadCases.Where(lc => lc.LimitState.IsSls()).ToList();
 
         // ULS units: one wrapper, envelope groupings and bare combinations.
@@ -318,7 +317,7 @@ public static class LoadGroupingProjection
         IReadOnlyList<LoadCombinationState> members,
         LimitState limitState,
         IReadOnlyDictionary<(DesignCheckType Type, Guid Case), double> rankingUtilization) =>
-        limitState != LimitState.Uls ? null : GoverningSubCombinationProjection.Resolve(members, rankingUtilization)?.ChildId;
+        limitState != LimitState.ULS ? null : GoverningSubCombinationProjection.Resolve(members, rankingUtilization)?.ChildId;
 
     private static List<LoadGroupingMember> ToMembers(
         IEnumerable<LoadCombinationState> cases,
@@ -335,7 +334,7 @@ public static class LoadGroupingProjection
         new(
             lc.Id,
             lc.Name,
-            lc.LimitState == LimitState.Uls && rankingUtilization.TryGetValue((DesignCheckType.Rib, lc.Id), out var ru)
+            lc.LimitState == LimitState.ULS && rankingUtilization.TryGetValue((DesignCheckType.Rib, lc.Id), out var ru)
                 ? ru
                 : null);
 }

@@ -41,9 +41,9 @@ public static class MinimumEccentricityCopy
     /// </summary>
     public static string Name(MinimumEccentricityMode mode) => mode switch
     {
-        MinimumEccentricityMode.Apply         => "Apply (default)",
-        MinimumEccentricityMode.AnalysisCoversImperfections => "Already included in my analysis",
-        MinimumEccentricityMode.OutsideAnalysis => throw NotOffered(mode),
+        MinimumEccentricityMode.Resultant         => "Apply (default)",
+        MinimumEccentricityMode.NotApplied => "Already included in my analysis",
+        MinimumEccentricityMode.PerAxis => throw NotOffered(mode),
     };
 
     /// <summary>
@@ -51,10 +51,10 @@ public static class MinimumEccentricityCopy
     /// </summary>
     public static string ModeDescription(MinimumEccentricityMode mode) => mode switch
     {
-        MinimumEccentricityMode.Apply                                => "The minimum moment acts along the direction of the moment you entered.",
-        MinimumEccentricityMode.AnalysisCoversImperfections        => "Your load combinations already cover geometric imperfections, second-order effects and imposed "
+        MinimumEccentricityMode.Resultant                                => "The minimum moment acts along the direction of the moment you entered.",
+        MinimumEccentricityMode.NotApplied        => "Your load combinations already cover geometric imperfections, second-order effects and imposed "
                                                                        + "deformations, so no minimum is added.",
-        MinimumEccentricityMode.OutsideAnalysis                 => throw NotOffered(mode),
+        MinimumEccentricityMode.PerAxis                 => throw NotOffered(mode),
     };
 
     /// <summary>

@@ -23,9 +23,9 @@ public sealed record MomentCurvatureEmptyState(string Heading, string Subtitle)
             NoMomentCurvatureCurve.AxialForceReachesTheAxialResistance axialForceReachesTheAxialResistance =>
                 axialForceReachesTheAxialResistance.Sense switch
                 {
-                    AxialSense.TensionAxial =>
+                    AxialSense.Tension =>
                         "The axial force reaches or exceeds the tension resistance of the section.",
-                    AxialSense.CompressionAxial =>
+                    AxialSense.Compression =>
                         "The axial force reaches or exceeds the compression resistance of the section.",
                 },
             NoMomentCurvatureCurve.FailureCurvatureUndetermined =>

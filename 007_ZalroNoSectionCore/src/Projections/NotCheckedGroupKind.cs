@@ -24,4 +24,6 @@ public enum NotCheckedGroupKind {
 
     /// <summary>Named in the standard but with no calculation built for it.</summary>
     NotYetImplemented,
+    AtTransfer,
+    Exact,
 }

@@ -5,7 +5,6 @@ using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.Services.Navigation;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
-using ZalroNo.Section.DomainObjects.Members;
 
 using NotRun = ZalroNo.Section.DesignCodes.Checks.NotRunKind;
 
@@ -20,10 +19,10 @@ public static class NotCheckedPanelProjection
     // The group a never-ran result belongs to, if any.
     public static NotCheckedGroupKind? GroupFor(NotRun kind) => kind switch
     {
-        NotRun.Waiting => NotCheckedGroupKind.WaitingOnInput,
+        NotRun.WaitingOnPageInput => NotCheckedGroupKind.WaitingOnInput,
         NotRun.NotImplemented => null,
         NotRun.SwitchedOff => NotCheckedGroupKind.SwitchedOff,
-        NotRun.NotComputed => NotCheckedGroupKind.NothingToCheck,
+        NotRun.NothingToCheck => NotCheckedGroupKind.NothingToCheck,
     };
 
     // The panel's own placement of a result. A never-ran result lands in the group its kind names, unless it carries its own derivation;
@@ -35,7 +34,7 @@ public static class NotCheckedPanelProjection
         {
             // A never-ran result without a NotRun kind fails this guard and falls to the default,
             // so it has no group.
-            case DesignCheckStatus.NotRun when result.NotRun is { } kind:
+            case DesignCheckStatus.NotApplicable when result.NotRun is { } kind:
                 if (CarriesItsOwnDerivation(result))
                 {
                     return null;
@@ -45,7 +44,7 @@ public static class NotCheckedPanelProjection
                 // stay out of the panel. The NotYetImplemented group is fed only by the
                 // NotImplemented status below.
                 return GroupFor(kind);
-            case DesignCheckStatus.Passed when DesignCheckNarrativeProjection.PassesOnTestEvidenceAlone(result.Status, result.Standing):
+            case DesignCheckStatus.Pass when DesignCheckNarrativeProjection.PassesOnTestEvidenceAlone(result.Status, result.Standing):
                 return NotCheckedGroupKind.ByTest;
             // UnbuiltMemberType results and results that could not be checked at all stay out even
             // though their status is NotImplemented.
@@ -122,7 +121,7 @@ public static class NotCheckedPanelProjection
     };
 
     private static bool WaitsOnItsOwnRow(DesignCheckResult? result) =>
-        result is { Status: DesignCheckStatus.NotRun, NotRun: NotRun.NotImplemented };
+        result is { Status: DesignCheckStatus.NotApplicable, NotRun: NotRun.NotImplemented };
 
     // Null while nothing is set aside, which hides the line.
     public static string? RestoreLine(int hiddenRowCount, bool revealed) =>
@@ -196,7 +195,7 @@ public static class NotCheckedPanelProjection
                 // two or more checks, the detail falls back to the comma-joined list of their
                 // names. A row with a single check shows that check's own caveat instead, which
                 // may be null.
-                string? detail = g.Key is MissingInputGap.MaximumBars or MissingInputGap.MaximumBarsDifferentDiameters or MissingInputGap.CompType
+                string? detail = g.Key is MissingInputGap.AnalysableSection or MissingInputGap.StrandReference or MissingInputGap.LoadingCondition
                     ? SharedCaveat(g)
                     : null;
                 return Row(id, blocked, heading, detail, GapAction(g.Key), true, hidden, true, false);
@@ -294,12 +293,12 @@ public static class NotCheckedPanelProjection
 
     private static string SwitchHeading(CheckSwitch @switch) => @switch switch
     {
-        CheckSwitch.TensionChordAdequacy => "Tension chord check is off",
-        CheckSwitch.RestraintCrackWidth => "Restraint cracking is not checked",
-        CheckSwitch.NoCrackWidthLimit => "No crack-width limit",
-        CheckSwitch.Fire => "Fire design is off",
-        CheckSwitch.Prestress => "Strands accepted as placed",
-        CheckSwitch.DetailingToProducer => "Spalling left to the producer",
+        CheckSwitch.ChordAdequacyOptIn => "Tension chord check is off",
+        CheckSwitch.RestraintCrackWidthOptIn => "Restraint cracking is not checked",
+        CheckSwitch.ExposureClassCrackWidthLimit => "No crack-width limit",
+        CheckSwitch.FireDesign => "Fire design is off",
+        CheckSwitch.StrandDetailing => "Strands accepted as placed",
+        CheckSwitch.SpallingAtRelease => "Spalling left to the producer",
     };
 
     /// <summary>
@@ -308,46 +307,46 @@ public static class NotCheckedPanelProjection
     /// </summary>
     private static NotCheckedAction SwitchOnAction(CheckSwitch @switch) => @switch switch
     {
-        CheckSwitch.TensionChordAdequacy => new NotCheckedAction.TurnOnChordAdequacy("Turn on"),
-        CheckSwitch.RestraintCrackWidth => new NotCheckedAction.TurnOnRestraintCrackWidth("Turn on"),
-        CheckSwitch.NoCrackWidthLimit => new NotCheckedAction.GoToPage(NavDestination.ExposureClass, "Set a limit"),
-        CheckSwitch.Fire => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set a fire class"),
-        CheckSwitch.Prestress => new NotCheckedAction.GoToPage(NavDestination.Settings, "Open settings"),
-        CheckSwitch.DetailingToProducer => new NotCheckedAction.GoToPage(NavDestination.Prestressing, "Review release"),
+        CheckSwitch.ChordAdequacyOptIn => new NotCheckedAction.TurnOnChordAdequacy("Turn on"),
+        CheckSwitch.RestraintCrackWidthOptIn => new NotCheckedAction.TurnOnRestraintCrackWidth("Turn on"),
+        CheckSwitch.ExposureClassCrackWidthLimit => new NotCheckedAction.GoToPage(NavDestination.ExposureClass, "Set a limit"),
+        CheckSwitch.FireDesign => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set a fire class"),
+        CheckSwitch.StrandDetailing => new NotCheckedAction.GoToPage(NavDestination.Settings, "Open settings"),
+        CheckSwitch.SpallingAtRelease => new NotCheckedAction.GoToPage(NavDestination.Prestressing, "Review release"),
     };
 
     internal static string GapHeading(MissingInputGap gap) => gap switch
     {
-        MissingInputGap.ULSCombination => "No ULS combination",
-        MissingInputGap.CharacteristicCombinations => "No characteristic combination",
-        MissingInputGap.FrequentCombinations => "No frequent combination",
-        MissingInputGap.QuasiPermanentCombinations => "No quasi-permanent combination",
-        MissingInputGap.EquilibriumCombination => "No equilibrium combination",
-        MissingInputGap.ColIIIAccidentalCombination => "No accidental combination",
-        MissingInputGap.InputForces => "No shear force",
-        MissingInputGap.CombinationWithBothShearAndTorsion => "No combination with both shear and torsion",
-        MissingInputGap.NormalStressCheckForces => "No axial force or bending moment",
-        MissingInputGap.MinReinforcementFailingDimension => "No reinforcement",
-        MissingInputGap.DetailingMinimumBarsMissing => "Bars on one side only",
-        MissingInputGap.AtLeastOneBarsPerLayer => "No slab reinforcement layers",
-        MissingInputGap.ListedInEN1168 => "The section could not be built",
-        MissingInputGap.MaximumBars or MissingInputGap.MaximumBarsDifferentDiameters => "Not in the catalog",
-        MissingInputGap.TopFlexuralInput => "No tensile strength at release",
+        MissingInputGap.UlsCombination => "No ULS combination",
+        MissingInputGap.SlsCharacteristicCombination => "No characteristic combination",
+        MissingInputGap.SlsFrequentCombination => "No frequent combination",
+        MissingInputGap.SlsQuasiPermanentCombination => "No quasi-permanent combination",
+        MissingInputGap.EquCombination => "No equilibrium combination",
+        MissingInputGap.AccidentalCombination => "No accidental combination",
+        MissingInputGap.ShearForce => "No shear force",
+        MissingInputGap.CombinedShearAndTorsion => "No combination with both shear and torsion",
+        MissingInputGap.BendingDemand => "No axial force or bending moment",
+        MissingInputGap.Reinforcement => "No reinforcement",
+        MissingInputGap.BarsOnBothSides => "Bars on one side only",
+        MissingInputGap.SlabReinforcementLayers => "No slab reinforcement layers",
+        MissingInputGap.CatalogReference => "The section could not be built",
+        MissingInputGap.AnalysableSection or MissingInputGap.StrandReference => "Not in the catalog",
+        MissingInputGap.ReleaseTensileStrength => "No tensile strength at release",
         MissingInputGap.FireClass => "No fire class",
-        MissingInputGap.FireCombinations => "No fire combination",
-        MissingInputGap.YAxisRestrained => "No support condition",
-        MissingInputGap.ExposedSides => "No exposed sides",
-        MissingInputGap.BucklingYRaw => "No buckling length in fire",
-        MissingInputGap.ColIIIIntennonInputs => "No bracing",
-        MissingInputGap.WallExposedSides => "No exposed sides of the wall",
-        MissingInputGap.FaceExposedToDrying => "No face exposed to drying",
-        MissingInputGap.PrestressLosses or MissingInputGap.AgeAtTransfer => "Prestress losses not computable",
+        MissingInputGap.FireCombination => "No fire combination",
+        MissingInputGap.SupportCondition => "No support condition",
+        MissingInputGap.FireExposure => "No exposed sides",
+        MissingInputGap.BucklingLengthInFire => "No buckling length in fire",
+        MissingInputGap.Bracing => "No bracing",
+        MissingInputGap.WallFireExposure => "No exposed sides of the wall",
+        MissingInputGap.DryingExposure => "No face exposed to drying",
+        MissingInputGap.PrestressLosses or MissingInputGap.PrestressAgeAtTransfer => "Prestress losses not computable",
         MissingInputGap.CreepCoefficient => "Creep coefficient not computable",
-        MissingInputGap.CompType => "No loading condition stated",
-        MissingInputGap.FrictionAngle => "No interface roughness",
-        MissingInputGap.CastingAge => "No topping casting age",
-        MissingInputGap.FinalBearingSupport => "No support stated for a final bearing",
-        MissingInputGap.LedgeLoadSlabSpan => "No slab span stated for a ledge load",
+        MissingInputGap.LoadingCondition => "No loading condition stated",
+        MissingInputGap.InterfaceRoughness => "No interface roughness",
+        MissingInputGap.ToppingCastingAge => "No topping casting age",
+        MissingInputGap.BearingSupport => "No support stated for a final bearing",
+        MissingInputGap.SlabSpan => "No slab span stated for a ledge load",
     };
 
     /// <summary>
@@ -356,35 +355,35 @@ public static class NotCheckedPanelProjection
     /// </summary>
     private static NotCheckedAction GapAction(MissingInputGap gap) => gap switch
     {
-        MissingInputGap.ULSCombination or
-        MissingInputGap.CharacteristicCombinations or
-        MissingInputGap.FrequentCombinations or
-        MissingInputGap.QuasiPermanentCombinations or
-        MissingInputGap.EquilibriumCombination or
-        MissingInputGap.ColIIIAccidentalCombination or
-        MissingInputGap.CombinationWithBothShearAndTorsion => new NotCheckedAction.GoToPage(NavDestination.Forces, "Add combination"),
-        MissingInputGap.InputForces or MissingInputGap.NormalStressCheckForces => new NotCheckedAction.GoToPage(NavDestination.Forces, "Add forces"),
-        MissingInputGap.MinReinforcementFailingDimension or MissingInputGap.AtLeastOneBarsPerLayer => new NotCheckedAction.GoToPage(NavDestination.Reinforcement, "Add reinforcement"),
-        MissingInputGap.DetailingMinimumBarsMissing => new NotCheckedAction.GoToPage(NavDestination.Reinforcement, "Add bars"),
-        MissingInputGap.ListedInEN1168 => new NotCheckedAction.GoToPage(NavDestination.Geometry, "Review geometry"),
-        MissingInputGap.MaximumBars => new NotCheckedAction.GoToPage(NavDestination.Geometry, "Review geometry"),
-        MissingInputGap.MaximumBarsDifferentDiameters => new NotCheckedAction.GoToPage(NavDestination.Prestressing, "Review prestressing"),
-        MissingInputGap.TopFlexuralInput => new NotCheckedAction.GoToPage(NavDestination.Prestressing, "Add tensile strength"),
+        MissingInputGap.UlsCombination or
+        MissingInputGap.SlsCharacteristicCombination or
+        MissingInputGap.SlsFrequentCombination or
+        MissingInputGap.SlsQuasiPermanentCombination or
+        MissingInputGap.EquCombination or
+        MissingInputGap.AccidentalCombination or
+        MissingInputGap.CombinedShearAndTorsion => new NotCheckedAction.GoToPage(NavDestination.Forces, "Add combination"),
+        MissingInputGap.ShearForce or MissingInputGap.BendingDemand => new NotCheckedAction.GoToPage(NavDestination.Forces, "Add forces"),
+        MissingInputGap.Reinforcement or MissingInputGap.SlabReinforcementLayers => new NotCheckedAction.GoToPage(NavDestination.Reinforcement, "Add reinforcement"),
+        MissingInputGap.BarsOnBothSides => new NotCheckedAction.GoToPage(NavDestination.Reinforcement, "Add bars"),
+        MissingInputGap.CatalogReference => new NotCheckedAction.GoToPage(NavDestination.Geometry, "Review geometry"),
+        MissingInputGap.AnalysableSection => new NotCheckedAction.GoToPage(NavDestination.Geometry, "Review geometry"),
+        MissingInputGap.StrandReference => new NotCheckedAction.GoToPage(NavDestination.Prestressing, "Review prestressing"),
+        MissingInputGap.ReleaseTensileStrength => new NotCheckedAction.GoToPage(NavDestination.Prestressing, "Add tensile strength"),
         MissingInputGap.FireClass => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set a fire class"),
-        MissingInputGap.FireCombinations => new NotCheckedAction.GoToPage(NavDestination.Forces, "Add characteristic loads"),
-        MissingInputGap.YAxisRestrained => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set support condition"),
-        MissingInputGap.ExposedSides => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set exposed sides"),
-        MissingInputGap.BucklingYRaw => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set buckling length"),
-        MissingInputGap.ColIIIIntennonInputs => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set bracing"),
-        MissingInputGap.WallExposedSides => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set exposed sides"),
-        MissingInputGap.FaceExposedToDrying => new NotCheckedAction.GoToPage(NavDestination.CreepShrinkage, "Set drying exposure"),
+        MissingInputGap.FireCombination => new NotCheckedAction.GoToPage(NavDestination.Forces, "Add characteristic loads"),
+        MissingInputGap.SupportCondition => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set support condition"),
+        MissingInputGap.FireExposure => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set exposed sides"),
+        MissingInputGap.BucklingLengthInFire => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set buckling length"),
+        MissingInputGap.Bracing => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set bracing"),
+        MissingInputGap.WallFireExposure => new NotCheckedAction.GoToPage(NavDestination.Fire, "Set exposed sides"),
+        MissingInputGap.DryingExposure => new NotCheckedAction.GoToPage(NavDestination.CreepShrinkage, "Set drying exposure"),
         MissingInputGap.PrestressLosses or MissingInputGap.CreepCoefficient => new NotCheckedAction.GoToPage(NavDestination.CreepShrinkage, "Review creep and shrinkage"),
-        MissingInputGap.AgeAtTransfer => new NotCheckedAction.GoToPage(NavDestination.Prestressing, "Review age at transfer"),
-        MissingInputGap.CompType => new NotCheckedAction.GoToPage(NavDestination.Forces, "State loading conditions"),
-        MissingInputGap.FrictionAngle => new NotCheckedAction.GoToPage(NavDestination.Geometry, "Choose roughness"),
-        MissingInputGap.CastingAge => new NotCheckedAction.GoToPage(NavDestination.Geometry, "State casting age"),
+        MissingInputGap.PrestressAgeAtTransfer => new NotCheckedAction.GoToPage(NavDestination.Prestressing, "Review age at transfer"),
+        MissingInputGap.LoadingCondition => new NotCheckedAction.GoToPage(NavDestination.Forces, "State loading conditions"),
+        MissingInputGap.InterfaceRoughness => new NotCheckedAction.GoToPage(NavDestination.Geometry, "Choose roughness"),
+        MissingInputGap.ToppingCastingAge => new NotCheckedAction.GoToPage(NavDestination.Geometry, "State casting age"),
         // Member gaps: no member row reaches the section's panel.
-        MissingInputGap.FinalBearingSupport or MissingInputGap.LedgeLoadSlabSpan =>
+        MissingInputGap.BearingSupport or MissingInputGap.SlabSpan =>
             throw new UnreachableException($"{gap} is a member's gap, and no member row reaches the section's Not checked panel."),
     };
 }

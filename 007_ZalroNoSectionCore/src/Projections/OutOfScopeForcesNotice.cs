@@ -83,8 +83,8 @@ public static class OutOfScopeForcesNotice
     /// </summary>
     private static string Designed(MemberType memberType) => memberType switch
     {
-        MemberType.SlabStrips => "a slab strip's",
-        MemberType.HollowCoreSlabs => "a hollow core slab's",
+        MemberType.Slab => "a slab strip's",
+        MemberType.HollowCoreSlab => "a hollow core slab's",
         MemberType.Beam => throw new InvalidOperationException(
             "A beam is designed for every action, so no out-of-scope forces notice describes one."),
     };

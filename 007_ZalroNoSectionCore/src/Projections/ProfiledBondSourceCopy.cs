@@ -27,8 +27,8 @@ public static class ProfiledBondSourceCopy
     /// </summary>
     public static string Name(ProfiledBarBondSource source) => source switch
     {
-        ProfiledBarBondSource.Bbk04Develop => "BBK 04, profiled bar",
-        ProfiledBarBondSource.Eurocode2 => "EC2, effectively plain",
+        ProfiledBarBondSource.Bbk04 => "BBK 04, profiled bar",
+        ProfiledBarBondSource.En1992 => "EC2, effectively plain",
     };
 
     /// <summary>
@@ -41,13 +41,13 @@ public static class ProfiledBondSourceCopy
     /// The rider both branches print: each source's clause and its $k_1$.
     /// </summary>
     public static readonly string BranchesNote =
-        $"BBK 04 §4.5.5: $k_1$ = {BondProvenanceCopy.Coefficient(ProfiledBarBondSource.Bbk04Develop)}. Read as effectively " +
-        $"plain, EC2 §7.3.4(3): $k_1$ = {BondProvenanceCopy.Coefficient(ProfiledBarBondSource.Eurocode2)}.";
+        $"BBK 04 §4.5.5: $k_1$ = {BondProvenanceCopy.Coefficient(ProfiledBarBondSource.Bbk04)}. Read as effectively " +
+        $"plain, EC2 §7.3.4(3): $k_1$ = {BondProvenanceCopy.Coefficient(ProfiledBarBondSource.En1992)}.";
 
     /// <summary>The setting's two branches and their caption.</summary>
     public static readonly RailChoiceCopy<ProfiledBarBondSource> Rail = new(
         SettingTitle,
-        new EquatableArray<ProfiledBarBondSource>(new[] { ProfiledBarBondSource.Bbk04Develop, ProfiledBarBondSource.Eurocode2 }),
+        new EquatableArray<ProfiledBarBondSource>(new[] { ProfiledBarBondSource.Bbk04, ProfiledBarBondSource.En1992 }),
         Name,
         new RailChoiceCaption<ProfiledBarBondSource>.BothBranches(BranchesNote, SourceNote));
 }

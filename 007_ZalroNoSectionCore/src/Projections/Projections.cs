@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZalroNo.Section.Core.Pages;
 using ZalroNo.Section.Core.Services;
 using System.Collections.Immutable;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DomainObjects.Materials;
-using ZalroNo.Section.DomainObjects.Sections;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Section.Member;
-using ZalroNo.Section.Member.Events;
-using ZalroNo.Section.Member.Models;
 using UnitsNet;
 
 namespace ZalroNo.Section.Core.Projections;
@@ -73,12 +69,12 @@ public static class LoadSymbols
     /// </summary>
     private static string Letter(LoadType type) => type switch
     {
-        LoadType.Dead => "G",
-        LoadType.Live => "Q",
-        LoadType.Wind => "W",
-        LoadType.Seismic => "S",
-        LoadType.Tension => "T",
-        LoadType.Accidental => "A",
+        LoadType.G => "G",
+        LoadType.Q => "Q",
+        LoadType.W => "W",
+        LoadType.S => "S",
+        LoadType.T => "T",
+        LoadType.A => "A",
     };
 
     /// <summary>
@@ -146,12 +142,12 @@ public static class MaterialProvenanceCopy
         var distinct = cited == headingReference ? "" : cited;
         return quantity.Source switch
         {
-            MaterialValueSource.DesignCode => distinct,
-            MaterialValueSource.TableC1 => distinct,
+            MaterialValueSource.Tabulated => distinct,
+            MaterialValueSource.Published => distinct,
             // The code's minimum.
-            MaterialValueSource.Table => WithMinimum(distinct),
-            MaterialValueSource.FromGrade => WithMinimum(gradeStatesItsOwnDocument ? "" : distinct),
-            MaterialValueSource.DerivedFromCode => gradeStatesItsOwnDocument ? "" : distinct,
+            MaterialValueSource.CodeMinimum => WithMinimum(distinct),
+            MaterialValueSource.PublishedMinimum => WithMinimum(gradeStatesItsOwnDocument ? "" : distinct),
+            MaterialValueSource.Expression => gradeStatesItsOwnDocument ? "" : distinct,
             // The user's own value, stated as such.
             MaterialValueSource.UserSupplied => headingReference == UserSupplied ? "" : UserSupplied,
         };
@@ -219,14 +215,14 @@ public static class MaterialProvenanceCopy
         !StatesItsOwnDocument(published) ? ""
             : quantity.Source switch
             {
-                MaterialValueSource.TableC1 => Documents(published, false),
-                MaterialValueSource.DesignCode => "",
+                MaterialValueSource.Published => Documents(published, false),
+                MaterialValueSource.Tabulated => "",
                 // A floored value is the code's minimum, and the code is the only standard there is.
-                MaterialValueSource.Table => "",
+                MaterialValueSource.CodeMinimum => "",
                 // An unpublished property is the code's fixed figure: the grade converted nothing, so
                 // attaching its own document would be wrong.
-                MaterialValueSource.DerivedFromCode => "",
-                MaterialValueSource.FromGrade => "",
+                MaterialValueSource.Expression => "",
+                MaterialValueSource.PublishedMinimum => "",
                 MaterialValueSource.UserSupplied => "",
             };
 

@@ -34,7 +34,7 @@ public static class PublishedResistanceProjection
         // the published V_u. Otherwise `ours` carries the computed figure and its derivation.
         if (capacity is ShearCapacityResult.Truss || capacity.ReportedResistance is not CalcValue<UnitsNet.Force> ours)
             return null;
-        if (capacity.GoverningMechanism != ShearGoverningMechanism.Web)
+        if (capacity.GoverningMechanism != ShearGoverningMechanism.ConcreteOnly)
             return null;
         if (capacity.Regime is not CrackedUncrackedRegime.Uncracked)
             return null;
@@ -130,13 +130,13 @@ public static class PublishedResistanceProjection
         ArgumentNullException.ThrowIfNull(state);
         // Each check below can only decline the comparison. A row is returned only when geometry,
         // strand pattern, rung and concrete grade all trace back to the same catalogued profile.
-        if (state.MemberType != MemberType.HollowCore || state.IsSlab)
+        if (state.MemberType != MemberType.HollowCoreSlab || state.IsSlab)
             return null;
         if (state.Geometry is not HollowCoreGeometryState geometry)
             return null;
-        if (GeometryOriginStandings.For(geometry) != CatalogOriginStanding.OfTheProfile)
+        if (GeometryOriginStandings.For(geometry) != CatalogOriginStanding.AsPublished)
             return null;
-        if (StrandPatternStandings.PublishedStanding(state.Prestressing) != CatalogOriginStanding.OfTheProfile)
+        if (StrandPatternStandings.PublishedStanding(state.Prestressing) != CatalogOriginStanding.AsPublished)
             return null;
         if (state.Prestressing.StrandPattern is not StrandPatternOrigin.Published published)
             return null;

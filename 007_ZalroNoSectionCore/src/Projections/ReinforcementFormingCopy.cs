@@ -20,7 +20,7 @@ public static class ReinforcementFormingCopy
 
     private static readonly string ColdWorkedNote =
         $"Halved in compression only where the project's “Cold-worked bar in compression” " +
-        $"is set to “{ColdWorkedCompressionCopy.Name(ColdWorkedCompressionSource.CONTROLLING_STANDARD)}”.";
+        $"is set to “{ColdWorkedCompressionCopy.Name(ColdWorkedCompressionSource.OriginRegulation)}”.";
 
     /// <summary>
     /// Only cold-worked carries a note; every other forming gets an empty string.

@@ -367,7 +367,7 @@ public static class ReinforcementPlacementDotsProjection
             // A bar partner within 0.01 mm of the row depth counts as on this row. For example,
             // with the row at 45.0, a partner at 45.008 sets WithinRow, while one at 45.02 is
             // recorded as another row at 45.02. Non-bar partners are never classified by depth.
-            if (partner.Kind != ElementKind.ReinforcementBar)
+            if (partner.Kind != ElementKind.Rebar)
             {
                 NonBarPartners.Add(partner);
             }

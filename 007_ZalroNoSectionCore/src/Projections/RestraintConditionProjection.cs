@@ -199,8 +199,8 @@ public static class RestraintConditionProjection
         RestraintCondition.None => null,
         RestraintCondition.Restrained r => r.Methodology switch
         {
-            RestraintMethodology.EN1992_1_4 => EnMethodologyKey,
-            RestraintMethodology.CIRIA_C766 => CiriaMethodologyKey,
+            RestraintMethodology.En1992_3 => EnMethodologyKey,
+            RestraintMethodology.CiriaC766 => CiriaMethodologyKey,
         },
     };
 
@@ -251,8 +251,8 @@ public static class RestraintConditionProjection
         [AggregateType.ChertOrFlint] = "Chert or flint",
         [AggregateType.SiliceousLimestone] = "Siliceous limestone",
         [AggregateType.GlacialGravel] = "Glacial gravel",
-        [AggregateType.Lytag_coarseAndFines] = "Lytag (coarse and fine)",
-        [AggregateType.Lytag_coarseOnly] = "Lytag (coarse, natural fines)",
+        [AggregateType.Lytag] = "Lytag (coarse and fine)",
+        [AggregateType.LytagWithNaturalFines] = "Lytag (coarse, natural fines)",
     };
 
     /// <summary>

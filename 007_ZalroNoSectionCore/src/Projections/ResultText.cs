@@ -7,7 +7,6 @@ using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.ViewModels;
 using ZalroNo.Section.Core.ViewModels.PrecastElement;
 using ZalroNo.Section.DesignCodes.Checks;
-using ZalroNo.Section.DesignCodes.Checks.Common;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Combinations;
@@ -274,7 +273,7 @@ public static class ResultText
     /// <summary>
     /// The quasi-permanent combination's name, named once for every surface that prints it.
     /// </summary>
-    public static string QuasiPermanent { get; } = Combination(CombinationEquationKey.QuasiPermanent);
+    public static string QuasiPermanent { get; } = Combination(CombinationEquationKey.Sls616);
 
     /// <summary>A stage's name, where the reading prints the stage a deformation was read where.</summary>
     public static string Stage(Stage stage) => Stages.Name(stage);

@@ -49,10 +49,10 @@ public static class ResultsHeadlineCopy
     /// <summary>The plain headline for a check that carries a verdict and an η.</summary>
     public static string Measured(string checkName, DesignCheckStatus status, double utilization) => status switch
     {
-        DesignCheckStatus.Passed => checkName + " passes at " + Expr.FormatPercentText(utilization),
-        DesignCheckStatus.Failed => checkName + " fails at " + Expr.FormatPercentText(utilization),
-        DesignCheckStatus.NotActivated or DesignCheckStatus.NoResult or DesignCheckStatus.NotApplicable
-            or DesignCheckStatus.NotYetVerified or DesignCheckStatus.Faulted =>
+        DesignCheckStatus.Pass => checkName + " passes at " + Expr.FormatPercentText(utilization),
+        DesignCheckStatus.Fail => checkName + " fails at " + Expr.FormatPercentText(utilization),
+        DesignCheckStatus.NotActivated or DesignCheckStatus.NotCalculated or DesignCheckStatus.NotApplicable
+            or DesignCheckStatus.NotYetVerified or DesignCheckStatus.NotCalculated =>
             throw new ArgumentOutOfRangeException(nameof(status), status,
                 "Only a measured check has a verdict and an η.")
     };

@@ -166,11 +166,11 @@ public static class SlabReinforcementLayerProjection
             .Any(band => band.HoldsAtLocalY(
                 soffit + Length.FromMillimeters(layer.Depth_Y_mm))))];
 
-        BendingSense tensionSense = tensionFace.IsTopLocalFibre ? BendingSense.Reverse : BendingSense.Forward;
+        BendingSense tensionSense = tensionFace.IsTopLocalFibre ? BendingSense.Hogging : BendingSense.Sagging;
 
         // The net bottom band always uses Forward sense over the full height, whichever face is in
         // tension.
-        var bottomNet = CrackControlBand(throughTensionLayers, sectionHeight_mm, sectionHeight_mm, BendingSense.Forward);
+        var bottomNet = CrackControlBand(throughTensionLayers, sectionHeight_mm, sectionHeight_mm, BendingSense.Sagging);
         (double Depth, double Spacing_mm, double Width_mm, double Height_mm)? local =
             CrackControlBand(throughTensionLayers, sectionHeight_mm, sectionHeight_mm / 2d, tensionSense)
             ?? CrackControlBand(throughTensionLayers, sectionHeight_mm, sectionHeight_mm, tensionSense);

@@ -76,7 +76,7 @@ public sealed record StrandPatternBand
                 profile,
                 rung,
                 alternativeSymbol,
-                memberType == MemberType.SlabProject ? prestressing : null);
+                memberType == MemberType.HollowCoreSlab ? prestressing : null);
 
         // Passing now keeps the usage ranking repeatable; the clock is read only when none is
         // given.

@@ -14,7 +14,7 @@ public static class SectionCatalog
         {
             // Each shape should appear once. MemberInvertedT picks the inverted T with Single,
             // which throws during type initialisation if that shape is missing or repeated.
-            Shape = SectionShape.Rectangle,
+            Shape = SectionShape.Rectangular,
             Name = "Rectangular",
             Description = "Width and height",
         },
@@ -26,19 +26,19 @@ public static class SectionCatalog
         },
         new()
         {
-            Shape = SectionShape.InvertedTSection,
+            Shape = SectionShape.InvertedT,
             Name = "Inverted T",
             Description = "Web over a flange",
         },
         new()
         {
-            Shape = SectionShape.Circle,
+            Shape = SectionShape.Circular,
             Name = "Circular",
             Description = "One diameter",
         },
         new()
         {
-            Shape = SectionShape.ISection,
+            Shape = SectionShape.IGirder,
             Name = "I-Section",
             Description = "Two flanges and a web",
         },
@@ -50,7 +50,7 @@ public static class SectionCatalog
         },
         new()
         {
-            Shape = SectionShape.Custom,
+            Shape = SectionShape.CustomOutline,
             Name = "Custom Outline",
             Description = "Corner coordinates",
         },
@@ -62,7 +62,7 @@ public static class SectionCatalog
 
     /// <summary>The inverted T, flagged as the member beam choice.</summary>
     public static ParametricSectionChoice MemberInvertedT { get; } =
-        ParametricChoices.Single(choice => choice.Shape == SectionShape.InvertedTSection) with
+        ParametricChoices.Single(choice => choice.Shape == SectionShape.InvertedT) with
         {
             IsMemberBeamChoice = true,
         };
@@ -152,7 +152,7 @@ public abstract record SectionChoice
     public GeometryState PreviewGeometry(GeometryState current) =>
         Match<GeometryState>(
             parametric =>
-                parametric.Shape == SectionShape.Custom
+                parametric.Shape == SectionShape.CustomOutline
                     ? current is null
                         ? null
                         : ExplicitOutlineSeed.From(current)
@@ -161,7 +161,7 @@ public abstract record SectionChoice
         );
 
     /// <summary>Whether this choice is the custom outline.</summary>
-    public bool IsStatedOutline => Match(parametric => parametric.Shape == SectionShape.Custom, _ => false);
+    public bool IsStatedOutline => Match(parametric => parametric.Shape == SectionShape.CustomOutline, _ => false);
 
     /// <summary>The long form of the name: a prefab's designation qualified by its
     /// manufacturer.</summary>

@@ -141,7 +141,7 @@ public sealed record SectionPickerListing
         // section instead; every other choice passes through.
         IEnumerable<SectionChoice> scoped = pickerScope is SectionPickerScope.Member
             ? all.SelectMany(
-                choice => choice is ParametricSectionChoice { Shape: DomainObjects.Geometry.SectionShape.SectionTShape }
+                choice => choice is ParametricSectionChoice { Shape: DomainObjects.Geometry.SectionShape.TSection }
                     ? [SectionCatalog.MemberInvertedT, SectionCatalog.LSection]
                     : (IEnumerable<SectionChoice>) [choice])
             : all;

@@ -68,13 +68,13 @@ public static class SectionQuickAccess
     private static double ShapePrior(SectionShape shape) => shape switch
     {
         SectionShape.Tube      => 4.0,
-        SectionShape.Rectangle => 2.0,
+        SectionShape.Rectangular => 2.0,
         SectionShape.HSection  => 1.5,
-        SectionShape.ISection  => 1.0,
+        SectionShape.IGirder  => 1.0,
         SectionShape.CSection  => 1.0,
         SectionShape.Angle     => 1.0,
         SectionShape.Plate     => 0.0,
-        SectionShape.Circle    => 0.5,
+        SectionShape.Circular    => 0.5,
     };
 
     private sealed record SectionCandidate(SectionChoice Choice, double DomainPrior);

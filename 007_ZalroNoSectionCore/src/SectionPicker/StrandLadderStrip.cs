@@ -2,7 +2,7 @@ using System.Collections.Immutable;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using ZalroNo.Section.Core.State;
-using ZalroNo.Section.DomainObjects.Materials.Prestress.TransferBasis;
+using static ZalroNo.Section.DomainObjects.Materials.Prestress.TransferBasis;
 using ZalroNo.Section.PrefabCatalog;
 
 namespace ZalroNo.Section.Core.SectionPicker;

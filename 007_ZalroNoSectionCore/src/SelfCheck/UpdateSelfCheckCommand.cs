@@ -223,7 +223,7 @@ public static class UpdateSelfCheck
 
             // Only the last status seen counts: anything other than Downloaded means the download
             // did not finish, even if an offer was made.
-            if (status != UpdateStatus.Downloaded)
+            if (status != UpdateStatus.ReadyToInstall)
             {
                 publishReport(new UpdateSelfCheckReport(
                     false, "download", version, offered?.Version,
@@ -237,16 +237,16 @@ public static class UpdateSelfCheck
             publishReport(new UpdateSelfCheckReport(true, "apply", version, offered?.Version, null, null));
 
             var outcome = await updateService
-                .ApplyUpdateAndRestartAsync(UpdateSurface.HeadlessOrUninjectable)
+                .ApplyUpdateAndRestartAsync(UpdateSurface.Unattended)
                 .ConfigureAwait(false);
 
             // Anything but Restarted returns here, still running, after the answer has been recorded.
             var decline = outcome switch
             {
-                RestartOutcome.Restarted => null,
-                RestartOutcome.DeclinedByCaller => "a headless run has no unsaved work to decline over.",
-                RestartOutcome.NothingToInstall => "the download left nothing installable.",
-                RestartOutcome.Refused => "the updater refused the staged update.",
+                RestartOutcome.Restarting => null,
+                RestartOutcome.Declined => "a headless run has no unsaved work to decline over.",
+                RestartOutcome.NothingStaged => "the download left nothing installable.",
+                RestartOutcome.Failed => "the updater refused the staged update.",
                 _ => throw new SwitchExpressionException(outcome),
             };
 

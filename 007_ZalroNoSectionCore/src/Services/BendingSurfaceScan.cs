@@ -70,7 +70,7 @@ public static class BendingSurfaceScan
     }
 
     private static BendingScanReading Proportional(double utilization) =>
-        new(utilization, UlsUtilizationBasis.Proportional);
+        new(utilization, UlsUtilizationBasis.ProportionalScale);
 
     private static BendingScanReading ScanConstantAxialUtilization(
         Interaction3DSurface surface,
@@ -89,7 +89,7 @@ public static class BendingSurfaceScan
 
         // On a tie the biaxial reading wins.
         return axialUtilization > biaxialScale
-            ? new(axialUtilization, UlsUtilizationBasis.ConstantAxialAxial)
-            : new(biaxialScale, UlsUtilizationBasis.ConstantAxial);
+            ? new(axialUtilization, UlsUtilizationBasis.AxialForce)
+            : new(biaxialScale, UlsUtilizationBasis.MomentAtHeldAxial);
     }
 }

@@ -53,7 +53,7 @@ public sealed class DesignCheckRunProvider : IDesignCheckRunProvider, IDisposabl
             designCheckService.LoadCasesChanged,
             // A run is only worth doing once an ultimate combination has results.
             set => set.GetAllLoadCombinationsWithResults(generated.CasesFor(set.Generated))
-                .Any(static lc => lc.LimitState == LimitState.Uls),
+                .Any(static lc => lc.LimitState == LimitState.ULS),
             async (combined, section, surface, stress, ct) =>
                 await designCheckService.CalculateAllChecksAsync(
                     new DesignCheckSnapshot(

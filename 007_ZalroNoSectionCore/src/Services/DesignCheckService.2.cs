@@ -8,6 +8,7 @@ using ZalroNo.Section.DomainObjects.Insights;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.UI.Models;
 using System.Collections.Immutable;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 
 namespace ZalroNo.Section.Core.Services;
 
@@ -40,7 +41,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
             // No result gives NotDetermined with a zero measured utilization, no governing name,
             // empty content and no rows.
             return new DesignCheckDetails(
-                checkType, name, paragraph, DesignCheckStatus.NotDetermined,
+                checkType, name, paragraph, DesignCheckStatus.NotCalculated,
                 "This check has not been calculated.", new RowUtilization.Measured(0d),
                 null, PopupContent.Empty, []);
         }
@@ -65,7 +66,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         List<LoadCaseUtilization> breakdown = new();
         // Material checks get no load case breakdown, only steps, and only when a utilization was
         // computed.
-        if (category == DesignCheckCategory.Material)
+        if (category == DesignCheckCategory.Detailing)
         {
             if (DesignCheckNarrativeProjection.HasComputedUtilization(result.Status))
             {
@@ -123,7 +124,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
 
                 caseSteps.AddRange(GetCalculationSteps(readingBasis, rich, checkType, result, governing));
             }
-            else if (result.Status == DesignCheckStatus.Failed
+            else if (result.Status == DesignCheckStatus.Fail
                 || (result.Status == DesignCheckStatus.MeasuredNotAssessed
                     && result.Popup is not null))
             {

@@ -1,13 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZalroNo.Section.Core.Models.Codes;
 using static ZalroNo.Section.DesignCodes.Eurocode2.BearingResistance.BearingComponentsResult;
 using ZalroNo.UI.Models;
-using ZalroNo.UI.Services;
-using ZalroNo.Section.Core.Models.Grades;
-using ZalroNo.Section.DomainObjects.DesignCodes;
-using ZalroNo.Section.DesignCodes.EN12697;
-using ZalroNo.UI.Mathematics.Areas;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
 using static ZalroNo.Section.DesignCodes.Fire.FireAxisDistanceResult;
@@ -15,14 +9,10 @@ using static ZalroNo.Section.DesignCodes.EN1168.HollowCoreFireThicknessResult;
 using static ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsConcreteStressResult.SlsStressPhase;
 using ZalroNo.Section.DesignCodes.EN1168;
 using static ZalroNo.Section.DesignCodes.Eurocode2.Detailing.LinkDirections;
-using ZalroNo.Section.DesignCodes.Eurocode1.LateralLoads.Facade;
 using ZalroNo.Section.Core.Services.Popups;
-using ZalroNo.Section.Core.Models.LoadCases;
 using Path = System.IO.Path;
-using ZalroNo.Section.Core.State.Review;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
 using ZalroNo.Section.NumericExtensions;
-using ZalroNo.Section.DesignCodes.EN1992_3.ANNEX_A;
 using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Checks;
@@ -33,6 +23,7 @@ using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 using ZalroNo.Section.DesignCodes.Fire;
 using ZalroNo.Section.DomainObjects.Expressions;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 
 namespace ZalroNo.Section.Core.Services;
 

@@ -13,7 +13,6 @@ using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Geometries;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.DomainObjects.ReinforcementLayout;
 using ZalroNo.Section.DomainObjects.Section;
@@ -22,6 +21,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using UnitsNet;
 using UnitsNet.Units;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 
 namespace ZalroNo.Section.Core.Services;
 
@@ -85,10 +85,10 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         // the other axis only when it has two legs or fewer; a link with more legs gives null
         // there. Smeared slab links always give null for the horizontal axis.
         return state.Stirrups.Match<ProvidedShearReinforcement?>(
-            link => axis == ShearAxis.Vertical
+            link => axis == ShearAxis.Vy
                 ? VerticalLegs(state, link)
                 : link.LegCount <= 2 ? OuterLinkHorizontalLegs(state) : null,
-            links => axis == ShearAxis.Vertical ? SlabLinks(state, links) : null);
+            links => axis == ShearAxis.Vy ? SlabLinks(state, links) : null);
     }
 
     /// <summary>
@@ -260,7 +260,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         if (isBiaxial)
             yield return new CalculationStep(
                 "Governing shear direction",
-                governingAxis == ShearAxis.Vertical
+                governingAxis == ShearAxis.Vy
                     ? AxisLatex.VerticalShear(convention)
                     : AxisLatex.HorizontalShear(convention));
 

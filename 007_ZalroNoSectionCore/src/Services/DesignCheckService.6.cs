@@ -1,9 +1,5 @@
-using ZalroNo.Section.Cad.Services;
 using ZalroNo.Section.Core.Models;
 using ZalroNo.Section.Core.Models.DesignChecks;
-using ZalroNo.Section.Core.Persistence.Requests;
-using ZalroNo.Section.Core.Resources;
-using ZalroNo.Section.Core.Resources.StringResources;
 using ZalroNo.Section.Core.Services.Insights;
 using ZalroNo.Section.Core.Services.Popups;
 using ZalroNo.Section.Core.State;
@@ -12,20 +8,15 @@ using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Checks.Profiling;
 using ZalroNo.Section.DesignCodes.Common;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
-using ZalroNo.Section.DesignCodes.Eurocode2.ULS;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Insights;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.LoadCases.Inputs;
-using ZalroNo.Section.Materials.Concrete.Interfaces;
-using ZalroNo.Section.Materials.Prestressing.Interfaces;
-using ZalroNo.Section.NumericExtensions.Math;
-using ZalroNo.UI.Enums;
 using ZalroNo.UI.Models;
 using LimitState = ZalroNo.Section.DomainObjects.LoadCases.LimitState;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 
 namespace ZalroNo.Section.Core.Services;
 

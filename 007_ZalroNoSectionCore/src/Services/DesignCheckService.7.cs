@@ -8,6 +8,7 @@ using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.UI.Models;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 
 namespace ZalroNo.Section.Core.Services;
 

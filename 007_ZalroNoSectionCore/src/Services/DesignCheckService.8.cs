@@ -12,6 +12,7 @@ using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.UI.Models;
 using UnitsNet;
 using UnitsNet.Units;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 
 namespace ZalroNo.Section.Core.Services;
 
@@ -28,7 +29,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
 
         // Applied forces are listed only for a passed row with no popup, and only when the
         // governing load case name matches a case in the basis. Otherwise this block is skipped.
-        if (result.Popup is null && result.Status == DesignCheckStatus.Passed
+        if (result.Popup is null && result.Status == DesignCheckStatus.Pass
             && basis.LoadCases.FirstOrDefault(c => c.Name == result.GoverningLoadCaseName) is { } loadCase)
             foreach (var step in AppliedForcesSteps(
                          DesignActions.For(loadCase.CachedForces, state.MemberType),

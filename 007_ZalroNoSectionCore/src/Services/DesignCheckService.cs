@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using ZalroNo.DesignCodes.Eurocode0.Combinations;
 using ZalroNo.DesignCodes.Eurocode2;
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 using ZalroNo.DesignCodes.Reinforcement;
@@ -16,12 +15,9 @@ using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.Durability;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
-using ZalroNo.Section.DesignCodes.Eurocode2.ULS;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.Insights;
-using ZalroNo.Section.DomainObjects.Scenarios;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.Model;
 using ZalroNo.Section.NumericExtensions;
 using ZalroNo.UI.Models;
 using Serilog;

@@ -44,7 +44,7 @@ public sealed class DesignCodeDefaults : IDesignCodeDefaults
     {
         // The loading age is not a new-member default — drop it so the launch-frame latch's
         // Current-assumes-long-term doctrine holds when adding members to a set seeded from this.
-        var withCurrentLoading = dc with { DesignLoadingAge = DesignLoadingAge.Current };
+        var withCurrentLoading = dc with { DesignLoadingAge = DesignLoadingAge.AtLeastThreeMonths };
         // The comparison runs after the loading age is reset. Two states that differ only in
         // loading age therefore count as equal and raise no notice.
         if (_current == withCurrentLoading) return;

@@ -47,7 +47,7 @@ public sealed class HollowCoreStrandCover
 
     public static HollowCoreStrandCover? Of(ApplicationState state)
     {
-        if (state.MemberType != MemberType.PrecastSlab
+        if (state.MemberType != MemberType.HollowCoreSlab
             || state.Prestressing.Layout is not DiscreteStrands { Strands: { IsEmpty: false } })
         {
             return null;

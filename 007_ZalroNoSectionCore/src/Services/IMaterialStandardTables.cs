@@ -77,7 +77,7 @@ public static class MaterialStandardTables
     /// </summary>
     public static StandardTableFigure? ForDuctility(
         MaterialValue<double> ductility, string? codeReference)
-        => ductility.Source is MaterialValueSource.Scatter
+        => ductility.Source is MaterialValueSource.UserSupplied
             ? null
             : ductility.CitedIn(codeReference) switch
             {
@@ -109,17 +109,17 @@ public static class MaterialStandardTables
         {
             // A class minimum, a published minimum or the engineer's own value
             // cites its table and shows that table's figure.
-            MaterialValueSource.Class or MaterialValueSource.Published or MaterialValueSource.Engineer
+            MaterialValueSource.CodeMinimum or MaterialValueSource.Published or MaterialValueSource.PublishedMinimum
                 => new MaterialStandardTable(
                     hardeningRatio.CitedIn(codeReference)!, ForDuctility(hardeningRatio, codeReference)),
 
-            MaterialValueSource.Scatter
+            MaterialValueSource.UserSupplied
                 => new MaterialStandardTable(
                     "your value",
                     null),
 
             // Values the code tabulated or computed carry no band citation.
-            MaterialValueSource.Tabulated or MaterialValueSource.Computed
+            MaterialValueSource.Tabulated or MaterialValueSource.Expression
                 => throw new ArgumentOutOfRangeException(
                     nameof(hardeningRatio), hardeningRatio.Source,
                     "A ductility value is a class minimum, a published minimum or the engineer's own - so there is no band citation for one the code tabulated or computed."),

@@ -1,9 +1,6 @@
-using ZalroNo.Section.Cad.Services;
 using ZalroNo.Section.DesignCodes.Design;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.Settings.Interfaces;
-using ZalroNo.Section.DomainObjects.Settings.SectionDesignSettings;
 using NetTopologySuite.Geometries;
 using System.Collections.Generic;
 

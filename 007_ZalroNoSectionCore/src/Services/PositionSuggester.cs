@@ -105,7 +105,7 @@ public static class SmartBarPositionSuggester
             // n is the 1-based row number shown in hints, and only the lowest row gets the NewRow
             // phase.
             var n = i + 1;
-            var phase = n == 1 ? PlacementPhase.NewRow : PlacementPhase.Upward;
+            var phase = n == 1 ? PlacementPhase.NewRow : PlacementPhase.FillRow;
 
             var onLeft  = rowBars.Any(b => Math.Abs(b.X - span.Left)  < CornerTolerance + diameter / 2);
             var onRight = rowBars.Any(b => Math.Abs(b.X - span.Right) < CornerTolerance + diameter / 2);

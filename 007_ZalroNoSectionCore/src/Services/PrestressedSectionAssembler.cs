@@ -673,7 +673,7 @@ public static class PrestressedSectionAssembler
     /// Every load combination whose limit state is the quasi-permanent one.
     /// </returns>
     private static List<LoadCombinationState> QuasiPermanentCombinations(SectionBuildInputs inputs)
-        => inputs.GetAllLoadCombinationsWithResults().Where(lc => lc.LimitState == LimitState.QuasiPermanent).ToList();
+        => inputs.GetAllLoadCombinationsWithResults().Where(lc => lc.LimitState == LimitState.SLS_QuasiPermanent).ToList();
 
     /// <returns>The split of each quasi-permanent combination's loads between the slab alone and the composite.</returns>
     internal static LoadingConditionSplits QuasiPermanentSplits(SectionBuildInputs inputs) => QuasiPermanentSplits(inputs, QuasiPermanentCombinations(inputs));

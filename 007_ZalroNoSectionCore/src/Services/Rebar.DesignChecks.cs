@@ -5,23 +5,16 @@ using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.Services.Checks.Shear;
 using ZalroNo.Section.Core.Services.Popups;
 using ZalroNo.Section.DesignCodes.Checks;
-using ZalroNo.Section.DesignCodes.Checks.Axial;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
-using ZalroNo.Section.DesignCodes.Checks.Extensions;
-using ZalroNo.Section.DesignCodes.Checks.Failure;
 using ZalroNo.Section.DesignCodes.Checks.Profiling;
-using ZalroNo.Section.DesignCodes.Checks.Report;
-using ZalroNo.Section.DesignCodes.Checks.SectionTreatment;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
-using ZalroNo.Section.DesignCodes.Eurocode2.ConcreteStrength;
 using static ZalroNo.Section.DesignCodes.Eurocode2.CrackedUncrackedRegime;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
-using ZalroNo.Section.DesignCodes.Eurocode2.SteelStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.Limits;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
@@ -35,6 +28,7 @@ using ZalroNo.Section.Core.Projections;
 using ZalroNo.UI.Models;
 using UnitsNet;
 using UnitsNet.Units;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 
 namespace ZalroNo.Section.Core.Services;
 
@@ -77,14 +71,14 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         // Only outside the axial regime, and only when the utilisation reaches N_Rd. In the axial
         // regime the switch below already yields an "Axial resistance" step, so this guard keeps
         // it from appearing twice.
-        if (rich.Regime != BendingRegime.Axial && rich.UtilizationExpr.Reaches(rich.N_Rd.Expr))
+        if (rich.Regime != BendingRegime.AxialOnly && rich.UtilizationExpr.Reaches(rich.N_Rd.Expr))
             yield return new CalculationStep(
                 "Axial resistance",
                 Derivation: rich.N_Rd.Expr.ToDerivation(),
                 Explanation: "Reached with N and M scaled up together until the section fails. This failure state is shown on the Compression and Strain/Force tabs.",
                 NamedExplanation: ExplanationOf(rich.N_Rd.Expr));
         switch (rich.Regime) {
-            case BendingRegime.Axial:
+            case BendingRegime.AxialOnly:
                 yield return new CalculationStep(
                     "Axial resistance",
                     Derivation: rich.N_Rd.Expr.ToDerivation(),
@@ -277,7 +271,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         // Starts from the engine's shear options for this regime, then overrides only the provided
         // stirrups, taken for the X axis, and the axial force.
         var options = SectionCheckEngine.ShearOptionsFor(basis.Engine, regime) with {
-            ProvidedStirrups = BuildProvidedStirrupsForAxis(basis.State, ShearAxis.X),
+            ProvidedStirrups = BuildProvidedStirrupsForAxis(basis.State, ShearAxis.Vx),
             AppliedAxialForce = n_Ed
         };
         return basis.DesignCode.CalculateShearCapacity(section, options);

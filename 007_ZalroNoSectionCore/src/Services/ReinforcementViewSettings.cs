@@ -1,4 +1,3 @@
-using ZalroNo.Section.Core.DomainObjects.Sections.Members;
 using System.Windows;
 
 namespace ZalroNo.Section.Core.Services;

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DesignCodes.Common;
-using ZalroNo.Section.DesignCodes.Documents;
 using ZalroNo.Section.DomainObjects.Materials;
 
 namespace ZalroNo.Section.Core.Services;

@@ -74,9 +74,9 @@ public static partial class StrainForceDiagramService
     private static DesignCheckType? ConcreteStressRowOf(LimitState limitState) =>
         limitState switch
         {
-            LimitState.Characteristic => DesignCheckType.ConcreteStressCharacteristic,
-            LimitState.QuasiPermanent => DesignCheckType.ConcreteStressQuasiPermanent,
-            LimitState.Uls or LimitState.Accidental or LimitState.Frequent or LimitState.Fatigue => null,
+            LimitState.SLS_Characteristic => DesignCheckType.ConcreteStressCharacteristic,
+            LimitState.SLS_QuasiPermanent => DesignCheckType.ConcreteStressQuasiPermanent,
+            LimitState.ULS or LimitState.ACC or LimitState.SLS_Frequent or LimitState.EQU => null,
         };
 
     /// <summary>

@@ -104,7 +104,7 @@ public static partial class StrainForceDiagramService
             var limitState = loadCase.LimitState;
 
             // Accidental and fatigue combinations are drawn at the failure state, the same as ULS.
-            if (limitState is LimitState.Uls or LimitState.Accidental or LimitState.Fatigue)
+            if (limitState is LimitState.ULS or LimitState.ACC or LimitState.EQU)
             {
                 var resolved = UlsFailureStateResolver.DrawnArm(
                     section,

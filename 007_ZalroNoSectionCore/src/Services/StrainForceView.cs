@@ -4,7 +4,6 @@ using ZalroNo.Section.Core.Models;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
-using ZalroNo.Section.DesignCodes.Localization;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.Materials;
 

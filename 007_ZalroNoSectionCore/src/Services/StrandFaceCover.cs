@@ -1,10 +1,6 @@
-using ZalroNo.Section.Core.DomainObjects.Materials.Members;
-using ZalroNo.Section.Core.DomainObjects.Sections.Members;
-using ZalroNo.Section.Core.DomainObjects.Sections.Stands;
 using ZalroNo.Section.Core.Validation;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Verification;
 using ReactiveUI;
 using System;
 using System.Linq;

@@ -45,20 +45,20 @@ public static class UtilizationBands
                                             bool isActivated, bool flaggedUtilization,
                                             bool reachesWarning)
     {
-        // A flagged Borderline row skips the neutral range below, which would otherwise catch
-        // Borderline and show it neutral.
-        if (isActivated && flaggedUtilization && status == CheckStatus.Borderline)
+        // A flagged Warning row skips the neutral range below, which would otherwise catch
+        // Warning and show it neutral.
+        if (isActivated && flaggedUtilization && status == CheckStatus.Warning)
         {
             return reachesWarning ? UtilizationBand.Warning : UtilizationBand.Safe;
         }
 
-        // This depends on the declaration order of DesignCheckStatus. Every status from Borderline
+        // This depends on the declaration order of DesignCheckStatus. Every status from Warning
         // through NotApplicable is neutral, so reordering the enum changes which rows go grey.
         bool testDecidedPass =
             !isActivated
-            || status is >= CheckStatus.Borderline and <= CheckStatus.NotApplicable;
+            || status is >= CheckStatus.Warning and <= CheckStatus.NotApplicable;
         if (testDecidedPass) return UtilizationBand.Neutral;
-        // This is reached only for a status outside the Borderline to NotApplicable range.
+        // This is reached only for a status outside the Warning to NotApplicable range.
         if (status == CheckStatus.Fail) return UtilizationBand.Fail;
         // Only a Fail status gives the Fail band. A passing row above 1.0 is banded Warning, not
         // Fail.

@@ -45,7 +45,7 @@ public sealed record MeshFieldViewSettings
     /// <summary>
     /// This has no initializer, so it starts as the enum's zero value.
     /// </summary>
-    public MeshField.MeshFieldKind Field { get; init; }
+    public Visualization.MeshField.MeshFieldKind Field { get; init; }
     public bool ShowMeshEdges { get; init; } = true;
 }
 

@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using ZalroNo.Section.Cad.Reinforcement;
-using ZalroNo.Section.DesignCodes.Flexure.Shared;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.Materials;
@@ -42,7 +41,7 @@ public sealed record ApplicationState
     /// derived from the geometry's <see cref="GeometryState.Shape"/> must host one.
     /// </summary>
     public bool CanHoldAStirrupCage =>
-        MemberType.HostsStirrupCage() && MemberTypeForShape.Of(Geometry.Shape).HostsStirrupCage();
+        MemberTypeCapabilities.HostsStirrupCage(MemberType) && MemberTypeCapabilities.HostsStirrupCage(MemberTypeForShape.Of(Geometry.Shape));
 
     public BasicLoadsState BasicLoads { get; init; } = BasicLoadsState.Empty;
 

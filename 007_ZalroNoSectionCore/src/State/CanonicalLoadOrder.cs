@@ -15,12 +15,12 @@ public static class CanonicalLoadOrder
     /// </summary>
     public static int TypeRank(LoadType type) => type switch
     {
-        LoadType.Permanent => 0,
-        LoadType.Prestress => 1,
-        LoadType.Imposed => 2,
-        LoadType.Snow => 3,
-        LoadType.Wind => 4,
-        LoadType.Accidental => 5,
+        LoadType.G => 0,
+        LoadType.T => 1,
+        LoadType.Q => 2,
+        LoadType.S => 3,
+        LoadType.W => 4,
+        LoadType.A => 5,
     };
 
     /// <summary>

@@ -175,6 +175,6 @@ public static class ConcreteRateRowCopy
     {
         BoverketConcreteColumn.Typical        => "Typical",
         BoverketConcreteColumn.Conservative   => "Conservative",
-        BoverketConcreteColumn.Klimatförbättrad => "Klimatförbättrad",
+        BoverketConcreteColumn.KlimatForbattrad => "Klimatförbättrad",
     };
 }

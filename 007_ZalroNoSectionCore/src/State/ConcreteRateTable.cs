@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 using System.Text.Json.Serialization;
 using ZalroNo.DesignCodes.Eurocode2.Materials;
 using ZalroNo.DesignCodes.Sustainability;
-using ZalroNo.Section.DesignCodes.Sustainability;
 
 namespace ZalroNo.Section.Core.State;
 
@@ -69,9 +68,9 @@ public sealed record ConcreteRateTable
     {
         Rows =
         [
-            new ConcreteRateRow.Boverket(BoverketConcreteColumn.BetongmedRagasand),
-            new ConcreteRateRow.Boverket(BoverketConcreteColumn.BetongmedByggecementOfRecordM40),
-            new ConcreteRateRow.Boverket(BoverketConcreteColumn.BetongmedByggecementOfRecord),
+            new ConcreteRateRow.Boverket(BoverketConcreteColumn.Typical),
+            new ConcreteRateRow.Boverket(BoverketConcreteColumn.Conservative),
+            new ConcreteRateRow.Boverket(BoverketConcreteColumn.KlimatForbattrad),
         ],
 
         ActiveIndex = 1
@@ -130,14 +129,14 @@ public sealed record ConcreteRateTable
         // A Swedish K-class: its Eurocode counterpart.
         return concreteGradeName.Trim() switch
         {
-            "K25" => ConcreteStrengthClass.C20,
-            "K30" => ConcreteStrengthClass.C25,
-            "K35" => ConcreteStrengthClass.C28,
-            "K40" => ConcreteStrengthClass.C35,
-            "K45" => ConcreteStrengthClass.C37,
-            "K50" => ConcreteStrengthClass.C40,
-            "K55" => ConcreteStrengthClass.C45,
-            "K60" => ConcreteStrengthClass.C50,
+            "K25" => ConcreteStrengthClass.C20_25,
+            "K30" => ConcreteStrengthClass.C25_30,
+            "K35" => ConcreteStrengthClass.C28_35,
+            "K40" => ConcreteStrengthClass.C32_40,
+            "K45" => ConcreteStrengthClass.C35_45,
+            "K50" => ConcreteStrengthClass.C40_50,
+            "K55" => ConcreteStrengthClass.C45_55,
+            "K60" => ConcreteStrengthClass.C50_60,
             _ => null,
         };
     }

@@ -65,7 +65,7 @@ public sealed record CreepShrinkageState
     /// <summary>
     /// Cement class. Defaults to class N.
     /// </summary>
-    public CementClass CementClass { get; init; } = CementClass.N;
+    public CementClass CementClass { get; init; } = CementClass.Normal;
 
     /// <summary>
     /// Drying exposure settings.

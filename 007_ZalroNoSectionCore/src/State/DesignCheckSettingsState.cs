@@ -51,7 +51,7 @@ public sealed record DesignCheckSettingsState
 
     /// <summary>Gets the minimum eccentricity assumption for every compression calculation in the project.</summary>
     /// <remarks>
-    /// <see cref="Loads.MinimumEccentricityMode.Direct"/> is refused.
+    /// <see cref="Loads.MinimumEccentricityMode.PerAxis"/> is refused.
     /// </remarks>
     public MinimumEccentricityMode MinimumEccentricityMode
     {
@@ -74,8 +74,8 @@ public sealed record DesignCheckSettingsState
                 "compressed section in it depends on that assumption, so the project cannot be opened.")
             : mode switch
             {
-                MinimumEccentricityMode.Combined or MinimumEccentricityMode.NotConsidered => mode,
-                MinimumEccentricityMode.Direct => throw new ArgumentException(
+                MinimumEccentricityMode.Resultant or MinimumEccentricityMode.NotApplied => mode,
+                MinimumEccentricityMode.PerAxis => throw new ArgumentException(
                     "This project asks for the minimum eccentricity to be applied about each " +
                     "axis separately, which is not calculated. Every check of a compressed " +
                     "section in it depends on that assumption, so the project cannot be opened."),
@@ -96,7 +96,7 @@ public sealed record DesignCheckSettingsState
 
     /// <summary>Gets where across the section the tensile strain for the crack width is taken.</summary>
     public CrackWidthStrainLevel CrackWidthStrainLevel { get; init; }
-        = CrackWidthStrainLevel.MidSpan;
+        = CrackWidthStrainLevel.Reinforcement;
 
     /// <summary>Gets the method of taking the shear into the webs of a hollow core slab.</summary>
     public HollowCoreWebShearMethod HollowCoreWebShearMethod { get; init; }

@@ -73,9 +73,9 @@ public sealed record DesignCodeState : IJsonOnDeserialized
     /// </summary>
     public SafetyClass ToSafetyClass() => SafetyClassCode switch
     {
-        "SK1" => SafetyClass.Low,
-        "SK2" => SafetyClass.Normal,
-        _ => SafetyClass.High,
+        "SK1" => SafetyClass.SC1,
+        "SK2" => SafetyClass.SC2,
+        _ => SafetyClass.SC3,
     };
 
     /// <summary>

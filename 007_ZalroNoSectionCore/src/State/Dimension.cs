@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZalroNo.Section.DomainObjects.Geometry;
 
-using ZalroNo.Section.Core.Shaping;
 namespace ZalroNo.Section.Core.State;
 
 /// <summary>

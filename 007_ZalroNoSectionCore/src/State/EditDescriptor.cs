@@ -5,8 +5,10 @@ namespace ZalroNo.Section.Core.State;
 ///   UserEdit         — user-initiated edit.
 ///   Undo / Redo      — stack traversal.
 ///   ProgrammaticEdit — internal code-driven change.
+///   ProjectNew / FileLoad / CrashRecover — a project replaced wholesale: new, opened, recovered.
+///   PageRead         — results read on a page; no edit.
 /// </summary>
-public enum EditCause { UserEdit, Undo, Redo, ProgrammaticEdit }
+public enum EditCause { UserEdit, Undo, Redo, ProgrammaticEdit, ProjectNew, FileLoad, CrashRecover, PageRead }
 
 /// <summary>
 /// Carries identity, intent, and payload for a state-store commit.

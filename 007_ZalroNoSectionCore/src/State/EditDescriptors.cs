@@ -529,7 +529,7 @@ public static class EditDescriptors
         // Insensitive reads "Non-sensitive" in the label.
         var label = sensitivity switch
         {
-            CorrosionSensitivity.Insensitive => "Non-sensitive",
+            CorrosionSensitivity.NonSensitive => "Non-sensitive",
             CorrosionSensitivity.Sensitive => "Sensitive",
         };
         return new EditDescriptor("Exposure.EditCorrosionSensitivity",
@@ -1205,9 +1205,9 @@ public static class EditDescriptors
         // throws SwitchExpressionException. A new class needs its own letter here.
         var letter = cementClass switch
         {
-            CementClass.S => "S",
-            CementClass.N => "N",
-            CementClass.R => "R",
+            CementClass.Slow => "S",
+            CementClass.Normal => "N",
+            CementClass.Rapid => "R",
         };
         return new EditDescriptor("CreepShrinkage.SetCementClass", "Set cement class to " + letter, EditCause.UserEdit);
     }
@@ -1964,155 +1964,155 @@ public static class EditDescriptors
     /// </remarks>
     public static EditDescriptor SeedPreviewReinforcement()
     {
-        // The seeding descriptors are the only ones here tagged EditCause.ProgrammaticInit. Every
+        // The seeding descriptors are the only ones here tagged EditCause.ProgrammaticEdit. Every
         // other descriptor carries EditCause.UserEdit.
-        return new EditDescriptor("Preview.SeedReinforcement", "Seed reinforcement layout", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedReinforcement", "Seed reinforcement layout", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewSlabReinforcement()
     {
-        return new EditDescriptor("Preview.SeedSlabReinforcement", "Seed slab reinforcement", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedSlabReinforcement", "Seed slab reinforcement", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewSlabPrestress()
     {
-        return new EditDescriptor("Preview.SeedSlabPrestress", "Seed slab prestress", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedSlabPrestress", "Seed slab prestress", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewCompressionLoadCase()
     {
-        return new EditDescriptor("Preview.SeedCompressionLoadCase", "Seed compression load case", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedCompressionLoadCase", "Seed compression load case", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewStrainForceLoadCase()
     {
-        return new EditDescriptor("Preview.SeedStrainForceLoadCase", "Seed strain/force load case", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedStrainForceLoadCase", "Seed strain/force load case", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewMeshFieldLoadCase()
     {
-        return new EditDescriptor("Preview.SeedMeshFieldLoadCase", "Seed mesh field load case", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedMeshFieldLoadCase", "Seed mesh field load case", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewAnalyzedSection()
     {
-        return new EditDescriptor("Preview.SeedAnalyzedSection", "Seed analyzed section", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedAnalyzedSection", "Seed analyzed section", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewNoPublishedCrackWidthLimit()
     {
-        return new EditDescriptor("Preview.SeedNoPublishedCrackWidthLimit", "Seed no published crack-width limit", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedNoPublishedCrackWidthLimit", "Seed no published crack-width limit", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewFullLoadProject()
     {
-        return new EditDescriptor("Preview.SeedFullLoadProject", "Seed full load project", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedFullLoadProject", "Seed full load project", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewBareOnlyLoadProject()
     {
-        return new EditDescriptor("Preview.SeedBareOnlyLoadProject", "Seed bare-only load project", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedBareOnlyLoadProject", "Seed bare-only load project", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewSlsOnlyLoadProject()
     {
-        return new EditDescriptor("Preview.SeedSlsOnlyLoadProject", "Seed SLS-only load project", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedSlsOnlyLoadProject", "Seed SLS-only load project", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewBiaxialLoadCase()
     {
-        return new EditDescriptor("Preview.SeedBiaxialLoadCase", "Seed biaxial load case", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedBiaxialLoadCase", "Seed biaxial load case", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewCapacityAxialForce()
     {
-        return new EditDescriptor("Preview.SeedCapacityAxialForce", "Seed capacity axial force", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedCapacityAxialForce", "Seed capacity axial force", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewSingleLoadCase()
     {
-        return new EditDescriptor("Preview.SeedSingleLoadCase", "Seed single load case", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedSingleLoadCase", "Seed single load case", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewBasicLoads()
     {
-        return new EditDescriptor("Preview.SeedBasicLoads", "Seed load cases", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedBasicLoads", "Seed load cases", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewCreepShrinkage()
     {
-        return new EditDescriptor("Preview.SeedCreepShrinkage", "Seed creep and shrinkage", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedCreepShrinkage", "Seed creep and shrinkage", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewCreepShrinkageGeneralNA()
     {
         return new EditDescriptor("Preview.SeedCreepShrinkageGeneralNA",
-            "Seed creep and shrinkage under a general National Annex", EditCause.ProgrammaticInit);
+            "Seed creep and shrinkage under a general National Annex", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewExposureClass()
     {
-        return new EditDescriptor("Preview.SeedExposureClass", "Seed exposure class", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedExposureClass", "Seed exposure class", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewFire()
     {
-        return new EditDescriptor("Preview.SeedFire", "Seed fire", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedFire", "Seed fire", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewMember()
     {
-        return new EditDescriptor("Preview.SeedMember", "Seed member", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedMember", "Seed member", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewPrestressing()
     {
-        return new EditDescriptor("Preview.SeedPrestressing", "Seed prestressing", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedPrestressing", "Seed prestressing", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewShearReinforcement()
     {
-        return new EditDescriptor("Preview.SeedShearReinforcement", "Seed shear reinforcement", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedShearReinforcement", "Seed shear reinforcement", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewAnalyzedChartSection()
     {
-        return new EditDescriptor("Preview.SeedAnalyzedChartSection", "Seed analyzed section for the interaction charts", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedAnalyzedChartSection", "Seed analyzed section for the interaction charts", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewBondedPrestress()
     {
-        return new EditDescriptor("Preview.SeedBondedPrestress", "Seed bonded prestress", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedBondedPrestress", "Seed bonded prestress", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewAsymmetricPlank()
     {
-        return new EditDescriptor("Preview.SeedAsymmetricPlank", "Seed asymmetric prestressed plank", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedAsymmetricPlank", "Seed asymmetric prestressed plank", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewDesignCode()
     {
-        return new EditDescriptor("Preview.DesignCode", "Seed design code", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.DesignCode", "Seed design code", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewLegacyConcreteGrade()
     {
-        return new EditDescriptor("Preview.SeedLegacyConcreteGrade", "Seed legacy concrete grade", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedLegacyConcreteGrade", "Seed legacy concrete grade", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewLegacySteelGrade()
     {
-        return new EditDescriptor("Preview.SeedLegacySteelGrade", "Seed legacy steel grade", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedLegacySteelGrade", "Seed legacy steel grade", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewAnalysisCharts()
     {
-        return new EditDescriptor("Preview.SeedAnalysisCharts", "Seed analysis charts", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedAnalysisCharts", "Seed analysis charts", EditCause.ProgrammaticEdit);
     }
 
     public static EditDescriptor SeedPreviewRightPanel()
     {
-        return new EditDescriptor("Preview.SeedRightPanel", "Seed right panel", EditCause.ProgrammaticInit);
+        return new EditDescriptor("Preview.SeedRightPanel", "Seed right panel", EditCause.ProgrammaticEdit);
     }
 
     // ---------------------------------------------------------------------

@@ -15,7 +15,7 @@ public static class ExplicitOutlineSeed
     /// For a custom <paramref name="target"/>, the outgoing geometry stated as coordinates (<see cref="From"/>); for any other shape, that shape's default geometry.
     /// </summary>
     public static GeometryState OrDefaultFor(SectionShape target, GeometryState outgoing) =>
-        target == SectionShape.Custom
+        target == SectionShape.CustomOutline
             ? From(outgoing)
             : GeometryState.CreateDefault(target);
 

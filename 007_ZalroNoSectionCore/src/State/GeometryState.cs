@@ -122,7 +122,7 @@ public abstract record GeometryState : IPerimeterByExposedSide
     /// </summary>
     public static GeometryState CreateDefault(SectionShape shape) => shape switch
     {
-        SectionShape.Rectangle => RectangularGeometryState.Create(300.0, 500.0),
+        SectionShape.Rectangular => RectangularGeometryState.Create(300.0, 500.0),
         SectionShape.Circular => CircularGeometryState.Create(400.0),
         SectionShape.TSection => TSectionGeometryState.Create(600.0, 150.0, 300.0, 350.0),
         SectionShape.InvertedT => InvertedTGeometryState.Create(600.0, 150.0, 300.0, 350.0),

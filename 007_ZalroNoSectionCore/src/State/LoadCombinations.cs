@@ -28,7 +28,7 @@ public sealed record LoadCombinationsState
     {
         Id = Guid.NewGuid(),
         Name = $"Design Force {Items.Count(lc => lc.Factors.IsEmpty) + 1}",
-        LimitState = Items.IsEmpty ? LimitState.ULS_ShortTerm : Items[^1].LimitState,
+        LimitState = Items.IsEmpty ? LimitState.ULS : Items[^1].LimitState,
         Factors = ImmutableDictionary<Guid, double>.Empty
     };
 
@@ -173,7 +173,7 @@ public sealed record LoadCombinationState : IDesignCase
 
     /// <summary>Creates the default combination.</summary>
     public static LoadCombinationState CreateDefault()
-        => Create("Combination 1", LimitState.ULS_ShortTerm);
+        => Create("Combination 1", LimitState.ULS);
 
     /// <summary>Evaluates the forces from factors and basic loads. Returns the stored forces if Factors is empty.</summary>
     public Forces Evaluate(IReadOnlyDictionary<Guid, BasicLoadState> basicLoads)

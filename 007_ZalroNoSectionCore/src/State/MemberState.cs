@@ -52,10 +52,10 @@ public static class MemberTypeForShape {
     /// </summary>
     /// <remarks>A circular hollow section carries axial plus biaxial flexure next to its torque; a circular section carries axial and uniaxial flexure next to its torque; every other shape carries uniaxial flexure without torque. An undefined shape value throws.</remarks>
     public static MemberType Of(SectionShape shape) => shape switch {
-        SectionShape.CircularSection => MemberType.UniaxialBendingWithTorsion,
-        SectionShape.HollowCrossSection => MemberType.BiaxialBendingWithTorsion,
-        SectionShape.RectangularSection => MemberType.UniaxialBendingWithoutTorsion,
-        _ when Enum.IsDefined(shape) => MemberType.UniaxialBendingWithoutTorsion,
+        SectionShape.Circular => MemberType.Beam,
+        SectionShape.HollowCore => MemberType.HollowCoreSlab,
+        SectionShape.Rectangular => MemberType.Slab,
+        _ when Enum.IsDefined(shape) => MemberType.Slab,
         _ => throw new SwitchExpressionException(shape),
     };
 }

@@ -29,7 +29,7 @@ public sealed record ReinforcementState
     /// </remarks>
     public double DiameterToAddOn(MemberType memberType) => memberType switch
     {
-        MemberType.Slab or MemberType.Wall   => DefaultDiameter,
+        MemberType.Slab or MemberType.Beam   => DefaultDiameter,
         MemberType.HollowCoreSlab            => HollowCoreSlabBarDiameter_mm,
     };
 

@@ -17,7 +17,7 @@ public static class SlabSawing
     /// </summary>
     /// <param name="geometry">The geometry the caller is about to edit.</param>
     public static bool TakesACut(GeometryState geometry) => geometry is HollowCoreGeometryState hollowCore && 
-        GeometryOriginStandings.For(hollowCore) is CatalogOriginStanding.Citation or CatalogOriginStanding.UploadedCitation && 
+        GeometryOriginStandings.For(hollowCore) is CatalogOriginStanding.AsPublished or CatalogOriginStanding.Cut && 
         GeometryOriginStandings.CitedProfile(hollowCore) is not null;
 
     /// <summary>
@@ -131,7 +131,7 @@ public static class SlabSawing
         var carried = published with { Cut = to };
         // Redraw only when the pattern is cited, names the cut being left, and resolves on both
         // cuts. In either branch the pattern now names the new cut.
-        return StrandPatternStandings.PublishedStanding(prestressing) is CatalogOriginStanding.Citation or CatalogOriginStanding.UploadedCitation
+        return StrandPatternStandings.PublishedStanding(prestressing) is CatalogOriginStanding.AsPublished or CatalogOriginStanding.Cut
             && Equals(published.Cut, from)
             && StrandPatternPick.Resolve(profile, published) is { } before && StrandPatternPick.Resolve(profile, carried) is { } after
             ? prestressing with { Layout = discrete with { Strands = RedrawnFromThePattern(discrete.Strands, before, after) }, StrandPattern = carried }

@@ -5,9 +5,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.Services.Import;
-using ZalroNo.Section.Core.Services.Naming;
 using ZalroNo.Section.Core.State.EditHistory;
-using ZalroNo.Section.Core.State.History;
 using ZalroNo.Section.DesignCodes.Common;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.Geometry;
@@ -82,9 +80,9 @@ public sealed class StateStore : IEditableState, IDisposable
         // This must be assigned before the history is built, because the history reads the model
         // through the () => _state getter. Assigned any later, that getter could see null.
         _state = defaultState;
-        // Subscribers get the default model at once, tagged ProgrammaticInit. ProjectReplaced
+        // Subscribers get the default model at once, tagged ProgrammaticEdit. ProjectReplaced
         // filters out that cause, so it replays nothing until a load or new project.
-        _emissions = new BehaviorSubject<StateEmission>(new StateEmission(defaultState, EditCause.ProgrammaticInit));
+        _emissions = new BehaviorSubject<StateEmission>(new StateEmission(defaultState, EditCause.ProgrammaticEdit));
         // Hashing the default model makes a fresh store start clean, and getting back to the
         // default reads clean again.
         _savedStateHash = defaultState.ComputeStateHash();
@@ -384,8 +382,8 @@ public sealed class StateStore : IEditableState, IDisposable
             _history.CloseOpenBurst();
             if (!_history.HasUndo)
                 return;
-            PerformanceLogger.LogEdit(nameof(Undo), EditCause.UndoRestore.ToString());
-            Land(_history.StepBack(_state), EditCause.UndoRestore);
+            PerformanceLogger.LogEdit(nameof(Undo), EditCause.Undo.ToString());
+            Land(_history.StepBack(_state), EditCause.Undo);
         }
     }
 
@@ -401,8 +399,8 @@ public sealed class StateStore : IEditableState, IDisposable
             if (!_history.HasRedo)
                 return;
 
-            PerformanceLogger.LogEdit(nameof(Redo), EditCause.RedoRestore.ToString());
-            Land(_history.StepForward(_state), EditCause.RedoRestore);
+            PerformanceLogger.LogEdit(nameof(Redo), EditCause.Redo.ToString());
+            Land(_history.StepForward(_state), EditCause.Redo);
         }
     }
 
@@ -418,7 +416,7 @@ public sealed class StateStore : IEditableState, IDisposable
                 return;
             var (state, cause) = jump;
             PerformanceLogger.LogEdit(
-                cause == EditCause.UndoRestore ? nameof(Undo) : nameof(Redo), cause.ToString());
+                cause == EditCause.Undo ? nameof(Undo) : nameof(Redo), cause.ToString());
             Land(state, cause);
         }
     }

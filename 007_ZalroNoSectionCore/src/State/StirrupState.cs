@@ -134,7 +134,7 @@ public abstract partial record StirrupState
         {
             MemberType.Slab => SmearedLinks.Empty,
             MemberType.Beam => ClosedLink.Empty,
-            MemberType.Column => ClosedLink.Empty,
+            MemberType.HollowCoreSlab => ClosedLink.Empty,
         };
 
     /// <summary>

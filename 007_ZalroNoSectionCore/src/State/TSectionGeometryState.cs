@@ -42,7 +42,7 @@ public sealed record TSectionGeometryState : GeometryState
     /// </summary>
     [JsonIgnore]
     public override SectionShape
-        Shape => SectionShape.ReinforcedConcreteTSection;
+        Shape => SectionShape.TSection;
 
     public override TResult
         Match<TResult>(Func<RectangularGeometryState, TResult> rectangular,

@@ -1,5 +1,4 @@
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
-using ZalroNo.UI.RailChoice;
 
 namespace ZalroNo.Section.Core.State;
 
@@ -34,7 +33,7 @@ public static class UlsLoadPathCopy
     public static string Name(UlsLoadPath loadPath) => loadPath switch
     {
         UlsLoadPath.Proportional => "Proportional",
-        UlsLoadPath.ConstantAxialForce => "Constant axial force",
+        UlsLoadPath.ConstantAxial => "Constant axial force",
     };
 
     /// <summary>
@@ -44,7 +43,7 @@ public static class UlsLoadPathCopy
     public static string PathDescription(UlsLoadPath loadPath) => loadPath switch
     {
         UlsLoadPath.Proportional => "N and M increase together to failure",
-        UlsLoadPath.ConstantAxialForce => "N held at the design value, M increased to failure",
+        UlsLoadPath.ConstantAxial => "N held at the design value, M increased to failure",
     };
 
     /// <summary>
@@ -60,7 +59,7 @@ public static class UlsLoadPathCopy
     /// </summary>
     public static readonly RailChoiceCopy<UlsLoadPath> Rail = new(
         Title: SettingTitle,
-        Options: [UlsLoadPath.Proportional, UlsLoadPath.ConstantAxialForce],
+        Options: [UlsLoadPath.Proportional, UlsLoadPath.ConstantAxial],
         Name,
         Caption: new RailChoiceCaption<UlsLoadPath>.SelectedOption(
             PathDescription));

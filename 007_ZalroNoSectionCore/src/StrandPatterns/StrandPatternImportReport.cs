@@ -38,7 +38,7 @@ public static class StrandPatternImportReport
         // Clear only when every pattern was read and the file was saved. Any shortfall shows a
         // warning even though patterns were added. An import that adds and updates nothing is
         // still Clear.
-        return (message, merged is { CouldNotBeRead: 0, Landed: true } ? ToastType.Clear : ToastType.Warning);
+        return (message, merged is { CouldNotBeRead: 0, Landed: true } ? ToastType.Success : ToastType.Warning);
     }
 
     /// <summary>Why the file was not taken, in words that say what to do next.</summary>

@@ -166,7 +166,7 @@ public static class ClearBarPlacement
     [
         BarSpacingFrom(state, ElementKind.Rebar, ElementKind.Strand),
 
-        BarSpacingFrom(state, ElementKind.Reinforcement),
+        BarSpacingFrom(state, ElementKind.Rebar),
     ];
 
     /// <summary>

@@ -6,7 +6,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ZalroNo.Section.Core.Helpers;
 using ZalroNo.Section.Core.State;
-using ZalroNo.Section.Core.State.Handlers;
 using ZalroNo.Section.Core.ViewModels.Base;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Fire;

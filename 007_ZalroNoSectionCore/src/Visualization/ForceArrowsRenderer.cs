@@ -321,7 +321,7 @@ public static class ForceArrowsRenderer
                 Id: id,
                 Bounds: new Rect(chip.X, chip.Y, chip.Width, chip.Height),
                 DesiredAnchor: new Point(chip.X, chip.Y),
-                Mobility: pinned ? LabelMobility.Fixed : LabelMobility.Floating,
+                Mobility: pinned ? LabelMobility.Pinned : LabelMobility.Mobile,
                 MaxDrift: LabelMaxDriftPx * inverseZoom));
 
             // Labels whose glyph has degenerate bounds add no obstacle and never get a leader.
@@ -518,7 +518,7 @@ public static class ForceArrowsRenderer
         foreach (string id in seatingOrder)
         {
             if (!chips.TryGetValue(id, out Rect chip)
-                || labelsById[id].Mobility == LabelMobility.Fixed
+                || labelsById[id].Mobility == LabelMobility.Pinned
                 || !glyphBounds.TryGetValue(id, out Rect glyph)) continue;
             Rect seed = labelsById[id].Bounds;
             bool collides = fixedBoxes.Any(box => Overlaps(seed, box));

@@ -7,8 +7,8 @@ namespace ZalroNo.Section.Core.Visualization;
 /// face is a band of metal rather than a sub-pixel needle. A hairline is the right choice for
 /// annotation that must stay crisp at every zoom, such as axes, labels, gridlines and markers.
 /// </param>
-/// <param name="Line">Dash pattern.</param>
-public sealed record SectionStroke(double? WorldThickness, SectionLineStyle Line)
+/// <param name="LineStyle">Dash pattern.</param>
+public sealed record SectionStroke(double? WorldThickness = null, SectionLineStyle LineStyle = SectionLineStyle.Solid)
 {
     /// <summary>No stroke at all, for purely structural layers and fills.</summary>
     public static SectionStroke None { get; } = new(null, SectionLineStyle.Solid);

@@ -2,7 +2,6 @@ namespace ZalroNo.Section.Core.Visualization;
 
 using System.Collections.Generic;
 using ZalroNo.Section.Core.Helpers;
-using ZalroNo.Section.Core.MemberSection;
 using ZalroNo.Section.Core.State;
 
 /// <summary>

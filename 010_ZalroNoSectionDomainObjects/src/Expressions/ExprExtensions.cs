@@ -198,9 +198,9 @@ public static class ExprExtensions
 
     /// <summary>Utilization of this quantity against its resistance. The inline value is the
     /// bare ratio; the step value is the same ratio rendered as a percentage (ADR-0044).</summary>
-    public static NamedExpr Utilization(Expr numerator, Expr denominator) =>
+    public static NamedExpr Utilization(this Expr numerator, Expr denominator) =>
         Expr.Named("η", numerator / denominator) with { Display = RatioDisplay.Percent };
 
     /// <summary>Names <paramref name="inner"/> as the utilization <c>η</c>.</summary>
-    public static NamedExpr Utilization(Expr inner) => Expr.Named("η", inner);
+    public static NamedExpr Utilization(this Expr inner) => Expr.Named("η", inner);
 }

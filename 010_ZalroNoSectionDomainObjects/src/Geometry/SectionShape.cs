@@ -13,4 +13,12 @@ public enum SectionShape
     IGirder,
     HollowCore,
     CustomOutline,
+    Tube,
+    HSection,
+    CSection,
+    Angle,
+    Plate,
+    Corrugated,
+    CanteriveredInvite,
+    TrapeziumInvite,
 }

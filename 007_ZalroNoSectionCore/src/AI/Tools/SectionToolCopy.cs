@@ -1,7 +1,5 @@
 using System.Linq;
 
-using ZalroNo.Section.Analysis.DomainObjects;
-using ZalroNo.Section.DomainObjects.AI;
 
 namespace ZalroNo.Section.Core.AI.Tools;
 

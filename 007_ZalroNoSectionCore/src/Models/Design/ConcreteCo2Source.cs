@@ -25,5 +25,5 @@ public abstract record ConcreteCo2Source
         };
 
     public static ConcreteCo2Source SwedishDefault { get; } =
-        new Boverket(BoverketConcreteColumn.GenbetLat);
+        new Boverket(BoverketConcreteColumn.Typical);
 }

@@ -1,6 +1,5 @@
 using System;
 using ZalroNo.DesignCodes.Eurocode2.Materials;
-using ZalroNo.Section.DesignCodes.Sustainability;
 
 namespace ZalroNo.Section.Core.Models.Design;
 

@@ -73,7 +73,7 @@ public sealed record DesignCandidate
         tSection: t => string.Create(CultureInfo.InvariantCulture, $"{geometry.Shape}:{t.FlangeWidth:F1}x{t.FlangeThickness:F1}x{t.WebWidth:F1}x{t.WebDepth:F1}"),
         invertedT: it => string.Create(CultureInfo.InvariantCulture, $"{geometry.Shape}:{it.FlangeWidth:F1}x{it.FlangeThickness:F1}x{it.WebWidth:F1}x{it.WebDepth:F1}"),
         slabStrip: s => string.Create(CultureInfo.InvariantCulture, $"{geometry.Shape}:{s.Height:F1}"),
-        girder: g => string.Create(CultureInfo.InvariantCulture, $"{geometry.Shape}:{g.GirderType}"),
+        iGirder: g => string.Create(CultureInfo.InvariantCulture, $"{geometry.Shape}:{g.GirderType}"),
         hollowCore: h => string.Create(CultureInfo.InvariantCulture, $"{geometry.Shape}:{h.OverallWidth:F1}x{h.OverallHeight:F1}"),
         customOutline: co => string.Create(CultureInfo.InvariantCulture, $"{geometry.Shape}:{co.OverallWidth:F1}x{co.OverallHeight:F1}"));
 

@@ -203,7 +203,7 @@ public static class RankingRatesCopy
     {
         BoverketConcreteColumn.Typical => "typical",
         BoverketConcreteColumn.Conservative => "conservative",
-        BoverketConcreteColumn.Improved => "climate-improved",
+        BoverketConcreteColumn.KlimatForbattrad => "climate-improved",
         _ => throw new SwitchExpressionException(column),
     };
 

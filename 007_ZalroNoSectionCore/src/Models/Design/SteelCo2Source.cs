@@ -24,7 +24,7 @@ public abstract record SteelCo2Source
     }
 
     /// <summary>The Swedish figure for hot-rolled Ks 500 S reinforcing bar.</summary>
-    public static SteelCo2Source SwedishDefault { get; } = new Boverket(BoverketSteelQuality.Ks500S);
+    public static SteelCo2Source SwedishDefault { get; } = new Boverket(BoverketSteelQuality.Typical);
 
     /// <summary>A figure the user entered; a figure that is not finite and above zero gives <see cref="CustomNotEntered"/>.</summary>
     /// 

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using ZalroNo.Section.DesignCodes.Sustainability;
 
 namespace ZalroNo.Section.Core.Models.Design;
 

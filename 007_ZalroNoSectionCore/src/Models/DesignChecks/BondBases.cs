@@ -15,7 +15,7 @@ namespace ZalroNo.Section.Core.Models.DesignChecks;
 
 /// <summary>
 /// The yield stresses a bond-under-load check extracts from the tendon section, alongside the envelope they correspond to. Present only when the strain zone reinforced was
-/// entered at the tendon location; otherwise the check is <see cref="DesignCheckStatus.Unapplicable"/> and no panel is shown for it.
+/// entered at the tendon location; otherwise the check is <see cref="DesignCheckStatus.NotApplicable"/> and no panel is shown for it.
 /// </summary>
 /// <param name="Within">The tendon location the marks are read at.</param>
 /// <param name="Lower">The marks with the lower face read.</param>

@@ -221,10 +221,10 @@ internal static class EngineInputs
         Topping = ShearToppingFor(state),
         StirrupsY = new Lazy<ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ProvidedShearReinforcement>(() =>
             DesignCheckService.BuildProvidedStirrupsForAxis(state,
-                ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.AxisY)),
+                ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.Vy)),
         StirrupsX = new Lazy<ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ProvidedShearReinforcement>(() =>
             DesignCheckService.BuildProvidedStirrupsForAxis(state,
-                ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.AxisX)),
+                ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.Vx)),
         MultiLegClosedLinks = state.Stirrups is StirrupState.ClosedLink split
                               && state.Stirrups.IsEnabled && split.LegCount > 2,
         GrossArea_mm2 = state.Geometry.Area_mm2,
@@ -277,10 +277,10 @@ internal static class EngineInputs
             LinkDuctility = DesignCheckService.LinkDuctilityOf(state),
             StirrupsY = new Lazy<ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ProvidedShearReinforcement>(() =>
                 DesignCheckService.BuildProvidedStirrupsForAxis(state,
-                    ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.AxisY)),
+                    ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.Vy)),
             StirrupsX = new Lazy<ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ProvidedShearReinforcement>(() =>
                 DesignCheckService.BuildProvidedStirrupsForAxis(state,
-                    ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.AxisX)),
+                    ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.Vx)),
             MultiLegClosedLinks = state.Stirrups is StirrupState.ClosedLink split
                                   && state.Stirrups.IsEnabled && split.LegCount > 2,
             Detailing = new Lazy<DetailingReading>(() => DetailingOf(state, nationalAnnex))

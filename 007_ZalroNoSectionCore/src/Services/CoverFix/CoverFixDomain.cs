@@ -1,6 +1,5 @@
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Validation;
-using ZalroNo.Section.DomainObjects.Mapping;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Union;
 

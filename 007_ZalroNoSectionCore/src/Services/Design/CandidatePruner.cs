@@ -1,4 +1,3 @@
-using ZalroNo.DesignCodes.Quantities;
 using ZalroNo.DesignCodes.Reinforcement;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;

@@ -380,8 +380,8 @@ public sealed record DesignContext
                 // the sagging/hogging split and the axial regime tests below depend on it.
                 return new UlsCaseActions(
                     System.Math.Abs(a.T.KilonewtonMeters),
-                    demands.For(ShearAxis.Y).Value.Kilonewtons,
-                    demands.For(ShearAxis.X).Value.Kilonewtons,
+                    demands.For(ShearAxis.Vy).Value.Kilonewtons,
+                    demands.For(ShearAxis.Vx).Value.Kilonewtons,
                     a.Mx.KilonewtonMeters,
                     a.My.KilonewtonMeters,
                     a.N.Kilonewtons);

@@ -91,7 +91,7 @@ public static class DesignCriteriaResolver
         {
             Objective = objective,
             Restrictions = restrictions,
-            RoundSize = RoundSize.Over20mm,
+            RoundSize = DesignCriteriaPreferences.RunRoundSize,
             Rates = resolved,
             Algorithm = GeneticAlgorithm.Default,
         }, resolved);

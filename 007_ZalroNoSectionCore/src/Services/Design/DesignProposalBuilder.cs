@@ -1,7 +1,5 @@
-using ZalroNo.Section.Core.Models.Analysis;
 using ZalroNo.Section.Core.Models.Design;
 using ZalroNo.Section.Core.Models.DesignChecks;
-using ZalroNo.Section.Core.Models.Rebar;
 using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.Core.Services.Design;

@@ -117,12 +117,12 @@ public static class EstimateTier
         if (ctx.MostTensileN_Ed_kN > 0) return null;  // no estimate under axial tension
 
         // Links are resolved once per axis, outside the per-case loop.
-        var linksY = ProvidedLinks(candidate, ShearAxis.About_Y);
-        var linksX = ProvidedLinks(candidate, ShearAxis.About_X);
+        var linksY = ProvidedLinks(candidate, ShearAxis.Vy);
+        var linksX = ProvidedLinks(candidate, ShearAxis.Vx);
         // Max over nullable values ignores nulls and returns null when no case yields an estimate.
         return ctx.UlsActions.Max(actions => WorseAxis(actions, (axis, v_Ed_kN) =>
         {
-            var assigned = faces.Of(actions, axis) with { Links = axis == ShearAxis.About_Y ? linksY : linksX };
+            var assigned = faces.Of(actions, axis) with { Links = axis == ShearAxis.Vy ? linksY : linksX };
             // For example, a 100 kN capacity is inflated to 112 kN, so 120 kN of shear scores
             // about 1.07.
             return EC2ShearEstimator.EstimateShearCapacity(assigned) is { } r
@@ -235,7 +235,7 @@ public static class EstimateTier
         UlsCaseActions actions, ShearFaces faces, ApplicationState candidate, double gateTerm)
     {
         // Only axes with positive shear demand are assessed.
-        var axes = new[] { (ShearAxis.About_Y, actions.Vy_kN), (ShearAxis.About_X, actions.Vx_kN) }
+        var axes = new[] { (ShearAxis.Vy, actions.Vy_kN), (ShearAxis.Vx, actions.Vx_kN) }
             .Where(a => a.Item2 > 0)
             .Select(a => AxisLinksShare(faces, candidate, gateTerm, a.Item1, a.Item2))
             .ToList();
@@ -309,7 +309,7 @@ public static class EstimateTier
         ApplicationState candidate, ConcreteSection section, DesignContext ctx, ShearAxis axis, ShearTensilePartition partition)
         => new()
         {
-            Bw_mm = axis == ShearAxis.About_Y ? ctx.Width_mm : ctx.Height_mm,
+            Bw_mm = axis == ShearAxis.Vy ? ctx.Width_mm : ctx.Height_mm,
             D_mm = partition.D.Millimeters,
             TensionSets = EffectiveDepthCalculator.NeutralAxisTensionSets(section, partition, axis),
             Ac_mm2 = SectionAxialStress.GrossConcreteArea(section).SquareMillimeters,
@@ -338,8 +338,8 @@ public static class EstimateTier
     private static double? WorseAxis(UlsCaseActions actions, Func<ShearAxis, double, double?> forAxis)
         => new[]
         {
-            actions.Vy_kN > 0 ? forAxis(ShearAxis.About_Y, actions.Vy_kN) : null,
-            actions.Vx_kN > 0 ? forAxis(ShearAxis.About_X, actions.Vx_kN) : null,
+            actions.Vy_kN > 0 ? forAxis(ShearAxis.Vy, actions.Vy_kN) : null,
+            actions.Vx_kN > 0 ? forAxis(ShearAxis.Vx, actions.Vx_kN) : null,
         }.Max();
 
     /// <summary>

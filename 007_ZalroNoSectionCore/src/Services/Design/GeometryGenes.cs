@@ -47,7 +47,7 @@ public abstract record GeometryGenes
     public sealed record Rectangle( int Width, int Height ) : GeometryGenes
     {
         /// <inheritdoc />
-        public override SectionShape Shape => SectionShape.Rectangle;
+        public override SectionShape Shape => SectionShape.Rectangular;
 
         /// <inheritdoc />
         public override TResult Match<TResult>(
@@ -65,7 +65,7 @@ public abstract record GeometryGenes
     public sealed record Circle( int Diameter ) : GeometryGenes
     {
         /// <inheritdoc />
-        public override SectionShape Shape => SectionShape.Circle;
+        public override SectionShape Shape => SectionShape.Circular;
 
         /// <inheritdoc />
         public override TResult Match<TResult>(

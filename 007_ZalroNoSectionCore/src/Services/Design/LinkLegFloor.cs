@@ -47,9 +47,9 @@ public static class LinkLegFloor
     /// </summary>
     public static int Legs(GeometryState geometry, ReinforcementState bars, StirrupState links, SectionDecodeContext context) => context.MemberType switch
     {
-        MemberType.BeamOrColumn => IsAColumnForItsLinks(geometry, context) ? ColumnLegs(geometry, bars, links, context) : BeamLegs(geometry, bars, links, context),
-        MemberType.OneWaySlab => SlabLegs(geometry, bars, context),
-        MemberType.HollowCoreUnit => throw HoldsNoCage(),
+        MemberType.Beam => IsAColumnForItsLinks(geometry, context) ? ColumnLegs(geometry, bars, links, context) : BeamLegs(geometry, bars, links, context),
+        MemberType.Slab => SlabLegs(geometry, bars, context),
+        MemberType.HollowCoreSlab => throw HoldsNoCage(),
     };
 
     /// <summary>
@@ -88,7 +88,7 @@ public static class LinkLegFloor
     {
         // The limit is null for a prestressed section or one with no transverse limit, and either
         // case keeps two legs.
-        if (TransverseLimit_mm(geometry, bars, context, section => MaxLinkSpacings.OfSlab(section, ShearAxis.Vertical)) is not { } limit_mm)
+        if (TransverseLimit_mm(geometry, bars, context, section => MaxLinkSpacings.OfSlab(section, ShearAxis.Vy)) is not { } limit_mm)
         {
             return ClosedLinkLegs;
         }
@@ -116,7 +116,7 @@ public static class LinkLegFloor
     {
         // A section whose links are not detailed vertically has no transverse check, so it keeps
         // the closed link's two legs.
-        if (!context.LinkDetailingDirections.Contains(ShearAxis.Vertical))
+        if (!context.LinkDetailingDirections.Contains(ShearAxis.Vy))
         {
             return ClosedLinkLegs;
         }
@@ -127,7 +127,7 @@ public static class LinkLegFloor
             return ClosedLinkLegs;
         }
 
-        if (TransverseLimit_mm(geometry, bars, context, section => MaxLinkSpacings.OfBeam(context.Cover.NationalAnnex.BeamLinkSpacingLimits, section, ShearAxis.Vertical)) is not { } limit_mm)
+        if (TransverseLimit_mm(geometry, bars, context, section => MaxLinkSpacings.OfBeam(context.Cover.NationalAnnex.BeamLinkSpacingLimits, section, ShearAxis.Vy)) is not { } limit_mm)
         {
             return ClosedLinkLegs;
         }
@@ -158,7 +158,7 @@ public static class LinkLegFloor
         ? null
         : ConcreteSectionFactory.BuildResult(context.SectionBuild with
         {
-            MemberType = MemberType.BeamOrColumn, Geometry = geometry, Reinforcement = bars,
+            MemberType = MemberType.Beam, Geometry = geometry, Reinforcement = bars,
         }, CancellationToken.None, CoordinateConvention.YZ).Section;
 
     /// <summary>

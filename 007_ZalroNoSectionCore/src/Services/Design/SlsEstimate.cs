@@ -101,7 +101,7 @@ public static class SlsEstimate
         var coefficients = StressLimitCoefficients.For(ctx.DesignCode.NationalAnnex);
         var result = new List<(DesignCheckType Type, double Utilization)>();
 
-        var states = StatesOf(LimitState.Characteristic);
+        var states = StatesOf(LimitState.SLS_Characteristic);
         // Without characteristic cases neither the steel stress nor the compression check is
         // reported.
         if (states is not null && states.Count > 0)

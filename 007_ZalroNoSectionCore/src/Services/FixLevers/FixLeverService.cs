@@ -1,8 +1,6 @@
 using System.Collections.Immutable;
 using System.Runtime.InteropServices;
-using ZalroNo.Section.Core.DesignCodes;
 using ZalroNo.Section.Core.DesignCodes.Services.Design;
-using ZalroNo.Section.Core.DesignCodes.Services.RuleAssignments;
 using ZalroNo.Section.Core.Models.Design;
 using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.Projections;

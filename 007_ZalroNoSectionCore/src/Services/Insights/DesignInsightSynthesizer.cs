@@ -129,7 +129,7 @@ public static class DesignInsightSynthesizer
                 UnitConversion.Dimensionless) with
             {
                 EurocodeRef = DesignCheckClause.Reference(governing.Ec2Paragraph),
-                Display = RatioDisplay.PercentOnly,
+                Display = RatioDisplay.Percent,
             };
 
         string percentText;
@@ -154,7 +154,7 @@ public static class DesignInsightSynthesizer
         // Only a failing governing row raises this to Critical; a passing one is a Notice.
         return new DesignInsight(
             Kind: InsightKind.Governing,
-            Severity: governing.Status == DesignCheckStatus.Fail ? InsightSeverity.Critical : InsightSeverity.Notice,
+            Severity: governing.Status == DesignCheckStatus.Fail ? InsightSeverity.Fail : InsightSeverity.Advisory,
             Headline: headline,
             Answer: answer,
             Detail: detail,
@@ -203,14 +203,14 @@ public static class DesignInsightSynthesizer
                 UnitConversion.Dimensionless) with
             {
                 EurocodeRef = "EC2 7.1",
-                Display = RatioDisplay.PercentOnly,
+                Display = RatioDisplay.Percent,
             };
 
         // The highest measured serviceability utilisation. It is only appended to the cracked
         // message and may be null.
         var beside = results
             .Where(DesignCheckNarrativeProjection.IsJudgedOnItsUtilization)
-            .Where(r => r.Category == DesignCheckCategory.Serviceability)
+            .Where(r => r.Category == DesignCheckCategory.SLS)
             .Where(r => r.Utilization is RowUtilization.Measured)
             .MaxBy(r => r.Utilization);
 
@@ -220,7 +220,7 @@ public static class DesignInsightSynthesizer
         {
             CrackingVerdict.Cracked =>
             (
-                InsightSeverity.Notice,
+                InsightSeverity.Advisory,
                 "Section cracks under the SLS combinations.",
                 DesignInsightCopy.SectionCracksMessage(c.GoverningLoadCaseName, $"{peak:F1} MPa", $"{strength:F1} MPa")
                     + (beside is null ? "" : DesignInsightCopy.BindsHardest(beside.DisplayName, DesignCheckNarrativeProjection.PercentText(beside.Utilization))),
@@ -230,7 +230,7 @@ public static class DesignInsightSynthesizer
 
             CrackingVerdict.Uncracked =>
             (
-                InsightSeverity.Info,
+                InsightSeverity.Healthy,
                 "Stays uncracked under SLS.",
                 DesignInsightCopy.StaysUncrackedMessage($"{peak:F1} MPa", $"{strength:F1} MPa"),
                 "Uncracked",
@@ -239,7 +239,7 @@ public static class DesignInsightSynthesizer
 
             CrackingVerdict.NotEstablished na =>
             (
-                InsightSeverity.Caution,
+                InsightSeverity.Warning,
                 "Cracking under SLS not established.",
                 DesignInsightCopy.CrackingNotEstablishedMessage(na),
                 "Not established",
@@ -357,7 +357,7 @@ public static class DesignInsightSynthesizer
         // The reasons are joined with single spaces into the detail.
         var reasons = CoverAdequacyService.Compute(state, na).UnverifiedPrestressCoverReasons; if (reasons.Count == 0) return null;
         return new DesignInsight(
-            InsightKind.PrestressCover, InsightSeverity.Caution, "Prestressing cover",
+            InsightKind.PrestressCover, InsightSeverity.Warning, "Prestressing cover",
             "Tendon durability cover is not checked under this national annex.",
             string.Join(" ", reasons), new Const(0), "n/a", false, "EC2 4.4.1.2(5)", System.Guid.Empty, "-");
     }

@@ -5,6 +5,7 @@ using ZalroNo.Section.DesignCodes.Eurocode2.Materials;
 using ZalroNo.Section.DesignCodes.Eurocode2.Versions;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.UI.Models;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 
 namespace ZalroNo.Section.Core.Services.Popups;
 

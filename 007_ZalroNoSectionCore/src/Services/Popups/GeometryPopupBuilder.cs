@@ -108,7 +108,7 @@ internal static class H0CalculationReport
         DryingExposureSettings exposure, GeometryState geometry)
     {
         // ManualPerimeter filters nothing, so the convention is not in play.
-        if (exposure.Mode == DryingExposureMode.ManualPerimeter)
+        if (exposure.Mode == DryingExposureMode.Manual)
             return null;
 
         // The note appears only for voided outlines that actually have voids.
@@ -125,21 +125,21 @@ internal static class H0CalculationReport
     private static string DescribePerimeterStep(
         DryingExposureSettings exposure, GeometryState geometry) => exposure.Mode switch
     {
-        DryingExposureMode.AllExposed => "Drying perimeter (all faces exposed)",
-        DryingExposureMode.ExposedFacesOnly => CreepShrinkageCopy.DryingPerimeterBySides(
+        DryingExposureMode.AllSidesExposed => "Drying perimeter (all faces exposed)",
+        DryingExposureMode.BySides => CreepShrinkageCopy.DryingPerimeterBySides(
             DescribeEnabledSides(exposure, geometry)),
-        DryingExposureMode.ManualPerimeter => "Drying perimeter (manual override)",
+        DryingExposureMode.Manual => "Drying perimeter (manual override)",
     };
 
     private static IReadOnlyList<Var> BuildUsedSideVars(GeometryState g, DryingExposureSettings s)
     {
-        if (s.Mode == DryingExposureMode.ManualPerimeter)
+        if (s.Mode == DryingExposureMode.Manual)
         {
             return Array.Empty<Var>();
         }
 
         // In AllExposed mode the per-face flags are ignored and every side counts.
-        var isFacesOnly = s.Mode == DryingExposureMode.ExposedFacesOnly;
+        var isFacesOnly = s.Mode == DryingExposureMode.BySides;
         var list = new List<Var>(4);
         if (!isFacesOnly || s.TopExposed)
         {
@@ -168,7 +168,7 @@ internal static class H0CalculationReport
     private static Expr BuildPerimeterExpr(
         GeometryState g, DryingExposureSettings s, IReadOnlyList<Var> sideVars)
     {
-        if (s.Mode == DryingExposureMode.ManualPerimeter)
+        if (s.Mode == DryingExposureMode.Manual)
         {
             // The manual value is clamped to the range 0 to the full perimeter. For example, 2000
             // on a 1600 mm outline becomes 1600. Math.Clamp throws if Perimeter_mm is negative.

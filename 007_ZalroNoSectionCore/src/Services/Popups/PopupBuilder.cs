@@ -1,8 +1,7 @@
 using System.Collections.Immutable;
-using ZalroNo.DesignCodes.Shared;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Resistances;
 using ZalroNo.UI.Models;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 
 namespace ZalroNo.Section.Core.Services.Popups;
 
@@ -472,7 +471,7 @@ public static class PopupBuilder
             return null;
         // A percent display wrapping one division yields that division as both the head and the
         // single ratio.
-        if (named.Display == RatioDisplay.PercentOf && named.Inner is Div ratio)
+        if (named.Display == RatioDisplay.Percent && named.Inner is Div ratio)
             return (ratio, new[] { ratio });
         // An empty Forms list also passes All, giving no ratios; nothing is then widened and the
         // stored wording is used.

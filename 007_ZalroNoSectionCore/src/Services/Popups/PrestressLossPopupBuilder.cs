@@ -2,6 +2,8 @@ using ZalroNo.Section.DesignCodes.PrestressLossCalculators;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.UI.Models;
 using System.Collections.Immutable;
+using UnitsNet;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 namespace ZalroNo.Section.Core.Services.Popups;
 
 /// <summary>

@@ -4,6 +4,7 @@ using ZalroNo.Section.DomainObjects.Formatting;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.NumericExtensions;
 using ZalroNo.UI.Models;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 
 namespace ZalroNo.Section.Core.Services.Popups;
 

@@ -38,7 +38,7 @@ public static class FeatureUsageClassifier
     public static FeatureUsage? Classify(EditDescriptor edit)
     {
         // Only user edits are counted. Edits with any other cause are never reported.
-        if (edit.Cause != EditCause.User) return null;
+        if (edit.Cause != EditCause.UserEdit) return null;
 
         var (feature, via) = Parse(edit.Name);
         // The match is ordinal and case-sensitive. Names outside this set, including a bare "AI",

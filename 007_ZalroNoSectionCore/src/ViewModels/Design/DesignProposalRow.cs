@@ -4,6 +4,7 @@ using ZalroNo.Section.Core.Models.Design;
 using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.DomainObjects.Expressions;
+using ZalroNo.Section.Core.Models.Section;
 
 namespace ZalroNo.Section.Core.ViewModels.Design;
 

@@ -15,6 +15,7 @@ using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.UI;
 using Splat;
+using ZalroNo.Section.Core.Models.Section;
 
 namespace ZalroNo.Section.Core.ViewModels.Design;
 

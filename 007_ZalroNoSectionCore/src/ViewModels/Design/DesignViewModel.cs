@@ -21,6 +21,7 @@ using ZalroNo.Telemetry;
 using ZalroNo.UI;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using ZalroNo.Section.Core.Models.Section;
 
 namespace ZalroNo.Section.Core.ViewModels.Design;
 

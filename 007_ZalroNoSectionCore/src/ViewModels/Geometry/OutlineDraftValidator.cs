@@ -1,4 +1,5 @@
 using FluentValidation;
+using ZalroNo.Section.DomainObjects.Geometry;
 
 namespace ZalroNo.Section.Core.ViewModels.Geometry;
 

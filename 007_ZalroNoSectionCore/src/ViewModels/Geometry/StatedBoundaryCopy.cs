@@ -71,8 +71,8 @@ public static class StatedBoundaryCopy
     refusal switch
     {
       VoidNestingRefusal.None => null,
-      VoidNestingRefusal.EscapesTheOutline => "This void reaches outside the section. Move it inside the outline, or state a wider outline.",
-      VoidNestingRefusal.OverlapsAVoid => "This void overlaps another one. Move them apart.",
+      VoidNestingRefusal.ReachesOutsideOutline => "This void reaches outside the section. Move it inside the outline, or state a wider outline.",
+      VoidNestingRefusal.HolesOverlap => "This void overlaps another one. Move them apart.",
     };
 
   /// <summary>
@@ -82,7 +82,7 @@ public static class StatedBoundaryCopy
     refusal switch
     {
       VoidNestingRefusal.None => null,
-      VoidNestingRefusal.EscapesTheOutline => "This outline no longer contains one of the section's voids. Put the point back, or move the void.",
-      VoidNestingRefusal.OverlapsAVoid => "Two of the section's voids overlap.",
+      VoidNestingRefusal.ReachesOutsideOutline => "This outline no longer contains one of the section's voids. Put the point back, or move the void.",
+      VoidNestingRefusal.HolesOverlap => "Two of the section's voids overlap.",
     };
 }

@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using ZalroNo.Section.Core.Helpers;
 
 using ZalroNo.Section.Core.State;
-using ZalroNo.Section.Core.ViewModels.Analysis;
 using ZalroNo.Section.Core.ViewModels.Materials;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.Materials.Models;

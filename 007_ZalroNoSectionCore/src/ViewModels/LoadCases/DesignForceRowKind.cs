@@ -15,6 +15,24 @@ public enum DesignForceRowKind
 
     /// <summary>A permanent-intermediate sub-combination row the engine generated: kept distinct from entered rows so the user always sees the difference.</summary>
     Generated,
+
+    /// <summary>A combination row the user entered, with its own loads.</summary>
+    ManualGroup,
+
+    /// <summary>A limit state's equation row.</summary>
+    EquationLeaf,
+
+    /// <summary>An equation row merged with the equations it absorbs.</summary>
+    MergedLeaf,
+
+    /// <summary>The envelope of an equation's combinations.</summary>
+    Envelope,
+
+    /// <summary>One generated sub-combination of an equation.</summary>
+    Combination,
+
+    /// <summary>The row that folds an equation's remaining sub-combinations.</summary>
+    OtherSubCombinations,
 }
 
 /// <summary>One row of the design-force table: either a bare (no factors) combination, or a limit state's expanded combination tree.</summary>

@@ -39,7 +39,7 @@ public partial class EquationRowViewModel : ReactiveObject, IDesignForceRow, ICo
     /// <summary>
     /// Depends on IsMergedLeaf, so it is re-raised in RaiseMergedShapeChanged.
     /// </summary>
-    public DesignForceRowKind Kind => IsMergedLeaf ? DesignForceRowKind.MergedLeaf : DesignForceRowKind.Equation;
+    public DesignForceRowKind Kind => IsMergedLeaf ? DesignForceRowKind.MergedLeaf : DesignForceRowKind.EquationLeaf;
 
     public int Depth => 0;
 

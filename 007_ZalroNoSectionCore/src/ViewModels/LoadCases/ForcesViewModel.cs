@@ -99,7 +99,7 @@ public partial class ForcesViewModel : RoutableViewModelBase, IDisposable
     /// </summary>
     private static readonly IComparer<IDesignForceRow> TreeOrder =
         SortExpressionComparer<IDesignForceRow>
-            .Ascending(r => r.Kind != DesignForceRowKind.LoadCombination ? 1 : 0)
+            .Ascending(r => r.Kind != DesignForceRowKind.ManualGroup ? 1 : 0)
             .ThenByAscending(r => r.EquationOrder)
             .ThenByAscending(r => r.CombinationOrder)
             .ThenByAscending(r => r.SubCombinationOrder);
@@ -640,7 +640,7 @@ public partial class ForcesViewModel : RoutableViewModelBase, IDisposable
         bool seenGenerated = false;
         foreach (IDesignForceRow row in rows)
         {
-            if (row.Kind == DesignForceRowKind.LoadCombination)
+            if (row.Kind == DesignForceRowKind.ManualGroup)
             {
                 seenEntered = true;
                 continue;

@@ -74,7 +74,7 @@ public partial class LoadCombinationRowViewModel : ReactiveObject, IDesignForceR
     /// Combination datagrids are flat; the tree extension point is wired but
     /// nothing produces non-root kinds here.
     /// </summary>
-    public DesignForceRowKind Kind => DesignForceRowKind.Manual;
+    public DesignForceRowKind Kind => DesignForceRowKind.ManualGroup;
 
     public int Depth => 0;
 

@@ -63,12 +63,12 @@ public partial class LoadCombinationsViewModel : RoutableViewModelBase, IDisposa
     {
         return
         [
-            new(LimitState.Ultimate, Describe(LimitState.Ultimate, "Ultimate Limit State", set), "Structural safety"),
-            new(LimitState.Equilibrium, Describe(LimitState.Equilibrium, "Equilibrium", set), "Ex: overturning, sliding, uplift"),
-            new(LimitState.SLSCharacteristic, Describe(LimitState.SLSCharacteristic, "Characteristic", set), "Irreversible, damage that limits use"),
-            new(LimitState.SLSFrequent, Describe(LimitState.SLSFrequent, "Frequent", set), "Reversible, comfort and appearance"),
-            new(LimitState.SLSQuasiPermanent, Describe(LimitState.SLSQuasiPermanent, "Quasi-permanent", set), "Ex: creep, long-term deflections"),
-            new(LimitState.Accidental, Describe(LimitState.Accidental, "Accidental", set), "Ex: fire, impact, explosion"),
+            new(LimitState.ULS, Describe(LimitState.ULS, "Ultimate Limit State", set), "Structural safety"),
+            new(LimitState.EQU, Describe(LimitState.EQU, "Equilibrium", set), "Ex: overturning, sliding, uplift"),
+            new(LimitState.SLS_Characteristic, Describe(LimitState.SLS_Characteristic, "Characteristic", set), "Irreversible, damage that limits use"),
+            new(LimitState.SLS_Frequent, Describe(LimitState.SLS_Frequent, "Frequent", set), "Reversible, comfort and appearance"),
+            new(LimitState.SLS_QuasiPermanent, Describe(LimitState.SLS_QuasiPermanent, "Quasi-permanent", set), "Ex: creep, long-term deflections"),
+            new(LimitState.ACC, Describe(LimitState.ACC, "Accidental", set), "Ex: fire, impact, explosion"),
         ];
     }
 
@@ -81,9 +81,9 @@ public partial class LoadCombinationsViewModel : RoutableViewModelBase, IDisposa
     {
         // Ultimate takes the default equation keys of the set, while every other limit state takes
         // the keys the set offers minus Ec623_Eq627, so that key is never listed outside Ultimate.
-        IReadOnlySet<CombinationEquationKey> keys = limitState == LimitState.Ultimate
+        IReadOnlySet<CombinationEquationKey> keys = limitState == LimitState.ULS
             ? CombinationIntentState.DefaultEquationKeysFor(set)
-            : CombinationEquations.OfferedBy(set).Remove(CombinationEquationKey.Ec623_Eq627);
+            : CombinationEquations.OfferedBy(set).Remove(CombinationEquationKey.UlsPermanentOnly);
         // Order follows CombinationEquations.All, not the key set, so citations always come out in
         // a fixed order whatever set is chosen.
         var resolved = CombinationEquations.All

@@ -92,7 +92,7 @@ public partial class SubCombinationRowViewModel : ReactiveObject, IDesignForceRo
     public SubCombinationBreakdown Breakdown
         => _breakdown ??= SubCombinationBreakdown.For(_sub, _parent.ToRow());
     public bool IsRowReadOnly => true;
-    public DesignForceRowKind Kind => DesignForceRowKind.SubCombination;
+    public DesignForceRowKind Kind => DesignForceRowKind.Combination;
     /// <summary>
     /// Depth and the equation and combination orders come from the parent, so a sub-row sorts
     /// directly under its Envelope; only SubCombinationOrder is its own.

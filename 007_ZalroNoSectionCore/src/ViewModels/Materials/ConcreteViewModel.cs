@@ -20,7 +20,6 @@ using ZalroNo.Section.DesignCodes.Eurocode2.Materials;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Materials;
-using ZalroNo.Section.DomainObjects.Services;
 using ZalroNo.Section.Materials.Models;
 using ZalroNo.Section.Materials.Services;
 using ZalroNo.Section.Materials.Services.PersistedLibraries;

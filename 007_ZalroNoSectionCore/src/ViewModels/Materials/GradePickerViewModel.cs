@@ -8,6 +8,7 @@ using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.Materials.Models;
 using ZalroNo.Section.Materials.Services;
+using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.Core.ViewModels.Materials;
 

@@ -6,6 +6,7 @@ using System.Linq;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Materials.Models;
 using ZalroNo.Section.Materials.Services;
+using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.Core.ViewModels.Materials;
 

@@ -1,4 +1,5 @@
 using ZalroNo.Section.Core.Projections;
+using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.Core.ViewModels.Materials;
 

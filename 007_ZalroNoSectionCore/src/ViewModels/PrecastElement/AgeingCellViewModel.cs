@@ -216,7 +216,7 @@ public sealed class CreepCellViewModel : AgeingCellViewModel
     internal override double? EntryOf(StageAgeingEntry entry) => entry.Phi;
     internal override StageAgeingEntry With(StageAgeingEntry entry, double? value) => entry.WithPhi(value);
     internal override AgeingValue ValueOf(StageAgeing ageing) => ageing.Phi;
-    internal override AgeingQuantity Kind => AgeingQuantity.Creep;
+    internal override AgeingQuantity Kind => AgeingQuantity.Phi;
     internal override double HeldOf(ShownAgeing shown) => shown.Phi;
 
     /// <summary>
@@ -246,7 +246,7 @@ public sealed class ShrinkageCellViewModel : AgeingCellViewModel
     internal override double? EntryOf(StageAgeingEntry entry) => entry.EpsCs_permille;
     internal override StageAgeingEntry With(StageAgeingEntry entry, double? value) => entry.WithEpsCs(value);
     internal override AgeingValue ValueOf(StageAgeing ageing) => ageing.EpsCs_permille;
-    internal override AgeingQuantity Kind => AgeingQuantity.Shrinkage;
+    internal override AgeingQuantity Kind => AgeingQuantity.EpsCs;
     internal override double HeldOf(ShownAgeing shown) => shown.EpsCs_permille;
 
     internal override string IncrementOf(double increment) => StageGridCopy.EpsCsIncrement(increment);
@@ -329,7 +329,7 @@ public sealed class ToppingCreepCellViewModel : ToppingAgeingCellViewModel
     /// </summary>
     internal override AgeingValue? ToppingValueOf(ToppingStageAgeing topping) =>
             new AgeingValue(topping.PhiSinceComposite, topping.PhiSinceComposite, topping.Origin);
-    internal override AgeingQuantity Kind => AgeingQuantity.Creep;
+    internal override AgeingQuantity Kind => AgeingQuantity.Phi;
     internal override double HeldOf(ShownAgeing shown) => shown.Phi;
 
     internal override string IncrementOf(double increment) => StageGridCopy.PhiIncrement(increment);
@@ -355,7 +355,7 @@ public sealed class ToppingShrinkageCellViewModel : ToppingAgeingCellViewModel
     internal override AgeingValue? ToppingValueOf(ToppingStageAgeing topping) =>
             new AgeingValue(topping.EpsCsSinceComposite_permille, topping.ShrinkageIncrement_permille,
                 topping.Origin);
-    internal override AgeingQuantity Kind => AgeingQuantity.Shrinkage;
+    internal override AgeingQuantity Kind => AgeingQuantity.EpsCs;
     internal override double HeldOf(ShownAgeing shown) => shown.EpsCs_permille;
     internal override string IncrementOf(double increment) => StageGridCopy.EpsCsIncrement(increment);
 }

@@ -24,7 +24,7 @@ public sealed partial class BearingLengthsCellViewModel : SupportPairCellViewMod
     internal BearingLengthsCellViewModel(Member.Stage stage, StageGridViewModel grid)
         : base(stage, grid, StageGridCopy.BearingLengthAt) { }
 
-    public bool MustState => Stage == Member.Stage.Zero;
+    public bool MustState => Stage == Member.Stage.Transfer;
 
     /// <remarks>
     /// <see cref="Show"/> is the row update, so the carried lengths are written here with it: a blank

@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 
 using ZalroNo.Section.Member;
 using ZalroNo.UI.Models;
-using ZalroNo.UI.Views.Tables;
 
 using ReactiveUI;
 

@@ -78,8 +78,8 @@ internal static class CheckGroups
     /// </summary>
     private static int? CrackingPlace(DesignCheckResult check) => check.CheckType switch
     {
-        DesignCheckType.FlexuralCrackCheck => 0,
-        DesignCheckType.FlexuralCrackControl =>
+        DesignCheckType.SlsCrackWidth => 0,
+        DesignCheckType.MemberCrackedState =>
             check.DisplayName == MemberRowsCopy.CrackedStateAt("top") ? 1 : 2,
         _ => null
     };

@@ -570,52 +570,5 @@ public sealed partial class FinalBearingEndViewModel : ReactiveObject
     private double? _beddingStrength;
 }
 
-/// <summary>A support offered, with whether the bearing being designed is by it.</summary>
-public sealed class SupportChoice(SupportDraft draft, bool isChosen)
-{
-    /// <summary>The support as it would be built.</summary>
-    public SupportDraft Draft { get; } = draft;
-
-    /// <summary>Whether the bearing is by this support; its mark stands beside the name.</summary>
-    public bool IsChosen { get; } = isChosen;
-}
-
-/// <summary>A concrete support's detail offered, with whether the bearing has it.</summary>
-public sealed class ReinforcementChoice(SupportReinforcement reinforcement, bool isChosen)
-{
-    /// <summary>The support's reinforcement; its mark stands beside the name.</summary>
-    public SupportReinforcement Reinforcement { get; } = reinforcement;
-
-    /// <summary>Whether the support is to this; its mark stands beside the name.</summary>
-    public bool IsChosen { get; } = isChosen;
-}
-
-/// <summary>A concrete support's casting offered, with whether the bearing has it.</summary>
-public sealed class CastingChoice(SupportCasting casting, bool isChosen)
-{
-    /// <summary>The support's casting; its mark stands beside the name.</summary>
-    public SupportCasting Casting { get; } = casting;
-
-    /// <summary>Whether the support was made so; its mark stands beside the name.</summary>
-    public bool IsChosen { get; } = isChosen;
-}
-
-/// <summary>A concrete grade of the library offered as the support's, or of the fill's, with whether that one is it.</summary>
-public sealed class ConcreteGradeOption(ConcreteGrade grade, bool isChosen)
-{
-    /// <summary>The grade; the section above takes characteristic values from it.</summary>
-    public ConcreteGrade Grade { get; } = grade;
-
-    /// <summary>Whether the bearing is by this grade; its mark stands beside the name.</summary>
-    public bool IsChosen { get; } = isChosen;
-}
-
-/// <summary>A bedding offered, with whether the bearing being designed is by it.</summary>
-public sealed class BeddingChoice(BeddingDraft draft, bool isChosen)
-{
-    /// <summary>The bedding as it would be built.</summary>
-    public BeddingDraft Draft { get; } = draft;
-
-    /// <summary>Whether the element is by this bedding; its mark stands beside the name.</summary>
-    public bool IsChosen { get; } = isChosen;
-}
+// SupportChoice, ReinforcementChoice, CastingChoice, ConcreteGradeOption and BeddingChoice are the records in Choices.cs
+// and ConcreteGradeOption.cs.

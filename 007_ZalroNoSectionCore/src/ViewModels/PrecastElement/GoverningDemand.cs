@@ -71,7 +71,7 @@ public abstract record GoverningDemand
     internal bool Covers(ChartCombination shown) => shown switch
     {
         ChartCombination.Equation equation => Equation == equation.Key,
-        ChartCombination.UltimateEnvelope => Equation.HasValue && CombinationEquationKeyLimitStates.LimitState(Equation.GetValueOrDefault()) == LimitState.Ultimate,
+        ChartCombination.UltimateEnvelope => Equation.HasValue && CombinationEquationKeyLimitStates.LimitState(Equation.GetValueOrDefault()) == LimitState.ULS,
         ChartCombination.ServiceabilityEnvelope => false,
     };
 
@@ -118,15 +118,15 @@ public abstract record GoverningDemand
         // demand rather than one on the wrong chart.
         return check.CheckType switch
         {
-            DesignCheckType.StrengthBendingOnlyCheck =>
+            DesignCheckType.UlsBending =>
                 unit == PerMetreUnits.Total.MomentLabel || unit == PerMetreUnits.PerMetre.MomentLabel
                         ? new Moment(demand, equation, x_m)
                         : null,
 
-            DesignCheckType.DiagonallyCrackedTest
-                or DesignCheckType.VerticalPrimaryShearCheck
-                or DesignCheckType.VerticalSecondaryShearCheck
-                or DesignCheckType.SlabPunchingShearCheck =>
+            DesignCheckType.UlsShear
+                or DesignCheckType.UlsShear
+                or DesignCheckType.HollowCoreWebShear
+                or DesignCheckType.SlabVEdPunchingShear =>
                 unit == PerMetreUnits.Total.ForceLabel || unit == PerMetreUnits.PerMetre.ForceLabel
                         ? new Shear(demand, equation, x_m)
                         : null,

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.Projections;
-using ZalroNo.Section.DesignCodes.Checks.RowStanding;
+using static ZalroNo.Section.DesignCodes.Checks.RowStanding;
 using ZalroNo.Section.DesignCodes.Combinations;
 using ZalroNo.Section.Member;
 

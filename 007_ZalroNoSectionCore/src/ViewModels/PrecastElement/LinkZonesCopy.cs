@@ -50,29 +50,29 @@ public static class LinkZonesCopy
         if (row is null) return $"The link checks for {member} could not finish at {place}. Review the beam’s results at that section.";
 
         // Every status other than Failed reads as "could not be verified".
-        var state = row.Status == DesignCheckStatus.Failed ? "fails" : "could not be verified";
+        var state = row.Status == DesignCheckStatus.Fail ? "fails" : "could not be verified";
         // Arms are tried in order. A shear row that neither exceeds the upper limit nor lacks a
         // tension chord falls through to the default legs-or-diameter remedy.
         var remedy = row.CheckType switch
         {
-            DesignCheckType.ShearStrength
+            DesignCheckType.UlsShear
                 when row.Popup is ShearDesignResult { ExceedsUpperLimit: true } => "Increase the web width.",
-            DesignCheckType.ShearStrength
+            DesignCheckType.UlsShear
                 when row.Popup is ShearDesignResult { Capacity: ShearCapacityResult.NoTensionChord } =>
                     "Review the longitudinal reinforcement on the tension face.",
-            DesignCheckType.ShearStrengthAtColumn or DesignCheckType.ShearStrengthAtSupport => "Increase the web width.",
+            DesignCheckType.UlsShear or DesignCheckType.LinksNearASupport => "Increase the web width.",
 
-            DesignCheckType.TorsionTransverseReinforcement
-            or DesignCheckType.TorsionFlangeAtFlangeWebConnection => "Review the transverse bars at the flange-web connection.",
+            DesignCheckType.UlsWebFlangeShear
+            or DesignCheckType.UlsWebFlangeShear => "Review the transverse bars at the flange-web connection.",
 
-            DesignCheckType.WebCantileverReinforcement => "Review the ledge and its bearing dimensions.",
-            DesignCheckType.TopFlangeJointShear => "Review the topping joint and the links crossing it.",
-            DesignCheckType.AnchorageLength or DesignCheckType.AnchorageLengthForSupport =>
+            DesignCheckType.LedgeNibLinks => "Review the ledge and its bearing dimensions.",
+            DesignCheckType.UlsInterfaceShear => "Review the topping joint and the links crossing it.",
+            DesignCheckType.MemberEndAnchorage or DesignCheckType.MemberEndAnchorage =>
                 "Review the position of the first link and the reinforcement at the beam end.",
-            DesignCheckType.ShearReinforcement
+            DesignCheckType.DetailingStirrups
                 when row.Popup is StirrupsProvidedResult { GoverningLimit: StirrupDetailingLimit.SpacingNotReduced } =>
                     "Add more legs across the web.",
-            DesignCheckType.ShearReinforcement
+            DesignCheckType.DetailingStirrups
                 when row.Popup is StirrupsProvidedResult { GoverningLimit: StirrupDetailingLimit.StrutAngle90 } =>
                     "Increase the beam depth.",
             _ => "Add more legs or use a larger link diameter.",

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
 using ReactiveUI;
+using ReactiveUI.SourceGenerators;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Member;

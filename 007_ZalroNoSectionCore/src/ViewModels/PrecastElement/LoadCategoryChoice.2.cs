@@ -1,5 +1,4 @@
 using ZalroNo.Section.Core.PrecastElement;
-using ZalroNo.Section.Core.UI;
 using System.Collections.Immutable;
 using System.Runtime.InteropServices;
 using UnitsNet.Units;

@@ -12,11 +12,11 @@ public abstract record LoadCategoryChoice
 {
 	// Construction and custom ride the free-layout lines, which hold no ψ; the engineer supplies
 	// it, and a panel that cannot be read names the missing factor rather than defaulting it.
-	public sealed record Construction : LoadCategoryChoice { public override string Label => "Q·cons"; public override string SubLabel => Label; public override LoadFamily Family => new LoadFamily.Construction(); public override bool TakesTypedPsi => true; public override StageWindow NewWindow => new StageWindow(Stage.IsUnbraced, Stage.IsUnbraced); public override string Line() => "Construction load, ψ typed"; public override PrecastLoadCategory? Category(double? psi0, double? psi1, double? psi2) => psi0 is { } zero && psi1 is { } one && psi2 is { } two ? new PrecastLoadCategory.Construction(zero, one, two) : null; }
+	public sealed record Construction : LoadCategoryChoice { public override string Label => "Q·cons"; public override string SubLabel => Label; public override LoadFamily Family => new LoadFamily.Construction(); public override bool TakesTypedPsi => true; public override StageWindow NewWindow => new StageWindow(Stage.Erection, Stage.Erection); public override string Line() => "Construction load, ψ typed"; public override PrecastLoadCategory? Category(double? psi0, double? psi1, double? psi2) => psi0 is { } zero && psi1 is { } one && psi2 is { } two ? new PrecastLoadCategory.Construction(zero, one, two) : null; }
 	/// <summary>
 	/// Unlike Construction, whose window opens and closes on IsUnbraced, Custom starts in service.
 	/// </summary>
-	public sealed record Custom : LoadCategoryChoice { public override string Label => "Custom"; public override string SubLabel => Label; public override LoadFamily Family => new LoadFamily.Custom(); public override bool TakesTypedPsi => true; public override StageWindow NewWindow => StageWindow.StartingIn(Stage.InService); public override string Line() => "Custom, ψ typed"; public override PrecastLoadCategory? Category(double? psi0, double? psi1, double? psi2) => psi0 is { } zero && psi1 is { } one && psi2 is { } two ? new PrecastLoadCategory.Custom(zero, one, two) : null; }
+	public sealed record Custom : LoadCategoryChoice { public override string Label => "Custom"; public override string SubLabel => Label; public override LoadFamily Family => new LoadFamily.Custom(); public override bool TakesTypedPsi => true; public override StageWindow NewWindow => StageWindow.StartingIn(Stage.FinalShort); public override string Line() => "Custom, ψ typed"; public override PrecastLoadCategory? Category(double? psi0, double? psi1, double? psi2) => psi0 is { } zero && psi1 is { } one && psi2 is { } two ? new PrecastLoadCategory.Custom(zero, one, two) : null; }
 
 	public sealed record Named(PrecastLoadCategory Picked) : LoadCategoryChoice
 	{
@@ -51,10 +51,10 @@ public abstract record LoadCategoryChoice
 	public static ImmutableArray<LoadCategoryChoice> Offered { get; } =
 	[
 		new Named(new PrecastLoadCategory.Permanent()),
-		new Named(new PrecastLoadCategory.Imposed(ImposedCategory.A)),
-		new Named(new PrecastLoadCategory.Imposed(ImposedCategory.B)),
-		new Named(new PrecastLoadCategory.Imposed(ImposedCategory.C)),
-		new Named(new PrecastLoadCategory.Imposed(ImposedCategory.G)),
+		new Named(new PrecastLoadCategory.Imposed(ImposedCategory.CategoryA)),
+		new Named(new PrecastLoadCategory.Imposed(ImposedCategory.CategoryB)),
+		new Named(new PrecastLoadCategory.Imposed(ImposedCategory.CategoryC)),
+		new Named(new PrecastLoadCategory.Imposed(ImposedCategory.CategoryG)),
 		.. SnowClassPicker.PickableFor("se").Select(zone => new Named(new PrecastLoadCategory.Snow(zone))),
 		new Named(new PrecastLoadCategory.Wind()),
 		new Construction(),

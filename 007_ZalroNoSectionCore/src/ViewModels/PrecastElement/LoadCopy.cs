@@ -1,6 +1,5 @@
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.Projections;
-using ZalroNo.Section.DesignCodes.Spec;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Section.Member;
 using ZalroNo.Section.PrefabCatalog;
@@ -125,14 +124,14 @@ public static class LoadCopy
 
     public static string Occupancy(ImposedCategory occupancy) => occupancy switch
     {
-        ImposedCategory.A => "A",
-        ImposedCategory.B => "B",
-        ImposedCategory.C => "C",
-        ImposedCategory.D => "D",
-        ImposedCategory.E => "E",
-        ImposedCategory.F => "F",
-        ImposedCategory.G => "G",
-        ImposedCategory.H => "H",
+        ImposedCategory.CategoryA => "A",
+        ImposedCategory.CategoryB => "B",
+        ImposedCategory.CategoryC => "C",
+        ImposedCategory.CategoryD => "D",
+        ImposedCategory.CategoryE => "E",
+        ImposedCategory.CategoryF => "F",
+        ImposedCategory.CategoryG => "G",
+        ImposedCategory.CategoryH => "H",
     };
 
     /// <summary>
@@ -141,17 +140,17 @@ public static class LoadCopy
     /// </summary>
     public static string Zone(SnowClass zone) => zone switch
     {
-        SnowClass.One => "1",
-        SnowClass.Two => "2",
-        SnowClass.ThreePlus => "3+",
-        SnowClass.I or SnowClass.IIa or SnowClass.IIb => LoadActionDisplay.SnowClassShortName(zone),
+        SnowClass.SnowZone1 => "1",
+        SnowClass.SnowZone2 => "2",
+        SnowClass.SnowZone3Plus => "3+",
+        SnowClass.SnowAbove1000m or SnowClass.SnowBelow1000m or SnowClass.SnowNordic => LoadActionDisplay.SnowClassShortName(zone),
     };
     public static string GroundSnow(SnowClass zone) => zone switch
     {
-        SnowClass.One => "1.0-1.5",
-        SnowClass.Two => "2.0-2.5",
-        SnowClass.ThreePlus => "3.0 and up",
-        SnowClass.I or SnowClass.IIa or SnowClass.IIb => LoadActionDisplay.SnowClassShortName(zone),
+        SnowClass.SnowZone1 => "1.0-1.5",
+        SnowClass.SnowZone2 => "2.0-2.5",
+        SnowClass.SnowZone3Plus => "3.0 and up",
+        SnowClass.SnowAbove1000m or SnowClass.SnowBelow1000m or SnowClass.SnowNordic => LoadActionDisplay.SnowClassShortName(zone),
     };
     /// <summary>
     /// Lettered classes use their short name alone. Numbered zones get the "S·" prefix, as in
@@ -159,8 +158,8 @@ public static class LoadCopy
     /// </summary>
     public static string Snow(SnowClass zone) => zone switch
     {
-        SnowClass.I or SnowClass.IIa or SnowClass.IIb => LoadActionDisplay.SnowClassShortName(zone),
-        SnowClass.One or SnowClass.Two or SnowClass.ThreePlus => SnowFamily + "·" + Zone(zone),
+        SnowClass.SnowAbove1000m or SnowClass.SnowBelow1000m or SnowClass.SnowNordic => LoadActionDisplay.SnowClassShortName(zone),
+        SnowClass.SnowZone1 or SnowClass.SnowZone2 or SnowClass.SnowZone3Plus => SnowFamily + "·" + Zone(zone),
     };
 
     public static string ShortName(PrecastLoadCategory category) => category switch
@@ -279,7 +278,7 @@ public static class LoadCopy
         + 9.81.ToString(CultureInfo.InvariantCulture) + " m/s².";
 
     public static string ToppingWeightActs { get; } =
-        $"The topping's own weight, wet from {ResultText.Stage(Member.Stage.InstallStage)} on and hardened from {ResultText.Stage(Member.Stage.FinalStage)}. The slab carries it alone until the topping acts with it.";
+        $"The topping's own weight, wet from {ResultText.Stage(Member.Stage.Erection)} on and hardened from {ResultText.Stage(Member.Stage.FinalShort)}. The slab carries it alone until the topping acts with it.";
 
     /// <summary>
     /// The figure shown is the wet weight, the heavier of the two during construction.
@@ -328,7 +327,7 @@ public static class LoadCopy
     };
 
     public static string JointGroutActs { get; } =
-        "The concrete in the joints between the slabs, from " + ResultText.Stage(Member.Stage.FinalStage) + " on";
+        "The concrete in the joints between the slabs, from " + ResultText.Stage(Member.Stage.FinalShort) + " on";
 
     public const string SelfWeight = "Self-weight";
     public const string SelfWeightTypeOver = "own, kN/m";
@@ -341,8 +340,8 @@ public static class LoadCopy
     public const string InAll = "kN in all";
     public const string SelfWeightUntilRun = "The self-weight comes from the run: it shows once the member runs.";
 
-    private static TextPart Words(string text) => new(text, Code: false);
-    private static TextPart Code(string text) => new(text, Code: true);
+    private static TextPart Words(string text) => new(text, IsCode: false);
+    private static TextPart Code(string text) => new(text, IsCode: true);
     /// <summary>
     /// Code parts use non-breaking spaces so a figure stays on one line with its unit. The
     /// plain-string form turns them back into ordinary spaces.

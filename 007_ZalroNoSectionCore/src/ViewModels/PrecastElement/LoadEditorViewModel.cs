@@ -86,7 +86,7 @@ public sealed partial class LoadEditorViewModel : ReactiveObject
         {
             // A new load is the everyday one — of imposed use — along the whole length and across the
             // whole width.
-            _category = LoadCategoryChoice.Of(new PrecastLoadCategory.Imposed(ImposedCategory.Category_A));
+            _category = LoadCategoryChoice.Of(new PrecastLoadCategory.Imposed(ImposedCategory.CategoryA));
             _family = _category.Family;
             _value = 2.5;
         }

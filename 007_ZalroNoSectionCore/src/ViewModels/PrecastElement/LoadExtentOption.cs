@@ -1,4 +1,3 @@
-using ZalroNo.Section.Core.UI;
 using UnitsNet.Units;
 
 namespace ZalroNo.Section.Core.ViewModels.PrecastElement;

@@ -1,4 +1,3 @@
-using ZalroNo.Section.Core.UI;
 
 namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
 

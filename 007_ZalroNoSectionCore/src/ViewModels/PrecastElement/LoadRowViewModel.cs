@@ -23,7 +23,7 @@ public sealed partial class LoadRowViewModel : StageGridItemViewModel
     [Reactive]
     private Stage _end;
     [Reactive]
-    private StageBar _bar = StageBar.StartingIn(Stage.First);
+    private StageBar _bar = StageBar.StartingIn(Stage.Transfer);
     [Reactive]
     private string _tooltip = "";
 

@@ -1,12 +1,5 @@
 using System;
-using ZalroNo.Section.Core.Choice;
-using ZalroNo.Section.Core.Design;
-using ZalroNo.Section.Core.Graph;
-using ZalroNo.Section.Core.History;
 using ZalroNo.Section.Core.PrecastElement;
-using ZalroNo.Section.Core.Props;
-using ZalroNo.Section.Core.Settings;
-using ZalroNo.Section.Core.ViewModels.Section;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Checks;
 

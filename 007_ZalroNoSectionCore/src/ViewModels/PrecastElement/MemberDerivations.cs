@@ -9,7 +9,6 @@ using ZalroNo.Section.DesignCodes.Checks.MemberRows;
 using ZalroNo.Section.DesignCodes.EN1168;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
-using ZalroNo.Section.DesignCodes.Eurocode2.Prestress.Planes;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
@@ -18,7 +17,6 @@ using ZalroNo.Section.DesignCodes.StageSteps;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Formatting;
 using ZalroNo.Section.Member;
-using ZalroNo.Section.Member.Materials;
 using ZalroNo.UI.Models;
 using UnitsNet;
 
@@ -111,7 +109,7 @@ public static class MemberDerivations
         {
             null => [],
 
-            { UtilizationRatio: var utilization } shown when double.IsFinite(utilization) && check.CheckType == DesignCheckType.TopFibreTension =>
+            { UtilizationRatio: var utilization } shown when double.IsFinite(utilization) && check.CheckType == DesignCheckType.MemberTopFibreTension =>
                 PopupBuilder.Build(shown, "Tensile stress over tensile strength", true, null, null, null, null, null),
 
             { UtilizationRatio: var utilization } shown when double.IsFinite(utilization) =>
@@ -185,7 +183,7 @@ public static class MemberDerivations
         SlsConcreteStressResult or TransferConcreteStressResult => ("Concrete stress over its limit", ClauseCitation.Reference(check.Ec2Paragraph)),
 
         SlsSteelStressResult => (
-            check.CheckType == DesignCheckType.ElasticTendonStress ? "Tendon stress over its limit" : "Steel stress over its limit",
+            check.CheckType == DesignCheckType.SlsPrestressTendonStress ? "Tendon stress over its limit" : "Steel stress over its limit",
             ClauseCitation.Reference(check.Ec2Paragraph)),
 
         TopFibreTensionResult => ("Tensile stress over tensile strength", ClauseCitation.Reference(check.Ec2Paragraph)),

@@ -55,11 +55,11 @@ public static class MemberDiagrams
         // combination names it. Within each group, equations sort in their natural order.
         var serviceabilityFirst = diagram.Combinations
             .Select(combination => combination.Combination.Equation)
-            .Where(equation => equation != CombinationEquationKey.Sustained)
+            .Where(equation => equation != CombinationEquationKey.Sls616)
             .Distinct()
             .OrderBy(equation => IsServiceability(equation) ? 0 : 1)
             .ThenBy(equation => equation);
-        return [CombinationEquationKey.Sustained, .. serviceabilityFirst];
+        return [CombinationEquationKey.Sls616, .. serviceabilityFirst];
     }
 
     /// <summary>
@@ -84,7 +84,7 @@ public static class MemberDiagrams
     private static ImmutableArray<double>? DeflectionUnder(StageDiagramReading diagram, CombinationEquationKey shown)
     {
         if (diagram.Deflection is not StageDeflection.Computed computed) return null;
-        if (shown == CombinationEquationKey.Sustained || !DeflectionFollows(shown)) return computed.Downward_m;
+        if (shown == CombinationEquationKey.Sls616 || !DeflectionFollows(shown)) return computed.Downward_m;
         var combinations = computed.Combinations.Where(combination => combination.Combination.Equation == shown).ToImmutableArray();
         // One uncomputed combination hides the deflection rather than taking the deepest of an
         // incomplete set.
@@ -107,8 +107,8 @@ public static class MemberDiagrams
         // here.
         return equation.LimitState() switch
         {
-            LimitState.Characteristic or LimitState.Frequent or LimitState.QuasiPermanent => true,
-            LimitState.Ultimate or LimitState.AccidentalFire or LimitState.AccidentalNormal => false,
+            LimitState.SLS_Characteristic or LimitState.SLS_Frequent or LimitState.SLS_QuasiPermanent => true,
+            LimitState.ULS or LimitState.ACC or LimitState.ACC => false,
         };
     }
 
@@ -119,7 +119,7 @@ public static class MemberDiagrams
     public static int CountOf(StageDiagramReading? diagram, CombinationEquationKey shown)
     {
         ArgumentNullException.ThrowIfNull(diagram);
-        return shown == CombinationEquationKey.Sustained
+        return shown == CombinationEquationKey.Sls616
             ? 1
             : diagram.Combinations.Count(combination => combination.Combination.Equation == shown);
     }
@@ -140,7 +140,7 @@ public static class MemberDiagrams
         // The sustained case draws its own forces. An equation draws each section's
         // largest-magnitude force over its combinations, and ForcesUnder throws when the stage
         // formed none.
-        var forces = shown == CombinationEquationKey.Sustained
+        var forces = shown == CombinationEquationKey.Sls616
             ? diagram.Sustained
             : ForcesUnder(sections.Length, each, shown);
         var moment = sections.Select((x, i) => new CurvePoint(x, forces[i].M_kNm)).ToImmutableArray();
@@ -161,19 +161,19 @@ public static class MemberDiagrams
         var axial = AxialAlong(reading, stage);
         var picked = new ChartCombination.Equation(shown);
         var labelled = Extremes(shear).Any(extreme => shearGoverning?.Labels(extreme, picked) ?? false);
-        var fire = shown.LimitState() == LimitState.AccidentalFire;
+        var fire = shown.LimitState() == LimitState.ACC;
         var shears = Judges(shown, check => check.CheckType is
-                DesignCheckType.ShearCapacity or
-                DesignCheckType.ShearTensionCapacity or
+                DesignCheckType.UlsShear or
+                DesignCheckType.HollowCoreWebShear or
                 DesignCheckType.GroutedJointShearCapacity,
-            check => check.CheckType == DesignCheckType.ShearCapacityInFire);
-        var moments = Judges(shown, check => check.CheckType == DesignCheckType.MomentCapacity, null);
+            check => check.CheckType == DesignCheckType.FireShearAtSupport);
+        var moments = Judges(shown, check => check.CheckType == DesignCheckType.UlsBending, null);
         var shearResistance = Resistance(reading, stage, shears, reading.Units.ForceLabel);
         var bending = Resistance(reading, stage, moments, reading.Units.MomentLabel);
         // The design-value symbols label only combinations that are neither sustained nor
         // serviceability.
-        var momentSymbol = shown == CombinationEquationKey.Sustained || IsServiceability(shown) ? null : "$M_{Ed}$";
-        var shearSymbol = shown == CombinationEquationKey.Sustained || IsServiceability(shown) ? null : "$V_{Ed}$";
+        var momentSymbol = shown == CombinationEquationKey.Sls616 || IsServiceability(shown) ? null : "$M_{Ed}$";
+        var shearSymbol = shown == CombinationEquationKey.Sls616 || IsServiceability(shown) ? null : "$V_{Ed}$";
         var momentChart = Chart(reading.Length_m, "M, kNm", reading.Units.MomentLabel, momentSymbol, momentBounding, inverted: true,
             filled: true, governing: null, resistance: bending, resistanceName: "Bending resistance") with
         { MarkedX = governingX_m };
@@ -246,8 +246,8 @@ public static class MemberDiagrams
     {
         // Nothing is judged for the sustained case or serviceability. Their charts draw no
         // resistance line and carry no standing.
-        if (shown == CombinationEquationKey.Sustained || IsServiceability(shown)) return null;
-        if (shown.LimitState() != LimitState.AccidentalFire) return ambient;
+        if (shown == CombinationEquationKey.Sls616 || IsServiceability(shown)) return null;
+        if (shown.LimitState() != LimitState.ACC) return ambient;
         // Under fire, only fire checks whose governing load case belongs to the shown equation
         // count. Moments pass no fire predicate, so a fire combination draws no bending
         // resistance.
@@ -267,7 +267,7 @@ public static class MemberDiagrams
                 .SelectMany(section => section.Stages[stage] is SectionAt.Solved solved
                     ? solved.Checks.Where(judges).Select(check => ((DesignCheckResult Check, double X_m)?)(check, section.X_m))
                     : [])
-                .Where(found => found!.Value.Check is { Status: DesignCheckStatus.Passed or DesignCheckStatus.NearLimitState,
+                .Where(found => found!.Value.Check is { Status: DesignCheckStatus.Pass or DesignCheckStatus.Warning,
                     Utilization: RowUtilization.Measured })
                 .MaxBy(found => ((RowUtilization.Measured)found!.Value.Check.Utilization).Ratio);
 
@@ -369,7 +369,7 @@ public static class MemberDiagrams
     /// <summary>The forces of every combination under the equation shown, or the sustained ones alone.</summary>
     private static ImmutableArray<ImmutableArray<SectionForces>> EachUnder(StageDiagramReading diagram, CombinationEquationKey shown)
     {
-        if (shown == CombinationEquationKey.Sustained) return [diagram.Sustained];
+        if (shown == CombinationEquationKey.Sls616) return [diagram.Sustained];
         return [.. diagram.Combinations
             .Where(combination => combination.Combination.Equation == shown)
             .Select(combination => combination.Forces)];
@@ -871,7 +871,7 @@ public static class MemberDiagrams
 
     private static ChartCombination Picked(CombinationEquationKey equation) => new ChartCombination.Equation(equation);
 
-    private static bool IsUltimate(CombinationEquationKey equation) => equation.LimitState() == LimitState.Ultimate;
+    private static bool IsUltimate(CombinationEquationKey equation) => equation.LimitState() == LimitState.ULS;
 
     private static bool Envelopes(ChartCombination shown, CombinationEquationKey equation) => shown switch
     {
@@ -917,12 +917,12 @@ public static class MemberDiagrams
         // Resistance is read only under the ultimate envelope, and with no fire variant.
         Func<DesignCheckResult, bool>? shears = ultimate
             ? check => check.CheckType is
-                DesignCheckType.ShearCapacity or
-                DesignCheckType.ShearTensionCapacity or
+                DesignCheckType.UlsShear or
+                DesignCheckType.HollowCoreWebShear or
                 DesignCheckType.GroutedJointShearCapacity
             : null;
         Func<DesignCheckResult, bool>? moments = ultimate
-            ? check => check.CheckType == DesignCheckType.MomentCapacity
+            ? check => check.CheckType == DesignCheckType.UlsBending
             : null;
         var shearResistance = Resistance(reading, stage, shears, reading.Units.ForceLabel);
         var bending = Resistance(reading, stage, moments, reading.Units.MomentLabel);

@@ -161,14 +161,14 @@ public static class MemberDrawingCopy
     /// here.
     /// </summary>
     public static string UtilisationKey(Stage drawn) =>
-        drawn == Stage.AtTransfer ? $"η per section in {ResultText.Stage(Stage.AtTransfer)}"
-                                  : $"η per section, worst of {ResultText.Stage(Stage.AtTransfer)} to {ResultText.Stage(drawn)}";
+        drawn == Stage.Transfer ? $"η per section in {ResultText.Stage(Stage.Transfer)}"
+                                  : $"η per section, worst of {ResultText.Stage(Stage.Transfer)} to {ResultText.Stage(drawn)}";
 
     /// <summary>The η pin: the stage it is read in, or the stages it is the worst over.</summary>
     public static string EtaScope(Stage drawn) =>
-        drawn == Stage.AtTransfer ? $"η in {ResultText.Stage(Stage.AtTransfer)}"
+        drawn == Stage.Transfer ? $"η in {ResultText.Stage(Stage.Transfer)}"
                                   : drawn == Stages.InOrder[^1] ? "η, worst of all stages"
-                                  : $"η, worst of {ResultText.Stage(Stage.AtTransfer)} to {ResultText.Stage(drawn)}";
+                                  : $"η, worst of {ResultText.Stage(Stage.Transfer)} to {ResultText.Stage(drawn)}";
 
     /// <summary>
     /// Only the quasi-permanent name is flagged true; the stage clause and the separator are not.
@@ -387,7 +387,7 @@ public static class MemberDrawingCopy
             : combination.LeadingLoadId is null ? "" : ", no variable load";
         // Only ultimate combinations can read "G favourable", and only when some inferior factor
         // is above zero; an inferior factor of zero does not count.
-        string favourable = combination.LimitState == LimitState.Ultimate && combination.Factors.Any(factor => factor.IsInferior && factor.Factor > 0) ? ", G favourable" : "";
+        string favourable = combination.LimitState == LimitState.ULS && combination.Factors.Any(factor => factor.IsInferior && factor.Factor > 0) ? ", G favourable" : "";
         string onLedge = combination.Alone is { } aloneOnLedge ? EventSeparator + MemberCombinationNames.OnOneLedge(aloneOnLedge) : "";
         string seismic = combination.Shaken is { } seismicState ? EventSeparator + MemberCombinationNames.Shaken(seismicState) : "";
         // Each clause is empty where it does not apply, so a plain combination reads as its
@@ -401,7 +401,7 @@ public static class MemberDrawingCopy
         ArgumentNullException.ThrowIfNull(combination);
         // This is the same rule as the favourable clause in Under, so a bound's flag and its full
         // name agree; keep the two in step. loadNames is checked inside Under.
-        bool favourable = combination.LimitState == LimitState.Ultimate && combination.Factors.Any(factor => factor.IsInferior && factor.Factor > 0);
+        bool favourable = combination.LimitState == LimitState.ULS && combination.Factors.Any(factor => factor.IsInferior && factor.Factor > 0);
         return new(ResultText.Combination(combination.Equation), favourable, Under(combination, loadNames));
     }
 

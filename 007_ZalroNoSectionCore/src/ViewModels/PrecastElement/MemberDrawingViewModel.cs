@@ -9,7 +9,7 @@ using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Combinations;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.Member;
-using ZalroNo.Section.Member.StageDeflection;
+using static ZalroNo.Section.Member.StageDeflection;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 
@@ -37,7 +37,7 @@ public sealed partial class MemberDrawingViewModel : ReactiveObject
 
     // A block this view cut whose member has not arrived yet: held until it does, so the selection follows the new block.
     private PrecastCutBlock? _justCut;
-    private Stage _drawn = Stage.EveryLoadApplied;
+    private Stage _drawn = Stage.FinalLong;
     private ImmutableArray<CutRefusal> _cutRefusals = ImmutableArray<CutRefusal>.Empty;
 
     [Reactive]
@@ -964,7 +964,7 @@ public sealed partial class MemberDrawingViewModel : ReactiveObject
         // when the stage has none.
         return governing is { } equation && combinations.Contains(new ChartCombination.Equation(equation))
             ? new ChartCombination.Equation(equation)
-            : new ChartCombination.Equation(CombinationEquationKey.PersistentQuasiPermanent);
+            : new ChartCombination.Equation(CombinationEquationKey.Sls616);
     }
 
     private void ShowCombinations(ImmutableArray<ChartCombination> combinations, ChartCombination shown)

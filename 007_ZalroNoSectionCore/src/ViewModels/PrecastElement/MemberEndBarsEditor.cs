@@ -9,6 +9,7 @@ using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.Materials.Models;
 using ZalroNo.Section.Member;
 using ReactiveUI;
+using ZalroNo.Section.DesignCodes.Eurocode2.Anchorage;
 
 namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
 
@@ -96,7 +97,7 @@ public sealed class MemberEndBarsEditor : ReactiveObject, IDisposable
     /// The distinctness keeps a change that maps onto the current end's bars from rewriting the member.
     /// </remarks>
     internal IObservable<PrecastEndBars> Edited => _pages.Store.StateChanges
-        .Where(change => change.Cause is EditCause.UserEdit or EditCause.DraftEdit or EditCause.BulkEdit)
+        .Where(change => change.Cause is EditCause.UserEdit or EditCause.UserEdit or EditCause.UserEdit)
         .Select(change => EndBarsOf(change.State.Reinforcement, change.State.Steel))
         .Merge(_anchorageEdits.Select(_ => EndBarsOf(_pages.Store.CurrentState.Reinforcement, _pages.Store.CurrentState.Steel)))
         .DistinctUntilChanged();

@@ -4,7 +4,6 @@ using System.Globalization;
 using ZalroNo.DesignCodes.Reinforcement;
 using ZalroNo.Section.Core.MemberEngine;
 using ZalroNo.Section.Core.PrecastElement;
-using ZalroNo.Section.DomainObjects.Strands;
 using ZalroNo.Section.Member;
 
 namespace ZalroNo.Section.Core.ViewModels.PrecastElement;

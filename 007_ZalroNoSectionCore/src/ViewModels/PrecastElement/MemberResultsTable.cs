@@ -3,7 +3,7 @@ using System.Globalization;
 using ZalroNo.Section.Core.Charts;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.DesignCodes.Checks;
-using ZalroNo.Section.DesignCodes.Checks.RowUtilization;
+using static ZalroNo.Section.DesignCodes.Checks.RowUtilization;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.Member;
@@ -210,7 +210,7 @@ public sealed record MemberResultsTable(ImmutableArray<ResultsColumn> Columns, I
     /// dropped, and with no width at all Max over nullable doubles gives null.
     /// </summary>
     private static double? CrackWidth_mm(ImmutableArray<DesignCheckResult> checks) =>
-        checks.Where(check => check is { IsActivated: true, CheckType: DesignCheckType.CrackWidth })
+        checks.Where(check => check is { IsActivated: true, CheckType: DesignCheckType.SlsCrackWidth })
             .Select(check => check.Popup switch
             {
                 CrackWidthDesignResult design_ => design_.W_k.Value.Millimeters,

@@ -13,7 +13,7 @@ using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Validation;
 using ZalroNo.Section.Core.ViewModels.Strands;
 using ZalroNo.Section.DesignCodes;
-using ZalroNo.Section.DesignCodes.Checks.StrandDetailing;
+using static ZalroNo.Section.DesignCodes.Checks.StrandDetailing;
 using ZalroNo.Section.Materials;
 using ZalroNo.Section.Member;
 

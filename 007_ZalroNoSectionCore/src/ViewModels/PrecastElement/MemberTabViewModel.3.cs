@@ -3,27 +3,18 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using ZalroNo.Section.Core.Evaluation;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.Projections;
-using ZalroNo.Section.Core.Recipes.Moment;
-using ZalroNo.Section.Core.Recipes.Shear;
-using ZalroNo.Section.Core.Screens;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
-using ZalroNo.Section.Core.ViewModels.Incidents;
-using ZalroNo.Section.Core.ViewModels.Persistence;
 using ZalroNo.Section.Core.ViewModels.Strands;
 using ZalroNo.Section.DesignCodes.Eurocode2;
-using ZalroNo.Section.DesignCodes.Eurocode2.Controls;
 using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
 using ZalroNo.Section.DesignCodes.Eurocode2.Durability;
-using ZalroNo.Section.DesignCodes.Eurocode2.Quantities;
-using ZalroNo.Section.DesignCodes.Eurocode2.Witnesses;
-using ZalroNo.Section.Domain.Controls;
 using ZalroNo.Section.PrefabCatalog;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 
 namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
 

@@ -339,7 +339,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
     {
         // Only a member-level row pick is dropped, and it stays when the member-level stage itself
         // is picked.
-        if (Table.Picked is { Place: GoverningPlace.OncePerMember } && stage != Stage.ReflectingSlab) Table.ClearPick();
+        if (Table.Picked is { Place: GoverningPlace.OncePerMember } && stage != GoverningTable.OncePerMemberStage) Table.ClearPick();
 
         // A section the engineer placed stays; otherwise the drawing follows the stage's governing section.
         if (!PlacedByTheEngineer && Reading is { Sections: not [] } whole)
@@ -373,8 +373,8 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
         var (stage, x) = row.Place switch
         {
             GoverningPlace.AtSection at => (at.Stage, (double?)at.X_m),
-            GoverningPlace.OncePerMember => (Stage.ReflectingSlab, Drawing.PickedSection?.X_m
-                ?? (Reading is { Sections: not [] } reading ? SectionCells.GoverningX(reading, Stage.ReflectingSlab) : null)),
+            GoverningPlace.OncePerMember => (GoverningTable.OncePerMemberStage, Drawing.PickedSection?.X_m
+                ?? (Reading is { Sections: not [] } reading ? SectionCells.GoverningX(reading, GoverningTable.OncePerMemberStage) : null)),
         };
 
         // _placing is true only while the grid draws the row's stage, and it is reset before any
@@ -424,7 +424,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
             new SectionLook(
                 drawing, SectionPanelCopy.Caption(profile, StrandsParts, instance.Section.Reinforcement), diagram,
                 EC2PrestressingSteel.GradeByName(strandPattern.StrandGrade).Fpk_MPa, instance.Stages, _result!.Values,
-                instance.Topping is { } topping && Grid.DrawnStage >= Stage.EngineersInitialFreeze ? topping.ToSectionState() : null,
+                instance.Topping is { } topping && Grid.DrawnStage >= Stage.FinalShort ? topping.ToSectionState() : null,
                 drawing.Bars, Basis is { } basis ? SectionPreviewOf.Stirrups(instance.StirrupsAt(drawn.X_m), instance.Profile(basis)) : null,
                 SectionPanelCopy.IdentityFacts(profile, StrandsParts, instance.Section.Reinforcement)),
             Reading?.OncePerMember ?? []);

@@ -4,7 +4,6 @@ using ZalroNo.Section.Core.MemberEngine;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.ViewModels.Strands;
-using ZalroNo.Section.Core.ViewModels.Types;
 using ZalroNo.Section.DomainObjects.Materials.Prestress;
 using ZalroNo.Section.Member;
 
@@ -106,12 +105,12 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
         member.Stages.Transfer.Basis is TransferBasis.ByStrength byStrength && cement is { } known
             ? member.Stages.Transfer.CreepCountedFrom switch
             {
-                CreepFromTransferAge.Matured => PrecastElementCopy.CreepCountedFromMatured(
+                CreepFromTransferAge.MaturedAge => PrecastElementCopy.CreepCountedFromMatured(
                     DesignCodes.Eurocode2.Materials.ConcreteAtAge.MaturedAge(
                         byStrength,
                         member.Section.Concrete.Grade,
                         DesignCodes.Eurocode2.EC2Formulas.s_time_development(known)).Evaluate()),
-                CreepFromTransferAge.Release => PrecastElementCopy.CreepCountedFromRelease(byStrength.AgeAtTransfer_days),
+                CreepFromTransferAge.ClockAge => PrecastElementCopy.CreepCountedFromRelease(byStrength.AgeAtTransfer_days),
             }
             : "Matured age is when the concrete reaches the stated strength at transfer.";
 

@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Reactive;
 using ZalroNo.Desktop.Services;
-using ZalroNo.Persistence.Session;
 using ZalroNo.Section.Cad;
-using ZalroNo.Section.Core.ActiveComposition;
-using ZalroNo.Section.Core.Catalogs;
 using ZalroNo.Section.Core.MemberEngine;
 using ZalroNo.Section.Core.Models;
 using ZalroNo.Section.Core.PrecastElement;
-using ZalroNo.Section.Core.Units;
 using ZalroNo.Section.Core.ViewModels.Strands;
-using ZalroNo.UI.ReinforcingBars.Catalogs;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Serilog;
@@ -23,45 +18,7 @@ namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
 /// </summary>
 public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposable, IStrandRowEdits, IStrandPatternHost, IBuildsAhead
 {
-    [Reactive] private MemberSectionPages? _sectionPages;
-
-    [Reactive] private string _barsChip = "Main bars — off";
-    [Reactive] private string _leftEndBarsChip = "Left end bars — off";
-    [Reactive] private string _rightEndBarsChip = "Right end bars — off";
-    [Reactive] private string _linksChip = "Web links — off";
-
-    [Reactive] private bool _hasNoBars;
-    [Reactive] private bool _hasNoLeftEndBars;
-    [Reactive] private bool _hasNoRightEndBars;
-    [Reactive] private bool _hasNoEndBars;
-    [Reactive] private bool _hasNoLinks;
-    [Reactive] private bool _isBeam;
-    [Reactive] private bool _takesBars;
-    [Reactive] private bool _isSlabStrip;
-
-    [Reactive] private PrecastKind _kind;
-
-    /// <summary>
-    /// The fire menu's current choice, as it reads inline.
-    /// </summary>
-    [Reactive] private string _fireMenuClause = "AS 3600:2018 Table 5.6.1 (none of 120/180/240 min)";
-    [Reactive] private string _fireMenuExplained = string.Empty;
-
-    /// <summary>The topping's name, as the section menu lists it.</summary>
-    [Reactive] private string _topping = string.Empty;
-
-    /// <summary>The section once its topping is added, or the base section
-    /// where there is none.</summary>
-    [Reactive] private SectionDrawing? _toppedSection;
-
-    /// <summary><see cref="ToppedSection"/>'s bars.</summary>
-    [Reactive] private IReadOnlyList<BarDisplayData> _toppedSectionBars = Array.Empty<BarDisplayData>();
-
-    /// <summary>The topping's composite timeline.</summary>
-    [Reactive]
-    private string _toppingTimeline = "Composite action: the topping is taken as unpropped. The superimposed load carries the topping once it has cured and met the strands' release age.";
-
-    [Reactive] private bool _hasNoTopping;
+    // The chips and flags ShowReading sets are declared in MemberTabViewModel.cs and MemberTabViewModel.4.cs.
 
     private void ShowReading(MemberRunState run, PrecastBasis basis, MemberVerdict verdict)
     {

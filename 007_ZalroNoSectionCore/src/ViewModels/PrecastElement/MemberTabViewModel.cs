@@ -6,26 +6,18 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Windows;
-using ZalroNo.Section.DesignCodes.Beam;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
-using ZalroNo.Section.DesignCodes.Checks.Section;
 using ZalroNo.Section.DesignCodes.Fire;
-using ZalroNo.Section.Analysis.Cracking;
-using ZalroNo.Section.Analysis.Design;
-using ZalroNo.Section.Analysis.Flexure;
-using ZalroNo.Section.Analysis.Transfer;
 using ZalroNo.Section.Core.MemberEngine;
 using ZalroNo.Section.Core.Models;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
-using ZalroNo.Section.Core.Services.Export;
 using ZalroNo.Section.Core.Services.Import;
 using ZalroNo.Section.Core.StrandPatterns;
 using ZalroNo.Section.Core.ViewModels;
 using ZalroNo.Section.Core.ViewModels.Materials;
 using ZalroNo.Section.Core.ViewModels.Strands;
-using ZalroNo.Section.Core.ViewModels.States;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Materials;
@@ -237,7 +229,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
             // same label.
             pages.Store.Edits.Subscribe(edit => _lastPageEdit = edit.Label);
             pages.Store.StateChanges
-                .Where(emission => emission.Cause is EditCause.Edit or EditCause.Undo or EditCause.Redo)
+                .Where(emission => emission.Cause is EditCause.UserEdit or EditCause.Undo or EditCause.Redo)
                 .Subscribe(emission => TakeFromThePages(
                     emission.State.Reinforcement,
                     emission.State.Stirrups,
@@ -309,8 +301,8 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
             StructuralToppingOf.With(geometry, topping?.ToSectionState()),
             SectionPreviewOf.Strands(member.Section.Prestressing.Layout, geometry.OverallWidth));
         ToppedSectionBars = SectionPreviewOf.Bars(member.Section.Reinforcement);
-        double castAt = member.Stages.StartAge_days(Stage.ToppingCast);
-        double compositeAt = member.Stages.StartAge_days(Stage.Composite);
+        double castAt = member.Stages.StartAge_days(Stage.Erection);
+        double compositeAt = member.Stages.StartAge_days(Stage.FinalShort);
         ToppingTimeline = topping is null ? null : PrecastToppingCopy.Timeline(castAt, compositeAt);
         // The note appears only when the composite stage starts after the age the final short-term
         // state was moved from.

@@ -27,6 +27,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using ZalroNo.Section.Core.Export;
 
 namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
 

@@ -1,3 +1,4 @@
+using System.IO;
 using ZalroNo.Section.Core.PrecastElement;
 
 namespace ZalroNo.Section.Core.ViewModels.PrecastElement;

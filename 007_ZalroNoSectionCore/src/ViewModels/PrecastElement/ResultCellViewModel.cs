@@ -1,7 +1,7 @@
 namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
 
 using ZalroNo.Section.Core.PrecastElement;
-using ZalroNo.Section.Core.PrecastElement.MemberGap;
+using static ZalroNo.Section.Core.PrecastElement.MemberGap;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.DesignCodes.Checks;

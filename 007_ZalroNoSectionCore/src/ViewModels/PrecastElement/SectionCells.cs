@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using ZalroNo.Section.Core.Gallery;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
@@ -133,7 +132,7 @@ public static class SectionCells
                     entry.Check.DisplayName,
                     PrecastElementCopy.Eta(entry.Check),
                     entry.Check.Utilization,
-                    entry.Check.Status == DesignCheckStatus.Unknown
+                    entry.Check.Status == DesignCheckStatus.NotCalculated
                         || MemberGap.CouldNotBeChecked(entry.Check));
             })
             .ToArray()

@@ -117,7 +117,7 @@ public sealed partial class InspectorCheck : ReactiveUI.ReactiveObject
     /// </summary>
     internal void ReadEndBars(DesignCheckResult? check) =>
         EndBarsInputName = (EndBarsInput =
-            check is { Status: DesignCheckStatus.Failed,
+            check is { Status: DesignCheckStatus.Fail,
                        Popup: ZalroNo.Section.DesignCodes.Checks.MemberRows.BeamEndAnchorageResult a }
                 ? new ZalroNo.Section.Core.PrecastElement.AwaitedInput.BeamEndBars(a.LeftEnd)
                 : null) is { } b

@@ -155,7 +155,7 @@ public static class SectionPanelCopy
     /// Whatever ResultText returns at that moment is kept for the life of the process.
     /// </summary>
     public static string NotCheckedLine { get; } =
-        $"{ResultText.Stage(Stage.ServiceWithComposite)} is not checked for this member.";
+        $"{ResultText.Stage(Stage.FinalShort)} is not checked for this member.";
     public static string CamberRangeCaption { get; } =
         $"Creep and shrinkage scatter alone, 8 in 10 cases ({ResultText.Clause("fib MC2010", "5.1.9.4")})."
         + $" Not a tolerance: strand force, concrete stiffness and storage add their own.";

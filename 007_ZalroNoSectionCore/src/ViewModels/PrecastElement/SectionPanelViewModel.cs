@@ -54,7 +54,7 @@ public sealed partial class SectionPanelViewModel : ReactiveObject, IDisposable
     public IObservable<Unit> Regrouped => _regrouped;
     private readonly Subject<Unit> _regrouped = new();
     private readonly ObservableCollection<DesignCheckRowViewModel> _checks = new();
-    private Stage _drawn = Stage.After;
+    private Stage _drawn = Stage.FinalLong;
     /// <summary>
     /// _shown pairs the current rows with their VMs. _ran keeps the rows so that Govern can re-sort
     /// them without a new reading.

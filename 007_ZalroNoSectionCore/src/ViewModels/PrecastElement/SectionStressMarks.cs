@@ -71,9 +71,9 @@ public static class SectionStressMarks
     /// </summary>
     private static bool ReadsConcreteCompression(DesignCheckType type) => type switch
     {
-        DesignCheckType.ConcreteCompressionLimitsSection
-            or DesignCheckType.ConcreteFibreCompressionLimitsSection
-            or DesignCheckType.DeflectionLimitsSection => true,
+        DesignCheckType.SlsConcreteStress
+            or DesignCheckType.SlsConcreteStressQuasiPermanent
+            or DesignCheckType.PrestressTransferConcrete => true,
         _ when Enum.IsDefined(type) => false,
         _ => throw new SwitchExpressionException(type),
     };

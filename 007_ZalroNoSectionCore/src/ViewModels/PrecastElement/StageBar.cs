@@ -26,7 +26,7 @@ public sealed record StageBar(int FirstColumn, int LastColumn) {
 		// keeps its own end. A transport value other than None or Checked throws rather than guess
 		// a span.
 		int last = transport switch {
-			Checked when window.Covers(Stage.Transported) => int.Max(ColumnOf(window.End), ColumnOf(Stage.Transported)),
+			Checked when window.Covers(Stage.Transport) => int.Max(ColumnOf(window.End), ColumnOf(Stage.Transport)),
 			None or Checked => ColumnOf(window.End),
 			_ => throw new SwitchExpressionException(transport)
 		};
@@ -38,7 +38,7 @@ public sealed record StageBar(int FirstColumn, int LastColumn) {
 	/// Table 9.12's one bar a stage range opens: it starts at the range's own start
 	/// and runs to the end of the table, so even a branch a member does not walk
 	/// keeps its one unbroken row.
-	public static StageBar StartingIn(Stage start) => new(ColumnOf(start), ColumnOf(Stage.Archived));
+	public static StageBar StartingIn(Stage start) => new(ColumnOf(start), ColumnOf(Stage.FinalLong));
 
 	/// Where on the stage-sequence axis `Stage` falls - its `Stages.InOrder` index,
 	/// `0` for `Transient`.

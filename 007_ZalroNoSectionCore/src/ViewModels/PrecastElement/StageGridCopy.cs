@@ -427,15 +427,15 @@ public static class StageGridCopy
     /// <summary>The symbol a sentence names a quantity by.</summary>
     private static string Symbol(AgeingQuantity quantity) => quantity switch
     {
-        AgeingQuantity.CreepCoefficient => "φ",
-        AgeingQuantity.ShrinkageStrain => "εcs",
+        AgeingQuantity.Phi => "φ",
+        AgeingQuantity.EpsCs => "εcs",
     };
 
     /// <summary>A cell's value with its unit: φ is numberless, strain is ‰.</summary>
     private static string Figure(AgeingQuantity quantity, double value) => quantity switch
     {
-        AgeingQuantity.CreepCoefficient => Phi(value),
-        AgeingQuantity.ShrinkageStrain => EpsCs(value) + " ‰",
+        AgeingQuantity.Phi => Phi(value),
+        AgeingQuantity.EpsCs => EpsCs(value) + " ‰",
     };
 
     /// <summary>
@@ -494,13 +494,13 @@ public static class StageGridCopy
         AgeingRefusal.NoDuration n => Stages.Name(n.Stage) + " has zero duration, so its " + Symbol(n.Quantity) + " must equal this one.",
         AgeingRefusal.Falls n when n.Stage == cell => n.Quantity switch
         {
-            AgeingQuantity.CreepCoefficient => $"φ must be at least {ResultText.Stage(n.Before)}'s {Phi(n.BeforeValue)}: creep only accumulates.",
-            AgeingQuantity.ShrinkageStrain => $"εcs must be at least as large as {ResultText.Stage(n.Before)}'s {EpsCs(n.BeforeValue)} ‰: shrinkage only accumulates.",
+            AgeingQuantity.Phi => $"φ must be at least {ResultText.Stage(n.Before)}'s {Phi(n.BeforeValue)}: creep only accumulates.",
+            AgeingQuantity.EpsCs => $"εcs must be at least as large as {ResultText.Stage(n.Before)}'s {EpsCs(n.BeforeValue)} ‰: shrinkage only accumulates.",
         },
         AgeingRefusal.Falls n => n.Quantity switch
         {
-            AgeingQuantity.CreepCoefficient => $"φ must be at most {ResultText.Stage(n.Stage)}'s {Phi(n.Value)}: creep only accumulates.",
-            AgeingQuantity.ShrinkageStrain => $"εcs must be no larger than {ResultText.Stage(n.Stage)}'s {EpsCs(n.Value)} ‰: shrinkage only accumulates.",
+            AgeingQuantity.Phi => $"φ must be at most {ResultText.Stage(n.Stage)}'s {Phi(n.Value)}: creep only accumulates.",
+            AgeingQuantity.EpsCs => $"εcs must be no larger than {ResultText.Stage(n.Stage)}'s {EpsCs(n.Value)} ‰: shrinkage only accumulates.",
         },
     };
 
@@ -518,7 +518,7 @@ public static class StageGridCopy
     {
         Stage.Transfer or Stage.Storage or Stage.Erection => null,
         Stage.Transport => "Checks the member on the truck's bearers, with the loads of storage shaken by the dynamic factor.",
-        Stage.Final => "Checks the service loads before long-term creep has developed.",
+        Stage.FinalShort => "Checks the service loads before long-term creep has developed.",
         Stage.FinalLong => "Checks the same service loads after long-term creep, with the ultimate and fire checks.",
     };
 
@@ -567,10 +567,10 @@ public static class StageGridCopy
 
     /// <summary>Why the shortening row is blank, once per grid.</summary>
     public static string ShorteningNotRead { get; } = "Shortening is read in " + ResultText.Stage(Stage.Transfer) + ", " +
-        ResultText.Stage(Stage.Storage) + ", " + ResultText.Stage(Stage.Erection) + " and at the final age; " + ResultText.Stage(Stage.Final) + " has no reading of its own.";
+        ResultText.Stage(Stage.Storage) + ", " + ResultText.Stage(Stage.Erection) + " and at the final age; " + ResultText.Stage(Stage.FinalShort) + " has no reading of its own.";
 
     /// <summary>The deflection row's blank, before the stage that first states one.</summary>
-    public static string FrequentNotYet { get; } = "This preview does not compute the frequent deflection before " + ResultText.Stage(Stage.Final) + ".";
+    public static string FrequentNotYet { get; } = "This preview does not compute the frequent deflection before " + ResultText.Stage(Stage.FinalShort) + ".";
 
     public static string StatedStrengthHover { get; } = "Strength at transfer: " + "Stated strength".ToLowerInvariant() +
         ", not developed from the age.";
@@ -580,6 +580,6 @@ public static class StageGridCopy
 
     public static string StartsBeforeTransfer { get; } = "The stage starts before " + ResultText.Stage(Stage.Transfer) + ".";
 
-    public static string ToppingAgesFromFinalShort { get; } = "The topping acts with the slab from " + ResultText.Stage(Stage.Final) +
+    public static string ToppingAgesFromFinalShort { get; } = "The topping acts with the slab from " + ResultText.Stage(Stage.FinalShort) +
         ", so its creep and shrinkage start there.";
 }

@@ -141,7 +141,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         // The transport age is set by drawing the storage stage: the
         // storage column's end is draggable, and is where erection starts.
         // Every other stage's start is drawn by its own column.
-        Headers[(int)Stage.StoredInStack].EditableEnd = StartIn(Stage.Erection);
+        Headers[(int)Stage.Storage].EditableEnd = StartIn(Stage.Erection);
 
         // The check box is the column's own, above its name: Transport is the
         // one stage whose column is a check box, and that is the only place it
@@ -171,7 +171,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
                                                                          stage, this, StageGridCopy.HeldFromStorage),
                                             Stage.Transport       => ReadingCellViewModel.NotApplicable(
                                                                          stage, this, StageGridCopy.NoSlabsOnTheTruck),
-                                            Stage.StoredInStack or Stage.Erection or Stage.FinalShort or Stage.FinalLong
+                                            Stage.Storage or Stage.Erection or Stage.FinalShort or Stage.FinalLong
                                                                   => new HeldAgainstRotationCellViewModel(stage, this)
                                         })];
 
@@ -1262,9 +1262,9 @@ public sealed partial class StageGridViewModel : ReactiveObject
     private static ImmutableArray<NamedAge> CamberAgesIn(Stage stage) => stage switch
     {
         Stage.Transfer                   => [NamedAge.Transfer],
-        Stage.StoredInStack              => [NamedAge.Dispatch],
+        Stage.Storage              => [NamedAge.Dispatch],
         Stage.Transport                  => [],
-        Stage.Erection                   => [NamedAge.ErectionBeforeTopping, NamedAge.ErectionWithTopping],
+        Stage.Erection                   => [NamedAge.ErectionBeforeTopping, NamedAge.ErectionAfterTopping],
         Stage.FinalShort                 => [],
         Stage.FinalLong                  => [NamedAge.Final]
     };
@@ -1309,7 +1309,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
             NamedAge.Transfer                => ("Transfer",   "release"),
             NamedAge.Dispatch                => ("Storage",    "delivery"),
             NamedAge.ErectionBeforeTopping   => ("Erection",   topped ? "before topping" : "before new loads"),
-            NamedAge.ErectionWithTopping     => (topped ? "Topped" : "Erection",
+            NamedAge.ErectionAfterTopping     => (topped ? "Topped" : "Erection",
                                                  topped ? "with topping" : "with new loads"),
             NamedAge.Final                   => ("Final",      StageGridCopy.CamberYears(DesignWorkingLife.Years(member.Stages.DesignWorkingLife)))
         };
@@ -1323,7 +1323,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         NamedAge.Transfer               => member.Stages.Transfer.Basis.AgeAtTransfer_days,
         NamedAge.Dispatch
             or NamedAge.ErectionBeforeTopping
-            or NamedAge.ErectionWithTopping
+            or NamedAge.ErectionAfterTopping
                                        => member.Stages.StartAge_days(Stage.Erection),
         NamedAge.Final                 => DesignWorkingLife.Age_days(member.Stages.DesignWorkingLife)
     };
@@ -1402,7 +1402,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     private static Reading ShorteningAt(StageGridReading reading, Stage stage) => stage switch
     {
         Stage.Transfer                   => ShorteningOf(reading.NamedAges.Transfer, null),
-        Stage.StoredInStack              => ShorteningOf(reading.NamedAges.Dispatch, "end"),
+        Stage.Storage              => ShorteningOf(reading.NamedAges.Dispatch, "end"),
         Stage.Transport                  => reading.Diagrams[Stage.Transport].Deflection is StageDeflection.NotChecked
                                                 ? Reading.NotApplicable(StageGridCopy.NoSlabsOnTheTruck)
                                                 : ShorteningOf(reading.NamedAges.Dispatch, "end"),
@@ -1444,7 +1444,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         List<CombinationDiagram> solved = diagrams.Combinations
                                                   .Where(diagram =>
                                                       diagram.Combination.Equation
-                                                          == CombinationEquationKey.TableCharacteristic).ToList();
+                                                          == CombinationEquationKey.Sls614).ToList();
 
         // The combination's own name, where the shared formatter knows it
         // (§18.5.03).
@@ -1572,7 +1572,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     private static Reading CamberAt(StageGridReading reading, Stage stage, double length_m) => stage switch
     {
         Stage.Transfer            => CamberOf(reading.NamedAges.Transfer, length_m, null),
-        Stage.StoredInStack       => CamberOf(reading.NamedAges.Dispatch, length_m, "end"),
+        Stage.Storage       => CamberOf(reading.NamedAges.Dispatch, length_m, "end"),
         Stage.Transport           => CamberAtMidspan(reading, Stage.Transport, length_m, "end"),
         Stage.Erection            => reading.NamedAges.ErectionBeforeTopping is
                                      NamedAgeDeformation.Computed before
@@ -1619,7 +1619,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     /// (§17.6.02).
     private static Reading FrequentAt(StageGridReading reading, Stage stage, double length_m) => stage switch
     {
-        Stage.Transfer or Stage.StoredInStack
+        Stage.Transfer or Stage.Storage
                                or Stage.Transport
                                or Stage.Erection          => Reading.NotComputed(StageGridCopy.FrequentNotYet),
         Stage.FinalShort       => FrequentOf(reading.Frequent.FinalShort, length_m),
@@ -1628,7 +1628,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
 
     private static Reading FrequentBeforeARun(Stage stage) => stage switch
     {
-        Stage.Transfer or Stage.StoredInStack
+        Stage.Transfer or Stage.Storage
                                or Stage.Transport
                                or Stage.Erection          => Reading.NotComputed(StageGridCopy.FrequentNotYet),
         Stage.FinalShort or Stage.FinalLong              => Reading.NotRun()

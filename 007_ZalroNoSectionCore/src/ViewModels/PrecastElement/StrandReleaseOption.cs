@@ -17,7 +17,7 @@ public sealed record CreepCountedFromOption(CreepFromTransferAge CountedFrom, bo
 {
     /// <summary>The tab order.</summary>
     public static ImmutableArray<CreepFromTransferAge> Offered { get; }
-        = [CreepFromTransferAge.CountedFromYoung, CreepFromTransferAge.Counted];
+        = [CreepFromTransferAge.ClockAge, CreepFromTransferAge.MaturedAge];
 
     /// <summary>The segment a radio names.</summary>
     public string Label => PrecastElementCopy.CreepCountedFromSegment(CountedFrom);

@@ -3,25 +3,19 @@ using System.Collections.ObjectModel;
 using System.Reactive.Linq;
 using System.Windows.Input;
 
-using ZalroNo.Desktop.Contracts;
 using ZalroNo.Desktop.Reactive;
 using ZalroNo.Desktop.ViewModels;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.ViewModels.Base;
 using ZalroNo.Section.Core.ViewModels.LoadCases;
-using ZalroNo.Section.Core.ViewModels.Section;
 using ZalroNo.Section.Core.ViewModels.Strands;
 using ZalroNo.Section.DesignCodes;
-using ZalroNo.Section.DesignCodes.Bridge;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.PrestressLossCalculators;
 using ZalroNo.Section.Core.Services;
-using ZalroNo.Section.Core.Strings;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DomainObjects.LoadAndCombinations;
 using ZalroNo.Section.DomainObjects.Materials.Prestress;
-using ZalroNo.Section.DomainObjects.SectionProperties;
 using ZalroNo.Section.Core.Validation;
 using ZalroNo.UI.Models;
 

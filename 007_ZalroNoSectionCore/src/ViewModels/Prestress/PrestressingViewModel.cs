@@ -297,7 +297,7 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
 
     /// <summary>True when a tendon system other than non-prestressed is selected (pretensioned
     /// or post-tensioned).</summary>
-    public bool IsPostTensioned => SystemType != TendonSystemKind.NonPrestressed;
+    public bool IsPostTensioned => SystemType != TendonSystemKind.PreTensioned;
 
     public bool AllowTransferCompressionIncrease
     {

@@ -158,7 +158,7 @@ public class ReinforcementCoverViewModel : ReactiveObject, IDisposable
             .DistinctUntilChanged(x => x.Snapshot.Key)
             .Buffer(2, 1) // [previous, current] per change
             .Where(window => window.Count == 2
-                && window[1].Cause == EditCause.JournalOnly
+                && window[1].Cause == EditCause.ProgrammaticEdit
                 && !window[1].EngineerIsStatingTheCover)
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Select(window => Observable.FromAsync(

@@ -16,7 +16,6 @@ using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
-using ZalroNo.Section.DesignCodes.Checks.Identifiers;
 using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
 using ZalroNo.Section.DesignCodes.Eurocode2.Durability;
 
@@ -126,7 +125,7 @@ public sealed partial class ReinforcementDetailingViewModel : ReactiveObject, ID
         var clearSpacingResult = run?.Results.FirstOrDefault(r =>
             r.CheckType is DesignCheckType.BarSpacingRange && DesignCheckNarrativeProjection.HasVerdict(r.Status));
         // A could-not-be-checked status takes precedence over any popup payload.
-        if (clearSpacingResult is { Status: DesignCheckStatus.CouldNotBeChecked })
+        if (clearSpacingResult is { Status: DesignCheckStatus.NotChecked })
         {
             rows.Add(DetailingCheckRowProjection.CouldNotBeChecked(
                 "Min. clear spacing", "EC2 §8.2(2)", clearSpacingResult));

@@ -464,7 +464,7 @@ public partial class SlabReinforcementViewModel : ReactiveObject, IDisposable
         }
 
         var barSpacing = run?.Results.FirstOrDefault(
-            r => r.CheckType == DesignCheckType.BarSpacing && r.Status.HasVerdict());
+            r => r.CheckType == DesignCheckType.DetailingBarSpacing && r.Status.HasVerdict());
         // A check that ran without a verdict shows a "could not be checked" row instead of values.
         if (barSpacing?.Status == DesignCheckStatus.NotChecked)
         {
@@ -489,7 +489,7 @@ public partial class SlabReinforcementViewModel : ReactiveObject, IDisposable
         }
 
         var maxSpacing = run?.Results.FirstOrDefault(
-            r => r.CheckType == DesignCheckType.MaximumBarSpacing && r.Status.HasVerdict());
+            r => r.CheckType == DesignCheckType.DetailingSlabMaxSpacing && r.Status.HasVerdict());
         if (maxSpacing?.Status == DesignCheckStatus.NotChecked)
         {
             keys.Add(DetailingCheckRowProjection.CouldNotBeChecked("Maximum bar spacing", "EC2 §9.3.1.1(3)", maxSpacing));

@@ -139,8 +139,8 @@ public sealed partial class CheckCardViewModel : ReactiveObject, IDisposable
     /// </summary>
     internal static string HeadingOf(DesignCheckCategory category) => category switch
     {
-        DesignCheckCategory.Ultimate => "Ultimate limit state",
-        DesignCheckCategory.Serviceability => "Serviceability limit state",
+        DesignCheckCategory.ULS => "Ultimate limit state",
+        DesignCheckCategory.SLS => "Serviceability limit state",
         DesignCheckCategory.Prestress => "Prestress",
         DesignCheckCategory.Detailing => "Detailing",
         DesignCheckCategory.CiriaC766 => "CIRIA C766",

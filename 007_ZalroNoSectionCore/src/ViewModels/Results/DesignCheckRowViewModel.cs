@@ -7,7 +7,6 @@ using ZalroNo.Desktop.Reactive;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Navigation;
-using ZalroNo.Section.Core.ViewModels.DesignChecks.Materials;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DomainObjects.Expressions;
@@ -246,25 +245,25 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     public bool SupportsWebFlangeShearAssumptions => WebFlangeShearAssumptionsEditor != null;
 
     private static bool OffersWebFlangeShearAssumptions(DesignCheckType checkType) =>
-        checkType == DesignCheckType.WebFlangeShear;
+        checkType == DesignCheckType.UlsWebFlangeShear;
 
     public WebFlangeShearAssumptionsEditorViewModel? WebFlangeShearAssumptionsEditor { get; init; }
     public bool SupportsUlsLoadPath => UlsLoadPathEditor != null;
 
     private static bool OffersUlsLoadPath(DesignCheckType checkType) =>
-        checkType == DesignCheckType.Bending;
+        checkType == DesignCheckType.UlsBending;
 
     public UlsLoadPathEditorViewModel? UlsLoadPathEditor { get; init; }
 
     private static bool OffersProfiledBondSource(DesignCheckType checkType) =>
         checkType is DesignCheckType.UltimateBondStress
-            or DesignCheckType.AnchorageLength
+            or DesignCheckType.MemberEndAnchorage
             or DesignCheckType.LapLength;
 
     public ProfiledBondSourceEditorViewModel? ProfiledBondSourceEditor { get; init; }
 
     private static bool OffersColdWorkedCompressionSource(DesignCheckType checkType) =>
-        checkType == DesignCheckType.Bending;
+        checkType == DesignCheckType.UlsBending;
 
     public ColdWorkedCompressionEditorViewModel? ColdWorkedCompressionEditor { get; init; }
 
@@ -275,12 +274,12 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
 
     private static bool OffersCrackWidthStrainLevel(DesignCheckType checkType) =>
         checkType is DesignCheckType.UltimateBondStress
-            or DesignCheckType.AnchorageLength;
+            or DesignCheckType.MemberEndAnchorage;
 
     public CrackWidthStrainLevelEditorViewModel? CrackWidthStrainLevelEditor { get; init; }
 
     private static bool OffersHollowCoreWebShearMethod(DesignCheckType checkType) =>
-        checkType == DesignCheckType.PunchingShear;
+        checkType == DesignCheckType.HollowCoreWebShear;
 
     public HollowCoreWebShearMethodEditorViewModel? HollowCoreWebShearMethodEditor { get; init; }
 
@@ -292,12 +291,12 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     /// <summary>
     /// The chord adequacy toggle is offered only for the rigid node integrity check.
     /// </summary>
-    public bool SupportsChordAdequacyToggle => CheckType == DesignCheckType.RigidNodeIntegrity;
+    public bool SupportsChordAdequacyToggle => CheckType == DesignCheckType.UlsLongitudinalChordAdequacy;
     /// <summary>
     /// The restraint condition applies only to anchorage and lap lengths.
     /// </summary>
     public bool SupportsRestraintCondition => CheckType is
-        DesignCheckType.AnchorageLength or
+        DesignCheckType.MemberEndAnchorage or
         DesignCheckType.LapLength;
 
     public bool ShowCheckSettings => SupportsEvaluatedCombination || SupportsRestraintCondition;
@@ -311,7 +310,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     public bool SupportsStrutAngle => StrutAngleEditor is not null;
 
     private static bool OffersStrutAngle(DesignCheckType checkType) =>
-        checkType == DesignCheckType.CompressionChord;
+        checkType == DesignCheckType.UlsShear;
 
     public DesignCheckType CheckType { get; }
 
@@ -397,8 +396,8 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
         // The design search is offered only for a failed bending check with a search handler
         // attached.
         _offersTheDesignSearchHelper = this.WhenAnyValue(x => x.Status, x => x.OpenTheDesignSearch)
-            .Select(t => CheckType == DesignCheckType.Bending
-                && t.Item1 == DesignCheckStatus.Failed
+            .Select(t => CheckType == DesignCheckType.UlsBending
+                && t.Item1 == DesignCheckStatus.Fail
                 && t.Item2 != null)
             .ToProperty(this, x => x.OffersTheDesignSearch)
             .DisposeWith(_subscriptions);
@@ -410,7 +409,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
                 // already state its cause, whose check type has a fix page, and when a page opener
                 // is set.
                 if (t.Item2 != null
-                    && t.Item1!.Status == DesignCheckStatus.Failed
+                    && t.Item1!.Status == DesignCheckStatus.Fail
                     && !DesignCheckNarrativeProjection.StatesItsCause(t.Item1.Utilization)
                     && FixPage.For(t.Item1.CheckType) is FixPage.On on)
                 {
@@ -495,7 +494,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
             {
                 RowStanding.Information => "INFORMATION",
                 RowStanding.Judged => DesignCheckNarrativeProjection.VerdictWord(
-                    t.Item3 ? DesignCheckStatus.Failed : t.Item1, CheckType)
+                    t.Item3 ? DesignCheckStatus.Fail : t.Item1, CheckType)
             })
             .ToProperty(this, x => x.StatusText)
             .DisposeWith(_subscriptions);
@@ -720,7 +719,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     /// Rows governed by load cases are taken as ULS, so naming ULS there would say it twice.
     /// </summary>
     private static bool BandStates(DesignCheckCategory band, LimitState limitState) =>
-        band == DesignCheckCategory.LoadCasesGoverned && limitState == LimitState.Uls;
+        band == DesignCheckCategory.ULS && limitState == LimitState.ULS;
 
     public DesignCheckRowViewModel(
         DesignCheckResult result,
@@ -1074,7 +1073,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
             {
                 levers.Read(
                     t.Item2 || t.Item3 || t.Item4,
-                    t.Item5 && t.Item1!.Status == DesignCheckStatus.Failed);
+                    t.Item5 && t.Item1!.Status == DesignCheckStatus.Fail);
             })
             .DisposeWith(_subscriptions);
 

@@ -58,7 +58,7 @@ public sealed record LimitStateStrip(
         // Unverified rows count both as run and as failed. For example, 5 judged rows with 1
         // failure and 2 unverified rows give 7 run and 3 failed.
         var checksRun = ran.Count + unverified.Count;
-        var tallyFailed = ran.Count(row => row.Status == DesignCheckStatus.Failed) + unverified.Count;
+        var tallyFailed = ran.Count(row => row.Status == DesignCheckStatus.Fail) + unverified.Count;
 
         // A governing check is named only if it failed or nothing is unverified. A passing
         // governor never hides unverified rows. With no governor and no unverified rows, Governs
@@ -67,7 +67,7 @@ public sealed record LimitStateStrip(
             Verification: verification,
             Word: WordFor(verification),
             Tally: checksRun == 0 ? null : VerdictWords.Tally(checksRun, tallyFailed),
-            Governs: governing is not null && (governing.Status == DesignCheckStatus.Failed || unverified.IsEmpty)
+            Governs: governing is not null && (governing.Status == DesignCheckStatus.Fail || unverified.IsEmpty)
                 ? LimitStateStripCopy.Governs(governing.DisplayName)
                 : unverified.IsEmpty
                     ? null
@@ -93,7 +93,7 @@ public sealed record LimitStateStrip(
         var measured = judged.Where(row => !DesignCheckNarrativeProjection.WithholdsFigureOnItsRow(row)).ToList();
         // A failed row wins over any passing row, even one with a higher utilisation. Among
         // failures, the highest utilisation is chosen.
-        var failed = measured.Where(row => row.Status == DesignCheckStatus.Failed).MaxBy(row => row.Utilization);
+        var failed = measured.Where(row => row.Status == DesignCheckStatus.Fail).MaxBy(row => row.Utilization);
         var hottest = failed ?? measured.MaxBy(row => row.Utilization);
         // These are activated rows that stand as information but still have a computed figure.
         // They are used only when nothing was measured.
@@ -104,7 +104,7 @@ public sealed record LimitStateStrip(
 
         // An unverified row outranks everything except a measured failure, and it is shown as a
         // failure with an empty bar.
-        if (hottest?.Status != DesignCheckStatus.Failed
+        if (hottest?.Status != DesignCheckStatus.Fail
             && group.FirstOrDefault(DesignRunVerificationProjection.CouldNotBeChecked) is { } unverified)
         {
             // The check that could not be checked is what the strip reports, not a
@@ -192,7 +192,7 @@ public sealed record LimitStateStrip(
                     : check);
         }
 
-        var failedRow = hottest.Status == DesignCheckStatus.Failed;
+        var failedRow = hottest.Status == DesignCheckStatus.Fail;
         // An unbounded utilisation has no bar length. It shows the row's own cell text, and the
         // tooltip adds the stated cause.
         if (hottest.Utilization is RowUtilization.Unbounded unbounded
@@ -357,9 +357,9 @@ public static class LimitStateStripCopy
     /// </summary>
     public static bool IsSlsCombination(MissingInputGap gap)
     {
-        return gap is MissingInputGap.NoQuasiPermanentCombination
-            or MissingInputGap.NoCrackWidthCombination
-            or MissingInputGap.NoDeflectionCombination;
+        return gap is MissingInputGap.SlsQuasiPermanentCombination
+            or MissingInputGap.SlsFrequentCombination
+            or MissingInputGap.SlsCharacteristicCombination;
     }
 
     /// <summary>
@@ -367,10 +367,10 @@ public static class LimitStateStripCopy
     /// </summary>
     public static string Title(DesignCheckCategory category) => category switch
     {
-        DesignCheckCategory.Ultimate => "Ultimate",
-        DesignCheckCategory.Serviceability => "Serviceability",
+        DesignCheckCategory.ULS => "Ultimate",
+        DesignCheckCategory.SLS => "Serviceability",
         DesignCheckCategory.Prestress => "Prestress",
         DesignCheckCategory.Detailing => "Detailing",
-        DesignCheckCategory.GeoTechnical => "CIRIA C766",
+        DesignCheckCategory.CiriaC766 => "CIRIA C766",
     };
 }

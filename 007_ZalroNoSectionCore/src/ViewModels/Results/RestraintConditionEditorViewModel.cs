@@ -1,8 +1,8 @@
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ZalroNo.Section.Core.Models.DesignChecks.Restraint;
-using ZalroNo.Section.Core.Models.DesignChecks.Restraint.EdgeFactors;
-using ZalroNo.Section.Core.Models.DesignChecks.Restraint.EndFactors;
+using static ZalroNo.Section.Core.Models.DesignChecks.Restraint.EdgeFactors;
+using static ZalroNo.Section.Core.Models.DesignChecks.Restraint.EndFactors;
 using ZalroNo.Section.Core.Projections;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;

@@ -22,6 +22,7 @@ using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Desktop.Reactive;
+using ZalroNo.Section.DesignCodes;
 
 namespace ZalroNo.Section.Core.ViewModels.Results;
 
@@ -534,20 +535,20 @@ public partial class ResultsViewModel : RoutableViewModelBase, IDisposable
     /// </summary>
     private static readonly DesignCheckType[] DefaultCheckTypes =
     [
-        DesignCheckType.ReinforcementLayout,
-        DesignCheckType.BondAnchorage,
-        DesignCheckType.ShearSection,
-        DesignCheckType.BeamShear,
+        DesignCheckType.DetailingReinforcement,
+        DesignCheckType.MemberEndAnchorage,
+        DesignCheckType.UlsShear,
+        DesignCheckType.UlsShear,
         DesignCheckType.HollowCoreWebShear,
-        DesignCheckType.ShearInteraction,
+        DesignCheckType.UlsShearTorsionInteraction,
         DesignCheckType.SlabVEdPunchingShear,
         DesignCheckType.SlabPunchingShearSet,
-        DesignCheckType.TransverseReinforcement,
+        DesignCheckType.UlsWebFlangeShear,
         DesignCheckType.SlabReinforcementDesign,
-        DesignCheckType.CrackWidthForSlabs,
-        DesignCheckType.CrackWidthAtSetOfBars,
-        DesignCheckType.BeamDeflection,
-        DesignCheckType.SlabDeflection,
+        DesignCheckType.SlsCrackWidth,
+        DesignCheckType.SlsCrackWidth,
+        DesignCheckType.MemberSag,
+        DesignCheckType.MemberSag,
         DesignCheckType.MaximumLongitudinalF,
     ];
 
@@ -606,7 +607,7 @@ public partial class ResultsViewModel : RoutableViewModelBase, IDisposable
                 row.CheckType, _fixLeverService, _stateStore, _telemetryService,
                 RxSchedulers.MainThreadScheduler)
             // Only the reinforcement layout check links to the design search.
-            { OpenTheDesignSearch = row.CheckType == DesignCheckType.ReinforcementLayout ? _openTheDesignSearch : null });
+            { OpenTheDesignSearch = row.CheckType == DesignCheckType.DetailingReinforcement ? _openTheDesignSearch : null });
         }
         return row;
     }
@@ -1013,7 +1014,7 @@ public partial class ResultsViewModel : RoutableViewModelBase, IDisposable
     private void UpdateChecksFromResults(DesignCheckRun run)
     {
         // Skipped results get no row, so any row of their type is removed below.
-        var displayable = run.Results.Where(r => r.Status != DesignCheckStatus.Skipped).ToList();
+        var displayable = run.Results.Where(r => r.Status != DesignCheckStatus.NotRequired).ToList();
         var unflaggedTypes = displayable.Select(r => r.CheckType).ToHashSet();
 
         var isSlab = run.Inputs.State.IsSlab;

@@ -1,4 +1,5 @@
 using ReactiveUI.SourceGenerators;
+using ReactiveUI;
 
 namespace ZalroNo.Section.Core.ViewModels.Settings;
 

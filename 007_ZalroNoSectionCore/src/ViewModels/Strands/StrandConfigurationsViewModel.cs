@@ -1,3 +1,4 @@
+using System.IO;
 using System.Collections.Immutable;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
@@ -13,7 +14,6 @@ using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Import;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.StrandPatterns;
-using ZalroNo.Section.Core.ViewModels.Import;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Serilog;

@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 
-using ZalroNo.Section.Core.Services.Geometry.Common;
 using ZalroNo.Section.Core.Services.Import;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Cad;

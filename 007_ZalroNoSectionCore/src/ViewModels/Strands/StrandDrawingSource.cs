@@ -1,3 +1,4 @@
+using System.IO;
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Disposables;
@@ -7,7 +8,6 @@ using ZalroNo.Section.Cad;
 using ZalroNo.Section.Core.Services.Import;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.ViewModels.Geometry.Import;
-using ZalroNo.Section.DomainObjects.Strands;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using static ZalroNo.Section.Core.ViewModels.Geometry.Import.DrawingRead;

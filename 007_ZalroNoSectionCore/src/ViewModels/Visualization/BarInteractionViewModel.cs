@@ -9,7 +9,6 @@ using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Validation;
 using ZalroNo.Section.Core.Visualization;
 using ZalroNo.Section.DomainObjects.Formatting;
-using ZalroNo.Section.DomainObjects.Reinforcing;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 

@@ -933,7 +933,7 @@ public static class StrainForceDiagramRenderer
                 Fill: true);
         }
 
-        if (data.StressBlock.Type == StressBlockType.ElastoPlastic)
+        if (data.StressBlock.Type == StressBlockType.Rectangular)
         {
             return new(
                 [new(x, yBase), new(baseX, yBase), new(baseX, yEnd), new(x, yEnd)],

@@ -27,7 +27,7 @@ public abstract record EdgeFactors
     public sealed record EnEdge : EdgeFactors
     {
         [JsonIgnore]
-        public override RestraintMethodology Methodology => RestraintMethodology.EN_1993_1_8;
+        public override RestraintMethodology Methodology => RestraintMethodology.En1992_3;
 
         public double R_ax { get; init; } = 0.5;
     }
@@ -35,7 +35,7 @@ public abstract record EdgeFactors
     public sealed record CiriaEdge : EdgeFactors
     {
         [JsonIgnore]
-        public override RestraintMethodology Methodology => RestraintMethodology.CIRIA_B15;
+        public override RestraintMethodology Methodology => RestraintMethodology.CiriaC766;
 
         public double? R1 { get; init; }
         public double? R2 { get; init; }

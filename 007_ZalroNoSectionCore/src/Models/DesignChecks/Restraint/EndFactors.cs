@@ -23,13 +23,13 @@ public abstract record EndFactors
     public sealed record EnEnd : EndFactors
     {
         [JsonIgnore]
-        public override RestraintMethodology Methodology => RestraintMethodology.EN_1993_1_8;
+        public override RestraintMethodology Methodology => RestraintMethodology.En1992_3;
     }
 
     public sealed record CiriaEnd : EndFactors
     {
         [JsonIgnore]
-        public override RestraintMethodology Methodology => RestraintMethodology.CIRIA_B15;
+        public override RestraintMethodology Methodology => RestraintMethodology.CiriaC766;
 
         /// <summary>
         /// Defaults to Unknown, so JSON without this property still yields a non-null factor.

@@ -136,7 +136,7 @@ public abstract record RestraintCondition
 
     /// <summary>
     /// Internal restraint. Carries the CIRIA internal factors; no end mechanism.
-    /// Always CIRIA-only — Methodology pinned to <see cref="RestraintMethodology.Ciria"/>.
+    /// Always CIRIA-only — Methodology pinned to <see cref="RestraintMethodology.CiriaC766"/>.
     /// </summary>
     public sealed record InternallyRestrained : Restrained
     {
@@ -157,6 +157,6 @@ public abstract record RestraintCondition
         /// Fixed regardless of the Internal values.
         /// </summary>
         [System.Text.Json.Serialization.JsonIgnore]
-        public override RestraintMethodology Methodology => RestraintMethodology.Ciria;
+        public override RestraintMethodology Methodology => RestraintMethodology.CiriaC766;
     }
 }

@@ -5,7 +5,6 @@ using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using ZalroNo.Section.Basics;
 using NetTopologySuite.Algorithm;
 using NetTopologySuite.Geometries;
 
