@@ -396,7 +396,9 @@ public class FluentBeamModel : ISpanSelectionStage, IHasAddedSpanStage, ICrossSe
                     _loadCases.Select(x => new LoadFactorPair(x, 1.0, 1.0)).ToList(), null, null)
             },
         envelopeCombinations: [],
-        longitudinalReinforcementOption: _longitudinalReinforcementOption,
+        // The groups were added to the option's lists after it was built, so it is rebuilt here
+        // to count them in its totals (all groups, steel weight).
+        longitudinalReinforcementOption: _longitudinalReinforcementOption.UpdateWith(),
         shearReinforcementOption: null,
         calculationSettings: _calculationSettings ?? new CalculationSettings(ReinforcementStress732: 500.Megapascals()));
 }

@@ -106,7 +106,7 @@ public partial class Calculation<T> where T : IComparable<T>
         // only point to another object.
         if (!data.First!.ToString().Contains("$ref"))
         {
-            data["LatexEquationLines"] = JObject.FromObject(new List<LatexEquationLine>());
+            data["LatexEquationLines"] = JToken.FromObject(new List<LatexEquationLine>());
         }
         return data;
     }

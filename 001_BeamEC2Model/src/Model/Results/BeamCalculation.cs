@@ -361,12 +361,16 @@ public class BeamCalculation
             return 0.9 * h * (_beam.ConcreteMaterial.CotTheta - 1) / 2.0;
          });
 
+      // One point per x, as for the unshifted curves: a zero-length segment would interpolate to
+      // NaN.
+      var MmaxPoints = MmaxCoords.DistinctBy(x => x.Key.X_Rounded).ToList();
+      var MminPoints = MminCoords.DistinctBy(x => x.Key.X_Rounded).ToList();
       _MmaxInterpolation = LinearSpline.InterpolateSorted(
-         MmaxCoords.Keys.Select(x => x.X_Rounded.Meters).ToArray(),
-         MmaxCoords.Values.Select(x => x.KilonewtonMeters).ToArray());
+         MmaxPoints.Select(x => x.Key.X_Rounded.Meters).ToArray(),
+         MmaxPoints.Select(x => x.Value.KilonewtonMeters).ToArray());
       _MminInterpolation = LinearSpline.InterpolateSorted(
-         MminCoords.Keys.Select(x => x.X_Rounded.Meters).ToArray(),
-         MminCoords.Values.Select(x => -x.KilonewtonMeters).ToArray());
+         MminPoints.Select(x => x.Key.X_Rounded.Meters).ToArray(),
+         MminPoints.Select(x => -x.Value.KilonewtonMeters).ToArray());
 
       // Union of both curves' coordinates, added to the result coordinates so design sections are
       // built at every kink of either shifted curve.

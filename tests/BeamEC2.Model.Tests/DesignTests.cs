@@ -1,0 +1,34 @@
+using UnitsNet;
+
+namespace BeamEC2.Model.Tests;
+
+public class DesignTests
+{
+    // C30/37, K500C (fyd = 434.8 MPa), φ16 bars at 30 + 8 + 8 = 46 mm from the edge: d = 554 mm.
+    // Over B (flange in tension): M_Ed = 177.58 kNm needs ≈ 777 mm², but 9.2.1.1 asks
+    // 0.26·fctm/fyk·bt·d = 0.26·2.9/500·1200·554 = 1002.5 mm² → 5φ16 (4φ16 = 804 is short).
+    // In the span (flange in compression, b = 1200): M_Ed = 126.80 kNm, μ = 0.0172, As = 531 mm²
+    // → 3φ16 = 603 mm². Shear at B: V_Ed = 147.98 kN, Asw/s = V/(0.9·d·fywd·cotθ)
+    // = 147980/(498.6·434.8·2.5) = 0.273 mm²/mm; two-legged φ8 (100.5 mm²) → s ≤ 368, so 360 mm.
+    [Fact]
+    public void Longitudinal_and_shear_reinforcement_are_designed_for_the_beam()
+    {
+        var app = new Program();
+        app.Model.BeamModel = Program.TwoSpanBeam();
+
+        var result = app.Design.Design(app.Model.BeamModel, app.Model.Validation, app.Model.DesignSections!, 1.0,
+            designULS: true, designSLS: false);
+
+        Assert.True(result.LongitudinalReinforcementCalculation.IsSuccess);
+        Assert.True(result.ShearReinforcementCalculation.IsSuccess);
+        var model = app.Model.BeamModel;
+        double Bars(IEnumerable<Core.Domain.Geometry.Reinforcement.LongitudinalReinforcementGroup> groups, double x) =>
+            groups.Where(g => g.X0.Meters <= x && x <= g.X1.Meters).Sum(g => g.NumberOfBars);
+        Assert.Equal(5, Bars(model.LongitudinalReinforcementOption!.UpperEdgeReinforcementGroups, 6.0));
+        Assert.Equal(3, Bars(model.LongitudinalReinforcementOption.LowerEdgeReinforcementGroups, 2.5));
+        Assert.All(model.LongitudinalReinforcementOption.ReinforcementGroups, g => Assert.Equal(554, 600 - g.DistanceToEdge.Millimeters, 1));
+        var stirrups = model.ShearReinforcementOption!.GetReinforcementGroup(Utilities.XKey.Left(Length.FromMeters(6)));
+        Assert.Equal(8, stirrups.Diameter.Millimeters, 1);
+        Assert.Equal(360, stirrups.Spacing.Millimeters, 1);
+    }
+}
