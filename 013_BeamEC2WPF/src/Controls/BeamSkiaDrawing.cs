@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using BeamEC2.WPF.Extensions;
+using BeamEC2.WPF.Resources.Converters.Units;
 using UnitsNet.Units;
 using BeamEC2.Core.Domain;
 using BeamEC2.Core.Domain.Geometry;
@@ -26,7 +27,6 @@ using SkiaSharp.Views.WPF;
 using Svg.Skia;
 using UnitsNet;
 using static System.FormattableString;
-using Colors = BeamEC2.WPF.Configs.Colors;
 using ShearReinforcementGroupViewModel = BeamEC2.WPF.ViewModels.Reinforcement.ShearReinforcementGroupViewModel;
 
 namespace BeamEC2.WPF.Controls;
@@ -69,7 +69,7 @@ public class BeamSkiaDrawing : SkiaDrawingBase
                 ? (float)Beam.CrossSection.Height.Millimeters
                 : 0f;
         Dictionary<Support, float>? baselineShift = null;
-        if (baselineEdge == BaselineEdge.Bottom && Beam.Spans.Count > 0)
+        if (baselineEdge == BaselineEdge.BottomFlat && Beam.Spans.Count > 0)
         {
             baselineShift = new Dictionary<Support, float>();
             foreach (var support in Beam.Supports)
@@ -190,7 +190,7 @@ public class BeamSkiaDrawing : SkiaDrawingBase
                 // different levels. With a Bottom baseline all span tops line up with the tallest
                 // span at -scale*maxHeight, and shallower spans end higher up. For example, with
                 // maxHeight 500 and h 300, the bottom sits at -scale*200.
-                if (_baselineEdge == BaselineEdge.Top)
+                if (_baselineEdge == BaselineEdge.TopFlat)
                 {
                     yBottom = 0f;
                     yTop = -_scale * h;
@@ -218,7 +218,7 @@ public class BeamSkiaDrawing : SkiaDrawingBase
             var xEnd = spanData[^1].X1px + SupportsSkiaDrawing.OuterFaceOffset(lastSupport, _scale);
 
             var path = new SKPath();
-            if (_baselineEdge == BaselineEdge.Top)
+            if (_baselineEdge == BaselineEdge.TopFlat)
             {
                 path.MoveTo(xStart, spanData[0].YTopPx);
                 for (var i = 0; i < spanData.Count; i++)
@@ -513,7 +513,7 @@ public class BeamSkiaDrawing : SkiaDrawingBase
             // The stirrups end 4 px above y = 0. In the Bottom layout they are lifted further by
             // the gap between the tallest section and this span, so they match the raised soffit.
             // Without heights the symbol is centred on the line.
-            reinfPath.Offset(x0, DrawCrossSectionHeight ? -1 * pathHeight - 4 + (_baselineEdge == BaselineEdge.Bottom ? -_scale * (boundingH - spanHeight) : 0f) : -0.5f * pathHeight);
+            reinfPath.Offset(x0, DrawCrossSectionHeight ? -1 * pathHeight - 4 + (_baselineEdge == BaselineEdge.BottomFlat ? -_scale * (boundingH - spanHeight) : 0f) : -0.5f * pathHeight);
             DrawingManager.DrawObject(_canvas, reinfPath,
                 isHovered ? Paints.HoveredShearReinforcementPaint : Paints.ShearReinforcementPaint);
             // The hover area runs from 50 px above to 10 px below the dimension line, over the
@@ -708,7 +708,7 @@ public class BeamSkiaDrawing : SkiaDrawingBase
         switch (rg.ReinforcementType)
         {
             // Type N is a straight bar of length a with a 6 px hook at each end.
-            case ReinforcementType.N:
+            case ReinforcementType.A:
             {
                 const double width = 6;
                 var middleHeight = isUpperEdge ? 6d : -6d;
@@ -791,7 +791,7 @@ public class BeamSkiaDrawing : SkiaDrawingBase
         // The manager places each group on the upper or lower side with a 30 px pitch... 8 px
         // stacking height at the group's start x.
         this.DrawingManager.DrawObject(isUpperEdge ? DrawingDirection.Up : DrawingDirection.Down,
-            reinfPath, height: 8, xOffset: _scale * (float)rg.X0.Millimeters);
+            reinfPath, margin_y: 8, x0: _scale * (float)rg.X0.Millimeters);
         var pathBounds = reinfPath.TightBounds;
         // The bounds get 10 px extra vertically so the label space next to the bar counts as part
         // of the hover area.

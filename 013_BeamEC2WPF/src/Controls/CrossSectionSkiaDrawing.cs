@@ -4,13 +4,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using BeamEC2.Converters;
+using BeamEC2.WPF.Resources.Converters.Units;
 using BeamEC2.Core.Domain;
 using BeamEC2.Core.Domain.Geometry;
 using BeamEC2.Core.Domain.Geometry.CrossSection;
 using BeamEC2.Core.Domain.Geometry.Reinforcement;
 using BeamEC2.Core.Interfaces.CrossSection;
-using BeamEC2.Extensions;
 using BeamEC2.Utilities.Extensions;
 using BeamEC2.WPF.Controls.Skia;
 using BeamEC2.WPF.ViewModels.Reinforcement;
@@ -117,10 +116,10 @@ public class CrossSectionSkiaDrawing : SkiaDrawingBase
 		this.DrawingManager.Clear();
 
 		// Calculate the desired position of the crosssection
-		var yOffset = baselineEdge == BaselineEdge.Upper ? (scale * (maxHeight - drawingBounds.Height)) : 0f;
+		var yOffset = baselineEdge == BaselineEdge.TopFlat ? (scale * (maxHeight - drawingBounds.Height)) : 0f;
 		canvas.Translate(
-			x: -drawingBoundsWithAnnotations.Left,
-			y: -drawingBoundsWithAnnotations.Top + yOffset);
+			dx: -drawingBoundsWithAnnotations.Left,
+			dy: -drawingBoundsWithAnnotations.Top + yOffset);
 
 		// Draw again with canvas
 		Draw(canvas, scale);
@@ -213,8 +212,8 @@ public class CrossSectionSkiaDrawing : SkiaDrawingBase
 			height: t.Height,
 			flangeThickness: t.FlangeThickness,
 			flangeWidth: b_eff,
-			upperFlange: false,
-			lowerFlange: false);
+			limitFlangeToEffectiveWidth: false,
+			excludeFlangeFromSelfWeight: false);
 
 		// Provide region for rotating
 		var regionForRotating = SKPath.ParseSvgPathData(GetSvgPath(shavedT));
@@ -261,11 +260,11 @@ public class CrossSectionSkiaDrawing : SkiaDrawingBase
 				TextBox annotationElement = GetTextBox(
 					viewModel: this._crossSectionViewModel,
 					propertyName: cs.Property,
-					converterName: nameof(LengthToDoubleConverter),
-					isReadOnly: cs.IsReadOnly,
-					text: "",
-					translateTransform: null,
-					alignment: HorizontalAlignment.Center);
+					converter: nameof(LengthToDoubleConverter),
+					isOneWay: cs.IsReadOnly,
+					stringFormat: "",
+					background: null,
+					horizontalAlignment: HorizontalAlignment.Center);
 
 				var grid = new Grid
 				{

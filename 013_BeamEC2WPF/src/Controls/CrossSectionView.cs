@@ -281,7 +281,7 @@ namespace BeamEC2.WPF.Controls
 
         public static readonly DependencyProperty BaselineEdgeProperty =
             DependencyProperty.Register(nameof(BaselineEdge), typeof(BaselineEdge), typeof(CrossSectionView),
-                new PropertyMetadata(BaselineEdge.Upper)
+                new PropertyMetadata(BaselineEdge.TopFlat)
             );
 
         // Rendering

@@ -1,4 +1,3 @@
-using ZalroNo.Beam.Utilities;
 using LiveChartsCore;
 using LiveChartsCore.Kernel;
 using LiveChartsCore.Kernel.Sketches;
@@ -23,7 +22,7 @@ public static class ChartHelpers
 		// The series is always visible with ZIndex 10, so it draws above series built with a lower
 		// ZIndex. Opacity is the fill alpha fraction in 0 to 1.
 		var series = ConstructSeries(new SeriesInput(name, stroke, fill, true, strokeDashArray, opacity, 10));
-		series.Values = points;
+		series.Values = points.ToList();
 		return series;
 	}
 	public static Axis[] GetAxis(AxisInput input) => [
@@ -85,7 +84,7 @@ public static class ChartHelpers
 	}
 	public static SKCartesianChart GetChart(IEnumerable<ISeries> series,
 		IEnumerable<ICartesianAxis> xAxes, IEnumerable<ICartesianAxis> yAxes,
-		   IEnumerable<ChartElement<SkiaSharpDrawingContext>>? visualElements = null)
+		   IEnumerable<ChartElement>? visualElements = null)
 		=> new()
 		{
 			Width = 810,

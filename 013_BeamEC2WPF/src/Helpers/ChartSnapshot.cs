@@ -1,6 +1,7 @@
 using LiveChartsCore;
 using LiveChartsCore.Drawing;
 using LiveChartsCore.Kernel;
+using LiveChartsCore.Painting;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Drawing;
 using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
@@ -21,25 +22,25 @@ public sealed class ChartSnapshot : IDisposable {
 
     VisualElements = series.SelectMany(x => x.VisualElements).ToList();
 
-    var ownedPaints = new List<IPaint<SkiaSharpDrawingContext>>();
+    var ownedPaints = new List<Paint>();
 
     // Every series stroke and fill, axis label and zero paint, and visual element paint is
     // collected so Dispose can release each one.
-    ownedPaints.AddRange(series.SelectMany(x => new IPaint<SkiaSharpDrawingContext>[] {
+    ownedPaints.AddRange(series.SelectMany(x => new Paint[] {
       x.Series.Stroke!, x.Series.Fill!
     }));
 
-    ownedPaints.AddRange(xAxes.Concat(yAxes).SelectMany(axis => new IPaint<SkiaSharpDrawingContext>[] {
+    ownedPaints.AddRange(xAxes.Concat(yAxes).SelectMany(axis => new Paint[] {
       axis.LabelsPaint!, axis.ZeroPaint!
     }));
 
     // Only oval geometry visuals and label visuals contribute paints; any other element type adds
     // nothing here.
     ownedPaints.AddRange(series.SelectMany(x => x.VisualElements).SelectMany(element => element switch {
-      GeometryVisual<OvalGeometry> geometryVisual => new IPaint<SkiaSharpDrawingContext>[] {
+      GeometryVisual<OvalGeometry> geometryVisual => new Paint[] {
         geometryVisual.Fill!, geometryVisual.Stroke!
       },
-      LabelVisual labelVisual => new IPaint<SkiaSharpDrawingContext>[] {
+      LabelVisual labelVisual => new Paint[] {
         labelVisual.Paint!
       },
       _ => []
@@ -51,13 +52,13 @@ public sealed class ChartSnapshot : IDisposable {
   public IEnumerable<ISeries> Series { get; }
   public Axis[] XAxes { get; }
   public Axis[] YAxes { get; }
-  public IEnumerable<ChartElement<SkiaSharpDrawingContext>> VisualElements { get; }
+  public IEnumerable<ChartElement> VisualElements { get; }
 
-  private readonly List<IPaint<SkiaSharpDrawingContext>> _ownedPaints;
+  private readonly List<Paint> _ownedPaints;
 
   public void Dispose() {
     // Paints that do not implement IDisposable are skipped rather than failing.
-    foreach (IPaint<SkiaSharpDrawingContext> paint in _ownedPaints) {
+    foreach (Paint paint in _ownedPaints) {
       (paint as IDisposable)?.Dispose();
     }
   }

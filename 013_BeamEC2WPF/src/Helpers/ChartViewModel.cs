@@ -45,5 +45,5 @@ public class ChartViewModel : ReactiveObject {
   /// Stays null until every series stream has produced a value.
   /// </summary>
   [ObservableAsProperty]
-  public IEnumerable<ChartElement<SkiaSharpDrawingContext>>? VisualElements { get; }
+  public IEnumerable<ChartElement>? VisualElements { get; }
 }

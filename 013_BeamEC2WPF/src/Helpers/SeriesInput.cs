@@ -1,4 +1,3 @@
-using BeamEC2.Models;
 
 namespace BeamEC2.WPF.Helpers
 {

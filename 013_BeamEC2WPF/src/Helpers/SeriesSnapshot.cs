@@ -9,4 +9,4 @@ namespace BeamEC2.WPF.Helpers;
 /// <summary>
 /// Pairs one line series with the annotations drawn alongside it.
 /// </summary>
-public sealed record SeriesSnapshot(LineSeries<DataPoint> Series, IReadOnlyList<ChartElement<SkiaSharpDrawingContext>> VisualElements);
+public sealed record SeriesSnapshot(LineSeries<DataPoint> Series, IReadOnlyList<ChartElement> VisualElements);

@@ -31,7 +31,7 @@ namespace BeamEC2.WPF.Helpers
 
         public SeriesInput Input { get; private set; }
 
-        public IObservable<IEnumerable<ChartElement<SkiaSharpDrawingContext>>> VisualElements { get; private set; }
+        public IObservable<IEnumerable<ChartElement>> VisualElements { get; private set; }
 
         [Reactive]
         public bool IsVisible { get; set; }
@@ -124,7 +124,7 @@ namespace BeamEC2.WPF.Helpers
             points
             .Do(pts =>
             {
-                Series.Values = pts;
+                Series.Values = pts.ToList();
 
                 // Captures this emission's points, so a snapshot always reflects the latest values
                 // even if the label stream has not caught up. The field is volatile because it is
@@ -137,7 +137,7 @@ namespace BeamEC2.WPF.Helpers
             // emitted. Otherwise the labels are rebuilt off the UI thread whenever the points or
             // either visibility flag changes.
             VisualElements = dataPointLabel == null
-                             ? Observable.Return(Enumerable.Empty<ChartElement<SkiaSharpDrawingContext>>())
+                             ? Observable.Return(Enumerable.Empty<ChartElement>())
                              : points.ObserveOn(RxSchedulers.TaskpoolScheduler)
                                 .CombineLatest(
                                     this.WhenAnyValue(x => x.IsVisible),
@@ -151,7 +151,7 @@ namespace BeamEC2.WPF.Helpers
                                      // IsLabelVisible says.
                                      return isVisible && isLabelVisible
                                      ? BuildLabels(labels, dataPointLabel, precision, Series)
-                                     : Enumerable.Empty<ChartElement<SkiaSharpDrawingContext>>();
+                                     : Enumerable.Empty<ChartElement>();
                                  });
         }
 
@@ -184,7 +184,7 @@ namespace BeamEC2.WPF.Helpers
             .Subscribe();
 
             VisualElements = dataPointLabel == null
-                             ? Observable.Return(Enumerable.Empty<ChartElement<SkiaSharpDrawingContext>>())
+                             ? Observable.Return(Enumerable.Empty<ChartElement>())
                              : points.ObserveOn(RxSchedulers.TaskpoolScheduler)
                                  .CombineLatest(
                                      this.WhenAnyValue(x => x.IsVisible),
@@ -196,7 +196,7 @@ namespace BeamEC2.WPF.Helpers
 
                                     return isVisible && isLabelVisible
                                     ? BuildMirroredLabels(labels, dataPointLabel, precision, Series)
-                                    : Enumerable.Empty<ChartElement<SkiaSharpDrawingContext>>();
+                                    : Enumerable.Empty<ChartElement>();
                                 });
         }
 
@@ -225,7 +225,7 @@ namespace BeamEC2.WPF.Helpers
 
         private SeriesSnapshot BuildSnapshot(
             ICollection<DataPoint> values,
-            Func<LineSeries<DataPoint>, IEnumerable<ChartElement<SkiaSharpDrawingContext>>> buildLabels)
+            Func<LineSeries<DataPoint>, IEnumerable<ChartElement>> buildLabels)
         {
             // Builds a fresh series and copies each point, so the snapshot shares no point objects
             // with the live chart. Null separators are kept as null so a mirrored snapshot still
@@ -245,7 +245,7 @@ namespace BeamEC2.WPF.Helpers
             return new SeriesSnapshot(series, labels);
         }
 
-        private static IEnumerable<ChartElement<SkiaSharpDrawingContext>> BuildLabels(
+        private static IEnumerable<ChartElement> BuildLabels(
             ICollection<DataPoint> pts,
             DataPointLabel? dataPointLabel,
             int precision,
@@ -266,7 +266,7 @@ namespace BeamEC2.WPF.Helpers
                 .SelectMany(pt => GetVisualElements(pt, label, series));
         }
 
-        private static IEnumerable<ChartElement<SkiaSharpDrawingContext>> BuildMirroredLabels(
+        private static IEnumerable<ChartElement> BuildMirroredLabels(
             (ICollection<DataPoint> top, ICollection<DataPoint> bottom) pts,
             DataPointLabel? dataPointLabel,
             int precision,
@@ -294,10 +294,10 @@ namespace BeamEC2.WPF.Helpers
         /// Inversion flips placement, so a minimum label is drawn above its point and a maximum
         /// label below it.
         /// </summary>
-        private static VisualElement<SkiaSharpDrawingContext>[] GetVisualElements(DataPoint pt, DataPointLabel label, LineSeries<DataPoint> series)
+        private static VisualElement[] GetVisualElements(DataPoint pt, DataPointLabel label, LineSeries<DataPoint> series)
             => GetVisualElements(pt, label.IsInverted ? !label.IsMax : label.IsMax, label.Formatter, series);
 
-        private static VisualElement<SkiaSharpDrawingContext>[] GetVisualElements(DataPoint pt, bool displayAbove, Func<DataPoint, String> formatter, LineSeries<DataPoint> series) =>
+        private static VisualElement[] GetVisualElements(DataPoint pt, bool displayAbove, Func<DataPoint, String> formatter, LineSeries<DataPoint> series) =>
             [
                 // pt points
                 new GeometryVisual<OvalGeometry>

@@ -140,8 +140,14 @@ public static class LicenseStore
 /// </summary>
 public static class LicenseLookup
 {
-    private const string BaseUrl =
+    private const string DefaultBaseUrl =
         "https://storage.example/stable/licenses/";
+
+    /// <summary>
+    /// The BEAMEC2_LICENSE_LOOKUP_URL setting points the lookup at another address.
+    /// </summary>
+    private static string BaseUrl =>
+        Environment.GetEnvironmentVariable("BEAMEC2_LICENSE_LOOKUP_URL") ?? DefaultBaseUrl;
 
     private static readonly HttpClient Http =
         new() { Timeout = TimeSpan.FromSeconds(10) };

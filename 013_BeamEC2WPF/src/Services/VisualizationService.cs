@@ -77,7 +77,7 @@ namespace BeamEC2.WPF.Services
                     .ToPropertyEx(this, x => x.CanDrawDeformedShape);
 
             // Wenn gültige Ergebnisse vorliegen, können Supportreactions angezeigt werden.
-            modelService.WhenAnyValue(x => x.BeamModel.ModelResults.IsValid).LogDebug("Refreshed CanDrawSupportReactions.")
+            modelService.WhenAnyValue(x => x.Calculation.BeamCalculation.ModelResults.IsValid).LogDebug("Refreshed CanDrawSupportReactions.")
                     .ToPropertyEx(this, x => x.CanDrawSupportReactions);
 
             // Page views für Visualization Tabs

@@ -2,10 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reactive;
 using ZalroNo.Update;
-using ZalroNo.Update.Services;
-using ZalroNo.Update.ViewModels;
 using BeamEC2.Utilities.Helpers;
-using BeamEC2.WPF.Services.UI;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Serilog;
@@ -22,7 +19,7 @@ public class AppInstalledViewModel : ViewModelBase
     {
         var appName = "Beam EC2";
         var entryAssembly = System.Reflection.Assembly.GetEntryAssembly()!;
-        var version = entryAssembly.GetCurrentVersion();
+        var version = BeamEC2.Utilities.Helpers.VersionHelper.GetCurrentVersion(entryAssembly);
         var shortVersion = version.ToString(3);
         
         Title = $"{appName} v{shortVersion} has been installed";

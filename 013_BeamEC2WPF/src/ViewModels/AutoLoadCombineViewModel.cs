@@ -62,7 +62,7 @@ public class AutoLoadCombineViewModel : ViewModelBase
         // self-weight is excluded here by type rather than by reference.
         this.LoadCaseManagerViewModel.LoadCaseViewModelsCache
             .Connect()
-            .Filter(x => x.Duration > 0 && x.Type != LoadCaseType.SelfWeight)
+            .Filter(x => x.Duration > 0 && x.Type != LoadCaseType.Custom)
             .AutoRefresh(x => x.SortIndex)
             .SortBy(x => x.SortIndex)
             .TreatMovesAsRemoveAdd()

@@ -43,7 +43,7 @@ public class LoadCaseManagerViewModel
     /// The first three added cases take these types and names, Live first, then Snow, then Wind;
     /// after that every new case is Live with a generated name.
     /// </summary>
-    private readonly Stack<(LoadCaseType Type, string Name)> _loadCaseTypes = new([(LoadCaseType.WindLoad, "Wind Load"), (LoadCaseType.SnowLoad, "Snow Load"), (LoadCaseType.Live, "Live Load")]);
+    private readonly Stack<(LoadCaseType Type, string Name)> _loadCaseTypes = new([(LoadCaseType.Windload, "Wind Load"), (LoadCaseType.Snowload_under2, "Snow Load"), (LoadCaseType.Liveload_A, "Live Load")]);
     private readonly SettingsService _settingsService;
     private readonly SpanService _spanService;
     private readonly ModelService _modelService;
@@ -113,9 +113,9 @@ public class LoadCaseManagerViewModel
 
                 var (type, lcName) = _loadCaseTypes.Any() ?
                     _loadCaseTypes.Pop() :
-                    (LoadCaseType.Live, name);
+                    (LoadCaseType.Liveload_A, name);
                 var (g, y0, z) = AutoLoadCombineService.GetPsiFactors(type);
-                var lc = new LoadCase(lcName, LoadCaseDuration.Long, type, GetNextBrush(), null, null, true, false, true, g, y0, z);
+                var lc = new LoadCase(lcName, LoadCaseDuration.VariableFree, type, GetNextBrush(), null, null, true, false, true, g, y0, z);
                 LoadService.AddLoadCase(lc);
             },
             nameof(AddLoadCaseCommand));

@@ -226,7 +226,7 @@ namespace BeamEC2.WPF.ViewModels
                     var retval = new PointLoad(
                         amplitude,
                         span.X0 + span.Length / 2,
-                        LoadCoordinates.Global);
+                        LoadCoordinates.GlobalAbsolute);
                     _loadService.RefreshLoadCase(LoadCase.AddLoad(retval));
                 }
                 catch (Exception ex)
@@ -256,7 +256,7 @@ namespace BeamEC2.WPF.ViewModels
                     var retval = new PointMoment(
                         amplitude,
                         span.X0 + span.Length / 2,
-                        LoadCoordinates.Global);
+                        LoadCoordinates.GlobalAbsolute);
                     _loadService.RefreshLoadCase(LoadCase.AddLoad(retval));
                 }
                 catch (Exception ex)
@@ -285,7 +285,7 @@ namespace BeamEC2.WPF.ViewModels
                         amplitude,
                         span.X0,
                         span.X1,
-                        LoadCoordinates.Local);
+                        LoadCoordinates.LocalAbsolute);
                     _loadService.RefreshLoadCase(LoadCase.AddLoad(retval));
                 }
                 catch (Exception ex)
@@ -319,7 +319,7 @@ namespace BeamEC2.WPF.ViewModels
                         q1,
                         span.X0,
                         span.X1,
-                        LoadCoordinates.Local);
+                        LoadCoordinates.LocalAbsolute);
                     _loadService.RefreshLoadCase(LoadCase.AddLoad(retval));
                 }
                 catch (Exception ex)
@@ -456,7 +456,7 @@ namespace BeamEC2.WPF.ViewModels
                 // duration is Permanent, so the two cannot disagree.
                 _loadService.RefreshLoadCase(LoadCase.UpdateWith(
                     duration: value,
-                    isPermanent: value == LoadCaseDuration.Permanent));
+                    isInstant: value == LoadCaseDuration.Permanent));
             }
         }
 

@@ -148,7 +148,7 @@ public class LoadManagerViewModel : ViewModelBase
             // leaves out the self-weight case, so its loads cannot be removed here.
             var loadCase = LoadCases.Single(lc => lc.Loads.Contains(load));
             LoadService.RefreshLoadCase(loadCase.RemoveLoad(load));
-        }, canExecute: isExecutingObservable);
+        }, nameof(RemoveLoadCommand), canExecute: isExecutingObservable);
 
         AddPointLoadCommand = CreateObservableCommand(() =>
         {
@@ -170,7 +170,7 @@ public class LoadManagerViewModel : ViewModelBase
 
                 // The load is placed at the span midpoint in global coordinates. For example, X0 =
                 // 5000 mm and Length = 5000 mm give 7500 mm.
-                var pointLoad = new PointLoad(ampl, currentSpan.X0 + currentSpan.Length / 2, LoadCoordinates.Global);
+                var pointLoad = new PointLoad(ampl, currentSpan.X0 + currentSpan.Length / 2, LoadCoordinates.GlobalAbsolute);
                 LoadService.RefreshLoadCase(loadCase.AddLoad(pointLoad));
             }
             catch (Exception ex)
@@ -180,7 +180,7 @@ public class LoadManagerViewModel : ViewModelBase
                 _ = CommonInteractions.HandleErrorAsync(ex);
                 Log.Error(ex.Message);
             }
-        }, canExecute: isExecutingObservable);
+        }, nameof(AddPointLoadCommand), canExecute: isExecutingObservable);
 
         AddPointMomentCommand = CreateObservableCommand(() =>
         {
@@ -204,7 +204,7 @@ public class LoadManagerViewModel : ViewModelBase
                     ampl = load.Amplitude;
                 }
 
-                var pointMoment = new PointMoment(ampl, currentSpan.X0 + currentSpan.Length / 2, LoadCoordinates.Global);
+                var pointMoment = new PointMoment(ampl, currentSpan.X0 + currentSpan.Length / 2, LoadCoordinates.GlobalAbsolute);
                 LoadService.RefreshLoadCase(loadCase.AddLoad(pointMoment));
             }
             catch (Exception ex)
@@ -213,7 +213,7 @@ public class LoadManagerViewModel : ViewModelBase
                 Log.Error(ex.Message);
             }
 
-        }, canExecute: isExecutingObservable);
+        }, nameof(AddPointMomentCommand), canExecute: isExecutingObservable);
 
         AddUniformLoadCommand = CreateObservableCommand(() =>
         {
@@ -232,7 +232,7 @@ public class LoadManagerViewModel : ViewModelBase
 
                 // Uniform and trapezoidal loads cover the whole span from X0 to X1 in local
                 // coordinates, unlike point loads and moments, which sit at a single global X.
-                var uniformLoad = new UniformLoad(ampl, currentSpan.X0, currentSpan.X1, LoadCoordinates.Local);
+                var uniformLoad = new UniformLoad(ampl, currentSpan.X0, currentSpan.X1, LoadCoordinates.LocalAbsolute);
                 LoadService.RefreshLoadCase(loadCase.AddLoad(uniformLoad));
             }
             catch (Exception ex)
@@ -241,7 +241,7 @@ public class LoadManagerViewModel : ViewModelBase
                 Log.Error(ex.Message);
             }
 
-        }, canExecute: isExecutingObservable);
+        }, nameof(AddUniformLoadCommand), canExecute: isExecutingObservable);
 
         AddTrapezoidalLoadCommand = CreateObservableCommand(() =>
         {
@@ -262,7 +262,7 @@ public class LoadManagerViewModel : ViewModelBase
                     qdn = load.AmplitudeQ1;
                 }
 
-                var trapezoidalLoad = new TrapezoidalLoad(qup, qdn, currentSpan.X0, currentSpan.X1, LoadCoordinates.Local);
+                var trapezoidalLoad = new TrapezoidalLoad(qup, qdn, currentSpan.X0, currentSpan.X1, LoadCoordinates.LocalAbsolute);
                 LoadService.RefreshLoadCase(loadCase.AddLoad(trapezoidalLoad));
             }
             catch (Exception ex)
@@ -271,7 +271,7 @@ public class LoadManagerViewModel : ViewModelBase
                 Log.Error(ex.Message);
             }
 
-        }, canExecute: isExecutingObservable);
+        }, nameof(AddTrapezoidalLoadCommand), canExecute: isExecutingObservable);
 
         // Connect only after all four Add commands exist, because the published stream reads their
         // IsExecuting through WhenAnyObservable. Until then the Remove and Add commands get no

@@ -1,10 +1,10 @@
-using ZalroNo.Desktop.UI.ViewModels;
+using BeamEC2.Core.Domain.LoadCombination;
 using BeamEC2.Core.Eurocode.NationalAnnex;
 using BeamEC2.Model.Service;
 using BeamEC2.Model.Serialization;
+using BeamEC2.Utilities.Helpers;
 using BeamEC2.WPF.Helpers;
 using BeamEC2.WPF.Services;
-using BeamEC2.WPF.Serialization;
 using BeamEC2.WPF.Views.Help;
 using BeamEC2.WPF.Views.Tables;
 using MahApps.Metro.Controls.Dialogs;
@@ -18,7 +18,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using Akavache;
 using ZalroNo.Update;
-using ZalroNo.Beam.Utilities;
 using Splat;
 using ToastNotifications;
 using ToastNotifications.Core;
@@ -55,7 +54,7 @@ public class MainViewModel : ViewModelBase
         ResultService resultService,
         AutoLoadCombineService autoLoadCombineService,
         TipsService tipsService)
-        : base("", targetPage: null)
+        : base("")
     {
         _modelService = modelService ?? throw new ArgumentNullException(nameof(modelService));
         ProjectManager = projectManager ?? throw new ArgumentNullException(nameof(projectManager));
@@ -87,12 +86,13 @@ public class MainViewModel : ViewModelBase
                     Telemetry.TrackFeatureUsage("Project.New");
                 }
             }
-        });
+        }, nameof(FileNewCommand), scheduler: RxSchedulers.MainThreadScheduler);
 
         // Save is enabled only while a project is loaded. Save As has no such condition.
         FileSaveCommand = CreateObservableCommandWithResult(
             SaveAskingForAPathIfNeededAsync,
-            whenModelProjectIsLoaded: ProjectManager.WhenAnyValue(x => x.IsProjectLoaded).ObserveOn(RxSchedulers.MainThreadScheduler));
+            nameof(FileSaveCommand),
+            canExecute: ProjectManager.WhenAnyValue(x => x.IsProjectLoaded).ObserveOn(RxSchedulers.MainThreadScheduler));
 
         FileSaveAsCommand = CreateObservableCommandWithResult(async () =>
         {
@@ -105,7 +105,7 @@ public class MainViewModel : ViewModelBase
             }
 
             return false;
-        });
+        }, nameof(FileSaveAsCommand));
 
         // Merge both save commands so toast appears regardless of which one was used
         Observable.Merge(
@@ -138,15 +138,15 @@ public class MainViewModel : ViewModelBase
                     await CommonInteractions.ShowFileNotOpened(fileName);
                 }
             }
-        });
+        }, nameof(FileOpenCommand), scheduler: RxSchedulers.MainThreadScheduler);
         // This closes the application without asking to save.
-        FileExitCommand = CreateObservableCommand(() => { Application.Current.Shutdown(); });
+        FileExitCommand = CreateObservableCommand(() => { Application.Current.Shutdown(); }, nameof(FileExitCommand), scheduler: RxSchedulers.MainThreadScheduler);
         HelpLicenseTermsCommand = CreateObservableCommand(() =>
         {
             // UseShellExecute is needed so the .txt file opens in its associated program instead
             // of being started as an executable.
             Process.Start(new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), @"eula.txt")) { UseShellExecute = true });
-        });
+        }, nameof(HelpLicenseTermsCommand));
         // Add error handling for the reactive command
         HelpLicenseTermsCommand.ThrownExceptions.Subscribe(ex =>
         {
@@ -155,18 +155,18 @@ public class MainViewModel : ViewModelBase
             CommonInteractions.HandleErrorAsync(ex);
         });
 
-        OpenSectionalForcesTableCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<SectionalForcesWindow>());
-        OpenRequiredReinforcementTableCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<ReinforcementWindow>());
-        OpenUtilizationRatiosTableCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<UtilizationWindow>());
-        OpenULSResultsTableCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<ULSResultsTableWindow>());
-        OpenSLSResultsTableCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<SLSResultsTableWindow>());
-        OpenReportGeneratorCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<ReportGeneratorWindow>());
-        OpenSectionManagerCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<SectionManagerWindow>());
+        OpenSectionalForcesTableCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<SectionalForcesWindow>(), nameof(OpenSectionalForcesTableCommand), scheduler: RxSchedulers.MainThreadScheduler);
+        OpenRequiredReinforcementTableCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<ReinforcementWindow>(), nameof(OpenRequiredReinforcementTableCommand), scheduler: RxSchedulers.MainThreadScheduler);
+        OpenUtilizationRatiosTableCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<UtilizationWindow>(), nameof(OpenUtilizationRatiosTableCommand), scheduler: RxSchedulers.MainThreadScheduler);
+        OpenULSResultsTableCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<ULSResultsTableWindow>(), nameof(OpenULSResultsTableCommand), scheduler: RxSchedulers.MainThreadScheduler);
+        OpenSLSResultsTableCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<SLSResultsTableWindow>(), nameof(OpenSLSResultsTableCommand), scheduler: RxSchedulers.MainThreadScheduler);
+        OpenReportGeneratorCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<ReportGeneratorWindow>(), nameof(OpenReportGeneratorCommand), scheduler: RxSchedulers.MainThreadScheduler);
+        OpenSectionManagerCommand = CreateObservableCommand(() => WindowManager.ShowSingleWindow<SectionManagerWindow>(), nameof(OpenSectionManagerCommand), scheduler: RxSchedulers.MainThreadScheduler);
 
-        HelpReleaseNotesCommand = CreateObservableCommand(() => { WindowManager.ShowSingleWindow<ReleaseNotesWindow>(); });
-        HelpAboutCommand = CreateObservableCommand(() => { WindowManager.ShowSingleWindow<AboutWindow>(); });
-        HelpLicenseCommand = CreateObservableCommand(() => { WindowManager.ShowSingleWindow<LicenseWindow>(); });
-        ShowTipsCommand = CreateObservableCommand(async () => await _tipsService.EnableTips());
+        HelpReleaseNotesCommand = CreateObservableCommand(() => { WindowManager.ShowSingleWindow<ReleaseNotesWindow>(); }, nameof(HelpReleaseNotesCommand), scheduler: RxSchedulers.MainThreadScheduler);
+        HelpAboutCommand = CreateObservableCommand(() => { WindowManager.ShowSingleWindow<AboutWindow>(); }, nameof(HelpAboutCommand), scheduler: RxSchedulers.MainThreadScheduler);
+        HelpLicenseCommand = CreateObservableCommand(() => { WindowManager.ShowSingleWindow<LicenseWindow>(); }, nameof(HelpLicenseCommand), scheduler: RxSchedulers.MainThreadScheduler);
+        ShowTipsCommand = CreateObservableCommand(async () => await _tipsService.EnableTips(), nameof(ShowTipsCommand));
 
         // Subscribe to project manager window title changes to update main window title
         ProjectManager.MainWindowTitle
@@ -244,10 +244,10 @@ public class MainViewModel : ViewModelBase
                 if (!ReferenceEquals(_modelService.BeamModel.ConcreteMaterial.NationalAnnex, annexViewModel.NationalAnnex))
                 {
                     var updatedConcreteMaterial = _modelService.BeamModel.ConcreteMaterial.UpdateWith(
-                        nationalAnnex: annexViewModel.NationalAnnex);
+                        nationalAnnex: new Optional<INationalAnnex>(annexViewModel.NationalAnnex));
 
                     _modelService.RefreshModel(
-                        concreteMaterial: updatedConcreteMaterial);
+                        concrete: updatedConcreteMaterial);
                 }
             })
             .Subscribe();
@@ -285,7 +285,7 @@ public class MainViewModel : ViewModelBase
             this.RaiseAndSetIfChanged(ref _selectedNationalAnnexViewModel, value);
 
             var updatedConcreteMaterial = _modelService.BeamModel.ConcreteMaterial.UpdateWith(
-                nationalAnnex: value.NationalAnnex);
+                nationalAnnex: new Optional<INationalAnnex>(value.NationalAnnex));
 
             // The combinations are regenerated from the current load cases for the new annex. The
             // result replaces load cases, combinations and envelopes together, so all of them stay
@@ -295,10 +295,10 @@ public class MainViewModel : ViewModelBase
                 value.NationalAnnex);
 
             _modelService.RefreshModel(
-                concreteMaterial: updatedConcreteMaterial,
-                loadCases: updatedAutoLoadCombinations.LoadCases,
-                loadCombinations: updatedAutoLoadCombinations.LoadCombinations,
-                envelopeCombinations: updatedAutoLoadCombinations.EnvelopeCombinations);
+                concrete: updatedConcreteMaterial,
+                loadCases: new Optional<IReadOnlyCollection<LoadCase>>(updatedAutoLoadCombinations.LoadCases),
+                loadCombinations: new Optional<IReadOnlyCollection<LoadComb>>(updatedAutoLoadCombinations.LoadCombinations),
+                envelopeCombinations: new Optional<IReadOnlyCollection<EnvelopeCombination>>(updatedAutoLoadCombinations.EnvelopeCombinations));
 
             // Track material change
             _ = Task.Run(() => Telemetry.TrackFeatureUsage("Material.NationalAnnexChanged", new Dictionary<string, string>

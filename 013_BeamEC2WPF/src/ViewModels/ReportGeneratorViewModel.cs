@@ -93,7 +93,7 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
         ReportService reportService,
         ULSChartViewModel ULSChartViewModel,
         SLSChartViewModel SLSChartViewModel,
-        DeflectionChartViewModel DeflectionChartViewModel) : base(preferencesService, preferenceKeyAlwaysOnTop: "WindowPreferences.ReportGenerator.AlwaysOnTop")
+        DeflectionChartViewModel DeflectionChartViewModel) : base(preferencesService, preferenceKey: "WindowPreferences.ReportGenerator.AlwaysOnTop")
     {
         ModelService = modelService ?? throw new ArgumentNullException(nameof(modelService));
         SettingsService = settingsService ?? throw new ArgumentNullException(nameof(settingsService));
@@ -107,7 +107,7 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
         _ULSChartViewModel = ULSChartViewModel ?? throw new ArgumentNullException(nameof(ULSChartViewModel));
         _SLSChartViewModel = SLSChartViewModel ?? throw new ArgumentNullException(nameof(SLSChartViewModel));
         _DeflectionChartViewModel = DeflectionChartViewModel ?? throw new ArgumentNullException(nameof(DeflectionChartViewModel));
-        SaveAsPdfCommand = CreateObservableCommand(() => { });
+        SaveAsPdfCommand = CreateObservableCommand(() => { }, nameof(SaveAsPdfCommand));
 
         HtmlSourcePath = Path.Combine(Directory.GetCurrentDirectory(), "testReport.html");
 
@@ -131,7 +131,7 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
         ModelService
             .WhenAnyValue(x => x.BeamModel)
             .Select((BeamModel beam) => beam.LoadCombinations.Where((LoadComb loadComb) => loadComb.LoadFactorPairs.Count > 0).Any())
-            .ToPropertyEx(this, x => x.IsShowLoadCombinationsVisible, false);
+            .ToPropertyEx(this, x => x.IsShowLoadCombinationsVisible, deferSubscription: false);
 
         // The reinforcement option is offered when any upper, lower or shear group exists.
         // GenerateReport repeats the same three tests before writing the section.
@@ -140,14 +140,14 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
             .Select((BeamModel beam) => beam?.LongitudinalReinforcementOption?.UpperEdgeReinforcementGroups?.Any() == true
             || beam?.LongitudinalReinforcementOption?.LowerEdgeReinforcementGroups?.Any() == true
             || beam?.ShearReinforcementOption?.ReinforcementGroups.Any() == true)
-            .ToPropertyEx(this, x => x.IsShowReinforcementVisible, false);
+            .ToPropertyEx(this, x => x.IsShowReinforcementVisible, deferSubscription: false);
 
         // Drawing the total length is only meaningful with more than one span, because for a
         // single span it equals the span length.
         ModelService
             .WhenAnyValue(x => x.BeamModel)
             .Select((beam) => beam.Spans.Count > 1)
-            .ToPropertyEx(this, x => x.IsDrawTotalLengthVisible, false);
+            .ToPropertyEx(this, x => x.IsDrawTotalLengthVisible, deferSubscription: false);
 
         // Each option toggle is Skip(1)-ed so its initial value does not cause a run. StartWith
         // supplies the single first run instead. The IsWindowOpen filter stops any work while the
@@ -188,7 +188,7 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
                 Log.Error(ex, "Report generation failed: {Message}", ex.Message);
                 return $"Report generation failed: {ex.Message}";
             })
-            .ToPropertyEx(this, x => x.MarkdownReport, false);
+            .ToPropertyEx(this, x => x.MarkdownReport, deferSubscription: false);
 
         // The initial emission of the merged stream is dropped by Skip(1), because each
         // WhenAnyValue fires at subscription time. WithLatestFrom then swaps whatever triggered
@@ -424,7 +424,7 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
                 Log.Error(ex, "Report HTML generation failed: {Message}", ex.Message);
                 return $"<html><body><p>Report generation failed: {ex.Message}</p></body></html>";
             })
-        .ToPropertyEx(this, x => x.HtmlReport, false);
+        .ToPropertyEx(this, x => x.HtmlReport, deferSubscription: false);
 
     }
 
@@ -502,18 +502,18 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
             _beamViewModel,
             loadCases,
             drawCrossSectionHeight: drawCrossSectionHeight,
-            drawReinforcement: drawReinforcement,
-            drawUlsSlsDimensions: drawReinforcement,
-            drawSpanLengths: drawSpanLengths,
+            showLongitudinalReinforcement: drawReinforcement,
+            showShearReinforcement: drawReinforcement,
+            drawBeamDimensions: drawSpanLengths,
             drawTotalLength: drawTotalLength,
             drawSupportReactions: drawSupportReactions,
-            loadDiagramId: Guid.Empty,
-            loadDiagram: null,
-            dimensionCursor: null,
+            hoveredObject: Guid.Empty,
+            redrawAction: null,
+            annotationCanvas: null,
             baselineEdge: _beamViewModel.SpansViewModel.BaselineEdge);
 
         using var imageStream = new MemoryStream();
-        beamDrawing.SaveSvgImage(DrawingDimension: 800, imageStream);
+        beamDrawing.SaveSvgImage(width: 800, imageStream);
 
         markdownBuilder.AppendLine();
         markdownBuilder.AppendLine($"![](data:image/svg+xml;base64,{Convert.ToBase64String(imageStream.ToArray())})");
@@ -614,14 +614,14 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
                 // Each support is drawn on its own as a 60 by 60 icon for its table row.
                 var svgDrawing = new SupportsSkiaDrawing(
                     [support],
-                    customDrawingColor: null,
-                    strokeWidthModifier: 0,
-                    drawReactionForce: true,
-                    loadCase: null,
-                    pointSelectionCommand: null);
+                    drawingManager: null,
+                    beamHeight: 0,
+                    isSingleSupportDrawing: true,
+                    beamBottomOffsets: null,
+                    sectionHeights: null);
 
                 using var svgStream = new MemoryStream();
-                svgDrawing.SaveSvgImage(DrawingWidth: 60, DrawingHeight: 60, stream: svgStream);
+                svgDrawing.SaveSvgImage(width: 60, height: 60, stream: svgStream);
 
                 markdownBuilder.AppendLine($"| Support {++spanCounter} | {support.X.ToUnitValue().ToText(false)} | {support.Width.ToUnitValue().ToText(false)} | {t_stiffness_text} | {r_stiffness_text} | ![](data:image/svg+xml;base64,{Convert.ToBase64String(svgStream.ToArray())}) |");
             }
@@ -669,9 +669,9 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
             markdownBuilder.AppendLine();
             markdownBuilder.AppendLine("| Variable | Value |");
             markdownBuilder.AppendLine("|----------|:------|");
-            markdownBuilder.AppendLine($"| Area | $A={crossSection.Area.ToUnitValue().ToMathJax(includeDollarSigns: true)}$ |");
-            markdownBuilder.AppendLine($"| Second Moment of Area | $I_y={crossSection.SecondMomentOfArea.ToUnitValue().ToMathJax(includeDollarSigns: true)}$ |");
-            markdownBuilder.AppendLine($"| Self Weight | $g={crossSection.SelfWeight.ToUnitValue().ToMathJax(includeDollarSigns: true)}$ |");
+            markdownBuilder.AppendLine($"| Area | $A={crossSection.Area.ToUnitValue().ToMathJax(includeUnit: true)}$ |");
+            markdownBuilder.AppendLine($"| Second Moment of Area | $I_y={crossSection.SecondMomentOfArea.ToUnitValue().ToMathJax(includeUnit: true)}$ |");
+            markdownBuilder.AppendLine($"| Self Weight | $g={crossSection.SelfWeight.ToUnitValue().ToMathJax(includeUnit: true)}$ |");
             markdownBuilder.AppendLine();
 
             markdownBuilder.AppendLine("  </div>");
@@ -942,7 +942,7 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
                 markdownBuilder.AppendLine("### Reinforcement Upper Edge");
                 // The b column is added when any upper group is longitudinal steel. Otherwise the
                 // narrower table is used.
-                if (Beam?.LongitudinalReinforcementOption?.UpperEdgeReinforcementGroups?.Any(x => x.ReinforcementType == BeamEC2.Core.Domain.Geometry.Reinforcement.ReinforcementType.LongitudinalSteel) == true)
+                if (Beam?.LongitudinalReinforcementOption?.UpperEdgeReinforcementGroups?.Any(x => x.ReinforcementType == BeamEC2.Core.Domain.Geometry.Reinforcement.ReinforcementType.B) == true)
                 {
                     markdownBuilder.AppendLine("| Tag | $x_0$ (mm) | $x_1$ (mm) | $a$ (mm) | $b$ (mm) | $z$ (mm) |");
                     markdownBuilder.AppendLine("|----:|-----------:|-----------:|---------:|---------:|---------:|");
@@ -973,7 +973,7 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
 
             if (hasLowerReinforcement)
             {
-                if (Beam?.LongitudinalReinforcementOption?.LowerEdgeReinforcementGroups?.Any(x => x.ReinforcementType == BeamEC2.Core.Domain.Geometry.Reinforcement.ReinforcementType.LongitudinalSteel) == true)
+                if (Beam?.LongitudinalReinforcementOption?.LowerEdgeReinforcementGroups?.Any(x => x.ReinforcementType == BeamEC2.Core.Domain.Geometry.Reinforcement.ReinforcementType.B) == true)
                 {
                     markdownBuilder.AppendLine("### Reinforcement Lower Edge");
                     markdownBuilder.AppendLine("| Tag | $x_0$ (mm) | $x_1$ (mm) | $a$ (mm) | $b$ (mm) | $z$ (mm) |");

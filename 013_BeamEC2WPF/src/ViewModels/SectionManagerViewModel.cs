@@ -37,12 +37,12 @@ using BeamEC2.WPF.Services;
             // Each new selection rebuilds the list, so per-check view model state is not carried
             // over between sections. A null selection is filtered out, which leaves the previous
             // list showing rather than clearing it.
-            ULSDesignChecks = this.WhenAnyValue(x => x.SelectedDesignSection)
+            this.WhenAnyValue(x => x.SelectedDesignSection)
             .Where(x => x != null)
             .Select(section => section!.ULSDesignChecks
                 .Select(x => new DesignCheckViewModel(
                     designCheck: x,
-                    crossSectionProvider: () => CrossSectionsViewModel.SelectedCrossSection,
+                    getCrossSectionViewModel: () => CrossSectionsViewModel.SelectedCrossSection,
                     eurocodeCodeChecker: EurocodeCodeChecker,
                     calculationSettingsViewModel: CalculationSettingsViewModel,
                     inspectionService: inspectionService))
@@ -54,7 +54,7 @@ using BeamEC2.WPF.Services;
                 .Select(section => section!.SLSDesignChecks
                 .Select(x => new DesignCheckViewModel(
                     designCheck: x,
-                    crossSectionProvider: () => CrossSectionsViewModel.SelectedCrossSection,
+                    getCrossSectionViewModel: () => CrossSectionsViewModel.SelectedCrossSection,
                     eurocodeCodeChecker: EurocodeCodeChecker,
                     calculationSettingsViewModel: CalculationSettingsViewModel,
                     inspectionService: inspectionService))
@@ -66,7 +66,7 @@ using BeamEC2.WPF.Services;
                 .Select(section => section!.DetailingDesignChecks
                 .Select(x => new DesignCheckViewModel(
                     designCheck: x,
-                    crossSectionProvider: () => CrossSectionsViewModel.SelectedCrossSection,
+                    getCrossSectionViewModel: () => CrossSectionsViewModel.SelectedCrossSection,
                     eurocodeCodeChecker: EurocodeCodeChecker,
                     calculationSettingsViewModel: CalculationSettingsViewModel,
                     inspectionService: inspectionService))

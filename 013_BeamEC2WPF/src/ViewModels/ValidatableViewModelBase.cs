@@ -1,5 +1,6 @@
 using FluentValidation;
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using System;

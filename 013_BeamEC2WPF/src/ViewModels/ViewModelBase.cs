@@ -1,6 +1,6 @@
 using ZalroNo.Telemetry;
 using System.Reactive.Concurrency;
-using static BeamEC2.WPF.Interactions.CommonInteractions;
+using static BeamEC2.WPF.CommonInteractions;
 
 namespace BeamEC2.WPF.ViewModels;
 

@@ -8,6 +8,7 @@ using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using ReactiveUI;
 using Serilog;
+using BeamEC2.WPF.ViewModels;
 using Window = System.Windows.Window;
 
 namespace BeamEC2.WPF.Views;
@@ -138,7 +139,7 @@ public partial class MainView : MetroWindow
     private async void OnWindowClosing(object? sender, CancelEventArgs e)
     {
         BeamEC2.Model.Serialization.ProjectManager projectManager
-            = BeamEC2.Model.Serialization.ProjectManager.Instance;
+            = Splat.Locator.Current.GetService<BeamEC2.Model.Serialization.ProjectManager>();
 
         //1. Save the file, save it as a new file or stop shutting down
         async Task<bool> SaveFileIfRequired()

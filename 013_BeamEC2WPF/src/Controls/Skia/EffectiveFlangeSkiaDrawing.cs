@@ -81,9 +81,9 @@ public class EffectiveFlangeSkiaDrawing : SkiaDrawingBase
         // baseline centre.
         var bounds = new SKRect(x0 - 3, y - 9, x0 + total + 3, y + 9);
         canvas?.DrawRect(bounds, Paints.LabelPaint);
-        canvas?.DrawText("l", x0, y + 4, SymbolPaint);
-        canvas?.DrawText(index, x0 + symbolWidth, y + 7, IndexPaint);
-        canvas?.DrawText(rest, x0 + symbolWidth + indexWidth, y + 4, TextPaint);
+        canvas?.DrawText("l", new SKPoint(x0, y + 4), SymbolPaint);
+        canvas?.DrawText(index, new SKPoint(x0 + symbolWidth, y + 7), IndexPaint);
+        canvas?.DrawText(rest, new SKPoint(x0 + symbolWidth + indexWidth, y + 4), TextPaint);
         // Registering the box as an annotation lets later dimension lines be placed clear of the
         // label.
         DrawingManager.AddAnnotation(bounds);

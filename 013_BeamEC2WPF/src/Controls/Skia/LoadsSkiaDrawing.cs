@@ -201,9 +201,9 @@ public class LoadsSkiaDrawing : SkiaDrawingBase
 
     private SKRect PlaceUniformLoadTextBoxes(UniformLoadViewModel loadVM, SKRect bounds)
     {
-        var tbA = GetTextBox(loadVM, nameof(loadVM.Amplitude), "ForcePerLengthToDoubleConverter", format: "{0:0.# kN/m}", foreground: Brushes.White);
-        var tbX0 = GetTextBox(loadVM, nameof(loadVM.X0_Global), "LengthToDoubleConverter", format: "{0:# ##0.# mm}", foreground: Brushes.White);
-        var tbX1 = GetTextBox(loadVM, nameof(loadVM.X1_Global), "LengthToDoubleConverter", format: "{0:# ##0.# mm}", foreground: Brushes.White);
+        var tbA = GetTextBox(loadVM, nameof(loadVM.Amplitude), "ForcePerLengthToDoubleConverter", stringFormat: "{0:0.# kN/m}", background: Brushes.White);
+        var tbX0 = GetTextBox(loadVM, nameof(loadVM.X0_Global), "LengthToDoubleConverter", stringFormat: "{0:# ##0.# mm}", background: Brushes.White);
+        var tbX1 = GetTextBox(loadVM, nameof(loadVM.X1_Global), "LengthToDoubleConverter", stringFormat: "{0:# ##0.# mm}", background: Brushes.White);
 
         _annotationCanvas.Children.Add(tbA);
         _annotationCanvas.Children.Add(tbX0);
@@ -311,10 +311,10 @@ public class LoadsSkiaDrawing : SkiaDrawingBase
 
     private SKRect PlaceTrapezoidalLoadTextBoxes(TrapezoidalLoadViewModel loadVM, SKRect bounds, float h0, float h1)
     {
-        var tbA0 = GetTextBox(loadVM, nameof(loadVM.AmplitudeQ0), "ForcePerLengthToDoubleConverter", format: "{0:0.# kN/m}", foreground: Brushes.White);
-        var tbA1 = GetTextBox(loadVM, nameof(loadVM.AmplitudeQ1), "ForcePerLengthToDoubleConverter", format: "{0:0.# kN/m}", foreground: Brushes.White);
-        var tbX0 = GetTextBox(loadVM, nameof(loadVM.X0_Global), "LengthToDoubleConverter", format: "{0:# ##0.# mm}", foreground: Brushes.White);
-        var tbX1 = GetTextBox(loadVM, nameof(loadVM.X1_Global), "LengthToDoubleConverter", format: "{0:# ##0.# mm}", foreground: Brushes.White);
+        var tbA0 = GetTextBox(loadVM, nameof(loadVM.AmplitudeQ0), "ForcePerLengthToDoubleConverter", stringFormat: "{0:0.# kN/m}", background: Brushes.White);
+        var tbA1 = GetTextBox(loadVM, nameof(loadVM.AmplitudeQ1), "ForcePerLengthToDoubleConverter", stringFormat: "{0:0.# kN/m}", background: Brushes.White);
+        var tbX0 = GetTextBox(loadVM, nameof(loadVM.X0_Global), "LengthToDoubleConverter", stringFormat: "{0:# ##0.# mm}", background: Brushes.White);
+        var tbX1 = GetTextBox(loadVM, nameof(loadVM.X1_Global), "LengthToDoubleConverter", stringFormat: "{0:# ##0.# mm}", background: Brushes.White);
 
         _annotationCanvas.Children.Add(tbA0);
         _annotationCanvas.Children.Add(tbA1);
@@ -418,8 +418,8 @@ public class LoadsSkiaDrawing : SkiaDrawingBase
 
     private SKRect PlacePointLoadTextBoxes(PointLoadViewModel loadVM, SKPath loadPath)
     {
-        var tbA = GetTextBox(loadVM, nameof(loadVM.Amplitude), "ForceToDoubleConverter", format: "{0:0.# kN}", foreground: Brushes.White);
-        var tbX = GetTextBox(loadVM, nameof(loadVM.X_Global), "LengthToDoubleConverter", format: "{0:# ##0.# mm}", foreground: Brushes.White);
+        var tbA = GetTextBox(loadVM, nameof(loadVM.Amplitude), "ForceToDoubleConverter", stringFormat: "{0:0.# kN}", background: Brushes.White);
+        var tbX = GetTextBox(loadVM, nameof(loadVM.X_Global), "LengthToDoubleConverter", stringFormat: "{0:# ##0.# mm}", background: Brushes.White);
 
         _annotationCanvas.Children.Add(tbA);
         _annotationCanvas.Children.Add(tbX);
@@ -504,8 +504,8 @@ public class LoadsSkiaDrawing : SkiaDrawingBase
 
     private SKRect PlacePointLoadTextBoxes(PointMomentViewModel loadVM, SKPath loadPath)
     {
-        var tbA = GetTextBox(loadVM, nameof(loadVM.Amplitude), "TorqueToDoubleConverter", format: "{0:0.# kNm}", foreground: Brushes.White);
-        var tbX = GetTextBox(loadVM, nameof(loadVM.X_Global), "LengthToDoubleConverter", format: "{0:# ##0.# mm}", foreground: Brushes.White);
+        var tbA = GetTextBox(loadVM, nameof(loadVM.Amplitude), "TorqueToDoubleConverter", stringFormat: "{0:0.# kNm}", background: Brushes.White);
+        var tbX = GetTextBox(loadVM, nameof(loadVM.X_Global), "LengthToDoubleConverter", stringFormat: "{0:# ##0.# mm}", background: Brushes.White);
 
         _annotationCanvas.Children.Add(tbA);
         _annotationCanvas.Children.Add(tbX);

@@ -128,14 +128,14 @@ namespace BeamEC2.WPF.Controls.Skia
                 if (isFirst || isLast)
                 {
                     // Flexible supports get a smaller clearance of 20 instead of 30.
-                    var supportDrawOnXAxisAdditionalOffset = support.SupportType == SupportType.Flexible ? 20 : 30;
+                    var supportDrawOnXAxisAdditionalOffset = support.SupportType == SupportType.Spring ? 20 : 30;
                     if (isFirst)
                     {
                         // This looks for existing drawn bounds within 100 of x = 0. When nothing
                         // is found, a fixed offset to the left is used instead.
-                        var bounds = DrawingManager.GetBoundsNearX(0f, 100f, findFirst: true);
+                        var bounds = DrawingManager.GetBoundsNearX(0f, 100f, findLeftmost: true);
                         xOffset = !bounds.HasValue
-                            ? (support.SupportType == SupportType.Flexible ? -45f : -30f)
+                            ? (support.SupportType == SupportType.Spring ? -45f : -30f)
                             : bounds.Value.Left - supportDrawOnXAxisAdditionalOffset;
                     }
                     else if (isLast)
@@ -143,10 +143,10 @@ namespace BeamEC2.WPF.Controls.Skia
                         // The last support's position in canvas units. The x offset found below is
                         // relative to it.
                         var x = _scale * (float)support.X.Millimeters;
-                        var bounds = DrawingManager.GetBoundsNearX(x, 100f, findFirst: false);
+                        var bounds = DrawingManager.GetBoundsNearX(x, 100f, findLeftmost: false);
                         xOffset = bounds.HasValue
                             ? bounds.Value.Right + supportDrawOnXAxisAdditionalOffset - x
-                            : support.SupportType == SupportType.Flexible ? 20 : 30;
+                            : support.SupportType == SupportType.Spring ? 20 : 30;
                     }
                 }
 

@@ -349,7 +349,7 @@ public abstract class SkiaDrawingBase
     /// </summary>
     protected static SKPath GetPointLoadPath(double amplitude, double minAmplitude, double maxAmplitude)
         => GetPointLoadPath(
-            loadHeight: Math.Abs(amplitude).LinInterp(
+            loadHeight: DoubleMixins.LinInterp(Math.Abs(amplitude),
                 minAmplitude,
                 maxAmplitude,
                 SkiaDrawingBase.PointLoadMinHeight,
@@ -373,7 +373,7 @@ public abstract class SkiaDrawingBase
 
     protected static SKPath GetPointMomentPath(double amplitude, double minAmplitude, double maxAmplitude)
     {
-        var momentArrowHeight = Math.Abs(amplitude).LinInterp(
+        var momentArrowHeight = DoubleMixins.LinInterp(Math.Abs(amplitude),
                 minAmplitude,
                 maxAmplitude,
                 25,

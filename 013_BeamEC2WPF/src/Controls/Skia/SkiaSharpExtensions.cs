@@ -1,5 +1,4 @@
 using BeamEC2.WPF.Extensions;
-using BeamEC2.WPF.Utilities;
 using BeamEC2.WPF.ViewModels.Reinforcement;
 using MahApps.Metro.Controls;
 

@@ -174,7 +174,7 @@ public partial class SupportsSkiaDrawing : SkiaDrawingBase
 
 				// End springs take their own path, with a translational and an optional rotational
 				// spring, and skip the normal shape.
-				if (support.SupportType == SupportType.Elastic && support.SupportLocation != SupportLocation.Middle)
+				if (support.SupportType == SupportType.Spring && support.SupportLocation != SupportLocation.Middle)
 				{
 					DrawEndSpring(canvas, support, bottomOffset);
 					canvas?.Restore();
@@ -256,7 +256,7 @@ public partial class SupportsSkiaDrawing : SkiaDrawingBase
 
 			// The translational spring is drawn as a middle spring so it stands upright under the
 			// end instead of hanging off the face.
-			DrawSupportShape(canvas, new Support(support.X, SupportType.Elastic, SupportLocation.Middle));
+			DrawSupportShape(canvas, new Support(support.X, SupportType.Spring, SupportLocation.Middle));
 			canvas?.Restore();
 		}
 
@@ -321,14 +321,14 @@ public partial class SupportsSkiaDrawing : SkiaDrawingBase
 		// Worked case: an elastic support with zero translational stiffness gives false whatever
 		// its width.
 		return support.Width > UnitsNet.Length.Zero &&
-		       (support.SupportType != SupportType.Elastic || support.TranslationalStiffness > UnitsNet.ForcePerLength.Zero) &&
-		       (support.SupportLocation == SupportLocation.Middle || support.SupportType is not (SupportType.Hinge or SupportType.Line));
+		       (support.SupportType != SupportType.Spring || support.TranslationalStiffness > UnitsNet.ForcePerLength.Zero) &&
+		       (support.SupportLocation == SupportLocation.Middle || support.SupportType is not (SupportType.Hinge or SupportType.Free));
 	}
 
 	private static bool HangsOffOuterFace( Support support )
 	{
 		return support.SupportLocation != SupportLocation.Middle
-		       && support.SupportType is SupportType.Fixed or SupportType.Elastic;
+		       && support.SupportType is SupportType.Fixed or SupportType.Spring;
 	}
 
 	/// <summary>
@@ -353,7 +353,7 @@ public partial class SupportsSkiaDrawing : SkiaDrawingBase
 		// The beam-end segment drawn next to single-support editor panels.
 		// Line supports get no segment.
 		if (!_isSingleSupportDrawing) return;
-		if (support.SupportType == SupportType.Line) return;
+		if (support.SupportType == SupportType.Free) return;
 
 		float x1, x2;
 		if (support.SupportLocation == SupportLocation.Left)
@@ -390,7 +390,7 @@ public partial class SupportsSkiaDrawing : SkiaDrawingBase
 
 		float svgHeight = supportSvg.Model.CullRect.Height;
 
-		return support.SupportType == SupportType.Elastic && support.SupportLocation != SupportLocation.Middle
+		return support.SupportType == SupportType.Spring && support.SupportLocation != SupportLocation.Middle
 			? 0.5f * svgHeight
 			: 0f;
 	}
@@ -401,13 +401,13 @@ public partial class SupportsSkiaDrawing : SkiaDrawingBase
 
 		if (_isSingleSupportDrawing)
 		{
-			return support.SupportType == SupportType.Elastic && support.SupportLocation != SupportLocation.Middle
+			return support.SupportType == SupportType.Spring && support.SupportLocation != SupportLocation.Middle
 				? 0f
 				: -0.5f * svgHeight;
 		}
 
 		bool isHinge = support.SupportType == SupportType.Hinge;
-		bool isElastic = support.SupportType == SupportType.Elastic;
+		bool isElastic = support.SupportType == SupportType.Spring;
 
 		// Only hinges and end springs are pushed down by half the section height; everything else
 		// is centred on the connection line.
@@ -461,7 +461,7 @@ public partial class SupportsSkiaDrawing : SkiaDrawingBase
 			return;
 		}
 
-		if (support.SupportType == SupportType.Line)
+		if (support.SupportType == SupportType.Free)
 			return; // A single contact line has no symbol – the beam simply ends on it.
 
 		var supportSvg = GetSupportSvg(support);
@@ -523,27 +523,27 @@ public partial class SupportsSkiaDrawing : SkiaDrawingBase
 			{
 				SupportType.Simple => _leftSimpleSupportSvg,
 				SupportType.Fixed => _leftFixedSupportSvg,
-				SupportType.Line => null,
+				SupportType.Free => null,
 				SupportType.Hinge => null,
-				SupportType.Elastic => _leftSpringSupportSvg,
+				SupportType.Spring => _leftSpringSupportSvg,
 				_ => throw new ArgumentOutOfRangeException(nameof(support))
 			},
 			SupportLocation.Middle => support.SupportType switch
 			{
 				SupportType.Simple => _middleSimpleSupportSvg,
 				SupportType.Fixed => throw new ArgumentOutOfRangeException(nameof(support)),
-				SupportType.Line => throw new ArgumentOutOfRangeException(nameof(support)),
+				SupportType.Free => throw new ArgumentOutOfRangeException(nameof(support)),
 				SupportType.Hinge => _middleHingeSupportSvg,
-				SupportType.Elastic => _middleSpringSupportSvg,
+				SupportType.Spring => _middleSpringSupportSvg,
 				_ => throw new ArgumentOutOfRangeException(nameof(support))
 			},
 			SupportLocation.Right => support.SupportType switch
 			{
 				SupportType.Simple => _leftSimpleSupportSvg,
 				SupportType.Fixed => _leftFixedSupportSvg,
-				SupportType.Line => null,
+				SupportType.Free => null,
 				SupportType.Hinge => null,
-				SupportType.Elastic => _leftSpringSupportSvg,
+				SupportType.Spring => _leftSpringSupportSvg,
 				_ => throw new ArgumentOutOfRangeException(nameof(support))
 			},
 			_ => throw new ArgumentOutOfRangeException(nameof(support))

@@ -33,19 +33,19 @@ namespace BeamEC2.WPF.ViewModels.Charts
             var designSections = this.WhenAnyValue(x => x.ModelService.DesignSections).LogDebug("Refreshing SLS Charts.").Publish().RefCount();
 
             SeriesCrackWidthUpperEdge = SeriesViewModel.FromDesignSection(
-                new(Title: "Crack Width Upper Edge", "#F44336", true, true, LineDash: null, 0.15, 10), 
+                new(Name: "Crack Width Upper Edge", "#F44336", true, true, StrokeDashArray: null, 0.15, 10), 
                 designSections,
                 ds => ds.UpperEdgeCalcs.wk.Result.Millimeters == double.MaxValue ? 5.0 : ds.UpperEdgeCalcs.wk.Result.Millimeters,
                 new DataPointLabel(true, pt => $"{pt.Y:0.00} {SettingsService.LengthUnitString}"));
 
             SeriesCrackWidthLowerEdge = SeriesViewModel.FromDesignSection(
-                new(Title: "Crack Width Lower Edge", "#F44336", true, true, LineDash: null, 0.15, 10),
+                new(Name: "Crack Width Lower Edge", "#F44336", true, true, StrokeDashArray: null, 0.15, 10),
                 designSections,
                 ds => ds.LowerEdgeCalcs.wk.Result.Millimeters == double.MaxValue ? -5.0 : -ds.LowerEdgeCalcs.wk.Result.Millimeters,
                 new DataPointLabel(false, pt => $"{-pt.Y:0.00} {SettingsService.LengthUnitString}"));
 
             SeriesMaximumCrackWidth = new(
-                new(Title: "Maximum Crack Width", "#8A2BE2", false, true, LineDash: (5, 2, 5, 2), 0.15, 10),
+                new(Name: "Maximum Crack Width", "#8A2BE2", false, true, StrokeDashArray: (5, 2, 5, 2), 0.15, 10),
 
                 designSections.CombineLatest(
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_UpperEdge.MaximumCrackWidth),
@@ -59,7 +59,7 @@ namespace BeamEC2.WPF.ViewModels.Charts
                 2);
 
             // The Y axis shows absolute values because lower-edge widths are stored as negatives.
-            CrackWidthChart = new ChartViewModel(new AxisInput(""), new AxisInput("Crack Width [mm]", true, labelFormatter: value => Math.Abs(value).ToString("0.00")), SeriesCrackWidthUpperEdge, SeriesCrackWidthLowerEdge, SeriesMaximumCrackWidth);
+            CrackWidthChart = new ChartViewModel(new AxisInput(""), new AxisInput("Crack Width [mm]", true, Labeler: value => Math.Abs(value).ToString("0.00")), SeriesCrackWidthUpperEdge, SeriesCrackWidthLowerEdge, SeriesMaximumCrackWidth);
 
             this.WhenAnyValue(x => x.ModelService.BeamModel, x => x.ModelService.DesignSections, x => x.EurocodeCodeChecker.EurocodeDesignSections, (beam, designSections, sections) =>
             {

@@ -11,10 +11,10 @@ internal static class LoadCoordinateRules
     /// </summary>
     public static string DisplayedCoordinate(LoadCoordinates loadCoordinates, string coordinate) => loadCoordinates switch
     {
-        LoadCoordinates.LocalCoordinateSystem => $"{coordinate}_Local",
-        LoadCoordinates.RelativeLocalCoordinateSystem => $"{coordinate}_LocalRelative",
-        LoadCoordinates.GlobalCoordinateSystem => $"{coordinate}_Global",
-        LoadCoordinates.RelativeGlobalCoordinateSystem => $"{coordinate}_GlobalRelative",
+        LoadCoordinates.LocalAbsolute => $"{coordinate}_Local",
+        LoadCoordinates.LocalRelative => $"{coordinate}_LocalRelative",
+        LoadCoordinates.GlobalAbsolute => $"{coordinate}_Global",
+        LoadCoordinates.GlobalRelative => $"{coordinate}_GlobalRelative",
         _ => throw new ArgumentOutOfRangeException(nameof(loadCoordinates), loadCoordinates, null)
     };
 }

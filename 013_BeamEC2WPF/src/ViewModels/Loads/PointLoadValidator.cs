@@ -1,6 +1,5 @@
 using System;
 using BeamEC2.Core.Domain.Loads;
-using BeamEC2.WPF.ViewModels.Section;
 using FluentValidation;
 using ReactiveUI;
 
@@ -12,7 +11,7 @@ public class PointLoadValidator : AbstractValidator<PointLoadViewModel>
     {
         RuleFor(x => x.LoadCoordinates).Custom((loadCoordinates, context) =>
         {
-            if (loadCoordinates is LoadCoordinates.LocalCoordinateSystem or LoadCoordinates.RelativeLocalCoordinateSystem)
+            if (loadCoordinates is LoadCoordinates.LocalAbsolute or LoadCoordinates.LocalRelative)
             {
                 // Both local systems are measured along a span, so they fail without one.
                 if (context.InstanceToValidate.Span is null)

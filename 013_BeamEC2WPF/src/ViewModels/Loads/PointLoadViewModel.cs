@@ -100,7 +100,7 @@ public class PointLoadViewModel : ValidatableViewModelBase, ILoadViewModel
         set {
             _amplitude = value;
             _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(
-                PointLoad.UpdateWith(Amplitude: value)));
+                PointLoad.UpdateWith(amplitude: value)));
         }
     }
 
@@ -119,7 +119,7 @@ public class PointLoadViewModel : ValidatableViewModelBase, ILoadViewModel
             // Only a valid entry is written to the load case.
             if (RaiseValidation(nameof(X_Local)).IsValid) {
                 _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(
-                    PointLoad.UpdateWith(X_Global: _xGlobal)));
+                    PointLoad.UpdateWith(xGlobal: _xGlobal)));
             }
         }
     }
@@ -137,7 +137,7 @@ public class PointLoadViewModel : ValidatableViewModelBase, ILoadViewModel
 
             if (RaiseValidation(nameof(X_LocalRelative)).IsValid) {
                 _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(
-                    PointLoad.UpdateWith(X_Global: _xGlobal)));
+                    PointLoad.UpdateWith(xGlobal: _xGlobal)));
             }
         }
     }
@@ -157,7 +157,7 @@ public class PointLoadViewModel : ValidatableViewModelBase, ILoadViewModel
 
             if (RaiseValidation(nameof(X_Global)).IsValid) {
                 _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(
-                    PointLoad.UpdateWith(X_Global: _xGlobal)));
+                    PointLoad.UpdateWith(xGlobal: _xGlobal)));
             }
         }
     }
@@ -176,7 +176,7 @@ public class PointLoadViewModel : ValidatableViewModelBase, ILoadViewModel
 
             if (RaiseValidation(nameof(X_GlobalRelative)).IsValid) {
                 _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(
-                    PointLoad.UpdateWith(X_Global: _xGlobal)));
+                    PointLoad.UpdateWith(xGlobal: _xGlobal)));
             }
         }
     }
@@ -196,15 +196,15 @@ public class PointLoadViewModel : ValidatableViewModelBase, ILoadViewModel
                 // length 8 m gives 6 m.
                 Length xGlobal = LoadCoordinates switch
                 {
-                    LoadCoordinates.Global => X_Global,
+                    LoadCoordinates.GlobalAbsolute => X_Global,
                     LoadCoordinates.GlobalRelative => X_GlobalRelative * _spanService.BeamLength,
-                    LoadCoordinates.Local => _span is null ? X_Local : _span.X0 + X_LocalRelative * _span.Length,
-                    LoadCoordinates.LocalFromX0 => (_span?.X0 ?? Length.Zero) + X_Local,
+                    LoadCoordinates.LocalRelative => _span is null ? X_Local : _span.X0 + X_LocalRelative * _span.Length,
+                    LoadCoordinates.LocalAbsolute => (_span?.X0 ?? Length.Zero) + X_Local,
                     _ => throw new NotImplementedException()
                 };
                 _xGlobal = xGlobal;
                 _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(
-                    PointLoad.UpdateWith(X_Global: _xGlobal)));
+                    PointLoad.UpdateWith(xGlobal: _xGlobal)));
             }
         }
     }
@@ -220,7 +220,7 @@ public class PointLoadViewModel : ValidatableViewModelBase, ILoadViewModel
             this.RaisePropertyChanged();
             if (RaiseValidation(nameof(LoadCoordinates)).IsValid)
                 _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(
-                    PointLoad.UpdateWith(LoadCoordinates: value)));
+                    PointLoad.UpdateWith(loadCoordinates: value)));
         }
     }
 
@@ -230,7 +230,7 @@ public class PointLoadViewModel : ValidatableViewModelBase, ILoadViewModel
         set {
             _isInactivated = value;
             _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(
-                PointLoad.UpdateWith(IsInactivated: value)
+                PointLoad.UpdateWith(isInactivated: value)
             ));
         }
     }

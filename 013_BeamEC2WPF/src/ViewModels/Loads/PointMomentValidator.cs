@@ -9,7 +9,7 @@ public class PointMomentValidator : AbstractValidator<PointMomentViewModel>
         RuleFor(x => x.LoadCoordinates)
             .Custom((loadCoordinates, context) => {
                 // Local modes measure from a span, so a span must be chosen.
-                if (loadCoordinates is LoadCoordinates.Local || loadCoordinates is LoadCoordinates.LocalFromX0)
+                if (loadCoordinates is LoadCoordinates.LocalRelative || loadCoordinates is LoadCoordinates.LocalAbsolute)
                 {
                     if (context.InstanceToValidate.Span is null)
                         context.AddFailure("Span", "Must provide a Span for Local Coordinates.");

@@ -118,7 +118,7 @@ public class PointMomentViewModel : ValidatableViewModelBase, ILoadViewModel
             // A position that fails validation stays in the view model but is not written to the
             // load case.
             if (RaiseValidation(nameof(X_Local)).IsValid)
-                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(X: _xGlobal)));
+                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(xGlobal: _xGlobal)));
         }
     }
 
@@ -132,7 +132,7 @@ public class PointMomentViewModel : ValidatableViewModelBase, ILoadViewModel
             _xGlobal = (_xLocal + Span?.X0) ?? Length.Zero;
             _xGlobalRelative = (_xGlobal / _spanService.BeamLength).Round(4);
             if (RaiseValidation(nameof(X_LocalRelative)).IsValid)
-                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(X: _xGlobal)));
+                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(xGlobal: _xGlobal)));
         }
     }
 
@@ -149,7 +149,7 @@ public class PointMomentViewModel : ValidatableViewModelBase, ILoadViewModel
             _xLocalRelative = Span != null ? (_xLocal / Span.Length).Round(4) : 0.5;
             _xGlobalRelative = (_xGlobal / _spanService.BeamLength).Round(4);
             if (RaiseValidation(nameof(X_Global)).IsValid)
-                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(X: _xGlobal)));
+                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(xGlobal: _xGlobal)));
         }
     }
 
@@ -166,7 +166,7 @@ public class PointMomentViewModel : ValidatableViewModelBase, ILoadViewModel
             _xLocal = (_xGlobal - Span?.X0) ?? Length.Zero;
             _xLocalRelative = Span != null ? (_xLocal / Span.Length).Round(4) : 0.5;
             if (RaiseValidation(nameof(X_GlobalRelative)).IsValid)
-                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(X: _xGlobal)));
+                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(xGlobal: _xGlobal)));
         }
     }
 
@@ -185,15 +185,15 @@ public class PointMomentViewModel : ValidatableViewModelBase, ILoadViewModel
             {
                 _xGlobal = LoadCoordinates switch
                 {
-                    Core.Domain.Loads.LoadCoordinates.Local_Relative => (Span is null) ? X_Local : Span.X0 + X_LocalRelative * Span.Length,
-                    Core.Domain.Loads.LoadCoordinates.Local => (Span?.X0 ?? Length.Zero) + X_Local,
-                    Core.Domain.Loads.LoadCoordinates.Global => X_Global,
-                    Core.Domain.Loads.LoadCoordinates.Global_Relative => X_GlobalRelative * _spanService.BeamLength,
+                    Core.Domain.Loads.LoadCoordinates.LocalRelative => (Span is null) ? X_Local : Span.X0 + X_LocalRelative * Span.Length,
+                    Core.Domain.Loads.LoadCoordinates.LocalAbsolute => (Span?.X0 ?? Length.Zero) + X_Local,
+                    Core.Domain.Loads.LoadCoordinates.GlobalAbsolute => X_Global,
+                    Core.Domain.Loads.LoadCoordinates.GlobalRelative => X_GlobalRelative * _spanService.BeamLength,
                     _ => throw new NotImplementedException()
                 };
                 // Only X is written back. The span itself is never stored on the moment, so it is
                 // derived again from X later.
-                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(X: _xGlobal)));
+                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(xGlobal: _xGlobal)));
             }
         }
     }
@@ -208,7 +208,7 @@ public class PointMomentViewModel : ValidatableViewModelBase, ILoadViewModel
             // rejected.
             this.RaisePropertyChanged(nameof(LoadCoordinates));
             if (RaiseValidation(nameof(LoadCoordinates)).IsValid)
-                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(coordinates: value)));
+                _loadService.RefreshLoadCase(LoadCase.ReplaceLoad(PointMoment.UpdateWith(loadCoordinates: value)));
         }
     }
 

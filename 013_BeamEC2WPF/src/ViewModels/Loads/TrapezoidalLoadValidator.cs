@@ -12,7 +12,7 @@ public class TrapezoidalLoadValidator : AbstractValidator<TrapezoidalLoadViewMod
             {
                 // Local modes measure from a span origin, so they cannot be resolved without a
                 // span.
-                if ((loadCoordinates is LoadCoordinates.Local_Relative or LoadCoordinates.Local) && context.InstanceToValidate.Span == null)
+                if ((loadCoordinates is LoadCoordinates.LocalRelative or LoadCoordinates.LocalAbsolute) && context.InstanceToValidate.Span == null)
                 {
                     context.AddFailure("Span", "Must provide a Span for Local Coordinates.");
                 }
@@ -21,7 +21,7 @@ public class TrapezoidalLoadValidator : AbstractValidator<TrapezoidalLoadViewMod
         RuleFor(x => x.X0_GlobalRelative)
             .Custom((x0, context) =>
             {
-                string vpName = LoadCoordinateRules.DisplayedCoordinate(context.InstanceToValidate.LoadCoordinates, nameof(TrapezoidalLoadViewModel.X0));
+                string vpName = LoadCoordinateRules.DisplayedCoordinate(context.InstanceToValidate.LoadCoordinates, "X0");
                 // X0 equal to X1 fails too. That rejects a load of zero length.
                 if (x0 >= context.InstanceToValidate.X1_GlobalRelative)
                 {
@@ -40,7 +40,7 @@ public class TrapezoidalLoadValidator : AbstractValidator<TrapezoidalLoadViewMod
             {
                 // The failure is reported under the coordinate the user currently sees in the
                 // chosen mode, not under the relative property that was validated.
-                string vpName = LoadCoordinateRules.DisplayedCoordinate(context.InstanceToValidate.LoadCoordinates, nameof(TrapezoidalLoadViewModel.X1));
+                string vpName = LoadCoordinateRules.DisplayedCoordinate(context.InstanceToValidate.LoadCoordinates, "X1");
                 if (x1 <= context.InstanceToValidate.X0_GlobalRelative)
                 {
                     context.AddFailure(vpName, "X1 must be larger than X0.");

@@ -159,7 +159,7 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
             _loadService.RefreshLoadCase(
                 LoadCase.ReplaceLoad(
                     TrapezoidalLoad.UpdateWith(
-                        amplitudeQ0: value)));
+                        q0: value)));
     }
     }
 
@@ -172,7 +172,7 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
             _loadService.RefreshLoadCase(
                 LoadCase.ReplaceLoad(
                     TrapezoidalLoad.UpdateWith(
-                        amplitudeQ1: value)));
+                        q1: value)));
     }
     }
 
@@ -197,7 +197,7 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
                         TrapezoidalLoad.UpdateWith(
-                            x0_Global: _x0Global)));
+                            x0Global: _x0Global)));
 }
         }
     }
@@ -217,7 +217,7 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
                         TrapezoidalLoad.UpdateWith(
-                            x1_Global: _x1Global)));
+                            x1Global: _x1Global)));
 }
         }
     }
@@ -238,7 +238,7 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
                         TrapezoidalLoad.UpdateWith(
-                            x0_Global: _x0Global)));
+                            x0Global: _x0Global)));
 }
         }
     }
@@ -258,7 +258,7 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
                         TrapezoidalLoad.UpdateWith(
-                            x1_Global: _x1Global)));
+                            x1Global: _x1Global)));
 }
         }
     }
@@ -281,7 +281,7 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
                         TrapezoidalLoad.UpdateWith(
-                            x0_Global: _x0Global)));
+                            x0Global: _x0Global)));
 }
         }
     }
@@ -305,7 +305,7 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
                         TrapezoidalLoad.UpdateWith(
-                            x1_Global: _x1Global)));
+                            x1Global: _x1Global)));
 }
         }
     }
@@ -327,7 +327,7 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
                         TrapezoidalLoad.UpdateWith(
-                            x0_Global: _x0Global)));
+                            x0Global: _x0Global)));
 }
         }
     }
@@ -347,7 +347,7 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
                         TrapezoidalLoad.UpdateWith(
-                            x1_Global: _x1Global)));
+                            x1Global: _x1Global)));
 }
         }
     }
@@ -373,19 +373,19 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
                     // gives 5 m. Beam_Absolute keeps the global value unchanged.
                     _x0Global = LoadCoordinates switch
                     {
-                        LoadCoordinates.Span_Start => _span != null ? _span.X0 + X0_LocalRelative * _span.Length : X0_Local,
-                        LoadCoordinates.Span_End => (_span?.X0 ?? Length.Zero) + X0_Local,
-                        LoadCoordinates.Beam_Absolute => X0_Global,
-                        LoadCoordinates.Beam_Relative => X0_GlobalRelative * _spanService.BeamLength,
+                        LoadCoordinates.LocalRelative => _span != null ? _span.X0 + X0_LocalRelative * _span.Length : X0_Local,
+                        LoadCoordinates.LocalAbsolute => (_span?.X0 ?? Length.Zero) + X0_Local,
+                        LoadCoordinates.GlobalAbsolute => X0_Global,
+                        LoadCoordinates.GlobalRelative => X0_GlobalRelative * _spanService.BeamLength,
                         _ => throw new ArgumentOutOfRangeException(nameof(LoadCoordinates))
                     };
 
                     _x1Global = LoadCoordinates switch
                     {
-                        LoadCoordinates.Span_Start => _span != null ? _span.X0 + X1_LocalRelative * _span.Length : X1_Local,
-                        LoadCoordinates.Span_End => (_span?.X0 ?? Length.Zero) + X1_Local,
-                        LoadCoordinates.Beam_Absolute => X1_Global,
-                        LoadCoordinates.Beam_Relative => X1_GlobalRelative * _spanService.BeamLength,
+                        LoadCoordinates.LocalRelative => _span != null ? _span.X0 + X1_LocalRelative * _span.Length : X1_Local,
+                        LoadCoordinates.LocalAbsolute => (_span?.X0 ?? Length.Zero) + X1_Local,
+                        LoadCoordinates.GlobalAbsolute => X1_Global,
+                        LoadCoordinates.GlobalRelative => X1_GlobalRelative * _spanService.BeamLength,
                         _ => throw new ArgumentOutOfRangeException(nameof(LoadCoordinates))
                     };
 
@@ -394,8 +394,8 @@ public class TrapezoidalLoadViewModel : ValidatableViewModelBase, ILoadViewModel
                     _loadService.RefreshLoadCase(
                         LoadCase.ReplaceLoad(
                             TrapezoidalLoad.UpdateWith(
-                                x0_Global: _x0Global,
-                                x1_Global: _x1Global)));
+                                x0Global: _x0Global,
+                                x1Global: _x1Global)));
 }
             }
         }

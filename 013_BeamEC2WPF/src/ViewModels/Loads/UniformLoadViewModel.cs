@@ -136,11 +136,11 @@ public class UniformLoadViewModel : ValidatableViewModelBase, IDistributedLoadVi
             _x0Global = _x0Local + Span?.X0 ?? Length.Zero;
             _x0GlobalRelative = (_x0Global / _spanService.BeamLength).Round(4);
 
-            if (RaiseValidation().IsValid)
+            if (RaiseValidation(nameof(X0_Local)).IsValid)
             {
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
-                        UniformLoad.UpdateWith(X0: (Optional<Length>)_x0Global)));
+                        UniformLoad.UpdateWith(x0Global: (Optional<Length>)_x0Global)));
             }
         }
     }
@@ -155,11 +155,11 @@ public class UniformLoadViewModel : ValidatableViewModelBase, IDistributedLoadVi
             _x1Global = _x1Local + Span?.X0 ?? Length.Zero;
             _x1GlobalRelative = (_x1Global / _spanService.BeamLength).Round(4);
 
-            if (RaiseValidation().IsValid)
+            if (RaiseValidation(nameof(X1_Local)).IsValid)
             {
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
-                        UniformLoad.UpdateWith(X1: (Optional<Length>)_x1Global)));
+                        UniformLoad.UpdateWith(x1Global: (Optional<Length>)_x1Global)));
             }
         }
     }
@@ -177,11 +177,11 @@ public class UniformLoadViewModel : ValidatableViewModelBase, IDistributedLoadVi
             _x0Global = _x0Local + Span?.X0 ?? Length.Zero;
             _x0GlobalRelative = (_x0Global / _spanService.BeamLength).Round(4);
 
-            if (RaiseValidation().IsValid)
+            if (RaiseValidation(nameof(X0_LocalRelative)).IsValid)
             {
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
-                        UniformLoad.UpdateWith(X0: (Optional<Length>)_x0Global)));
+                        UniformLoad.UpdateWith(x0Global: (Optional<Length>)_x0Global)));
             }
         }
     }
@@ -196,11 +196,11 @@ public class UniformLoadViewModel : ValidatableViewModelBase, IDistributedLoadVi
             _x1Global = _x1Local + Span?.X0 ?? Length.Zero;
             _x1GlobalRelative = (_x1Global / _spanService.BeamLength).Round(4);
 
-            if (RaiseValidation().IsValid)
+            if (RaiseValidation(nameof(X1_LocalRelative)).IsValid)
             {
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
-                        UniformLoad.UpdateWith(X1: (Optional<Length>)_x1Global)));
+                        UniformLoad.UpdateWith(x1Global: (Optional<Length>)_x1Global)));
             }
         }
     }
@@ -220,11 +220,11 @@ public class UniformLoadViewModel : ValidatableViewModelBase, IDistributedLoadVi
             _x0LocalRelative = Span is not null ? (_x0Local / Span.Length).Round(4) : 0d;
             _x0GlobalRelative = (_x0Global / _spanService.BeamLength).Round(4);
 
-            if (RaiseValidation().IsValid)
+            if (RaiseValidation(nameof(X0_Global)).IsValid)
             {
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
-                        UniformLoad.UpdateWith(X0: (Optional<Length>)_x0Global)));
+                        UniformLoad.UpdateWith(x0Global: (Optional<Length>)_x0Global)));
             }
         }
     }
@@ -240,11 +240,11 @@ public class UniformLoadViewModel : ValidatableViewModelBase, IDistributedLoadVi
             _x1LocalRelative = Span is not null ? (_x1Local / Span.Length).Round(4) : 1d;
             _x1GlobalRelative = (_x1Global / _spanService.BeamLength).Round(4);
 
-            if (RaiseValidation().IsValid)
+            if (RaiseValidation(nameof(X1_Global)).IsValid)
             {
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
-                        UniformLoad.UpdateWith(X1: (Optional<Length>)_x1Global)));
+                        UniformLoad.UpdateWith(x1Global: (Optional<Length>)_x1Global)));
             }
         }
     }
@@ -263,11 +263,11 @@ public class UniformLoadViewModel : ValidatableViewModelBase, IDistributedLoadVi
             _x0Local = _x0Global - Span?.X0 ?? Length.Zero;
             _x0LocalRelative = Span is not null ? (_x0Local / Span.Length).Round(4) : 0d;
 
-            if (RaiseValidation().IsValid)
+            if (RaiseValidation(nameof(X0_GlobalRelative)).IsValid)
             {
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
-                        UniformLoad.UpdateWith(X0: (Optional<Length>)_x0Global)));
+                        UniformLoad.UpdateWith(x0Global: (Optional<Length>)_x0Global)));
             }
         }
     }
@@ -283,11 +283,11 @@ public class UniformLoadViewModel : ValidatableViewModelBase, IDistributedLoadVi
             _x1Local = _x1Global - Span?.X0 ?? Length.Zero;
             _x1LocalRelative = Span is not null ? (_x1Local / Span.Length).Round(4) : 1d;
 
-            if (RaiseValidation().IsValid)
+            if (RaiseValidation(nameof(X1_GlobalRelative)).IsValid)
             {
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
-                        UniformLoad.UpdateWith(X1: (Optional<Length>)_x1Global)));
+                        UniformLoad.UpdateWith(x1Global: (Optional<Length>)_x1Global)));
             }
         }
     }
@@ -312,22 +312,22 @@ public class UniformLoadViewModel : ValidatableViewModelBase, IDistributedLoadVi
                 // length of 5 m gives 7.25 m. An unknown mode throws.
                 var x0 = LoadCoordinates switch
                 {
-                    LoadCoordinates.SpanCoordinatesRelative =>
+                    LoadCoordinates.LocalRelative =>
                         _span is null ? X0_Local : _span.X0 + X0_LocalRelative * _span.Length,
-                    LoadCoordinates.SpanCoordinatesAbsolute => (Span?.X0 ?? Length.Zero) + X0_Local,
-                    LoadCoordinates.GlobalCoordinatesAbsolute => X0_Global,
-                    LoadCoordinates.GlobalCoordinatesRelative => X0_GlobalRelative * _spanService.BeamLength,
+                    LoadCoordinates.LocalAbsolute => (Span?.X0 ?? Length.Zero) + X0_Local,
+                    LoadCoordinates.GlobalAbsolute => X0_Global,
+                    LoadCoordinates.GlobalRelative => X0_GlobalRelative * _spanService.BeamLength,
                     _ => throw new NotImplementedException()
                 };
                 _x0Global = x0;
 
                 var x1 = LoadCoordinates switch
                 {
-                    LoadCoordinates.SpanCoordinatesRelative =>
+                    LoadCoordinates.LocalRelative =>
                         _span is null ? X1_Local : _span.X0 + X1_LocalRelative * _span.Length,
-                    LoadCoordinates.SpanCoordinatesAbsolute => (Span?.X0 ?? Length.Zero) + X1_Local,
-                    LoadCoordinates.GlobalCoordinatesAbsolute => X1_Global,
-                    LoadCoordinates.GlobalCoordinatesRelative => X1_GlobalRelative * _spanService.BeamLength,
+                    LoadCoordinates.LocalAbsolute => (Span?.X0 ?? Length.Zero) + X1_Local,
+                    LoadCoordinates.GlobalAbsolute => X1_Global,
+                    LoadCoordinates.GlobalRelative => X1_GlobalRelative * _spanService.BeamLength,
                     _ => throw new NotImplementedException()
                 };
                 _x1Global = x1;
@@ -337,8 +337,8 @@ public class UniformLoadViewModel : ValidatableViewModelBase, IDistributedLoadVi
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(
                         UniformLoad.UpdateWith(loadCoordinates: (Optional<LoadCoordinates>)LoadCoordinates,
-                                               X0: (Optional<Length>)_x0Global,
-                                               X1: (Optional<Length>)_x1Global)));
+                                               x0Global: (Optional<Length>)_x0Global,
+                                               x1Global: (Optional<Length>)_x1Global)));
             }
         }
     }
@@ -354,7 +354,7 @@ public class UniformLoadViewModel : ValidatableViewModelBase, IDistributedLoadVi
             // Raised explicitly so the view updates even when the edit is rejected by validation.
             this.RaisePropertyChanged(nameof(LoadCoordinates));
 
-            if (RaiseValidation().IsValid)
+            if (RaiseValidation(nameof(LoadCoordinates)).IsValid)
             {
                 _loadService.RefreshLoadCase(
                     LoadCase.ReplaceLoad(

@@ -71,8 +71,8 @@ public class CreepShrinkageViewModel : ViewModelBase
             // The parameters are a record and are copied with one field changed; the material is
             // rebuilt and handed to RefreshModel, so nothing is mutated in place.
             var modifiedCreepShrinkage = ModelService.BeamModel.ConcreteMaterial.CreepShrinkageParameters with { t = value };
-            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(CreepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
-            ModelService.RefreshModel(ConcreteMaterial: modifiedConcreteMaterial);
+            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(creepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
+            ModelService.RefreshModel(concrete: modifiedConcreteMaterial);
         }
     }
 
@@ -82,8 +82,8 @@ public class CreepShrinkageViewModel : ViewModelBase
         set
         {
             var modifiedCreepShrinkage = ModelService.BeamModel.ConcreteMaterial.CreepShrinkageParameters with { t0 = value };
-            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(CreepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
-            ModelService.RefreshModel(ConcreteMaterial: modifiedConcreteMaterial);
+            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(creepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
+            ModelService.RefreshModel(concrete: modifiedConcreteMaterial);
         }
     }
 
@@ -93,8 +93,8 @@ public class CreepShrinkageViewModel : ViewModelBase
         set
         {
             var modifiedCreepShrinkage = ModelService.BeamModel.ConcreteMaterial.CreepShrinkageParameters with { RH = value };
-            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(CreepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
-            ModelService.RefreshModel(ConcreteMaterial: modifiedConcreteMaterial);
+            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(creepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
+            ModelService.RefreshModel(concrete: modifiedConcreteMaterial);
         }
     }
 
@@ -104,8 +104,8 @@ public class CreepShrinkageViewModel : ViewModelBase
         set
         {
             var modifiedCreepShrinkage = ModelService.BeamModel.ConcreteMaterial.CreepShrinkageParameters with { CementClass = value };
-            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(CreepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
-            ModelService.RefreshModel(ConcreteMaterial: modifiedConcreteMaterial);
+            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(creepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
+            ModelService.RefreshModel(concrete: modifiedConcreteMaterial);
         }
     }
 
@@ -115,8 +115,8 @@ public class CreepShrinkageViewModel : ViewModelBase
         set
         {
             var modifiedCreepShrinkage = ModelService.BeamModel.ConcreteMaterial.CreepShrinkageParameters with { DryingExposed = value };
-            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(CreepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
-            ModelService.RefreshModel(ConcreteMaterial: modifiedConcreteMaterial);
+            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(creepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
+            ModelService.RefreshModel(concrete: modifiedConcreteMaterial);
         }
     }
 
@@ -126,8 +126,8 @@ public class CreepShrinkageViewModel : ViewModelBase
         set
         {
             var modifiedCreepShrinkage = ModelService.BeamModel.ConcreteMaterial.CreepShrinkageParameters with { CalculateCreepShrinkageAuto = value };
-            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(CreepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
-            ModelService.RefreshModel(ConcreteMaterial: modifiedConcreteMaterial);
+            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(creepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
+            ModelService.RefreshModel(concrete: modifiedConcreteMaterial);
         }
     }
 
@@ -139,8 +139,8 @@ public class CreepShrinkageViewModel : ViewModelBase
         set
         {
             var modifiedCreepShrinkage = ModelService.BeamModel.ConcreteMaterial.CreepShrinkageParameters with { UserdefinedCreep = value };
-            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(CreepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
-            ModelService.RefreshModel(ConcreteMaterial: modifiedConcreteMaterial);
+            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(creepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
+            ModelService.RefreshModel(concrete: modifiedConcreteMaterial);
         }
     }
     public double Shrinkage
@@ -149,8 +149,8 @@ public class CreepShrinkageViewModel : ViewModelBase
         set
         {
             var modifiedCreepShrinkage = ModelService.BeamModel.ConcreteMaterial.CreepShrinkageParameters with { UserdefinedShrinkage = value };
-            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(CreepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
-            ModelService.RefreshModel(ConcreteMaterial: modifiedConcreteMaterial);
+            var modifiedConcreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(creepShrinkageParameters: new Optional<CreepShrinkageParameters>(modifiedCreepShrinkage));
+            ModelService.RefreshModel(concrete: modifiedConcreteMaterial);
         }
     }
 

@@ -174,14 +174,14 @@ public class DiameterAnchorageViewModel : ReactiveObject
                 : h - parms.ActualCover - 0.5 * Diameter;
 
             var anchorageLength = AnchorageLengthCalculator.GetAnchorageLength(parms,
-                _parent.ModelService.BeamModel.ConcreteMaterial, h, a);
-            return new CalculationViewModel<Length>(anchorageLength, propertyName: propertyName);
+                _parent.ModelService.BeamModel.ConcreteMaterial, h, a, true);
+            return new CalculationViewModel<Length>(anchorageLength, null, null, null, shortDescription: propertyName);
         }
 
         // In manual mode the value is wrapped as user-defined, so the report shows no derivation,
         // only the user multiple times the diameter.
         return new CalculationViewModel<Length>(
             Calculation<Length>.UserDefined(relativeLength * Diameter, $"l{"bd".Sub()}",
-                static x => x.ToUnitValue()), propertyName: propertyName);
+                static x => x.ToUnitValue()), null, null, null, shortDescription: propertyName);
     }
 }

@@ -7,40 +7,22 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using UnitsNet;
 using BeamEC2.Model.Service;
-using BeamEC2.Core.Concrete;
 using BeamEC2.Model.Service;
 using BeamEC2.Utilities;
 using Splat;
 using System.Reactive.Subjects;
-using BeamEC2.Core.Eurocode.ConcreteStructure;
-using BeamEC2.Core.Concrete;
 using BeamEC2.Utilities.Extensions;
-using BeamEC2.Core.StructureNationality;
 using BeamEC2.Core.Eurocode;
 using BeamEC2.Core.Eurocode.NationalAnnex;
 using BeamEC2.Utilities.Extensions;
 using ToastNotifications.Messages;
-using BeamEC2.Core.Reinforcement;
 using BeamEC2.Core.Material.Concrete;
-using BeamEC2.Core.Geometry;
-using BeamEC2.Core.Eurocode.NationalAnnex.Denmark;
-using BeamEC2.Core.Global;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
-using BeamEC2.Core.Concrete.ReinforcementRequirements;
 using BeamEC2.Core.Reporting;
-using BeamEC2.Core.Reinforcement.Reinforcement1D;
 using MaterialDesignThemes.Wpf;
 using System.Collections.Immutable;
-using DryIoc;
-using AngleSharp;
-using AngleSharp.Dom;
-using ReactiveMarbles.ObservableEvents;
-using Microsoft.Extensions.DependencyInjection.Extensions;
-using BeamEC2.Core.Load;
-using BeamEC2.Utilities.Services;
 using UnitsNet.Units;
-using GenericResult;
 using BeamEC2.Model.Model;
 using FluentValidation;
 
@@ -105,7 +87,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                         // rejected entry therefore stores zero rather than keeping the previous
                         // manual value.
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualMaximumCrackWidth_UpperEdge = newLength;
                     },
@@ -124,7 +106,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     (v) =>
                     {
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualMaximumCrackWidth_LowerEdge = newLength;
                     },
@@ -155,7 +137,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     (v) =>
                     {
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualMinimumConcreteCover_UpperEdge = newLength;
                     },
@@ -186,7 +168,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     (v) =>
                     {
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualMinimumConcreteCover_LowerEdge = newLength;
                     },
@@ -206,7 +188,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     (v) =>
                     {
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualMinimumConcreteCoverSide = newLength;
                     },
@@ -269,7 +251,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     (v) =>
                     {
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualMaximumCrackWidth_UpperEdge = newLength;
                     },
@@ -300,7 +282,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     (v) =>
                     {
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualMinimumConcreteCover_LowerEdge = newLength;
                     },
@@ -320,7 +302,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     (v) =>
                     {
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualMinimumConcreteCoverSide = newLength;
                     },
@@ -381,12 +363,12 @@ namespace BeamEC2.WPF.ViewModels.Material
                     modelService1.WhenAnyValue(x =>
                             x.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters
                                 .ActualBarCenterSpacing)
-                        .Select(o => o - ReinforcementBase.BarDiameter)
+                        .Select(o => o - modelService1.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ReinforcementDiameter)
                         .Select(o => o.Millimeters),
                     (v) =>
                     {
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualFreeBarSpacingUpperEdge = newLength;
                     },
@@ -401,12 +383,12 @@ namespace BeamEC2.WPF.ViewModels.Material
                     modelService1.WhenAnyValue(x =>
                             x.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters
                                 .ActualBarCenterSpacing)
-                        .Select(o => o - ReinforcementBase.BarDiameter)
+                        .Select(o => o - modelService1.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ReinforcementDiameter)
                         .Select(o => o.Millimeters),
                     (v) =>
                     {
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualFreeBarSpacingLowerEdge = newLength;
                     },
@@ -421,12 +403,12 @@ namespace BeamEC2.WPF.ViewModels.Material
                     modelService1.WhenAnyValue(x =>
                             x.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters
                                 .ActualLayerCenterSpacing)
-                        .Select(o => o - ReinforcementBase.BarDiameter)
+                        .Select(o => o - modelService1.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ReinforcementDiameter)
                         .Select(o => o.Millimeters),
                     (v) =>
                     {
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualFreeLayerSpacingUpperEdge = newLength;
                     },
@@ -441,12 +423,12 @@ namespace BeamEC2.WPF.ViewModels.Material
                     modelService1.WhenAnyValue(x =>
                             x.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters
                                 .ActualLayerCenterSpacing)
-                        .Select(o => o - ReinforcementBase.BarDiameter)
+                        .Select(o => o - modelService1.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ReinforcementDiameter)
                         .Select(o => o.Millimeters),
                     (v) =>
                     {
                         var validated =
-                            ModelValidator.ValidateValue(v, Length.FromMillimeters);
+                            ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
                         var newLength = validated.GetValueOrDefault(Length.Zero);
                         latestManualFreeLayerSpacingLowerEdge = newLength;
                     },
@@ -466,7 +448,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                         .BeamModel
                         .ConcreteMaterial
                         .NationalAnnex)
-                .Select(o => o.Title)
+                .Select(o => o.Name)
                 .ToPropertyEx(this,
                     x => x.TableD1_Header);
 
@@ -476,7 +458,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                         .BeamModel
                         .ConcreteMaterial
                         .NationalAnnex)
-                .Select(o => o.Title)
+                .Select(o => o.Name)
                 .ToPropertyEx(this,
                     x => x.TableD2_Header);
             modelService1
@@ -485,7 +467,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                         .BeamModel
                         .ConcreteMaterial
                         .NationalAnnex)
-                .Select(o => o.Title)
+                .Select(o => o.Name)
                 .ToPropertyEx(this,
                     x => x.TableD3_Header);
 
@@ -495,7 +477,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                         .BeamModel
                         .ConcreteMaterial
                         .NationalAnnex)
-                .Select(o => o.Title)
+                .Select(o => o.Name)
                 .ToPropertyEx(this,
                     x => x.TableD1_Uri);    
 

@@ -47,7 +47,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     UseDifferentUpperAndLower = value
                 };
                 var concreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(exposureClassInputParameters: exClassInputParams);
-                ModelService.RefreshModel(mConcreteMaterial : concreteMaterial);
+                ModelService.RefreshModel(concrete : concreteMaterial);
             }
         }
 
@@ -57,7 +57,7 @@ namespace BeamEC2.WPF.ViewModels.Material
             set
             {
                 var concreteMaterial = ModelService.BeamModel.ConcreteMaterial.WithExposureClassEnforced(value);
-                ModelService.RefreshModel(mConcreteMaterial: concreteMaterial);
+                ModelService.RefreshModel(concrete: concreteMaterial);
             }
         }
 
@@ -69,10 +69,10 @@ namespace BeamEC2.WPF.ViewModels.Material
                 // When upper and lower are not set separately, a new upper class is written to
                 // both edges so they stay equal; otherwise only the upper edge changes.
                 var concreteMaterial = !UseDifferentUpperAndLower
-                    ? ModelService.BeamModel.ConcreteMaterial.UpdateWith(exposureClass_Upper_Edge: value, exposureClass_Lower_Edge: value)
-                    : ModelService.BeamModel.ConcreteMaterial.UpdateWith(exposureClass_Upper_Edge: value);
+                    ? ModelService.BeamModel.ConcreteMaterial.UpdateWith(exposureClass_UpperEdge: value, exposureClass_LowerEdge: value)
+                    : ModelService.BeamModel.ConcreteMaterial.UpdateWith(exposureClass_UpperEdge: value);
 
-                ModelService.RefreshModel(mConcreteMaterial : concreteMaterial);
+                ModelService.RefreshModel(concrete : concreteMaterial);
             }
         }
 
@@ -84,8 +84,8 @@ namespace BeamEC2.WPF.ViewModels.Material
                 // The lower edge is always written alone, even when the edges are meant to be
                 // shared, so it can differ from the upper edge until the upper class is set again.
                 var concreteMaterial = ModelService.BeamModel.ConcreteMaterial.UpdateWith(
-                    exposureClass_Lower_Edge: value);
-                ModelService.RefreshModel(mConcreteMaterial : concreteMaterial);
+                    exposureClass_LowerEdge: value);
+                ModelService.RefreshModel(concrete : concreteMaterial);
             }
         }
     }

@@ -25,7 +25,7 @@ public partial class ExposureClassViewModel : ViewModelBase
                 exposureClassInputParameters: exposureClassInputParameters);
             // RefreshModel takes the whole rebuilt concrete material, so each setter sends one
             // complete new material rather than a single field.
-            ModelService.RefreshModel(concreteMaterial: concreteParameters);
+            ModelService.RefreshModel(concrete: concreteParameters);
         }
     }
 
@@ -38,7 +38,7 @@ public partial class ExposureClassViewModel : ViewModelBase
                 ModelService.BeamModel.ConcreteMaterial.ExposureClassInputParameters with { PCKlinker = value };
             var concreteParameters = ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 exposureClassInputParameters: exposureClassInputParameters);
-            ModelService.RefreshModel(concreteMaterial: concreteParameters);
+            ModelService.RefreshModel(concrete: concreteParameters);
         }
     }
 
@@ -51,7 +51,7 @@ public partial class ExposureClassViewModel : ViewModelBase
                 ModelService.BeamModel.ConcreteMaterial.ExposureClassInputParameters with { Korrosionskanslig = value };
             var concreteParameters = ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 exposureClassInputParameters: exposureClassInputParameters);
-            ModelService.RefreshModel(concreteMaterial: concreteParameters);
+            ModelService.RefreshModel(concrete: concreteParameters);
         }
     }
 
@@ -67,7 +67,7 @@ public partial class ExposureClassViewModel : ViewModelBase
                 };
             var concreteParameters = ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 exposureClassInputParameters: exposureClassInputParameters);
-            ModelService.RefreshModel(concreteMaterial: concreteParameters);
+            ModelService.RefreshModel(concrete: concreteParameters);
         }
     }
 
@@ -80,7 +80,7 @@ public partial class ExposureClassViewModel : ViewModelBase
                 ModelService.BeamModel.ConcreteMaterial.ExposureClassInputParameters with { MaxVctEkv = value };
             var concreteParameters = ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 exposureClassInputParameters: exposureClassInputParameters);
-            ModelService.RefreshModel(concreteMaterial: concreteParameters);
+            ModelService.RefreshModel(concrete: concreteParameters);
         }
     }
 

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using BeamEC2.Core.Material.Concrete.ConcreteQuality;
 using BeamEC2.Core.Material.Concrete.ReinforcementQuality;
 using BeamEC2.Model.Service;
+using BeamEC2.WPF.Services;
 using BeamEC2.Utilities.Extensions;
 using DynamicData;
 using ReactiveUI;
@@ -115,7 +116,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                 new("f" + "cm".Sub(), "Concrete mean compressive strength", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteQuality!.fcm).Select(x => x.Value), x => { }, _settingsService.WhenAnyValue(x => x.PressureUnitString), ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteQuality).Select(x => x is not ConcreteCustom)),
                 new("f" + "ctk0,05".Sub(), "Concrete 5th-percentile tensile strength", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteQuality!.fctk005).Select(x => x.Value), x => { }, _settingsService.WhenAnyValue(x => x.PressureUnitString), ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteQuality).Select(x => x is not ConcreteCustom)),
                 new("f" + "ctm".Sub(), "Concrete mean tensile strength", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteQuality!.fctm).Select(x => x.Value), x => { }, _settingsService.WhenAnyValue(x => x.PressureUnitString), ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteQuality).Select(x => x is not ConcreteCustom)),
-                new("E" + "cm".Sub(), "Concrete mean elasticity modulus", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteQuality!.Ecm).Select(x => x.GigaPascals), x => { }, Observable.Return("GPa"), ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteQuality).Select(x => x is not ConcreteCustom)),
+                new("E" + "cm".Sub(), "Concrete mean elasticity modulus", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteQuality!.Ecm).Select(x => x.Gigapascals), x => { }, Observable.Return("GPa"), ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteQuality).Select(x => x is not ConcreteCustom)),
                 new("CO" + "2".Sub(), "Concrete GWP (Global Warming Potential)", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteCO2Factor), x => { }, Observable.Return("kg CO₂eq/m³"), Observable.CombineLatest(ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial), this.WhenAnyValue(x => x.Lavkarbonklasse), this.WhenAnyValue(x => x.BoverketsKlimatdatabas), (concreteMaterial, lavkarbonklasse, boverketsKlimatdatabas) => concreteMaterial?.ConcreteQuality is not ConcreteCustom)),
                 new("Cost", "Concrete Cost", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteCostFactor), x => { }, Observable.Return("SEK/m³"), Observable.Return(true)),
             };
@@ -123,7 +124,7 @@ namespace BeamEC2.WPF.ViewModels.Material
             LongitudinalReinforcementOutputVariables = new List<OutputVariable>
             {
                 new("f" + "yk".Sub(), "Reinforcing steel characteristic yield strength", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.LongitudinalReinforcementQuality!.fyk).Select(x => x.Value), x => { }, _settingsService.WhenAnyValue(x => x.PressureUnitString), ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.LongitudinalReinforcementQuality).Select(x => x is not ReinforcementCustom)),
-                new("E" + "s".Sub(), "Reinforcing steel elasticity modulus", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.LongitudinalReinforcementQuality!.Es).Select(x => x.GigaPascals), x => { }, Observable.Return("GPa"), ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.LongitudinalReinforcementQuality).Select(x => x is not ReinforcementCustom)),
+                new("E" + "s".Sub(), "Reinforcing steel elasticity modulus", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.LongitudinalReinforcementQuality!.Es).Select(x => x.Gigapascals), x => { }, Observable.Return("GPa"), ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.LongitudinalReinforcementQuality).Select(x => x is not ReinforcementCustom)),
                 new("CO" + "2".Sub(), "Reinforcement GWP (Global Warming Potential)", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ReinforcementCO2Factor), x => { }, Observable.Return("kg CO₂eq/kg"), Observable.Return(true)),
                 new("Cost", "Reinforcement Cost", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ReinforcementCostFactor), x => { }, Observable.Return("SEK/kg"), Observable.Return(true)),
             };
@@ -131,7 +132,7 @@ namespace BeamEC2.WPF.ViewModels.Material
             ShearReinforcementOutputVariables = new List<OutputVariable>
             {
                 new("f" + "yk".Sub(), "Reinforcing steel characteristic yield strength", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ShearReinforcementQuality!.fyk).Select(x => x.Value), x => { }, _settingsService.WhenAnyValue(x => x.PressureUnitString), ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ShearReinforcementQuality).Select(x => x is not ReinforcementCustom)),
-                new("E" + "s".Sub(), "Reinforcing steel elasticity modulus", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ShearReinforcementQuality!.Es).Select(x => x.GigaPascals), x => { }, Observable.Return("GPa"), ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ShearReinforcementQuality).Select(x => x is not ReinforcementCustom)),
+                new("E" + "s".Sub(), "Reinforcing steel elasticity modulus", ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ShearReinforcementQuality!.Es).Select(x => x.Gigapascals), x => { }, Observable.Return("GPa"), ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ShearReinforcementQuality).Select(x => x is not ReinforcementCustom)),
             };
 
             ModelService
@@ -142,9 +143,10 @@ namespace BeamEC2.WPF.ViewModels.Material
                 // quality is matched by Name against the listed view models. First throws if the
                 // name is not among them, and the error handler then only writes the exception to
                 // the console, which ends this subscription.
-                ConcreteQuality = m.ConcreteQuality is ConcreteCustom
-                    ? ConcreteCustom.Default
-                    : ConcreteViewModels.Values.First(x => x.ConcreteQuality.Name == m.ConcreteQuality.Name).ConcreteQuality;
+                _concreteQuality = m.ConcreteQuality is ConcreteCustom
+                    ? ConcreteViewModels[ConcreteCustom.Default.Name]
+                    : ConcreteViewModels.Values.First(x => x.Concrete.Name == m.ConcreteQuality.Name);
+                this.RaisePropertyChanged(nameof(ConcreteQuality));
             })
             .Subscribe(_ => { }, exception => { Console.WriteLine(exception); });
 
@@ -163,41 +165,31 @@ namespace BeamEC2.WPF.ViewModels.Material
             // type check is exact, so a type derived from DefaultNationalAnnex still counts as
             // non-default.
             ReactiveUI.Fody.Helpers.ObservableAsPropertyExtensions.ToPropertyEx(ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.NationalAnnex)
-                .Select(x => x != null && x.GetType() != typeof(BeamEC2.Core.Eurocode.NationalAnnex.DefaultNationalAnnex)), this, x => x.IsLavkarbonklasseVisible);
+                .Select(x => x != null && x.GetType() != typeof(BeamEC2.Core.Eurocode.NationalAnnex.GeneralNationalAnnex)), this, x => x.IsLavkarbonklasseVisible);
 
             ReactiveUI.Fody.Helpers.ObservableAsPropertyExtensions.ToPropertyEx(ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.NationalAnnex)
-                .Select(x => x != null && x.GetType() != typeof(BeamEC2.Core.Eurocode.NationalAnnex.DefaultNationalAnnex)), this, x => x.IsBoverketsKlimatdatabasVisible);
+                .Select(x => x != null && x.GetType() != typeof(BeamEC2.Core.Eurocode.NationalAnnex.GeneralNationalAnnex)), this, x => x.IsBoverketsKlimatdatabasVisible);
 
             DynamicData.ObservableCacheEx.AsObservableCache(DynamicData.ObservableChangeSet.Create<Length, double>(cache =>
             {
                 // The returned subscription is the cleanup for the change set, so disposing the
                 // cache stops listening to the beam model. The cache only gains diameters here and
                 // never removes one that has left the model.
-                return ModelService.WhenAnyValue(x => x.BeamModel!.LongitudinalReinforcement).Subscribe(_ =>
-                {
-                    // Distinct drops duplicates, so two bar groups with the same diameter give one
-                    // anchorage row. AddOrUpdate on an existing key replaces rather than
-                    // duplicates, so re-firing on an unchanged model leaves one row per diameter.
-                    foreach (var diameter in ModelService.BeamModel!.LongitudinalReinforcement.LongitudinalReinforcements.SelectMany(x => x.BarGroups.Select(y => y.Diameter.Diameter)).Distinct())
-                    {
-                        cache.AddOrUpdate(diameter);
-                    }
-                });
+                return ProduceDiameterAnchorage(cache);
             }, x => x.Value!)).Connect()
-                .Transform(diameter => new DiameterAnchorageViewModel(diameter, ModelService))
+                .Transform(CreateAnchorage)
                 .ObserveOn(RxSchedulers.MainThreadScheduler)
-                .SortAndBind(out _diameterAnchorages, Comparer<DiameterAnchorageViewModel>.Create((x, y) => y.Value!.Value.CompareTo(x.Value!.Value)))
+                .SortAndBind(out _diameterAnchorages, Comparer<DiameterAnchorageViewModel>.Create((x, y) => y.Diameter.CompareTo(x.Diameter)))
                 .Subscribe();
 
-            CopyToClipboardCommand = this.CreateObservableCommand<StackPanel>(x => ImageUtilities.CopyToClipboard(x), "CopyToClipboardCommand", null, RxSchedulers.MainThreadScheduler);
+            CopyToClipboardCommand = this.CreateObservableCommand<StackPanel>(x => ClipboardService.CopyElementToClipboard(x), "CopyToClipboardCommand", null, RxSchedulers.MainThreadScheduler);
 
             // Macros are refreshed when the concrete quality, Lavkarbonklasse or
             // BoverketsKlimatdatabas changes. CombineLatest only fires once all three have
             // produced a value.
             Observable.CombineLatest(ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.ConcreteQuality), this.WhenAnyValue(x => x.Lavkarbonklasse), this.WhenAnyValue(x => x.BoverketsKlimatdatabas), (concreteQuality, lavkarbonklasse, boverketsKlimatdatabas) =>
             {
-                _propertyRegistry.UpdateMacros();
-                return Unit.Default;
+                return UpdateCO2(concreteQuality, lavkarbonklasse, boverketsKlimatdatabas);
             }).Subscribe();
 
             ModelService.WhenAnyValue(x => x.BeamModel!.ConcreteMaterial!.NationalAnnex)

@@ -13,7 +13,6 @@ using BeamEC2.Model.Service;
 using BeamEC2.Utilities.Helpers;
 using DynamicData;
 using DynamicData.Binding;
-using BeamEC2.WPF.ViewModels.Reactive;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 
@@ -45,8 +44,8 @@ public partial class MaterialViewModel : ValidatableViewModelBase
             _concreteQuality = value;
             // Only the concrete is passed as a present Optional; the other material fields keep
             // their current values through UpdateWith.
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial
-                .UpdateWith(concrete: new Optional<IConcreteQuality>(value.Concrete)));
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial
+                .UpdateWith(concreteQuality: new Optional<IConcreteQuality>(value.Concrete)));
         }
     }
     public SteelViewModel LongitudinalReinforcementQuality
@@ -55,8 +54,8 @@ public partial class MaterialViewModel : ValidatableViewModelBase
         set
         {
             _longitudinalReinforcementQuality = value;
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial
-                .UpdateWith(longitudinalReinforcement: new Optional<IReinforcementQuality>(value.Steel)));
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial
+                .UpdateWith(longitudinalReinforcementQuality: new Optional<IReinforcementQuality>(value.Steel)));
         }
     }
 
@@ -66,9 +65,9 @@ public partial class MaterialViewModel : ValidatableViewModelBase
     public IReadOnlyList<DuctilityClassChoice> DuctilityClassChoices { get; } =
     [
         new("Not stated", null),
-        new("A", DuctilityClass.Low),
-        new("B", DuctilityClass.Normal),
-        new("C", DuctilityClass.High),
+        new("A", DuctilityClass.A),
+        new("B", DuctilityClass.B),
+        new("C", DuctilityClass.C),
     ];
 
     public DuctilityClassChoice StatedDuctilityClass
@@ -84,7 +83,7 @@ public partial class MaterialViewModel : ValidatableViewModelBase
             if (value is null)
                 return;
 
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial
                 .UpdateWith(statedDuctilityClass: new Optional<DuctilityClass?>(value.DuctilityClass)));
         }
     }
@@ -94,8 +93,8 @@ public partial class MaterialViewModel : ValidatableViewModelBase
         set
         {
             _shearReinforcementQuality = value;
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial
-                .UpdateWith(shearReinforcement: new Optional<IReinforcementQuality>(value.Steel)));
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial
+                .UpdateWith(shearReinforcementQuality: new Optional<IReinforcementQuality>(value.Steel)));
         }
     }
 
@@ -109,8 +108,8 @@ public partial class MaterialViewModel : ValidatableViewModelBase
         get => ModelService.BeamModel.ConcreteMaterial.Ue_ActualRelativeAnchorageLength.Result;
         set
         {
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial
-                .UpdateWith(anchorageLength: new Optional<UnitsNet.Length>(value * ModelService.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ReinforcementDiameter)));
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial
+                .UpdateWith(ue_userdefinedAnchorageLength: new Optional<UnitsNet.Length>(value * ModelService.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ReinforcementDiameter)));
         }
     }
 

@@ -26,7 +26,7 @@ public partial class MaterialViewModel : ValidatableViewModelBase
         get => (Length)ModelService.BeamModel.ConcreteMaterial.Ue_ActualAbsoluteAnchorageLength;
         // Every setter replaces the material with an updated copy through RefreshModel rather than
         // mutating it, so the whole model is recomputed from the new value.
-        set => ModelService.RefreshModel(material: ModelService.BeamModel.ConcreteMaterial.UpdateWith(ue_actualAbsoluteAnchorageLength: value));
+        set => ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(ue_userdefinedAnchorageLength: value));
     }
 
     public double Le_RelativeAnchorageLength
@@ -34,13 +34,13 @@ public partial class MaterialViewModel : ValidatableViewModelBase
         get => ModelService.BeamModel.ConcreteMaterial.Le_ActualRelativeAnchorageLength.Result;
         // The relative factor is turned into an absolute length using the lower edge's main bar
         // diameter. For example, 40 with a 16 mm bar stores 640 mm.
-        set => ModelService.RefreshModel(material: ModelService.BeamModel.ConcreteMaterial.UpdateWith(le_actualAbsoluteAnchorageLength: value * ModelService.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ReinforcementDiameter));
+        set => ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(le_userdefinedAnchorageLength: value * ModelService.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ReinforcementDiameter));
     }
 
     public Length Le_AbsoluteAnchorageLength
     {
         get => (Length)ModelService.BeamModel.ConcreteMaterial.Le_ActualAbsoluteAnchorageLength;
-        set => ModelService.RefreshModel(material: ModelService.BeamModel.ConcreteMaterial.UpdateWith(le_actualAbsoluteAnchorageLength: value));
+        set => ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(le_userdefinedAnchorageLength: value));
     }
 
     public IReadOnlyCollection<LatexEquationLine> Ue_AnchorageLatexEquations
@@ -52,7 +52,7 @@ public partial class MaterialViewModel : ValidatableViewModelBase
     public bool CalculateAnchorageLengthAuto
     {
         get => ModelService.BeamModel.ConcreteMaterial.CalculateAnchorageLengthAuto;
-        set => ModelService.RefreshModel(material: ModelService.BeamModel.ConcreteMaterial.UpdateWith(calculateAnchorageLengthAuto: value));
+        set => ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(calculateAnchorageLengthAuto: value));
     }
 
     public double RelativeAnchorageLength
@@ -61,9 +61,9 @@ public partial class MaterialViewModel : ValidatableViewModelBase
         // One relative factor sets both edges, each scaled by its own edge's main bar diameter, so
         // the edges can end up with different absolute lengths. The getter reads only the upper
         // edge's relative value.
-        set => ModelService.RefreshModel(material: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
-            ue_actualAbsoluteAnchorageLength: value * ModelService.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ReinforcementDiameter,
-            le_actualAbsoluteAnchorageLength: value * ModelService.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ReinforcementDiameter));
+        set => ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+            ue_userdefinedAnchorageLength: value * ModelService.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ReinforcementDiameter,
+            le_userdefinedAnchorageLength: value * ModelService.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ReinforcementDiameter));
     }
 
     public ReadOnlyObservableCollection<DiameterAnchorageViewModel> DiameterAnchorages => _diameterAnchorages;

@@ -9,8 +9,6 @@ using BeamEC2.Core.Material.Concrete.CreepShrinkage;
 using BeamEC2.Core.Material.Concrete.ExposureClass;
 using BeamEC2.Core.Material.Concrete.ExposureClass.Enums;
 using BeamEC2.Core.Material.Concrete.ReinforcementQuality;
-using BeamEC2.Core.Material.ShearReinforcementType;
-using BeamEC2.Core.Services;
 using BeamEC2.Model;
 using BeamEC2.Model.CO2;
 using BeamEC2.Model.Service;
@@ -29,9 +27,6 @@ using UnitsNet.Units;
 using System.Windows;
 using System.Windows.Controls;
 using BeamEC2.Core.Eurocode.NationalAnnex;
-using BeamEC2.Core.Material.Earth;
-using BeamEC2.Model.NationalAnnex;
-using BeamEC2.WPF.Dialogs;
 using BeamEC2.Utilities.Extensions;
 
 namespace BeamEC2.WPF.ViewModels.Material;
@@ -52,7 +47,7 @@ public partial class MaterialViewModel : ValidatableViewModelBase
         // Casts the shear reinforcement quality to ReinforcementCustom, so this only holds while a
         // custom steel is selected; any other quality type throws InvalidCastException here. The
         // value is read as megapascal, so 500 becomes a yield strength of 500 MPa.
-        ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(shearReinforcementQuality: ((ReinforcementCustom)ModelService.BeamModel.ConcreteMaterial.ShearReinforcementQuality).UpdateWith(yieldStrength: Pressure.From(value, PressureUnit.Megapascal))));
+        ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(shearReinforcementQuality: ((ReinforcementCustom)ModelService.BeamModel.ConcreteMaterial.ShearReinforcementQuality).UpdateWith(fyk: Pressure.From(value, PressureUnit.Megapascal))));
 
     }
 
@@ -106,7 +101,7 @@ public partial class MaterialViewModel : ValidatableViewModelBase
         // A null result from the lookup leaves the existing global warming potential unchanged
         // instead of overwriting it.
         if (value != null)
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(globalWarmingPotential: value.Value));
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(concreteCO2Factor: value.Value));
 
         // Returns Unit so the method can be used as a projection in a reactive pipeline.
         return Unit.Default;

@@ -1,12 +1,8 @@
-using BeamEC2.Core.Eurocode.EC3.SteelResistanceAnnex;
 using BeamEC2.Core.Material.Concrete;
 using ReactiveUI;
 using System.Reactive;
 using System.Reactive.Linq;
-using BeamEC2.Core.Domain.Section.EuroCode;
-using BeamEC2.Core.Domain.Section.SectionData;
 using BeamEC2.Core.Material.Concrete.ReinforcementQuality;
-using BeamEC2.WPF.ViewModels.Load;
 
 namespace BeamEC2.WPF.ViewModels.Material;
 

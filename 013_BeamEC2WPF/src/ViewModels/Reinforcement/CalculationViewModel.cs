@@ -54,7 +54,7 @@ public class CalculationViewModel<T> : ViewModelBase where T : IComparable<T>
                 MainViewModel.ShowInformationToast("Copied to clipboard.");
             },
             nameof(CopyToClipboardCommand),
-            outputScheduler: RxSchedulers.MainThreadScheduler);
+            scheduler: RxSchedulers.MainThreadScheduler);
 
         // Skip(1) drops the initial false so creating the view model does not clear another
         // check's inspected coordinate; opening the popup marks this location, closing clears it.

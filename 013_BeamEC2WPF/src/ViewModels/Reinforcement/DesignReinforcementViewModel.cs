@@ -8,9 +8,9 @@ using System.Threading;
 using BeamEC2.Model;
 using BeamEC2.Model.CodeCheck;
 using BeamEC2.Model.Service;
+using BeamEC2.Utilities.Extensions;
 using BeamEC2.Utilities.Helpers;
 using BeamEC2.WPF.ViewModels.Material;
-using BeamEC2.WPF.ViewModels.Settings;
 using MahApps.Metro.Controls;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -29,6 +29,56 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     private double _validDesiredUtilization = 1.0;
 
     private CancellationTokenSource? _designCts;
+
+    public DesignReinforcementViewModel(ModelService? modelService = null, ConcreteDesignService? concreteDesignService = null,
+        SettingsService? settingsService = null) : base(new DesignReinforcementValidator(), "Design Reinforcement")
+    {
+        ModelService = modelService ?? Locator.Current.GetService<ModelService>()!;
+        _concreteDesignService = concreteDesignService ?? Locator.Current.GetService<ConcreteDesignService>()!;
+        _settingsService = settingsService ?? Locator.Current.GetService<SettingsService>()!;
+
+        DesignReinforcementCommand = CreateObservableCommand(DesignReinforcement, nameof(DesignReinforcementCommand));
+        CancelDesignCommand = CreateObservableCommand(CancelDesign, nameof(CancelDesignCommand));
+        DesignReinforcementCommand.IsExecuting.ToPropertyEx(this, x => x.IsDesigning);
+
+        ModelService.WhenAnyValue(x => x.BeamModel).Subscribe(UpdateAllCollecions);
+
+        var lengthUnit = _settingsService.WhenAnyValue(x => x.LengthUnitString);
+        var isSpacingEditable = ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced, x => !x);
+        MinimumSpacingsOutputVariables =
+        [
+            new("s" + "bar,upper".Sub(), "Free Bar Spacing, Upper Edge",
+                ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ActualBarCenterSpacing)
+                    .Select(ManualFreeBarSpacingUpperEdgeFromCenterToFace).Select(ManualFreeBarSpacingUpperEdgeFromFaceToCenter),
+                v => UeUserdefinedBarSpacing = Length.From(v, _settingsService.LengthUnit), lengthUnit, isSpacingEditable),
+            new("s" + "bar,lower".Sub(), "Free Bar Spacing, Lower Edge",
+                ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ActualBarCenterSpacing)
+                    .Select(ManualFreeBarSpacingLowerEdgeFromCenterToFace).Select(ManualFreeBarSpacingLowerEdgeFromFaceToCenter),
+                v => LeUserdefinedBarSpacing = Length.From(v, _settingsService.LengthUnit), lengthUnit, isSpacingEditable),
+            new("s" + "layer,upper".Sub(), "Free Layer Spacing, Upper Edge",
+                ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ActualLayerCenterSpacing)
+                    .Select(ManualFreeLayerSpacingUpperEdgeFromCenterToFace).Select(ManualFreeLayerSpacingUpperEdgeFromFaceToCenter),
+                v => UeUserdefinedLayerSpacing = Length.From(v, _settingsService.LengthUnit), lengthUnit, isSpacingEditable),
+            new("s" + "layer,lower".Sub(), "Free Layer Spacing, Lower Edge",
+                ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ActualLayerCenterSpacing)
+                    .Select(ManualFreeLayerSpacingLowerEdgeFromCenterToFace).Select(ManualFreeLayerSpacingLowerEdgeFromFaceToCenter),
+                v => LeUserdefinedLayerSpacing = Length.From(v, _settingsService.LengthUnit), lengthUnit, isSpacingEditable),
+        ];
+
+        var isEditable = Observable.Return(true);
+        ReinforcementDesignOutputVariables =
+        [
+            new("\\phi" + "upper".Sub(), "Bar Diameter, Upper Edge",
+                ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.Ue_Diameter).Select(ReinforcementDiameterUpperEdgeToDouble),
+                OnUeReinforcementDiameterChanged, lengthUnit, isEditable),
+            new("\\phi" + "lower".Sub(), "Bar Diameter, Lower Edge",
+                ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.Le_Diameter).Select(ReinforcementDiameterLowerEdgeToDouble),
+                OnLeReinforcementDiameterChanged, lengthUnit, isEditable),
+            new("\\phi" + "shear".Sub(), "Stirrup Diameter",
+                ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.Shear_Diameter).Select(ShearReinforcementDiameterToDouble),
+                OnShearReinforcementDiameterChanged, lengthUnit, isEditable),
+        ];
+    }
 
     public ModelService ModelService { get; }
 
@@ -130,21 +180,21 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     {
         get => ModelService.BeamModel.ConcreteMaterial.Ue_Diameter;
         set =>
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(ue_Diameter: value));
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(ue_diameter: value));
     }
 
     public UnitsNet.Length LeReinforcementDiameter
     {
         get => ModelService.BeamModel.ConcreteMaterial.Le_Diameter;
         set =>
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(le_Diameter: value));
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(le_diameter: value));
     }
 
     public UnitsNet.Length ShearReinforcementDiameter
     {
         get => ModelService.BeamModel.ConcreteMaterial.Shear_Diameter;
         set =>
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(shear_Diameter: value));
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(shear_diameter: value));
     }
 
 
@@ -155,7 +205,7 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
         // can therefore differ from the value entered.
         get => (UnitsNet.Length)ModelService.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ActualCover;
         set =>
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 exposureClassUserdefParams_UpperEdge: ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_UpperEdge with
                 {
                     MinimumCover = value
@@ -166,7 +216,7 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     {
         get => (UnitsNet.Length)ModelService.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ActualCover;
         set =>
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 exposureClassUserdefParams_LowerEdge: ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_LowerEdge with
                 {
                     MinimumCover = value
@@ -177,7 +227,7 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     {
         get => ModelService.BeamModel.ConcreteMaterial.Side_ActualCover;
         set =>
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 default, default, default, default, default, default, default, value));
     }
 
@@ -186,7 +236,7 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     {
         get => ModelService.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ActualBarCenterSpacing;
         set =>
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 default, default, default, default, default, default, default, default, value));
     }
 
@@ -194,7 +244,7 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     {
         get => ModelService.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ActualBarCenterSpacing;
         set =>
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 default, default, default, default, default, default, default, default, default, value));
     }
 
@@ -203,7 +253,7 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     {
         get => ModelService.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ActualLayerCenterSpacing;
         set =>
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 default, default, default, default, default, default, default, default, default, default, value));
     }
 
@@ -211,7 +261,7 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     {
         get => ModelService.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ActualLayerCenterSpacing;
         set =>
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 default, default, default, default, default, default, default, default, default, default, default, value));
     }
 
@@ -219,7 +269,7 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     public bool IsMinimumSpacingsEnforced
     {
         get => ModelService.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced;
-        set => ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+        set => ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
             isMinimumSpacingsEnforced: value));
     }
 
@@ -227,7 +277,7 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     {
         get => ModelService.BeamModel.ConcreteMaterial.AggregateSize;
         set =>
-            ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+            ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 aggregateSize: value));
     }
 
@@ -238,18 +288,18 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     /// </summary>
     private void UpdateAllCollecions(BeamModel model)
     {
-        RaisePropertyChanged(nameof(UeConcreteCover));
-        RaisePropertyChanged(nameof(LeConcreteCover));
-        RaisePropertyChanged(nameof(SideConcreteCover));
-        RaisePropertyChanged(nameof(UeUserdefinedBarSpacing));
-        RaisePropertyChanged(nameof(LeUserdefinedBarSpacing));
-        RaisePropertyChanged(nameof(LeUserdefinedLayerSpacing));
-        RaisePropertyChanged(nameof(UeUserdefinedLayerSpacing));
-        RaisePropertyChanged(nameof(UeReinforcementDiameter));
-        RaisePropertyChanged(nameof(LeReinforcementDiameter));
-        RaisePropertyChanged(nameof(ShearReinforcementDiameter));
-        RaisePropertyChanged(nameof(IsMinimumSpacingsEnforced));
-        RaisePropertyChanged(nameof(AggregateSize));
+        this.RaisePropertyChanged(nameof(UeConcreteCover));
+        this.RaisePropertyChanged(nameof(LeConcreteCover));
+        this.RaisePropertyChanged(nameof(SideConcreteCover));
+        this.RaisePropertyChanged(nameof(UeUserdefinedBarSpacing));
+        this.RaisePropertyChanged(nameof(LeUserdefinedBarSpacing));
+        this.RaisePropertyChanged(nameof(LeUserdefinedLayerSpacing));
+        this.RaisePropertyChanged(nameof(UeUserdefinedLayerSpacing));
+        this.RaisePropertyChanged(nameof(UeReinforcementDiameter));
+        this.RaisePropertyChanged(nameof(LeReinforcementDiameter));
+        this.RaisePropertyChanged(nameof(ShearReinforcementDiameter));
+        this.RaisePropertyChanged(nameof(IsMinimumSpacingsEnforced));
+        this.RaisePropertyChanged(nameof(AggregateSize));
     }
 
     
@@ -285,20 +335,20 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
         // The number is read in the unit currently chosen in settings, so it has to be converted
         // with that same unit that was used to display it.
         var length = UnitsNet.Length.From(value, _settingsService.LengthUnit);
-        ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(ue_Diameter: length));
+        ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(ue_diameter: length));
     }
 
     private double ReinforcementDiameterLowerEdgeToDouble(Length x) => x.As(_settingsService.LengthUnit);
     private void OnLeReinforcementDiameterChanged(double value)
     {
         var length = UnitsNet.Length.From(value, _settingsService.LengthUnit);
-        ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(le_Diameter: length));
+        ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(le_diameter: length));
     }
 
     private double ShearReinforcementDiameterToDouble(Length x) => x.As(_settingsService.LengthUnit);
     private void OnShearReinforcementDiameterChanged(double value)
     {
         var length = UnitsNet.Length.From(value, _settingsService.LengthUnit);
-        ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(shear_Diameter: length));
+        ModelService.RefreshModel(concrete: ModelService.BeamModel.ConcreteMaterial.UpdateWith(shear_diameter: length));
     }
 }

@@ -317,10 +317,10 @@ namespace BeamEC2.WPF.ViewModels.Reinforcement
                     var updatedReinforcementOption = _modelService.BeamModel.LongitudinalReinforcementOption.ReplaceReinforcementGroup(
                         LongitudinalReinforcementGroup.UpdateWith(
                             reinforcementType: value,
-                            leftAnchorage: value == ReinforcementType.Top
-                                ? EndAnchorageType.Loop
-                                : EndAnchorageType.NoHook,
-                        rightAnchorage: EndAnchorageType.NoHook));
+                            leftAnchorage: value == ReinforcementType.B
+                                ? EndAnchorageType.Bent
+                                : EndAnchorageType.Straight,
+                        rightAnchorage: EndAnchorageType.Straight));
                     _reinforcementService.UpdateReinforcementOption(updatedReinforcementOption);
                 }
             }

@@ -35,8 +35,8 @@ public class LongitudinalReinforcementOptionViewModel : ViewModelBase
 		// reinforcement factor. With no option selected it is this option's full weight times the
 		// factor.
 		var diff = this.WhenAnyValue(x => x._modelService.BeamModel.ConcreteMaterial.ReinforcementCO2Factor,
-						x => x._modelService.BeamModel.LongitudinalReinforcementOption)
-						.CombineLatest((reinfCO2Factor, selectedOption) =>
+						x => x._modelService.BeamModel.LongitudinalReinforcementOption,
+						(reinfCO2Factor, selectedOption) =>
 				(option.SteelWeight - (selectedOption?.SteelWeight ?? Mass.Zero)) * reinfCO2Factor)
 						.Publish();
 		// Differences that are about zero show "Baseline". Otherwise the text shows signed

@@ -10,10 +10,8 @@ using BeamEC2.Core.Domain.Geometry;
 using BeamEC2.Core.Domain.Geometry.CrossSection;
 using BeamEC2.Core.Domain.Geometry.Reinforcement;
 using BeamEC2.Core.Interfaces.CrossSection;
-using BeamEC2.Core.Material.Steel;
 using BeamEC2.Model;
 using BeamEC2.Model.CO2;
-using BeamEC2.Model.CO2.OptionStrategies;
 using BeamEC2.Model.Service;
 using BeamEC2.Utilities.Extensions;
 using DynamicData;
@@ -146,7 +144,7 @@ public class LongitudinalReinforcementViewModel : ViewModelBase
                 // is null when none are left, which empties the group lists.
                 if (ModelService.BeamModel.LongitudinalReinforcementOption == option)
                 {
-                    ModelService.RefreshModel(longReinforcementOption: ReinforcementOptionService.LongitudinalOptions.Items.FirstOrDefault());
+                    ModelService.RefreshModel(longitudinalReinforcementOption: ReinforcementOptionService.LongitudinalOptions.Items.FirstOrDefault());
                 }
             }, nameof(RemoveLongitudinalOptionCommand));
 
@@ -257,12 +255,12 @@ public class LongitudinalReinforcementViewModel : ViewModelBase
         // prestressing.
         upperEdgeGroups.Connect()
                        .ToCollection()
-                       .Select(groups => groups.Any(x => x.ReinforcementType == ReinforcementType.Prestressing))
+                       .Select(groups => groups.Any(x => x.ReinforcementType == ReinforcementType.B))
                        .ToPropertyEx(this, x => x.IsBDimensionVisibleUpperEdge);
 
         lowerEdgeGroups.Connect()
                        .ToCollection()
-                       .Select(groups => groups.Any(x => x.ReinforcementType == ReinforcementType.Prestressing))
+                       .Select(groups => groups.Any(x => x.ReinforcementType == ReinforcementType.B))
                        .ToPropertyEx(this, x => x.IsBDimensionVisibleLowerEdge);
 
         ModelService.WhenAnyValue(x => x.BeamModel.CrossSection)
@@ -355,7 +353,7 @@ public class LongitudinalReinforcementViewModel : ViewModelBase
             if (value?.LongitudinalReinforcementOption != null)
             {
                 this.RaiseAndSetIfChanged(ref _selectedLongitudinalOption, value);
-                ModelService.RefreshModel(longReinforcementOption: value.LongitudinalReinforcementOption);
+                ModelService.RefreshModel(longitudinalReinforcementOption: value.LongitudinalReinforcementOption);
             }
         }
     }

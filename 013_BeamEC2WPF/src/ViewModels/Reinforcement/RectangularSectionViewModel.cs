@@ -82,7 +82,7 @@ public class RectangularSectionViewModel : ValidatableViewModelBase, ICrossSecti
     }
 
     public RectangularSection CrossSection => _crossSection.Value!;
-    public CSDrawingInfo? DrawingInfo { get; private set; }
+    public CSDrawingInfo DrawingInfo { get; private set; }
 
     public Length WebWidth
     {

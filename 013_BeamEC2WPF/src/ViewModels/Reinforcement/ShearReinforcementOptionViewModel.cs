@@ -9,7 +9,6 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Splat;
 using UnitsNet;
-using static BeamEC2.Core.Domain.Tools.ToolOperations;
 
 namespace BeamEC2.WPF.ViewModels.Reinforcement;
 

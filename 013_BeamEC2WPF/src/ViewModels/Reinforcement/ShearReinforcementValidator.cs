@@ -4,7 +4,6 @@ using BeamEC2.Model.Service;
 using FluentValidation;
 using FluentValidation.Results;
 using UnitsNet;
-using static BeamEC2.Core.Domain.Tools.ToolOperations;
 
 namespace BeamEC2.WPF.ViewModels.Reinforcement;
 

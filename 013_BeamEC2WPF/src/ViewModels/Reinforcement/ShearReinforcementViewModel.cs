@@ -56,7 +56,7 @@ public class ShearReinforcementViewModel : ViewModelBase
                         shearReinforcementOption: ReinforcementOptionService.ShearOptions.Items.FirstOrDefault());
             },
             nameof(RemoveShearOptionCommand),
-            outputScheduler: null);
+            scheduler: null);
 
         // One shared cache of option view models, built on the UI thread, feeds the bound list,
         // the selection lookup and the CO2 visibility flag so all three see the same instances.
@@ -120,19 +120,19 @@ public class ShearReinforcementViewModel : ViewModelBase
         AddShearOptionCommand = CreateObservableCommand(
             () => ReinforcementOptionService.AddShearReinforcement(null),
             nameof(AddShearOptionCommand),
-            outputScheduler: null);
+            scheduler: null);
 
         // Assumes an option is selected; with none selected this dereferences null.
         AddShearReinforcementGroupCommand = CreateObservableCommand(
             () => ReinforcementOptionService.AddShearReinforcement(
                 _selectedShearOption!.ShearReinforcementOption),
             nameof(AddShearReinforcementGroupCommand),
-            outputScheduler: null);
+            scheduler: null);
 
         RemoveShearReinforcementGroupCommand = this.CreateObservableCommand<ShearReinforcementGroup>(
             rg => ReinforcementOptionService.RemoveShearReinforcement(rg),
             nameof(RemoveShearReinforcementGroupCommand),
-            outputScheduler: null);
+            scheduler: null);
 
         // The selection is recomputed whenever either the beam's option or the option view models
         // change, so it stays in step after removals and reloads; the field is set directly to

@@ -71,7 +71,7 @@ public class SlabStripSectionViewModel : ValidatableViewModelBase, ICrossSection
     }
 
     public SlabStripSection CrossSection => _crossSection.Value!;
-    public CSDrawingInfo? DrawingInfo { get; private set; }
+    public CSDrawingInfo DrawingInfo { get; private set; }
 
     public Length Height
     {

@@ -111,7 +111,7 @@ namespace BeamEC2.WPF.ViewModels.Reinforcement
                     // zero tolerance.
                     _heightOverride = value.Equals(_modelService.BeamModel.CrossSection.Height, Length.Zero) ? null : value;
 
-                    RaisePropertyChanged(nameof(IsHeightOverridden));
+                    this.RaisePropertyChanged(nameof(IsHeightOverridden));
 
                     _spanService.UpdateSpan(Span.UpdateWith(heightOverride: _heightOverride));
                 }
@@ -136,7 +136,7 @@ namespace BeamEC2.WPF.ViewModels.Reinforcement
                     var EILRatio = Precision.IsFinite(rigidity * L) ?
                          rigidity * L / (E * I + rigidity * L) : 1;
 
-                    _spanService.UpdateSpan(Span.UpdateWith(leftEndConnectionRigidityEILRatio: EILRatio));
+                    _spanService.UpdateSpan(Span.UpdateWith(leftEndConnectionRigidityRatio: EILRatio));
                 }
             }
         }
@@ -155,7 +155,7 @@ namespace BeamEC2.WPF.ViewModels.Reinforcement
                     var EILRatio = Precision.IsFinite(rigidity * L) ?
                         rigidity * L / (E * I + rigidity * L) : 1;
 
-                    _spanService.UpdateSpan(Span.UpdateWith(rightEndConnectionRigidityEILRatio: EILRatio));
+                    _spanService.UpdateSpan(Span.UpdateWith(rightEndConnectionRigidityRatio: EILRatio));
                 }
             }
         }
@@ -168,7 +168,7 @@ namespace BeamEC2.WPF.ViewModels.Reinforcement
                 _leftEndConnectionRigidityRatio = value;
                 if (RaiseValidation(nameof(LeftEndConnectionRigidityRatio)).IsValid)
                 {
-                    _spanService.UpdateSpan(Span.UpdateWith(leftEndConnectionRigidityEILRatio: value));
+                    _spanService.UpdateSpan(Span.UpdateWith(leftEndConnectionRigidityRatio: value));
                 }
             }
         }
@@ -181,7 +181,7 @@ namespace BeamEC2.WPF.ViewModels.Reinforcement
                 _rightEndConnectionRigidityRatio = value;
                 if (RaiseValidation(nameof(RightEndConnectionRigidityRatio)).IsValid)
                 {
-                    _spanService.UpdateSpan(Span.UpdateWith(rightEndConnectionRigidityEILRatio: value));
+                    _spanService.UpdateSpan(Span.UpdateWith(rightEndConnectionRigidityRatio: value));
                 }
             }
         }
@@ -225,9 +225,9 @@ namespace BeamEC2.WPF.ViewModels.Reinforcement
                                     // With no override, the span shows the cross-section height.
                                     _effectiveHeight = s.HeightOverride ?? _modelService.BeamModel.CrossSection.Height;
 
-                                    RaisePropertyChanged(nameof(Length));
-                                    RaisePropertyChanged(nameof(EffectiveHeight));
-                                    RaisePropertyChanged(nameof(IsHeightOverridden));
+                                    this.RaisePropertyChanged(nameof(Length));
+                                    this.RaisePropertyChanged(nameof(EffectiveHeight));
+                                    this.RaisePropertyChanged(nameof(IsHeightOverridden));
 
                                     UpdateConnectionRigidity(s);
                                 })
@@ -247,7 +247,7 @@ namespace BeamEC2.WPF.ViewModels.Reinforcement
                         if (_heightOverride is null)
                         {
                             _effectiveHeight = _modelService.BeamModel.CrossSection.Height;
-                            RaisePropertyChanged(nameof(EffectiveHeight));
+                            this.RaisePropertyChanged(nameof(EffectiveHeight));
                         }
                     })
                     .Subscribe(
@@ -296,14 +296,14 @@ namespace BeamEC2.WPF.ViewModels.Reinforcement
             IsLeftEndConnectionRigidityEILRatioVisible = leftRatio > 0 && leftRatio < 1;
             IsRightEndConnectionRigidityEILRatioVisible = rightRatio > 0 && rightRatio < 1;
 
-            RaisePropertyChanged(nameof(LeftEndConnectionRigidity));
-            RaisePropertyChanged(nameof(RightEndConnectionRigidity));
-            RaisePropertyChanged(nameof(LeftEndConnectionRigidityRatio));
-            RaisePropertyChanged(nameof(RightEndConnectionRigidityRatio));
-            RaisePropertyChanged(nameof(LeftEndConnectionRigidityEILRatio));
-            RaisePropertyChanged(nameof(RightEndConnectionRigidityEILRatio));
-            RaisePropertyChanged(nameof(IsLeftEndConnectionRigidityEILRatioVisible));
-            RaisePropertyChanged(nameof(IsRightEndConnectionRigidityEILRatioVisible));
+            this.RaisePropertyChanged(nameof(LeftEndConnectionRigidity));
+            this.RaisePropertyChanged(nameof(RightEndConnectionRigidity));
+            this.RaisePropertyChanged(nameof(LeftEndConnectionRigidityRatio));
+            this.RaisePropertyChanged(nameof(RightEndConnectionRigidityRatio));
+            this.RaisePropertyChanged(nameof(LeftEndConnectionRigidityEILRatio));
+            this.RaisePropertyChanged(nameof(RightEndConnectionRigidityEILRatio));
+            this.RaisePropertyChanged(nameof(IsLeftEndConnectionRigidityEILRatioVisible));
+            this.RaisePropertyChanged(nameof(IsRightEndConnectionRigidityEILRatioVisible));
         }
         public void Dispose()
         {

@@ -2,11 +2,8 @@ using BeamEC2.Core.Domain;
 using BeamEC2.Core.Domain.Analysis;
 using BeamEC2.Core.Domain.Geometry;
 using BeamEC2.Core.Domain.Geometry.Reinforcement;
-using BeamEC2.Core.Errors;
 using BeamEC2.Core.Interfaces.CrossSection;
-using BeamEC2.Core.Interfaces.Geometry;
 using BeamEC2.Core.Material.Concrete;
-using BeamEC2.DI;
 using BeamEC2.Model;
 using BeamEC2.Model.Service;
 using BeamEC2.Utilities;
@@ -34,7 +31,6 @@ using Splat;
 
 using UnitsNet;
 
-using Error = BeamEC2.Core.Errors.Error;
 
 
 namespace BeamEC2.WPF.ViewModels.Reinforcement;
@@ -69,7 +65,7 @@ public class SpansViewModel : ValidatableViewModelBase
 
     [ObservableAsProperty] public bool HasAnySpans { get; }
 
-    private BeamEC2.Core.Domain.BaselineEdge _baselineEdge = BaselineEdge.Top;
+    private BeamEC2.Core.Domain.BaselineEdge _baselineEdge = BaselineEdge.TopFlat;
     public BeamEC2.Core.Domain.BaselineEdge BaselineEdge
     {
         get => _baselineEdge;
@@ -249,7 +245,7 @@ public class SpansViewModel : ValidatableViewModelBase
             .ToPropertyEx(this, x => x.HasAnySpans, useScheduler: false);
 
         ModelService.WhenAnyValue(x => x.BeamModel.Supports)
-            .Select(sups => sups.Any(s => s.SupportType == SupportType.SpringSupport))
+            .Select(sups => sups.Any(s => s.SupportType == SupportType.Spring))
             .ToPropertyEx(this, x => x.HasAnySpringSupports, useScheduler: false);
 
         var spanGeoProps = ModelService.WhenAnyValue(

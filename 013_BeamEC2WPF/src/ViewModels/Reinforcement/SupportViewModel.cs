@@ -46,9 +46,9 @@ public class SupportViewModel : ValidatableViewModelBase
             {
                 // The type menu depends on location: an end support offers Fixed, while other
                 // supports offer Joined and Reactions instead.
-                _availableTypes = location == SupportLocation.End
-                    ? [SupportType.Pinned, SupportType.Spring, SupportType.Fixed]
-                    : [SupportType.Pinned, SupportType.Spring, SupportType.Joined, SupportType.Reactions];
+                _availableTypes = location != SupportLocation.Middle
+                    ? [SupportType.Simple, SupportType.Spring, SupportType.Fixed]
+                    : [SupportType.Simple, SupportType.Spring, SupportType.Hinge, SupportType.Simple];
                 this.RaisePropertyChanged(nameof(SupportLocation));
                 this.RaisePropertyChanged(nameof(AvailableTypes));
             })

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
-using BeamEC2.Core.Calculations;
 using BeamEC2.Core.Domain;
 using BeamEC2.Core.Domain.Enums;
 using BeamEC2.Core.Domain.LoadCombination;
@@ -13,7 +12,6 @@ using BeamEC2.Core.Eurocode.NationalAnnex;
 using BeamEC2.Core.Material.Concrete.CreepShrinkage;
 using BeamEC2.Core.Material.Concrete.ExposureClass;
 using BeamEC2.Core.Material.Concrete.ReinforcementQuality;
-using BeamEC2.Utilities.Validation;
 using BeamEC2.Model.Calculators;
 using BeamEC2.Model.CodeCheck;
 using BeamEC2.Model.Model.Results;
@@ -179,13 +177,13 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
             ;
 
         this.WhenAnyValue(x => x.RestraintType732)
-            .Select(restraintType => restraintType == RestraintType732.Edge)
+            .Select(restraintType => restraintType == RestraintType732.EdgeRestraint)
             .ToPropertyEx(this, x => x.IsEdgeRestraintSelected);
 
         // End restraint counts as selected only while crack width calculation is on. Edge
         // restraint does not depend on that flag.
         this.WhenAnyValue(x => x.RestraintType732, x => x.CalculateCrackWidth732)
-            .Select(x => x.Item1 == RestraintType732.End && x.Item2)
+            .Select(x => x.Item1 == RestraintType732.EndRestraint && x.Item2)
             .ToPropertyEx(this, x => x.IsEndRestraintSelected);
 
         AddULSLoadCombinationCommand = this.CreateObservableCommand<ILoadCaseCombination>(
@@ -274,14 +272,14 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
             {
                 // Instant deflection is stored on the load case itself and saved through
                 // LoadService, not through RefreshCalculationCombinations.
-                var newLoadCase = loadCase.UpdateWith(slsDeflectionInstant: true);
+                var newLoadCase = loadCase.UpdateWith(isInstant: true);
                 loadService.RefreshLoadCase(newLoadCase);
             }, nameof(AddSLSDeflectionInstantLoadCombinationCommand));
 
         RemoveSLSDeflectionInstantLoadCombinationCommand = this.CreateObservableCommand<LoadCase>(
             loadCase =>
             {
-                var newLoadCase = loadCase.UpdateWith(slsDeflectionInstant: false);
+                var newLoadCase = loadCase.UpdateWith(isInstant: false);
                 loadService.RefreshLoadCase(newLoadCase);
             }, nameof(RemoveSLSDeflectionInstantLoadCombinationCommand));
 
@@ -407,7 +405,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
             // below follow the same pattern.
             var newCs = ModelService.BeamModel.CalculationSettings with { IsShearReduction6218Requested = value };
             this.RaiseAndSetIfChanged(ref _isShearReduction6218Requested, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -418,7 +416,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { DesignWithBBars = value };
             this.RaiseAndSetIfChanged(ref _designWithBBars, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -429,7 +427,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { CompressiveZoneCondition = value };
             this.RaiseAndSetIfChanged(ref _compressiveZoneCondition, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -444,7 +442,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
             if (RaiseValidation(nameof(ReinforcementStress732)).IsValid)
             {
                 var newCs = ModelService.BeamModel.CalculationSettings with { ReinforcementStress732 = value };
-                ModelService.RefreshModel(newCalculationSettings: newCs);
+                ModelService.RefreshModel(calculationSettings: newCs);
             }
         }
     }
@@ -456,7 +454,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { Is732PureTension = value };
             this.RaiseAndSetIfChanged(ref _is732PureTension, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -467,7 +465,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { RestraintType732 = value };
             this.RaiseAndSetIfChanged(ref _restraintType732, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -482,7 +480,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
             if (RaiseValidation(nameof(RestraintFactor732)).IsValid)
             {
                 var newCs = ModelService.BeamModel.CalculationSettings with { RestraintFactor732 = value };
-                ModelService.RefreshModel(newCalculationSettings: newCs);
+                ModelService.RefreshModel(calculationSettings: newCs);
             }
         }
     }
@@ -494,7 +492,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { CalculateCrackWidth732 = value };
             this.RaiseAndSetIfChanged(ref _calculateCrackWidth732, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -505,7 +503,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { IsShearReduction6226Enabled = value };
             this.RaiseAndSetIfChanged(ref _isShearReduction6226Enabled, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -516,7 +514,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { IsShearReduction6235Enabled = value };
             this.RaiseAndSetIfChanged(ref _isShearReduction6235Enabled, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -527,7 +525,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { IsConcreteStressLimitation313Enabled = value };
             this.RaiseAndSetIfChanged(ref _isConcreteStressLimitation313Enabled, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -538,7 +536,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { DeflectionLimit = value };
             this.RaiseAndSetIfChanged(ref _deflectionLimit, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -549,7 +547,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { DeflectionLimitMinusDeadload = value };
             this.RaiseAndSetIfChanged(ref _deflectionLimitMinusDeadload, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -560,7 +558,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { IsTensionStiffeningEnabled = value };
             this.RaiseAndSetIfChanged(ref _isTensionStiffeningEnabled, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -571,7 +569,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { ConsiderShrinkageInStressCalculations = value };
             this.RaiseAndSetIfChanged(ref _considerShrinkageInStressCalculations, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -582,7 +580,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             var newCs = ModelService.BeamModel.CalculationSettings with { FireResistanceClass922 = value };
             this.RaiseAndSetIfChanged(ref _fireResistanceClass922, value);
-            ModelService.RefreshModel(newCalculationSettings: newCs);
+            ModelService.RefreshModel(calculationSettings: newCs);
         }
     }
 
@@ -595,7 +593,7 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
             // CotTheta is held on the concrete material, not on CalculationSettings, so this
             // refreshes the material rather than the settings record.
             var newConc = ModelService.BeamModel.ConcreteMaterial.UpdateWith(cotTheta: value);
-            ModelService.RefreshModel(concreteMaterial: newConc);
+            ModelService.RefreshModel(concrete: newConc);
         }
     }
 
@@ -617,9 +615,9 @@ public class CalculationSettingsViewModel : ValidatableViewModelBase
         {
             case LoadCase loadCase:
                 var newLoadCase = loadCase.UpdateWith(
-                    calcULS: calculateULS ?? loadCase.CalculateULS,
-                    calcSLSCrackW: calculateSLSCrackWidth ?? loadCase.CalculateSLSCrackWidth,
-                    calcSLSDefl: calculateSLSDeflection ?? loadCase.CalculateSLSDeflection);
+                    calculateULS: calculateULS ?? loadCase.CalculateULS,
+                    calculateSLSCrackWidth: calculateSLSCrackWidth ?? loadCase.CalculateSLSCrackWidth,
+                    calculateSLSDeflection: calculateSLSDeflection ?? loadCase.CalculateSLSDeflection);
 
                 // Replaces the matching entry by Id and keeps the list order. If no entry has that
                 // Id, the list is passed back unchanged.

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using ZalroNo.Beam.Utilities.Extensions;
 using BeamEC2.Core.Design;
 using BeamEC2.Model.Service;
 using BeamEC2.WPF.ViewModels.Reinforcement;

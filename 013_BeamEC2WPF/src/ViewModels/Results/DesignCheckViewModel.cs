@@ -93,7 +93,7 @@ public class DesignCheckViewModel : ReactiveObject
                 settingsService.WhenAnyValue(x => x.ReinforcementZInputMode),
                 (paragraph, move, inputMode) => paragraph == "4.4.1" &&
                                                 move != null
-                    ? CoverFixText.Moved(move, inputMode == ReinforcementZInputMode.DistanceToInnerEdge)
+                    ? CoverFixText.Moved(move, inputMode == ReinforcementZInputMode.FreeCover)
                     : null);
 
         coverFixObservable.ToPropertyEx(this, x => x.CoverFixConfirmation);

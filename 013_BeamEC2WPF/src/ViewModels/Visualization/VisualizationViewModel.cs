@@ -15,11 +15,8 @@ using BeamEC2.WPF.Controls;
 using BeamEC2.WPF.ViewModels.Charts;
 using BeamEC2.WPF.ViewModels.Reinforcement;
 using BeamEC2.Model.CodeCheck.Eurocode;
-using BeamEC2.Model.Domain;
-using BeamEC2.Model.Manager;
 using BeamEC2.Model.Service;
 using BeamEC2.WPF.Services;
-using BeamEC2.WPF.ViewModels.DesignCheck;
 using ReactiveUI;
 
 namespace BeamEC2.WPF.ViewModels.Visualization;

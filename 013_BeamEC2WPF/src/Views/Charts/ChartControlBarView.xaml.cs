@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using BeamEC2.WPF.ViewModels.Charts;
-using BeamEC2.WPF.ViewModels.Sections;
 using Splat;
 
 namespace BeamEC2.WPF.Views.Charts;

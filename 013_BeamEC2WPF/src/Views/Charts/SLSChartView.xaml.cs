@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using ZalroNo.Telemetry;
 using BeamEC2.Utilities.Helpers;
 using BeamEC2.WPF.ViewModels.Charts;
-using BeamEC2.WPF.ViewModels.Sections;
 using Microsoft.Win32;
 using Splat;
 using WV2Preview = Microsoft.Web.WebView2.Wpf;

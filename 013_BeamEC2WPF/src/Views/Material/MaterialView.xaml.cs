@@ -1,6 +1,3 @@
-using ZalroNo.Beam.Model.Material;
-using ZalroNo.Beam.Model.Utilities;
-using ZalroNo.Beam.Model;
 using BeamEC2.WPF.Controls;
 using BeamEC2.WPF.ViewModels.Material;
 using Splat;

@@ -1,5 +1,4 @@
 using ZalroNo.Telemetry;
-using BeamEC2.Core.Projects;
 using BeamEC2.WPF.ViewModels;
 using MahApps.Metro.Controls;
 using MathNet.Numerics.LinearAlgebra;

@@ -1,8 +1,6 @@
 using ZalroNo.Telemetry;
 using BeamEC2.Core.Extensions;
-using BeamEC2.Services.Models;
 using BeamEC2.WPF.Controls;
-using BeamEC2.WPF.Messages;
 using BeamEC2.WPF.ViewModels;
 using BeamEC2.WPF.ViewModels.Tables;
 using FluentValidation.Validators;
