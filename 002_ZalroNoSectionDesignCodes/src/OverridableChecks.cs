@@ -1,3 +1,5 @@
+using ZalroNo.Section.DesignCodes.Checks;
+
 namespace ZalroNo.Section.DesignCodes;
 
 /// <summary>

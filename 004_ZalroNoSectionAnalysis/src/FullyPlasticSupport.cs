@@ -18,7 +18,7 @@ using NetTopologySuite.Geometries;
 /// strain/stress state: each constituent is at its largest stress of either sign, wherever the
 /// strain allows.
 /// </remarks>
-public sealed class FullyPlasticSupport
+public sealed partial class FullyPlasticSupport
 {
     /// <summary>
     /// How many evenly spaced strains <see cref="LargestStresses"/> samples over a law's strain

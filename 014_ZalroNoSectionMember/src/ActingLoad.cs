@@ -20,11 +20,11 @@ internal sealed record ActingLoad(Guid Id, LoadAction Action,
     }
 
     /// <summary>
-    /// Relies on Stage order: every stage at or after ToppingCured counts as cured, not only
-    /// ToppingCured itself.
+    /// Relies on Stage order: every stage at or after the composite stage counts as cured, not only
+    /// that stage itself.
     /// </summary>
     public SlabLoad In(Stage stage) =>
-        stage >= Stage.ToppingCured && CuredTopping is not null
+        stage >= MemberTopping.Cast.CompositeStage && CuredTopping is not null
             ? CuredTopping
             : OnSlab;
 }

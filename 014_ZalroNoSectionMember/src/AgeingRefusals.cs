@@ -84,7 +84,7 @@ public static class AgeingRefusals
                 if (zeroDuration && stageShrinkage != previousShrinkage)
                 {
                     refusals.Add(new AgeingRefusal.NoDuration(
-                        AgeingQuantity.Shrinkage,
+                        AgeingQuantity.EpsCs,
                         stage,
                         previous,
                         previousShrinkage,
@@ -95,7 +95,7 @@ public static class AgeingRefusals
                 {
                     // Unlike φ, a value greater than the previous stage's counts as a fall.
                     refusals.Add(new AgeingRefusal.Falls(
-                        AgeingQuantity.Shrinkage,
+                        AgeingQuantity.EpsCs,
                         stage,
                         previous,
                         stageShrinkage,

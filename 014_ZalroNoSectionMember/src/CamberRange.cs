@@ -39,8 +39,8 @@ public sealed record CamberRange(CalcValue<Length> Low, CalcValue<Length> High)
             new SymbolDef("\\Delta\\delta", "80", true),
             Expr.Sqrt(Expr.Pow(k_c * creepGiven, 2) + Expr.Pow(k_s * change, 2)),
             description: "How far the scatter of creep and shrinkage alone moves the camber, either way, in 8 cases in 10",
-            unit: UnitConversion.Millimeters,
-            decimals: 2) with
+            conversion: UnitConversion.Millimeters,
+            mandatoryDecimals: 2) with
         { EurocodeRef = Clause };
 
         // The total must be a named expression, or the cast throws.
@@ -50,15 +50,15 @@ public sealed record CamberRange(CalcValue<Length> Low, CalcValue<Length> High)
                     new SymbolDef(headline.Base, Subscript(headline, "low"), true),
                     camberExpr - band,
                     "Lower end of the range the camber could take from the scatter of creep and shrinkage",
-                    unit: UnitConversion.Millimeters,
-                    decimals: 2) with
+                    conversion: UnitConversion.Millimeters,
+                    mandatoryDecimals: 2) with
                 { EurocodeRef = Clause }).AsCalcValue<Length>(),
             High: (Expr.Step(
                     new SymbolDef(headline.Base, Subscript(headline, "high"), true),
                     camberExpr + band,
                     "Upper end of the range the camber could take from the scatter of creep and shrinkage",
-                    unit: UnitConversion.Millimeters,
-                    decimals: 2) with
+                    conversion: UnitConversion.Millimeters,
+                    mandatoryDecimals: 2) with
                 { EurocodeRef = Clause }).AsCalcValue<Length>());
     }
 

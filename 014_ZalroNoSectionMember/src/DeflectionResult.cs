@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using ZalroNo.Section.DesignCodes.Members;
 using ZalroNo.Section.DomainObjects;
 
 namespace ZalroNo.Section.Member;

@@ -32,9 +32,9 @@ public sealed record LedgeAlone(LedgeSide          Side,
 
       ref byte last = ref bytes[15];
       // The two patterns differ in every bit, so the two sides' ids differ from each other and
-      // from the load id. A last byte of 0x00 becomes 0x5A or 0xA5. Sides other than Loaded take
+      // from the load id. A last byte of 0x00 becomes 0x5A or 0xA5. Sides other than Left take
       // 0xA5.
-      last ^= side == LedgeSide.Loaded ? (byte)0x5A : (byte)0xA5;
+      last ^= side == LedgeSide.Left ? (byte)0x5A : (byte)0xA5;
 
       return new Guid(bytes);
    }

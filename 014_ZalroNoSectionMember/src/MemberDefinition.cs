@@ -3,7 +3,6 @@ using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
 using ZalroNo.Section.DesignCodes.Common;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.Strands;
 using SafetyClass = ZalroNo.Section.DesignCodes.Common.SafetyClass;
 
 namespace ZalroNo.Section.Member;

@@ -341,7 +341,7 @@ public static class MemberKernel
         StageDeflection.NotComputed notComputed => new FrequentDeflection.NotComputed(notComputed.UnsolvedSections_m),
         StageDeflection.NotChecked => throw new InvalidOperationException("The final stages are always checked."),
         StageDeflection.Computed computed => FrequentIn(
-            [.. computed.Combinations.Where(combination => combination.Combination.Equation == CombinationEquationKey.Frequent)],
+            [.. computed.Combinations.Where(combination => combination.Combination.Equation == CombinationEquationKey.Sls615)],
             supports),
     };
 

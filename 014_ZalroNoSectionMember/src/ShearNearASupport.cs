@@ -2,7 +2,6 @@ namespace ZalroNo.Section.Member;
 
 using ZalroNo.Section.DesignCodes;
 using ZalroNo.Section.DesignCodes.Checks;
-using ZalroNo.Section.DesignCodes.SectionSteps;
 using System.Collections.Immutable;
 
 /// <summary>

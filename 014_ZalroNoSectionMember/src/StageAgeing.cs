@@ -1,6 +1,5 @@
 using System;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Naming;
 
 namespace ZalroNo.Section.Member;
 
@@ -91,12 +90,12 @@ public sealed record StageAgeing
         var noCreep = new CalcExpr(
             Expr.Step(
                 symbol: @"\varphi(t_{\mathrm{tr}},t_{\mathrm{tr}})",
-                body: new Const(0, null),
+                inner: new Const(0, null),
                 description: "Creep coefficient of an action applied in transport, which has zero duration",
                 UnitConversion.Dimensionless,
                 2
             ),
-            multiplier: 1
+            siConversionFactor: 1
         );
         // Transport keeps storage's cumulative creep, shrinkage, moisture ratio and calibration.
         // Only the increments become zero, so the totals at transport end equal those at storage
@@ -125,11 +124,11 @@ public sealed record StageAgeing
             Increment = new CalcExpr(
                 Expr.Step(
                     symbol: increment,
-                    body: new Const(0, null),
+                    inner: new Const(0, null),
                     description: description,
                     conversion: conversion
                 ),
-                multiplier: 1
+                siConversionFactor: 1
             )
         };
 }

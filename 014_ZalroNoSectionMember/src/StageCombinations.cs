@@ -24,20 +24,20 @@ internal static class StageCombinations
 {
     private static readonly ImmutableHashSet<CombinationEquationKey> CharacteristicAndQuasiPermanent =
         ImmutableHashSet.Create<CombinationEquationKey>(
-            CombinationEquationKey.Characteristic,
-            CombinationEquationKey.QuasiPermanent);
+            CombinationEquationKey.Sls614,
+            CombinationEquationKey.Sls616);
 
     private static readonly ImmutableHashSet<CombinationEquationKey> EveryServiceability =
         ImmutableHashSet.Create<CombinationEquationKey>(
-            CombinationEquationKey.Characteristic,
-            CombinationEquationKey.Frequent,
-            CombinationEquationKey.QuasiPermanent);
+            CombinationEquationKey.Sls614,
+            CombinationEquationKey.Sls615,
+            CombinationEquationKey.Sls616);
 
     private static readonly ImmutableHashSet<CombinationEquationKey> SwedishUltimate =
         ImmutableHashSet.Create<CombinationEquationKey>(
-            CombinationEquationKey.Fundamental,
-            CombinationEquationKey.FundamentalWithAlternativeImposed,
-            CombinationEquationKey.AccompanyingCharacteristicImposed);
+            CombinationEquationKey.UlsPermanentOnly,
+            CombinationEquationKey.Uls610a,
+            CombinationEquationKey.Uls610b);
 
     /// <summary>
     /// These ids act only as shared source keys for the two torsion groups, so they must not equal
@@ -55,11 +55,11 @@ internal static class StageCombinations
     /// </summary>
     public static ImmutableHashSet<CombinationEquationKey> EquationsFormedIn(MemberDefinition definition, Stage stage)
     {
-        // A stage before Pour or after FinalLong matches no arm and throws.
+        // A stage after FinalLong matches no arm and throws.
         var combinationMatrix = stage switch
         {
-            >= Stage.Pour and < Stage.GirderStandingFreeFinal => CharacteristicAndQuasiPermanent,
-            Stage.GirderStandingFreeFinal or Stage.FinalLong => EveryServiceability
+            >= Stage.Transfer and < Stage.FinalShort => CharacteristicAndQuasiPermanent,
+            Stage.FinalShort or Stage.FinalLong => EveryServiceability
         };
 
         var withUltimate = definition.IsCheckedAtUltimateIn(stage)
@@ -68,7 +68,7 @@ internal static class StageCombinations
 
         // A fire-classed member also forms the accidental fire combination in the final long-term stage.
         return stage == Stage.FinalLong && definition.Fire is MemberFire.Classed
-            ? withUltimate.Add(CombinationEquationKey.FireAccidental)
+            ? withUltimate.Add(CombinationEquationKey.AccFire)
             : withUltimate;
     }
 
@@ -104,7 +104,7 @@ internal static class StageCombinations
         // Single throws unless exactly one quasi-permanent outcome exists and, when combined, it
         // enumerates exactly one combination. Every stage's set includes the quasi-permanent
         // equation.
-        var quasiPermanentFactors = outcomes.Single(outcome => outcome.Item1 == CombinationEquationKey.QuasiPermanent).Item2 switch
+        var quasiPermanentFactors = outcomes.Single(outcome => outcome.Item1 == CombinationEquationKey.Sls616).Item2 switch
         {
             EquationOutcome.Combined c => c.Enumerated.Single().FactorsInTermOrder
                 .Select(factor => new AppliedFactor(factor.LoadId, factor.Pair.Superior, false))
@@ -112,9 +112,9 @@ internal static class StageCombinations
             EquationOutcome.NothingCombined => []
         };
 
-        // Lifting applies only in the Pour stage, and a release factor of exactly 1 leaves every
+        // Lifting applies only in the Transfer stage, and a release factor of exactly 1 leaves every
         // factor as it is. The quasi-permanent factors are lifted too.
-        if (stage == Stage.Pour)
+        if (stage == Stage.Transfer)
         {
             var liftedAt = definition.SelfWeightFactorAtRelease;
             if (liftedAt != 1)
@@ -157,7 +157,7 @@ internal static class StageCombinations
     /// is formed twice, shaken up and shaken down, with every factor scaled by the dynamic factor.
     /// </summary>
     private static ImmutableArray<MemberCombination> Shaken(ImmutableArray<MemberCombination> combinations, double kDyn) =>
-        [..combinations.SelectMany(combination => combination.Equation is not CombinationEquationKey.QuasiPermanent
+        [..combinations.SelectMany(combination => combination.Equation is not CombinationEquationKey.Sls616
             ? new DynamicFactor[] { new DynamicFactor.Up(kDyn), new DynamicFactor.Down(kDyn) }
                 .Select(shaken => combination with
                 {
@@ -182,7 +182,7 @@ internal static class StageCombinations
         var rows = ImmutableArray.CreateBuilder<MemberCombination>();
         foreach (var combination in combinations)
         {
-            if (combination.LimitState is not LimitState.Ultimate)
+            if (combination.LimitState is not LimitState.ULS)
             {
                 continue;
             }
@@ -201,7 +201,7 @@ internal static class StageCombinations
 
             // Each qualifying ultimate row gives two extra rows. The original row is kept, and the
             // extra rows follow all originals.
-            foreach (var side in new[] { LedgeSide.West, LedgeSide.East })
+            foreach (var side in new[] { LedgeSide.Left, LedgeSide.Right })
             {
                 rows.Add(combination with
                 {

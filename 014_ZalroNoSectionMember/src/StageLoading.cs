@@ -2,7 +2,6 @@ namespace ZalroNo.Section.Member;
 
 using System.Collections.Immutable;
 using System.Runtime.InteropServices;
-using ZalroNo.Section.DesignCodes.Checks.Geometry;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
 using ZalroNo.Section.DesignCodes.Combinations;
 using ZalroNo.Section.DesignCodes.Loads;
@@ -311,8 +310,8 @@ internal sealed record StageLoading
 	private static SurplusCombination? SurplusOf(ZalroNo.Section.DesignCodes.Combinations.CombinationEquationKey equation) =>
 		equation.LimitState() switch
 		{
-			LimitState.Characteristic => new SurplusCombination.Characteristic(),
-			LimitState.Frequent => new SurplusCombination.Frequent(),
+			LimitState.SLS_Characteristic => new SurplusCombination.Characteristic(),
+			LimitState.SLS_Frequent => new SurplusCombination.Frequent(),
 			_ => null,
 		};
 
@@ -498,8 +497,8 @@ internal sealed record StageLoading
 				Indexed([.. sustained.Where(factor =>
 					factor.LoadId != MemberDefinition.SelfWeightId && startOf[factor.LoadId] == stage)]),
 				surplusCombinations.ToArray(), bending.ToImmutable(), definition.Length_m,
-				topping is MemberTopping.Cast && stage >= Stage.Downrand
-					? [.. acting.Where(load => load.Load.Window.Start >= Stage.Downrand).Select(load => load.Load.Id)]
+				topping is MemberTopping.Cast && stage >= MemberTopping.Cast.CompositeStage
+					? [.. acting.Where(load => load.Load.Window.Start >= MemberTopping.Cast.CompositeStage).Select(load => load.Load.Id)]
 					: [],
 				definition.StageChain[stage].Supports);
 

@@ -1,16 +1,7 @@
 using ZalroNo.DesignCodes.Reinforcement;
-using ZalroNo.DesignCodes.Section.Limit;
 using ZalroNo.Section.DesignCodes;
-using ZalroNo.Section.DesignCodes.CrackWidth;
-using ZalroNo.Section.DesignCodes.Shrinkage;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.DomainObjects.Materials.Prestress;
-using ZalroNo.Section.DomainObjects.Materials.Reinforcement;
-using ZalroNo.Section.DomainObjects.Materials.Strength;
-using ZalroNo.Section.DomainObjects.Objects;
-using ZalroNo.Section.DomainObjects.Quantities;
-using ZalroNo.Section.DomainObjects.SectionForces;
-using ZalroNo.Section.Section;
 using System.Collections.Immutable;
 using UnitsNet;
 

@@ -116,23 +116,23 @@ internal sealed record SurplusCurve
         // The sustained camber integrates each section's sagging-total expression, not a bare
         // number, so the derivation can show where each curvature came from.
         CalcValue<Length> sustained = Camber.Integrated(
-            new SymbolDef(@"\delta", "c,qp", IsResult: true),
-            new SymbolDef(@"\kappa", "qp", IsResult: true),
+            new SymbolDef(@"\delta", "c,qp", true),
+            new SymbolDef(@"\kappa", "qp", true),
             SurplusCopy.Sustained(place),
             ImmutableCollectionsMarshal.AsImmutableArray(Sustained.Select(deformation => deformation.Curvature.SaggingTotal).ToArray()),
             moments, tributaries);
         // The surplus camber has no creep factor. Its subscript is the combination's own, so the
         // cambers of different combinations can be told apart.
         CalcValue<Length> surplus = Camber.Integrated(
-            new SymbolDef(@"\delta", $"c,\\Delta", IsResult: true),
-            new SymbolDef(@"\Delta\kappa", variable, IsResult: true),
+            new SymbolDef(@"\delta", $"c,\\Delta", true),
+            new SymbolDef(@"\Delta\kappa", variable, true),
             SurplusCopy.Surplus(Combination, place),
             ImmutableCollectionsMarshal.AsImmutableArray(Surplus.Select(curvature => curvature.Expr).ToArray()),
             moments, tributaries);
         // The total is built as one step adding the two camber expressions, so the written sum
         // shows both terms. It is expressed in millimetres.
         CalcValue<Length> total = ((NamedExpr)Expr.Step(
-            new SymbolDef(@"\delta", "c," + variable, IsResult: true),
+            new SymbolDef(@"\delta", "c," + variable, true),
             sustained.Expr + surplus.Expr,
             SurplusCopy.Total(Combination, place),
             UnitConversion.Millimeters)).AsCalcValue<Length>();

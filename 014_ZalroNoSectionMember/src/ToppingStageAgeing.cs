@@ -1,5 +1,4 @@
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Naming;
 
 namespace ZalroNo.Section.Member;
 

@@ -30,6 +30,7 @@ using ZalroNo.Desktop.Notifications;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.Core;
 using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.Core.Services.CrashReporting;
 using ZalroNo.Section.Core.Services.Telemetry;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.SelfCheck;
@@ -52,6 +53,8 @@ using ReactiveMarbles.Extensions.Hosting.Wpf;
 using ReactiveUI;
 using Serilog;
 using Velopack;
+using Splat;
+using UpdateOptions = ZalroNo.Update.UpdateOptions;
 
 namespace ZalroNo.Section.WPF;
 
@@ -226,11 +229,14 @@ public partial class App : Application
                 // Main window lookup is deferred to each call. It yields null while the current
                 // main window is not a MainWindow.
                 _ = services.AddSingleton<IErrorDialogService>(_ =>
-                    new ErrorDialogService(() => (Current.MainWindow as MainWindow)?.RootDialogHost));
+                    new Services.ErrorDialogService(() => (Current.MainWindow as MainWindow)?.RootDialogHost));
 
                 // IDialogHostService — resolved optional via GetService<IDialogHostService>() (CTB-26).
-                _ = services.AddSingleton<IDialogHostService>(_ =>
-                    new DialogHostService(() => (Current.MainWindow as MainWindow)?.RootDialogHost));
+                _ = services.AddSingleton<IDialogHostService>(sp =>
+                    new DialogHostService(() => (Current.MainWindow as MainWindow)?.RootDialogHost,
+                        sp.GetRequiredService<ReleaseNotesService>(), sp.GetRequiredService<IApplicationLifecycleService>(),
+                        sp.GetRequiredService<LicenseDialogViewModel>, sp.GetRequiredService<LicenseRequestViewModel>,
+                        sp.GetRequiredService<UpdateService>(), sp.GetRequiredService<UpdateOptions>()));
 
                 // Crash reporting.
                 _ = services.AddSingleton<ICrashLogService>(_ => new CrashLogService(
@@ -252,7 +258,7 @@ public partial class App : Application
                     // A faulted property is a contained failure per case, not a process crash;
                     // MainWindowViewModel surfaces those itself. Swallow the escape here so a
                     // re-attempt of the same case does not prompt a crash-loop notice each time.
-                    shouldApplicationContinue: ex => ex is AnalysisError));
+                    shouldSuppressDialog: ex => ex is AnalysisError));
 
                 // Connection string (CTB-29-A). The value lives in the
                 // Windows-private appsettings.Production.json, baked in by the

@@ -121,7 +121,7 @@ internal static class PageViewModelFactories
                 sp.GetRequiredService<ICoordinateConventionSource>(),
                 sp.GetRequiredService<IConcreteSectionProvider>(),
                 sp.GetRequiredService<IToastService>(),
-                patternUsageService: sp.GetRequiredService<StrandPatternUsageService>()));
+                patternUsage: sp.GetRequiredService<StrandPatternUsageService>()));
 
         // ---- Forces. ---------------------
         // IScheduler here is the ViewModel's scheduler.

@@ -4,8 +4,9 @@ namespace ZalroNo.Section.DesignCodes.Checks;
 /// Thrown when the evaluation of a design check faulted.
 /// </summary>
 /// <param name="check">The faulted check; <c>null</c> when the fault cannot be tied to a single check.</param>
-public sealed class CheckFaultedException(DesignCheckType? check)
-    : Exception($"Design check '{check?.ToString() ?? "member-scope"}' faulted.")
+/// <param name="inner">The fault itself.</param>
+public sealed class CheckFaultedException(DesignCheckType? check, Exception inner)
+    : Exception($"Design check '{check?.ToString() ?? "member-scope"}' faulted.", inner)
 {
     /// <summary>
     /// Gets the faulted check; <c>null</c> when the fault cannot be tied to a single check.

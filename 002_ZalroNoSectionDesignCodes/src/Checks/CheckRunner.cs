@@ -30,14 +30,14 @@ internal static class CheckRunner<TInput, TCase>
             // If every case was withheld or skipped, the withheld list becomes the row's reason
             // for not evaluating.
             if (pick is null)
-                return ctx.CouldNotEvaluate("-", Guid.Empty, grout.Caveat, isPlaceHolder: false, payload: null, detailNote,
-                           evaluations: null, worstLimitState: null) with
+                return ctx.CouldNotEvaluate("-", Guid.Empty, grout.Caveat, codePrescribedHasCombinations: false, popup: null, detailNote,
+                           evaluatedCombination: null, codePrescribedLimitState: null) with
                 { Withheld = grout };
             return ctx.BesideWithheld(
                 ctx.Row(pick.Value.Utilization, pick.Value.Case.Name, pick.Value.Case.Id, pick.Value.Payload, detailNote),
                 grout,
-                () => ctx.CouldNotEvaluate("-", Guid.Empty, grout.Caveat, isPlaceHolder: false, payload: null, detailNote,
-                          evaluations: null, worstLimitState: null) with
+                () => ctx.CouldNotEvaluate("-", Guid.Empty, grout.Caveat, codePrescribedHasCombinations: false, popup: null, detailNote,
+                          evaluatedCombination: null, codePrescribedLimitState: null) with
                       { Withheld = grout });
         }
         // This is reached only when nothing was withheld, or when nothing evaluated to a positive

@@ -10,4 +10,7 @@ public enum DesignCheckCategory {
     Prestress,
     Detailing,
     CiriaC766,
+
+    // Names the callers in 007 use (issue 13).
+    FinalStagesExceeding,
 }

@@ -1,8 +1,5 @@
 using System.Collections.Immutable;
-using ZalroNo.Section.DesignCodes.Eurocode2.Design.Reinforcement;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
-using ZalroNo.Section.DesignCodes.Ec0.LoadCases;
-using ZalroNo.Section.DesignCodes.Ec0.LoadGeneration;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.LoadCases;
 
@@ -255,9 +252,9 @@ public sealed record DesignCheckResult : IGoverningCandidate
 
     public string? AssumptionLink { get => _assumptionLink; init => _assumptionLink = value; }
 
-    public Ec0.LoadCases.WithheldCases Withheld { get => _withheld; init => _withheld = value; }
+    public WithheldCases Withheld { get => _withheld; init => _withheld = value; }
 
-    public Ec0.LoadCases.Unanswered Unanswered { get => _unanswered; init => _unanswered = value; }
+    public Unanswered Unanswered { get => _unanswered; init => _unanswered = value; }
 
     public bool CaveatNamesUnansweredCases { get => _caveatNamesUnansweredCases; init => _caveatNamesUnansweredCases = value; }
 

@@ -12,4 +12,27 @@ public enum DesignCheckStatus {
     NotCalculated,
     NotRequired,
     NotImplemented,
+    NotRun,
+    NotChecked,
+    OutOfRange,
+    SignRetaining,
+
+    // Names the callers in 007 use (issue 13).
+    NotActivated,
+    Unverified,
+    Incomplete,
+    Unconservative,
+    MeasuredNotAssessed,
+    Interference,
+    Vacuous,
+    MaxSpacing,
+    MinSpacing,
+    NoData,
+    NotYetVerified,
+    NotStarted,
+    NotDesigned,
+    // Names the callers in 022 use (issue 15).
+    Informational,
+    Caveat,
+    Accepted,
 }

@@ -60,10 +60,10 @@ public static class EvaluatedCombinationProjection
         {
             LimitState.ULS => "ULS",
             LimitState.EQU => "EQU",
-            LimitState.SLS_Char => "Characteristic",
+            LimitState.SLS_Characteristic => "Characteristic",
             LimitState.SLS_Frequent => "Frequent",
-            LimitState.SLS_QuasiPerm => "Quasi-permanent",
-            LimitState.Accidental => "Accidental",
+            LimitState.SLS_QuasiPermanent => "Quasi-permanent",
+            LimitState.ACC => "Accidental",
         };
     }
 
@@ -75,10 +75,10 @@ public static class EvaluatedCombinationProjection
         {
             LimitState.ULS => "ULS",
             LimitState.EQU => "EQU",
-            LimitState.SLS_Char => "Char",
+            LimitState.SLS_Characteristic => "Char",
             LimitState.SLS_Frequent => "Freq",
-            LimitState.SLS_QuasiPerm => "QP",
-            LimitState.Accidental => "Acc",
+            LimitState.SLS_QuasiPermanent => "QP",
+            LimitState.ACC => "Acc",
         };
     }
 
@@ -124,7 +124,7 @@ public static class EvaluatedCombinationProjection
         ls switch
         {
             LimitState.ULS or LimitState.EQU => Word(ls),
-            LimitState.SLS_Char or LimitState.SLS_Frequent or LimitState.SLS_QuasiPerm or LimitState.Accidental => Word(ls).ToLowerInvariant(),
+            LimitState.SLS_Characteristic or LimitState.SLS_Frequent or LimitState.SLS_QuasiPermanent or LimitState.ACC => Word(ls).ToLowerInvariant(),
         };
 
     /// <summary>The actionable code-disclosure: null when the setting is the code-prescribed inherit, or a
@@ -186,21 +186,21 @@ public static class EvaluatedCombinationProjection
     /// Accidental. An explicit scheme rather than <see cref="LimitState"/>'s enum order.</summary>
     private static int LoadLevelRank(LimitState ls) => ls switch
     {
-        LimitState.SLS_QuasiPerm => 0,
+        LimitState.SLS_QuasiPermanent => 0,
         LimitState.SLS_Frequent => 1,
-        LimitState.SLS_Char => 2,
+        LimitState.SLS_Characteristic => 2,
         LimitState.ULS => 3,
         LimitState.EQU => 4,
-        LimitState.Accidental => 5,
+        LimitState.ACC => 5,
     };
 
     /// <summary>Strictness order over the SLS ladder (Quasi-permanent &lt; Frequent &lt; Characteristic).
     /// Defined for SLS levels only.</summary>
     private static int SlsLadderRank(LimitState ls) => ls switch
     {
-        LimitState.SLS_Char => 2,
+        LimitState.SLS_Characteristic => 2,
         LimitState.SLS_Frequent => 1,
-        LimitState.SLS_QuasiPerm => 0,
+        LimitState.SLS_QuasiPermanent => 0,
         _ => throw new InvalidOperationException($"'{ls}' has no SLS-ladder rank - only Characteristic/Frequent/Quasi-permanent order."),
     };
 
@@ -266,17 +266,17 @@ public static class EvaluatedCombinationProjection
         List<Option> options =
         [
             new Option(EvaluatedCombinationSetting.Default, "Per code"),
-            Pin(LimitState.SLS_Char),
+            Pin(LimitState.SLS_Characteristic),
             Pin(LimitState.SLS_Frequent),
-            Pin(LimitState.SLS_QuasiPerm),
+            Pin(LimitState.SLS_QuasiPermanent),
             Pin(LimitState.ULS),
         ];
         // EQU and Accidental are appended after ULS, and only when present, so the earlier entries
         // keep their positions either way.
         if (presentLimitStates.Contains(LimitState.EQU))
             options.Add(Pin(LimitState.EQU));
-        if (presentLimitStates.Contains(LimitState.Accidental))
-            options.Add(Pin(LimitState.Accidental));
+        if (presentLimitStates.Contains(LimitState.ACC))
+            options.Add(Pin(LimitState.ACC));
         return options;
     }
 

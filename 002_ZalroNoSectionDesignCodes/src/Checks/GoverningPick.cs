@@ -7,4 +7,6 @@ internal enum GoverningPick {
     /// </summary>
     FirstEvaluated,
     StrictlyAboveZero,
+    /// <summary>The first evaluated case is taken whatever its utilisation; a larger one then replaces it.</summary>
+    WorstAmongEvaluated,
 }

@@ -17,6 +17,8 @@ internal sealed class LeverArmTally<TInput, TCase>
     private (TCase Lc, string Caveat, string? Remedy)? _withheld;
     private (TCase Lc, double Utilization)? _mostUtilisedFlagged;
 
+    public bool HasWithheld => _withheld is not null;
+
     public bool Withholds(TCase lc, ShearLeverArm arm)
     {
         // Only a non-converged arm withholds; true means the case went to Withhold.

@@ -33,12 +33,12 @@ public sealed record MissingInputReason
         caveat,
         needed switch
         {
-            LimitState.Uls => MissingInputGap.UlsCombination,
-            LimitState.SlsCharacteristic => MissingInputGap.SlsCharacteristicCombination,
-            LimitState.SlsFrequent => MissingInputGap.SlsFrequentCombination,
-            LimitState.SlsQuasiPermanent => MissingInputGap.SlsQuasiPermanentCombination,
-            LimitState.Equ => MissingInputGap.EquCombination,
-            LimitState.Accidental => MissingInputGap.AccidentalCombination
+            LimitState.ULS => MissingInputGap.UlsCombination,
+            LimitState.SLS_Characteristic => MissingInputGap.SlsCharacteristicCombination,
+            LimitState.SLS_Frequent => MissingInputGap.SlsFrequentCombination,
+            LimitState.SLS_QuasiPermanent => MissingInputGap.SlsQuasiPermanentCombination,
+            LimitState.EQU => MissingInputGap.EquCombination,
+            LimitState.ACC => MissingInputGap.AccidentalCombination
         });
 
     public static MissingInputReason ShearForce(string caveat) => new(caveat, MissingInputGap.ShearForce);

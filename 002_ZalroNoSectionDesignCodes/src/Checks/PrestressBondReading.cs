@@ -9,7 +9,7 @@ namespace ZalroNo.Section.DesignCodes.Checks;
 public sealed record PrestressBondReading(string Line, ImmutableArray<StepExpr> Walk)
 {
     /// <summary>The input this reading was taken at.</summary>
-    internal required ICheckInput ReadAt { get; init; }
+    public required ICheckInput ReadAt { get; init; }
 
     /// <summary>The characteristic prestress reading behind this resolution.</summary>
     public required CharacteristicPrestressReading Characteristic { get; init; }

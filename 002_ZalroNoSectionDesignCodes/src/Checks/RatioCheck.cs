@@ -90,7 +90,7 @@ public sealed record RatioCheck
     /// strings are <c>ToString(fmt)</c> in the current culture.
     /// </summary>
     public (string demandFig, string limitFig) NoteFigures(
-        double demand, double limit, int decimals)
+        double demand, double limit, int decimals = 1)
     {
         // The width is chosen on invariant round-trips, but the output is formatted in the current
         // culture. Only the decimal separator may differ, not the digits.
@@ -278,7 +278,7 @@ public sealed record RatioCheck
     /// <summary>
     /// A bare ratio node over an arbitrary double-valued ratio (ADR-0046 D3 escape
     /// valve): <c>Const(<paramref name="ratio"/>).Utilization()</c> displayed as
-    /// <see cref="RatioDisplay.Bare"/> (not <see cref="RatioDisplay.Derived"/>).
+    /// <see cref="RatioDisplay.None"/> (not <see cref="RatioDisplay.Derived"/>).
     /// Reserved for ratio checks whose operands are NOT a recorded demand/capacity
     /// pair — the cater-conditional bending-arm combinator sites, whose load-path
     /// ratios have no recorded numerator/denominator operand pair.
@@ -286,6 +286,6 @@ public sealed record RatioCheck
     public static NamedExpr Underived(double ratio) =>
         new Const(ratio).Utilization() with
         {
-            Display = RatioDisplay.Bare,
+            Display = RatioDisplay.None,
         };
 }

@@ -13,7 +13,7 @@ public static class SectionResistanceCases
         List<TCase> persisted = [];
         // Enumerates the source once into a new list and keeps its order. A set with no ULS case
         // gives an empty list, not null.
-        persisted.AddRange(cases.Where(lc => lc.LimitState is LimitState.Uls));
+        persisted.AddRange(cases.Where(lc => lc.LimitState is LimitState.ULS));
         return persisted;
     }
 }

@@ -136,7 +136,7 @@ public abstract record ToppedSlabReading
         // detail note before one is added back, so "Cover met." becomes "Cover met. Read on the
         // slab alone…" with no doubled stop. With no detail note, the slab-alone note stands
         // alone.
-        disclosed.Disclosure = DesignCheckDisclosure.For(row.Disclosure?.Caveat, row.Disclosure?.DetailNote is not null ? $"{row.Disclosure.DetailNote.TrimEnd('.')}. {note}" : note);
+        disclosed = disclosed with { Disclosure = DesignCheckDisclosure.For(row.Disclosure?.Caveat, row.Disclosure?.DetailNote is not null ? $"{row.Disclosure.DetailNote.TrimEnd('.')}. {note}" : note) };
 
         return disclosed;
     }

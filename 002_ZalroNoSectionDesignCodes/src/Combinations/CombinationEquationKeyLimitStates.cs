@@ -12,18 +12,18 @@ public static class CombinationEquationKeyLimitStates
     public static LimitState LimitState(this CombinationEquationKey equationKey) =>
         equationKey switch
         {
-            CombinationEquationKey.Uls610 => DomainObjects.LoadCases.LimitState.Uls,
-            CombinationEquationKey.Uls610a => DomainObjects.LoadCases.LimitState.Uls,
-            CombinationEquationKey.Uls610b => DomainObjects.LoadCases.LimitState.Uls,
-            CombinationEquationKey.UlsPermanentOnly => DomainObjects.LoadCases.LimitState.Uls,
+            CombinationEquationKey.Uls610 => DomainObjects.LoadCases.LimitState.ULS,
+            CombinationEquationKey.Uls610a => DomainObjects.LoadCases.LimitState.ULS,
+            CombinationEquationKey.Uls610b => DomainObjects.LoadCases.LimitState.ULS,
+            CombinationEquationKey.UlsPermanentOnly => DomainObjects.LoadCases.LimitState.ULS,
 
-            CombinationEquationKey.Equ610 => DomainObjects.LoadCases.LimitState.Equ,
+            CombinationEquationKey.Equ610 => DomainObjects.LoadCases.LimitState.EQU,
 
-            CombinationEquationKey.Sls614 => DomainObjects.LoadCases.LimitState.SlsCharacteristic,
-            CombinationEquationKey.Sls615 => DomainObjects.LoadCases.LimitState.SlsFrequent,
-            CombinationEquationKey.Sls616 => DomainObjects.LoadCases.LimitState.SlsQuasiPermanent,
+            CombinationEquationKey.Sls614 => DomainObjects.LoadCases.LimitState.SLS_Characteristic,
+            CombinationEquationKey.Sls615 => DomainObjects.LoadCases.LimitState.SLS_Frequent,
+            CombinationEquationKey.Sls616 => DomainObjects.LoadCases.LimitState.SLS_QuasiPermanent,
 
-            CombinationEquationKey.Acc611 => DomainObjects.LoadCases.LimitState.Accidental,
-            CombinationEquationKey.AccFire => DomainObjects.LoadCases.LimitState.Accidental
+            CombinationEquationKey.Acc611 => DomainObjects.LoadCases.LimitState.ACC,
+            CombinationEquationKey.AccFire => DomainObjects.LoadCases.LimitState.ACC
         };
 }

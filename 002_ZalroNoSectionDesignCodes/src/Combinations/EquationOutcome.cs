@@ -20,7 +20,7 @@ public abstract record EquationOutcome
     /// <summary>
     /// Both cases carry this list, so reading it needs no check of which case it is.
     /// </summary>
-    public abstract ImmutableList<CombinationOfActions> Enumerated { get; }
+    public abstract ImmutableList<CombinationOfActions> Enumerated { get; init; }
 
     public sealed record Combined(ImmutableList<CombinationOfActions> Enumerated) : EquationOutcome;
 

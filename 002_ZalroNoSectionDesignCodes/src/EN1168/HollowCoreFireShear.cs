@@ -86,6 +86,6 @@ public static class HollowCoreFireShear
 
   private static StepExpr Step(Expr inner, string? explanation) =>
     Expr.Step("r", inner, "Share of the cold shear resistance kept in fire",
-      UnitConversion.Dimensionless, digits: 2, siDigits: 1) with
+      UnitConversion.Dimensionless, mandatoryDecimals: 2, optionalDecimals: 1) with
     { EurocodeRef = TableG2, Explanation = explanation };
 }

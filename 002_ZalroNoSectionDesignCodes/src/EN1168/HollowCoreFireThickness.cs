@@ -47,7 +47,7 @@ public static class HollowCoreFireThickness
                     new LimitCheck(
                         "Table G.1 does not apply",
                         A_c,
-                        LimitOperator.GreaterThanOrEqual,
+                        LimitOperator.GreaterOrEqual,
                         hsBMin,
                         ConversionClause),
                 ]);
@@ -70,8 +70,8 @@ public static class HollowCoreFireThickness
 
         return new HollowCoreFireThicknessResult(
             hsTable,
-            Effective: null,
-            Basis: [limit]);
+            T_e: null,
+            LimitChecks: [limit]);
     }
 
     private static HollowCoreFireThicknessResult EffectiveThickness(

@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using UnitsNet;
-using ZalroNo.Section.DesignCodes.EN1992_2;
 
 namespace ZalroNo.Section.DesignCodes.EN1168;
 

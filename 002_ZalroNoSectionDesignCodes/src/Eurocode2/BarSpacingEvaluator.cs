@@ -209,7 +209,7 @@ public static class BarSpacingEvaluator
 
         // A row counts as a horizontal layer when the orientation stacks horizontal layers, no level cuts two webs,
         // and the row holds at least FewestBarsInAHorizontalLayer bars.
-        bool stacksLayers = orientation.StacksHorizontalLayers && !section.ConcreteGeometries.AnyLevelCutsTwoWebs(section.ReinforcementCentroids);
+        bool stacksLayers = orientation.StacksHorizontalLayers && !ConcreteSlices.AnyLevelCutsTwoWebs(section.ConcreteGeometries, section.ReinforcementCentroids);
 
         // The flag is per row, so with three as the minimum, a two-bar row never counts as a
         // horizontal layer, even when layers stack.

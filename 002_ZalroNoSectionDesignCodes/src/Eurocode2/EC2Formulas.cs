@@ -529,9 +529,9 @@ public static class EC2Formulas
     /// </summary>
     public static double s_time_development(CementClass cementClass) => cementClass switch
     {
-        CementClass.S => 0.38,
-        CementClass.N => 0.25,
-        CementClass.R => 0.20
+        CementClass.Slow => 0.38,
+        CementClass.Normal => 0.25,
+        CementClass.Rapid => 0.20
     };
 
     /// <summary>

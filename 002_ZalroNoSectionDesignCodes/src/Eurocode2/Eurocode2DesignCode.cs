@@ -464,9 +464,9 @@ public class Eurocode2DesignCode
         // ν and f_cd read the f_ck argument, while f_ctd reads the section's characteristic
         // tensile strength. The two are not cross-checked here.
         return new EC2WebFlangeShearCalculator.WebFlangeShearTerms(
-            K: NationalAnnex.WebFlangeShearK,
-            F_ctd: MaterialExprs.Fctd(section.ConcreteCharacteristicTensileStrength, gamma_c, NationalAnnex.AlphaCT),
-            Factor_v: EC2Formulas.v(f_ck.Megapascals),
+            k: NationalAnnex.WebFlangeShearK,
+            f_ctd: MaterialExprs.Fctd(section.ConcreteCharacteristicTensileStrength, gamma_c, NationalAnnex.AlphaCT),
+            factor_v: EC2Formulas.v(f_ck.Megapascals),
             F_cd: EC2Formulas.Fcd(Version, f_ck, NationalAnnex, gamma_c));
     }
 
@@ -1032,7 +1032,7 @@ public class Eurocode2DesignCode
             SectionAxialStress.GrossConcreteArea(section),
             section.ConcreteCharacteristicTensileStrength,
             torsionOptions.LinkDuctility,
-            torsionProvenance: StrutAngleReader.TorsionOrBoth);
+            reader: StrutAngleReader.TorsionOrBoth);
 
     /// <summary>
     /// The one angle the section reads: the shear half's stated angle where stated (both

@@ -124,7 +124,7 @@ public static class SectionAxialStress
         bool hasAxial = appliedAxial is not null && Math.Abs(appliedAxial.Value.Newtons) > 1e-9;
 
         // Only a positive prestressing force yields a P term.
-        Expr? prestress = section is PrestressedSection { PrestressForce: var P and > Force.Zero }
+        Expr? prestress = section is PrestressedSection { PrestressForce: var P } && P > Force.Zero
             ? Expr.Var("P", P, ForceUnit.Newton) with
             { 
                 Label = "prestressing force" 

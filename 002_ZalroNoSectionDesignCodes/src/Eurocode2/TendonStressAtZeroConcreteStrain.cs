@@ -87,7 +87,7 @@ public sealed record TendonStressAtZeroConcreteStrain
             Label = "concrete strain at the tendon",
             Explanation = ReadInTheUncrackedStagedState
                 ? "Concrete strain at the tendon in the uncracked staged state the crack opens from, compression positive."
-                : StatedUnder.ConcreteStrainAtTheTendon(AppliedTo)
+                : ZalroNo.Section.DesignCodes.Eurocode2.Prestress.PrestressStatedUnderCopy.ConcreteStrainAtTheStrand(StatedUnder, AppliedTo)
         };
         return stress + modulus * strain;
     }
@@ -110,7 +110,7 @@ public sealed record TendonStressAtZeroConcreteStrain
             Label = "concrete strain at the tendon",
             Explanation = ReadInTheUncrackedStagedState
                 ? "Concrete strain at the tendon in the uncracked staged state the crack opens from, compression positive."
-                : StatedUnder.ConcreteStrainAtTheTendon(AppliedTo)
+                : ZalroNo.Section.DesignCodes.Eurocode2.Prestress.PrestressStatedUnderCopy.ConcreteStrainAtTheStrand(StatedUnder, AppliedTo)
         };
         return stress + strandModulus_GPa * strain;
     }

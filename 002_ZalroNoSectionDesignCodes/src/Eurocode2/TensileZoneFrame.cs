@@ -237,5 +237,5 @@ public sealed record TensileZoneFrame
     /// The span of the extreme fibres at angle zero is the vertical extent of the section.
     /// </summary>
     private static Length VerticalDepth(ConcreteSection section)
-        => ConcreteSection.CalculateExtremeFibre_Local(section.Points, Angle.Zero).span;
+        => ConcreteSection.CalculateExtremeFibre_Local(section.Points, Angle.Zero).maxDepth;
 }

@@ -164,7 +164,7 @@ public static class TensileZoneGeometry
 
                 // Area-weighted distance from the face to the bar centroids. For example, 300 mm²
                 // at 40 mm and 100 mm² at 60 mm give (40·300 + 60·100) / 400 = 45 mm.
-                var meanCover = faceSteel.Sum(s => (face.LocalY - s.Y).Abs() * s.Area.SquareMeters) / areaSum;
+                var meanCover = Length.FromMeters(faceSteel.Sum(s => (face.LocalY - s.Y).Abs().Meters * s.Area.SquareMeters) / areaSum);
 
                 var measured = rule.ThroughTension(
                     meanCover,

@@ -57,7 +57,7 @@ public static class FireAxisDistance
 					notation.Q("Δ a"),
 					0.1 * (500.0 - criticalTemperature.Theta_cr),
 					"Change in axis distance for the critical temperature",
-					UnitConversion.Millimeters, precision: 1) with
+					UnitConversion.Millimeters, mandatoryDecimals: 1) with
 				{
 					EurocodeRef = "EN 1992-1-2 Eq. (5.3)"
 				}),
@@ -125,7 +125,7 @@ public static class FireAxisDistance
 				/ layers.Select(l => (Expr)l.Item2).Aggregate((x, y) => x + y),
 			"Mean axis distance",
 			UnitConversion.Millimeters,
-			precision: 1) with
+			mandatoryDecimals: 1) with
 		{
 			EurocodeRef = "EN 1992-1-2 Eq. (5.5)"
 		};
@@ -139,7 +139,7 @@ public static class FireAxisDistance
 			a_m / 2.0,
 			notation.LowestOwes,
 			UnitConversion.Millimeters,
-			precision: 1) with
+			mandatoryDecimals: 1) with
 		{
 			EurocodeRef = "EN 1992-1-2 §5.2(17)"
 		};
@@ -248,7 +248,7 @@ public static class FireAxisDistance
 			body,
 			"Required axis distance",
 			UnitConversion.Millimeters,
-			precision: 1) with
+			mandatoryDecimals: 1) with
 		{
 			EurocodeRef = reference
 		};
@@ -323,7 +323,7 @@ public static class FireAxisDistance
 			Expr.Clamp(temperature, MinCriticalTemperature_C, MaxCriticalTemperature_C),
 			"Critical temperature",
 			UnitConversion.DegreesCelsius,
-			precision: 1) with
+			mandatoryDecimals: 1) with
 		{
 			EurocodeRef = Figure51,
 			Explanation = explanation,
@@ -344,7 +344,7 @@ public static class FireAxisDistance
 			ratio * (f_yk / gamma_s),
 			"Steel stress in fire",
 			UnitConversion.Megapascals,
-			precision: 1) with
+			mandatoryDecimals: 1) with
 		{
 			EurocodeRef = "EN 1992-1-2 Eq. (5.2)",
 			Explanation = premise
@@ -358,7 +358,7 @@ public static class FireAxisDistance
 			sigma_s / f_yk,
 			"Strength reduction at the critical temperature",
 			UnitConversion.Dimensionless,
-			precision: 3) with
+			mandatoryDecimals: 3) with
 		{
 			EurocodeRef = "EN 1992-1-2 Figure 5.1"
 		};
@@ -474,7 +474,7 @@ public static class FireAxisDistance
 			}) / gamma_s),
 			stressDescription,
 			UnitConversion.Megapascals,
-			precision: 1) with
+			mandatoryDecimals: 1) with
 		{
 			EurocodeRef = "EN 1992-1-2 Eq. (5.2)",
 			Explanation = premise
@@ -488,7 +488,7 @@ public static class FireAxisDistance
 			}),
 			"Strength reduction at the critical temperature",
 			UnitConversion.Dimensionless,
-			precision: 3) with
+			mandatoryDecimals: 3) with
 		{
 			EurocodeRef = "EN 1992-1-2 Figure 5.1"
 		};

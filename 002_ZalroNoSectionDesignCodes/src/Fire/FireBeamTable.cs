@@ -97,7 +97,7 @@ public static class FireBeamTable
         // For example, simply supported R 60 with b = 140 gives 40 + (35 − 40)·(140 − 120)/(160 −
         // 120) = 37.5 mm.
         return Step(symbol, Cell(lower) + (Cell(upperRow) - Cell(lower)) * (b - blo) / (bhi - blo),
-                description, UnitConversion.Millimeters, decimals: 1)
+                description, UnitConversion.Millimeters, mandatoryDecimals: 1)
             with { EurocodeRef = reference + ", §5.2(12)", Explanation = FireBeamTableCopy.Interpolated(lower.Column, upperRow.Column) };
     }
 

@@ -83,7 +83,7 @@ public sealed record FireAxisDistanceResult(
     public IEnumerable<LimitCheck> AsLimitLines() {
         // The operands are the η fraction's denominator and numerator, in that order. The Eurocode
         // reference is null whenever the numerator is not a StepExpr.
-        var header = new LimitCheck(Line, Utilization.Denominator, LimitOperator.NotGreaterThan,
+        var header = new LimitCheck(Line, Utilization.Denominator, LimitOperator.LessOrEqual,
             Utilization.Numerator, ((Utilization.Numerator as StepExpr)?.EurocodeRef));
         // The header comes before the carried lines, so in Front each non-front row reads as its η
         // line followed by its own lines.

@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.DomainObjects.ToppingLoads;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
 

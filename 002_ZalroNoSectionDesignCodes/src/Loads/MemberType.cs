@@ -13,4 +13,10 @@ public enum MemberType
 
     /// <summary>A hollow-core slab.</summary>
     HollowCoreSlab,
+
+    /// <summary>A beam acting with a slab cast over it.</summary>
+    CompositeBeam,
+
+    /// <summary>A double-tee unit.</summary>
+    DoubleTee,
 }

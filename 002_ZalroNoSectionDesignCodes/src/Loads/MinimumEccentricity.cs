@@ -295,7 +295,7 @@ namespace ZalroNo.Section.DesignCodes.Loads
             // taken about the given axis.
             var D = ConcreteSection.CalculateExtremeFibre_Local(
                 section.ConcreteGeometries.SelectMany(g => g.Points),
-                bendingAxis).ExtremeFibreDistance;
+                bendingAxis).maxDepth;
             return (MinimumEccentricityFormula.E0(D), D);
         }
 

@@ -577,11 +577,11 @@ public class AemmPrestressLossCalculator
             var concreteMaterial = geom.Material as Concrete;
             if (concreteMaterial != null)
             {
-                // Clone using 'with' expression and set the age-adjusted material explicitly
-                var newMaterial = concreteMaterial with { };
-                // Mutate the cloned material's stress-strain profile
-                newMaterial.StressStrainProfile =
-                    ConcreteLinearProfile.Create(E_c_eff);
+                // Clone using 'with' expression with the age-adjusted stress-strain profile
+                var newMaterial = concreteMaterial with
+                {
+                    StressStrainProfile = ConcreteLinearProfile.Create(E_c_eff)
+                };
                 var modifiedConcreteMaterial = newMaterial;
                 var modifiedGeom = new CPGeom(geom.Polygon, modifiedConcreteMaterial);
                 modifiedGeometries.Add(modifiedGeom);

@@ -46,13 +46,11 @@ public static class EC2HeatCuringLoss
         if (!(rise_K > 0) || !double.IsFinite(rise_K))
             throw new ArgumentOutOfRangeException(nameof(rise_K), rise_K, "A heat-curing temperature rise above zero.");
 
-        var symbol = new SymbolDef(@"\Delta\sigma", "p,\\theta", provisional: true);
-        Expr epTerm = Expr.Declared("E_p", "MPa", ep_MPa, "tendon elastic modulus");
-        Expr alphaTerm = Expr.Declared(
-            new SymbolDef(@"\alpha", "c", provisional: true), "1/K",
-            ConcreteThermalExpansion_perK, "concrete thermal expansion");
-        Expr tempTerm = Expr.Declared(new SymbolDef(@"\Delta", "T", provisional: true), "K",
-            rise_K, "heat-curing temperature rise");
+        var symbol = new SymbolDef(@"\Delta\sigma", "p,\\theta");
+        Expr epTerm = Expr.Var("E_p", ep_MPa, "MPa") with { Label = "tendon elastic modulus" };
+        Expr alphaTerm = Expr.Var(
+            new SymbolDef(@"\alpha", "c"), ConcreteThermalExpansion_perK, "1/K") with { Label = "concrete thermal expansion" };
+        Expr tempTerm = Expr.Var(new SymbolDef(@"\Delta", "T"), rise_K, "K") with { Label = "heat-curing temperature rise" };
         // For example, E_p = 195000 MPa and ΔT = 40 K give 0.5 × 195000 × 1e-5 × 40 = 39 MPa.
         Expr formula = 0.5 * epTerm * alphaTerm * tempTerm;
         // The result is expressed in MPa. The reference is set on the returned record through the

@@ -59,7 +59,7 @@ public static class EC2RelaxationCalculator
         // difference, so the curve is evaluated from transfer each time.
         return (Step("Δσ_pr,int", toVal - fromVal,
             description: "Relaxation loss over the interval",
-            unit: UnitConversion.Megapascals) with { EurocodeRef = "EC2 3.3.2(7)" })
+            conversion: UnitConversion.Megapascals) with { EurocodeRef = "EC2 3.3.2(7)" })
             .AsCalcValue<Pressure>();
     }
 
@@ -71,9 +71,9 @@ public static class EC2RelaxationCalculator
         // SwitchExpressionException.
         var (c1, c2, c3, eurocodeRef) = relaxationClass switch
         {
-            RelaxationClass.Normal  => (5.39, 6.7, 8.0, "EC2 Eq. 3.28"),   // ρ₁₀₀₀ = 8 %
-            RelaxationClass.Low     => (0.66, 9.1, 2.5, "EC2 Eq. 3.29"),   // ρ₁₀₀₀ = 2.5 %
-            RelaxationClass.VeryLow => (1.98, 8.0, 4.0, "EC2 Eq. 3.30"),   // ρ₁₀₀₀ = 4 %
+            RelaxationClass.Class1  => (5.39, 6.7, 8.0, "EC2 Eq. 3.28"),   // ρ₁₀₀₀ = 8 %
+            RelaxationClass.Class2     => (0.66, 9.1, 2.5, "EC2 Eq. 3.29"),   // ρ₁₀₀₀ = 2.5 %
+            RelaxationClass.Class3 => (1.98, 8.0, 4.0, "EC2 Eq. 3.30"),   // ρ₁₀₀₀ = 4 %
         };
 
         double sigmaPiMPa = sigmaPi.Value.Megapascals;
@@ -90,7 +90,7 @@ public static class EC2RelaxationCalculator
 
         var mu = Step("μ", sigmaPiV / fpk,
             description: "Initial-stress ratio $\\sigma_{pi}/f_{pk}$",
-            unit: UnitConversion.Dimensionless) with { EurocodeRef = "EC2 3.3.2(7)" };
+            conversion: UnitConversion.Dimensionless) with { EurocodeRef = "EC2 3.3.2(7)" };
 
         // This is a fraction of σ_pi. At t = 1000 h the time term is exactly 1. Example: Low class
         // with μ = 0.7 gives 0.66 · 2.5 · e^6.37 · 1e-5 ≈ 0.0096, about 12.5 MPa on 1302 MPa. At t
@@ -99,6 +99,6 @@ public static class EC2RelaxationCalculator
         // EC2's ρ₁₀₀₀ and c₁ sit in percentage points of stress already — convert through sigmaPi.
         return Step(symbol, sigmaPiV * relaxationRatio,
             description: description,
-            unit: UnitConversion.Megapascals) with { EurocodeRef = eurocodeRef };
+            conversion: UnitConversion.Megapascals) with { EurocodeRef = eurocodeRef };
     }
 }

@@ -29,7 +29,7 @@ public static class ElasticShorteningCalculator
         // feeds both branches.
         var alpha_e = Step((SymbolDef)"\\alpha_{\\mathrm{e}}(t)", ep / ecm,
             description: "Modular ratio at transfer",
-            unit: UnitConversion.Dimensionless) with { EurocodeRef = "EC2 5.10.5.1" };
+            conversion: UnitConversion.Dimensionless) with { EurocodeRef = "EC2 5.10.5.1" };
 
         // A null method matches neither arm and throws. The closed hierarchy means these two arms
         // are the only subtypes.
@@ -38,7 +38,7 @@ public static class ElasticShorteningCalculator
             ElasticShorteningMethod.Pretensioned =>
                 (Step("Δσ_el", alpha_e * sigma_c,
                     description: "Elastic-shortening loss (pre-tensioned)",
-                    unit: UnitConversion.Megapascals) with
+                    conversion: UnitConversion.Megapascals) with
                 {
                     EurocodeRef = "EC2 5.10.4(1)(iii)",
                     Explanation = concreteStressBasis,
@@ -63,13 +63,13 @@ public static class ElasticShorteningCalculator
         // because a lone tendon is anchored after the shortening.
         var j = Step("j", (n - 1.0) / (2.0 * n),
             description: "Sequential-stressing averaging factor",
-            unit: UnitConversion.Dimensionless) with { EurocodeRef = "EC2 Eq. 5.44" };
+            conversion: UnitConversion.Dimensionless) with { EurocodeRef = "EC2 Eq. 5.44" };
 
         // Continuing the example with σ_c = 10 MPa: pre-tensioned gives 65 MPa, and post-tensioned
         // with four tendons gives 0.375 · 65 ≈ 24.4 MPa.
         return (Step("Δσ_el", j * alpha_e * sigma_c,
             description: "Elastic-shortening loss (post-tensioned)",
-            unit: UnitConversion.Megapascals) with
+            conversion: UnitConversion.Megapascals) with
         {
             EurocodeRef = "EC2 Eq. 5.44",
             Explanation = concreteStressBasis,

@@ -30,7 +30,7 @@ public abstract record LossInputMode
 
 public static class MaterialAccessHelpers
 {
-    public static Concrete GetConcreteMaterial(PrestressedSection section)
+    public static Concrete GetConcreteMaterial(this PrestressedSection section)
     {
         // Single throws if the geometries hold no material or more than one distinct material, so
         // the message below is reached only when the single material is not Concrete.
@@ -93,7 +93,7 @@ public static class MaterialAccessHelpers
     /// <summary>
     ///     Safely retrieves rebar material, returning null if not found.
     /// </summary>
-    public static SteelBar? GetRebarMaterialSafe(PrestressedSection section)
+    public static SteelBar? GetRebarMaterialSafe(this PrestressedSection section)
     {
         // Also returns null when the first material is not a SteelBar.
         return section.LumpedReinforcementGeometries.Count == 0

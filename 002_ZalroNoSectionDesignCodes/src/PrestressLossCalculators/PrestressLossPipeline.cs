@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using ZalroNo.DesignCodes.Units;
 using ZalroNo.Section.DomainObjects.Expressions;
 using UnitsNet;
 using UnitsNet.Units;

@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using ZalroNo.DesignCodes.Units;
 using ZalroNo.Section.DomainObjects.Expressions;
 using UnitsNet;
 using UnitsNet.Units;
@@ -71,7 +70,7 @@ public sealed record PrestressLossReport
                 "Total loss as a share of the initial stress",
                 UnitConversion.Dimensionless) with
             {
-                Display = RatioDisplay.AsPercentage,
+                Display = RatioDisplay.Percent,
             })
         .AsCalcValue<Ratio>(RatioUnit.DecimalFraction);
 }

@@ -64,7 +64,7 @@ public sealed partial class AemmStageStep
 
         // Compression is negative here, as the lower face total above marks the most compressed
         // face. The sign flip makes kσ positive under compression.
-        Expr stressStrengthRatioKToP = Expr.Step(new SymbolDef("k", @"\sigma").Indexed(k), -stressAtLoading / input.StrengthAtLoading_MPa.Expr, "Stress-strength ratio at loading", digits: 3) with
+        Expr stressStrengthRatioKToP = Expr.Step(new SymbolDef("k", @"\sigma").Indexed(k), -stressAtLoading / input.StrengthAtLoading_MPa.Expr, "Stress-strength ratio at loading", mandatoryDecimals: 3) with
         {
             EurocodeRef = "EC2 3.1.4(4)"
         };
@@ -75,7 +75,7 @@ public sealed partial class AemmStageStep
             new SymbolDef(@"\gamma", "nl").Indexed(k),
             Expr.Max(1, Expr.Exp(exponent * (stressStrengthRatioKToP - threshold))),
             $"Non-linear creep factor of the increment"
-            , digits: 3) with
+            , mandatoryDecimals: 3) with
         { EurocodeRef = "EC2 Eq. (3.7)" });
 
         return (nonLinearCreepFactor, new CalcExpr(stressStrengthRatioKToP, 1));
@@ -122,7 +122,7 @@ public sealed partial class AemmStageStep
         new SymbolDef("r", "cr,min").Indexed(k),
         ratios.Skip(1).Aggregate(ratios[0], Expr.Min),
         $"Least cracking ratio of the checks that cracked the section"
-        ,digits: 3));
+        ,mandatoryDecimals: 3));
 
     /// <summary>
     /// Whether the most tensile present face, its stress summed over the given
@@ -230,7 +230,7 @@ public sealed partial class AemmStageStep
         // For σ = 3.5, f = 2.9 and σ_M = 2.0: 1 − 0.6/2.0 = 0.7. An excess at least as large as
         // σ_M clamps to 0.
         return new Cracking(face, new CalcExpr(
-            Expr.Step(r, Expr.Max(0d, 1d - (σ - StrengthOf(input, tensionConcrete).Expr) / σ_M_var), point.Description, digits: 3)));
+            Expr.Step(r, Expr.Max(0d, 1d - (σ - StrengthOf(input, tensionConcrete).Expr) / σ_M_var), point.Description, mandatoryDecimals: 3)));
     }
 
     /// <summary>
@@ -258,7 +258,7 @@ public sealed partial class AemmStageStep
             Label = "load duration coefficient"
         } *
         ratio * ratio);
-        StepExpr zeta = Expr.Step(SymbolDef.Greek("zeta").Indexed(k), zetaFactor, "Distribution coefficient of the cracked state", digits: 3) with
+        StepExpr zeta = Expr.Step(SymbolDef.Greek("zeta").Indexed(k), zetaFactor, "Distribution coefficient of the cracked state", mandatoryDecimals: 3) with
         {
             EurocodeRef = "EC2 Eq. (7.19)"
         };

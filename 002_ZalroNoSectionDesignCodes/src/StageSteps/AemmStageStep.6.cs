@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using ZalroNo.Section.Analysis.StressField;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Geometry;
 using UnitsNet;
@@ -120,7 +119,7 @@ public sealed partial class AemmStageStep
 
         return Expr.Step(
             symbol: new SymbolDef(@"\kappa", part).Indexed(state.k),
-            value: total.Expr - contribution.Expr,
+            inner: total.Expr - contribution.Expr,
             "Curvature with the differential-shrinkage contribution assigned to its own part",
             UnitConversion.PerMetre
         ).AsCalcValue<ReciprocalLength>();
@@ -129,5 +128,16 @@ public sealed partial class AemmStageStep
     /// <summary>One trial solution: the active parts, their rigidity and resultants, and the strain and curvature it gives.</summary>
     private sealed record Trial(bool[] Active, Rigidity Rigidity, Forces Crack, Forces[][] IncrementResultants, Forces[] ActiveAreas, double StrainR, double Curvature_perMm, double[] FreeValues, double[] FreeSlopes);
 
-    private sealed partial record SuddenOutcome(int Stage, double Age_days, double Modulus, Trial Trial, StepExpr Strain, StepExpr Curvature, StressField Field, ImmutableArray<CalcExpr> NoLaterCreep, StressField Differential);
+    private sealed partial record SuddenOutcome(int Stage, double Age_days, double Modulus, Trial Trial, StepExpr Strain, StepExpr Curvature, StressField Field, ImmutableArray<CalcExpr> NoLaterCreep, StressField Differential)
+    {
+        // The backing fields of the properties the other part declares, set from this part's parameters.
+        private readonly double cxn = Age_days;
+        private readonly double cxo = Modulus;
+        private readonly Trial cxp = Trial;
+        private readonly StepExpr cxq = Strain;
+        private readonly StepExpr cxr = Curvature;
+        private readonly StressField cxs = Field;
+        private readonly ImmutableArray<CalcExpr> cxt = NoLaterCreep;
+        private readonly StressField cxu = Differential;
+    }
 }

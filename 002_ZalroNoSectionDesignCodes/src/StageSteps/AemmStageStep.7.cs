@@ -1,9 +1,7 @@
 using System.Collections.Immutable;
 using ZalroNo.DesignCodes;
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.Analysis.Boundary;
 using ZalroNo.Section.DomainObjects;
-using ZalroNo.Section.DomainObjects.Analysis;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Section;
 using ZalroNo.Section.NumericExtensions;

@@ -1,18 +1,9 @@
 using System.Collections.Immutable;
-using ZalroNo.DesignCodes.Shared.Report;
-using ZalroNo.Section.DesignCodes.Eurocode.AdvancedElasticModal;
-using ZalroNo.Section.DesignCodes.Eurocode.PrimaryStrength;
-using ZalroNo.Section.DesignCodes.Eurocode.ServiceStrength;
-using ZalroNo.Section.DesignCodes.Reinforcement;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Results;
 using MathNet.Numerics.LinearAlgebra.Double;
 using Serilog;
 using Serilog.Context;
-using Triangle.Collections;
-using Triangle.Exceptions;
-using Triangle.Models;
 using UnitsNet;
 using UnitsNet.Units;
 using static MathNet.Numerics.Constants;

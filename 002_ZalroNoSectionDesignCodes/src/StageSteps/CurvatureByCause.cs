@@ -1,11 +1,5 @@
-using ZalroNo.Section.DomainObjects.Concretes;
 using ZalroNo.Section.DomainObjects.Materials;
-using ZalroNo.Section.DomainObjects.Sections;
-using ZalroNo.Section.DomainObjects.Shapes;
-using ZalroNo.Section.DomainObjects.Strains;
-using ZalroNo.Section.DomainObjects.Stresses;
 using ZalroNo.Section.NumericExtensions;
-using ZalroNo.Section.DomainObjects.Expressions.EvaluationContracts;
 using ZalroNo.Section.DomainObjects.Expressions;
 
 using UnitsNet;

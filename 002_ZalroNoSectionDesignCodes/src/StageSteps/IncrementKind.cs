@@ -1,11 +1,7 @@
-using ZalroNo.Section.DomainObjects.Sections;
-using ZalroNo.Section.DomainObjects.Strains;
-using ZalroNo.Section.DomainObjects.Stresses;
 using ZalroNo.Section.NumericExtensions;
 
 using System.Diagnostics.CodeAnalysis;
 
-using ZalroNo.Section.DomainObjects.Expressions.EvaluationContracts;
 using ZalroNo.Section.DomainObjects.Expressions;
 
 namespace ZalroNo.Section.DesignCodes.StageSteps;

@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.PowerComponents;
 using UnitsNet;
 
 namespace ZalroNo.Section.DesignCodes.StageSteps

@@ -1,4 +1,3 @@
-using ZalroNo.DesignCodes.RcDesign.Base.Curvature;
 using ZalroNo.Section.DomainObjects.Expressions;
 using UnitsNet;
 

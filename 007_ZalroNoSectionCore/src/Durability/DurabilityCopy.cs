@@ -1,5 +1,6 @@
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
+using ZalroNo.Section.DomainObjects.LoadCases;
 
 namespace ZalroNo.Section.Core.Durability;
 
@@ -63,7 +64,7 @@ internal static class DurabilityCopy
     public static string CrackWidthDecompressionGoverns(
         DecompressionRequirement requirement, string exposureClassCode) =>
         $"{Citation(requirement)} sets no maximum crack width for a bonded prestressed member in exposure class {exposureClassCode}: the concrete within {requirement.Depth.Millimeters:F0} mm of every bonded tendon " +
-        $"or duct must stay in compression under the {requirement.CodePrescribed.Word().ToLowerInvariant()} combination, verified by the Decompression check.";
+        $"or duct must stay in compression under the {CombinationWord(requirement.CodePrescribed).ToLowerInvariant()} combination, verified by the Decompression check.";
 
     /// <summary>
     /// Only these two requirement kinds have a citation. Any other kind throws, so
@@ -81,4 +82,13 @@ internal static class DurabilityCopy
     /// or only recommended.
     /// </summary>
     public static string GradeResultStep(bool isRequired) => isRequired ? "Result (required)" : "Result (recommended)";
+
+    /// <summary>The combination's word: characteristic, frequent or quasi-permanent for the SLS ones.</summary>
+    private static string CombinationWord(LimitState limitState) => limitState switch
+    {
+        LimitState.SLS_Characteristic => "Characteristic",
+        LimitState.SLS_Frequent => "Frequent",
+        LimitState.SLS_QuasiPermanent => "Quasi-permanent",
+        _ => limitState.DisplayName(),
+    };
 }

@@ -45,13 +45,13 @@ internal static class DurabilityPopupBuilder
     }
 
     /// <summary>
-    /// With DisplayDigits 0 the override is shown in whole millimetres. The popup has one step and
+    /// With MandatoryDecimals 0 the override is shown in whole millimetres. The popup has one step and
     /// no derivation.
     /// </summary>
     public static PopupContent BuildManualCover(double manualValueMm) =>
         new(DurabilityCopy.NominalCoverManualTitle, @"c_{\mathrm{nom}}", DurabilityCopy.NominalCoverReference, "",
             ImmutableArray.Create(new InputParameter(DurabilityCopy.ModeInput, DurabilityCopy.ManualOverrideMode)),
-            ImmutableArray.Create(new CalculationStep(DurabilityCopy.ManualOverrideStep, new NamedExpr(@"c_{\mathrm{nom}}", new Const(manualValueMm), "mm", DisplayDigits: 0).ToDerivation())));
+            ImmutableArray.Create(new CalculationStep(DurabilityCopy.ManualOverrideStep, new NamedExpr(@"c_{\mathrm{nom}}", new Const(manualValueMm), "mm", MandatoryDecimals: 0).ToDerivation())));
 
     // Maximum crack width, §7.3.1.
     public static PopupContent BuildCrackWidth(
@@ -89,7 +89,7 @@ internal static class DurabilityPopupBuilder
     private static ImmutableArray<CalculationStep> TableCrackWidthSteps(Length width, string crackWidthReference, string? premise)
     {
         // Two decimals suit table widths, for example 0.30 mm.
-        var tableWidth = new NamedExpr(@"w_{\mathrm{max}}", new Const(width.Millimeters), UnitLabel: "mm", DisplayDigits: 2);
+        var tableWidth = new NamedExpr(@"w_{\mathrm{max}}", new Const(width.Millimeters), Unit: "mm", MandatoryDecimals: 2);
         // A null premise, as from the stated arm, adds no premise to the step.
         return [new CalculationStep(crackWidthReference, tableWidth.ToDerivation(), premise)];
     }
@@ -118,7 +118,7 @@ internal static class DurabilityPopupBuilder
     public static PopupContent BuildZeta((double Zeta, string Xd, LifeClass Life, string Reference) x) =>
         new(DurabilityCopy.ZetaTitle, @"\zeta", DurabilityCopy.ZetaReference, "",
             ImmutableArray.Create(new InputParameter(DurabilityCopy.ExposureClassInput, x.Xd), new InputParameter(DurabilityCopy.LifeClassInput, x.Life.ToString())),
-            ImmutableArray.Create(new CalculationStep(x.Reference, new NamedExpr(@"\zeta", new Const(x.Zeta), DisplayDigits: 1).ToDerivation())));
+            ImmutableArray.Create(new CalculationStep(x.Reference, new NamedExpr(@"\zeta", new Const(x.Zeta), MandatoryDecimals: 1).ToDerivation())));
 
     /// <summary>
     /// One decimal, matching the computed zeta popup, so a manual value such as 1.25 is shown
@@ -127,13 +127,13 @@ internal static class DurabilityPopupBuilder
     public static PopupContent BuildManualZeta(double manualValue) =>
         new(DurabilityCopy.ZetaManualTitle, @"\zeta", DurabilityCopy.ZetaReference, "",
             ImmutableArray.Create(new InputParameter(DurabilityCopy.ModeInput, DurabilityCopy.ManualOverrideMode)),
-            ImmutableArray.Create(new CalculationStep(DurabilityCopy.ManualOverrideStep, new NamedExpr(@"\zeta", new Const(manualValue), DisplayDigits: 1).ToDerivation())));
+            ImmutableArray.Create(new CalculationStep(DurabilityCopy.ManualOverrideStep, new NamedExpr(@"\zeta", new Const(manualValue), MandatoryDecimals: 1).ToDerivation())));
 
     // Max water-cement ratio.
     public static PopupContent BuildMaxVctEkv((double Wc, string Xd, string Reference) x) =>
         new(DurabilityCopy.MaxVctEkvTitle, @"vct_{\mathrm{ekv,max}}", x.Reference, "",
             ImmutableArray.Create(new InputParameter(DurabilityCopy.ExposureClassInput, x.Xd)),
-            ImmutableArray.Create(new CalculationStep(x.Reference, new NamedExpr(@"vct_{\mathrm{ekv,max}}", new Const(x.Wc), DisplayDigits: 2).ToDerivation())));
+            ImmutableArray.Create(new CalculationStep(x.Reference, new NamedExpr(@"vct_{\mathrm{ekv,max}}", new Const(x.Wc), MandatoryDecimals: 2).ToDerivation())));
 
     /// <summary>
     /// The minimum concrete grade, with its result step headed "Result (required)" when the

@@ -1,3 +1,5 @@
+using ZalroNo.Section.Core.ViewModels.PrecastElement;
+
 namespace ZalroNo.Section.Core.Export;
 
 /// <summary>Writes a result table out as a spreadsheet workbook.</summary>

@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using System.Xml.Linq;
+using ZalroNo.Section.Core.ViewModels.PrecastElement;
 
 namespace ZalroNo.Section.Core.Export;
 

@@ -8,7 +8,7 @@ public static class ReactiveCommandErrorExtensions
 {
     /// <summary>
     /// Forwards each supplied command's <see cref="IHandleObservableErrors.ThrownExceptions"/>
-    /// to ReactiveUI's <see cref="RxState.DefaultExceptionHandler"/>, adding each subscription
+    /// to ReactiveUI's <see cref="RxApp.DefaultExceptionHandler"/>, adding each subscription
     /// to <paramref name="disposables"/>.
     /// </summary>
     public static void SubscribeCommandErrors(
@@ -20,7 +20,7 @@ public static class ReactiveCommandErrorExtensions
         foreach (var command in commands)
         {
             command.ThrownExceptions
-                .Subscribe(RxState.DefaultExceptionHandler.OnNext)
+                .Subscribe(RxApp.DefaultExceptionHandler.OnNext)
                 .DisposeWith(disposables);
         }
     }

@@ -129,7 +129,7 @@ public static class ResilientSubscriptionExtensions
 
         // An AsyncLocal value flows with the execution context, so a test's channel receives only
         // faults raised on its own flow.
-        var channel = ErrorChannelForTest.Value ?? RxState.DefaultExceptionHandler;
+        var channel = ErrorChannelForTest.Value ?? RxApp.DefaultExceptionHandler;
         channel.OnNext(exception);
     }
 }

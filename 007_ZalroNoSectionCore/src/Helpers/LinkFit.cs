@@ -106,7 +106,7 @@ public static class LinkFit
         }
 
         return state.Reinforcement.EditBars(
-            new Selection<Guid>([.. seats.Keys]),
+            [.. seats.Keys],
             bars => bars.ConvertAll(
                 b => seats.TryGetValue(b.Id, out var seat) ? b with { X = seat.Item1, Y = seat.Item2 } : b));
     }

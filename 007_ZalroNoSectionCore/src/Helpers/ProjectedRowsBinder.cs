@@ -131,7 +131,7 @@ public static class ProjectedRowsBinder
                 onChangeset,
                 scheduler,
                 true,
-                orderView: ordered.Order),
+                sortComparer: ordered.Order),
             keySelector,
             getCurrentItems,
             dispatchReplace);

@@ -65,6 +65,29 @@ public sealed partial class ScalarSliceBinder<TSlice> : IDisposable
     /// </summary>
     private bool _disposed;
 
+    internal ScalarSliceBinder(
+        IEditableState store,
+        Func<ApplicationState, TSlice> readSlice,
+        Func<ApplicationState, TSlice, ApplicationState> writeSlice,
+        IReactiveObject host,
+        IScheduler? scheduler)
+    {
+        _store = store;
+        _readSlice = readSlice;
+        _writeSlice = writeSlice;
+        _host = host;
+        _current = new BehaviorSubject<TSlice>(readSlice(store.CurrentState));
+
+        // Current follows the store synchronously, so a dispatch's read-back sees the settled slice.
+        store.State
+            .Select(readSlice)
+            .Subscribe(slice => _current.OnNext(slice))
+            .DisposeWith(_subscriptions);
+
+        // The painted raises run on the UI scheduler.
+        _sliceUi = _current.ObserveOn(scheduler ?? RxSchedulers.MainThreadScheduler);
+    }
+
     /// <summary>The aggregate slice as an observable.</summary>
     public IObservable<TSlice> Slice => _current.AsObservable();
 

@@ -126,11 +126,11 @@ public static class ReinforcementCoverStrings
 
     public static string Refusal(BarCoverRefusal refusal, string cover, double diameterMm) =>
         refusal.Reason.Match(
-            notAMove: (_, _) => string.Empty,
-            placed: () => string.Empty,
-            noRoom: () => NoPositionInSection(refusal.Kind, cover, diameterMm),
-            tooClose: () => NoPositionNearThisBar(refusal.Kind, cover),
-            moved: () => BlockedByANeighbour(cover),
+            placed: (_, _) => string.Empty,
+            alreadyAtThisCover: () => string.Empty,
+            noPositionInSection: () => NoPositionInSection(refusal.Kind, cover, diameterMm),
+            noPositionNearThisBar: () => NoPositionNearThisBar(refusal.Kind, cover),
+            blockedByANeighbour: () => BlockedByANeighbour(cover),
             castAtSawnFace: () => CastAtSawnFace);
 
     public static string Cover(double coverMm) => FormattableString.Invariant($"{coverMm:F0} mm cover");
@@ -225,7 +225,7 @@ public static class ReinforcementCoverStrings
         bar: () => "Required cover to the bar,",
         link: () => "Required cover to the link,",
         tendon: () => "Required cover to the tendon,",
-        strand: () => "Required cover,");
+        none: () => "Required cover,");
 
     /// <summary>
     /// Where the cover of a piece is set when it is not set on this row: a link at its own cover is set on the Shear
@@ -236,7 +236,7 @@ public static class ReinforcementCoverStrings
             bar: () => null,
             link: () => linkSitsAtItsOwnCover ? LinkCoverIsSetOnTheShearPage : null,
             tendon: () => null,
-            strand: () => null);
+            none: () => null);
 
     /// <summary>
     /// Surfaced to the engineer when a required cover changes, in whole millimetres.

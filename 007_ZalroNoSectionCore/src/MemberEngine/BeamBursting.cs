@@ -83,7 +83,7 @@ internal static class BeamBursting
         var groups = StrandGroups.Split(prestress.Strands, geometry.OverallHeight);
         if (groups is null)
             return ctx.CouldNotEvaluateGeometryRow(
-                "The strands extend beyond the symmetric prism in Figure 7.13-16.");
+                "The strands extend beyond the symmetric prism in Figure 7.13-16.", codePrescribedHasCombinations: false);
 
         var end = new End(
             Expr.Var("h", geometry.OverallHeight, "mm") with { Label = "beam depth" },
@@ -172,8 +172,8 @@ internal static class BeamBursting
         // At or below 1 the text is reported as a condition; above 1 it is reported as a message,
         // as in Row.
         return row.UtilizationRatio <= 1
-            ? ctx.GeometryRow(row.UtilizationRatio, row, condition: copy, message: null)
-            : ctx.GeometryRow(row.UtilizationRatio, row, condition: null, message: copy);
+            ? ctx.GeometryRow(row.UtilizationRatio, row, detailNote: copy)
+            : ctx.GeometryRow(row.UtilizationRatio, row, caveat: copy);
     }
 
     private static DesignCheckResult Row(
@@ -181,8 +181,8 @@ internal static class BeamBursting
         result is BeamBurstingResult.Uncracked || note is null
             ? ctx.GeometryRow(result.UtilizationRatio, result)
             : result.UtilizationRatio <= 1
-                ? ctx.GeometryRow(result.UtilizationRatio, result, condition: note)
-                : ctx.GeometryRow(result.UtilizationRatio, result, message: note);
+                ? ctx.GeometryRow(result.UtilizationRatio, result, detailNote: note)
+                : ctx.GeometryRow(result.UtilizationRatio, result, caveat: note);
 
     /// <summary>One strand set against its symmetric prism, whether it is the whole set or a piece of a split one.</summary>
     private static (BeamBurstingResult Result, string? Note) Checked(
@@ -205,7 +205,7 @@ internal static class BeamBursting
         var transmissionLength = Step(
             group,
             "l_bpt",
-            new Expr(0.05) * end.Diameter * stress.Expr / end.TensileLimit.Expr,
+            new Const(0.05) * end.Diameter * stress.Expr / end.TensileLimit.Expr,
             group.Of("Lower transmission length for the symmetric prism"),
             UnitConversion.Millimeters,
             "Eq. (7.13-5a)");
@@ -228,7 +228,7 @@ internal static class BeamBursting
         var arm = Step(
             group,
             "z_bs",
-            new Expr(0.5) * prism,
+            new Const(0.5) * prism,
             group.Of("Lever arm of the bursting force"),
             UnitConversion.Millimeters,
             "Figure 7.13-16");

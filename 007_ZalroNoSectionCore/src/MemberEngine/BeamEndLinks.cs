@@ -44,7 +44,7 @@ internal static class BeamEndLinks
         links.Select(l => (Pressure?)l.Cage.F_ywk).Min();
 
     public static Var Placed(IEnumerable<PlacedLink> links, string label) =>
-        Placed(links, label, new SymbolDef("A", "sw,prov", Italic: true));
+        Placed(links, label, new SymbolDef("A", "sw,prov", useMathrm: false));
 
     public static Var Placed(IEnumerable<PlacedLink> links, string label, SymbolDef symbol) =>
         Expr.Var(symbol, links.Sum(l => l.Cage.A_sw.SquareMillimeters), "mm²") with { Label = label };

@@ -12,12 +12,12 @@ internal static class BeamEndTieSteel
     public const string Clause = "EN 1992-1-1 8.10.3(4)";
 
     public static StepExpr Limit(Pressure fyk, double gammaSteel) =>
-        Cap(new SymbolDef("f", "yd,lim", Italic: true),
+        Cap(new SymbolDef("f", "yd,lim", useMathrm: false),
             MaterialExprs.Fywd(fyk, gammaSteel).Expr,
             "Anchorage-zone tie steel stress limit");
 
     public static StepExpr LongitudinalLimit(Pressure fyk, double gammaSteel) =>
-        Cap(new SymbolDef("f", "yd,lim,l", Italic: true),
+        Cap(new SymbolDef("f", "yd,lim,l", useMathrm: false),
             MaterialExprs.Fyd(fyk, gammaSteel).Expr,
             "Longitudinal tie steel stress limit");
 

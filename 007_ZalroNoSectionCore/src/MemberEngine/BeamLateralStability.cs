@@ -5,7 +5,7 @@ using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.Member;
-using MemberOutline;
+using static ZalroNo.Section.Core.MemberEngine.MemberOutline;
 
 namespace ZalroNo.Section.Core.MemberEngine;
 
@@ -36,18 +36,18 @@ internal static class BeamLateralStability
 
         var width = Width(beam.Geometry, clause);
 
-        var depthRatio = Expr.Step(new SymbolDef(@"\frac{h}{b}", "", Italic: true), h / width,
+        var depthRatio = Expr.Step(new SymbolDef(@"\frac{h}{b}", "", useMathrm: false), h / width,
             "Depth to compression flange width", UnitConversion.Dimensionless) with { EurocodeRef = clause };
 
-        var spacingRatio = Expr.Step(new SymbolDef(@"\frac{l_{0t}}{b}", "", Italic: true), l0t / width,
+        var spacingRatio = Expr.Step(new SymbolDef(@"\frac{l_{0t}}{b}", "", useMathrm: false), l0t / width,
             "Restraint spacing to compression flange width", UnitConversion.Dimensionless) with { EurocodeRef = clause };
 
         // Limit = a / (h/b)^(1/3). With h/b = 8 and a = 70, the limit is 70 / 2 = 35.
-        var spacingLimit = Expr.Step(new SymbolDef(@"\left(\frac{l_{0t}}{b}\right)", "max", Italic: true),
+        var spacingLimit = Expr.Step(new SymbolDef(@"\left(\frac{l_{0t}}{b}\right)", "max", useMathrm: false),
             a / Expr.Pow(depthRatio, 1.0 / 3.0), "Limit on restraint spacing ratio", UnitConversion.Dimensionless) with { EurocodeRef = clause };
 
         // The depth limit is the stage coefficient itself, not the compression flange width.
-        var depthLimit = Expr.Var(new SymbolDef(@"\left(\frac{h}{b}\right)", "max", Italic: true), b)
+        var depthLimit = Expr.Var(new SymbolDef(@"\left(\frac{h}{b}\right)", "max", useMathrm: false), b)
             with { Label = "limit on depth ratio" };
 
         var result = new BeamLateralStabilityResult(width, depthRatio, spacingRatio, spacingLimit, depthLimit, Imperfection: null);

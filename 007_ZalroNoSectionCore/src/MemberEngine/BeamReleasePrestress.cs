@@ -23,13 +23,13 @@ internal sealed record BeamReleasePrestress(
             // Labels use the position before filtering, so numbering may have gaps once unstressed
             // strands are dropped.
             var labelSuffix = (index + 1).ToString();
-            var area = Expr.Var(new SymbolDef("A", "p," + labelSuffix, Italic: true), strand.A_p_strand_mm2, "mm²")
+            var area = Expr.Var(new SymbolDef("A", "p," + labelSuffix, useMathrm: false), strand.A_p_strand_mm2, "mm²")
                 with { Label = "strand area" };
-            var height = Expr.Var(new SymbolDef("y", "p," + labelSuffix, Italic: true), strand.Y, "mm")
+            var height = Expr.Var(new SymbolDef("y", "p," + labelSuffix, useMathrm: false), strand.Y, "mm")
                 with { Label = "strand height above the soffit" };
             var stress = released[strand.Id];
             // mm² times MPa gives newtons, which are then converted to kN.
-            var force = Expr.Step(new SymbolDef("P", "i," + labelSuffix, Italic: true), area * stress.Expr,
+            var force = Expr.Step(new SymbolDef("P", "i," + labelSuffix, useMathrm: false), area * stress.Expr,
                 "Prestressing force in one strand at release", UnitConversion.Newtons_to_kN);
             return new Strand(force, height, stress);
         }).Where(strand => strand.Stress.Value.Megapascals > 0.0).ToArray();

@@ -117,7 +117,7 @@ internal static class BeamSpalling
         if (resolved is not { } fit)
         {
             return (context.CouldNotEvaluateGeometryRow(
-                "The linear stress diagram does not give a spalling strut in equilibrium."), 0);
+                "The linear stress diagram does not give a spalling strut in equilibrium.", codePrescribedHasCombinations: false), 0);
         }
 
         // The compression resultant and its height above the compression
@@ -299,8 +299,7 @@ internal static class BeamSpalling
                 ? context.GeometryRow(
                     new RowUtilization.Unbounded(new UnboundedCause.Stated(engineerCheck!)),
                     tieForce,
-                    remarks: null,
-                    copySupplement: $"{utilizationCopy} {engineerCheck}")
+                    detailNote: $"{utilizationCopy} {engineerCheck}")
                 : tieForce.UtilizationRatio <= 1.0
                     ? context.GeometryRow(
                         tieForce.UtilizationRatio,
@@ -309,8 +308,7 @@ internal static class BeamSpalling
                     : context.GeometryRow(
                         tieForce.UtilizationRatio,
                         tieForce,
-                        remarks: null,
-                        copySupplement: engineerCheck is null
+                        caveat: engineerCheck is null
                             ? utilizationCopy
                             : $"{utilizationCopy} {engineerCheck}"),
             BeamEndLinks.Carrying(group, requiredSteel.Evaluate()));

@@ -32,7 +32,7 @@ internal static class BeamSplitting
 
         if (limits is null)
             return context.CouldNotEvaluateGeometryRow(
-                "Table 7.13-10 gives no splitting limits for this concrete strength.");
+                "Table 7.13-10 gives no splitting limits for this concrete strength.", codePrescribedHasCombinations: false);
 
         ZalroNo.Section.Core.State.DiscreteStrands layout = section.Strands;
         ConcreteSurface surface = ZalroNo.Section.Core.Services.SectionConcreteSurface.For(section.State.Geometry)

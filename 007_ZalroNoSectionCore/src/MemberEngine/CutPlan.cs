@@ -70,7 +70,7 @@ internal sealed record CutPlan(
 
     /// <summary>What of a member's length a strand runs at, or none where a block stops or lifts it.</summary>
     public double? BondedLength_m(double x_m, double across_m, System.Guid strand) =>
-        Partial.BondedLength_m(Length_m, x_m, across_m, StrandFootprint_m, DebondingOf(strand));
+        CutBlocks.BondedLength_m(Partial, Length_m, x_m, across_m, StrandFootprint_m, DebondingOf(strand));
 
     /// <summary>
     /// A plan for the member, or the reasons it must be refused.
@@ -133,7 +133,7 @@ internal sealed record CutPlan(
         var plank = whole.Plank;
         var discrete = whole.Strands;
         var footprint_mm = ReinforcementOccupancy.StrandFootprint(
-            state.Prestressing.System, discrete.IndividualStrandDiameter_mm).widthOfFootprint_mm;
+            state.Prestressing.System, discrete.IndividualStrandDiameter_mm).footprint_mm;
 
         // Where a block's cut starts and ends across the slab, to the micrometre.
         double Posting(CutBlock block) => Math.Round(centre_mm + block.FromY_m * 1000, Micrometres);

@@ -43,8 +43,8 @@ internal static class MemberDeflectionLimit
             var reason = MemberDeflectionCopy.NotComputed(notComputed.UnsolvedSections_m);
             return
             [
-                sag.CouldNotEvaluateGeometryRow(reason),
-                movement.CouldNotEvaluateGeometryRow(reason),
+                sag.CouldNotEvaluateGeometryRow(reason, codePrescribedHasCombinations: true),
+                movement.CouldNotEvaluateGeometryRow(reason, codePrescribedHasCombinations: true),
             ];
         }
 

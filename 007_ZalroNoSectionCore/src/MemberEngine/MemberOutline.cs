@@ -62,10 +62,11 @@ internal abstract record MemberOutline
         /// <inheritdoc />
         public override VoidedOutline Whole() => Outline switch
         {
-            InvertedTGeometryState T => VoidedOutline.Create(T.Ring()),
+            InvertedTGeometryState T => VoidedOutline.Create(T.Ring(), []),
             RectangularGeometryState R => VoidedOutline.Create(
                 Length.FromMillimeters(R.Width),
-                Length.FromMillimeters(R.Height)),
+                Length.FromMillimeters(R.Height),
+                []),
             _ => throw new InvalidOperationException(
                 "A member beam is a rectangle or a ledged outline, and Of builds no other.")
         };
@@ -85,7 +86,8 @@ internal abstract record MemberOutline
         /// <inheritdoc />
         public override VoidedOutline Whole() => VoidedOutline.Create(
             Length.FromMillimeters(Slab.Width),
-            Length.FromMillimeters(Slab.Height));
+            Length.FromMillimeters(Slab.Height),
+            []);
     }
 
     /// <summary>

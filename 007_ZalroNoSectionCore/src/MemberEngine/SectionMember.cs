@@ -92,7 +92,7 @@ public static class SectionMember
                 [.. step.OncePerMember(), .. step.Deflection(run.Deflections, deflectionLimits)],
                 step.Facts,
                 step.Drawings()) { Values = step.Values() }),
-            MemberRun<SectionStageState>.NotRun(var reasons, _, var ageing) => new SectionMemberRun.NotRun(reasons) { Ageing = ageing, Cause = new NotRunCause.MemberRefused() },
+            MemberRun<SectionStageState>.NotRun notRun => new SectionMemberRun.NotRun(notRun.Reasons) { Ageing = notRun.Ageing, Cause = new NotRunCause.MemberRefused() },
         };
 
     public static ImmutableArray<CutRefusal> CutRefusals(ApplicationState profile, double length_m, ImmutableArray<CutBlock> blocks)

@@ -7,7 +7,6 @@ using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DesignCodes.Stages;
 using ZalroNo.Section.DesignCodes.StageSteps;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.Member;

@@ -3,7 +3,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Threading;
 using ZalroNo.Section.Cad;
-using ZalroNo.Section.DomainObjects.Concrete;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Materials.Prestress;
 using ZalroNo.Section.DesignCodes.Checks;

@@ -4,7 +4,6 @@ using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
-using ZalroNo.Section.DesignCodes.Eurocode2.Stresses;
 using ZalroNo.Section.DesignCodes.PrestressLossCalculators;
 using ZalroNo.Section.DesignCodes.StageSteps;
 using ZalroNo.Section.DomainObjects.Expressions;
@@ -12,7 +11,6 @@ using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.DomainObjects.Materials.Prestress;
 using ZalroNo.Section.Member;
-using ZalroNo.Section.Member.Strands;
 using NetTopologySuite.Geometries;
 using UnitsNet;
 

@@ -10,7 +10,6 @@ using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DesignCodes.StageSteps;
 using ZalroNo.Section.DomainObjects.Bending;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Strands;
 using ZalroNo.Section.Member;
 using UnitsNet;
 

@@ -15,7 +15,7 @@ using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Member;
-using ZalroNo.Section.DesignCodes.Checks.RowStanding;
+using static ZalroNo.Section.DesignCodes.Checks.RowStanding;
 using ZalroNo.Section.DomainObjects.Geometry;
 using UnitsNet;
 
@@ -28,7 +28,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     /// and Trim drops the trailing space when there is no detail note. The caveat is kept.
     /// </summary>
     private static DesignCheckResult ReadHereForAPointLoad(DesignCheckResult row, double pointLoad_m)
-        => row is { CheckType: DesignCheckType.Shear, Status: DesignCheckStatus.Pass or DesignCheckStatus.Fail }
+        => row is { CheckType: DesignCheckType.UlsShear, Status: DesignCheckStatus.Pass or DesignCheckStatus.Fail }
             ? row with { Disclosure = DesignCheckDisclosure.For(row.Disclosure?.Caveat,
                 (MemberRowsCopy.ShearReadHereForAPointLoad(pointLoad_m) + " " + row.Disclosure?.DetailNote).Trim()) }
             : row;

@@ -19,6 +19,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Eurocode2Isolated = ZalroNo.Section.DesignCodes.Eurocode2.EC2Formulas;
+using ZalroNo.Section.DesignCodes.Fire;
 
 namespace ZalroNo.Section.Core.MemberEngine;
 
@@ -505,7 +506,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     public bool? EndAnchorageHolds(StageOutcome<SectionStageState>.Solved solved)
     {
         var rows = solved.Checks
-            .Where(static row => row.CheckType == DesignCheckType.EndAnchorage)
+            .Where(static row => row.CheckType == DesignCheckType.MemberEndAnchorage)
             .ToArray();
 
         // An empty list means no end-anchorage row ran, so no decision is given.

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZalroNo.Section.Materials.Concrete;
-using ZalroNo.Section.Materials.Reinforcement;
 
 namespace ZalroNo.Section.Core.Models;
 

@@ -83,13 +83,13 @@ public abstract record Absence
 			DesignCheckStatus.NotApplicable => new Absence.DoesNotApply(),
 			DesignCheckStatus.NotApplicable => check.NotRun switch
 			{
-				NotRunKind.NotStated => check.MissingInput is { } gap
+				NotRunKind.WaitingOnPageInput => check.MissingInput is { } gap
 					? OfGap(gap)
 					: throw new InvalidOperationException(
 						$"'{check.DisplayName}' waits on page input and names no gap; " +
 						$"{nameof(DesignCheckResult)} refuses that row."),
-				NotRunKind.NotComputed => new Absence.NotComputed(),
-				NotRunKind.ApplicabilityRule or NotRunKind.AnalysisModel => new Absence.DoesNotApply(),
+				NotRunKind.WaitingOnRowSetting => new Absence.NotComputed(),
+				NotRunKind.NothingToCheck or NotRunKind.SwitchedOff => new Absence.DoesNotApply(),
 				null => throw new InvalidOperationException(
 					$"'{check.DisplayName}' is Not applicable with no kind; " +
 					$"{nameof(DesignCheckResult)} refuses that row."),

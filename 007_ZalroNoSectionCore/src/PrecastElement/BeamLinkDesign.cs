@@ -470,7 +470,7 @@ internal static class BeamLinkDesign
 
     /// <summary>True where a row neither passes nor is left out of the design.</summary>
     private static bool BlocksDesign(DesignCheckResult row)
-    => row.Status is not (DesignCheckStatus.Pass or DesignCheckStatus.NotApplicable) && row.NotRun != NotRunKind.OutsideScope;
+    => row.Status is not (DesignCheckStatus.Pass or DesignCheckStatus.NotApplicable) && row.NotRun != NotRunKind.SwitchedOff;
 
     /// <summary>The first failing station of a run, or why it did not run.</summary>
     internal static LinkDesignFailure? Failure(SectionMemberRun run, bool crossesTopping)

@@ -65,7 +65,7 @@ public static class GenericMember
                 Erection = AtAge(ErectionAge_days, final),
                 FinalShort = AtAge(FinalShortAge_days, Ends(FinalSupportInset_m, new PrecastBearingLength.Carried())),
                 FinalLong = AtAge(FinalLongAge_days, Ends(FinalSupportInset_m, new PrecastBearingLength.Carried())),
-                DesignWorkingLife = LifeClass.Between_30_and_50_years
+                DesignWorkingLife = LifeClass.L50
             },
             CreepShrinkage = PrecastCreepShrinkage.NotEntered,
             FinalBearings = PrecastProjectDefaults.FinalBearings,

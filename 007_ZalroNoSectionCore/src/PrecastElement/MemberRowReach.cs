@@ -17,7 +17,7 @@ public static class MemberRowReach
 	/// one failing under load when one exists, else the first check that could not be checked, else the
 	/// highest-utilization capacity ratio among the judged checks.
 	/// </summary>
-	public static T Leading<T>(IEnumerable<T> checks)
+	public static T Leading<T>(this IEnumerable<T> checks)
 		where T : class, IGoverningCandidate
 	{
 		// Materialised once because both the judged filter and the fallback enumerate the checks.

@@ -86,9 +86,9 @@ public sealed record PrecastCreepShrinkage {
         // Humidity and cement class fall back to the basis only where the case left them unset.
         // The per-stage entries come from whichever set Source picks.
         return new CreepShrinkageInput.FromInputs(
-            RelativeHumidity: RelativeHumidity.Over(basis.RelativeHumidity),
-            CementClass: CementClassOver(basis.CementClass),
-            Inputs: PerStage.Of(stage => EntriesOf(Source).At(stage).ToOverride()));
+            relativeHumidityFraction: RelativeHumidity.Over(basis.RelativeHumidity),
+            cementClass: CementClassOver(basis.CementClass),
+            typed: PerStage.Of(stage => EntriesOf(Source).At(stage).ToOverride()));
     }
 }
 

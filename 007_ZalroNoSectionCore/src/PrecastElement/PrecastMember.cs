@@ -250,8 +250,8 @@ public sealed record PrecastMember
                 "strength (EC2 3.1.2(6)).")
             : CreepShrinkage.ToInput(
                 basis,
-                usesHumidityForAgeing: UsesHumidityForAgeing(),
-                carriesATopping: Topping != null),
+                usesHumidity: UsesHumidityForAgeing(),
+                topped: Topping != null),
         FinalBearings.ToFinalBearings(),
         FreeEdgesOver(basis) switch
         {
@@ -573,7 +573,7 @@ public sealed record PrecastMember
         }
 
         if (Section.Geometry is HollowCoreGeometryState hollowCore &&
-            GeometryOriginStandings.For(hollowCore) == CatalogOriginStanding.Resolved &&
+            GeometryOriginStandings.For(hollowCore) == CatalogOriginStanding.AsPublished &&
             GeometryOriginStandings.CitedProfile(hollowCore) is { PublishedSelfWeight: { } printed } per)
         {
             // The published normalised module width is used where given, and otherwise the
@@ -1086,7 +1086,7 @@ public sealed record PrecastMember
         var outline = SectionGeometryBuilder.BuildRenderOutline(state)?.Polygon;
         var cover = CoverAdequacyService.PieceCoverDemandsOf(state);
         var strands = ReinforcementOccupancy.PrestressDisks(state.Prestressing).ToList();
-        var environment = ReinforcementOccupancy.EnvironmentFor(state, borderMargin_mm: 0, thisBar: null);
+        var environment = ReinforcementOccupancy.EnvironmentFor(state, requiredClearance_mm: 0, reinforcementOverride: null);
         // A bar is kept only where it sits inside the outline with its placement cover and clashes
         // with no strand or other occupant.
         var kept = ReinforcementOccupancy.BarDisks(reframed)
@@ -1256,7 +1256,7 @@ public sealed record PrecastMember
 
         // Seeding this member afresh and comparing the result with what it holds tells whether the
         // engineer has touched the top bars or the links since they were seeded.
-        var current = BeamTopBarSeed.Seed(this, projectBasis, seed: true, seedLinks: true, ct: default);
+        var current = BeamTopBarSeed.Seed(this, projectBasis, sizeBars: true, sizeLinks: true, ct: default);
         var barsUntouched = BeamTopBarSeed.Matches(Section.Reinforcement, current.Reinforcement);
         var linksUntouched = BeamTopBarSeed.LinksMatch(this, current);
         if (!barsUntouched && !linksUntouched)
@@ -1388,7 +1388,7 @@ public sealed record PrecastMember
         var debondedLength = layout.LongestDebondedLength_m;
         // The hollow core refusal is checked before the length. A debonded length equal to the
         // member's length is refused.
-        return debondedLength > 0 && Section.MemberType == MemberType.HollowCore ? "Set both debonded lengths to zero for a hollow core strand."
+        return debondedLength > 0 && Section.MemberType == MemberType.HollowCoreSlab ? "Set both debonded lengths to zero for a hollow core strand."
             : debondedLength >= Length_m ? "Reduce the debonded lengths so their sum is less than the member length."
             : null;
     }
@@ -1446,7 +1446,7 @@ public sealed record PrecastMember
         // hand. Any other piece counts as untouched only where it has no placed bars or no link
         // zones.
         var projected = Section.IsParametricBeam
-            ? BeamTopBarSeed.Seed(this, projectBasis, seed: true, seedLinks: true, ct: default)
+            ? BeamTopBarSeed.Seed(this, projectBasis, sizeBars: true, sizeLinks: true, ct: default)
             : null;
         var barsUntouched = projected is not null
             ? BeamTopBarSeed.Matches(priorReinforcement, projected.Reinforcement)
@@ -1570,7 +1570,7 @@ public sealed record PrecastMember
             {
                 Geometry = strip, Prestressing = layout,
                 Reinforcement = ReinforcementState.Empty, BarLayers = null,
-                Stirrups = StirrupState.EmptyFor(MemberType.SlabStrip),
+                Stirrups = StirrupState.EmptyFor(MemberType.Slab),
                 OwnStrands = null, LedgeBearingSetbacks = null,
                 LeftEndBars = null, RightEndBars = null,
                 UnstatedGrade = GradeNoDrawingStates()
@@ -1635,8 +1635,8 @@ public sealed record PrecastMember
         ArgumentNullException.ThrowIfNull(outline);
         ArgumentNullException.ThrowIfNull(declaration);
         var geometry = declaration.Match<GeometryState>(
-            custom: _ => outline,
-            hollowCore: _ => HollowCoreGeometryState.Create(outline.Outline, outline.Voids));
+            customOutline: _ => outline,
+            hollowCoreSlab: _ => HollowCoreGeometryState.Create(outline.Outline, outline.Voids));
         var (transferBasis, strength, setBy) = OnADrawingStatingNoStrength();
         var prestressing = Section.Prestressing;
         return WithDrawingTransfer(transferBasis, setBy) with
@@ -1689,7 +1689,7 @@ public sealed record PrecastMember
         var kept = transfer.Basis.AgeAtTransfer_days;
         return transfer.BasisSetBy switch
         {
-            TransferBasisSetBy.Project or TransferBasisSetBy.Drawing =>
+            TransferBasisSetBy.AppDefault or TransferBasisSetBy.Drawing =>
                 (new TransferBasis.ByAge(kept), new StrengthAtTransferOrigin.NotStated(kept), TransferBasisSetBy.Drawing),
             TransferBasisSetBy.Engineer => (transfer.Basis, null, TransferBasisSetBy.Engineer)
         };

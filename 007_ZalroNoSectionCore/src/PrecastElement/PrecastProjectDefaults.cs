@@ -69,5 +69,5 @@ public static class PrecastProjectDefaults
         .With(Stage.FinalLong, HeatedBuildingHumidity);
 
     /// <summary>The cement class a new project starts from: rapid hardening.</summary>
-    public static CementClass RapidHardeningCement { get; } = CementClass.R;
+    public static CementClass RapidHardeningCement { get; } = CementClass.Rapid;
 }

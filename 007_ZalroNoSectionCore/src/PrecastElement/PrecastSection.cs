@@ -144,8 +144,8 @@ public sealed record PrecastSection
             ExposureClassParameters = defaults.ExposureClassParameters with
             {
                 CorrosionSensitivity = Prestressing.IsPrestressed
-                    ? CorrosionSensitivity.Moderate
-                    : CorrosionSensitivity.Negligible
+                    ? CorrosionSensitivity.Sensitive
+                    : CorrosionSensitivity.NonSensitive
             },
         }).WithMemberType(MemberType).WithGeometry(Geometry).WithStirrups(Stirrups);
     }

@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Runtime.InteropServices;
 using ZalroNo.DesignCodes.Reinforcement;
+using ZalroNo.Section.Core.State;
 
 /// <summary>
 /// What a diameter entry from the reinforcement group's Dia column (or the Add Bars

@@ -39,8 +39,8 @@ public static class BeyondMidDepthCrackingCopy
     /// Options appear in the listed order.
     /// </summary>
     public static readonly RailChoiceCopy<BeyondMidDepthCracking> Rail = new(
-        Title: SettingTitle,
-        Options: [BeyondMidDepthCracking.DeterminedNotPossible, BeyondMidDepthCracking.AlwaysCracked],
-        Name: Name,
-        Scope: new RailChoiceCaption<BeyondMidDepthCracking>.SelectedOption(Note));
+        settingTitle: SettingTitle,
+        ordered: [BeyondMidDepthCracking.DeterminedNotPossible, BeyondMidDepthCracking.AlwaysCracked],
+        name: Name,
+        caption: new RailChoiceCaption<BeyondMidDepthCracking>.SelectedOption(Note));
 }

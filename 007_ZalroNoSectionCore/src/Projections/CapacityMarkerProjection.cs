@@ -28,7 +28,7 @@ public static class CapacityMarkerProjection
                 N_kN: failure.N_Rd.As(ForceUnit.Kilonewton),
                 Mx_kNm: failure.Mx_Rd.As(TorqueUnit.KilonewtonMeter),
                 My_kNm: failure.My_Rd.As(TorqueUnit.KilonewtonMeter),
-                EnvelopeState: null)
+                State: null)
             : radialIntersection;
 
     /// <summary>
@@ -60,7 +60,7 @@ public static class CapacityMarkerProjection
         BendingDesignResult? bending)
     {
         // The leg's start point. Each basis below moves only its axial coordinate.
-        var origin = new Interaction3DPoint(N_kN: 0, Mx_kNm: 0, My_kNm: 0, EnvelopeState: null);
+        var origin = new Interaction3DPoint(N_kN: 0, Mx_kNm: 0, My_kNm: 0, State: null);
         var failure = bending?.FailureState;
         if (failure is null)
         {

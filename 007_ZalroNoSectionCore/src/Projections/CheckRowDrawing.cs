@@ -66,7 +66,7 @@ public static class CheckRowDrawing
         DesignCheckType.Rules94da1Resistance or DesignCheckType.Rules94da1Teff => false,
         DesignCheckType.Rules936512016Gamma7 => false,
         DesignCheckType.ShearResistance => false,
-        DesignCheckType.CrackWidth => false,
+        DesignCheckType.SlsCrackWidth => false,
         DesignCheckType.Deflection => false,
         DesignCheckType.ConcreteStressLimit or DesignCheckType.SteelStressLimit or DesignCheckType.ConcreteFatigue
             or DesignCheckType.SteelFatigue or DesignCheckType.TorsionResistance => false,

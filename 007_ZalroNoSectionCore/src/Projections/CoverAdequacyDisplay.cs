@@ -38,13 +38,13 @@ public sealed record CoverAdequacyDisplay
     /// <summary>The row for each of the three verdicts: a comparison of the provided and required cover when
     /// the check ran, and a plain statement when it was not verified.</summary>
     private static DetailingCheckDisplay BuildRow(CoverAdequacyResult cover) => cover.Verdict.Match(
-        onAdequate: () => Comparison(cover, "≥", passing: true) with
+        adequate: () => Comparison(cover, "≥", passing: true) with
         {
             Note = DetailingCopy.SplittingShortfalls(cover) is { } defeated
                 ? ReinforcementCoverStrings.SplittingCoverUnderTestEvidence(defeated)
                 : "",
         },
-        onInadequate: () => Comparison(cover, "<", passing: false) with
+        inadequate: () => Comparison(cover, "<", passing: false) with
         {
             Note = string.Join(" ", new[]
                 {
@@ -53,11 +53,11 @@ public sealed record CoverAdequacyDisplay
                 }.OfType<string>()),
             ShortOnlyAtASawnFace = cover.ShortOnlyAtASawnFace,
         },
-        onNotVerified: () => new DetailingCheckDisplay(
+        notVerified: () => new DetailingCheckDisplay(
             RowName,
             RowClause,
             new CheckDetailSegment[] { CheckDetailSegment.Text("Tendon durability cover is not checked under this national annex.") },
-            verdict: DetailingCheckVerdict.NotVerified)
+            Verdict: DetailingCheckVerdict.NotVerified)
         {
             // The unverified row is still flagged as the cover check. Its note is the reasons
             // joined by spaces, and an empty list leaves the note empty.
@@ -109,7 +109,7 @@ public sealed record CoverAdequacyDisplay
                 cover.Pieces.SelectMany(piece => new[] { piece.C_nom_provided.Expr, piece.C_nom_required.Expr, piece.UtilizationExpr }))
             : new DomainObjects.Expressions.Expr[] { cover.C_nom_provided.Expr, cover.C_nom_required.Expr };
 
-        return PopupBuilder.Build(cover, "Utilisation", first: false, null, terms, null, cover.SharedTerms);
+        return PopupBuilder.Build(cover, "Utilisation", includeInputs: false, null, terms, null, cover.SharedTerms);
     }
 
     /// <summary>
@@ -124,12 +124,12 @@ public sealed record CoverAdequacyDisplay
 
         // The first step is marked as the first section
         return new PopupContent(
-            checkName: RowName,
-            verdict: "",
-            clauseRef: RowClause,
-            requirement: "",
-            inputParameters: ImmutableArray<InputParameter>.Empty,
-            calculation: steps.IsEmpty ? steps : steps.SetItem(0, steps[0] with { IsFirstSection = true }));
+            Title: RowName,
+            Symbol: "",
+            Reference: RowClause,
+            Description: "",
+            Inputs: ImmutableArray<InputParameter>.Empty,
+            Steps: steps.IsEmpty ? steps : steps.SetItem(0, steps[0] with { IsFirstSection = true }));
     }
 
     /// <summary>The note for strands whose cover to a sawn face falls short of EN 1168 §4.3.1.2.2, or null when

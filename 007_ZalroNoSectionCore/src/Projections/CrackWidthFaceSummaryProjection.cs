@@ -130,7 +130,7 @@ public static class CrackWidthFaceSummaryProjection
         // MaxBy over no rows gives null for this record type, which reads as a face no case puts
         // in tension. Widths compare in millimetres, and on a tie the earlier case in the list is
         // kept.
-        return [CrackTensionFace.Bottom, CrackTensionFace.Top]
+        return new[] { CrackTensionFace.Bottom, CrackTensionFace.Top }
             .Select(face => new FaceReading(face, sized
                 .Where(c => c.Face == face)
                 .MaxBy(c => c.W_k.Value.Millimeters))!)

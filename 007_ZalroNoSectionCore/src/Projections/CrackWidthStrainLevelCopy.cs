@@ -1,4 +1,5 @@
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
+using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.Core.Projections;
 
@@ -61,11 +62,11 @@ public static class CrackWidthStrainLevelCopy
     /// The option it offers, one copy a rail switch and a document line both read.
     /// </summary>
     public static readonly RailChoiceCopy<CrackWidthStrainLevel> Rail = new(
-        Setting: SettingTitle,
-        Options: new[] { CrackWidthStrainLevel.Reinforcement,
+        settingTitle: SettingTitle,
+        ordered: new[] { CrackWidthStrainLevel.Reinforcement,
             CrackWidthStrainLevel.TensionSurface },
-        Name: Name,
-        Caption: new RailChoiceCaption<CrackWidthStrainLevel>.SelectedOption(Note))
+        name: Name,
+        caption: new RailChoiceCaption<CrackWidthStrainLevel>.SelectedOption(Note))
     {
         // Rationale is declared above Rail, and static fields initialise in textual order, so it
         // is already set here. If it were moved below Rail, it would still be null when Rail is

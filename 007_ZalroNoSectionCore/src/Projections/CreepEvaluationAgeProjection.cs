@@ -113,7 +113,7 @@ public static class CreepEvaluationAgeProjection
         LifeClass lifeClass,
         bool nationalAnnexUsesLifeClass) =>
         age.Match(
-            whenFollowingLifeClass: () => nationalAnnexUsesLifeClass
+            designWorkingLife: () => nationalAnnexUsesLifeClass
                 ? new CreepEvaluationAgeResolution(
                     LifeYears(lifeClass) * DaysPerYear,
                     new CreepEvaluationAgeOrigin.FollowsLifeClass(
@@ -123,7 +123,7 @@ public static class CreepEvaluationAgeProjection
                     BaselineLifeYears * DaysPerYear,
                     new CreepEvaluationAgeOrigin.Baseline(
                         CreepShrinkageCopy.FollowsDesignWorkingLifeWithoutLifeClass(Years(BaselineLifeYears)))),
-            onTyped: days => new CreepEvaluationAgeResolution(days, new CreepEvaluationAgeOrigin.Typed()));
+            manual: days => new CreepEvaluationAgeResolution(days, new CreepEvaluationAgeOrigin.Typed()));
 
     /// <inheritdoc cref="Resolve(CreepEvaluationAge,LifeClass,bool)"/>
     /// <param name="creepShrinkage">The stored preference for the evaluation day count.</param>

@@ -83,7 +83,7 @@ public static class CreepPanelProjection
     /// </summary>
     public static CreepPanelResult<CalcExpr> ManualCreepCoefficient(double? phi) =>
         phi is { } value
-            ? Typed(value, () => Given(@"\varphi(t,t_0)", value, decimals: 2))
+            ? Typed(value, () => Given(@"\varphi(t,t_0)", value, mandatoryDecimals: 2))
             : new CreepPanelResult<CalcExpr>.NotComputable(
                 "No creep coefficient entered. Enter one, or set creep to Auto.");
 
@@ -126,7 +126,7 @@ public static class CreepPanelProjection
     /// shrinkage clause.
     /// </summary>
     private static CreepPanelResult<CalcExpr> From(CreepShrinkageOutcome outcome, string clause) =>
-        outcome.Match(
+        outcome.Match<CreepPanelResult<CalcExpr>>(
             value => new CreepPanelResult<CalcExpr>.Computed(value),
             breach => new CreepPanelResult<CalcExpr>.NotComputable(OutsideDomain(breach, clause)));
 

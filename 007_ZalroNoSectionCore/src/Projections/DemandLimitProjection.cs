@@ -136,7 +136,7 @@ public static class DemandLimitProjection
     /// braces are left to the templates.
     /// </summary>
     private static string PlainFigure(double value, int places) =>
-        DisplayDecimals.WithDecimalsForLatex(value, places, extraDecimals: 0,
+        DisplayDecimals.WithDecimalsForLatex(value, places, optional: 0,
             format: DisplayDecimals.TextNumberFormat);
 
     /// <summary>The demand expression of the judged pair.</summary>
@@ -248,7 +248,7 @@ public static class DemandLimitProjection
     /// <c>places</c> decimal places.
     /// </summary>
     private static string Figure(double value, int places) =>
-        DisplayDecimals.WithDecimalsForLatex(value, places, extraDecimals: 0,
+        DisplayDecimals.WithDecimalsForLatex(value, places, optional: 0,
             format: DisplayDecimals.LatexNumberFormat);
 
     /// <summary>

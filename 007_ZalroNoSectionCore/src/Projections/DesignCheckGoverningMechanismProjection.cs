@@ -39,10 +39,10 @@ public static class DesignCheckGoverningMechanismProjection
 		// type.
 		return checkType switch
 		{
-			DesignCheckType.Shear => ShearMechanism(((ShearDesignResult)popup).Capacity.GoverningMechanism),
-			DesignCheckType.Torsion => popup is TorsionDesignResult ? TorsionStrutCrushing : null,
+			DesignCheckType.UlsShear => ShearMechanism(((ShearDesignResult)popup).Capacity.GoverningMechanism),
+			DesignCheckType.UlsTorsion => popup is TorsionDesignResult ? TorsionStrutCrushing : null,
 			DesignCheckType.ShearTorsion => popup is CombinedShearTorsionResult combined ? ShearTorsionMechanism(combined.GoverningMechanism) : null,
-			DesignCheckType.Bending => popup is BendingDesignResult combinedBending && !combinedBending.CrackingProximityGoverns
+			DesignCheckType.UlsBending => popup is BendingDesignResult combinedBending && !combinedBending.CrackingProximityGoverns
 				? BendingMechanism(combinedBending.FailureMode)
 				: null,
 			DesignCheckType.BendingWithAxialCompression => null,

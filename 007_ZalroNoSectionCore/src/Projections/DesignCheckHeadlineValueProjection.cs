@@ -253,7 +253,7 @@ public static class DesignCheckHeadlineValueProjection
         // 0 kN gives no condition, but any nonzero value, however small, is printed.
         if (checkType == DesignCheckType.UlsBending
             && popup is BendingDesignResult { Regime: BendingRegime.UniaxialMy or BendingRegime.Biaxial } bending
-            && bending.FailureState?.LoadPath is UlsLoadPath.Direct
+            && bending.FailureState?.LoadPath is UlsLoadPath.Proportional
             && bending.N_Rd.Value.Kilonewtons != 0)
             return $"at $N_{{Rd}}$ = {bending.N_Rd.ResultPlainText}";
 

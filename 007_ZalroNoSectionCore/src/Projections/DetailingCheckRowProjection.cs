@@ -64,7 +64,7 @@ public static class DetailingCheckRowProjection
         var detailSegments = minReinf.As_min.Match(
             v => (IReadOnlyList<CheckDetailSegment>)[
                 CheckDetailSegment.Latex($@"A_{{s,min,total}} = max({minReinf.GoverningRatioBasis.Title}·A_c;\, 0.0015·A_c) = {v.Symbolic}")],
-            u => (IReadOnlyList<CheckDetailSegment>)[CheckDetailSegment.Latex(u.Latex())]);
+            u => (IReadOnlyList<CheckDetailSegment>)[CheckDetailSegment.Latex($@"A_{{s,min}} = \text{{{u.Fragment}}}")]);
 
         var clause = DesignCheckClause.Full(minReinf.Clause);
         
@@ -91,19 +91,22 @@ public static class DetailingCheckRowProjection
             minReinf.As_providedIsTotal is false &&
             minReinf.CompressionMemberMinimum is { } column)
         {
-            display.Note = DetailingCopy.CompressionMemberMinimumOverAllBars(
-                column.Clause, column.AsMinStep.EurocodeRef,
-                column.As_provided.Value.SquareMillimeters, column.Minimum.Value.Value.SquareMillimeters,
-                column.AsMinStep.Unit, column.IsPassing, minReinf.IsPassing);
+            display = display with
+            {
+                Note = DetailingCopy.CompressionMemberMinimumOverAllBars(
+                    column.Clause, column.AsMinStep.EurocodeRef,
+                    column.As_provided.Value.SquareMillimeters, column.Minimum.Value.Value.SquareMillimeters,
+                    column.AsMinStep.Unit, column.IsPassing, minReinf.IsPassing),
+            };
         }
         else
         {
-            display.Note = "";
+            display = display with { Note = "" };
         }
         return display;
 
         CalcValue<Ratio>? ComputeRatioExpr(SymbolDef symbol, Expr steel) =>
-            ReinforcementRatioExpr.Rho(symbol, steel, minReinf.RowRatioArea, minReinf.GoverningRatioBasis.Title);
+            ReinforcementRatioExpr.Rho(symbol, steel, minReinf.RowRatioArea, minReinf.GoverningRatioBasis.Title, minReinf.GoverningRatioBasis.Ec2Reference);
 
         string RatioText(SymbolDef symbol, Expr steel) =>
             ComputeRatioExpr(symbol, steel)?.ResultPlainText ?? "-";

@@ -60,10 +60,10 @@ public sealed record EnvelopeCombination
         IReadOnlyDictionary<Guid, BasicLoadState> basicLoads)
         => SubCombinationExpander.Expand(FactorPairs, basicLoads)
             .Match<CombinationExpansion>(
-                Some: permutations => permutations.IsEmpty
+                expanded: permutations => permutations.IsEmpty
                     ? null!
                     : new CombinationExpansion.Expanded(ToSubCombinations(permutations)),
-                ExceedsLimit: (loadCount, limit) => new CombinationExpansion.NotExpanded(loadCount, limit));
+                notExpanded: (loadCount, limit) => new CombinationExpansion.NotExpanded(loadCount, limit));
 
     /// <summary>
     /// Structural equality that handles ImmutableDictionary correctly.

@@ -111,8 +111,8 @@ public static class EnvelopeHoverCardProjection
     /// a whole millimetre, to match the formatted inputs. A non-finite depth places the
     /// neutral axis outside the cross-section.</summary>
     internal static EnvelopeHoverRow NeutralAxis(string label, double depth_mm) =>
-        !double.IsFinite(depth_mm)
-            ? new(label, depth_mm == double.NegativeInfinity
+        ZalroNo.Section.Core.Services.UnboundedDepth.IsUnbounded_mm(depth_mm)
+            ? new(label, depth_mm < 0
                 ? "None (fully in tension)" : "None (fully compressed)", "", "")
             : new(label, DisplayFormat.AsWholeDimension(depth_mm), "mm", "");
 

@@ -81,7 +81,7 @@ public abstract record FixPage
         DesignCheckType.TensionResultant => new NoSinglePage(),
         DesignCheckType.CompressiveMismatch => new NoSinglePage(),
         DesignCheckType.TensileMismatch => new NoSinglePage(),
-        DesignCheckType.CrackWidth => new NoSinglePage(),
+        DesignCheckType.SlsCrackWidth => new NoSinglePage(),
         DesignCheckType.DeflectionShortTerm or DesignCheckType.DeflectionLongTerm => new NoSinglePage(),
         DesignCheckType.CoverMin => new NoSinglePage(),
         DesignCheckType.BarSpacingMin => new NoSinglePage(),

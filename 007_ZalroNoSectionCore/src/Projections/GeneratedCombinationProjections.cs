@@ -27,13 +27,13 @@ public sealed record EnvelopeCombinationRow
     /// <summary>The sub-combinations when the expansion succeeded; empty for an Infeasible envelope.</summary>
     public ImmutableList<GeneratedSubCombination> SubCombinations =>
         Expansion.Match(
-            subsAndRange: static (subs, _) => subs,
-            infeasible: static (_, _) => ImmutableList<GeneratedSubCombination>.Empty);
+            expanded: static (subs, _) => subs,
+            notExpanded: static (_, _) => ImmutableList<GeneratedSubCombination>.Empty);
 
     /// <summary>The min/max-force range when the expansion succeeded; <c>null</c> for an Infeasible envelope.</summary>
     public CombinationForceRange? Range => Expansion.Match<CombinationForceRange?>(
-        subsAndRange: static (_, range) => range,
-        infeasible: static (_, _) => null);
+        expanded: static (_, range) => range,
+        notExpanded: static (_, _) => null);
 
     /// <summary>The per-basic-load rows, in <see cref="CanonicalLoadOrder"/>.</summary>
     public required ImmutableList<CombinationLoadEntry> LoadEntries { get; init; }

@@ -46,9 +46,9 @@ public abstract record HeadPair
             DesignCheckType.UnrecognisedBarDiameter           => DemandOverLimit,
             DesignCheckType.ExtremeTension                    => new NoPair(
                 "it states the largest tension and judges nothing"),
-            DesignCheckType.ConcreteStress                    => new NoPair(
+            DesignCheckType.SlsConcreteStress                    => new NoPair(
                 "not built: the row carries no derivation"),
-            DesignCheckType.SteelStress                       => new NoPair(
+            DesignCheckType.SlsSteelStress                       => new NoPair(
                 "nothing is computed"),
             DesignCheckType.PanelPunching                     => DemandOverLimit,
             DesignCheckType.PanelDeflection                   => DemandOverLimit,

@@ -39,16 +39,17 @@ public static class HollowCoreWebShearMethodCopy
     public static readonly System.Collections.Generic.IReadOnlyList<StandardTableFigure> Sources =
     [
         new("pack://application:,,,/ZalroNo Section;component/Assets/EN1168_Clause4_3_3_2_2_1.png",
-            Title: "EN 1168 §4.3.3.2.2.1: General verification procedure",
-            Caption: "Sources for the web shear expressions",
-            FillsFrame: true),
+            Caption: "EN 1168 §4.3.3.2.2.1: General verification procedure",
+            ToolTip: "Sources for the web shear expressions",
+            IsWide: true),
         new("pack://application:,,,/ZalroNo Section;component/Assets/EN1168_Figure3.png",
-            Title: "EN 1168 §4.3.3.2.2.2, Figure 3",
-            Caption: "The 35° failure line",
-            FillsFrame: true),
+            Caption: "EN 1168 §4.3.3.2.2.2, Figure 3",
+            ToolTip: "The 35° failure line",
+            IsWide: true),
         new("pack://application:,,,/ZalroNo Section;component/Assets/Pajari2005_Table6.png",
-            Title: "Pajari (2005), VTT Research Notes 2292, Table 6",
-            Caption: "Pajari (2005), Table 6"),
+            Caption: "Pajari (2005), VTT Research Notes 2292, Table 6",
+            ToolTip: "Pajari (2005), Table 6",
+            IsWide: false),
     ];
 
     /// <summary>The choice's own reading: its three labels, with their notes and sources.</summary>

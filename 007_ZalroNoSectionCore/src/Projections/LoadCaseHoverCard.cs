@@ -25,7 +25,7 @@ public abstract record LoadCaseHoverCard
         string Badge,
         IReadOnlyList<EnvelopeHoverRow> Rows,
         DeferredStrainThumbnail Thumbnail,
-        string Note) : LoadCaseHoverCard
+        string? Note = null) : LoadCaseHoverCard
     {
         /// <summary>
         /// This explicit override binds the positional Title parameter to the abstract property.

@@ -1,5 +1,4 @@
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.Analysis.StressField;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Visualization.StrainThumbnail;
@@ -125,7 +124,7 @@ public static class LoadCaseHoverCardProjection
         // or without a positive near-fibre strain, the depth is infinite on the strained side.
         var depthNA = field.NeutralAxisDepth is { } na && ε_near > 0
             ? projection.NeutralAxisDepth
-            : Length.FromMillimeters(ε_near > 0 ? double.PositiveInfinity : double.NegativeInfinity);
+            : Length.FromMeters(ε_near > 0 ? UnboundedDepth.Meters : -UnboundedDepth.Meters);
 
         List<EnvelopeHoverRow> rows =
         [
@@ -161,7 +160,7 @@ public static class LoadCaseHoverCardProjection
         // at the section's edge.
         var depthNA = ε_c > 0
             ? state.DepthNA
-            : Length.FromMillimeters(double.NegativeInfinity);
+            : Length.FromMeters(-UnboundedDepth.Meters);
 
         List<EnvelopeHoverRow> rows =
         [

@@ -296,8 +296,8 @@ public static class LoadGroupingProjection
             .OrderBy(g => g.Key is { } id && declarationOrder.TryGetValue(id, out var index) ? index : int.MaxValue)
             .ThenBy(g => g.Key?.ToString() ?? string.Empty, StringComparer.Ordinal)
             .Select(g => new LoadGroupingParentGroup(
-                ParentId: g.Key,
-                Name: g.Key is { } id ? envelopeNames.GetValueOrDefault(id) : null,
+                ParentEnvelopeId: g.Key,
+                ParentEnvelopeName: g.Key is { } id ? envelopeNames.GetValueOrDefault(id) : null,
                 Members: ToMembers(g, rankingUtilization)))
             .ToList();
 

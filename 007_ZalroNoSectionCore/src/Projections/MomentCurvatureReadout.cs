@@ -39,7 +39,7 @@ public sealed record MomentCurvatureReadout(
             TangentRigidity: (point.Kappa > 1e-12
                 ? moment.NewtonMeters / point.Kappa / 1e6
                 : 0d).AsTableValue(1),
-            NeutralAxisDepth: double.IsInfinity(point.DepthNA.Meters) ? NoNeutralAxis : point.DepthNA.Millimeters.AsTableValue(0),
+            NeutralAxisDepth: ZalroNo.Section.Core.Services.UnboundedDepth.IsUnbounded_m(point.DepthNA.Meters) ? NoNeutralAxis : point.DepthNA.Millimeters.AsTableValue(0),
             CompressedFibreStrain: TensionPositive(point.EpsTopFibre).AsPermille(),
             TensionFibreStrain: TensionPositive(point.EpsBottomFibre).AsPermille(),
             ConcreteStress: TensionPositive(point.SigmaTopConcrete.Megapascals).AsStress(),

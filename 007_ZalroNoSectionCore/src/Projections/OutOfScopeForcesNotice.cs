@@ -22,9 +22,9 @@ public static class OutOfScopeForcesNotice
     public static string? For(
         StateEmission before, StateEmission after, CoordinateConvention convention)
     {
-        // Only a member-type change can clear forces, so an advance with any other cause,
-        // including a rejected one, produces no notice.
-        if (after.Cause != StateChangeKind.MemberType)
+        // Only a user's member-type change can clear forces, so an undo, a redo, a load or a
+        // programmatic advance produces no notice (the member-type test follows below).
+        if (after.Cause != EditCause.UserEdit)
             return null;
         var memberType = after.State.MemberType;
         // Re-selecting the same member type clears nothing, and a type that keeps every action,

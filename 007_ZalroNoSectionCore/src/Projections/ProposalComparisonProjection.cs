@@ -3,6 +3,7 @@ using ZalroNo.Section.Core.Models.Design;
 using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DomainObjects.Expressions;
+using ZalroNo.Section.Core.Models.Section;
 
 namespace ZalroNo.Section.Core.Projections;
 
@@ -52,7 +53,7 @@ public static class ProposalComparisonProjection
                 .ToImmutableList(),
             InformationNotes(proposal.Verification),
             EveryOtherCheckPasses(proposal.Verification) ? "Every other check passes." : null,
-            IsTheCurrentLayout: true);
+            CurrentAlone: true);
     }
 
     // The Checks rows keyed by what they check, beyond the two the card already carries
@@ -87,7 +88,7 @@ public static class ProposalComparisonProjection
                 DesignCheckNarrativeProjection.PercentText(row.Utilization),
                 string.Empty,
                 null,
-                Unchanged: before_row?.Status is DesignCheckStatus.Fail));
+                CurrentFails: before_row?.Status is DesignCheckStatus.Fail));
         }
 
         // Only the first priced quantity opens the group, and only when a section or check row

@@ -8,7 +8,7 @@ using ZalroNo.Section.DomainObjects.Expressions;
 /// spelled and, where there is one, as a value.
 /// </summary>
 public sealed record ProposalComparisonLine(string Name, string Current, string Proposal, string Change,
-    CalcExpr? ChangeValue, bool CurrentFails, bool OpensItsGroup);
+    CalcExpr? ChangeValue, bool CurrentFails = false, bool OpensItsGroup = false);
 
 /// <summary>
 /// A proposal comparison: its lines, the information notes, and the foot line.
@@ -21,4 +21,4 @@ public sealed record ProposalComparison(
     ImmutableList<ProposalComparisonLine> Lines,
     ImmutableList<string> InformationNotes,
     string FootLine,
-    bool CurrentAlone);
+    bool CurrentAlone = false);

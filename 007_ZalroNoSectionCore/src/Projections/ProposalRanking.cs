@@ -46,9 +46,9 @@ public sealed record ProposalRanking
         IReadOnlyList<Entry> entries =
         [
             .. DesignProposalService.ApplyTieBreak(
-                    proposals.Select(p => (Proposal: p, Priced: objective.PriceRated(p.Takeoff, rates))),
+                    proposals.Select(p => (Proposal: p, ObjectiveValue: (CalcExpr?)objective.PriceRated(p.Takeoff, rates))),
                     objective)
-                .Select(e => new Entry(e.Proposal, e.Priced, DesignProposalIdentity.At(order[e.Proposal])))
+                .Select(e => new Entry(e.Proposal, e.ObjectiveValue!.Value, DesignProposalIdentity.At(order[e.Proposal])))
         ];
 
         return new ProposalRanking { Objective = objective, Rates = rates, Ranked = entries };

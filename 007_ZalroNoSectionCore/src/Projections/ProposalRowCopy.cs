@@ -1,5 +1,6 @@
 using ZalroNo.Section.Core.Models.Design;
 using ZalroNo.Section.Core.Services.Design;
+using ZalroNo.Section.Core.Models.Section;
 
 namespace ZalroNo.Section.Core.Projections;
 

@@ -3,6 +3,7 @@ using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.ViewModels.Design;
+using ZalroNo.Section.Core.Models.Section;
 
 namespace ZalroNo.Section.Core.Projections;
 

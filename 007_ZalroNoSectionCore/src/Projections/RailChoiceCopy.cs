@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.Core.Projections;
 

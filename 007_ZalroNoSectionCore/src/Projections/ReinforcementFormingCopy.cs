@@ -27,10 +27,10 @@ public static class ReinforcementFormingCopy
     /// </summary>
     public static string NoteFor(ReinforcementForming forming) =>
         forming.Match(
-            hotRolled: "",
-            heatTreated: "",
-            coldWorked: ColdWorkedNote,
-            unspecifiedByStandard: "");
+            ifHotRolled: "",
+            ifHeatTreated: "",
+            ifColdWorked: ColdWorkedNote,
+            ifUnspecified: "");
 
     /// <summary>
     /// Keys are the case names, so renaming a case changes every stored key.

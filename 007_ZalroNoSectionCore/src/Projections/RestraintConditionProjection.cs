@@ -89,7 +89,7 @@ public static class RestraintConditionProjection
                 : new RestraintCondition.InternallyRestrained
                 {
                     EarlyAgeCrackingAge_days = t,
-                    Internal = new CiriaInternal { Aggregate = AggregateOf(current) },
+                    Internal = new CiriaInternal { DeltaT_degC = null, Aggregate = AggregateOf(current) },
                 },
             _ => throw new NotSupportedException($"Unknown restraint kind key '{key}'."),
         };

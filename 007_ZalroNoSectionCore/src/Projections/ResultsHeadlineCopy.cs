@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DomainObjects.Expressions;
+using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.Core.Projections;
 

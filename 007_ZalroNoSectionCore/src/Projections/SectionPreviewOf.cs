@@ -43,7 +43,7 @@ public static class SectionPreviewOf
     public static ImmutableArray<StrandDisplayData> Strands(PrestressLayout layout, double width_mm) =>
         ImmutableCollectionsMarshal.AsImmutableArray(
             layout.ResolvePlacements(width_mm)
-                .Select(p => new StrandDisplayData(p.X, p.Y, p.Diameter))
+                .Select(p => new StrandDisplayData(p.X, p.Y, p.Area_mm2))
                 .ToArray());
 
     /// <summary>
@@ -58,6 +58,6 @@ public static class SectionPreviewOf
                 Legs: Visualization.StirrupLegs.Of(stirrups),
                 BendDiameter: stirrups.BendDiameter,
                 Cover: stirrups.Cover,
-                NominalCover: Validation.ReinforcementOccupancy.NominalCover_mm(state))
+                RequiredLinkCoverMm: Validation.ReinforcementOccupancy.NominalCover_mm(state))
             : null;
 }

@@ -1,4 +1,5 @@
 using ZalroNo.Section.DomainObjects.Expressions;
+using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.Core.Projections;
 

@@ -65,7 +65,7 @@ public static class SteelStressStrainChart
         bool collideLowStress = hasTop && (sigmaUd - fyd) < OneLabelHeightOfTheStressAxis * fullMax;
 
         var builder = ImmutableArray.CreateBuilder<CurveSeriesData>();
-        builder.Add(new CurveSeriesData("bilinear", fullPoints, CurveRole.Primary, CurveStyle.Solid, isSmooth: true));
+        builder.Add(new CurveSeriesData("bilinear", fullPoints, CurveRole.Primary, CurveStyle.Solid));
         if (!collideLowStress)
         {
             builder.Add(new CurveSeriesData("fyd-line",

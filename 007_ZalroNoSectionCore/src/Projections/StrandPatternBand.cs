@@ -91,7 +91,7 @@ public sealed record StrandPatternBand
             Published = ladder,
             Provenance = ladder?.ProvenanceWith(appliedPattern),
 
-            SavedHeading = SectionPickerCopy.SavedHeading,
+            SavedHeading = SectionPickerCopy.SavedStrandPatternsHeading,
             Saved = savedOffered,
             SavedNote = savedNote,
         };

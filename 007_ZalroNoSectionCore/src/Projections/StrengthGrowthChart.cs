@@ -30,7 +30,7 @@ public static class StrengthGrowthChart
     {
         double age = basis.Match(
             byAge: by => by.AgeAtTransfer_days,
-            stated: stated => stated.AgeAtTransfer_days);
+            byStrength: stated => stated.AgeAtTransfer_days);
         // The axis origin is the largest of 0.5, 0.25 and 0.1 days that is below the transfer age,
         // so the transfer point never sits on the left edge. For example, age 0.3 d gives 0.25 d,
         // and age 3 d gives 0.5 d. At or under 0.1 d the age itself becomes the origin.
@@ -50,7 +50,7 @@ public static class StrengthGrowthChart
                     ? Unstated(first, age, top)
                     : [new CurveSeriesData(Invariant($"$f_{{ck}}(t)$ = {At(grade, s, age):0.#} MPa at {age:0.##} d"),
                         [Point(first, age, At(grade, s, age))], CurveRole.Peak, CurveStyle.Solid)],
-                stated: stated => Stated(grade, s, stated, first, creepCountsFromTheMaturedAge));
+                byStrength: stated => Stated(grade, s, stated, first, creepCountsFromTheMaturedAge));
 
         // Ticks at or before the origin are dropped and the origin itself is prepended, so the
         // axis always starts labelled at x = 0.
@@ -98,7 +98,7 @@ public static class StrengthGrowthChart
             [Point(first, age, fck)],
             CurveRole.Peak, CurveStyle.Solid);
 
-        double maturedAge = ConcreteAtAge.MaturedAge(stated, grade, s).Evaluate();
+        double maturedAge = ConcreteAtAge.MaturedAge(stated, grade, s, statedSource: null).Evaluate();
         // Written as negated comparisons so that a NaN matured age also falls back to the stated
         // point alone.
         if (!creepCountsFromTheMaturedAge || !(maturedAge >= first) || !(maturedAge <= LastDay))

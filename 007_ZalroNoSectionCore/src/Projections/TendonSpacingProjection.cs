@@ -2,7 +2,7 @@ using System.Diagnostics;
 
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Validation;
-using ZalroNo.Section.DesignCodes.Eurocode2.TendonSpacingEvaluator;
+using static ZalroNo.Section.DesignCodes.Eurocode2.TendonSpacingEvaluator;
 
 namespace ZalroNo.Section.Core.Projections;
 
@@ -77,7 +77,7 @@ public static class TendonSpacingProjection
         // Footprint diameters are computed once, in layer order, so diameters[i] stays parallel
         // with Layers[i] in the loops below.
         var diameters = slab.Layers.Select(layer =>
-            ReinforcementOccupancy.StrandFootprint(prestress.System, layer.Diameter_mm).Diameter_mm).ToList();
+            ReinforcementOccupancy.StrandFootprint(prestress.System, layer.Diameter_mm).footprint_mm).ToList();
 
         (double Clear, SpacingDirection Direction, double Phi_mm)? worst = null;
         // With worst still null, the first gap considered is always taken, whatever its

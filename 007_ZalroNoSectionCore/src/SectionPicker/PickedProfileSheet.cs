@@ -98,9 +98,9 @@ namespace ZalroNo.Section.Core.SectionPicker
             // Only the worst-case basis yields a caveat; the other two give null, which the join
             // at the end drops.
             var (printedSentence, caveat) = published.Basis.Match<(string, string?)>(
-                weighed: () => (SectionPickerCopy.WeighedByTheManufacturer(weight, published.Citation), null),
-                printed: () => (SectionPickerCopy.PrintedByTheManufacturer(weight, published.Citation), null),
-                worstCase: () => (SectionPickerCopy.WorstCaseFromTheManufacturer(weight, published.Citation),
+                obtainedByWeighing: () => (SectionPickerCopy.WeighedByTheManufacturer(weight, published.Citation), null),
+                notStated: () => (SectionPickerCopy.PrintedByTheManufacturer(weight, published.Citation), null),
+                statedAsAWorstCase: () => (SectionPickerCopy.WorstCaseFromTheManufacturer(weight, published.Citation),
                     "Their figure allows for extra concrete in the cores from worn casting tubes, which they say may not be counted structurally."));
 
             // The module-width figure is optional, and whether it exists also changes the closing
@@ -170,8 +170,8 @@ namespace ZalroNo.Section.Core.SectionPicker
         /// The clause the cracking moment note carries for the published capacity's basis.
         /// </summary>
         private static string? BasisSaid(PublishedCapacityBasis basis) => basis.Match<string?>(
-            gross: () => "per slab, with the unit's self-weight already in it",
-            stress: () => null);
+            perSlabIncludingSelfWeight: () => "per slab, with the unit's self-weight already in it",
+            notStated: () => null);
 
         /// <summary>
         /// The drawing's closure clauses in recorded order, each naming the entity and how far

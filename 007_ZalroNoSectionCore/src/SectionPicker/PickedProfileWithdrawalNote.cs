@@ -51,10 +51,10 @@ public static class PickedProfileWithdrawalNote
         // For a superseded profile, only an AsPublished standing gets the as-published wording. A
         // null or any other standing falls back to the plain withdrawal sentence.
         return profile.Offering.Match<string?>(
-            available: () => null,
-            superseded: () => standing is CatalogOriginStanding.AsPublished
+            offered: () => null,
+            withdrawnByProducer: () => standing is CatalogOriginStanding.AsPublished
                 ? SectionPickerCopy.WithdrawnByProducerAsPublished(profile.Manufacturer)
                 : SectionPickerCopy.WithdrawnByProducer(profile.Manufacturer),
-            abandoned: () => "This profile's published dimensions were found to be wrong, and no corrected version exists. Every result here is based on the dimensions as saved.");
+            withdrawnAsUnsound: () => "This profile's published dimensions were found to be wrong, and no corrected version exists. Every result here is based on the dimensions as saved.");
     }
 }

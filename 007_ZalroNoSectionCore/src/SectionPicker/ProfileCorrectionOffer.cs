@@ -49,9 +49,9 @@ public sealed record ProfileCorrectionOffer
 
         // An abandoned profile has no corrected dimensions to offer.
         var offers = profile.Offering.Match(
-            available: () => true,
-            superseded: () => true,
-            abandoned: () => false);
+            offered: () => true,
+            withdrawnByProducer: () => true,
+            withdrawnAsUnsound: () => false);
         if (!offers) return null;
 
         // If any change is a correction (a date cause), the message comes from the last
@@ -94,6 +94,6 @@ public sealed record ProfileCorrectionOffer
     /// A date cause counts as our own correction, and a file cause as the producer's revision.
     /// </summary>
     private static bool IsOurs(ProfileGeometryChange change) => change.Cause.Match(
-        date: () => true,
-        file: () => false);
+        ourCorrection: () => true,
+        producerRevision: () => false);
 }

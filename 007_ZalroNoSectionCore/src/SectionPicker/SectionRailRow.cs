@@ -38,16 +38,16 @@ public sealed record SectionRailRow : SectionRailItem
     /// parametric section.
     /// </summary>
     public ProfileCountry? Country => Choice.Match<ProfileCountry?>(
-        onParametric: _ => null,
-        onPrefab: x => x.Profile.Country);
+        parametric: _ => null,
+        prefab: x => x.Profile.Country);
 
     /// <summary>
     /// The row's subtitle: a catalogue row's drawing number and plant, or a parametric
     /// section's description.
     /// </summary>
     public string? Subtitle => Choice.Match<string?>(
-        onParametric: p => p.Description,
-        onPrefab: x => SectionPickerCopy.RowSubtitle(x.Profile.DrawingNumber, x.Profile.Plant ?? "Plant not stated"));
+        parametric: p => p.Description,
+        prefab: x => SectionPickerCopy.RowSubtitle(x.Profile.DrawingNumber, x.Profile.Plant ?? "Plant not stated"));
 
     /// <summary>
     /// The "no longer offered" note, on a catalogue row only.
@@ -57,14 +57,14 @@ public sealed record SectionRailRow : SectionRailItem
     /// and for a profile still offered.
     /// </remarks>
     public string? NoLongerOfferedNote => Choice.Match<string?>(
-        onParametric: _ => null,
-        onPrefab: x => x.Profile.Offering.IsOffered ? null : "NO LONGER OFFERED");
+        parametric: _ => null,
+        prefab: x => x.Profile.Offering.IsOffered ? null : "NO LONGER OFFERED");
 
     /// <summary>
     /// The profile's self-weight as the rail's weight column formats it. Null for a
     /// parametric section, which has no catalogue weight.
     /// </summary>
     public string? SelfWeight => Choice.Match<string?>(
-        onParametric: _ => null,
-        onPrefab: x => RailSelfWeightColumn.For(x.Profile.SelfWeight));
+        parametric: _ => null,
+        prefab: x => RailSelfWeightColumn.For(x.Profile.SelfWeight));
 }

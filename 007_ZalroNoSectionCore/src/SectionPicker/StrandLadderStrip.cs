@@ -118,10 +118,10 @@ public sealed record StrandLadderStrip
         
         // The "No strands" row always comes first and carries no rung name. It is selected when
         // chosen explicitly, or when the section has no pattern and an empty layout.
-        rows.Add(new StrandRungRow(Rung: null, Label: "No strands", Selected: rung is StrandRungChoice.NoStrands || section is { StrandPattern: null, Layout.IsEmpty: true }, Standing: new RungStanding.NotAppraised()));
+        rows.Add(new StrandRungRow(Rung: null, Label: "No strands", IsSelected: rung is StrandRungChoice.NoStrands || section is { StrandPattern: null, Layout.IsEmpty: true }, Standing: new RungStanding.NotAppraised()));
         
         rows.AddRange(DistinctOffers(alternative, pattern)
-            .Select(p => new StrandRungRow(p.Name, RungLabel(profile, p, alternative), Selected: p.Name == pattern?.Name, Standing: new RungStanding.NotAppraised())));
+            .Select(p => new StrandRungRow(p.Name, RungLabel(profile, p, alternative), IsSelected: p.Name == pattern?.Name, Standing: new RungStanding.NotAppraised())));
 
         // The release line is tried in this order: the stated strength, then a kept typed
         // strength, then nothing when a by-age transfer basis is kept with no strength read, and
@@ -134,7 +134,7 @@ public sealed record StrandLadderStrip
                 .Select(a => new StrandAlternativeRow(
                     a.Symbol,
                     SectionPickerCopy.StrandDiameterLabel(PickedProfileSheet.Number(a.Diameter_mm)),
-                    Selected: a.Symbol == alternative.Symbol))
+                    IsSelected: a.Symbol == alternative.Symbol))
                 .ToImmutableArray(),
 
             OffersAlternatives = ladder.Alternatives.Length > 1,

@@ -8,4 +8,5 @@ public enum AutosaveRecoveryAnswer {
     /// NotShown lets callers tell a dialog that never opened apart from Discard.
     /// </summary>
     NotShown,
+    OpenAnother,
 }

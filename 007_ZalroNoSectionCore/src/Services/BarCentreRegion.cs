@@ -1,5 +1,6 @@
 using ZalroNo.Section.Core.Validation;
 using NetTopologySuite.Geometries;
+using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.Core.Services;
 

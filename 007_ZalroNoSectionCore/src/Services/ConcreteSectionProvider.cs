@@ -31,6 +31,24 @@ public class ConcreteSectionProvider : IConcreteSectionProvider, IDisposable
     /// <summary>
     /// Built on a BehaviorSubject, so a new subscriber gets the latest build at once.
     /// </summary>
+    /// <summary>
+    /// Builds the section from every distinct <see cref="SectionBuildInputs"/> the store's state yields;
+    /// a newer input cancels the build in flight.
+    /// </summary>
+    public ConcreteSectionProvider(StateStore stateStore, ICoordinateConventionSource conventionSource, IScheduler? scheduler = null)
+    {
+        _stateStore = stateStore;
+        _conventionSource = conventionSource;
+        _scheduler = scheduler ?? DefaultScheduler.Instance;
+        _build = new BehaviorSubject<Computed<SectionBuildResult>>(Computed<SectionBuildResult>.Empty);
+
+        _disposables.Add(ComputePipeline.From<SectionBuildInputs, SectionBuildResult>(
+                stateStore.State.Select(SectionBuildInputs.From).DistinctUntilChanged(),
+                TimeSpan.Zero,
+                CreateSectionAsync,
+                _scheduler).Subscribe(_build));
+    }
+
     public IObservable<Computed<ConcreteSection>> Section
         => _build.Select(c => c.Map(b => b?.Section));
 

@@ -1,4 +1,3 @@
-using CoordinateConvention = ZalroNo.Section.DomainObjects.Convention.CoordinateConvention;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 

@@ -57,7 +57,7 @@ public sealed class CoverAdequacyService : ICoverAdequacyService, IDisposable
         // treated as an error, not as zero cover.
         var required = RequiredNominalCover_mm(ecParams, nationalAnnex, bond)
             ?? throw new InvalidOperationException(
-                $"Reinforcing c_min,dur must be Modelled but was {nameof(CoverMinReports.NotModelled)} under '{nationalAnnex.Name}'.");
+                $"Reinforcing c_min,dur must be Modelled but was {"NotModelled"} under '{nationalAnnex.Name}'.");
         return required;
     }
 
@@ -120,7 +120,7 @@ public sealed class CoverAdequacyService : ICoverAdequacyService, IDisposable
         return RequiredNominalCover_mm(ecParams, nationalAnnex, bond)
                ?? RequiredNominalCover_mm(ecParams, nationalAnnex, new CoverBond.Reinforcing(bond.BondCover.Value))
                ?? throw new InvalidOperationException(
-                   $"Reinforcing c_min,dur must be Modelled but was {nameof(CoverMinReports.NotModelled)} under '{nationalAnnex.Name}'.");
+                   $"Reinforcing c_min,dur must be Modelled but was {"NotModelled"} under '{nationalAnnex.Name}'.");
     }
 
     private static CoverFix.CoverMinimum StrandCover(

@@ -24,53 +24,74 @@ public sealed class DesignCheckRunProvider : IDesignCheckRunProvider, IDisposabl
 
     /// <summary>
     /// The pipeline is subscribed on construction, so results start arriving without any further
-    /// call.
+    /// call. A run is made from the store's state with the section, its interaction surface and its
+    /// SLS stresses, each taken from its provider; the provider keeps the surface in demand.
     /// </summary>
-    public DesignCheckRunProvider(IDesignCheckService designCheckService)
+    public DesignCheckRunProvider(
+        IDesignCheckService designCheckService,
+        StateStore stateStore,
+        IConcreteSectionProvider sectionProvider,
+        IInteractionSurfaceProvider surfaceProvider,
+        IStressResultsProvider stressResultsProvider,
+        IAppSettingsService appSettings)
     {
         // Made once per provider and captured by the readiness check, so each load-case change
         // reuses the same instance rather than a fresh one.
         var generated = new CombinationProjection.ExpansionMemo();
 
-        // A cold load carries no deactivated checks and no last read results of its own.
-        var runObservable = SectionIntegrity.CreateDesignCheckRunObservable(
-            designCheckService,
-            designCheckService.SettingsChanged
-                .Select(static s => s with
+        // The run itself carries no deactivated checks and no last read results: activation is
+        // re-applied below without a new run.
+        var runState = stateStore.State
+            .Select(static s => s with
+            {
+                DesignCheckSettings = s.DesignCheckSettings with
                 {
-                    DesignCheckSettings = s.DesignCheckSettings with
-                    {
-                        DeactivatedChecks = System.Collections.Immutable.ImmutableSortedSet<DesignCheckType>.Empty
-                    },
-                    LastReadResults = null
-                })
-                .CombineLatest(
-                    designCheckService.CalculateSlsStress
-                        .Select(static p => p.Ghost),
-                    designCheckService.CoordinateConvention,
-                    designCheckService.StrandDetailing,
-                    static (state, prestress, convention, strandDetailing) => (state, prestress, convention, strandDetailing)),
-            designCheckService.LoadCasesChanged,
-            // A run is only worth doing once an ultimate combination has results.
-            set => set.GetAllLoadCombinationsWithResults(generated.CasesFor(set.Generated))
-                .Any(static lc => lc.LimitState == LimitState.ULS),
-            async (combined, section, surface, stress, ct) =>
-                await designCheckService.CalculateAllChecksAsync(
+                    DeactivatedChecks = System.Collections.Immutable.ImmutableSortedSet<DesignCheckType>.Empty
+                },
+                LastReadResults = null
+            })
+            .DistinctUntilChanged()
+            .Select(Computed<ApplicationState>.Success);
+
+        // The checks read the interaction surface, so it is kept computing while this provider lives.
+        _disposables.Add(surfaceProvider.RequestDemand(nameof(DesignCheckRunProvider)));
+
+        var runObservable = ComputePipeline.FromComputed<ApplicationState, ConcreteSection, Interaction3DSurface, SlsStressResults, DesignCheckRun>(
+            runState,
+            sectionProvider.Section,
+            surfaceProvider.Surface,
+            stressResultsProvider.StressResults,
+            TimeSpan.Zero,
+            async (state, section, surface, stress, ct) =>
+            {
+                // A run is only worth doing once an ultimate combination has results and the
+                // section and its surface exist.
+                var set = CombinationSetInputs.From(state);
+                if (section is null || surface is null
+                    || !set.GetAllLoadCombinationsWithResults(generated.CasesFor(set.Generated))
+                        .Any(static lc => lc.LimitState == LimitState.ULS))
+                {
+                    return null!;
+                }
+
+                var sls = stress ?? SlsStressResults.Empty;
+                return await designCheckService.CalculateAllChecksAsync(
                     new DesignCheckSnapshot(
-                        combined.Item1,
+                        state,
                         section,
                         surface,
-                        (stress ?? SlsStressResults.Empty).Evaluated,
-                        combined.Item2,
-                        (stress ?? SlsStressResults.Empty).Outcomes)
+                        sls.Evaluated,
+                        sectionProvider.CurrentPrestress.Ghost,
+                        sls.Outcomes)
                     {
-                        StrandDetailing = combined.Item4
+                        StrandDetailing = appSettings.StrandDetailing
                     },
-                    ct));
+                    ct);
+            });
 
         // Re-applying the activation is pure arithmetic over the last run and the current selection,
         // so it is tied to the deactivation set and the run alone and never rebuilds the upstream chain.
-        var activation = designCheckService.CalculationChanged
+        var activation = stateStore.State
             .Select(static s => s.DesignCheckSettings.DeactivatedChecks)
             .DistinctUntilChanged();
 

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using static ZalroNo.Section.DesignCodes.Eurocode2.BearingResistance.BearingComponentsResult;
 using ZalroNo.UI.Models;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
 using static ZalroNo.Section.DesignCodes.Fire.FireAxisDistanceResult;
 using static ZalroNo.Section.DesignCodes.EN1168.HollowCoreFireThicknessResult;
-using static ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsConcreteStressResult.SlsStressPhase;
 using ZalroNo.Section.DesignCodes.EN1168;
 using static ZalroNo.Section.DesignCodes.Eurocode2.Detailing.LinkDirections;
 using ZalroNo.Section.Core.Services.Popups;
@@ -42,16 +40,16 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
 
         IEnumerable<CalculationStep> items = checkType switch
         {
-            DesignCheckType.Bending => GetBendingCalculationSteps(result, governingLoadCase,
+            DesignCheckType.UlsBending => GetBendingCalculationSteps(result, governingLoadCase,
                                                                   result.Popup as BendingDesignResult,
                                                                   basis.AxisLetters),
-            DesignCheckType.Shear => result.Popup is ShearDesignResult shear && rich.GoverningShearAxis is { } axis
+            DesignCheckType.UlsShear => result.Popup is ShearDesignResult shear && rich.GoverningShearAxis is { } axis
                 ? GetShearCalculationSteps(shear, axis, state.HasBiaxialUlsShear(), convention)
                 : [],
-            DesignCheckType.Torsion => result.Popup is TorsionDesignResult torsion
+            DesignCheckType.UlsTorsion => result.Popup is TorsionDesignResult torsion
                 ? GetTorsionCalculationSteps(torsion)
                 : [],
-            DesignCheckType.ShearTorsionInteraction => result.Popup is { } interaction
+            DesignCheckType.UlsShearTorsionInteraction => result.Popup is { } interaction
                                                            ? interaction switch
                                                            {
                                                                CombinedShearTorsionResult smeared => GetShearTorsionInteractionCalculationSteps(smeared, basis.DesignCode.Version.TorsionClauses),
@@ -59,15 +57,15 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                                                                _ => [],
                                                            }
                                                            : [],
-            DesignCheckType.TorsionLinks => result.Popup is TorsionLinksResult links
+            DesignCheckType.UlsTorsionLinks => result.Popup is TorsionLinksResult links
                                                 ? GetTorsionLinksCalculationSteps(links, basis.DesignCode.Version.TorsionClauses)
                                                 : [],
-            DesignCheckType.ConcreteStress => governingLoadCase is not null && result.Popup is SlsConcreteStressResult stress
+            DesignCheckType.SlsConcreteStress => governingLoadCase is not null && result.Popup is SlsConcreteStressResult stress
                 ? GetConcreteStressCalculationSteps(governingLoadCase, stress,
                                                     StressBasisFor(basis, governingLoadCase.Id),
                                                     PerMetreUnits.For(state.IsSlab))
                 : [],
-            DesignCheckType.ConcreteStressQuasiPermanent
+            DesignCheckType.SlsConcreteStressQuasiPermanent
                 => governingLoadCase is not null && result.Popup is SlsConcreteStressResult stress
                 ? GetConcreteStressQuasiPermanentCalculationSteps(governingLoadCase, stress,
                                                                   StressBasisFor(basis, governingLoadCase.Id),
@@ -75,18 +73,18 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                                                                   result.NonLinearCreepFactor,
                                                                   result.SectionAtLoading)
                 : [],
-            DesignCheckType.SteelStress when result.Popup is BarAnchorageStressResult anchorage
+            DesignCheckType.SlsSteelStress when result.Popup is BarAnchorageStressResult anchorage
                 => PopupBuilder.Build(anchorage, "Utilisation"),
-            DesignCheckType.SteelStress => governingLoadCase is not null
+            DesignCheckType.SlsSteelStress => governingLoadCase is not null
                                            && result.Popup is SlsSteelStressResult stress
                 ? GetSteelStressCalculationSteps(state, governingLoadCase, stress,
                                                  StressBasisFor(basis, governingLoadCase.Id))
                 : [],
-            DesignCheckType.CrackWidth when result.Popup is BarAnchorageStressResult anchorage
+            DesignCheckType.SlsCrackWidth when result.Popup is BarAnchorageStressResult anchorage
                 => PopupBuilder.Build(anchorage, "Utilisation"),
-            DesignCheckType.CrackWidth => GetCrackWidthCalculationSteps(result, basis, rich),
+            DesignCheckType.SlsCrackWidth => GetCrackWidthCalculationSteps(result, basis, rich),
             DesignCheckType.ReinforcementLimits => result.Popup is ReinforcementLimitsResult limits
-                ? PopupBuilder.Build(limits, "Governing utilisation", showSymbolic: false)
+                ? PopupBuilder.Build(limits, "Governing utilisation", includeInputs: false)
                 : [],
             DesignCheckType.MinimumReinforcement => GetDetailingCalculationSteps(checkType, basis),
             DesignCheckType.StirrupsProvided when result.Popup is StirrupsProvidedResult { Directions: ByDirection { Checked.Count: > 1 } byDirection }
@@ -102,7 +100,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                     StressReading.Walked walker
                         => [.. PopupBuilder.InputSteps(transfer.Utilization.Denominator, "Inputs"),
                             .. PopupBuilder.InputSteps(walker.SectionInputs, walker.SectionHeading),
-                            .. PopupBuilder.Build(transfer, "Utilisation ratio", showSymbolic: false, equilibrium: walker.Equilibrium)],
+                            .. PopupBuilder.Build(transfer, "Utilisation ratio", includeInputs: false, leading: walker.Equilibrium)],
                     StressReading.Staged or StressReading.Stated
                         => PopupBuilder.Build(transfer, "Utilisation ratio"),
                 },
@@ -117,26 +115,26 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 : [.. PopupBuilder.Build(result.Popup, "Utilisation ratio"),
                    .. CrackWidthLimitBesideDecompression(basis)],
             DesignCheckType.MinimumReinforcementCrackControl => result.Popup is SlsMinReinforcementCrackControlResult minimum
-                ? PopupBuilder.Build(minimum, "Utilisation ratio", reducedArea: [minimum.As_min.Expr])
+                ? PopupBuilder.Build(minimum, "Utilisation ratio", offChain: [minimum.As_min.Expr])
                 : [],
-            DesignCheckType.BrittleFailure => result.Popup switch
+            DesignCheckType.PrestressBrittleFailure => result.Popup switch
             {
                 BrittleFailureResult annexB when result.Standing.WithholdsFigure
                     => [new CalculationStep("Method E, for information", "",
                                             "Not required here: method B is met, so this derivation decides nothing.", true),
-                        .. PopupBuilder.Build(annexB, "Utilisation ratio", reducedArea: [annexB.ReducedTendonArea])],
+                        .. PopupBuilder.Build(annexB, "Utilisation ratio", offChain: [annexB.ReducedTendonArea])],
                 BrittleFailureResult hyperstatic
-                    => PopupBuilder.Build(hyperstatic, "Utilisation ratio", reducedArea: [hyperstatic.ReducedTendonArea]),
+                    => PopupBuilder.Build(hyperstatic, "Utilisation ratio", offChain: [hyperstatic.ReducedTendonArea]),
                 null when result.Standing.WithholdsFigure
                     => result.Disclosure?.DetailNote is { } notHyperstatic
                         ? [new CalculationStep(notHyperstatic, "", null, true)]
                         : [],
                 _ => [],
             },
-            DesignCheckType.InterfaceShear => result.Popup is InterfaceShearResult iface
+            DesignCheckType.UlsInterfaceShear => result.Popup is InterfaceShearResult iface
                 ? PopupBuilder.Build(iface, "Utilisation ratio")
                 : [],
-            DesignCheckType.LongitudinalChordAdequacy =>
+            DesignCheckType.UlsLongitudinalChordAdequacy =>
                 result.Popup switch
                 {
                     LongitudinalChordAdequacyResult chord => GetLongitudinalChordCalculationSteps(chord),
@@ -150,21 +148,21 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
             DesignCheckType.ReinforcedWebFlangeShear => result.Popup switch
             {
                 ReinforcedWebFlangeShearResult rwf
-                    => PopupBuilder.Build(rwf, "Utilisation ratio", reducedArea: [rwf.ExemptionLimit.Expr], equilibrium: [rwf.ExemptionLimit.Expr]),
+                    => PopupBuilder.Build(rwf, "Utilisation ratio", offChain: [rwf.ExemptionLimit.Expr], leading: [rwf.ExemptionLimit.Expr]),
                 { } other => PopupBuilder.Build(other, "Utilisation ratio"),
                 null => [],
             },
             DesignCheckType.BondReductions => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
             DesignCheckType.HollowCoreFireThickness => result.Popup is HollowCoreFireThicknessResult hollowCore
                 ? PopupBuilder.Build(hollowCore, "Utilisation ratio",
-                                     reducedArea: [.. hollowCore.LimitChecks.Select(l => l.Limit)])
+                                     offChain: [.. hollowCore.LimitChecks.Select(l => l.Limit)])
                 : [],
             DesignCheckType.FireMechanicalBasicRule or DesignCheckType.FireMechanicalConservativeRule
                 or DesignCheckType.FireThermalBasicRule or DesignCheckType.FireThermalShearBase
                 or DesignCheckType.FireThermalShearWithLinks
                 => result.Popup is FireAxisDistanceResult fire
                     ? PopupBuilder.Build(fire, "Utilisation ratio",
-                                         reducedArea: [.. fire.LimitChecks.SelectMany(l => new Expr[] { l.Subject, l.Limit })])
+                                         offChain: [.. fire.LimitChecks.SelectMany(l => new Expr[] { l.Subject, l.Limit })])
                     : [],
             DesignCheckType.LocalBuckling => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
             DesignCheckType.PrestressTransferTension => result.Popup is null
@@ -175,7 +173,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 : PopupBuilder.Build(result.Popup, "Tensile stress over tensile strength"),
             DesignCheckType.ChordAdequacy => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
             DesignCheckType.MemberLedgeTie => result.Popup is LedgeTieResult tie
-                ? PopupBuilder.Build(tie, "Utilisation ratio", reducedArea: [tie.StrutInclination])
+                ? PopupBuilder.Build(tie, "Utilisation ratio", offChain: [tie.StrutInclination])
                 : [],
             DesignCheckType.MemberGravityBearing
                 or DesignCheckType.MemberLateralStability
@@ -189,10 +187,10 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
             DesignCheckType.BeamLateralStability => result.Popup is BeamLateralStabilityResult beam
                 ? PopupBuilder.Build(beam, "Utilisation ratio",
-                                     reducedArea: beam.Imperfection is { } imperfection ? [imperfection] : null)
+                                     offChain: beam.Imperfection is { } imperfection ? [imperfection] : null)
                 : [],
             DesignCheckType.MemberSideBearingSeat or DesignCheckType.MemberBearingLength
-                => result.Popup is BearingLengthResult bearingSeat ? PopupBuilder.Build(bearingSeat, "Utilisation ratio", reducedArea: [bearingSeat.RelativeStress]) : [],
+                => result.Popup is BearingLengthResult bearingSeat ? PopupBuilder.Build(bearingSeat, "Utilisation ratio", offChain: [bearingSeat.RelativeStress]) : [],
         };
 
         // The arms produce arrays, collection expressions and PopupBuilder sequences. Spreading

@@ -14,7 +14,6 @@ using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Materials;
-using ZalroNo.Section.DomainObjects.ReinforcementLayout;
 using ZalroNo.Section.DomainObjects.Section;
 using ZalroNo.UI.Models;
 using System.Collections.Generic;
@@ -267,7 +266,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         var demand = shearResult.V_Ed;
         // The demand's inputs are headed "Applied forces and moments" to match the stress popups'
         // action block.
-        foreach (var step in PopupBuilder.InputSteps(demand.Expr, appliedForcesHeading: "Applied forces and moments"))
+        foreach (var step in PopupBuilder.InputSteps(demand.Expr, heading: "Applied forces and moments"))
             yield return step;
 
         // When the links carry the truss's governing demand branch, that branch's
@@ -281,14 +280,14 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         if (shearResult.Capacity.ReportedResistance is { } capacity)
             foreach (var step in PopupBuilder.InputSteps(
                          [.. comparedAgainst, capacity.Expr],
-                         appliedForcesHeading: "Inputs"))
+                         heading: "Inputs"))
                 yield return step;
 
         // The same compared-against list is passed here so the ratio is shown against the link
         // branch as well where it applies.
         foreach (var step in PopupBuilder.Build(
                      shearResult,
-                     comparedAgainst: comparedAgainst))
+                     leading: comparedAgainst))
             yield return step;
     }
 
@@ -370,7 +369,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         // reading gives an empty list.
         foreach (var step in PopupBuilder.Build(
                      rich,
-                     comparedAgainst: Equilibrium(rich.Reading)))
+                     leading: Equilibrium(rich.Reading)))
             yield return step;
     }
 
@@ -423,7 +422,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         // equilibrium lines only. With a factor but no section at loading, the factor is listed as
         // a further input. With both, the factor enters through the at-loading steps instead.
         if (nonLinearCreepFactor is null)
-            steps = PopupBuilder.Build(rich, comparedAgainst: equilibrium);
+            steps = PopupBuilder.Build(rich, leading: equilibrium);
         else if (sectionAtLoading is null)
             steps = PopupBuilder.Build(rich, "Utilisation ratio", false, null, null, [nonLinearCreepFactor], equilibrium);
         else
@@ -482,7 +481,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
 
         foreach (var step in PopupBuilder.Build(
                      rich,
-                     comparedAgainst: Equilibrium(rich.Reading)))
+                     leading: Equilibrium(rich.Reading)))
             yield return step;
     }
 }

@@ -91,12 +91,12 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         var popupSteps = crackWidth is null
             ? PopupBuilder.Build(
                 withoutLimit!,
-                utilizationHeader: "Utilisation ratio",
-                includeInputDerivation: false)
+                utilizationTitle: "Utilisation ratio",
+                includeInputs: false)
             : PopupBuilder.Build(
                 crackWidth,
-                utilizationHeader: "Utilisation ratio",
-                includeInputDerivation: false);
+                utilizationTitle: "Utilisation ratio",
+                includeInputs: false);
 
         foreach (var step in popupSteps)
         {
@@ -125,11 +125,17 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
 
         foreach (var kase in rich.CrackWidthCases)
         {
-            var (annotation, description, reference) = kase.Match(
-                c => CrackWidthCopy.CaseView(c.Tension!.Value, c.Result!, c.LimitState, c.LoadCaseName),
-                c => CrackWidthCopy.CaseView(c.Tension!.Value, c.Limit, c.LimitState, c.LoadCaseName),
-                c => CrackWidthCopy.CaseNotClosed(c.Tension!.Value, c.LoadCaseName, c.F_ctEff),
-                c => CrackWidthCopy.CasePermanentNoProvision(c.Tension!.Value, c.LoadCaseName));
+            // One row per case: the case and its tension face, the width (against its limit where
+            // there is one) or the fact or reason that leaves it unsized.
+            var (annotation, description, reference) = kase.Match<(string, string, string?)>(
+                c => (CrackWidthCopy.CaseOnFace(c.LoadCaseName, c.Face),
+                      $"w_k = {c.Result.W_k.Value.Millimeters:0.###} mm ≤ w_max = {c.Result.W_max.Value.Millimeters:0.###} mm",
+                      "EC2 7.3.4"),
+                c => (CrackWidthCopy.CaseOnFace(c.LoadCaseName, c.Face),
+                      $"w_k = {c.Result.W_k.Value.Millimeters:0.###} mm",
+                      "EC2 7.3.4"),
+                c => (c.LoadCaseName, c.Fact, null),
+                c => (c.LoadCaseName, c.Reason, null));
 
             yield return new CalculationStep(
                 leading ? $"Every evaluated case\n{annotation}" : annotation,

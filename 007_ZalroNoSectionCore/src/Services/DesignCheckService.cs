@@ -77,17 +77,9 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
     internal static BondCondition ReinforcementBond(ApplicationState state) =>
         new(state.Steel.Grade.Bond, state.DesignCheckSettings.ProfiledBarBondSource);
 
-    public virtual async Task<DesignCheckRun> CalculateAllChecksAsync(
-        DesignCheckSnapshot inputs, CancellationToken ct)
-    {
-        var basis = DesignCheckBasis.From(inputs, ConventionLetters);
-        var (results, rich) = await CheckEveryRowAsync(basis, ct);
-        // Two-stress-block eligibility is applied before the insights are built, so the insights
-        // see the adjusted rows rather than the raw engine rows.
-        results = basis.WithTwoStressBlockEligibility(results);
-        var insights = BuildInsights(basis, results, rich);
-        return new(basis, results, insights, inputs, rich);
-    }
+    /// <summary>Runs every check: the profiled run of <see cref="CalculateAllChecks"/>.</summary>
+    public virtual Task<DesignCheckRun> CalculateAllChecksAsync(
+        DesignCheckSnapshot inputs, CancellationToken ct) => CalculateAllChecks(inputs, ct);
 
     /// The whole catalogue the engine runs for the section, including the fire rows
     /// when they are computed.
@@ -299,7 +291,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         var prestressing = state.Prestressing;
         // The Match arms are positional, one per geometry kind. The girder arm discards its
         // argument, and the final arm covers custom outlines.
-        var reading = new FireSectionReading
+        return new FireSectionReading
         {
             Outline = geometry.Match<FireOutline>(
                 rectangle => IsWallSection(geometry)
@@ -332,25 +324,24 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
             Bracing = state.Member.Bracing,
             BucklingLengthInFire_m = state.Member.BucklingLengthInFire_m,
             WallExposure = state.Member.WallExposure,
+            // Bar areas come from the catalogue by diameter. A 20 mm bar, for example, gives about
+            // 314 mm² (π·20²/4).
+            Bars = state.Reinforcement.Bars
+                .Select(b => new FireBar(b.X, b.Y, ReinforcementBarCatalog.BarAreaMm2(b.Diameter)))
+                .ToList(),
+            // Tendon positions are resolved against the overall width, not the web width used by
+            // GetSectionWidth.
+            Tendons = prestressing.Layout
+                .ResolvePlacements(geometry.OverallWidth)
+                .Select(p => new FireBar(p.X, p.Y, p.Area_mm2))
+                .ToList(),
+            // SlabTendons is an empty list, never null, unless the layout is smeared slab strands.
+            SlabTendons = prestressing.Layout is SmearedSlabStrands slab
+                ? slab.Layers.Select(l => new SlabFireTendonLayer(
+                    l.Depth_Y_mm, l.ApPerMetre_mm2)).ToList()
+                : [],
+            Tensioning = prestressing.System.TensioningOf(),
+            StrandGrade = prestressing.StrandGrade,
         };
-        // Bar areas come from the catalogue by diameter. A 20 mm bar, for example, gives about 314
-        // mm² (π·20²/4).
-        reading.Bars = state.Reinforcement.Bars
-            .Select(b => new FireBar(b.X, b.Y, ReinforcementBarCatalog.BarAreaMm2(b.Diameter)))
-            .ToList();
-        // Tendon positions are resolved against the overall width, not the web width used by
-        // GetSectionWidth.
-        reading.Tendons = prestressing.Layout
-            .ResolvePlacements(geometry.OverallWidth)
-            .Select(p => new FireBar(p.X, p.Y, p.Area_mm2))
-            .ToList();
-        // SlabTendons is an empty list, never null, unless the layout is smeared slab strands.
-        reading.SlabTendons = prestressing.Layout is SmearedSlabStrands slab
-            ? slab.Layers.Select(l => new SlabFireTendonLayer(
-                l.Depth_Y_mm, l.ApPerMetre_mm2)).ToList()
-            : [];
-        reading.Tensioning = prestressing.System.TensioningOf();
-        reading.StrandGrade = prestressing.StrandGrade;
-        return reading;
     }
 }

@@ -63,7 +63,7 @@ public sealed class EnvelopeStrainProfileReader
 
         // Only the tension plateau is refused here. A positive-infinite depth (the compression
         // plateau) goes on to the section.
-        if (double.IsNegativeInfinity(key.DepthNA.Meters))
+        if (key.IsTensionPlateau)
             throw new InvalidOperationException(
                 "The fully-plastic tension state has no neutral-axis depth to evaluate a strain plane at. "
                 + "Read its thumbnail instead, which draws the plateau directly.");
@@ -149,9 +149,18 @@ public readonly record struct SectionSnapshotId(Guid Value)
 /// </summary>
 public sealed record EnvelopeReplayKey(SectionSnapshotId Snapshot, Angle Theta, Length DepthNA)
 {
+    /// <summary>
+    /// The depth standing for an infinite one: UnitsNet refuses an infinite quantity, so the plateaus
+    /// carry ±10¹⁵⁰ m, as the section (004) does for its unbounded neutral-axis depth.
+    /// </summary>
+    public const double UnboundedDepth_m = UnboundedDepth.Meters;
+
     public static EnvelopeReplayKey CompressionPlateau(SectionSnapshotId snapshot, Angle theta) =>
-        new(snapshot, theta, Length.FromMeters(double.PositiveInfinity));
+        new(snapshot, theta, Length.FromMeters(UnboundedDepth_m));
 
     public static EnvelopeReplayKey TensionPlateau(SectionSnapshotId snapshot, Angle theta) =>
-        new(snapshot, theta, Length.FromMeters(double.NegativeInfinity));
+        new(snapshot, theta, Length.FromMeters(-UnboundedDepth_m));
+
+    /// <summary>Whether the key is the fully-plastic tension plateau.</summary>
+    public bool IsTensionPlateau => DepthNA.Meters <= -UnboundedDepth_m;
 }

@@ -77,9 +77,17 @@ public sealed class HollowCoreStrandCover
         return new HollowCoreStrandCover(faces, strands[0].Diameter_mm, CoverAdequacyService.StrandDemandOf(state),
             CoverAdequacyService.ResolveNationalAnnex(state).CoverTolerance.Millimeters,
             StrandPatternStandings.TestedLayout(state.Prestressing), strands,
-            TendonSpacingProjection.Rule(state.Prestressing.System)
-                .ClearSpacingEveryWay_mm(strands[0].Diameter_mm, state.Concrete.MaxAggregateSize_mm));
+            ClearSpacingEveryWay_mm(TendonSpacingProjection.Rule(state.Prestressing.System),
+                strands[0].Diameter_mm, state.Concrete.MaxAggregateSize_mm));
     }
+
+    /// <summary>The clear spacing a strand needs whichever way its neighbour lies: the larger of the
+    /// horizontal and the vertical limit of the rule.</summary>
+    private static double ClearSpacingEveryWay_mm(
+        ZalroNo.Section.DesignCodes.Eurocode2.TendonSpacingEvaluator.TendonSpacingRule rule, double phi_mm, double aggregate_mm) =>
+        Math.Max(
+            ZalroNo.Section.DesignCodes.Eurocode2.TendonSpacingEvaluator.SpacingDirection.Horizontal.Limit_mm(rule, phi_mm, aggregate_mm),
+            ZalroNo.Section.DesignCodes.Eurocode2.TendonSpacingEvaluator.SpacingDirection.Vertical.Limit_mm(rule, phi_mm, aggregate_mm));
 
     public HollowCoreFaces Faces { get; }
     public double Footprint_mm { get; }

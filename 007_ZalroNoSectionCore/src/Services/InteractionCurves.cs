@@ -1,4 +1,3 @@
-using ZalroNo.Section.DesignCodes.Design;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using NetTopologySuite.Geometries;

@@ -20,9 +20,9 @@ public class InteractionSurfaceProvider : IInteractionSurfaceProvider
         _core = DemandGatedCompute.Create<ConcreteSection, Interaction3DSurface?>(
             "SurfaceProvider",
             sectionProvider.UlsSection,
-            debounce: System.TimeSpan.Zero,
+            throttle: System.TimeSpan.Zero,
             computeAsync: (section, ct) => ComputeSurfaceAsync(section!, ct),
-            logInfo: PerformanceLogger.LogInfo);
+            log: PerformanceLogger.LogInfo);
     }
 
     public IDisposable RequestDemand(string reason) => _core.RequestDemand(reason);

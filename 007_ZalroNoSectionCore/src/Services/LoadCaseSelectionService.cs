@@ -41,6 +41,22 @@ public sealed class LoadCaseSelectionService : ILoadCaseSelectionService, IDispo
     private readonly BehaviorSubject<LoadCombinationState?> _selected;
     private readonly CompositeDisposable _disposables;
 
+    /// <summary>
+    /// The selected combination is the one whose id the UI state holds, looked up among the
+    /// combinations as they stand; it follows both.
+    /// </summary>
+    public LoadCaseSelectionService(ICombinationProvider combinations, StateStore stateStore)
+    {
+        _combinations = combinations;
+        _disposables = new CompositeDisposable();
+        _selected = new BehaviorSubject<LoadCombinationState?>(
+            Resolve(combinations.CurrentCombos, stateStore.CurrentUiState.SelectedLoadCombinationId));
+        _disposables.Add(combinations.Combos
+            .CombineLatest(stateStore.UiState.Select(static ui => ui.SelectedLoadCombinationId), Resolve)
+            .DistinctUntilChanged()
+            .Subscribe(_selected.OnNext));
+    }
+
     public IObservable<ImmutableList<LoadCombinationState>> Combos => _combinations.Combos;
     public ImmutableList<LoadCombinationState> CurrentCombos => _combinations.CurrentCombos;
 

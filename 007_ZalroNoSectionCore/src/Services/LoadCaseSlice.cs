@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.Reinforcement;
 namespace ZalroNo.Section.Core.Services;
 
 /// <summary>

@@ -66,11 +66,11 @@ public class LoadCaseSliceProvider : ILoadCaseSliceProvider
       "SliceProvider",
       surfaceProvider.Surface,
       selectedCaseBending.Bending,
-      inputs.Lift(),
+      Computed.Lift(inputs),
       TimeSpan.FromMilliseconds(100),
       ComputeSliceAsync,
-      logger: PerformanceLogger.LogInfo,
-      dependencies: [surfaceProvider, selectedCaseBending]);
+      log: PerformanceLogger.LogInfo,
+      upstreams: [surfaceProvider, selectedCaseBending]);
   }
 
   public IDisposable RequestDemand(string reason) => _core.RequestDemand(reason);

@@ -3,6 +3,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ZalroNo.Desktop.Reactive;
+using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.DesignCodes.Loads;
@@ -25,6 +26,21 @@ public sealed class NMMPointProvider : INMMPointProvider, IDisposable
     /// <summary>
     /// AsObservable hides the subject, so subscribers can read but never push points.
     /// </summary>
+    /// <summary>
+    /// The design points of the state's combinations, on the section as it stands, with the
+    /// minimum-moment sense the last check run settled for each.
+    /// </summary>
+    public NMMPointProvider(StateStore stateStore, IConcreteSectionProvider sectionProvider, IDesignCheckRunProvider runProvider)
+    {
+        _disposables.Add(stateStore.State
+            .CombineLatest(
+                sectionProvider.Section.Select(static c => c.Ghost),
+                runProvider.Results.Select(SensesOf).DistinctUntilChanged(SameSenses.Instance),
+                static (state, section, senses) => NMMPointInputs.From(state, section!, senses))
+            .Select(NMMPointProjection.Compute)
+            .Subscribe(_points.OnNext));
+    }
+
     public IObservable<ImmutableList<NMMPoint>> Points => _points.AsObservable();
 
     public ImmutableList<NMMPoint> CurrentPoints => _points.Value;

@@ -1,4 +1,3 @@
-using ZalroNo.Section.Core.Calculation;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Validation;
 using NetTopologySuite.Geometries;

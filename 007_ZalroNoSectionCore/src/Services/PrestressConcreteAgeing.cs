@@ -49,7 +49,7 @@ internal static class PrestressConcreteAgeing
     {
         var grade = inputs.ConcreteGrade;
         var age = ConcreteAtAge.After(inputs.Prestressing.TransferBasis, grade,
-            EC2Formulas.s_time_development(inputs.CreepShrinkage.CementClass), t);
+            EC2Formulas.s_time_development(inputs.CreepShrinkage.CementClass), t, statedSource: null);
 
         var ecm = age.Ecm(finalConcrete.ElasticModulus.Megapascals).Value;
         // The grade must state Fctm. A null value throws InvalidOperationException here.
@@ -124,7 +124,7 @@ internal static class PrestressConcreteAgeing
         // transfer age as the loading reference.
         return Leg.Of(
             version.CreepCoefficientExpr(new(drying, fcm, creep.RH,
-                age.AgeAt(t_days, ageT), age.AgeAt(ageT, ageT), creep.CementClass)),
+                age.AgeAt(t_days, ageT), age.AgeAt(ageT, ageT), creep.CementClass, ExprNote.None)),
             version.CreepPanelClauses.CreepCoefficient,
             value => value,
             breach => breach is CreepShrinkageDomainBreach.AgeBeforeLoading
@@ -172,7 +172,7 @@ internal static class PrestressConcreteAgeing
 
         return Leg.Of(
             version.ShrinkageStrainExpr(new(drying, fck, fcm, creep.RH, t_days,
-                creep.ts_days, creep.CementClass)),
+                creep.ts_days, creep.CementClass, ExprNote.None)),
             version.CreepPanelClauses.ShrinkageStrain,
             perMille => Ratio.FromPartsPerThousand(perMille).DecimalFractions,
             breach => null);
@@ -232,15 +232,15 @@ internal static class PrestressConcreteAgeing
         var outcomes = new (CreepShrinkageOutcome Outcome, string Clause)[]
         {
             (version.CreepCoefficientExpr(new(drying, Fcm(inputs.ConcreteGrade), creep.RH, t_days, tc,
-                creep.CementClass)), clauses.CreepCoefficient),
+                creep.CementClass, ExprNote.None)), clauses.CreepCoefficient),
             (version.CreepCoefficientExpr(new(toppingDrying, Fcm(toppingGrade), creep.RH, stage,
-                creep.ts_days, creep.CementClass)), clauses.CreepCoefficient),
+                creep.ts_days, creep.CementClass, ExprNote.None)), clauses.CreepCoefficient),
             (version.ShrinkageStrainExpr(new(toppingDrying, Fck(toppingGrade), Fcm(toppingGrade),
-                creep.RH, stage, creep.ts_days, creep.CementClass)), clauses.ShrinkageStrain),
+                creep.RH, stage, creep.ts_days, creep.CementClass, ExprNote.None)), clauses.ShrinkageStrain),
             (version.ShrinkageStrainExpr(new(drying, Fck(inputs.ConcreteGrade), Fcm(inputs.ConcreteGrade),
-                creep.RH, t_days, creep.ts_days, creep.CementClass)), clauses.ShrinkageStrain),
+                creep.RH, t_days, creep.ts_days, creep.CementClass, ExprNote.None)), clauses.ShrinkageStrain),
             (version.ShrinkageStrainExpr(new(drying, Fck(inputs.ConcreteGrade), Fcm(inputs.ConcreteGrade),
-                creep.RH, tc, creep.ts_days, creep.CementClass)), clauses.ShrinkageStrain),
+                creep.RH, tc, creep.ts_days, creep.CementClass, ExprNote.None)), clauses.ShrinkageStrain),
         };
 
         var values = new double[outcomes.Length];

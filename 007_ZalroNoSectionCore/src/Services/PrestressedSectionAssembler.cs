@@ -633,7 +633,8 @@ public static class PrestressedSectionAssembler
 
         // Starting at negative infinity makes the first combination always win over the start
         // value. With no quasi-permanent combination the result stays null.
-        Pressure worst = Pressure.FromMegapascals(double.NegativeInfinity);
+        // Kept in megapascals: UnitsNet refuses an infinite quantity.
+        double worst_MPa = double.NegativeInfinity;
         GoverningQuasiPermanent? governing = null;
 
         List<LoadCombinationState> quasiPermanent = QuasiPermanentCombinations(inputs);
@@ -659,9 +660,9 @@ public static class PrestressedSectionAssembler
                 basis, tendons, basis.StrandCentroidX, basis.StrandCentroidY, entry, topping, slab);
 
             // Strictly greater: on equal stresses the earlier combination in the list is kept.
-            if (stress > worst)
+            if (stress.Megapascals > worst_MPa)
             {
-                worst = stress;
+                worst_MPa = stress.Megapascals;
                 governing = entry;
             }
         }

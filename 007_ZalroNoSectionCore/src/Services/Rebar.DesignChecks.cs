@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Collections.Immutable;
 using ZalroNo.DesignCodes;
 using ZalroNo.Section.Core.Models.DesignChecks;
-using ZalroNo.Section.Core.Services.Checks.Shear;
 using ZalroNo.Section.Core.Services.Popups;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
@@ -15,13 +14,11 @@ using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
 using static ZalroNo.Section.DesignCodes.Eurocode2.CrackedUncrackedRegime;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
-using ZalroNo.Section.DesignCodes.Eurocode2.Limits;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Eurocode2.Anchorage;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 using ZalroNo.Section.DomainObjects.Axial;
-using ZalroNo.Section.DomainObjects.BarAnchorage;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.Core.Helpers;
 using ZalroNo.Section.Core.Projections;
@@ -74,27 +71,27 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         if (rich.Regime != BendingRegime.AxialOnly && rich.UtilizationExpr.Reaches(rich.N_Rd.Expr))
             yield return new CalculationStep(
                 "Axial resistance",
-                Derivation: rich.N_Rd.Expr.ToDerivation(),
+                LaTeX: rich.N_Rd.Expr.ToDerivation(),
                 Explanation: "Reached with N and M scaled up together until the section fails. This failure state is shown on the Compression and Strain/Force tabs.",
-                NamedExplanation: ExplanationOf(rich.N_Rd.Expr));
+                Annotation: ExplanationOf(rich.N_Rd.Expr));
         switch (rich.Regime) {
             case BendingRegime.AxialOnly:
                 yield return new CalculationStep(
                     "Axial resistance",
-                    Derivation: rich.N_Rd.Expr.ToDerivation(),
+                    LaTeX: rich.N_Rd.Expr.ToDerivation(),
                     Explanation: rich.NumericalCapacityReason,
-                    NamedExplanation: ExplanationOf(rich.N_Rd.Expr));
+                    Annotation: ExplanationOf(rich.N_Rd.Expr));
                 break;
             case BendingRegime.Biaxial:
                 yield return new CalculationStep(
                     BendingCheckCopy.MomentResistanceAbout(axes.Horizontal),
-                    Derivation: rich.Mx_Rd.Expr.ToDerivation(),
+                    LaTeX: rich.Mx_Rd.Expr.ToDerivation(),
                     Explanation: rich.NumericalCapacityReason,
-                    NamedExplanation: ExplanationOf(rich.Mx_Rd.Expr));
+                    Annotation: ExplanationOf(rich.Mx_Rd.Expr));
                 yield return new CalculationStep(
                     BendingCheckCopy.MomentResistanceAbout(axes.Vertical),
-                    Derivation: rich.My_Rd.Expr.ToDerivation(),
-                    NamedExplanation: ExplanationOf(rich.My_Rd.Expr));
+                    LaTeX: rich.My_Rd.Expr.ToDerivation(),
+                    Annotation: ExplanationOf(rich.My_Rd.Expr));
                 break;
             default: // M_Rd about the vertical axis when there is no moment about the horizontal one.
                 // A moment about the horizontal axis below 1e-10 kNm counts as absent, so the step
@@ -104,10 +101,10 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                     ? rich.My_Rd
                     : rich.Mx_Rd;
                 yield return new CalculationStep(
-                    Header: "Moment resistance",
-                    Derivation: momentResistance.Expr.ToDerivation(),
+                    Description: "Moment resistance",
+                    LaTeX: momentResistance.Expr.ToDerivation(),
                     Explanation: rich.NumericalCapacityReason,
-                    NamedExplanation: ExplanationOf(momentResistance.Expr));
+                    Annotation: ExplanationOf(momentResistance.Expr));
                 break;
         }
     }
@@ -131,10 +128,10 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         for (var i = 0; i < acting.Count; ++i) {
             var entry = acting[i];
             yield return new CalculationStep(
-                Header: i == 0 ? heading : "",
-                Derivation: $"{entry.Symbol.ToSymbol()} = {entry.Symbol.ToNumeric(true)}",
+                Description: i == 0 ? heading : "",
+                LaTeX: $"{entry.Symbol.ToSymbol()} = {entry.Symbol.ToNumeric(true)}",
                 Explanation: i == 0 ? annotation : null,
-                CalculationLabel: entry.Symbol.Label);
+                Label: entry.Symbol.Label);
         }
     }
 
@@ -317,12 +314,12 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
             geometry,
             TorsionLinkCage.DistributionFor(LinkCageOf(basis.State), geometry),
             new TorsionCalculationOptions(
-                ConcreteUltimateCompressiveStrength: Pressure.FromMegapascals(basis.ConcreteGrade.Fck_MPa),
+                CharacteristicConcreteStrength: Pressure.FromMegapascals(basis.ConcreteGrade.Fck_MPa),
                 Regime: regime,
                 CotTheta: basis.State.DesignCheckSettings.CotTheta,
-                UseCoreArea: true,
+                OptimizeForMinimumReinforcement: true,
                 AppliedAxialForce: n_Ed,
-                PreviouslyProvidedSteel: null) {
+                AppliedShearForce: null) {
                 LinkDuctility = LinkDuctilityOf(basis.State),
                 WallSteel = WallSteelOf(basis.State)
             });
@@ -351,7 +348,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         var wMax = limit.ToCalcValue();
         return new[] { new CalculationStep(
             CrackWidthCopy.MaximumAllowableCrackWidthBesideDecompressionHeader(exposure.ExposureClass),
-            Derivation: wMax.Symbol + " = " + wMax.Result,
+            LaTeX: wMax.Symbol + " = " + wMax.Result,
             Explanation: premise) };
     }
 

@@ -506,14 +506,14 @@ public static class SectionGeometryBuilder
             {
                 // The circle is sized from the placement's area times the share. For example, 150
                 // mm² at a share of 0.5 gives a circle for 75 mm².
-                var diameter = SectionFactory.CalculateBarDiameter(UnitsNet.Area.FromSquareMillimeters(p.areaSum * areaShare), 32);
-                var plain = strandMaterialFor(p.tendonId);
+                var diameter = SectionFactory.CalculateBarDiameter(UnitsNet.Area.FromSquareMillimeters(p.Area_mm2 * areaShare), 32);
+                var plain = strandMaterialFor(p.StrandId);
                 // The with expression gives each placement its own material. The plain strand
                 // material is left unchanged for the other placements.
-                var material = plain with { Makeup = plain.Makeup.BundledWhen(strandsIn(p.tendonId)) };
+                var material = plain with { Makeup = plain.Makeup.BundledWhen(strandsIn(p.StrandId)) };
 
                 return DomainObjects.Geometry.Shapes.CircularGeometry.Create(diameter, material, 32)
-                    .ShiftSection(UnitsNet.Length.FromMillimeters(p.x), UnitsNet.Length.FromMillimeters(p.y));
+                    .ShiftSection(UnitsNet.Length.FromMillimeters(p.X), UnitsNet.Length.FromMillimeters(p.Y));
             })
             .ToList();
     }

@@ -4,7 +4,7 @@ using ZalroNo.Section.Analysis;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
-using ZalroNo.Section.DesignCodes.Checks.Engine.StrandAnchorage;
+using static ZalroNo.Section.DesignCodes.Checks.Engine.StrandAnchorage;
 using ZalroNo.Section.DesignCodes.PrestressLossCalculators;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DomainObjects.Geometry;

@@ -75,7 +75,7 @@ public static partial class StrainForceDiagramService
         limitState switch
         {
             LimitState.SLS_Characteristic => DesignCheckType.ConcreteStressCharacteristic,
-            LimitState.SLS_QuasiPermanent => DesignCheckType.ConcreteStressQuasiPermanent,
+            LimitState.SLS_QuasiPermanent => DesignCheckType.SlsConcreteStressQuasiPermanent,
             LimitState.ULS or LimitState.ACC or LimitState.SLS_Frequent or LimitState.EQU => null,
         };
 
@@ -231,13 +231,13 @@ public static partial class StrainForceDiagramService
 
         // Stage 1 uncracked, since a staged reading exists only below the tensile strength.
         return new StrainForceDiagramData(
-            StageInfo: new AnalysisStageInfo(1, "SLS", false),
+            Stage: new AnalysisStageInfo(1, "SLS", false),
             NeutralAxis: new NeutralAxisInfo(neutralAxisDepth_mm, theta.Degrees, sectionDepth),
             Strains: new StrainDistributionData(
                 ε_top,
                 ε_bottom,
                 layers.Select(l => l.Strain).ToList()),
-            ConcreteForces: concreteForces,
+            ConcreteForce: concreteForces,
             ReinforcementForces: layers.Select(l => l.Force).ToList(),
             StressBlock: new StressBlockData(
                 StressBlockType.Linear,
@@ -246,7 +246,7 @@ public static partial class StrainForceDiagramService
                 null,
                 new LinearStressProfile(upper.ShallowStress_MPa, lower.DeepStress_MPa)),
             SectionDepth_mm: sectionDepth,
-            CompressedAreaOutlines: ProjectSectionOutlines(composite, extremeFibre, theta),
+            SectionOutlines: ProjectSectionOutlines(composite, extremeFibre, theta),
             BarPositions: [
                 .. ProjectBarPositions(bars, extremeFibre, theta),
                 .. topped.ToppingBars.Select(bar =>
@@ -254,7 +254,7 @@ public static partial class StrainForceDiagramService
             ],
             StrandPositions: ProjectStrandPositions(composite, extremeFibre, theta),
             CompressionAtBottom: IsCompressionAtBottom(theta),
-            Step: step);
+            Interface: step);
 
         StagedPart StepPart(ImmutableArray<StagedFibre> fibres)
         {

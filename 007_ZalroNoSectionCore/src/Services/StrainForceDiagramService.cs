@@ -295,13 +295,13 @@ public static partial class StrainForceDiagramService
 
         // Stage 3 marks the ultimate state, drawn as cracked.
         return new StrainForceDiagramData(
-            StageInfo: new AnalysisStageInfo(3, "ULS", true),
+            Stage: new AnalysisStageInfo(3, "ULS", true),
             NeutralAxis: new NeutralAxisInfo(depthNA.Millimeters, theta.Degrees, sectionDepth),
             Strains: new StrainDistributionData(
                 ε_top,
                 ε_bottom,
                 reinforcementLayers.Select(l => l.Strain).ToList()),
-            ConcreteForces: concreteForces,
+            ConcreteForce: concreteForces,
             ReinforcementForces: reinforcementLayers.Select(l => l.Force).ToList(),
             StressBlock: new StressBlockData(
                 stressBlockType,
@@ -310,11 +310,11 @@ public static partial class StrainForceDiagramService
                 parabolicMalpSamples,
                 null),
             SectionDepth_mm: sectionDepth,
-            CompressedAreaOutlines: compressedOutlines,
+            SectionOutlines: compressedOutlines,
             BarPositions: barPositions,
             StrandPositions: strandPositions,
             CompressionAtBottom: compressionAtBottom,
-            Step: null);
+            Interface: null);
     }
 
     /// <summary>
@@ -430,13 +430,13 @@ public static partial class StrainForceDiagramService
 
         // Stage 2 is cracked and stage 1 is uncracked.
         return new StrainForceDiagramData(
-            StageInfo: new AnalysisStageInfo(isCracked ? 2 : 1, "SLS", isCracked),
+            Stage: new AnalysisStageInfo(isCracked ? 2 : 1, "SLS", isCracked),
             NeutralAxis: new NeutralAxisInfo(depthNA_mm, theta.Degrees, sectionDepth),
             Strains: new StrainDistributionData(
                 ε_top,
                 ε_bottom,
                 reinforcementLayers.Select(l => l.Strain).ToList()),
-            ConcreteForces: concreteForces,
+            ConcreteForce: concreteForces,
             ReinforcementForces: reinforcementLayers.Select(l => l.Force).ToList(),
             StressBlock: new StressBlockData(
                 StressBlockType.Linear,
@@ -445,11 +445,11 @@ public static partial class StrainForceDiagramService
                 null,
                 linearProfile),
             SectionDepth_mm: sectionDepth,
-            CompressedAreaOutlines: compressedOutlines,
+            SectionOutlines: compressedOutlines,
             BarPositions: barPositions,
             StrandPositions: strandPositions,
             CompressionAtBottom: compressionAtBottom,
-            Step: null);
+            Interface: null);
     }
 
     /// <summary>
@@ -592,7 +592,7 @@ public static partial class StrainForceDiagramService
         {
             layers.Add(new LayerData(
                 Strain: new ReinforcementLayerStrain(layer.DepthFromExtremeFibre_mm, layer.Strain_NormalizedWithDepth, layer.Quantity, layer.Area_mm2),
-                Force: new ReinforcementLayerForce(layerIndex++, layer.DepthFromExtremeFibre_mm, layer.Force_kN, layer.NormalizedStress, IsCompressive: layer.Force_kN > 0, IsPrestress: layer.IsPrestress),
+                Force: new ReinforcementLayerForce(layerIndex++, layer.DepthFromExtremeFibre_mm, layer.Force_kN, layer.NormalizedStress, IsTension: !(layer.Force_kN > 0), IsStrand: layer.IsPrestress),
                 Force_kN: layer.Force_kN));
         }
 
@@ -673,7 +673,7 @@ public static partial class StrainForceDiagramService
         {
             layers.Add(new LayerData(
                 Strain: new ReinforcementLayerStrain(layer.DepthFromExtremeFibre_mm, layer.Strain_NormalizedWithDepth, layer.Quantity, layer.Area_mm2),
-                Force: new ReinforcementLayerForce(layerIndex++, layer.DepthFromExtremeFibre_mm, layer.Force_kN, layer.NormalizedStress, IsCompressive: layer.Force_kN > 0, IsPrestress: layer.IsPrestress),
+                Force: new ReinforcementLayerForce(layerIndex++, layer.DepthFromExtremeFibre_mm, layer.Force_kN, layer.NormalizedStress, IsTension: !(layer.Force_kN > 0), IsStrand: layer.IsPrestress),
                 Force_kN: layer.Force_kN));
         }
 

@@ -1,3 +1,5 @@
+using ZalroNo.Section.Core.State;
+using System.Reactive.Concurrency;
 using System.Collections.Immutable;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -25,9 +27,28 @@ public class StressResultsProvider : IStressResultsProvider, IDisposable
     /// to return.
     /// </summary>
     private readonly BehaviorSubject<Computed<SlsStressResults>> _results
-        = new(Computed<SlsStressResults>.None);
+        = new(Computed<SlsStressResults>.Empty);
 
     private readonly CompositeDisposable _disposables = [];
+
+    /// <summary>
+    /// Stresses the service section under the state's SLS cases, again whenever the section or the
+    /// stress inputs change.
+    /// </summary>
+    public StressResultsProvider(IConcreteSectionProvider sectionProvider, StateStore stateStore, IScheduler? scheduler = null)
+    {
+        var inputs = stateStore.State
+            .Select(StressResultsInputs.From)
+            .DistinctUntilChanged()
+            .Select(Computed<StressResultsInputs>.Success);
+
+        _disposables.Add(ComputePipeline.FromComputed<ConcreteSection, StressResultsInputs, SlsStressResults>(
+                sectionProvider.Section,
+                inputs,
+                TimeSpan.Zero,
+                (section, stressInputs, ct) => CalculateForCasesAsync(section, stressInputs?.GetScopedLoadCases()!, ct),
+                scheduler ?? DefaultScheduler.Instance).Subscribe(_results));
+    }
 
     public IObservable<Computed<SlsStressResults>> StressResults => _results.AsObservable();
 

@@ -23,13 +23,13 @@ public static class TheoryManualCopy
             Title: "Theory Manual not found",
             Message: "The Theory Manual is missing from this installation. "
                    + "Reinstalling ZalroNo Section will restore it.",
-            Detail: missing.ExpectedPath),
+            Details: missing.ExpectedPath),
 
         TheoryManualOutcome.CouldNotOpen open => new TheoryManualFailure(
             Title: "Could not open the Theory Manual",
             Message: "Windows could not open the manual. This usually means no PDF reader is installed. "
                    + "The file is at the location below and can be opened manually.",
-            Detail: open.Path + Environment.NewLine + Environment.NewLine + open.Cause.Message),
+            Details: open.Path + Environment.NewLine + Environment.NewLine + open.Cause.Message),
 
         _ => throw new ArgumentOutOfRangeException(nameof(outcome), outcome, "Unhandled outcome."),
     };

@@ -1,6 +1,7 @@
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using ZalroNo.Section.Core.Projections;
+using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.Core.Services;
 

@@ -41,7 +41,7 @@ public class ZeroSliceProvider : IZeroSliceProvider, IDemandGated, IDisposable
         _core = DemandGatedCompute.Create(
             "ZeroSliceProvider",
             sectionProvider.UlsSection,
-            inputs.Lift(),
+            Computed.Lift(inputs),
             TimeSpan.Zero,
             (section, sliceInputs, ct) => ComputeCurvesAsync(section, sliceInputs, ct),
             PerformanceLogger.LogInfo);

@@ -6,10 +6,9 @@ using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Combinations;
 using ZalroNo.Section.DesignCodes.EN1168;
 using ZalroNo.Section.Core.Projections;
-using ZalroNo.Section.Core.State.Reinforcing;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using UnitsNet;
-using ReinforcementLayout = ZalroNo.Section.Core.State.Reinforcing.ReinforcementLayout;
+using ReinforcementLayout = ZalroNo.Section.Core.State.ReinforcementLayout;
 
 namespace ZalroNo.Section.Core.State;
 
@@ -26,7 +25,7 @@ public static class ApplicationStateExtensions
     /// user's combinations.
     /// </summary>
     public static ImmutableList<LoadCombinationState> GetAllLoadCombinationsWithResults(
-        LoadCombinationsState loadCombinations,
+        this LoadCombinationsState loadCombinations,
         BasicLoadsState basicLoads,
         ImmutableList<EnvelopeCombinationRow> generatedEnvelopes) =>
             GetAllLoadCombinationsWithResults(
@@ -39,7 +38,7 @@ public static class ApplicationStateExtensions
     /// their given order.
     /// </summary>
     public static ImmutableList<LoadCombinationState> GetAllLoadCombinationsWithResults(
-        LoadCombinationsState loadCombinations,
+        this LoadCombinationsState loadCombinations,
         BasicLoadsState basicLoads,
         ImmutableList<LoadCombinationState> generatedCases) =>
             loadCombinations.GetItemsWithResults(basicLoads).AddRange(generatedCases);
@@ -48,7 +47,7 @@ public static class ApplicationStateExtensions
     /// The combinations with results, with the generated envelopes computed from the given projection inputs.
     /// </summary>
     public static ImmutableList<LoadCombinationState> GetAllLoadCombinationsWithResults(
-        LoadCombinationsState loadCombinations,
+        this LoadCombinationsState loadCombinations,
         CombinationProjectionInputs combinationInputs) =>
             GetAllLoadCombinationsWithResults(
                 loadCombinations,

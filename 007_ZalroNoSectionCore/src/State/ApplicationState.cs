@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using ZalroNo.Section.Cad.Reinforcement;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.Materials;

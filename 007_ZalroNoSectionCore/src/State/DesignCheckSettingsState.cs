@@ -6,6 +6,7 @@ using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.Materials;
+using ZalroNo.Section.DesignCodes;
 
 namespace ZalroNo.Section.Core.State;
 
@@ -131,18 +132,18 @@ public sealed record DesignCheckSettingsState
     /// <summary>Returns the overrides applied to the named check.</summary>
     public CheckOverrides Overrides(OverridableCheck check) => check switch
     {
-        OverridableCheck.CrackWidthDesignValue => CrackWidthOverrides,
-        OverridableCheck.DecompressionCalculatedStress => DecompressionOverrides,
-        OverridableCheck.MinReinforcementCalculatedStress => MinReinforcementOverrides,
+        OverridableCheck.CrackWidth => CrackWidthOverrides,
+        OverridableCheck.Decompression => DecompressionOverrides,
+        OverridableCheck.MinReinforcementCrackControl => MinReinforcementOverrides,
     };
 
     /// <summary>Returns this state with the named check's overrides replaced.</summary>
     public DesignCheckSettingsState WithOverrides(OverridableCheck check, CheckOverrides value) =>
         check switch
         {
-            OverridableCheck.CrackWidthDesignValue => this with { CrackWidthOverrides = value },
-            OverridableCheck.DecompressionCalculatedStress => this with { DecompressionOverrides = value },
-            OverridableCheck.MinReinforcementCalculatedStress => this with { MinReinforcementOverrides = value },
+            OverridableCheck.CrackWidth => this with { CrackWidthOverrides = value },
+            OverridableCheck.Decompression => this with { DecompressionOverrides = value },
+            OverridableCheck.MinReinforcementCrackControl => this with { MinReinforcementOverrides = value },
         };
 
     /// <summary>

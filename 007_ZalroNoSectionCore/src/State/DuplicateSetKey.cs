@@ -14,6 +14,9 @@ public sealed record DuplicateSetKey
 
     public string Value { get; }
 
+    /// <summary>No duplicate set: an empty key, which no set of groups ever produces.</summary>
+    public static DuplicateSetKey None { get; } = new(string.Empty);
+
     public static DuplicateSetKey? Of(IEnumerable<IEnumerable<Guid>> groups)
     {
         var raw = string.Join("|", groups.Select(g => string.Join(",", g)));

@@ -22,6 +22,7 @@ using ZalroNo.Section.DomainObjects.Formatting;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.DomainObjects.Materials.Prestress;
 using ZalroNo.Section.PrefabCatalog;
+using ZalroNo.Section.Core.Models.Section;
 
 namespace ZalroNo.Section.Core.State;
 

@@ -10,11 +10,11 @@ public sealed record ExposureClassParametersState
 
     public bool IsAutomatic { get; init; } = true;
 
-    public LifeClass LifeClass { get; init; } = LifeClass.ClassIV;
+    public LifeClass LifeClass { get; init; } = LifeClass.L50;
 
     public CorrosionSensitivity CorrosionSensitivity { get; init; }
 
-    public StructuralClass StructuralClass { get; init; } = StructuralClass.Class3;
+    public StructuralClass StructuralClass { get; init; } = StructuralClass.S4;
 
     public PCKlinker PCKlinker { get; init; }
 

@@ -128,7 +128,7 @@ public static class GeometryOriginStandings
     /// The published-profile citation a geometry names, or null for a traced
     /// drawing or any geometry that is not a hollow-core unit.
     /// </summary>
-    public static GeometryOrigin.CatalogProfile? CitationOf(GeometryState geometry) =>
+    public static GeometryOrigin.CatalogProfile? CitationOf(this GeometryState geometry) =>
         geometry is HollowCoreGeometryState state
             ? state.Origin?.Match(citation => citation, static _ => null)
             : null;

@@ -1,3 +1,5 @@
+using ZalroNo.Section.Core.Helpers;
+
 namespace ZalroNo.Section.Core.State;
 
 /// <summary>

@@ -12,18 +12,18 @@ public static class InitialStressFromForce
     /// </summary>
     public static StepExpr Step(Var force, double areaPerStrand_mm2, string description)
     {
-        var A = new Var(SymbolDef.Simple("A", "p"), areaPerStrand_mm2, units: "mm²")
+        var A = new Var(SymbolDef.Simple("A", "p"), areaPerStrand_mm2, unit: "mm²")
         {
             Label = "area per strand", MandatoryDecimals = 0, OptionalDecimals = 2,
         };
         return Expr.Step(SymbolDef.Greek("sigma", "p0"), force / A, description,
-            substitute: UnitConversion.KilonewtonPerSquareMm_to_MPa,
-            minDecimals: 0, maxDecimals: 1);
+            conversion: UnitConversion.KilonewtonPerSquareMm_to_MPa,
+            mandatoryDecimals: 0, optionalDecimals: 1);
     }
 
     public static StepExpr Typed(double force_kN, double areaPerStrand_mm2) =>
         Step(
-            force: new Var(SymbolDef.Simple("F", "p"), force_kN, units: "kN")
+            force: new Var(SymbolDef.Simple("F", "p"), force_kN, unit: "kN")
             {
                 Label = "force per strand", MandatoryDecimals = 0, OptionalDecimals = 2,
             },

@@ -33,7 +33,7 @@ public abstract record LinkCoverSetting {
     /// otherwise the cover their bond requires.
     /// </summary>
     public LinkCover Resolve(double requiredCover_mm) =>
-        Match(required: () => new LinkCover.AtItsRequirement(Length.FromMillimeters(requiredCover_mm)),
+        Match<LinkCover>(required: () => new LinkCover.AtItsRequirement(Length.FromMillimeters(requiredCover_mm)),
             custom: cover_mm => new LinkCover.Entered(Length.FromMillimeters(cover_mm)));
 
     /// <summary>

@@ -45,9 +45,9 @@ public abstract record PrestressLayout
     }
 
     /// <summary>
-    /// Resolves each strand's position, diameter and identity for the given strip width.
+    /// Resolves each strand's position, area and identity for the given strip width.
     /// </summary>
-    public abstract IEnumerable<(double x, double y, double diameter_mm, Guid id)> ResolvePlacements(double stripWidth_mm);
+    public abstract IEnumerable<(double X, double Y, double Area_mm2, Guid StrandId)> ResolvePlacements(double stripWidth_mm);
 
     /// <summary>
     /// Groups the prestressing steel into tendon levels for the given strip width.
@@ -70,7 +70,7 @@ public abstract record PrestressLayout
 
     /// <summary>The resolved strand positions for the given strip width.</summary>
     public IEnumerable<(double x, double y)> ResolvePositions(double stripWidth_mm) =>
-        ResolvePlacements(stripWidth_mm).Select(p => (p.x, p.y));
+        ResolvePlacements(stripWidth_mm).Select(p => (p.X, p.Y));
 
     /// <summary>
     /// True only when both layouts are the same kind and match element by element in the same

@@ -1,7 +1,6 @@
 using ZalroNo.Section.Core.SectionPicker;
-using ZalroNo.Section.DomainObjects.Materials.Prestress.Strands;
-using ZalroNo.Section.DomainObjects.Materials.Prestress.TransferBasis;
 using ZalroNo.Section.PrefabCatalog;
+using ZalroNo.Section.DomainObjects.Materials.Prestress;
 
 namespace ZalroNo.Section.Core.State;
 

@@ -59,7 +59,7 @@ public sealed record PrestressingState
 
     public TransferBasis TransferBasis { get; init; } = ZalroNo.Section.DomainObjects.Materials.Prestress.TransferBasis.Default;
 
-    public RelaxationClass RelaxationClass { get; init; } = RelaxationClass.Low;
+    public RelaxationClass RelaxationClass { get; init; } = RelaxationClass.Class2;
 
     public LossDetermination Losses { get; init; } = new LossDetermination.Computed();
 

@@ -38,7 +38,7 @@ public static class StructuralToppingOf
 
     /// <summary>Sets the topping on a slab strip or hollow-core plank; every other geometry kind is returned
     /// unchanged.</summary>
-    public static GeometryState With(GeometryState geometry, StructuralToppingState? topping) => geometry.Match(
+    public static GeometryState With(GeometryState geometry, StructuralToppingState? topping) => geometry.Match<GeometryState>(
         rectangular: r => r,
         circular: c => c,
         tSection: t => t,

@@ -1,4 +1,5 @@
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
+using ZalroNo.Section.Core.Projections;
 
 namespace ZalroNo.Section.Core.State;
 
@@ -58,9 +59,9 @@ public static class UlsLoadPathCopy
     /// two things it does stay one place.
     /// </summary>
     public static readonly RailChoiceCopy<UlsLoadPath> Rail = new(
-        Title: SettingTitle,
-        Options: [UlsLoadPath.Proportional, UlsLoadPath.ConstantAxial],
+        settingTitle: SettingTitle,
+        ordered: [UlsLoadPath.Proportional, UlsLoadPath.ConstantAxial],
         Name,
-        Caption: new RailChoiceCaption<UlsLoadPath>.SelectedOption(
+        caption: new RailChoiceCaption<UlsLoadPath>.SelectedOption(
             PathDescription));
 }

@@ -1,3 +1,5 @@
+using ZalroNo.Section.Core.Projections;
+
 namespace ZalroNo.Section.Core.State;
 
 /// <summary>

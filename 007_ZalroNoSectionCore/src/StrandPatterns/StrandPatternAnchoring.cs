@@ -97,7 +97,7 @@ public static class StrandPatternAnchoring
         // face.
         var shift = sectionHeight_mm - savedOn;
 
-        return pattern.Layout.Match(
+        return pattern.Layout.Match<PrestressLayout>(
             discrete => discrete with
             {
                 Strands = [..discrete.Strands.Select(s => IsAtTheTop(s.Y, savedOn) ? s with { Y = s.Y + shift } : s)],

@@ -102,7 +102,7 @@ public sealed class StrandPatternLibraryService
         _patterns.OnNext(_patterns.Value.Add(pattern));
         // Each outcome goes through the landing record so SavesAreNotLanding stays true after any
         // failed write.
-        return _saveLanding.Record(Write(), wait: FileFault is null);
+        return _saveLanding.Record(Write(), attempted: FileFault is null);
     }
 
     /// <summary>
@@ -123,7 +123,7 @@ public sealed class StrandPatternLibraryService
         // The with-copy keeps the id and every other field, and SetItem keeps the pattern's place
         // in library order.
         _patterns.OnNext(_patterns.Value.SetItem(index, _patterns.Value[index] with { Name = newName }));
-        return _saveLanding.Record(Write(), wait: FileFault is null);
+        return _saveLanding.Record(Write(), attempted: FileFault is null);
     }
 
     /// <summary>
@@ -141,7 +141,7 @@ public sealed class StrandPatternLibraryService
         // Only readable patterns can be removed; refused entries are still written back by
         // Serialized.
         _patterns.OnNext(_patterns.Value.RemoveAt(index));
-        return _saveLanding.Record(Write(), wait: FileFault is null);
+        return _saveLanding.Record(Write(), attempted: FileFault is null);
     }
 
     /// <summary>
@@ -254,7 +254,7 @@ public sealed class StrandPatternLibraryService
         _patterns.OnNext(merged);
         // Entries unreadable in the imported file are only counted. They are not added to this
         // library's refused entries, so they don't reach its own file.
-        return Merged(added, updated, incoming.Refused.Count, landed: _saveLanding.Record(Write(), wait: FileFault is null));
+        return Merged(added, updated, incoming.Refused.Count, landed: _saveLanding.Record(Write(), attempted: FileFault is null));
     }
 
     private static bool StatesTheSame(SavedStrandPattern held, SavedStrandPattern incoming)

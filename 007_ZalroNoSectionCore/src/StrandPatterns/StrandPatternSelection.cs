@@ -21,7 +21,7 @@ public static class StrandPatternSelection
         ArgumentNullException.ThrowIfNull(layout);
         // Names number units from 1 in layout order and aren't stored, so a unit's name shifts
         // when an earlier unit is removed from the layout. Ids stay fixed.
-        return layout.Match(
+        return layout.Match<ImmutableArray<StrandPatternUnit>>(
             discrete => [.. discrete.Strands.Select((s, i) => new StrandPatternUnit
             {
                 Id = s.Id,
@@ -86,5 +86,5 @@ public static class StrandPatternSelection
     public static ImmutableArray<StrandDisplayData> Placements(PrestressLayout layout, IReadOnlySet<Guid> kept)
         => [..
             Keeping(layout, kept).ResolvePlacements(1000d)
-                .Select(p => new StrandDisplayData(p.X_mm, p.Y_mm, p.Diameter_mm))];
+                .Select(p => new StrandDisplayData(p.X, p.Y, p.Area_mm2))];
 }

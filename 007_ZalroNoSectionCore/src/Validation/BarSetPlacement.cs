@@ -87,7 +87,7 @@ public static class BarSetPlacement
                 outline, state.Stirrups, state.Geometry, screenedState, nominalCover_mm);
             // Only AllFit sets this; the public Screen never holds the link off.
             if (keepClearOfTheLink)
-                environment.LinkHoldsOffBars = true;
+                environment = environment with { LinkHoldsOffBars = true };
 
             var problems = ReinforcementPlacementValidator.ValidateCandidate(disk, occupants, environment);
             if (problems.Count == 0)

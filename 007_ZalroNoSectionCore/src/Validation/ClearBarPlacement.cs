@@ -55,7 +55,7 @@ public static class ClearBarPlacement
                 Bars = state.Reinforcement.Bars.Add(ReinforcementBarState.Create(x, y, diameter)),
             });
 
-        environment.LinkHoldsOffBars = true;
+        environment = environment with { LinkHoldsOffBars = true };
 
         // The spot is legal only when the validator reports no problem at all.
         return ReinforcementPlacementValidator.ValidateCandidate(candidate, obstacles, environment).Count == 0;

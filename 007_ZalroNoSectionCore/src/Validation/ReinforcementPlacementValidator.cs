@@ -162,6 +162,19 @@ public sealed class ReinforcementValidityProvider : IReinforcementValidityProvid
     private readonly BehaviorSubject<ReinforcementValidityResult> _result;
     private readonly CompositeDisposable _disposables;
 
+    /// <summary>The validity of the state's reinforcement, again whenever the state changes.</summary>
+    public ReinforcementValidityProvider(StateStore stateStore)
+    {
+        _stateStore = stateStore;
+        _disposables = new CompositeDisposable();
+        _result = new BehaviorSubject<ReinforcementValidityResult>(ComputeFromCurrent());
+        _disposables.Add(stateStore.State
+            .Skip(1)
+            .DistinctUntilChanged(static s => (s.MemberType, s.Reinforcement, s.Prestressing, s.SlabReinforcement, s.Geometry, s.Stirrups))
+            .Select(Compute)
+            .Subscribe(_result.OnNext));
+    }
+
     public IObservable<IReadOnlyList<GeometryProblem>> Problems => _result.Select(r => r.Problems).AsObservable();
 
     public IReadOnlyList<GeometryProblem> Current => _result.Value.Problems;

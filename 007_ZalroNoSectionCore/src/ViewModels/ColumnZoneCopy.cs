@@ -19,7 +19,7 @@ public static class ColumnZoneCopy
     /// </summary>
     public static string Name(ColumnLinkZone zone) => zone switch
     {
-        ColumnLinkZone.Clear => ClearOfBoth,
+        ColumnLinkZone.ClearOfBoth => ClearOfBoth,
         ColumnLinkZone.NearBeamOrSlab => NearBeamOrSlab,
         ColumnLinkZone.AtLap => AtLap,
     };

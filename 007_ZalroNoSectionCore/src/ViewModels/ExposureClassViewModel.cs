@@ -73,9 +73,9 @@ public partial class ExposureClassViewModel : RoutableViewModelBase, IDisposable
 
         ActualCoverAtOutermost_mm = cover.C_nom_provided.Value.Millimeters;
         CoverComplianceStatus = cover.Verdict.Match(
-            onPass: () => ComplianceStatus.Pass,
-            onFail: () => ComplianceStatus.Fail,
-            onUnknown: () => ComplianceStatus.Unknown);
+            adequate: () => ComplianceStatus.Pass,
+            inadequate: () => ComplianceStatus.Fail,
+            notVerified: () => ComplianceStatus.Unknown);
         // The row may carry a fix-cover offer; CanFixCover enables the command only while some row
         // offers it.
         CoverRow = CoverFixCommand.Offer(
@@ -369,13 +369,13 @@ public partial class ExposureClassViewModel : RoutableViewModelBase, IDisposable
                         detailLines.Add(AutoMinConcreteGradeNote);
 
                     checks.Add(new DetailingCheckDisplay(
-                        Label: "Concrete grade",
-                        Reference: AutoMinConcreteGradeReference,
-                        Detail: [CheckDetailSegment.Text(
+                        Name: "Concrete grade",
+                        Clause: AutoMinConcreteGradeReference,
+                        DetailSegments: [CheckDetailSegment.Text(
                             $"{_selectedConcreteGrade?.Name} {cmp} {AutoMinConcreteGrade} {qualifier}")],
                         Verdict: IsMinGradeRequired
                             ? DetailingCheckVerdicts.Of(ok)
-                            : DetailingCheckVerdict.Informational)
+                            : DetailingCheckVerdict.Information)
                     {
                         Note = string.Join("\n", detailLines)
                     });
@@ -391,9 +391,9 @@ public partial class ExposureClassViewModel : RoutableViewModelBase, IDisposable
                         var cmp = ok ? "≤" : ">";
 
                         checks.Add(new DetailingCheckDisplay(
-                            Label: "Equivalent w/c ratio",
-                            Reference: AutoMaxVctEkvLimitReference,
-                            Detail: [
+                            Name: "Equivalent w/c ratio",
+                            Clause: AutoMaxVctEkvLimitReference,
+                            DetailSegments: [
                                 CheckDetailSegment.Latex(@"vct_{\mathrm{ekv}}"),
                                 CheckDetailSegment.Text($" = {MaxVctEkv.ToString("F2", CultureInfo.InvariantCulture)} {cmp} {AutoMaxVctEkvLimit.Value.ToString("F2", CultureInfo.InvariantCulture)} max"),
                             ],

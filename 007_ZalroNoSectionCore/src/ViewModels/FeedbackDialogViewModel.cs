@@ -126,7 +126,7 @@ public partial class FeedbackDialogViewModel : ReactiveObject
             prepared.FileName,
             prepared.MimeType,
             prepared.OriginalSizeBytes,
-            removeSelf: RemoveAttachment));
+            removeFromParent: RemoveAttachment));
         RecomputePayloadSummary();
         return true;
     }

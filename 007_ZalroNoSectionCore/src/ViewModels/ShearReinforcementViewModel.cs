@@ -392,18 +392,18 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
         // stream is built from it.
         _stirrupBinder = ScalarSliceBinder.For(
             stateStore,
-            slice: static s => s.Stirrups,
-            rebuild: static (s, st) => s.WithStirrups(st),
-            screen: this,
-            mainScheduler: _mainScheduler);
+            readSlice: static s => s.Stirrups,
+            writeSlice: static (s, st) => s.WithStirrups(st),
+            host: this,
+            scheduler: _mainScheduler);
         _subscriptions.Add(_stirrupBinder);
 
         _designCheckSettingsBinder = ScalarSliceBinder.For(
             stateStore,
-            slice: static s => s.DesignCheckSettings,
-            rebuild: static (s, d) => s with { DesignCheckSettings = d },
-            screen: this,
-            mainScheduler: _mainScheduler);
+            readSlice: static s => s.DesignCheckSettings,
+            writeSlice: static (s, d) => s with { DesignCheckSettings = d },
+            host: this,
+            scheduler: _mainScheduler);
         _subscriptions.Add(_designCheckSettingsBinder);
 
         // The flattest admissible strut angle bounds the cot θ editor.
@@ -435,7 +435,7 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
             .Select(s => MemberTypeCapabilities.HostsStirrupCage(s.MemberType))
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
-            .ToProperty(this, nameof(HostsStirrupCage), MemberTypeCapabilities.HostsStirrupCage(stateStore.CurrentState.MemberType));
+            .ToProperty(this, nameof(HostsStirrupCage), initialValue: MemberTypeCapabilities.HostsStirrupCage(stateStore.CurrentState.MemberType));
         // This uses the same Skip(1) as the disclosure above. CageNotHostedMessage is computed, so
         // it has to be raised by hand.
         this.WhenAnyValue(x => x.HostsStirrupCage)
@@ -446,17 +446,17 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
         _diameter = _stirrupBinder.Double(
             nameof(Diameter),
             edit: (_, to) => EditDescriptors.EditShearStirrupDiameter(to),
-            dispatch: DispatchMode.Throttled,
-            read: static st => st.Diameter,
-            rebuild: static (st, v) => st.WithDiameterTrackingTheMinimumMandrel(v),
+            mode: DispatchMode.Throttled,
+            get: static st => st.Diameter,
+            set: static (st, v) => st.WithDiameterTrackingTheMinimumMandrel(v),
             tolerance: 0.000000001);
 
         _spacing = _stirrupBinder.Double(
             nameof(Spacing),
             edit: (_, to) => EditDescriptors.EditShearStirrupSpacing(to),
-            dispatch: DispatchMode.Throttled,
-            read: static st => st.Spacing,
-            rebuild: static (st, v) => st with { Spacing = v },
+            mode: DispatchMode.Throttled,
+            get: static st => st.Spacing,
+            set: static (st, v) => st with { Spacing = v },
             tolerance: 0.000000001);
 
         // Across a smeared group the read gives null and the rebuild returns the group unchanged,
@@ -464,57 +464,57 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
         _legCount = _stirrupBinder.Value(
             nameof(LegCount),
             edit: (_, n) => EditDescriptors.EditShearStirrupLegCount(n!.Value),
-            dispatch: DispatchMode.Throttled,
-            read: static st => st.Match(closed => (int?)closed.LegCount, static _ => null),
-            rebuild: static (st, n) => st.Match(link => (StirrupState)(link with { LegCount = n!.Value }), static smeared => smeared));
+            mode: DispatchMode.Throttled,
+            get: static st => st.Match(closed => (int?)closed.LegCount, static _ => null),
+            set: static (st, n) => st.Match(link => (StirrupState)(link with { LegCount = n!.Value }), static smeared => smeared));
 
         // This mirrors the leg count: a closed link reads null and its rebuild leaves it
         // untouched.
         _transverseSpacing = _stirrupBinder.Value(
             nameof(TransverseSpacing),
             edit: (_, to) => EditDescriptors.EditShearStirrupTransverseSpacing(to!.Value),
-            dispatch: DispatchMode.Throttled,
-            read: static st => st.Match(static _ => (double?)null, static smeared => (double?)smeared.TransverseSpacing),
-            rebuild: static (st, v) => st.Match(static link => link, static smeared => (StirrupState)(smeared with { TransverseSpacing = v!.Value })));
+            mode: DispatchMode.Throttled,
+            get: static st => st.Match(static _ => (double?)null, static smeared => (double?)smeared.TransverseSpacing),
+            set: static (st, v) => st.Match(static link => link, smeared => (StirrupState)(smeared with { TransverseSpacing = v!.Value })));
 
         _isSlabHelper = stateStore.State
             .Select(s => s.IsSlab)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
-            .ToProperty(this, nameof(IsSlab), stateStore.CurrentState.IsSlab);
+            .ToProperty(this, nameof(IsSlab), initialValue: stateStore.CurrentState.IsSlab);
 
         _selectedGrade = _stirrupBinder.Value(
             nameof(SelectedGrade),
             edit: (_, to) => EditDescriptors.EditShearStirrupSteelGrade(to.Name),
-            dispatch: DispatchMode.Immediate,
-            read: static st => st.Grade,
-            rebuild: static (st, v) => st with { Grade = v });
+            mode: DispatchMode.Immediate,
+            get: static st => st.Grade,
+            set: static (st, v) => st with { Grade = v });
 
         _bendDiameter = _stirrupBinder.Double(
             nameof(BendDiameter),
             edit: (_, to) => EditDescriptors.EditShearStirrupBendDiameter(to),
-            dispatch: DispatchMode.Throttled,
-            read: static st => st.BendDiameter,
-            rebuild: static (st, v) => st with { BendDiameter = v },
+            mode: DispatchMode.Throttled,
+            get: static st => st.BendDiameter,
+            set: static (st, v) => st with { BendDiameter = v },
             tolerance: 0.000000001);
 
         // Only a closed link takes a zone; a smeared group passes through the rebuild unchanged.
         _columnZone = _stirrupBinder.Value(
             nameof(ColumnZone),
             edit: (_, to) => EditDescriptors.SetColumnLinkZone(to!.Value),
-            dispatch: DispatchMode.Immediate,
-            read: StirrupState.ColumnZoneOf,
-            rebuild: static (st, v) => st.Match(link => (StirrupState)(link with { ColumnZone = v!.Value }), static smeared => smeared));
+            mode: DispatchMode.Immediate,
+            get: StirrupState.ColumnZoneOf,
+            set: static (st, v) => st.Match(link => (StirrupState)(link with { ColumnZone = v!.Value }), static smeared => smeared));
 
         // Link cover: switching to Custom seeds the cover with the member's nominal cover.
         _coverKind = _stirrupBinder.Value(
             nameof(CoverKind),
             edit: (_, to) => EditDescriptors.SetLinkCover(to),
-            dispatch: DispatchMode.Immediate,
-            read: st => st.Cover.Match<LinkCoverKind>(
+            mode: DispatchMode.Immediate,
+            get: st => st.Cover.Match<LinkCoverKind>(
                 () => LinkCoverKind.Required,
                 _ => LinkCoverKind.Custom),
-            rebuild: (st, kind) => kind switch
+            set: (st, kind) => kind switch
             {
                 LinkCoverKind.Required => st with { Cover = LinkCoverSetting.Default },
                 LinkCoverKind.Custom => st.Cover is LinkCoverSetting.Custom
@@ -528,14 +528,14 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
         _customCover = _stirrupBinder.Value(
             nameof(CustomCover),
             edit: (_, to) => EditDescriptors.EditLinkCover(to!.Value),
-            dispatch: DispatchMode.Throttled,
-            read: st => st.Cover.Match<double?>(() => null, cover_mm => cover_mm),
-            rebuild: (st, v) => st.Cover is LinkCoverSetting.Custom && v is not null
+            mode: DispatchMode.Throttled,
+            get: st => st.Cover.Match<double?>(() => null, cover_mm => cover_mm),
+            set: (st, v) => st.Cover is LinkCoverSetting.Custom && v is not null
                 ? st with { Cover = new LinkCoverSetting.Custom(v.Value) }
                 : st);
 
         _requiredCoverTextHelper = stateStore.State
-            .Select(s => ReinforcementOccupancy.NominalCover_mm(s).WithDecimals(0, 1))
+            .Select(s => ZalroNo.Section.DomainObjects.Formatting.DisplayDecimals.WithDecimals(ReinforcementOccupancy.NominalCover_mm(s), 0, 1))
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(RequiredCoverText))
@@ -580,17 +580,17 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
         _cotTheta = _designCheckSettingsBinder.Double(
             nameof(CotTheta),
             edit: EditDescriptors.EditShearCotTheta,
-            dispatch: DispatchMode.Immediate,
-            read: static d => d.CotTheta,
-            rebuild: static (d, v) => d with { CotTheta = v },
+            mode: DispatchMode.Immediate,
+            get: static d => d.CotTheta,
+            set: static (d, v) => d with { CotTheta = v },
             tolerance: 0.000000001);
 
         _allowUncrackedShear = _designCheckSettingsBinder.Value(
             nameof(AllowUncrackedShear),
             edit: (_, to) => EditDescriptors.SwitchUncrackedShearResistance(to),
-            dispatch: DispatchMode.Immediate,
-            read: static d => d.AllowUncrackedShear,
-            rebuild: static (d, v) => d with { AllowUncrackedShear = v });
+            mode: DispatchMode.Immediate,
+            get: static d => d.AllowUncrackedShear,
+            set: static (d, v) => d with { AllowUncrackedShear = v });
 
         // The default bend diameter and the override flag follow the stirrup's diameters.
         _stirrupBinder.Slice
@@ -899,7 +899,7 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
                     (section, stateSlice.Grade, stateSlice.Aggregate, governing, torsionSection, governingTorsion, convention))
             .ObserveOn(_mainScheduler)
             .SelectResilient(args => ComputeShearProperties(args.section, args.Grade, args.Aggregate,
-                args.governing, args.torsionSection, args.governingTorsion, args.convention))
+                args.governing, args.torsionSection, args.governingTorsion, args.convention), onError: null)
             .Publish()
             .RefCount();
 
@@ -982,10 +982,10 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
         var options = new ShearCalculationOptions(
             DisplayAxes.For(convention).Letters,
             aggregate,
-            ShearAxis.VerticalWalls,
+            ShearAxis.Vy,
             PerMetreUnits.For(_stateStore.CurrentState.IsSlab),
-            compressiveStrength_fck: fck,
-            shearCotTheta: CotTheta)
+            CharacteristicConcreteStrength: fck,
+            CotTheta: CotTheta)
         { LinkDuctility = DesignCheckService.LinkDuctilityOf(_stateStore.CurrentState) };
         // A truss-governed capacity from the latest design-check run wins; the capacity is
         // computed here from the current section only when none is supplied.
@@ -993,8 +993,8 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
         // Torsion is decomposed on the checked section where a design check supplied one,
         // else on the current section.
         var torsionOptions = new TorsionCalculationOptions(
-            compressiveStrength_fck: fck,
-            shearCotTheta: CotTheta)
+            CharacteristicConcreteStrength: fck,
+            CotTheta: CotTheta)
         { LinkDuctility = DesignCheckService.LinkDuctilityOf(_stateStore.CurrentState),
             WallSteel = DesignCheckService.WallSteelOf(_stateStore.CurrentState) };
         var torsionSection_ = torsionSection ?? section;

@@ -239,7 +239,7 @@ public static class ForceArrowsRenderer
             IsVisible: nDrawn,
             IsLabelVisible: !shouldHidePixelLabels,
             Figures: nIndicator,
-            LabelPosition: new Point2D(c.X + instantN + labelOffsetInstant, c.Y + instantN + labelOffsetInstant), AnchorOffsetX: inverseZoom, AnchorOffsetY: inverseZoom, AnchorOffsetXHalfHeight: -inverseZoom, LeaderStart: null, LeaderEnd: null, Id: "N", LabelBounds: null);
+            LabelPosition: new Point2D(c.X + instantN + labelOffsetInstant, c.Y + instantN + labelOffsetInstant), StrokeThickness: inverseZoom, LabelScaleX: inverseZoom, LabelScaleY: -inverseZoom, LeaderStart: null, LeaderEnd: null, Id: "N", LabelBounds: null);
 
         double instantTorsionLength = instantN * TorsionRadiusFactor;
         bool tDrawn = showTorsion && forces.T_kNm != 0;
@@ -257,7 +257,7 @@ public static class ForceArrowsRenderer
             IsVisible: tDrawn,
             IsLabelVisible: !shouldHidePixelLabels,
             Figures: tIndicator,
-            LabelPosition: new Point2D(c.X - instantTAnchorOffset, c.Y + instantTAnchorOffset), AnchorOffsetX: inverseZoom, AnchorOffsetY: inverseZoom, AnchorOffsetXHalfHeight: -inverseZoom, LeaderStart: null, LeaderEnd: null, Id: "T", LabelBounds: null);
+            LabelPosition: new Point2D(c.X - instantTAnchorOffset, c.Y + instantTAnchorOffset), StrokeThickness: inverseZoom, LabelScaleX: inverseZoom, LabelScaleY: -inverseZoom, LeaderStart: null, LeaderEnd: null, Id: "T", LabelBounds: null);
 
         return ResolveLabels(new ForceArrowsRenderModel(mxBox, myBox, vxBox, vyBox, nBox, tBox), input, c, zoomActual);
     }
@@ -322,7 +322,7 @@ public static class ForceArrowsRenderer
                 Bounds: new Rect(chip.X, chip.Y, chip.Width, chip.Height),
                 DesiredAnchor: new Point(chip.X, chip.Y),
                 Mobility: pinned ? LabelMobility.Pinned : LabelMobility.Mobile,
-                MaxDrift: LabelMaxDriftPx * inverseZoom));
+                MaxDriftPx: LabelMaxDriftPx * inverseZoom));
 
             // Labels whose glyph has degenerate bounds add no obstacle and never get a leader.
             if (TryComputeFigureBounds(box.Figures, out Rect glyphRect))
@@ -358,9 +358,9 @@ public static class ForceArrowsRenderer
                 Labels: labelBoxes,
                 Obstacles: obstacles,
                 Canvas: canvas,
-                MaxAttempts: 24,
-                MinSeparation: LabelMinSeparationPx * inverseZoom,
-                LocalisationRadius: 0.5);
+                MaxIterations: 24,
+                MinSeparationPx: LabelMinSeparationPx * inverseZoom,
+                StepSize: 0.5);
 
             var placements = LabelLayoutEngine.Solve(engineInput);
 
@@ -838,9 +838,9 @@ public static class ForceArrowsRenderer
             IsLabelVisible: isLabelVisible,
             Figures: figures,
             LabelPosition: labelPosition,
-            AnchorOffsetX: inverseZoom,
-            AnchorOffsetY: inverseZoom,
-            AnchorOffsetXHalfHeight: -inverseZoom,
+            StrokeThickness: inverseZoom,
+            LabelScaleX: inverseZoom,
+            LabelScaleY: -inverseZoom,
             LeaderStart: null,
             LeaderEnd: null,
             Id: id,

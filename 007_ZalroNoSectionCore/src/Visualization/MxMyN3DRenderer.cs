@@ -133,12 +133,12 @@ public static class MxMyN3DRenderer
         var cylinderRadius = axisLength / 7;
 
         return new MxMyN3DAxesSpec(
-            MaxValue: maxValue,
-            ArrowHeight: arrowHeight,
-            TubeLength: tubeLength,
-            AxisLength: axisLength,
-            TubeRadius: tubeRadius,
-            CylinderRadius: cylinderRadius);
+            AxisLength: maxValue,
+            BaseDiameter: arrowHeight,
+            LabelOffset: tubeLength,
+            GridSize: axisLength,
+            MinorGridDistance: tubeRadius,
+            MajorGridDistance: cylinderRadius);
     }
 
     /// <summary>

@@ -82,6 +82,15 @@ public static partial class SectionFitMath {
     return ToFitResult(zoom, spans, panContentX, panContentY, vw, vh, cw, ch);
   }
 
+  /// <summary>
+  /// Whether the items, spanned at <paramref name="zoom"/>, have a placement inside the viewport (less the
+  /// breathing room) that clears every obstacle.
+  /// </summary>
+  private static bool IsFeasible(
+      IReadOnlyList<GatedFitItem> items, IReadOnlyList<Rect2D> obstacles,
+      double zoom, double vw, double vh, double breathing)
+    => ClosestPlacementToCenter(ComputeSpans(items, zoom), obstacles, vw, vh, breathing) is not null;
+
   private static FitResult CenterOverflowing(
       IReadOnlyList<GatedFitItem> items, double vw, double vh, double cw, double ch, double minZoom) {
     var spans = ComputeSpans(items, minZoom);

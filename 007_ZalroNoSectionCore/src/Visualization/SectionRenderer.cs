@@ -245,7 +245,7 @@ public static class SectionRenderer
             var figures = pieces.Parts
                 .Where(part => part.Points.Count > 0)
                 .SelectMany(part => new[] { part.Points }.Concat(part.Holes))
-                .Select(ring => new SectionFigure.Path(ring, IsClosed: true, HatchedPaths: true))
+                .Select(ring => new SectionFigure.Path(ring, IsClosed: true, IsFilled: true))
                 .ToArray();
 
             return new SectionLayer(figures, stroke);
@@ -254,9 +254,9 @@ public static class SectionRenderer
         // A polygon with holes: the outer ring and each opening as its own closed path.
         if (outline is SectionOutlineInput.Polygon polygon && polygon.Points is { Count: > 0 } && polygon.Holes is { Count: > 0 } holes)
         {
-            var figures = new List<SectionFigure> { new SectionFigure.Path(polygon.Points, IsClosed: true, HatchedPaths: true) };
+            var figures = new List<SectionFigure> { new SectionFigure.Path(polygon.Points, IsClosed: true, IsFilled: true) };
 
-            figures.AddRange(holes.Select(hole => new SectionFigure.Path(hole, IsClosed: true, HatchedPaths: true)));
+            figures.AddRange(holes.Select(hole => new SectionFigure.Path(hole, IsClosed: true, IsFilled: true)));
 
             return new SectionLayer(figures.ToArray(), stroke);
         }
@@ -265,7 +265,7 @@ public static class SectionRenderer
         {
             null => null,
             SectionOutlineInput.Polygon { Points.Count: 0 } => null,
-            SectionOutlineInput.Polygon p => new SectionFigure.Path(p.Points, IsClosed: true, HatchedPaths: true),
+            SectionOutlineInput.Polygon p => new SectionFigure.Path(p.Points, IsClosed: true, IsFilled: true),
             SectionOutlineInput.Rect r => BuildRectFigure(r.Bounds),
             SectionOutlineInput.Circle c => new SectionFigure.Circle(c.Center, c.Diameter),
             SectionOutlineInput.Tee t => BuildTeeFigure(t),
@@ -288,7 +288,7 @@ public static class SectionRenderer
         new Point2D(r.X + r.Width, r.Y),
         new Point2D(r.X + r.Width, r.Y + r.Height),
         new Point2D(r.X, r.Y + r.Height)
-    ], IsClosed: true, HatchedPaths: true);
+    ], IsClosed: true, IsFilled: true);
 
     private static SectionFigure.Path BuildTeeFigure(SectionOutlineInput.Tee t)
     {
@@ -319,7 +319,7 @@ public static class SectionRenderer
                 new Point2D(wl, t.FlangeThickness),
                 new Point2D(0d, t.FlangeThickness)
             };
-        return new SectionFigure.Path(pts, IsClosed: true, HatchedPaths: true);
+        return new SectionFigure.Path(pts, IsClosed: true, IsFilled: true);
     }
 
     /// <summary>A slab strip's own cross-section: its rectangle, with some of
@@ -328,8 +328,8 @@ public static class SectionRenderer
     [
         new SectionFigure.Path(
             [new Point2D(0, 0), new Point2D(w, 0), new Point2D(w, h), new Point2D(0, h)],
-            IsClosed: true, HatchedPaths: true,
-            Dashed: [true, false, true, false])
+            IsClosed: true, IsFilled: true,
+            SegmentStroked: [true, false, true, false])
     ], new SectionStroke(LineStyle: SectionLineStyle.Solid));
 
     /// <summary>
@@ -524,7 +524,7 @@ public static class SectionRenderer
         var inner = new StirrupRegion(
             centerline.Left + halfLink, centerline.Bottom + halfLink,
             centerline.Width - stirrup.Diameter, centerline.Height - stirrup.Diameter);
-        var bend = new LinkBend(diameter: 0, innerDiameter: stirrup.BendDiameter);
+        var bend = new LinkBend(InnerFaceCover_mm: 0, BendDiameter_mm: stirrup.BendDiameter);
 
         // The comparisons are strict, so a bar exactly on a midline counts as left or bottom.
         var midX = inner.Left + (inner.Width / 2);

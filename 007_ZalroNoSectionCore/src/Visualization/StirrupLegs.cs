@@ -19,7 +19,7 @@ public abstract record StirrupLegs
 
   /// <summary>Projects <paramref name="links"/> into the legs vocabulary.</summary>
   public static StirrupLegs Of(StirrupState links) =>
-    links.Match(
+    links.Match<StirrupLegs>(
       link => new Closed(link.LegCount),
       smeared => new Smeared(smeared.TransverseSpacing));
 

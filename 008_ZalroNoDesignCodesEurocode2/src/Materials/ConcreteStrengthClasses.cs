@@ -6,7 +6,7 @@ namespace ZalroNo.DesignCodes.Eurocode2.Materials;
 /// Name and FckCylinderMpa each list every class; a new enum member must be added to both or each
 /// throws ArgumentOutOfRangeException for it.
 /// </summary>
-public static class ConcreteStrengthClasses
+public static partial class ConcreteStrengthClasses
 {
     /// <summary>
     /// The name uses the cylinder strength before the slash and the cube strength after it, so

@@ -50,6 +50,8 @@ public sealed class DataDrivenNationalAnnex(NationalAnnexProfile profile) : IEur
 
     public double CotThetaMax => profile.CotThetaMax;
 
+    public double CotThetaMaxPrestressed => profile.CotThetaMaxPrestressed ?? profile.CotThetaMax;
+
     public CotThetaFRange CotThetaFCompressionFlange => profile.CotThetaFCompressionFlange;
 
     public CotThetaFRange CotThetaFTensionFlange => profile.CotThetaFTensionFlange;

@@ -328,6 +328,12 @@ public interface IEurocode2NationalAnnex
     double CotThetaMax { get; }
 
     /// <summary>
+    /// The upper cot θ limit for a prestressed member; the general <see cref="CotThetaMax"/> where the annex
+    /// sets no other.
+    /// </summary>
+    double CotThetaMaxPrestressed { get; }
+
+    /// <summary>
     /// Coefficient on NEd/Ac in the axial-stress-corrected ν1 factor:
     /// ν1 = 0.7 − K1 × NEd/Ac ≥ 0.4. UK NA value: 0.0264.
     /// </summary>

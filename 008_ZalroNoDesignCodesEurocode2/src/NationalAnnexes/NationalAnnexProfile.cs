@@ -52,6 +52,9 @@ public sealed record NationalAnnexProfile
     /// <summary>The admissible upper bound for cot θ, cot θ<sub>max</sub> (EN 1992-1-1 §6.2.3(2)).</summary>
     public required double CotThetaMax { get; init; }
 
+    /// <summary>The upper bound for cot θ of a prestressed member where the annex sets its own; null otherwise.</summary>
+    public double? CotThetaMaxPrestressed { get; init; }
+
     /// <summary>The cot θ<sub>f</sub> range for members with a compressed flange (EN 1992-1-1 §6.2.3(7)).</summary>
     public required CotThetaFRange CotThetaFCompressionFlange { get; init; }
 

@@ -461,6 +461,14 @@ public abstract record Expr
             Conversion = conversion,
         };
 
+    /// <summary>A step with no unit: a dimensionless result.</summary>
+    public static StepExpr Step(string symbol, Expr inner, string description, int? mandatoryDecimals = null, int? optionalDecimals = null) =>
+        Step(ParseSymbol(symbol), inner, description, UnitConversion.Dimensionless, mandatoryDecimals, optionalDecimals);
+
+    /// <inheritdoc cref="Step(string, Expr, string, int?, int?)"/>
+    public static StepExpr Step(SymbolDef symbol, Expr inner, string description, int? mandatoryDecimals = null, int? optionalDecimals = null) =>
+        Step(symbol, inner, description, UnitConversion.Dimensionless, mandatoryDecimals, optionalDecimals);
+
     /// <summary>Named expression displayed in per-mille ('‰'). Multiplies the underlying result by 1000 so the number is followed by the per-mille unit.</summary>
     public static NamedExpr NamedPerMille(string symbol, Expr inner, int mandatoryDecimals = 1, int optionalDecimals = 3) =>
         NamedPerMille(ParseSymbol(symbol), inner, mandatoryDecimals, optionalDecimals);
@@ -470,11 +478,11 @@ public abstract record Expr
         new(symbol, inner * 1000, "‰", mandatoryDecimals, optionalDecimals);
 
     /// <summary>Dimensionless strain rendered as a per-mille Var (ε × 1000) with the given mandatory/optional decimal split.</summary>
-    public static Var Strain(string symbol, double dimensionlessStrain, int mandatoryDecimals, int optionalDecimals) =>
+    public static Var Strain(string symbol, double dimensionlessStrain, int mandatoryDecimals = 1, int optionalDecimals = 3) =>
         Strain(ParseSymbol(symbol), dimensionlessStrain, mandatoryDecimals, optionalDecimals);
 
     /// <inheritdoc cref="Strain(string, double, int, int)"/>
-    public static Var Strain(SymbolDef symbol, double dimensionlessStrain, int mandatoryDecimals, int optionalDecimals) =>
+    public static Var Strain(SymbolDef symbol, double dimensionlessStrain, int mandatoryDecimals = 1, int optionalDecimals = 3) =>
         new(symbol, dimensionlessStrain * 1000, "‰")
         {
             MandatoryDecimals = mandatoryDecimals,

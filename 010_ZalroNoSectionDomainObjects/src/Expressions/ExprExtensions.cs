@@ -203,4 +203,7 @@ public static class ExprExtensions
 
     /// <summary>Names <paramref name="inner"/> as the utilization <c>η</c>.</summary>
     public static NamedExpr Utilization(this Expr inner) => Expr.Named("η", inner);
+
+    /// <summary>The step cited in <paramref name="eurocodeRef"/>.</summary>
+    public static StepExpr In(this StepExpr step, string eurocodeRef) => step with { EurocodeRef = eurocodeRef };
 }

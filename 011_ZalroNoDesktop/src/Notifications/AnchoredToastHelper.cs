@@ -158,7 +158,7 @@ public static class AnchoredToastHelper
     /// Dispose the returned <see cref="IDisposable"/> to unsubscribe.
     /// </summary>
     /// <param name="popup">The <see cref="CalculationInfoPopup"/> instance to attach to.</param>
-    public static IDisposable SubscribeCopyToast(CalculationInfoPopup popup)
+    public static IDisposable SubscribeCopyToast(this CalculationInfoPopup popup)
     {
         ArgumentNullException.ThrowIfNull(popup);
 

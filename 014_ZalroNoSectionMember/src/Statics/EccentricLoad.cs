@@ -6,7 +6,7 @@ namespace ZalroNo.Section.Member.Statics;
 /// A gravity load whose resultant passes beside the beam's own centreline, so that it torques
 /// the beam as it sags. A load on a ledge also carries its eccentricity as an <see cref="Arm"/>.
 /// </summary>
-public sealed record EccentricLoad(BeamLoad Load, double Eccentricity_m)
+public sealed record EccentricLoad(BeamLoad Load, double Eccentricity_m = 0)
 {
     /// <summary>
     /// The metres are multiplied by direction, while the expression is negated for anything but 1.

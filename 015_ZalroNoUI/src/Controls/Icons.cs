@@ -26,6 +26,7 @@ namespace ZalroNo.UI.Controls
         public static readonly Geometry Dismiss = Frozen("M4,4 L12,12 M12,4 L4,12");
         public static readonly Geometry Copy = Frozen("M5.5,5.5 H13 V13.5 H5.5 Z M3,10.5 V2.5 H10.5");
         public static readonly Geometry Checkmark = Frozen("M3,8.5 L6.25,11.75 L13,4.75");
+        public static readonly Geometry Edit = Frozen("M10.5,3 L13,5.5 L6,12.5 L3,13 L3.5,10 Z M9,4.5 L11.5,7");
         public static readonly Geometry CheckmarkCircle = Frozen(Ring + " M5.25,8.25 L7.25,10.25 L10.75,6.25");
         /// <summary>
         /// Tiny segments such as V5.1 render as dots because of the round caps that Draw sets.

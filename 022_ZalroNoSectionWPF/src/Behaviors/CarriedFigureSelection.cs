@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using ZalroNo.UI.Controls;
 
 namespace ZalroNo.Section.WPF.Behaviors;

@@ -151,7 +151,7 @@ public static class ChartSpecPresenter
             // series always last. lines[^2] and lines[^1] rely on this order.
             var lines = new ISeries[spec.Series.Length + (readings is not null ? 1 : 0) + 1];
 
-            drawnCurve = spec.Series.FirstOrDefault(series => series.Role == CurveRole.Graph)?.Points ??
+            drawnCurve = spec.Series.FirstOrDefault(series => series.Role == CurveRole.Primary)?.Points ??
                          ImmutableArray<CurvePoint>.Empty;
             (drawnAxis, drawnPlaces) = Placed(
                 latestPlotWidth > 0 ? latestPlotWidth : PlotWidth(chart),
@@ -284,7 +284,7 @@ public static class ChartSpecPresenter
                 drawnAxis = axis;
                 for (var i = 0; i < currentSpec.Series.Length; i++)
                 {
-                    if (currentSpec.Series[i].Role == CurveRole.Graph && plotted[i] is LineSeries line)
+                    if (currentSpec.Series[i].Role == CurveRole.Primary && plotted[i] is LineSeries line)
                     {
                         Graded(theme, currentSpec.Series[i], axis, line);
                     }
@@ -360,7 +360,7 @@ public static class ChartSpecPresenter
     {
         ArgumentNullException.ThrowIfNull(spec);
 
-        var primary = spec.Series.FirstOrDefault(series => series.Role == CurveRole.Graph)?.Points ??
+        var primary = spec.Series.FirstOrDefault(series => series.Role == CurveRole.Primary)?.Points ??
                       ImmutableArray<CurvePoint>.Empty;
         var intervals = Math.Max(0, spec.YAxis.SafeCustomTicks.Length - 1);
         var labels = Labels(spec, primary);
@@ -416,7 +416,7 @@ public static class ChartSpecPresenter
     /// </summary>
     private static ImmutableArray<Placement> Placements(CartesianChart chart, ChartSpec spec)
     {
-        var primary = spec.Series.FirstOrDefault(series => series.Role == CurveRole.Graph)?.Points ??
+        var primary = spec.Series.FirstOrDefault(series => series.Role == CurveRole.Primary)?.Points ??
                       ImmutableArray<CurvePoint>.Empty;
         var plotHeight = PlotHeight(chart);
         var plotWidth = PlotWidth(chart);
@@ -487,7 +487,7 @@ public static class ChartSpecPresenter
         [
             .. spec.Series
                 .Select((series, index) => (series, index))
-                .Where(entry => entry.series.Role is CurveRole.Label or CurveRole.Point &&
+                .Where(entry => entry.series.Role is CurveRole.GoverningPeak or CurveRole.Peak &&
                                 !entry.series.Points.IsEmpty &&
                                 !string.IsNullOrEmpty(entry.series.Label))
                 .Select(entry => new Label(entry.index, entry.series.Points[0], entry.series.Label!,
@@ -588,7 +588,7 @@ public static class ChartSpecPresenter
             return places;
         }
 
-        var limits = spec.Series.Where(series => series.Role is CurveRole.Overflow or CurveRole.Limit)
+        var limits = spec.Series.Where(series => series.Role is CurveRole.Envelope or CurveRole.Resistance)
             .Select(series => Plotted(series.Points))
             .ToImmutableArray();
 
@@ -1147,7 +1147,7 @@ public static class ChartSpecPresenter
         return curve.Role switch
         {
             CurveRole.Cursor => Cursor(theme, points, curve.StrokeThickness ?? 1f, dash),
-            CurveRole.Label or CurveRole.Point => Dot<MathLabelGeometry>(theme,
+            CurveRole.GoverningPeak or CurveRole.Peak => Dot<MathLabelGeometry>(theme,
                 points,
                 theme.CreateSeriesStrokePaint(PeakRingThickness).Color,
                 place is { Shown: true } ? curve.Label : null,
@@ -1155,10 +1155,10 @@ public static class ChartSpecPresenter
                 place?.Side ?? DataLabelsPosition.Middle,
                 place?.Shift ?? 0f),
             CurveRole.Note => Note(theme, points, curve.Label!),
-            CurveRole.Limit => Limit(theme,
+            CurveRole.Resistance => Limit(theme,
                 SeriesFactory.Line(theme, points, curve.Label, curve.StrokeThickness ?? 1.5f, false, dash)),
-            CurveRole.Area => Area(theme, SeriesFactory.Line(theme, points, null, PeakRingThickness, true, null)),
-            CurveRole.Overflow or CurveRole.Guide => Guide(theme,
+            CurveRole.ResistanceArea => Area(theme, SeriesFactory.Line(theme, points, null, PeakRingThickness, true, null)),
+            CurveRole.Envelope or CurveRole.Reference => Guide(theme,
                 SeriesFactory.ReferenceLine(theme, points, curve.Label, curve.StrokeThickness ?? 1f, dash)),
             _ => Graded(theme, curve, yAxis,
                 SeriesFactory.Line(theme, points, curve.Label, curve.StrokeThickness ?? PeakRingThickness,
@@ -1172,7 +1172,7 @@ public static class ChartSpecPresenter
     private static ISeries Graded(ISectionChartTheme theme, CurveSeriesData curve, AxisSpec? yAxis, LineSeries line)
     {
         if (!theme.GradesCurveArea ||
-            curve is not { Role: CurveRole.Graph, Filled: true } ||
+            curve is not { Role: CurveRole.Primary, Filled: true } ||
             curve.Points.IsEmpty ||
             yAxis is not { MinLimit: { } low, MaxLimit: { } high } ||
             high <= low)

@@ -57,10 +57,10 @@ public sealed class MathAxis : CoreAxis<MathLabelGeometry, LineGeometry>
     }
 
     /// <inheritdoc/>
-    protected override AxisMeasureContext BeginMeasure(CartesianChartEngine chart)
+    public override void Invalidate(Chart chart)
     {
         UpdateTickStep();
-        return base.BeginMeasure(chart);
+        base.Invalidate(chart);
     }
 
     private void UpdateTickStep()
@@ -99,8 +99,8 @@ public sealed class MathAxis : CoreAxis<MathLabelGeometry, LineGeometry>
         ForceStepToMin = true;
     }
 
-    /// <inheritdoc/>
-    protected override BoundedDrawnGeometry CreateBandGeometry()
+    /// <summary>The geometry an axis band is drawn with.</summary>
+    private static BoundedDrawnGeometry CreateBandGeometry()
     {
         return new RectangleGeometry();
     }

@@ -104,7 +104,7 @@ internal sealed record MathLabelLayout(
                 continue;
             }
 
-            bool scripted = segment.Style != LatexInlineStyle.Regular;
+            bool scripted = segment.Style != LatexInlineStyle.Normal;
             // Example at size 12: scripts draw at 9.6, a subscript drops by 2.16, a superscript
             // rises by 4.08, and the leading gap is 0.48.
             float runTextSize = scripted ? textSize * ScriptScale : textSize;
@@ -117,7 +117,7 @@ internal sealed record MathLabelLayout(
             };
 
             // Only regular-size math is slanted; scripts stay upright even inside math.
-            bool italicMath = segment.Style == LatexInlineStyle.Regular && segment.Math;
+            bool italicMath = segment.Style == LatexInlineStyle.Normal && segment.Math;
 
             if (scripted)
             {

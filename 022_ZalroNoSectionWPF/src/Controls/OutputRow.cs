@@ -22,7 +22,7 @@ public sealed class OutputRow : Control
     /// </summary>
     public static readonly DependencyProperty LabelWidthProperty =
         DependencyProperty.RegisterAttached(
-            nameof(LabelWidth),
+            "LabelWidth",
             typeof(double),
             typeof(OutputRow),
             new FrameworkPropertyMetadata(double.NaN, FrameworkPropertyMetadataOptions.Inherits));
@@ -32,7 +32,7 @@ public sealed class OutputRow : Control
     /// </summary>
     public static readonly DependencyProperty DetailBelowLabelProperty =
         DependencyProperty.RegisterAttached(
-            nameof(DetailBelowLabel),
+            "DetailBelowLabel",
             typeof(bool),
             typeof(OutputRow),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.Inherits));

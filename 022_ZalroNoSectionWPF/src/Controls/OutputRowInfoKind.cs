@@ -1,5 +1,3 @@
-using ZalroNo.Section.Analysis.Governing;
-using ZalroNo.Section.DesignCodes.Provenance;
 using ZalroNo.Section.WPF.Helpers;
 using ZalroNo.UI.Controls;
 using System.Windows;

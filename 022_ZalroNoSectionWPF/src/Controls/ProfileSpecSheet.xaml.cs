@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ZalroNo.Desktop.Support;
 using  ZalroNo.Section.Core.SectionPicker;
 using ZalroNo.Section.Core.ViewModels.Geometry;
-using ZalroNo.Section.Core.ViewModels.Loading;
 using ZalroNo.Section.WPF.Controls.StatusPatterns;
 
 namespace ZalroNo.Section.WPF.Controls;

@@ -26,7 +26,7 @@ namespace ZalroNo.Section.WPF.Controls
         /// </summary>
         public static readonly DependencyProperty ReservedWidthProperty =
             DependencyProperty.RegisterAttached(
-                nameof(ReservedWidth), typeof(double), typeof(TabStripPanel),
+                "ReservedWidth", typeof(double), typeof(TabStripPanel),
                 new FrameworkPropertyMetadata(0.0,
                     FrameworkPropertyMetadataOptions.AffectsMeasure |
                     FrameworkPropertyMetadataOptions.Inherits));
@@ -46,7 +46,7 @@ namespace ZalroNo.Section.WPF.Controls
         /// <summary>Height of the strip, published so the buttons to its right can float-center to it.</summary>
         public static readonly DependencyProperty StripHeightProperty =
             DependencyProperty.RegisterAttached(
-                nameof(StripHeight), typeof(double), typeof(TabStripPanel),
+                "StripHeight", typeof(double), typeof(TabStripPanel),
                 new PropertyMetadata(double.NaN));
         public static void SetStripHeight(DependencyObject element, double value) =>
             element.SetValue(StripHeightProperty, value);
@@ -58,7 +58,7 @@ namespace ZalroNo.Section.WPF.Controls
         /// </summary>
         public static readonly DependencyProperty HasOverflowProperty =
             DependencyProperty.RegisterAttached(
-                nameof(HasOverflow), typeof(bool), typeof(TabStripPanel),
+                "HasOverflow", typeof(bool), typeof(TabStripPanel),
                 new PropertyMetadata(false));
 
         public bool OverflowsToMenu

@@ -57,7 +57,7 @@ namespace ZalroNo.Section.WPF.Controls
         /// <summary>How many terms one element represents: a hidden element
         /// adds this many to the hidden count.</summary>
         public static readonly DependencyProperty RepresentsProperty =
-            DependencyProperty.RegisterAttached(nameof(Represents), typeof(int), typeof(TermOverflowPanel),
+            DependencyProperty.RegisterAttached("Represents", typeof(int), typeof(TermOverflowPanel),
                 new FrameworkPropertyMetadata(1, FrameworkPropertyMetadataOptions.AffectsParentMeasure));
 
         public static int GetRepresents(DependencyObject element) => (int)element.GetValue(RepresentsProperty);
@@ -66,7 +66,7 @@ namespace ZalroNo.Section.WPF.Controls
         /// <summary>True on the child that serves as the overflow label; it is
         /// shown after the drawn terms while any term is hidden.</summary>
         public static readonly DependencyProperty IsOverflowLabelProperty =
-            DependencyProperty.RegisterAttached(nameof(IsOverflowLabel), typeof(bool), typeof(TermOverflowPanel),
+            DependencyProperty.RegisterAttached("IsOverflowLabel", typeof(bool), typeof(TermOverflowPanel),
                 new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsParentMeasure));
 
         public static bool GetIsOverflowLabel(DependencyObject element) => (bool)element.GetValue(IsOverflowLabelProperty);
@@ -83,7 +83,7 @@ namespace ZalroNo.Section.WPF.Controls
 
         /// <summary>True on the first container of the items.</summary>
         public static readonly DependencyProperty IsFirstItemProperty =
-            DependencyProperty.RegisterAttached(nameof(IsFirstItem), typeof(bool), typeof(TermOverflowPanel),
+            DependencyProperty.RegisterAttached("IsFirstItem", typeof(bool), typeof(TermOverflowPanel),
                 new FrameworkPropertyMetadata(false,
                     FrameworkPropertyMetadataOptions.Inherits));
 

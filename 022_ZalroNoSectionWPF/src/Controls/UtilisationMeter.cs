@@ -100,9 +100,9 @@ public sealed class UtilisationMeter : FrameworkElement
             // A band outside these four paints no fill, and a null brush for the band paints none
             // either.
             if (Band == UtilizationBand.Neutral) context.DrawRectangle(NeutralFill, null, fill);
-            else if (Band == UtilizationBand.Compliant) context.DrawRectangle(SafeFill, null, fill);
-            else if (Band == UtilizationBand.Exceeded) context.DrawRectangle(WarningFill, null, fill);
-            else if (Band == UtilizationBand.Failed) context.DrawRectangle(FailFill, null, fill);
+            else if (Band == UtilizationBand.Safe) context.DrawRectangle(SafeFill, null, fill);
+            else if (Band == UtilizationBand.Warning) context.DrawRectangle(WarningFill, null, fill);
+            else if (Band == UtilizationBand.Fail) context.DrawRectangle(FailFill, null, fill);
         }
         // Drawn after the fill so the outline stays on top of it.
         if (TrackLine is { } line)

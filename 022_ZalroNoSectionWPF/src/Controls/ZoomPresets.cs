@@ -1,6 +1,7 @@
 using ZalroNo.Section.Core.Visualization;
 using System.Windows.Markup;
 using ZalroNo.Section.Core.Projections;
+using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.WPF.Controls;
 

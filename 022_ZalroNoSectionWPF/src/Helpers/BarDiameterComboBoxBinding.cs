@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ReactiveMarbles.ObservableEvents;
-using ZalroNo.Section.WPF.Properties;
 
 namespace ZalroNo.Section.WPF.Helpers;
 

@@ -4,7 +4,6 @@ using System.Windows;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
 using ZalroNo.Desktop.Notifications;
-using ZalroNo.Section.WPF.Properties;
 
 namespace ZalroNo.Section.WPF.Helpers;
 
@@ -49,7 +48,7 @@ internal static class BlockedAddToast
     /// value. Same lifetime rules as <see cref="ShowEach(DependencyObject, IObservable{string?}, CompositeDisposable)"/>.
     /// </summary>
     public static void ShowEachNote(DependencyObject shownFrom, IObservable<string?> notes, CompositeDisposable d) =>
-        ShowEach(shownFrom, notes, ZalroNo.Desktop.Notifications.ToastType.Note, d);
+        ShowEach(shownFrom, notes, ZalroNo.Desktop.Notifications.ToastType.Info, d);
 
     private static void ShowEach(DependencyObject shownFrom, IObservable<string?> messages, ZalroNo.Desktop.Notifications.ToastType type, CompositeDisposable d)
     {

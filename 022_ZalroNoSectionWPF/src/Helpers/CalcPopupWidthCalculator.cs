@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Documents;
 using ZalroNo.Desktop.Services;
 using ZalroNo.UI.Models;
-using ZalroNo.Section.WPF.Properties;
 
 namespace ZalroNo.Section.WPF.Helpers;
 

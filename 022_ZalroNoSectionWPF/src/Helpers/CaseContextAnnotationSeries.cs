@@ -188,7 +188,7 @@ internal static class CaseContextAnnotationSeries
     {
         var series = CreateLineSeries(name, strokeWidth, dash, theme, labelIndex, label);
         ChartLabelDeclutter.Track<ObservablePoint, CircleGeometry, LabelGeometry>(
-            series, LabelMobility.Free, 0, ChartLabelRole.Free);
+            series, LabelMobility.Mobile, 0, ChartLabelRole.Free);
         return series;
     }
 

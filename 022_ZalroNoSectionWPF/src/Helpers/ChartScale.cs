@@ -19,7 +19,7 @@ internal static class ChartScale
 		chart.CoreChart is CartesianChartEngine engine
 			&& engine.XAxes is { Length: > 0 }
 			&& engine.YAxes is { Length: > 0 }
-		? engine.ScalePixelsToData(at, 0, 0)
+		? chart.ScalePixelsToData(at, 0, 0)
 		: null;
 
 	/// <summary>
@@ -30,6 +30,6 @@ internal static class ChartScale
 		chart.CoreChart is CartesianChartEngine engine
 			&& engine.XAxes is { Length: > 0 }
 			&& engine.YAxes is { Length: > 0 }
-		? engine.ScaleDataToPixels(at, 0, 0)
+		? chart.ScaleDataToPixels(at, 0, 0)
 		: null;
 }

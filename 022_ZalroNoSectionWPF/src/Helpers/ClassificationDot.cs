@@ -56,10 +56,10 @@ public static class ClassificationDot
 	internal static string LimitStateBrushKey(LimitState? state) => state switch
 	{
 		null => "LimitStateNeutralBrush",
-		LimitState.Uls => "LimitStateUlsBrush",
-		LimitState.Equilibrium => "LimitStateEquBrush",
-		LimitState.Accidental => "LimitStateAccBrush",
-		LimitState.Sls or LimitState.SlsCharacteristic or LimitState.SlsQuasiPermanent => "LimitStateSlsBrush",
+		LimitState.ULS => "LimitStateUlsBrush",
+		LimitState.EQU => "LimitStateEquBrush",
+		LimitState.ACC => "LimitStateAccBrush",
+		LimitState.SLS_Frequent or LimitState.SLS_Characteristic or LimitState.SLS_QuasiPermanent => "LimitStateSlsBrush",
 	};
 
 	/// <summary>
@@ -68,11 +68,11 @@ public static class ClassificationDot
 	internal static string LoadTypeBrushKey(LoadType? type) => type switch
 	{
 		null => "LoadTypeNeutralBrush",
-		LoadType.Permanent => "LoadTypePermanentBrush",
-		LoadType.Variable => "LoadTypeVariableBrush",
-		LoadType.Wind => "LoadTypeWindBrush",
-		LoadType.Snow => "LoadTypeSnowBrush",
-		LoadType.Temperature => "LoadTypeTemperatureBrush",
-		LoadType.Accidental => "LoadTypeAccidentalBrush",
+		LoadType.G => "LoadTypePermanentBrush",
+		LoadType.Q => "LoadTypeVariableBrush",
+		LoadType.W => "LoadTypeWindBrush",
+		LoadType.S => "LoadTypeSnowBrush",
+		LoadType.T => "LoadTypeTemperatureBrush",
+		LoadType.A => "LoadTypeAccidentalBrush",
 	};
 }

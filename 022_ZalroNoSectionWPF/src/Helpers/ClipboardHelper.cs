@@ -14,7 +14,7 @@ public static class ClipboardHelper
 	/// and puts the image on the clipboard.
 	/// </summary>
 	/// <returns>True if result is successfully copied to clipboard.</returns>
-	public static bool CopyToClipboard(FrameworkElement element)
+	public static bool CopyToClipboard(this FrameworkElement element)
 	{
 		try
 		{

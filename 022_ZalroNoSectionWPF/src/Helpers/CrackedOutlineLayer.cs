@@ -78,7 +78,7 @@ internal sealed class CrackedOutlineLayer
                 DataLabelsPosition = LiveChartsCore.Measure.DataLabelsPosition.Start,
                 DataLabelsFormatter = p => p.Index == _labelIndex ? "Once cracked" : ""
             };
-            ChartLabelDeclutter.Track(Series, LabelMobility.Fixed, 0, ChartLabelRole.Free);
+            ChartLabelDeclutter.Track(Series, LabelMobility.Pinned, 0, ChartLabelRole.Free);
         }
 
         public void Set(System.Collections.Generic.List<ObservablePoint>? points)

@@ -17,7 +17,7 @@ internal static class DimensionControlScale
     /// WhenAnyValue emits the current value on subscribe, so the controls take the style at once.
     /// After disposal the controls keep the last values they were given.
     /// </summary>
-    public static IDisposable BindAll(SectionViewportViewModel viewport,
+    public static IDisposable BindAll(this SectionViewportViewModel viewport,
         params DimensionLineControl[] controls)
     {
         ArgumentNullException.ThrowIfNull(viewport);

@@ -14,7 +14,7 @@ namespace ZalroNo.Section.WPF.Helpers;
 internal static class ElementTree
 {
     /// <summary>Upward step from <paramref name="element"/>, or null at the top.</summary>
-    public static DependencyObject? ParentOf(DependencyObject element)
+    public static DependencyObject? ParentOf(this DependencyObject element)
     {
         // VisualTreeHelper.GetParent throws for anything that is neither a Visual nor a Visual3D,
         // so other nodes go straight to the logical parent.
@@ -26,7 +26,7 @@ internal static class ElementTree
     }
 
     /// <summary><paramref name="start"/> and every ancestor, self first.</summary>
-    public static IEnumerable<DependencyObject> SelfAndAncestors(DependencyObject? start)
+    public static IEnumerable<DependencyObject> SelfAndAncestors(this DependencyObject? start)
     {
         // Lazy. The walk ends after the first node whose ParentOf is null.
         for (var node = start; node is not null; node = ParentOf(node))
@@ -36,7 +36,7 @@ internal static class ElementTree
     }
 
     /// <summary>The visual subtree of <paramref name="node"/>, itself excluded.</summary>
-    public static IEnumerable<DependencyObject> Descendants(DependencyObject node)
+    public static IEnumerable<DependencyObject> Descendants(this DependencyObject node)
     {
         // Depth-first pre-order: each child is yielded, then its whole subtree, before its next
         // sibling. Only visual children are followed.

@@ -14,13 +14,11 @@ namespace ZalroNo.Section.WPF.Helpers;
 /// </remarks>
 internal sealed class HatchEffect : PathEffect
 {
-    private static readonly object Key = new();
-
     private readonly float _angleDegrees;
     private readonly float _spacing;
     private readonly float _width;
 
-    public HatchEffect(float angleDegrees, float spacing, float width) : base(Key)
+    public HatchEffect(float angleDegrees, float spacing, float width)
     {
         _angleDegrees = angleDegrees;
         _spacing = spacing;
@@ -29,16 +27,16 @@ internal sealed class HatchEffect : PathEffect
 
     public override PathEffect Clone() => new HatchEffect(_angleDegrees, _spacing, _width);
 
-    public override void CreateEffect()
+    public override void CreateEffect(LiveChartsCore.SkiaSharpView.Drawing.SkiaSharpDrawingContext drawingContext)
     {
         // The rotated pattern is scaled equally on both axes, so adjacent lines sit _spacing
         // apart.
         var canvasPattern = SKMatrix.Concat(
             SKMatrix.CreateRotationDegrees(_angleDegrees), SKMatrix.CreateScale(_spacing, _spacing));
-        _sKPathEffect = SKPathEffect.Create2DLine(_width, canvasPattern);
+        SKPathEffect = SKPathEffect.Create2DLine(_width, canvasPattern);
     }
 
-    public override PathEffect Transitionate(float progress, PathEffect target)
+    public PathEffect Transitionate(float progress, PathEffect target)
     {
         // A target of another effect type is returned as-is, so the transition jumps straight to
         // it.

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using ZalroNo.Desktop.Markup;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DesignCodes.Checks;
-using ZalroNo.Section.Core.Markup;
 using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;

@@ -30,13 +30,13 @@ internal static class MarkerStatus
     {
         if (!utilizationPercent.HasValue)
         {
-            return UtilizationBand.None;
+            return UtilizationBand.Neutral;
         }
 
         double ratio = utilizationPercent.Value / 100.0;
 
         // Failure is tested first, so failure wins even if warning were set above it.
-        return ratio >= failure ? UtilizationBand.Failure
+        return ratio >= failure ? UtilizationBand.Fail
             : ratio >= warning ? UtilizationBand.Warning
             : UtilizationBand.Safe;
     }
@@ -49,7 +49,7 @@ internal static class MarkerStatus
         {
             UtilizationBand.Safe => UtilizationPalette.Safe.AsSkColor(),
             UtilizationBand.Warning => UtilizationPalette.Warning.AsSkColor(),
-            UtilizationBand.Failure => UtilizationPalette.Failure.AsSkColor(),
+            UtilizationBand.Fail => UtilizationPalette.Failure.AsSkColor(),
             _ => UtilizationPalette.Neutral.AsSkColor(),
         };
 }

@@ -23,7 +23,7 @@ public static class NumberBoxHelper {
 	/// Keyboard focus: always steps regardless of when the cursor entered.
 	/// Returns a disposable that must be disposed when the control is unloaded.
 	/// </summary>
-	public static IDisposable SubscribeMouseWheel(NumberField numberBox) {
+	public static IDisposable SubscribeMouseWheel(this NumberField numberBox) {
 		// Stays zero until the first MouseEnter, so the elapsed time is huge and a wheel event
 		// then is never ignored.
 		long mouseEnterTicks = 0;
@@ -54,7 +54,7 @@ public static class NumberBoxHelper {
 	/// Scales <see cref="NumberField.SmallChange"/> to match the current magnitude of the value.
 	/// Large fields (e.g. moments, forces) step in proportionally larger increments.
 	/// </summary>
-	public static IDisposable SubscribeAdaptiveSmallChange(NumberField numberBox, double baseStep = 50) {
+	public static IDisposable SubscribeAdaptiveSmallChange(this NumberField numberBox, double baseStep = 50) {
 		// A null value falls back to Minimum. StartWith sets SmallChange at once, before any edit.
 		var magnitude = numberBox.Events().ValueChanged
 			.Select(e => e.NewValue ?? numberBox.Minimum)

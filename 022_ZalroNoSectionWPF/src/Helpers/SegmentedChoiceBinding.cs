@@ -23,7 +23,7 @@ internal static class SegmentedChoiceBinding
     /// and calls <paramref name="commit"/> with the segment the user picks.
     /// </summary>
     public static IDisposable Bind<TEnum>(
-        SegmentedRadioGroup group,
+        this SegmentedRadioGroup group,
         IObservable<TEnum> shown,
         Action<TEnum> commit) where TEnum : struct, Enum =>
         Bind(group, shown.Select(value => (TEnum?)value), commit);
@@ -33,7 +33,7 @@ internal static class SegmentedChoiceBinding
     /// (null for none), and calls <paramref name="commit"/> with the segment the user picks.
     /// </summary>
     public static IDisposable Bind<TEnum>(
-        SegmentedRadioGroup group,
+        this SegmentedRadioGroup group,
         IObservable<TEnum?> shown,
         Action<TEnum> commit) where TEnum : struct, Enum
     {
@@ -93,7 +93,7 @@ internal static class SegmentedChoiceBinding
     /// view models.
     /// </remarks>
     public static void BindOptions<TViewModel, TOption>(
-        SegmentedRadioGroup group,
+        this SegmentedRadioGroup group,
         Func<TViewModel, IObservable<System.Collections.Immutable.ImmutableArray<TOption>>> options,
         Func<TOption, string> label,
         Func<TViewModel, ICommand?> command)

@@ -82,7 +82,7 @@ internal sealed class SliceContourLabel
             }
         };
 
-        ChartLabelDeclutter.Track(Series, LabelMobility.Free, 0, ChartLabelRole.Free);
+        ChartLabelDeclutter.Track(Series, LabelMobility.Mobile, 0, ChartLabelRole.Free);
     }
 
     public ScatterSeries<ContourLabelPoint,

@@ -53,7 +53,7 @@ internal static class StandardTableFigures
         target.Caption = figure.Caption;
 
         //The figure's shape decides how the control sizes it.
-        target.Kind = figure.IsWide ? CodeFigureKind.Wide : CodeFigureKind.Tall;
+        target.Kind = figure.IsWide ? CodeFigureKind.WideTable : CodeFigureKind.Table;
     }
 
     /// <summary>
@@ -68,6 +68,6 @@ internal static class StandardTableFigures
         target.Visibility = imageUri is null ? Visibility.Collapsed : Visibility.Visible;
         // Like Fill, a non-null imageUri must be absolute or this throws.
         target.Source = imageUri is null ? null : new BitmapImage(new Uri(imageUri));
-        target.Kind = isWide ? CodeFigureKind.Wide : CodeFigureKind.Tall;
+        target.Kind = isWide ? CodeFigureKind.WideTable : CodeFigureKind.Table;
     }
 }

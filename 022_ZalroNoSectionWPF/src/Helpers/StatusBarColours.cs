@@ -6,14 +6,13 @@ namespace ZalroNo.Section.WPF.Helpers;
 
 public static class StatusBarColours {
     /// <summary>
-    /// Failed and Unstable share the failure colour. A status not listed here throws
-    /// SwitchExpressionException, as there is no default arm.
+    /// A status not listed here throws SwitchExpressionException, as there is no default arm.
     /// </summary>
     public static Color Dot(AnalysisStatus status) => status switch {
-        AnalysisStatus.Incomplete => UtilizationPalette.Warning,
-        AnalysisStatus.Completed  => UtilizationPalette.Safe,
-        AnalysisStatus.Stale      => UtilizationPalette.Neutral,
-        AnalysisStatus.Failed     => UtilizationPalette.Failure,
-        AnalysisStatus.Unstable   => UtilizationPalette.Failure,
+        AnalysisStatus.ChecksNotComputed    => UtilizationPalette.Warning,
+        AnalysisStatus.UpToDate             => UtilizationPalette.Safe,
+        AnalysisStatus.NothingToAnalyse     => UtilizationPalette.Neutral,
+        AnalysisStatus.SectionCannotBeBuilt => UtilizationPalette.Failure,
+        AnalysisStatus.Calculating          => UtilizationPalette.Neutral,
     };
 }

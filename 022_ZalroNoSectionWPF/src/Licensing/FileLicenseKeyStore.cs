@@ -1,3 +1,4 @@
+using System.IO;
 namespace ZalroNo.Section.WPF.Licensing;
 
 /// <summary>

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Controls;
+
 using ZalroNo.Section.WPF.Converters;
 
 namespace ZalroNo.Section.WPF.MarkupExtensions;

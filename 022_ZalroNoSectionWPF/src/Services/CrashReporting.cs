@@ -246,7 +246,7 @@ public sealed class CrashReporter : IDisposable
         // Logged and tracked before any early return, so every pipeline fault is recorded,
         // suppressed or not.
         _crashLog.LogCrash(source, exception);
-        TrackLive(exception, CrashSource.ReactivePipeline, "ReactivePipelineError");
+        TrackLive(exception, CrashSource.ReactiveHandler, "ReactivePipelineError");
 
         if (FontFileFault.Explains(exception))
         {

@@ -193,7 +193,7 @@ public class DialogHostService : IDialogHostService
         var host = _dialogHostProvider();
         if (host == null)
             // No dialog host means there is no one to ask.
-            return AutosaveRecoveryAnswer.Unanswered;
+            return AutosaveRecoveryAnswer.NotShown;
 
         // timeAgo is appended right after the quoted name, so it carries its own leading space.
         // For example, "Beam" and " 5 minutes ago" read: found for "Beam" 5 minutes ago.
@@ -203,8 +203,8 @@ public class DialogHostService : IDialogHostService
         // discards. A result outside these three throws SwitchExpressionException.
         return result switch
         {
-            ModalDialogResult.Primary => AutosaveRecoveryAnswer.Recovered,
-            ModalDialogResult.None or ModalDialogResult.Secondary => AutosaveRecoveryAnswer.Discarded,
+            ModalDialogResult.Primary => AutosaveRecoveryAnswer.Recover,
+            ModalDialogResult.None or ModalDialogResult.Secondary => AutosaveRecoveryAnswer.Discard,
         };
     }
 
@@ -225,19 +225,19 @@ public class DialogHostService : IDialogHostService
         var host = _dialogHostProvider();
         if (host == null)
             // No dialog host means there is no one to ask.
-            return CoverFixConsent.Unanswered;
+            return CoverFixConsent.NotShown;
 
         var view = new CoverFixConsentDialog(new CoverFixConsentDialogViewModel(request));
         // A higher cover demand moves bars further from the concrete face, that is, inward. Any
         // other direction offers the outward move.
-        var fix = request.Direction == ZalroNo.Section.Core.Services.CoverFix.CoverRequirementChange.Increased ? "Move bars inward" : "Move bars outward";
+        var fix = request.Direction == ZalroNo.Section.Core.Services.CoverFix.CoverRequirementChange.Increase ? "Move bars inward" : "Move bars outward";
         var result = await new ModalDialog { Title = "Cover demand changed", Content = view, PrimaryButtonText = fix, CloseButtonText = "Keep positions" }
             .ShowAsync(host);
         // "Keep positions" is the close button, so closing the dialog declines the fix.
         return result switch
         {
-            ModalDialogResult.Primary => CoverFixConsent.Accepted,
-            ModalDialogResult.None or ModalDialogResult.Secondary => CoverFixConsent.Declined,
+            ModalDialogResult.Primary => CoverFixConsent.Apply,
+            ModalDialogResult.None or ModalDialogResult.Secondary => CoverFixConsent.Skip,
         };
     }
 }

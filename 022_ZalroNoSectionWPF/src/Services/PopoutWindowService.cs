@@ -73,9 +73,9 @@ public class PopoutWindowService(
         return contentType switch
         {
             PopoutContentType.SectionVisualization => CreateSectionVisualization(factory, sourceTabIndex),
-            PopoutContentType.MxN => CreateSingleChart(factory, SingleChartType.MxN, AxisLabels.MhN_Tab_Math),
-            PopoutContentType.MyN => CreateSingleChart(factory, SingleChartType.MyN, AxisLabels.MvN_Tab_Math),
-            PopoutContentType.MxMy => CreateSingleChart(factory, SingleChartType.MxMy, AxisLabels.MhMv_Tab_Math),
+            PopoutContentType.MxNChart => CreateSingleChart(factory, SingleChartType.MxN, AxisLabels.MhN_Tab_Math),
+            PopoutContentType.MyNChart => CreateSingleChart(factory, SingleChartType.MyN, AxisLabels.MvN_Tab_Math),
+            PopoutContentType.MxMyChart => CreateSingleChart(factory, SingleChartType.MxMy, AxisLabels.MhMv_Tab_Math),
             PopoutContentType.MxMyN3D => CreateMxMyN3D(factory)
         };
     }

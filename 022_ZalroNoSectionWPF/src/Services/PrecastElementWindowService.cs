@@ -1,3 +1,4 @@
+using System.IO;
 using System.Reactive.Linq;
 using System.Windows;
 using ZalroNo.Desktop;

@@ -479,7 +479,7 @@ public sealed class SettingsPersistenceService : IDisposable
         dto.DesignSteelCo2Kind == "Custom"
             ? SteelCo2Source.Entered(dto.DesignCustomSteelCo2)
             : new SteelCo2Source.Boverket(
-                EnumOrDefault(dto.DesignSteelQuality, BoverketSteelQuality.Normal));
+                EnumOrDefault(dto.DesignSteelQuality, BoverketSteelQuality.Typical));
 
     /// <summary>The concrete rates remembered from before the priced rate tables: CO₂ from
     /// the Boverket table unless custom, cost from the seed unless custom.</summary>
@@ -508,7 +508,7 @@ public sealed class SettingsPersistenceService : IDisposable
         dto.DesignConcreteCo2Kind == "Custom"
             ? new ConcreteCo2Source.Custom(dto.DesignCustomConcreteCo2)
             : new ConcreteCo2Source.Boverket(
-                EnumOrDefault(dto.DesignBoverketColumn, BoverketConcreteColumn.Normal));
+                EnumOrDefault(dto.DesignBoverketColumn, BoverketConcreteColumn.Typical));
 
     /// <summary>Every shape <see cref="ReadConcreteRateSeed"/> reads comes back verbatim, so a
     /// session that never touches a concrete field re-saves what it read.</summary>

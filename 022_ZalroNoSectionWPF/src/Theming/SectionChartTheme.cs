@@ -1,7 +1,7 @@
+using System.IO;
 using System.Reactive;
 using System.Windows.Media;
 using ZalroNo.UI.Charts.Theming;
-using ZalroNo.UI.Charts.Theming.Alpha;
 using LiveChartsCore;
 
 using LiveChartsCore.Kernel;
@@ -47,7 +47,7 @@ public sealed class SectionChartTheme : ISectionChartTheme, IChartThemeService
         _readingLabelPaints = new DataLabelPaints();
     }
 
-    internal static SkiaSharp.SKTypeface FigureTypeface => ChartText.Value.DefaultTypeface;
+    internal static SkiaSharp.SKTypeface FigureTypeface => ChartText.Value;
 
     /// <summary>The bundled brand face, as loaded for axis names.</summary>
     internal static SkiaSharp.SKTypeface SymbolTypeface => TextFace.Value;
@@ -140,11 +140,11 @@ public sealed class SectionChartTheme : ISectionChartTheme, IChartThemeService
     {
         // Reading ChartText here registers the bundled face with LiveCharts, even for paints that
         // pass no face.
-        var settings = ChartText.Value;
+        _ = ChartText.Value;
         var paint = new SolidColorPaint(color);
         // Without a face, the paint draws with the registered default typeface.
         if (face is not null)
-            paint.ConfigureSkiaSharpFont((skPaint, _, size) => settings.FontBuilder(skPaint, face, size));
+            paint.SKTypeface = face;
         return paint;
     }
 
@@ -196,7 +196,7 @@ public sealed class SectionChartTheme : ISectionChartTheme, IChartThemeService
 
     /// <summary>
     /// A bundled UI face as an <c>SKTypeface</c>, which LiveCharts accepts directly through
-    /// <see cref="TextSettings.DefaultTypeface"/>.
+    /// <see cref="LiveChartsSkiaSharp.HasGlobalSKTypeface"/>.
     /// </summary>
     private static SKTypeface LoadBundledFace(string file)
     {
@@ -226,15 +226,12 @@ public sealed class SectionChartTheme : ISectionChartTheme, IChartThemeService
     /// The ONE face chart text draws in, registered with LiveCharts on first use so that any label paint
     /// draws with the bundled face.
     /// </summary>
-    private static readonly Lazy<TextSettings> ChartText = new(() =>
+    private static readonly Lazy<SKTypeface> ChartText = new(() =>
     {
-        var settings = new TextSettings
-        {
-            DefaultTypeface = LoadBundledFace("IBMPlexSans-Regular.ttf"),
-        };
+        var face = LoadBundledFace("IBMPlexSans-Regular.ttf");
         // Lazy runs this once, on first access, so LiveCharts is configured a single time.
-        LiveCharts.Configure(config => LiveChartsSkiaSharp.HasTextSettings(config, settings));
-        return settings;
+        LiveCharts.Configure(config => LiveChartsSkiaSharp.HasGlobalSKTypeface(config, face));
+        return face;
     });
 
     /// <summary>Brand face, which lives in the ZalroNo.UI resources.</summary>

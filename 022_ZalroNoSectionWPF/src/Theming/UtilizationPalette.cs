@@ -1,5 +1,4 @@
 using System.Windows.Media;
-using ZalroNo.UI.Charts.Theming.Alpha;
 
 namespace ZalroNo.Section.WPF.Theming;
 

@@ -31,11 +31,11 @@ public sealed class CommandPaletteViewModel : IDisposable
     {
         // The workspace action rows differ only in name, icon and command.
         CommandPaletteItem Action(string name, string iconKey, ICommand command) =>
-            new(name, ActionsGroup, iconKey, command);
+            new(name, ActionsGroup, iconKey, command, null);
 
         // One navigation row, through the shared navigation command.
         CommandPaletteItem NavItem(string name, string iconKey, NavDestination destination) =>
-            new(name, NavigationGroup, iconKey, commands.Navigate, parameter: destination);
+            new(name, NavigationGroup, iconKey, commands.Navigate, commandParameter: destination);
 
         // Position in this list is the display order, so reordering lines reorders the palette.
         // Edit history stays last, after Redo.

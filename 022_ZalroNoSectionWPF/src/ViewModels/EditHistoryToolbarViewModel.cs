@@ -200,8 +200,8 @@ public sealed class EditHistoryToolbarViewModel : ReactiveObject, IDisposable
         // SwitchExpressionException.
         var eventName = travel.Direction switch
         {
-            TravelDirection.Backward => "Command.Undo",
-            TravelDirection.Forward => "Command.Redo",
+            TravelDirection.Undo => "Command.Undo",
+            TravelDirection.Redo => "Command.Redo",
         };
 
         var source = route switch

@@ -178,7 +178,7 @@ public partial class LicenseDialogViewModel : ReactiveObject, IDisposable
         // SeatsTitle in place and still tries the usage.
         try
         {
-            SeatListResponse seatList = await _seatBackend.ListSeatsAsync(new SeatListRequest(key, _product.Id));
+            SeatListResponse seatList = await _seatBackend.ListSeatsAsync(new SeatListRequest(key, _product.Id), CancellationToken.None);
             var holders = new List<string>();
             // Each holder line is rendered against the local time of this refresh.
             holders.AddRange(Enumerable.Select(seatList.Seats, seat => LicenseCopy.SeatLineFor(seat, _clock.GetLocalNow())));
@@ -192,7 +192,7 @@ public partial class LicenseDialogViewModel : ReactiveObject, IDisposable
 
         try
         {
-            SeatUsageResponse usage = await _seatBackend.GetUsageAsync(new SeatUsageRequest(key, _product.Id));
+            SeatUsageResponse usage = await _seatBackend.GetUsageAsync(new SeatUsageRequest(key, _product.Id), CancellationToken.None);
             UsageLine = LicenseCopy.UsageLineFor(usage);
 
             // A mail draft only where the seats run short.

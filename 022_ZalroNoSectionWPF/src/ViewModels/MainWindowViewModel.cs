@@ -31,6 +31,7 @@ using ZalroNo.Section.WPF.Services;
 using ZalroNo.Section.WPF.ViewModels.Geometry;
 using ZalroNo.Section.WPF.ViewModels.Visualization;
 using ZalroNo.Update;
+using ZalroNo.Telemetry;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using ZalroNo.Section.WPF.Licensing;
@@ -120,8 +121,8 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
 
     public ReactiveCommand<Unit, Unit> ToggleChatCommand { get; }
     public ZalroNo.Section.Core.ViewModels.AI.ChatViewModel? ChatViewModel { get; }
-    [ObservableAsProperty] private AnalysisStatus _analysisStatus = AnalysisStatus.Stale;
-    [ObservableAsProperty] private string _statusText = StatusBarCopy.Status(AnalysisStatus.Stale, []);
+    [ObservableAsProperty] private AnalysisStatus _analysisStatus = AnalysisStatus.NothingToAnalyse;
+    [ObservableAsProperty] private string _statusText = StatusBarCopy.Status(AnalysisStatus.NothingToAnalyse, []);
     public RightPanelViewModel RightPanelViewModel { get; }
     public RightPanelViewModelFactory RightPanelViewModelFactory { get; }
     public ZalroNo.Desktop.ViewModels.UpdateBannerViewModel? UpdateBannerViewModel { get; }
@@ -275,7 +276,7 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
             Router.CurrentViewModel.Select(vm => vm?.UrlPathSegment),
             coverAdequacyService,
             _telemetryService,
-            openSettings: () => OpenSettingsAt(SettingsAnchor.UlsFailureLoadPath));
+            openUlsLoadPathSettings: () => OpenSettingsAt(SettingsAnchor.UlsFailureLoadPath));
         RightPanelViewModel = new RightPanelViewModel(RightPanelViewModelFactory);
 
         // The banner exists only for an installed build with update options. With no WPF
@@ -287,9 +288,8 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
                     ? ZalroNo.Desktop.EngineerActivity.InThisApplication(application)
                     : Observable.Never<Unit>(),
                 versionPolicyService?.PolicyEvaluation,
-                offerWhatsNew: true,
-                showReleaseNotesOf: dialogHostService.ShowReleaseNotesOfAsync,
-                projectSaved: _projectSaved);
+                showReleaseNotes: dialogHostService.ShowReleaseNotesOfAsync,
+                workSaved: _projectSaved);
 
         // The Results page is built and kept before ResultsChangedMark and
         // CloseTheCalculationOffResults, which both compare the current page with it.
@@ -347,7 +347,7 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
             .WhenAnyValue(x => x.UncomputedChecks);
 
         // The section stream starts with the current section for the same reason. Until the first
-        // emission the property keeps its Stale initial value.
+        // emission the property keeps its NothingToAnalyse initial value.
         _analysisStatusHelper = this
             .WhenAnyValue(vm => vm.IsCalculating)
             .CombineLatest(
@@ -768,7 +768,7 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
                 // closing is refused.
                 await Save().ConfigureAwait(true);
                 return !IsDirty;
-            case ConfirmationResult.Discard:
+            case ConfirmationResult.DontSave:
                 _autosaveService.ClearAutosave();
                 return true;
             default:
@@ -783,7 +783,7 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
         var evaluation = _versionPolicyService.CurrentEvaluation;
         // Only a Force level that disallows this version blocks. Every other evaluation lets the
         // app carry on.
-        if (evaluation.EnforcementLevel == EnforcementLevel.Force && !evaluation.IsAllowed)
+        if (evaluation.EnforcementLevel == EnforcementLevel.HardMinimum && !evaluation.IsAllowed)
         {
             await _dialogHostService.ShowForceUpdateAsync(evaluation).ConfigureAwait(true);
             return false;
@@ -984,7 +984,7 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
             .ShowUnsavedChangesDialogAsync(string.IsNullOrEmpty(CurrentFilePath) ? null : Path.GetFileName(CurrentFilePath))
             .ConfigureAwait(true);
         if (result == ConfirmationResult.Cancel) return false;
-        if (result == ConfirmationResult.Discard) return true;
+        if (result == ConfirmationResult.DontSave) return true;
 
         await Save().ConfigureAwait(true);
         return !IsDirty;

@@ -1,8 +1,6 @@
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using ZalroNo.Section.Core.App;
 using ZalroNo.Section.Core.Helpers;
-using ZalroNo.Section.Core.Presenters;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
@@ -173,33 +171,37 @@ public partial class SettingsViewModel : RoutableViewModelBase, IDisposable
     public void Dispose() => _subscriptions.Dispose();
 
     public SettingsViewModel(
+        IScreen hostScreen,
         IAppSettingsService appSettings,
-        IChart3DSettingsService chart3D,
-        IDesignCodeDefaults designCodeDefaults,
-        ICoordinateConventionSource convention,
         IDesignCodeEditService designCodeEditor,
-        IProjectSession project)
+        IDesignCodeDefaults designCodeDefaults,
+        StateStore stateStore,
+        IChart3DSettingsService chart3D,
+        ICoordinateConventionSource convention,
+        SettingsAnchor? highlight = null)
+        : base(hostScreen, "settings")
     {
+        Highlight = highlight;
         _appSettings = appSettings;
         _chart3D = chart3D;
         _designCodeEditor = designCodeEditor;
         // The design-code fields below read from, and their edits write to, the DesignCode slice
         // of the central state.
-        _designCodeBinder = ScalarSliceBinder.ForCentral<DesignCodeState>(_designCodeEditor, s => s.DesignCode, (s, dc) => s.WithDesignCode(dc));
-        _eurocodeVersionCode = _designCodeBinder.Field(dc => dc.EurocodeVersionCode);
-        _nationalAnnexCode = _designCodeBinder.Field(dc => dc.NationalAnnexCode);
-        _nationalAnnexEditionCode = _designCodeBinder.Field(dc => dc.NationalAnnexVersionCode);
-        _designLoadingAge = _designCodeBinder.Field(dc => dc.DesignLoadingAge);
-        _isDesignLoadingAgeOffered = _designCodeBinder.Field(dc => dc.ComputesOnAnEditionThatReadsTheDesignLoadingAge);
+        _designCodeBinder = ScalarSliceBinder.For(stateStore, s => s.DesignCode, (s, dc) => s.WithDesignCode(dc), this);
+        _eurocodeVersionCode = _designCodeBinder.ReadOnly(nameof(EurocodeVersionCode), dc => dc.EurocodeVersionCode);
+        _nationalAnnexCode = _designCodeBinder.ReadOnly(nameof(NationalAnnexCode), dc => dc.NationalAnnexCode);
+        _nationalAnnexEditionCode = _designCodeBinder.ReadOnly(nameof(NationalAnnexEditionCode), dc => dc.NationalAnnexVersionCode);
+        _designLoadingAge = _designCodeBinder.ReadOnly(nameof(DesignLoadingAge), dc => dc.DesignLoadingAge);
+        _isDesignLoadingAgeOffered = _designCodeBinder.ReadOnly(nameof(IsDesignLoadingAgeOffered), dc => dc.ComputesOnAnEditionThatReadsTheDesignLoadingAge);
 
         // A version that is not built yet is listed, but marked unavailable.
-        EurocodeVersionChoice = new SettingsChoice<string>(
-            DesignCodeOptions.Eurocode2Versions.Select(v => SettingsChoiceOptions.For(
+        EurocodeVersionChoice = new SettingsChoice<string>("Eurocode version", "",
+            DesignCodeOptions.EurocodeVersions.Select(v => SettingsChoiceOptions.For(
                     v.VersionCode,
                     v.VersionCode,
                     v.IsComingSoon ? $"{v.StandardReference} is not available yet." : v.StandardReference,
                     v.VersionCode,
-                    v.IsComingSoon ? UnavailableReason.NotBuiltYet : null)),
+                    v.IsComingSoon ? UnavailableReason.NotBuiltYet : null)).ToList(),
             this.WhenAnyValue(x => x.EurocodeVersionCode),
             code => _designCodeBinder.Dispatch(() =>
                 _designCodeEditor.Apply(
@@ -207,17 +209,17 @@ public partial class SettingsViewModel : RoutableViewModelBase, IDisposable
                     dc => dc with { EurocodeVersionCode = code })));
 
         // The choice is the per-country code the ComboBox binds; annexes marked as coming soon are not offered.
-        NationalAnnexChoice = new SettingsChoice<string>(
+        NationalAnnexChoice = new SettingsChoice<string>("National annex", "",
             DesignCodeOptions.NationalAnnexes.Where(na => !na.IsComingSoon).Select(na =>
-                SettingsChoiceOptions.For(na.CountryCode, na.CountryName, null, na.CountryCode)),
+                SettingsChoiceOptions.For(na.CountryCode, na.CountryName, null, na.CountryCode)).ToList(),
             this.WhenAnyValue(x => x.NationalAnnexCode),
             SelectNationalAnnex);
 
         // Every DesignLoadingAge value is offered, in the order Enum.GetValues returns them, which
         // is sorted by underlying value.
-        DesignLoadingAgeChoice = new SettingsChoice<DesignLoadingAge>(
+        DesignLoadingAgeChoice = new SettingsChoice<DesignLoadingAge>(DesignLoadingAgeCopy.SettingTitle, DesignLoadingAgeCopy.SettingDescription,
             ((DesignLoadingAge[])Enum.GetValues(typeof(DesignLoadingAge))).Select(age =>
-                SettingsChoiceOptions.For(age, DesignLoadingAgeCopy.Name(age), DesignLoadingAgeCopy.Description(age), age.ToString())),
+                SettingsChoiceOptions.For(age, DesignLoadingAgeCopy.Name(age), DesignLoadingAgeCopy.Description(age), age.ToString())).ToList(),
             this.WhenAnyValue(x => x.DesignLoadingAge),
             age => _designCodeBinder.Dispatch(() =>
                 _designCodeEditor.Apply(
@@ -226,7 +228,7 @@ public partial class SettingsViewModel : RoutableViewModelBase, IDisposable
 
         // A null early loading clears the warning; any other value is turned into its message
         // text.
-        _earlyLoadingWarningHelper = project.EarlyLoadings
+        _earlyLoadingWarningHelper = stateStore.State.Select(EarlyLoadings.Of)
             .Select(early => early is null ? null : DesignLoadingAgeCopy.EarlyLoading(early))
             .ToProperty(this, nameof(EarlyLoadingWarning));
 
@@ -234,7 +236,7 @@ public partial class SettingsViewModel : RoutableViewModelBase, IDisposable
         DefaultAnnexDisclosure = AnnexFor(designCodeDefaults.Current.NationalAnnexCode)?.CountryName;
         // This is the standard reference of the default Eurocode version, and it is null when that
         // version code is not in the catalogue.
-        DefaultEditionDisclosure = DesignCodeOptions.Eurocode2Versions
+        DefaultEditionDisclosure = DesignCodeOptions.EurocodeVersions
             .FirstOrDefault(v => v.VersionCode == designCodeDefaults.Current.EurocodeVersionCode)?.StandardReference;
 
         // An annex with at most one recorded edition offers no edition choice.
@@ -262,26 +264,26 @@ public partial class SettingsViewModel : RoutableViewModelBase, IDisposable
 
         // This is a second binder over a separate slice, so check-setting edits replace only
         // DesignCheckSettings and leave the design code as it is.
-        _designCheckSettingsBinder = ScalarSliceBinder.ForCentral<DesignCheckSettingsState>(_designCodeEditor, s => s.DesignCheckSettings, (s, d) => s with { DesignCheckSettings = d });
+        _designCheckSettingsBinder = ScalarSliceBinder.For(stateStore, s => s.DesignCheckSettings, (s, d) => s with { DesignCheckSettings = d }, this);
         // The edit descriptor is built from the new value only; the previous value is ignored.
-        _ulsFailureLoadPath = _designCheckSettingsBinder.Field(
-            (_, to) => EditDescriptors.SetUlsFailureLoadPath(to),
+        _ulsFailureLoadPath = _designCheckSettingsBinder.Value<UlsLoadPath>(nameof(UlsFailureLoadPath),
+            (_, to) => EditDescriptors.SetUlsFailureLoadPath(to), DispatchMode.Immediate,
             d => d.UlsFailureLoadPath,
             (d, v) => d with { UlsFailureLoadPath = v });
-        _minimumEccentricityMode = _designCheckSettingsBinder.Field(
-            (_, to) => EditDescriptors.SetMinimumEccentricityMode(MinimumEccentricityCopy.Name(to)),
+        _minimumEccentricityMode = _designCheckSettingsBinder.Value<MinimumEccentricityMode>(nameof(MinimumEccentricityMode),
+            (_, to) => EditDescriptors.SetMinimumEccentricityMode(MinimumEccentricityCopy.Name(to)), DispatchMode.Immediate,
             d => d.MinimumEccentricityMode,
             (d, v) => d with { MinimumEccentricityMode = v });
 
-        UlsLoadPathChoice = new SettingsChoice<UlsLoadPath>(
+        UlsLoadPathChoice = new SettingsChoice<UlsLoadPath>(UlsLoadPathCopy.SettingTitle, UlsLoadPathCopy.SettingDescription,
             ((UlsLoadPath[])Enum.GetValues(typeof(UlsLoadPath))).Select(p =>
-                SettingsChoiceOptions.For(p, UlsLoadPathCopy.Name(p), UlsLoadPathCopy.PathDescription(p), UlsLoadPathCopy.Rail.Key(p))),
+                SettingsChoiceOptions.For(p, UlsLoadPathCopy.Name(p), UlsLoadPathCopy.PathDescription(p), UlsLoadPathCopy.Rail.Key(p))).ToList(),
             this.WhenAnyValue(x => x.UlsFailureLoadPath),
             path => UlsFailureLoadPath = path);
 
-        MinimumEccentricityChoice = new SettingsChoice<MinimumEccentricityMode>(
+        MinimumEccentricityChoice = new SettingsChoice<MinimumEccentricityMode>(MinimumEccentricityCopy.SettingTitle, MinimumEccentricityCopy.SettingDescription,
             MinimumEccentricityCopy.Options.Select(o =>
-                SettingsChoiceOptions.For(o.Value, o.Name, o.ModeDescription, o.Value.ToString())),
+                SettingsChoiceOptions.For(o.Value, o.Name, o.ModeDescription, o.Value.ToString())).ToList(),
             this.WhenAnyValue(x => x.MinimumEccentricityMode),
             mode => MinimumEccentricityMode = mode);
 
@@ -292,15 +294,17 @@ public partial class SettingsViewModel : RoutableViewModelBase, IDisposable
 
         // Every Changed signal re-reads Theme, so a change to any app setting re-emits the current
         // theme, not only a theme change.
-        ThemeChoice = new SettingsChoice<AppThemePreference>(
-            appSettings.ThemeOptions,
+        ThemeChoice = new SettingsChoice<AppThemePreference>("Theme", "",
+            ((AppThemePreference[])Enum.GetValues(typeof(AppThemePreference))).Select(t =>
+                SettingsChoiceOptions.For(t, t.ToString(), null, t.ToString())).ToList(),
             appSettings.Changed.Select(_ => appSettings.Theme),
             appSettings.SetTheme);
 
         // Changing the convention updates the axis labels as well.
-        AxisConventionChoice = new SettingsChoice<CoordinateConvention>(
-            convention.Options,
-            convention.Changes,
+        AxisConventionChoice = new SettingsChoice<CoordinateConvention>("Axis names", "",
+            ((CoordinateConvention[])Enum.GetValues(typeof(CoordinateConvention))).Select(c =>
+                SettingsChoiceOptions.For(c, c.ToString(), null, c.ToString())).ToList(),
+            convention.ConventionChanged,
             value => { convention.SetConvention(value); AxisLabels.SetConvention(value); });
 
         // WhenAnyValue emits the current pair as soon as it is subscribed, so Skip(1) drops that

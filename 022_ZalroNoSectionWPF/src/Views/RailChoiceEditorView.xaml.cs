@@ -9,7 +9,7 @@ using ZalroNo.UI.Controls;
 using ReactiveUI;
 using ReactiveUI.Wpf;
 using System.Windows;
-using static ZalroNo.Desktop.UI.Bind.RefusedEditBinding;
+using static ZalroNo.Section.WPF.RefusedEditBinding;
 
 namespace ZalroNo.Section.WPF.Views
 {

@@ -5,7 +5,7 @@ using ReactiveUI;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Linq;
-using static ZalroNo.Desktop.UI.Bind.RefusedEditBinding;
+using static ZalroNo.Section.WPF.RefusedEditBinding;
 
 namespace ZalroNo.Section.WPF.Views
 {

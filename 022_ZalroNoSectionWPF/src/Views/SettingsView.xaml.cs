@@ -176,7 +176,7 @@ public partial class SettingsView : IViewFor<SettingsViewModel>
         // animates; only the load-path anchor has an entry.
         var (block, cue) = anchor switch
         {
-            SettingsAnchor.UlsLoadPath => (UlsLoadPathBlock, UlsLoadPathArrivalCue)
+            SettingsAnchor.UlsFailureLoadPath => (UlsLoadPathBlock, UlsLoadPathArrivalCue)
         };
 
         // ContextIdle waits until layout has run, so the block has its final position before

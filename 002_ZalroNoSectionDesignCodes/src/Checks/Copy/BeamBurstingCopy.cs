@@ -1,6 +1,5 @@
 using System.Globalization;
 
-using ZalroNo.Section.DesignCodes.Ticket;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Copy;
 

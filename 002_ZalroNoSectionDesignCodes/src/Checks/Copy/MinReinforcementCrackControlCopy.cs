@@ -100,12 +100,12 @@ public static class MinReinforcementCrackControlCopy
     /// </summary>
     static string CombinationsPhrase(LimitState evaluated) => evaluated switch
     {
-        LimitState.SlsCharacteristic => "characteristic SLS",
-        LimitState.SlsFrequent => "frequent SLS",
-        LimitState.SlsQuasiPermanent => "quasi-permanent SLS",
-        LimitState.Uls => "ULS",
-        LimitState.Equ => "EQU",
-        LimitState.Accidental => "accidental",
+        LimitState.SLS_Characteristic => "characteristic SLS",
+        LimitState.SLS_Frequent => "frequent SLS",
+        LimitState.SLS_QuasiPermanent => "quasi-permanent SLS",
+        LimitState.ULS => "ULS",
+        LimitState.EQU => "EQU",
+        LimitState.ACC => "accidental",
     };
 
     /// <summary>The dimension a part of a T or box section is measured over.</summary>

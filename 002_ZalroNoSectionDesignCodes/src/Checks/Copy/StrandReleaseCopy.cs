@@ -12,7 +12,7 @@ namespace ZalroNo.Section.DesignCodes.Checks.Copy {
         public const string BothChecked = "Both checked";
 
         /// <summary>
-        /// The segment suffix for <see cref="StrandRelease.Both"/>.
+        /// The segment suffix for <see cref="StrandRelease.NotStated"/>.
         /// </summary>
         public const string Both = "Both";
 
@@ -43,13 +43,13 @@ namespace ZalroNo.Section.DesignCodes.Checks.Copy {
         /// of <see cref="BothChecked"/>.
         /// </summary>
         public static string Label(StrandRelease release) => release switch {
-            StrandRelease.Both => BothChecked,
+            StrandRelease.NotStated => BothChecked,
             StrandRelease.Gradual => Gradual,
             StrandRelease.Sudden => Sudden,
         };
 
-        /// <summary>The segment suffix of a row that names a strand; <see cref="Both"/> under <see cref="StrandRelease.Both"/>.</summary>
+        /// <summary>The segment suffix of a row that names a strand; <see cref="Both"/> under <see cref="StrandRelease.NotStated"/>.</summary>
         public static string Segment(StrandRelease release) =>
-            release == StrandRelease.Both ? Both : Label(release);
+            release == StrandRelease.NotStated ? Both : Label(release);
     }
 }

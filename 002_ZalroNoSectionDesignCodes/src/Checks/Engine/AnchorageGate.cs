@@ -30,12 +30,12 @@ internal sealed class AnchorageGate(
   /// <summary>The comparison between them, in whichever direction it holds.</summary>
   public LimitCheck Comparison =>
     _comparison ?? Once(ref _comparison, Cracked
-      ? new LimitCheck(title: "Section cracked", left: PeakTension,
-          op: LimitOperator.AtMost, right: Strength,
-          eurocodeRef: ClauseCitation.Reference("8.10.2.3(1)"))
-      : new LimitCheck(title: "Section uncracked", left: PeakTension,
-          op: LimitOperator.AtLeast, right: Strength,
-          eurocodeRef: ClauseCitation.Reference("8.10.2.3(1)")));
+      ? new LimitCheck(Description: "Section cracked", Subject: PeakTension,
+          Op: LimitOperator.LessOrEqual, Limit: Strength,
+          EurocodeRef: ClauseCitation.Reference("8.10.2.3(1)"))
+      : new LimitCheck(Description: "Section uncracked", Subject: PeakTension,
+          Op: LimitOperator.GreaterOrEqual, Limit: Strength,
+          EurocodeRef: ClauseCitation.Reference("8.10.2.3(1)")));
 
   /// <summary>
   /// Null until first read, and written only through Once.

@@ -90,7 +90,7 @@ internal static class BarSpacingRow
 
         return checkContext.WithLappedShareOverLayeredLimit(
             checkContext.GeometryRow(governing.UtilizationRatio, governing,
-                LapRules.JoinedNotes(headOverlapNote, gapNotes),
+                LapRules.JoinedNotes([headOverlapNote, gapNotes]),
                 headOverlapCaveat),
             layeredShareCaveat);
     }

@@ -54,7 +54,7 @@ internal abstract record CrackingArm(
         movedDemand / capped,
         "Strands at their anchorage cap, at the cracking moment",
         UnitConversion.Dimensionless,
-        decimals: 2)
+        mandatoryDecimals: 2)
       with
       {
         // The annotation follows the arm type alone, not the size of the ratio.

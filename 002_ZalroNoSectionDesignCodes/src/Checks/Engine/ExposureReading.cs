@@ -17,4 +17,13 @@ public sealed record ExposureReading(
     public string Label => FreezeThaw is { } ft
         ? $"{ExposureClass} + {ft}"
         : ExposureClass.ToString();
+
+    /// <summary>
+    /// Whether the exposure is XD, XF or XS, where EC2 7.2(2) limits the characteristic-combination
+    /// concrete compression to k1·f_ck.
+    /// </summary>
+    public bool IsXdXfOrXs =>
+        FreezeThaw is not null
+        || ExposureClass is ExposureClass.XD1 or ExposureClass.XD2 or ExposureClass.XD3
+            or ExposureClass.XS1 or ExposureClass.XS2 or ExposureClass.XS3;
 }

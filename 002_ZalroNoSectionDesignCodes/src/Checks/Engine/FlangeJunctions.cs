@@ -1,5 +1,6 @@
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.NumericExtensions;
+using UnitsNet;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 

@@ -87,12 +87,12 @@ public sealed class SectionBondBuilder
          // for every layer. For example, three layers at 400 mm give one l_x = 400 mm repeated
          // three times.
          var l_x = Expr.Var("l_x", lengths.PerLayer[0], LengthUnit.Millimeter) with { Label = "bonded length to the section" };
-         return lengths.PerLayer.Select(_ => l_x).ToArray().ToImmutableArray();
+         return lengths.PerLayer.Select(_ => (Expr)l_x).ToArray().ToImmutableArray();
       }
 
       // Otherwise the symbols are indexed from 1: l_x,1, l_x,2 and so on.
       return lengths.PerLayer
-         .Select((l, i) => Expr.Var(SymbolDef.Natural("l_x").Indexed(i + 1), l, LengthUnit.Millimeter) with { Label = "bonded length to the section" })
+         .Select((l, i) => (Expr)(Expr.Var(SymbolDef.Natural("l_x").Indexed(i + 1), l, LengthUnit.Millimeter) with { Label = "bonded length to the section" }))
          .ToArray().ToImmutableArray();
    }
 
@@ -138,7 +138,7 @@ public sealed class SectionBondBuilder
    }
 
    /// <summary>The anchorage cap of each layer at a single length everywhere.</summary>
-   public ImmutableArray<StepExpr> CapsAt(Length l_x) => CapsAt(new(Layers.Select(_ => l_x).ToArray().ToImmutableArray()));
+   public ImmutableArray<StepExpr> CapsAt(Length l_x) => CapsAt(new BondedLengths(Layers.Select(_ => l_x).ToArray().ToImmutableArray()));
 
    /// <summary>The anchorage cap of each layer, each anchored over its own length.</summary>
    public ImmutableArray<StepExpr> CapsAt(BondedLengths bonded)

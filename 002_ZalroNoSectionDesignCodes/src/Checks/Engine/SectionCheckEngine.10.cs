@@ -1,43 +1,21 @@
-using ZalroNo.DesignCodes.Eurocode2.BondActivation;
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
 using ZalroNo.Section.DesignCodes.Eurocode2;
-using ZalroNo.Section.DesignCodes.Eurocode2.BondSetups;
-using ZalroNo.Section.DesignCodes.Eurocode2.BondStages;
 using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
 using ZalroNo.Section.DesignCodes.Eurocode2.Materials;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
-using ZalroNo.Section.DesignCodes.Eurocode2.TorsionalResistance;
 using ZalroNo.Section.DesignCodes.Eurocode2.Insights;
-using ZalroNo.Section.DesignCodes.Eurocode2.ShearResistance;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using CoverViolationType = ZalroNo.DesignCodes.Eurocode2.BondActivation.CoverViolationType;
 using System.Collections.Immutable;
 using ZalroNo.DesignCodes;
 using ZalroNo.DesignCodes.Eurocode2;
-using ZalroNo.DesignCodes.Eurocode1_1;
-using ZalroNo.Section.DomainObjects.Results;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Concurrent;
-using ZalroNo.Section.DesignCodes.Eurocode2.ULS;
-using ZalroNo.Section.DesignCodes.Eurocode2.Creep;
-using ZalroNo.Section.DesignCodes.Checks.Common;
 using NetTopologySuite.Geometries;
-using ZalroNo.Section.DesignCodes.Materials;
-using ZalroNo.Section.DesignCodes.Eurocode2.Loss.Time;
-using ZalroNo.Section.DesignCodes.Eurocode2.Loss.Bond;
-using ZalroNo.Section.DesignCodes.Eurocode2.Loss.Immediate;
-using ZalroNo.Section.DesignCodes.Eurocode2.Loss;
-using ZalroNo.Section.DesignCodes.Eurocode2.Materials.Concrete.Model;
-using ZalroNo.Section.DesignCodes.Eurocode2.Anchorages;
-using ZalroNo.Section.DesignCodes.Eurocode2.Stages;
-using ZalroNo.Section.DesignCodes.Eurocode2.Tensioning;
-using ZalroNo.Section.DesignCodes.Eurocode2.RequirementFulfillments;
-using ZalroNo.Section.DesignCodes.Eurocode2.RequirementFulfillments.StructuralRequirements;
 using Serilog;
 using UnitsNet;
 
@@ -491,7 +469,7 @@ public static partial class SectionCheckEngine
         if (reading.SlabMinClearSpacing.Value is var (bs_c, h_f, dg_c, phi_mp_c, relation))
         {
             var sl = EC2DetailingChecker.BuildMinimumBarSpacing(phi_mp_c, bs_c, project.MaxAggregateSize_mm, na.BarClearSpacingK1, relation);
-            results.Add(barSpacing.GeometryRow(sl.UtilizationRatio, sl, caseName: null));
+            results.Add(barSpacing.GeometryRow(sl.UtilizationRatio, sl));
         }
         else results.Add(barSpacing.NothingToCheck("No bar pair to evaluate"));
 
@@ -507,7 +485,7 @@ public static partial class SectionCheckEngine
         double factor = peakFlexural ? maxSpacing.PeakDepthFactor : maxSpacing.NormalDepthFactor;
         double cap = (peakFlexural ? maxSpacing.PeakCap : maxSpacing.NormalCap).Millimeters;
         var msp = EC2DetailingChecker.BuildSlabMaxBarSpacing(highest, project.SectionHeight_mm, factor, cap);
-        results.Add(maxSp.GeometryRow(msp.UtilizationRatio, msp, caseName: null));
+        results.Add(maxSp.GeometryRow(msp.UtilizationRatio, msp));
 
         // Cover has a row to hold either way: project cover is a value with a source trail,
         // not a measurement - §§ 4.4.1.2(3)/(6) grade it against exposure and fire, and

@@ -1,40 +1,15 @@
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.DesignCodes.Checks.Bridging;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
-using ZalroNo.Section.DesignCodes.Checks.Explanations;
-using ZalroNo.Section.DesignCodes.Checks.Geometry;
-using ZalroNo.Section.DesignCodes.Checks.Models;
-using ZalroNo.Section.DesignCodes.Checks.Projection;
-using ZalroNo.Section.DesignCodes.Checks.Results;
-using ZalroNo.Section.DesignCodes.Checks.Sections;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.Durability;
-using ZalroNo.Section.DesignCodes.Eurocode2.ErrorModel;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Fire;
-using ZalroNo.Section.DesignCodes.HollowCore;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DesignCodes.Materials;
-using ZalroNo.Section.DesignCodes.Shared.Models;
-using ZalroNo.Section.DesignCodes.Tendons;
-using ZalroNo.Section.DesignCodes.Checks.Solving;
-using ZalroNo.Section.DomainObjects.Cables;
-using ZalroNo.Section.DomainObjects.DesignCodes;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Section.DomainObjects.Materials;
-using ZalroNo.Section.DomainObjects.Members;
-using ZalroNo.Section.DomainObjects.Numerics;
-using ZalroNo.Section.DomainObjects.Sections;
-using CrossSectionInput = ZalroNo.Section.DesignCodes.Checks.Sections.CrossSectionInput;
-using ZalroNo.Section.DesignCodes.Checks.Engine.Bond;
-using ZalroNo.Section.DesignCodes.Eurocode2.MaximumStress;
-using ZalroNo.Section.DesignCodes.Checks.Inputs;
-using ZalroNo.Section.DesignCodes.Checks.Reporting;
 using ZalroNo.Section.DesignCodes.EN1168;
-using ZalroNo.Section.DesignCodes.Checks.Models.Requests;
-using ZalroNo.Section.DomainObjects.Common;
 using UnitsNet;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
@@ -371,7 +346,7 @@ public static partial class SectionCheckEngine
     internal static AnchorageReading FireReading(
         SectionCheckInput basis,
         ZalroNo.Section.Analysis.ConcreteSection section,
-        ZalroNo.Section.DesignCodes.Checks.Models.IDesignCase fireCase) =>
+        ZalroNo.Section.DesignCodes.Checks.IDesignCase fireCase) =>
         ReadAnchorage(basis, section, UlsDesignActions.For(
             fireCase, section, basis.Project.MemberType, basis.Project.MinimumEccentricity));
 
@@ -498,7 +473,7 @@ public static partial class SectionCheckEngine
     /// <summary>Reads each fire combination's arm once: shared by the axis distance check and its report's arms table.</summary>
     internal static Dictionary<Guid, AnchorageReading> FireReadings(
         SectionCheckInput basis, RichResultsBuilder rich, ZalroNo.Section.Analysis.ConcreteSection section,
-        IReadOnlyList<ZalroNo.Section.DesignCodes.Checks.Models.IDesignCase> fireCases)
+        IReadOnlyList<ZalroNo.Section.DesignCodes.Checks.IDesignCase> fireCases)
     {
         // Case ids must be unique, because ToDictionary throws on a duplicate key.
         var readings = fireCases.ToDictionary(lc => lc.Id, lc => FireReading(basis, section, lc));

@@ -52,14 +52,14 @@ public static partial class SectionCheckEngine
         // An empty strand-layer list leaves no strand diameter for the transmission length.
         if (prestress.StrandLayers.IsEmpty)
         {
-            return ctx.CouldNotEvaluateGeometryRow("The transmission length at release needs the strand diameter. State it on the Prestressing page.", isTechnicalRead: false);
+            return ctx.CouldNotEvaluateGeometryRow("The transmission length at release needs the strand diameter. State it on the Prestressing page.", codePrescribedHasCombinations: false);
         }
         ConcreteBody body = plank.Body;
         IReadOnlyList<OutlineWeb>? webs = body.Webs();
         // Webs() returns null when the cores do not stand side by side.
         if (webs == null)
         {
-            return ctx.CouldNotEvaluateGeometryRow("The cores do not stand side by side, so the individual webs cannot be identified. Spalling may be verified by a fracture-mechanics design instead (EN 1168 §4.3.3.2.1 b).", isTechnicalRead: false);
+            return ctx.CouldNotEvaluateGeometryRow("The cores do not stand side by side, so the individual webs cannot be identified. Spalling may be verified by a fracture-mechanics design instead (EN 1168 §4.3.3.2.1 b).", codePrescribedHasCombinations: false);
         }
         HollowCoreSpallingCalculator spalling = new HollowCoreSpallingCalculator(Length.FromMillimeters(plank.OverallHeight_mm), body.Area, body.SecondMomentOfAreaX, body.CentroidY, Pressure.FromMegapascals(ftk));
         // Every placed tendon must appear both in plank.Levels and in TendonLosses. Otherwise the
@@ -106,7 +106,7 @@ public static partial class SectionCheckEngine
         // Reached when every web was blind.
         if (webResults.Count == 0)
         {
-            return ctx.CouldNotEvaluateGeometryRow("No strand sits below the centroid, where the spalling expression applies. Spalling may be verified by a fracture-mechanics design instead (EN 1168 §4.3.3.2.1 b).", isTechnicalRead: false);
+            return ctx.CouldNotEvaluateGeometryRow("No strand sits below the centroid, where the spalling expression applies. Spalling may be verified by a fracture-mechanics design instead (EN 1168 §4.3.3.2.1 b).", codePrescribedHasCombinations: false);
         }
         // Each web becomes a pseudo case, so all webs appear in the rich results, not just the
         // governing one.
@@ -160,7 +160,7 @@ public static partial class SectionCheckEngine
             MaterialGrade materialGrade = ((cast.Grade.Fck_MPa < basis.ConcreteGrade.Fck_MPa) ? cast.Grade : basis.ConcreteGrade);
             Pressure fckPressure = Pressure.FromMegapascals(materialGrade.Fck_MPa);
             // The grade must define fctk,0.05; otherwise this throws.
-            CalcValue<Pressure> f_ctd = MaterialExprs.Fctd(Pressure.FromMegapascals(materialGrade.Fctk005_MPa ?? throw new InvalidOperationException()), nationalAnnex.GammaConcrete, nationalAnnex.AlphaCT);
+            CalcValue<Pressure> f_ctd = MaterialExprs.Fctd(Pressure.FromMegapascals((materialGrade.Fctk005_MPa ?? throw new InvalidOperationException()).Value), nationalAnnex.GammaConcrete, nationalAnnex.AlphaCT);
             Pressure f_cd = MaterialExprs.Fcd(basis.DesignCode.Version, fckPressure, nationalAnnex, nationalAnnex.GammaConcrete).F_cd.Value;
             StepExpr z = EffectiveDepthCalculator.CalculateShearTensilePartition(topped.Composite, ShearAxis.Vy).ZNode with
             {
@@ -184,7 +184,7 @@ public static partial class SectionCheckEngine
             // links are provided. They are taken as vertical (90°).
             if (cast.LinksCrossTheInterface && basis.Project.StirrupsY.Value is ProvidedShearReinforcement provided)
             {
-                Pressure f_ywd = MaterialExprs.Fyd(provided.F_ywk, basis.DesignCode.GetSteelSafetyFactor());
+                CalcValue<Pressure> f_ywd = MaterialExprs.Fyd(provided.F_ywk, basis.DesignCode.GetSteelSafetyFactor());
                 steel = new InterfaceSteel.Crossing(provided.A_sw, provided.Spacing, f_ywd, Angle.FromDegrees(90.0));
             }
             else

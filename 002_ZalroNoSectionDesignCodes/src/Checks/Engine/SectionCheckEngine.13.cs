@@ -1,16 +1,10 @@
-using ZalroNo.DesignCodes.Eurocode2.Checks;
-using ZalroNo.DesignCodes.Eurocode2.ExecutionContext;
 using ZalroNo.DesignCodes.Eurocode2.Materials;
-using ZalroNo.DesignCodes.Eurocode2.Verification;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
-using ZalroNo.Section.DesignCodes.Checks.PopupResults;
-using ZalroNo.Section.DesignCodes.Checks.Rows;
 using ZalroNo.Section.DesignCodes.Eurocode2.Materials;
 using ZalroNo.Section.DomainObjects;
-using ZalroNo.Section.DomainObjects.Aggregates;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using MathNet.Numerics.LinearAlgebra.Double;
@@ -24,7 +18,6 @@ using System.Linq;
 using System.Threading;
 using UnitsNet;
 using UnitsNet.Units;
-using Vertex = Triangle.Geometry.Vertex;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 
@@ -50,7 +43,7 @@ public static partial class SectionCheckEngine
             return ctx.Row(new RowUtilization.Unbounded(new UnboundedCause.Stated(
                    LedgeCopy.BearingOnTheEdge(floater.Ledge.Side))),
                floater.Case.Name, floater.Case.Id,
-               onward: LedgeCopy.BearingOnTheEdge(floater.Ledge.Side));
+               detailNote: LedgeCopy.BearingOnTheEdge(floater.Ledge.Side));
         }
 
         // Cases with no loaded ledge get an empty group, so Max returns null and Rank treats that
@@ -132,7 +125,7 @@ public static partial class SectionCheckEngine
             return ctx.Row(new RowUtilization.Unbounded(
                     new UnboundedCause.Stated(LedgeCopy.BearingOnTheEdge(edge.Side))),
                 governing.Name, governing.Id,
-                onward: LedgeCopy.BearingOnTheEdge(edge.Side));
+                detailNote: LedgeCopy.BearingOnTheEdge(edge.Side));
         }
 
         var code = basis.DesignCode.NationalAnnex;

@@ -126,7 +126,7 @@ public static partial class SectionCheckEngine
 	/// EC2 6.2.3(8): the shear reinforcement near a support under a marked point load. The check
 	/// needs the section's links and an ultimate-limit-state combination.
 	/// </summary>
-	internal static DesignCheckResult LinksNearASupport(SectionCheckInput basis, RichResultsBuilder rich, Func<LoadNearASupport, ImmutableArray<ShearStrength.ProvidedShearReinforcement>> linksInTheCentralZone, CancellationToken ct)
+	internal static DesignCheckResult LinksNearASupport(SectionCheckInput basis, RichResultsBuilder rich, Func<LoadNearASupport, ImmutableArray<Eurocode2.ShearStrength.ProvidedShearReinforcement>> linksInTheCentralZone, CancellationToken ct)
 	{
 		CheckContext<SectionCheckInput, IDesignCase> ctx = CheckContext<SectionCheckInput, IDesignCase>.For(basis, rich, DesignCheckType.LinksNearASupport);
 		ConcreteSection? section = basis.Section;
@@ -319,7 +319,7 @@ public static partial class SectionCheckEngine
 
 		// The compression-chord note is added only when the tally does not withhold the governing
 		// pick.
-		if (governing is { } pick && pick.Item3 is ShearStrength.LongitudinalChordAdequacyResult chordResult && chordResult.CompressionChordGoverns && levers.Decide((pick.Item1, pick.Item2)) is not LeverArmVerdict<IDesignCase>.Withheld)
+		if (governing is { } pick && pick.Item3 is Eurocode2.ShearStrength.LongitudinalChordAdequacyResult chordResult && chordResult.CompressionChordGoverns && levers.Decide((pick.Item1, pick.Item2)) is not LeverArmVerdict<IDesignCase>.Withheld)
 			ctx.WhereTheCompressionChordGoverns();
 
 		return levers.Row(ctx, governing, LeverCaveats.Join(route, strandsRemark), torsionAloneRemark);

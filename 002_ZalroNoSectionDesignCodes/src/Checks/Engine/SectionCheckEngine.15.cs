@@ -6,7 +6,7 @@ using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
-using ZalroNo.Section.DesignCodes.Eurocode2.SLS.StressActions;
+using static ZalroNo.Section.DesignCodes.Eurocode2.SLS.StressActions;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using UnitsNet.Units;
@@ -98,7 +98,7 @@ public static partial class SectionCheckEngine
         // The context is built on the upper-prestress input, so the quasi-permanent cases below
         // are evaluated at P_k,sup.
         var context = CheckContext<SectionCheckInput, IDesignCase>.For(atUpper, rich, DesignCheckType.MemberTopFibreTension);
-        var lcs = context.EvaluatedCases(LimitState.QuasiPermanentSls);
+        var lcs = context.EvaluatedCases(LimitState.SLS_QuasiPermanent);
         if (lcs.Count == 0)
             return context.MissingInput(NoQuasiPermanentCombinationReason);
 
@@ -221,8 +221,8 @@ public static partial class SectionCheckEngine
         double face_m, double d_m, bool fromTheLeft, bool atTheFace)
     {
         // A reading replaces the own row only when both rows have a plain Ok or Problem verdict.
-        if (atD.Status is not (DesignCheckStatus.Ok or DesignCheckStatus.Problem)
-            || own.Status is not (DesignCheckStatus.Ok or DesignCheckStatus.Problem))
+        if (atD.Status is not (DesignCheckStatus.Pass or DesignCheckStatus.Fail)
+            || own.Status is not (DesignCheckStatus.Pass or DesignCheckStatus.Fail))
             return own;
 
         var readAt = ShearSectionAtD(face_m, d_m, fromTheLeft);
@@ -249,11 +249,11 @@ public static partial class SectionCheckEngine
         // Utilization = max(ratio read at d, V_Ed,face / upper limit). For example, 0.8 at d with
         // 300 kN at the face against a 250 kN limit gives 1.2, which is a Problem.
         var structural = Expr.Max(namedInner.Inner, deficit / capacity.Expr).Utilization()
-                         with { Display = RatioDisplay.Deficit };
+                         with { Display = RatioDisplay.Percent };
         var ratio = structural.Evaluate();
         return atD with
         {
-            Status = ratio <= 1 ? DesignCheckStatus.Ok : DesignCheckStatus.Problem,
+            Status = ratio <= 1 ? DesignCheckStatus.Pass : DesignCheckStatus.Fail,
             Utilization = RowUtilization.Of(ratio, new UnboundedCause.InItsDeficitShape()),
             Popup = atDPopup with
             {
@@ -294,7 +294,7 @@ public static partial class SectionCheckEngine
     {
         // Only rows with a plain verdict are affected. A bearing below 70 mm swaps such a row for
         // a not-implemented row whatever its verdict; exactly 70 mm keeps the row.
-        if (row.Status is DesignCheckStatus.Ok or DesignCheckStatus.Problem)
+        if (row.Status is DesignCheckStatus.Pass or DesignCheckStatus.Fail)
         {
             return bearing.Millimeters < 70d
                 ? CheckContext<SectionCheckInput, IDesignCase>.For(basis, rich, DesignCheckType.FireShearAtSupport)

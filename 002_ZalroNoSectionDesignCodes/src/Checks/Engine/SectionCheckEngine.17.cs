@@ -4,17 +4,13 @@ using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
-using ZalroNo.Section.DesignCodes.Eurocode2.ULS;
-using ZalroNo.Section.DesignCodes.Matching;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Formatting;
-using ZalroNo.Section.DomainObjects.Load;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.Results.SectionResults;
 using UnitsNet;
 using UnitsNet.Units;
 
@@ -159,7 +155,7 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine
                 return context.MissingInput(project.IsSlab ? NoSlabLayersReason : NoReinforcementReason);
             }
 
-            var selection = context.ResolveEvaluatedCombination(LimitState.Characteristic);
+            var selection = context.ResolveEvaluatedCombination(LimitState.SLS_Characteristic);
             var evaluatedCombination = selection.EvaluatedCombination;
             var evaluatedLimitState = selection.EvaluatedLimitState;
             var codeHasCombinations = selection.CodePrescribedHasCombinations;
@@ -169,7 +165,7 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine
             if (cases.Count == 0 && restraint is not RestraintReading.Restrained)
                 return context.MissingInput(
                     MissingInputReason.Combination(evaluatedLimitState, EvaluatedCombinationProjection.MissingCombinationMessage(evaluatedLimitState)),
-                    evaluatedCombination, LimitState.Characteristic, selection.SuggestedFallback);
+                    evaluatedCombination, LimitState.SLS_Characteristic, selection.SuggestedFallback);
 
             // fct,eff is taken as fctm.
             var fctEff_MPa = basis.ConcreteGrade.Fctm_MPa.Value;
@@ -245,17 +241,17 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine
             }
 
             var modelDisclosure = EvaluatedCombinationProjection
-                .Disclosure(evaluatedCombination, evaluatedLimitState, LimitState.Characteristic, context.Identity.Ec2Paragraph);
+                .Disclosure(evaluatedCombination, evaluatedLimitState, LimitState.SLS_Characteristic, context.Identity.Ec2Paragraph);
 
             // Unfinished cases are fatal only when nothing governed. Otherwise they are reported
             // beside the row below.
             if (couldNotCompleteCaseNames.Count > 0 && governing is null)
                 return context.CouldNotEvaluate(driverName ?? "-", driverId, CrackWidthCopy.CouldNotCompleteFor(CaseNames.EachOnce(couldNotCompleteCaseNames)), codeHasCombinations, governing, CombineNotes(wMaxMissingNote, modelDisclosure),
-                evaluatedCombination, LimitState.Characteristic);
+                evaluatedCombination, LimitState.SLS_Characteristic);
 
             if (governing is null || driverName is null)
                 return context.NothingToCheck(shallowTensionCaseNames.Count > 0 ? MinReinforcementCrackControlCopy.TensileZoneShallowerThanCover(CaseNames.EachOnce(shallowTensionCaseNames)) : "The section is never in tension under the characteristic SLS combinations.",
-                    evaluatedCombination, LimitState.Characteristic);
+                    evaluatedCombination, LimitState.SLS_Characteristic);
 
             // Explains why a restraint arm, not a load case, drives a restrained result.
             var restraintDisclosure = restraint is RestraintReading.Restrained
@@ -275,7 +271,7 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine
                 governing,
                 CombineNotes(CombineNotes(CombineNotes(wMaxMissingNote, partName), restraintDisclosure), modelDisclosure),
                 evaluatedCombination,
-                LimitState.Characteristic,
+                LimitState.SLS_Characteristic,
                 codeHasCombinations);
             return couldNotCompleteCaseNames.Count > 0
                 ? context.BesideCasesWithNoAnswer(row, CrackWidthCopy.CouldNotCompleteFor(CaseNames.EachOnce(couldNotCompleteCaseNames)), () => row)

@@ -176,7 +176,7 @@ public static partial class SectionCheckEngine
         CheckContext<SectionCheckInput, IDesignCase> ctx, SectionCheckInput basis, PrestressedSection section)
     {
         ProjectFacts project = basis.Project;
-        const LimitState quasiPermanent = LimitState.QuasiPermanent;
+        const LimitState quasiPermanent = LimitState.SLS_QuasiPermanent;
         var conditions = ctx.ResolveEvaluatedCombination(quasiPermanent);
         EvaluatedCombinationSetting evaluatedWith = conditions.EvaluatedCombination;
         LimitState evaluatedLimitState = conditions.EvaluatedLimitState;
@@ -188,6 +188,7 @@ public static partial class SectionCheckEngine
 
         // These statics are reassigned on every call, so no value from an earlier section survives
         // into this ranking.
+        _minimumCase = new uh { section = section, basis = basis };
         _nationalAnnex = basis.DesignCode.NationalAnnex;
         // Nullable .Value throws when the grade has no fctm.
         _fctEff = Pressure.FromMegapascals(basis.ConcreteGrade.Fctm_MPa!.Value);
@@ -279,7 +280,7 @@ public static partial class SectionCheckEngine
         string? governingStatus = worst.Value.Item3.GoverningPart is { } governingPart ? MinReinforcementCrackControlCopy.PartGoverns(governingPart) : null;
         // Unbounded only when the worst is in _outsideTheZone and its utilisation is +∞. The
         // tensile zone then holds no bonded tendon, and the cure is stated as bars.
-        RowUtilization worstUtilization = _outsideTheZone.TryGetValue(worst.Value.Item3, out TendonsOutsideBand? outsideBand) && double.IsPositiveInfinity(worst.Value.Item2)
+        RowUtilization worstUtilization = _outsideTheZone.TryGetValue(worst.Value.Item3, out TendonsOutsideBand outsideBand) && double.IsPositiveInfinity(worst.Value.Item2)
             ? new RowUtilization.Unbounded(new UnboundedCause.Stated(
                 MinReinforcementCrackControlCopy.NoBondedTendonInTheTensileZone(
                     outsideBand.BandDepth, outsideBand.NearestTendonDepth, worst.Value.Item3.As_min!.Value),

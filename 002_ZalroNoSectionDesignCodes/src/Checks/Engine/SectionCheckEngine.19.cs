@@ -4,10 +4,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using ZalroNo.DesignCodes.EC2.SingleCrossSection;
-using ZalroNo.DesignCodes.EC2.SingleCrossSection.SLS;
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.DesignCodes.CriticalEffects;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
@@ -55,23 +52,23 @@ public static partial class SectionCheckEngine
             return InTheUncrackedStagedState(section, band, apEff_mm2);
         }
 
-        // K1 is 1.0 only when every strand of the band is bonded; one unbonded strand drops it to
-        // 0.75. FpEff sums only the bonded strands and is null when none is bonded.
+        // The stress in the crack is area-weighted over the band; the stress held at the proof
+        // stress reads only the bonded strands and is null when none is bonded.
         return new SlsMinReinforcementCrackControlCalculator.TendonsAtCracking(
             ApEff_mm2: apEff_mm2,
             Xi: xi,
             PreTensioned: preTensioned,
-            K1: band.All(t => t.Strand.IsBonded) ? 1.0 : 0.75,
-            MeasuredWhen: MeasuredWhen(),
-            TensileZoneArea_mm2: tensileZone.WithinTendonReach(band.Select(t => t.Strand.Geom)).SquareMillimeters,
-            Proof_MPa: proof_MPa,
-            FpEff_MPa: band.Any(t => t.Strand.IsBonded) ? band.Where(t => t.Strand.IsBonded).Sum(t => stressInTheCrackOf(t.Strand).Megapascals) : null,
-            DiameterStep: band.Select(t => EffectiveTensionDepthRule.TendonDiameterStep(t.Strand)).MaxBy(phi => phi.Evaluate()))
+            SigmaPCracking_MPa: band.Sum(t => stressInTheCrackOf(t.Strand).Megapascals * t.Strand.Area.SquareMillimeters) / apEff_mm2,
+            AtZeroConcreteStrain: MeasuredWhen(),
+            ActWithinReach_mm2: tensileZone.WithinTendonReach(band.Select(t => t.Strand.Geom)).SquareMillimeters,
+            ProofStress_MPa: proof_MPa,
+            HeldAtProofStress_MPa: band.Any(t => section.BondedStrandGeometries.Contains(t.Strand)) ? band.Where(t => section.BondedStrandGeometries.Contains(t.Strand)).Sum(t => Math.Min(stressInTheCrackOf(t.Strand).Megapascals, proof_MPa) * t.Strand.Area.SquareMillimeters) / band.Where(t => section.BondedStrandGeometries.Contains(t.Strand)).Sum(t => t.Strand.Area.SquareMillimeters) : null,
+            PhiP: band.Select(t => EffectiveTensionDepthRule.TendonDiameterStep(t.Strand)).MaxBy(phi => phi.Evaluate()))
         {
             // StrandCount counts bonded and unbonded strands alike. The per-strand area is taken
             // from the first strand, and only when all strands are bonded.
             StrandCount = band.Count,
-            AreaPerStrand_mm2 = band.All(t => t.Strand.IsBonded) ? band[0].Strand.Area.SquareMillimeters : null
+            AreaPerStrand_mm2 = band.All(t => section.BondedStrandGeometries.Contains(t.Strand)) ? band[0].Strand.Area.SquareMillimeters : null
         };
     }
 
@@ -96,8 +93,8 @@ public static partial class SectionCheckEngine
         var bars = barAreas.ToList();
         return bars.Count == 0 ? null
             : new SlsMinReinforcementCrackControlCalculator.BarsInTheZone(
-                Area_mm2: bars.Sum(area => area.SquareMillimeters),
-                Diameter_mm: bars.Max(area => area.DiameterOf().Millimeters)) { Sizes = BarSizes(bars) };
+                As_mm2: bars.Sum(area => area.SquareMillimeters),
+                PhiS_mm: bars.Max(area => area.DiameterOf().Millimeters)) { Sizes = BarSizes(bars) };
     }
 
     /// <summary>The lumped reinforcement whose centroid lies within the height spanned by the tensile zone's
@@ -120,7 +117,7 @@ public static partial class SectionCheckEngine
     private static ImmutableArray<SlsMinReinforcementCrackControlCalculator.BarSize> BarSizes(IEnumerable<Area> barAreas) =>
         [.. barAreas.GroupBy(area => Math.Round(area.DiameterOf().Millimeters, 1))
                     .OrderByDescending(size => size.Key)
-                    .Select(size => new SlsMinReinforcementCrackControlCalculator.BarSize(Count: size.Count(), Diameter_mm: size.Key))];
+                    .Select(size => new SlsMinReinforcementCrackControlCalculator.BarSize(Count: size.Count(), Phi_mm: size.Key))];
 
     /// <summary>The band's zero-concrete-strain state read in the uncracked staged state: its area-weighted
     /// stress, its stiffness per unit area, and the stiffness-weighted offset of its change from zero
@@ -133,11 +130,11 @@ public static partial class SectionCheckEngine
         // both strands gives 100·300 / 58.5e6 ≈ 0.000513.
         double nOfAp = band.Sum(t => t.Strand.Material.ElasticModulus.Megapascals * t.Strand.Area.SquareMillimeters);
         return new TendonStressAtZeroConcreteStrain(
-            releaseStrain: Pressure.FromMegapascals(band.Sum(t => t.Stress.Megapascals * t.Strand.Area.SquareMillimeters) / apEff_mm2),
-            bandAt_MPa: Pressure.FromMegapascals(nOfAp / apEff_mm2),
-            changeOffset_MPa: band.Sum(t => -t.ChangeFromZeroConcreteStrain.Megapascals * t.Strand.Area.SquareMillimeters) / nOfAp,
-            statedUnder: TendonStressAtZeroConcreteStrain.StatedUnderOf(section),
-            appliedTo: TendonStressAtZeroConcreteStrain.AppliedToOf(section))
+            SigmaPm: Pressure.FromMegapascals(band.Sum(t => t.Stress.Megapascals * t.Strand.Area.SquareMillimeters) / apEff_mm2),
+            Ep: Pressure.FromMegapascals(nOfAp / apEff_mm2),
+            CompressiveConcreteStrain: band.Sum(t => -t.ChangeFromZeroConcreteStrain.Megapascals * t.Strand.Area.SquareMillimeters) / nOfAp,
+            StatedUnder: TendonStressAtZeroConcreteStrain.StatedUnderOf(section),
+            AppliedTo: TendonStressAtZeroConcreteStrain.AppliedToOf(section))
         {
             // This marks the reading as the staged one, as opposed to the area-weighted reading
             // built from the strands alone.
@@ -187,8 +184,8 @@ public static partial class SectionCheckEngine
         // On equal utilisation, MaxBy keeps the first tendon in report order.
         var governing = tendons.MaxBy(tendon => tendon.result.UtilizationRatio);
         return ctx.Row(governing.result.UtilizationRatio,
-            rowName: governing.tendon.TendonName, combinationId: governing.tendon.TendonId,
-            designValues: governing.result, calculationNotes: governing.result.CalculationNotes);
+            governingLoadCaseName: governing.tendon.TendonName, governingLoadCaseId: governing.tendon.TendonId,
+            popup: governing.result, calculationNotes: governing.result.CalculationNotes);
     }
 
     private static DesignCheckResult EvaluatePrestressTransferConcreteCheck(SectionCheckInput basis, RichResultsBuilder rich, SectionPrestress prestress, StageContext.Transfer stage)
@@ -227,7 +224,7 @@ public static partial class SectionCheckEngine
     private static DesignCheckResult EvaluateSlsPrestressTendonStressCheck(SectionCheckInput basis, RichResultsBuilder rich, SectionPrestress prestress, CancellationToken ct)
     {
         var ctx = CheckContext<SectionCheckInput, IDesignCase>.For(basis, rich, DesignCheckType.SlsPrestressTendonStress);
-        var slsLoadCases = ctx.EvaluatedCases(LimitState.Service);
+        var slsLoadCases = ctx.EvaluatedCases(LimitState.SLS_Characteristic);
         // With no service combination, nothing can govern, so the check reports missing input
         // before the staging is resolved.
         if (slsLoadCases.Count == 0)
@@ -240,7 +237,7 @@ public static partial class SectionCheckEngine
             SectionStaging.Composite composite =>
                 StagedRow(ctx, basis, composite, slsLoadCases,
                     stresses => EvaluateSlsTendonStressFor(prestress, stresses),
-                    nothingCounted: "Tendon stress could not be evaluated for any SLS case.", ct),
+                    unresolvedCaveat: "Tendon stress could not be evaluated for any SLS case.", ct),
             // The staging cannot be resolved yet — report the missing input.
             SectionStaging.Waiting waiting => ctx.MissingInput(waiting.Reason),
             _ => Evaluate(),

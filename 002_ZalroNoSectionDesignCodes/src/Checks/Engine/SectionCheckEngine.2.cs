@@ -1,7 +1,6 @@
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.Analysis.Checks;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
 using ZalroNo.Section.DesignCodes.Common;
@@ -176,7 +175,7 @@ public static partial class SectionCheckEngine
                         return ctx.NotImplemented(Copy.FireCheckCopy.LoadLevelAboveTables(loadLevel.Evaluate(), load.Name));
                     }
                     axisDistance = reading.Continuous(steel, new LimitCheck("Load level in fire", loadLevel,
-                        LimitOperator.LessThanOrEqual, new Const(TableLoadLevel, null), "EN 1992-1-2 §5.2(3)"));
+                        LimitOperator.LessOrEqual, new Const(TableLoadLevel, null), "EN 1992-1-2 §5.2(3)"));
                 }
                 else
                 {

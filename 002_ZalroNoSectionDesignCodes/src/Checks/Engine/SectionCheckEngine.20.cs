@@ -3,20 +3,14 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 using System.Collections.Immutable;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using ZalroNo.DesignCodes.Verdict;
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.Analysis.Integral;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
-using ZalroNo.Section.DesignCodes.Checks.ULS;
 using ZalroNo.Section.DesignCodes.EN1168;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.Reinf;
-using ZalroNo.Section.DomainObjects.Results;
-using ZalroNo.Section.Exceptions;
 using UnitsNet;
 using UnitsNet.Units;
 
@@ -173,8 +167,8 @@ public static partial class SectionCheckEngine {
         if (governingCase == null) {
             return context.CouldNotEvaluateGeometryRow(
                 PrestressCopy.NoCaseForDecompression(EvaluatedCombinationProjection.Word(evaluatedState).ToLowerInvariant()),
-                codePrescribedHasCombinations, combinationSetting: combinationSetting,
-                codePrescribedState: requirement.CodePrescribed);
+                codePrescribedHasCombinations, evaluatedCombination: combinationSetting,
+                codePrescribedLimitState: requirement.CodePrescribed);
         }
 
         // The controlling case rendering its own tensile stress and the limit it is held against.
@@ -186,18 +180,18 @@ public static partial class SectionCheckEngine {
         if (governingStaged is { } governing) {
             requirement_result = EC2DecompressionCalculator.CheckStagedDecompression(
                 governing, tensileLimit, requirement,
-                combination: sectionSide, caseName: governingCase.Name, location: requirement_location);
+                checkedUnder: sectionSide, governingCaseName: governingCase.Name, criticalFibre: requirement_location);
         } else {
             requirement_result = EC2DecompressionCalculator.CheckDecompression(
-                governingTension, tensileLimit, requirement, combination: sectionSide, caseName: governingCase.Name,
-                location: requirement_location);
+                governingTension, tensileLimit, requirement, checkedUnder: sectionSide, governingCaseName: governingCase.Name,
+                criticalFibre: requirement_location);
         }
 
         return context.Row(
             requirement_result.UtilizationRatio, governingCase.Name, governingCase.Id, popup: requirement_result,
             evaluatedCombination: EvaluatedCombinationProjection.Disclosure(combinationSetting, evaluatedState,
                 requirement.CodePrescribed, context.Identity.Ec2Paragraph),
-            combinationSetting: combinationSetting, codePrescribedState: requirement.CodePrescribed,
+            evaluatedCombination: combinationSetting, codePrescribedLimitState: requirement.CodePrescribed,
             codePrescribedHasCombinations: codePrescribedHasCombinations);
     }
 
@@ -529,10 +523,10 @@ public static partial class SectionCheckEngine {
         // Every shape other than hollow core yields no row. A shape missing from the switch throws
         // SwitchExpressionException.
         var productShape = basis.Project.Shape switch {
-            SectionShape.K1Mark or SectionShape.K1and2 or SectionShape.K2Mark or SectionShape.RectangularSlab
-            or SectionShape.L or SectionShape.T or SectionShape.Rectangular
+            SectionShape.Circular or SectionShape.TSection or SectionShape.InvertedT or SectionShape.SlabStrip
+            or SectionShape.IGirder or SectionShape.CustomOutline or SectionShape.Rectangular
                 => false,
-            SectionShape.HollowCoreSlab => true
+            SectionShape.HollowCore => true
         };
 
         if (!productShape) {

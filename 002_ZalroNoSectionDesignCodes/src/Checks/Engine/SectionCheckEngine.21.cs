@@ -6,7 +6,7 @@ using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.CreepShrinkage;
 using ZalroNo.Section.DesignCodes.Eurocode2.Materials;
 using ZalroNo.Section.DesignCodes.Eurocode2.Restraint;
-using ZalroNo.Section.DesignCodes.Eurocode2.Restraint.RestraintFactor;
+using static ZalroNo.Section.DesignCodes.Eurocode2.Restraint.RestraintFactor;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Eurocode2.Versions;
 using ZalroNo.Section.DomainObjects.Formatting;

@@ -6,27 +6,14 @@ using ZalroNo.Section.DesignCodes.Checks.Copy;
 using ZalroNo.Section.DesignCodes.Checks.Profiling;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
-using ZalroNo.Section.DesignCodes.Eurocode2.Diagnostics;
-using ZalroNo.Section.DesignCodes.Eurocode2.Fire;
-using ZalroNo.Section.DesignCodes.Eurocode2.Bond;
-using ZalroNo.Section.DesignCodes.Eurocode2.HoleOpening;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
-using ZalroNo.Section.DesignCodes.Eurocode2.Products;
-using ZalroNo.Section.DesignCodes.Eurocode2.Ranking;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
-using ZalroNo.Section.DesignCodes.Eurocode2.SLS.PrestressStages;
-using ZalroNo.Section.DesignCodes.Eurocode2.Tension;
-using ZalroNo.Section.DesignCodes.Eurocode2.Titles;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 using ZalroNo.Section.DesignCodes.Eurocode2.Versions;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DesignCodes.Eurocode2.Bending;
-using ZalroNo.Section.DesignCodes.Diagnostics;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DesignCodes.Eurocode2.FlangeShear;
-using ZalroNo.Section.DesignCodes.Eurocode2.ChordAdequacy;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 
@@ -105,7 +92,7 @@ public static partial class SectionCheckEngine
 
         // Torsion, its interaction with shear and the torsion links run only for members that
         // carry more than one-way actions.
-        if (!input.Project.MemberType.CarriesOnlyOneWayActions())
+        if (!DesignActions.CarriesOnlyOneWayActions(input.Project.MemberType))
         {
             using (profiler.Stage(DesignCheckStage.UlsTorsion))
             {

@@ -8,7 +8,6 @@ using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
-using ZalroNo.Section.DesignCodes.Eurocode2.CrackWidth;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Fire;
@@ -60,7 +59,7 @@ public static partial class SectionCheckEngine
         // floor or one with the same sense needs nothing.
         if (floor is null || floor.Sense == floored.EccentricityFloor?.Sense)
             return null;
-        return MinimumEccentricityDisclosure.For(floor, units, axes, floored: true);
+        return MinimumEccentricityDisclosure.For(floor, units, axes, momentIsMeasuredAgainstCapacity: true);
     }
 
     private static (string?, string?) ShearRowDisclosure(
@@ -332,11 +331,11 @@ public static partial class SectionCheckEngine
         if (!basis.Project.HasReinforcement)
             return context.MissingInput(NoReinforcementReason);
 
-        var cases = context.EvaluatedCases(LimitState.SlsCharacteristic);
+        var cases = context.EvaluatedCases(LimitState.SLS_Characteristic);
         if (cases.Count == 0)
             return context.MissingInput(MissingInputReason.Combination(
-                LimitState.SlsCharacteristic,
-                EvaluatedCombinationProjection.MissingCombinationMessage(LimitState.SlsCharacteristic)));
+                LimitState.SLS_Characteristic,
+                EvaluatedCombinationProjection.MissingCombinationMessage(LimitState.SLS_Characteristic)));
 
         // fct,eff is taken as fctm.
         var fctEff_MPa = basis.ConcreteGrade.Fctm_MPa.Value;
@@ -367,14 +366,14 @@ public static partial class SectionCheckEngine
     /// </summary>
     private static bool HasTwoSideFaces(SectionShape shape) => shape switch
     {
-        SectionShape.Rectangle => true,
-        SectionShape.Circle => false,
-        SectionShape.TBeam => true,
-        SectionShape.IBeam => true,
-        SectionShape.LBeam => true,
+        SectionShape.Rectangular => true,
+        SectionShape.Circular => false,
+        SectionShape.TSection => true,
+        SectionShape.IGirder => true,
+        SectionShape.SlabStrip => true,
         SectionShape.InvertedT => true,
         SectionShape.HollowCore => false,
-        SectionShape.Custom => false,
+        SectionShape.CustomOutline => false,
     };
 
     private static DesignCheckResult CalculateSlabStripFireThicknessCheck(

@@ -1,19 +1,14 @@
 using System.Collections.Immutable;
 using System.Runtime.CompilerServices;
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.DesignCodes.CrossSection;
 using ZalroNo.Section.DesignCodes.Eurocode2;
-using ZalroNo.Section.DesignCodes.Eurocode2.PrestressLosses;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Common;
 using ZalroNo.Section.DesignCodes.Fire;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DesignCodes.Results;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.SectionDesign;
-using ZalroNo.Section.DomainObjects.SectionGeometry;
 using UnitsNet;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
@@ -173,10 +168,10 @@ public static partial class SectionCheckEngine
                 LimitChecks = new[]
                 {
                     new LimitCheck(
-                        Label: "Load level in fire",
-                        Lhs: loadLevel,
-                        Operator: LimitOperator.LessThanOrEqual,
-                        Rhs: new Const(TableLoadLevel),
+                        Description: "Load level in fire",
+                        Subject: loadLevel,
+                        Op: LimitOperator.LessOrEqual,
+                        Limit: new Const(TableLoadLevel),
                         EurocodeRef: "EN 1992-1-2 §5.2(3)"),
                 }.Concat(result.LimitChecks).ToArray(),
             };
@@ -184,7 +179,7 @@ public static partial class SectionCheckEngine
         // Every case has an entry in results, because the loop returns before ranking if any case
         // fails.
         return CheckRunner<SectionCheckInput, IDesignCase>.RankToRowRequired(ctx, fireCases, lc => results[lc.Id],
-            governingNotes: string.Join(" ", Enumerable.Concat(
+            detailNote: string.Join(" ", Enumerable.Concat(
                 notes,
                 ["Read as continuous: redistribution at normal temperature at most 15 % "
                  + "(EN 1992-1-2 §5.7.3(2)) and top steel over each support to 0.3 $l_{eff}$ by Eq. (5.11) "
@@ -247,7 +242,7 @@ public static partial class SectionCheckEngine
 
         DesignCheckResult row = CheckRunner<SectionCheckInput, IDesignCase>.RankToRowRequired(ctx, fireCases,
             lc => results[lc.Id],
-            governingNotes: string.Join(" ", Enumerable.Concat(notes,
+            detailNote: string.Join(" ", Enumerable.Concat(notes,
                 ["The steel stress divides by the cold bending resistance the bending row reads at this section."])),
             ct: ct);
         // A bond is attached only when the governing case has a reading and that reading yields a
@@ -339,7 +334,7 @@ public static partial class SectionCheckEngine
     {
         var stress = history.Stress.ToBuilder();
         var outcomes = history.CaseOutcomes.ToBuilder();
-        foreach (IDesignCase lc in basis.LoadCases.Where(lc => lc.LimitState == LimitState.QuasiPermanent))
+        foreach (IDesignCase lc in basis.LoadCases.Where(lc => lc.LimitState == LimitState.SLS_QuasiPermanent))
         {
             ct.ThrowIfCancellationRequested();
             // Cases with no prior stress keep their existing outcome and are not re-read.

@@ -1,10 +1,5 @@
-using ZalroNo.Section.DesignCodes.Checks.Geometry;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DesignCodes.Checks.Aggregated;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
-using ZalroNo.Section.DesignCodes.Checks.Eurocode2;
-using ZalroNo.Section.DesignCodes.Checks.LoadsCheck;
-using ZalroNo.Section.DesignCodes.Eurocode2.Ductility;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
@@ -12,8 +7,6 @@ using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.Sections;
-using ZalroNo.Section.DesignCodes.Eurocode2.Common;
 using ZalroNo.Section.Analysis;
 using MathNet.Numerics.LinearAlgebra;
 using UnitsNet;
@@ -219,64 +212,47 @@ public static partial class SectionCheckEngine
         if (section is null)
             return ctx.MissingInput(SectionUnavailableReasonFor(ctx.Basis));
 
+        var minimumEccentricityMode = project.MinimumEccentricity;
+        UlsDesignActions ActionsOf(IDesignCase lc) => UlsDesignActions.For(lc, section, memberType, minimumEccentricityMode);
+
         // Zero torsion everywhere is NothingToCheck.
-        if (!ulsLoadCases.Any(lc => designCode.GetDesignForces(lc).T_Ed.NewtonMeters != 0))
+        if (!ulsLoadCases.Any(lc => ActionsOf(lc).T.NewtonMeters != 0))
         {
             // The test is exact, so any non-zero torque in any case goes on to the check.
             return ctx.NothingToCheck("Torsion is zero in every ULS combination.");
         }
 
-        // Shared across every case: the concrete's f_ck, the project's cotθ limit and the minimum
-        // eccentricity; the stirrup ductility class and the wall steel carry to every ranked case.
-        var baseTorsionOpts = new TorsionCalculationOptions(
-            Pressure.FromMegapascals(basis.ConcreteGrade.Fck_MPa),
-            null,
-            project.CotTheta,
-            true)
-            { LinkDuctility = project.LinkDuctility, WallSteel = project.WallSteel };
-
-        var minimumEccentricityMode = project.MinimumEccentricity;
-
-        // The torsion geometry and the link cage's distribution over it are stated once.
-        var torsionGeom = designCode.ExtractTorsionGeometry(section, LinkCoverOf(project), project.LinkCage.Value?.Outline);
+        // The torsion geometry, the cage's distribution over it and the options are the gates'.
+        var gates = GatesFor(basis);
         // Geometry that cannot be reduced for torsion is reported as not implemented, not as
         // missing input.
-        if (torsionGeom is null)
+        if (gates.TorsionGeometry is null)
             return ctx.NotImplemented(TorsionCheckCopy.NoSubSectionDecomposition(designCode.Version.TorsionClauses));
-        // The cage distribution is built once here, and only its loading by each case's T_Ed
-        // varies within the ranking.
-        var distribution = TorsionLinkCage.DistributionFor(project.LinkCage.Value, torsionGeom);
 
         var withheld = new LeverArmTally<SectionCheckInput, IDesignCase>();
         var scored = CheckRunner<SectionCheckInput, IDesignCase>.Rank(ctx, ulsLoadCases, lc =>
         {
-            var forces = designCode.GetDesignForces(lc);
-            // When the loaded distribution yields a wave, it supplies the mean-θ kernel. Otherwise
-            // only the nominal skin is added to the shared options.
-            var opts = LoadedDistribution.Wave(distribution, forces.T_Ed)
-                .Match(
-                    w => baseTorsionOpts with { NominalSkin = basis.WallSkinForTorsion, MeanThetaKernel = w },
-                    () => baseTorsionOpts with { NominalSkin = basis.WallSkinForTorsion });
-
-            var inputs = new LoadedTorsionSectionInput(torsionGeom.BHollowGirder(), FpoMinimumFraction: torsionGeom.TeeFpoEpsilonOOZero);
-            var result = designCode.CalculateSectionTorsion(forces, basis.ConcreteGrade, minimumEccentricityMode, inputs, opts);
-
-            // A load case outside the section's torsion applicability is withheld from the ranking,
-            // its caveat kept by the tally.
-            if (result is SectionTorsionResult.LoadedOutsideSpine)
-            {
-                withheld.Withhold(lc, TorsionCheckCopy.GirderSpineEmpty(designCode.Version.TorsionClauses.Torque.InSectionSide ?? "EC2 §6.3.2.(4) (wall shear calculation)"));
-                // Returning null keeps the case out of the ranking, and its caveat stays with the
-                // tally.
+            var forces = ActionsOf(lc);
+            if (!forces.CarriesTorsion())
                 return null;
+            // A load case whose axial stress the torsion capacity refuses is withheld from the
+            // ranking, its caveat kept by the tally.
+            switch (gates.TorsionOutcome(forces))
+            {
+                case TorsionCapacityOutcome.Stated stated:
+                    return TorsionDesignResult.For(Torque.FromKilonewtonMeters(Math.Abs(forces.T.KilonewtonMeters)), stated.Capacity);
+                case TorsionCapacityOutcome.AxialStressNotBelowFcd refused:
+                    withheld.Withhold(lc, TorsionCheckCopy.AxialStressNotBelowFcd(refused));
+                    return null;
+                default:
+                    throw new InvalidOperationException();
             }
-            return result;
         }, GoverningPick.FirstEvaluated, ct);
         var governingPick = scored is { } pick ? (pick.Item1, pick.Item2) : ((IDesignCase, double)?)null;
         // The tally weighs the withheld cases against the ranked pick. When it withholds, the row
         // carries that case's name and caveat, not a utilization.
         if (withheld.Decide(governingPick) is LeverArmVerdict<IDesignCase>.Withheld withheldCase)
-            return ctx.CouldNotEvaluate(withheldCase.Case.Name, withheldCase.Case.Id, withheldCase.Caveat);
+            return ctx.CouldNotEvaluate(withheldCase.Case.Name, withheldCase.Case.Id, withheldCase.Caveat, false, null, withheldCase.DetailNote);
         var (governingLc, governingRatioRaw, governing) = scored.Value;
 
         // An unbounded ratio, as from a zero torsion resistance, is reported with the
@@ -310,8 +286,10 @@ public static partial class SectionCheckEngine
         if (section is null)
             return ctx.MissingInput(SectionUnavailableReasonFor(ctx.Basis));
 
+        var minimumEccentricityMode = project.MinimumEccentricity;
+        UlsDesignActions ActionsOf(IDesignCase lc) => UlsDesignActions.For(lc, section, memberType, minimumEccentricityMode);
         // The no-load branches read the load cases alone.
-        var ulsDesignActions = ulsLoadCases.Select(lc => basis.DesignCode.GetDesignForces(lc)).ToList();
+        var ulsDesignActions = ulsLoadCases.Select(ActionsOf).ToList();
         // Zero torsion is reported before zero shear. When both occur, the torsion message wins.
         bool hasShear = ulsDesignActions.Any(a => a.CarriesShear());
         if (!ulsDesignActions.Any(a => a.CarriesTorsion()))
@@ -335,8 +313,6 @@ public static partial class SectionCheckEngine
                 gateSum);
         }
 
-        var minimumEccentricityMode = project.MinimumEccentricity;
-
         // Each ranked case's design actions and per-axis interactions are kept for the row.
         var governingArms = new Dictionary<IDesignCase, UlsDesignActions>(ReferenceEqualityComparer.Instance);
         var gates = GatesFor(basis);
@@ -347,37 +323,54 @@ public static partial class SectionCheckEngine
         var neglectGate = gates.NeglectGate;
         var interactions = new Dictionary<(Guid CaseId, ShearAxis Axis), CombinedShearTorsionResult>();
         var levers = new LeverArmTally<SectionCheckInput, IDesignCase>();
+        CombinedShearTorsionOutcome? AxisInteraction(UlsDesignActions actions, ShearAxis axis, CalcValue<Force> V_axis, Torque T_Ed)
+        {
+            // A null gate or a neglecting gate leaves the axis unevaluated (null), not zero.
+            if (gates.AxisGate(actions, V_axis, T_Ed, gates.GateShearCaps(actions, axis)) is not { } g || gates.Neglects(g))
+                return null;
+            return gates.CombinedShearTorsion(V_axis, T_Ed, gates.ShearOptions(axis) with
+            {
+                TensilePartitionOverride = gates.ResistancePartition(actions, axis)
+            }, actions);
+        }
+
         var screen = CheckRunner<SectionCheckInput, IDesignCase>.Rank(ctx, ulsLoadCases, lc =>
         {
-            var forces = basis.DesignCode.GetDesignForces(lc);
-            // The case's section-force decomposition: a noted case is withheld from the ranking.
-            var loadedCaseSection = LoadedDistribution.CaseSection(gates.TorsionGeometry, forces);
-            switch (loadedCaseSection)
+            var forces = ActionsOf(lc);
+            if (!forces.CarriesTorsion() || !forces.CarriesShear())
+                return null;
+            // A case the torsion capacity refuses, or whose lever arm does not converge, is
+            // withheld from the ranking.
+            if (gates.TorsionOutcome(forces) is TorsionCapacityOutcome.AxialStressNotBelowFcd refused)
             {
-                case LoadedCaseSection.Noted(_, _, var caveat):
-                    levers.Withhold(lc, caveat);
-                    return null;
-                case LoadedCaseSection.Ready ready:
-                    // The case's design actions are kept before the interactions, for the
-                    // reversed-floor note of whichever case governs.
-                    governingArms[lc] = ready.Bucket.Act(forces);
-                    // Per-axis interactions; the worst axis is the case's ranking value.
-                    var xInput = ShearTorsionDesignResult.BuildInput(ShearAxis.XAxis, minimumEccentricityMode, forces, loadedCaseSection.Section, loadedCaseSection.Opts)
-                        with { CotThetaQualification = basis.CotThetaQualification };
-                    var xInter = basis.DesignCode.CalculateCombinedShearTorsion(xInput);
-                    var yInput = ShearTorsionDesignResult.BuildInput(ShearAxis.YAxis, minimumEccentricityMode, forces, loadedCaseSection.Section, loadedCaseSection.Opts)
-                        with { CotThetaQualification = basis.CotThetaQualification };
-                    var yInter = basis.DesignCode.CalculateCombinedShearTorsion(yInput);
-                    interactions[(lc.Id, ShearAxis.XAxis)] = xInter;
-                    interactions[(lc.Id, ShearAxis.YAxis)] = yInter;
+                levers.Withhold(lc, TorsionCheckCopy.AxialStressNotBelowFcd(refused));
+                return null;
+            }
+            if (levers.Withholds(lc, gates.LeverArm(forces, ct)))
+                return null;
+            // The case's design actions are kept before the interactions, for the reversed-floor
+            // note of whichever case governs.
+            governingArms[lc] = forces;
+            // Only the magnitude of torque enters the interaction.
+            var T_Ed = Torque.FromKilonewtonMeters(Math.Abs(forces.T.KilonewtonMeters));
+            var demand = gates.Demands(forces);
+            var xInter = AxisInteraction(forces, ShearAxis.Vx, demand.For(ShearAxis.Vx), T_Ed);
+            var yInter = AxisInteraction(forces, ShearAxis.Vy, demand.For(ShearAxis.Vy), T_Ed);
+            if ((yInter as CombinedShearTorsionOutcome.TorsionRefused ?? xInter as CombinedShearTorsionOutcome.TorsionRefused) is { } axisRefused)
+            {
+                levers.Withhold(lc, TorsionCheckCopy.AxialStressNotBelowFcd(axisRefused.Refusal));
+                return null;
+            }
+            double? ratio = null;
+            foreach (var (axis, outcome) in new[] { (ShearAxis.Vx, xInter), (ShearAxis.Vy, yInter) })
+                if (outcome is CombinedShearTorsionOutcome.Stated stated)
+                {
+                    interactions[(lc.Id, axis)] = stated.Result;
                     // A case ranks by its worse axis. With x at 0.6 and y at 0.8, the case scores
                     // 0.8.
-                    return (double?)Math.Max(xInter.UsageFactor.Value, yInter.UsageFactor.Value);
-                default:
-                    // Only the noted and ready shapes are expected. Any other section shape stops
-                    // the check.
-                    throw new InvalidOperationException();
-            }
+                    ratio = Math.Max(ratio ?? double.NegativeInfinity, stated.Result.InteractionRatio);
+                }
+            return ratio;
         }, GoverningPick.FirstEvaluated, ct);
 
         if (screen is null)
@@ -385,7 +378,7 @@ public static partial class SectionCheckEngine
             // Nothing ranked. A withheld case withholds the row with its own caveat; otherwise the
             // neglect gate decides the row.
             if (levers.HasWithheld && levers.Decide(null) is LeverArmVerdict<IDesignCase>.Withheld leverWithheld)
-                return ItsCaveat(ctx.Basis, leverWithheld);
+                return ctx.CouldNotEvaluate(leverWithheld.Case.Name, leverWithheld.Case.Id, leverWithheld.Caveat, false, null, leverWithheld.DetailNote);
             switch (neglectGate)
             {
                 case TorsionNeglectGateApplicability.Withheld gateWithheld:
@@ -413,13 +406,17 @@ public static partial class SectionCheckEngine
             return ctx.NothingToCheck("Torsion may be neglected (EC2 6.3.2(5), Eq. 6.31).");
         }
 
-        // Both axis entries exist for every ranked case, because they were stored together before
-        // its value was returned.
-        return levers.Row(ctx, screen, lc => new LeverRow(0, lc, new Eq633Assembly
+        // The axis with the higher interaction ratio governs the row; a tie goes to Vy.
+        return levers.Row(ctx, screen, lc =>
         {
-            TEdRawExpr = interactions[(lc.Id, ShearAxis.XAxis)].T_Ed,
-            XAxis = interactions[(lc.Id, ShearAxis.XAxis)],
-            YAxis = interactions[(lc.Id, ShearAxis.YAxis)],
-        }, ReversedFloorNote(basis, governingArms[lc], lc.Id)), null);
+            var vy = interactions.GetValueOrDefault((lc.Id, ShearAxis.Vy));
+            var vx = interactions.GetValueOrDefault((lc.Id, ShearAxis.Vx));
+            var rank = vy is not null && (vx is null || vy.InteractionRatio >= vx.InteractionRatio) ? vy : vx!;
+            var utilization = RowUtilization.Of(rank.InteractionRatio, new UnboundedCause.InItsDeficitShape());
+            var detail = utilization is RowUtilization.Unbounded
+                ? TorsionCheckCopy.ZeroCombinedResistance(lc.Name)
+                : rank.NeglectGate is TorsionNeglectGateApplicability.Withheld gate ? TorsionCheckCopy.NeglectGateWithheld(gate) : null;
+            return new LeverRow(utilization, rank, LeverCaveats.Join(ReversedFloorNote(basis, ArmsOf(basis, governingArms, lc), governingArms[lc]), detail));
+        }, null);
     }
 }

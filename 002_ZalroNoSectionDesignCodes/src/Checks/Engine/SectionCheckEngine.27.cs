@@ -2,38 +2,21 @@ using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using MathNet.Numerics.LinearAlgebra;
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.DesignCodes.Checks.Catalog;
-using ZalroNo.Section.DesignCodes.Checks.Exports;
-using ZalroNo.Section.DesignCodes.Checks.Rows;
 using ZalroNo.Section.DesignCodes.Common;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
-using ZalroNo.Section.DesignCodes.Eurocode2.Buckling;
-using ZalroNo.Section.DesignCodes.Eurocode2.BondAnchorage;
-using ZalroNo.Section.DesignCodes.Eurocode2.Export;
-using ZalroNo.Section.DesignCodes.Eurocode2.LimitingCurvature;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
-using ZalroNo.Section.DesignCodes.Eurocode2.SpanDeflection;
-using ZalroNo.Section.DesignCodes.Eurocode2.StringerShearFlow;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 using ZalroNo.Section.DesignCodes.Fire;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DesignCodes.Masonry.WallCheck;
-using ZalroNo.Section.DesignCodes.Groundworks;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.Geometry.Builders;
-using ZalroNo.Section.NumericExtensions.UnitsNET;
 using Serilog;
 using Serilog.Context;
 using UnitsNet;
 using UnitsNet.Units;
-using ZalroNo.DesignCodes.Eurocodes.Eurocode1.Loads;
-using ZalroNo.Section.DesignCodes.ACI;
-using ZalroNo.Section.DesignCodes.Checks.Collectors;
 using ZalroNo.Section.DomainObjects.Geometry;
-using static ZalroNo.Section.DesignCodes.Eurocode2.Torsion.ContourAreaExpr.Mode;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 
@@ -60,9 +43,9 @@ public static partial class SectionCheckEngine
     /// μ_fi divides by the ULS compression, so without a compressing combination the fire check
     /// cannot be formed.
     /// </summary>
-    private static readonly MissingInputReason NoUlsCompressionReason = MissingInputReason.Combination(LimitState.Uls, "No ULS combination compresses the section, which $\\mu_{fi}$ divides by.");
-    internal static readonly MissingInputReason NoSlsCharacteristicCombinationReason = MissingInputReason.Combination(LimitState.SlsCharacteristic, "No characteristic SLS load combination: choose a characteristic SLS equation or enter the forces directly.");
-    internal static readonly MissingInputReason NoQuasiPermanentCombinationReason = MissingInputReason.Combination(LimitState.SlsQuasiPermanent, "No quasi-permanent SLS load combination: choose a quasi-permanent SLS equation or enter the forces directly.");
+    private static readonly MissingInputReason NoUlsCompressionReason = MissingInputReason.Combination(LimitState.ULS, "No ULS combination compresses the section, which $\\mu_{fi}$ divides by.");
+    internal static readonly MissingInputReason NoSlsCharacteristicCombinationReason = MissingInputReason.Combination(LimitState.SLS_Characteristic, "No characteristic SLS load combination: choose a characteristic SLS equation or enter the forces directly.");
+    internal static readonly MissingInputReason NoQuasiPermanentCombinationReason = MissingInputReason.Combination(LimitState.SLS_QuasiPermanent, "No quasi-permanent SLS load combination: choose a quasi-permanent SLS equation or enter the forces directly.");
     internal static readonly MissingInputReason NoReinforcementReason = MissingInputReason.Reinforcement("No reinforcement has been added.");
     internal static readonly MissingInputReason NoSlabLayersReason = MissingInputReason.SlabReinforcementLayers("No slab reinforcement layers have been entered.");
     internal static readonly MissingInputReason SectionUnavailableReason = MissingInputReason.AnalysableSection("The section could not be built from the geometry and reinforcement entered.");
@@ -96,7 +79,7 @@ public static partial class SectionCheckEngine
     };
 
     internal static readonly MissingInputReason NoUlsCombinationReason =
-            MissingInputReason.Combination(LimitState.Uls, "No ULS load combination: choose a ULS equation or enter the forces directly.");
+            MissingInputReason.Combination(LimitState.ULS, "No ULS load combination: choose a ULS equation or enter the forces directly.");
     private static readonly MissingInputReason NoShearForceReason = MissingInputReason.ShearForce("No shear force has been entered.");
     private sealed partial record BeamFireOutline(
         double B, double H, double A_c, double X_left, double X_right, bool IsTSection,
@@ -173,15 +156,15 @@ public static partial class SectionCheckEngine
             var top = (overhang, overall, overhang + flange, overall);
             // The ledge faces are added only when they have length, so DistanceToSegment never
             // gets a zero-length segment from them.
-            var outline = new List<(double X1, double Y1, double X2, double Y2)>
-            {
+            List<(double X1, double Y1, double X2, double Y2)> outline =
+            [
                 (0, 0, stem, 0), (stem, 0, stem, lowerDepth),
-                .. overhang + flange < stem ? new[] { (stem, lowerDepth, overhang + flange, lowerDepth) } : [],
+                .. (overhang + flange < stem ? new[] { (stem, lowerDepth, overhang + flange, lowerDepth) } : []),
                 (overhang + flange, lowerDepth, overhang + flange, overall),
                 (overhang, overall, overhang, lowerDepth),
-                .. overhang > 0 ? new[] { (overhang, lowerDepth, 0, lowerDepth) } : [],
+                .. (overhang > 0 ? new[] { (overhang, lowerDepth, 0, lowerDepth) } : []),
                 (0, lowerDepth, 0, 0),
-            };
+            ];
             // ThreeSides leaves out the top face and AllSides adds it back. The inverted T is kept
             // as BottomFlange, and IsTSection stays false.
             return new BeamFireOutline(
@@ -230,7 +213,7 @@ public static partial class SectionCheckEngine
     /// η_fi divides by a ULS moment of the same sense as the fire combination. A moment of opposite
     /// sense does not count.
     /// </summary>
-    private static readonly MissingInputReason NoUlsMomentForLoadLevelReason = MissingInputReason.Combination(LimitState.Uls, "No ULS combination carries a moment in the fire combination's sense, which $\\eta_{fi}$ divides by.");
+    private static readonly MissingInputReason NoUlsMomentForLoadLevelReason = MissingInputReason.Combination(LimitState.ULS, "No ULS combination carries a moment in the fire combination's sense, which $\\eta_{fi}$ divides by.");
     private static readonly MissingInputReason NoSupportConditionReason = MissingInputReason.SupportCondition("No support condition is set.");
     private static readonly FireRow SlabCompressionRow = new("Fire resistance, wall", true);
     private static readonly ConditionalWeakTable<SectionCheckInput, ShearGates> ShearGatesByInput = new();

@@ -1,38 +1,9 @@
 using System.Runtime.CompilerServices;
-using ZalroNo.Section.DesignCodes.Checks.ApplicationStage;
 using ZalroNo.Section.DesignCodes.Common;
-using ZalroNo.Section.DesignCodes.Checks.Support;
-using ZalroNo.Section.DesignCodes.Checks.Verdicts;
-using ZalroNo.Section.DesignCodes.EN1992_1_1;
-using ZalroNo.Section.DesignCodes.EN1992_1_2;
-using ZalroNo.Section.DesignCodes.EN1992_1_2.BeamTables;
-using ZalroNo.Section.DesignCodes.EN1992_1_2.Einlegetabelle;
-using ZalroNo.Section.DesignCodes.EN1992_1_2.PwTables;
-using ZalroNo.Section.DesignCodes.EN1992_1_2.Tables;
 using ZalroNo.Section.DesignCodes.Fire;
-using ZalroNo.Section.DomainObjects.Intersections;
-using ZalroNo.Section.DomainObjects.Steel;
-using ZalroNo.Section.DomainObjects.Reinforcement;
-using ZalroNo.Section.DomainObjects.Reinforcement.Collections;
-using ZalroNo.Section.DomainObjects.Intersections.Collections;
-using ZalroNo.Section.MaterialLaw.Normative.ConcreteLaws.EN1992_1_1;
-using ZalroNo.Section.MaterialLaw.Normative.ConcreteLaws.EN1992_1_1.Compression;
-using ZalroNo.Section.MaterialLaw.Normative.ConcreteLaws.EN1992_1_2;
-using ZalroNo.Section.MaterialLaw.Normative.ConcreteLaws.EN1992_1_1.Tension;
-using ZalroNo.Section.MaterialLaw.Normative.ConverterToRebarHysteresis.EN1992_1_1.ReinforcementLaw.Models;
-using ZalroNo.Section.NumericExtensions.Polygons;
-using ZalroNo.Section.NumericExtensions.Spatial.Polygons;
 using UnitsNet;
 using UnitsNet.Units;
-using SizeConfig = ZalroNo.Section.DesignCodes.EN1992_1_2.Tables.BeamSizeTable.Config;
-using ZalroNo.Section.DesignCodes.EN1992_1_2.BeamTables.Configs;
-using ZalroNo.Section.DesignCodes.Checks.Rc;
-using static ZalroNo.Section.DesignCodes.Checks.Rc.BeamConcreteVerification;
-using static ZalroNo.Section.DesignCodes.Checks.Rc.BeamJBearing;
-using DesignProps = ZalroNo.Section.DesignCodes.EN1992_1_2.BeamTables.BeamProperties;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Intervals;
-using ZalroNo.Section.MaterialLaw.Normative.ReinforcementLawEC2;
 using Serilog;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
@@ -102,11 +73,15 @@ public static partial class SectionCheckEngine
 
             return Assemble(SupportCondition.SimplySupported, b_tab, [], a_tab =>
             [
-                .. counted.Bars.Count <= 0 ? [] : Read(a_tab, barTheta!, counted.Bars, counted.BarNotation,
+                .. counted.Bars.Count <= 0 ? [] : Read(a_tab, new FireAxisAdjustment.ByCriticalTemperature(barTheta!, FireBeamTable.A_R30(b_tab)), counted.Bars, counted.BarNotation,
                     SupportCondition.SimplySupported),
-                .. counted.Tendons.Count <= 0 ? [] : Read(a_tab, tendonTheta!, counted.Tendons, counted.TendonNotation,
+                .. counted.Tendons.Count <= 0 ? [] : Read(a_tab, new FireAxisAdjustment.ByCriticalTemperature(tendonTheta!, FireBeamTable.A_R30(b_tab)), counted.Tendons, counted.TendonNotation,
                     SupportCondition.SimplySupported)
             ]);
+
+            // The steel's critical temperature from Figure 5.1 under this demand.
+            StepExpr? BarDistance(FireSteel steel, FireSteelNotation notation) =>
+                FireAxisDistance.CriticalTemperature(demand, steel, Gamma_s, premise, notation);
         }
 
         /// <summary>

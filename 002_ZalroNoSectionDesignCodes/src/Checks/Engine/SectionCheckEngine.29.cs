@@ -1,26 +1,17 @@
 using System.Collections.Concurrent;
 
-using ZalroNo.Design.Analysis.Sections;
-using ZalroNo.Section.DesignCodes.Checks.Reporting;
 using ZalroNo.Section.DesignCodes.Common;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
-using ZalroNo.Section.DesignCodes.Eurocode2.Cracking;
-using ZalroNo.Section.DesignCodes.Eurocode2.Deformations;
-using ZalroNo.Section.DesignCodes.Eurocode2.Reinforcement;
-using ZalroNo.Section.DesignCodes.Eurocode2.Reinforcement.BendingStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
-using ZalroNo.Section.DesignCodes.Eurocode2.SupportRegions;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 using ZalroNo.Section.DesignCodes.Fire;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DesignCodes.Output;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Formatting;
 using ZalroNo.Section.DomainObjects.Materials;
 
 using BeamFireExposure = ZalroNo.Section.DesignCodes.Fire.BeamFireExposure;
-using FireBar = ZalroNo.Section.DesignCodes.Fire.LongitudinalBarArrangement;
-using RectangularFireOutline = ZalroNo.Section.DesignCodes.Fire.Members.FireOutline;
+using RectangularFireOutline = ZalroNo.Section.DesignCodes.Checks.Engine.FireOutline;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 
@@ -36,8 +27,8 @@ public static partial class SectionCheckEngine
         private FireAxisDistanceResult Assemble(SupportCondition support, Expr b_tab,
             IReadOnlyList<LimitCheck> lines, Func<StepExpr, IEnumerable<FireAxisDistanceResult>> perSteel)
         {
-            var width = FireAxisDistanceResult.Of(FireBeamTable.B_min(Duration, support), b_tab, name: "Beam width");
-            var web = FireAxisDistanceResult.Of(FireBeamTable.B_w_min(Duration, support), WebWidth(), name: "Web thickness");
+            var width = FireAxisDistanceResult.Of(FireBeamTable.B_min(Duration, support), b_tab, line: "Beam width");
+            var web = FireAxisDistanceResult.Of(FireBeamTable.B_w_min(Duration, support), WebWidth(), line: "Web thickness");
             FireAxisDistanceResult[] flange = FlangeDepth is { } f
                 ? [FireAxisDistanceResult.Of(f.Item2, f.Item1, "Effective depth of the bottom flange")]
                 : [];
@@ -159,7 +150,7 @@ public static partial class SectionCheckEngine
                 UnitConversion.Millimeters, 1) with { EurocodeRef = "EN 1992-1-2 §5.6.1(8)" };
             yield return FireAxisDistanceResult.Of(required, a_sd, "Side distance of the corner bars") with
             {
-                LimitChecks = [new("Width up to which corner bars keep 10 mm more", Expr.Var("b", b, "mm") with { Label = "beam width" }, narrow ? LimitOperator.LessThanOrEqual : LimitOperator.GreaterThan, corner, "EN 1992-1-2 §5.6.1(8)")],
+                LimitChecks = [new("Width up to which corner bars keep 10 mm more", Expr.Var("b", b, "mm") with { Label = "beam width" }, narrow ? LimitOperator.LessOrEqual : LimitOperator.GreaterThan, corner, "EN 1992-1-2 §5.6.1(8)")],
             };
         }
     }
@@ -197,13 +188,13 @@ public static partial class SectionCheckEngine
             {
                 double mx = actions.Mx.KilonewtonMeters;
                 // Mx = 0 takes the sagging branch and yields a utilization of 0. Every load path
-                // other than StrainSpace uses the constant-axial caches. A null resolution is not
+                // other than Proportional uses the constant-axial caches. A null resolution is not
                 // stored, so it is resolved again on the next call.
                 UlsFailureResolution? resolution = mx >= 0
-                    ? loadPath != UlsLoadPath.StrainSpace
+                    ? loadPath != UlsLoadPath.Proportional
                         ? _saggingConstantAxial ??= ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength.UlsFailureStateResolver.Sagging(Section, loadPath, Ct)
                         : _saggingProportional ??= ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength.UlsFailureStateResolver.Sagging(Section, loadPath, Ct)
-                    : loadPath != UlsLoadPath.StrainSpace
+                    : loadPath != UlsLoadPath.Proportional
                         ? _hoggingConstantAxial ??= ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength.UlsFailureStateResolver.Hogging(Section, loadPath, Ct)
                         : _hoggingProportional ??= ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength.UlsFailureStateResolver.Hogging(Section, loadPath, Ct);
 

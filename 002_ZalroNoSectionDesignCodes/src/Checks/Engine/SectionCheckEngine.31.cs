@@ -1,20 +1,11 @@
 using ZalroNo.DesignCodes;
-using ZalroNo.DesignCodes.Actions;
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.DesignCodes.Actions;
-using ZalroNo.Section.DesignCodes.Actions.Internal;
-using ZalroNo.Section.DesignCodes.Checks.Actors;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
-using ZalroNo.Section.DesignCodes.Checks.Refs;
-using ZalroNo.Section.DesignCodes.DesignModel;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.Parameters;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
-using ZalroNo.Section.DesignCodes.Eurocode2.ULS;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DesignCodes.Shared.Cracking;
-using ZalroNo.Section.DesignCodes.Utilization;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Bending;
 using ZalroNo.Section.DomainObjects.LoadCases;
@@ -24,7 +15,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using UnitsNet;
-using ZalroNo.Section.DesignCodes.RebarSchedule;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 
@@ -71,12 +61,12 @@ public static partial class SectionCheckEngine
         private IDesignCase? _governingLoadCase;
         private CrackWidthDesignResult? _governingRichCrack;
         private CrackWidthCaseOutcome.ComputedWithoutLimit? _widestUnlimited;
-        private (IDesignCase Case, string Stage, CrackTensionFace Face)? _crackedEarlierOnABareFace;
+        private (IDesignCase LoadCase, string FaceName, CrackTensionFace Face)? _crackedEarlierOnABareFace;
         private readonly EarlierCrack _earlierCrack;
         private readonly BendingSense? _carriedCompositeCrack;
         private IReadOnlySet<BendingSense>? _crackedFaces;
         private readonly CrackedStates _states;
-        private readonly ShearStrength.SectionAxisLetters _axes;
+        private readonly Eurocode2.ShearStrength.SectionAxisLetters _axes;
 
         private readonly Lazy<QuasiPermanentSection> _quasiPermanent;
 
@@ -189,13 +179,13 @@ public static partial class SectionCheckEngine
                 return NotSized(loadCase, "Cracked section analysis did not complete");
             }
             var na = CrackWidthNaFrame.Evaluate(_section, state, _crackSpacing, _strandCrackControl);
-            var steelFaceIsATension = na.TopIsTensionFace ? BendingSense.Tension : BendingSense.Compression;
+            var steelFaceIsATension = na.TopIsTensionFace ? BendingSense.Hogging : BendingSense.Sagging;
             // This is checked before the general bare-face rule. When the crack carried from the
             // composite stage sits on the other face, and the steel face is not yet among the
             // staged cracked faces, the reported face is the carried one, not the face opening
             // now.
             if (_earlierCrack is EarlierCrack.In crackedShoringHere && na.TensionFaceOpens && _carriedCompositeCrack is { } carried && carried != steelFaceIsATension && !staged.CrackedFaces.Contains(steelFaceIsATension))
-                return CrackedEarlierOnABareFace(loadCase, crackedShoringHere.Stage, carried == BendingSense.Tension ? CrackTensionFace.Top : CrackTensionFace.Bottom);
+                return CrackedEarlierOnABareFace(loadCase, crackedShoringHere.Stage, carried == BendingSense.Hogging ? CrackTensionFace.Top : CrackTensionFace.Bottom);
             // With an earlier crack present, any opening crack whose tension steel is not on the
             // face cannot be sized.
             if (_earlierCrack is EarlierCrack.In shored && na.TensionFaceOpens && na.TensionSteel is not CrackWidthNaFrame.TensionSteelPlace.OnTheFace)
@@ -203,7 +193,7 @@ public static partial class SectionCheckEngine
             // The staged path has no walk and always uses stiffness at loading.
             return EvaluateOnNaFrame(loadCase, na,
                 state.Bars,
-                na.TopIsTensionFace ? BendingSense.Tension : BendingSense.Compression,
+                na.TopIsTensionFace ? BendingSense.Hogging : BendingSense.Sagging,
                 na.TensionFaceOpens,
                 walk: null,
                 stiffness: new ConcreteStiffness.AtLoading());

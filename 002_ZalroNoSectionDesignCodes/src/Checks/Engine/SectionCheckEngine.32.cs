@@ -1,17 +1,10 @@
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.DesignCodes.Authority;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
-using ZalroNo.Section.DesignCodes.Checks.Crossing;
-using ZalroNo.Section.DesignCodes.Checks.Presentation;
-using ZalroNo.Section.DesignCodes.Checks.Results;
 using ZalroNo.Section.DesignCodes.Eurocode2;
-using ZalroNo.Section.DesignCodes.Eurocode2.Assessment;
 using ZalroNo.Section.DesignCodes.Eurocode2.Parameters;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.Bending;
-using ZalroNo.Section.DomainObjects.Bending.CompositeLayering;
-using ZalroNo.Section.DomainObjects.ControlPoints;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.LoadCases;
@@ -154,7 +147,7 @@ public static partial class SectionCheckEngine
 				governingUtilization, governingInputLoadCase.Name, governingInputLoadCase.Id,
 				governingResult, caveat, appliedTo, codePrescribedState,
 				evaluated.CodePrescribedHasCombinations, notImplementedNote,
-				comparison: null);
+				publishedComparison: null);
 
 			// A case that could not be completed marks the whole check Incomplete
 			// beside the row that was answered.

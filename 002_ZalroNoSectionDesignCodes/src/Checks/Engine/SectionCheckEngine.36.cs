@@ -106,7 +106,7 @@ public static partial class SectionCheckEngine
                 ConcreteWithinTheLevels(_section, grossY));
             _width = new(() => SectionShearPropertyExtractor.NarrowestWidthOverTheHeight(_section));
             _depths = new(() =>
-                (ShallowestSteel(_section, upward: true), ShallowestSteel(_section, upward: false),
+                (ShallowestSteel(_section, atMax: true), ShallowestSteel(_section, atMax: false),
                  FaceUnsettledBelow_Nm(basis, _section, grossY)));
         }
 

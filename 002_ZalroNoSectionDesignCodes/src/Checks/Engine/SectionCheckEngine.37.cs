@@ -1,18 +1,13 @@
-using ZalroNo.Section.DesignCodes.Checks.ServiceabilityChecks;
-using ZalroNo.Section.DesignCodes.Checks.UlsChecks;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.Analysis;
 using System.Runtime.CompilerServices;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
-using ZalroNo.Section.DesignCodes.Eurocode2.Torsion.LinkCage;
-using ZalroNo.Section.DesignCodes.Eurocode2.Torsion.MemberCompression;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.NumericExtensions;
 using System.Collections.Concurrent;
 using UnitsNet;
-using MixedReinforcementResult = ZalroNo.Section.DesignCodes.MixedReinforcementResult;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 
@@ -54,9 +49,8 @@ public static partial class SectionCheckEngine
             _neglectGate = TorsionNeglectGateOverride.Value ?? _designCode.Version.TorsionNeglectGate;
             var fck = UnitsNet.Pressure.FromMegapascals(basis.ConcreteGrade.Fck_MPa);
             var theta = project.CotTheta;
-            // Crushing is always checked here, and the transfer position follows the Y-axis shear
-            // options, not the X-axis ones.
-            TorsionOptions = new TorsionCalculationOptions(fck, Regime, theta, CheckCrushing: true)
+            // The transfer position follows the Y-axis shear options, not the X-axis ones.
+            TorsionOptions = new TorsionCalculationOptions(fck, Regime, theta)
             {
                 WallSteel = project.WallSteel,
                 LinkDuctility = project.LinkDuctility,
@@ -139,13 +133,11 @@ public static partial class SectionCheckEngine
             // not always the section's own regime.
             var options = ShearOptionsForActions.For(TorsionOptions, actions) with { Regime = regime };
             return _torsionOutcomes.GetOrAdd((ExactValue.Of(actions.N), ExactValue.Of(options.AppliedShearForce), regime),
-                _ => new Lazy<TorsionCapacityOutcome>(() => _designCode.CheckTorsionCapacityOutcome(
+                _ => new Lazy<TorsionCapacityOutcome>(() => _designCode.CalculateTorsionCapacityOutcome(
                     _section,
-                    actions.T,
-                    options,
                     RequireTorsionGeometry(),
                     _torqueDistribution.Value,
-                    _neglectGate))).Value;
+                    options))).Value;
         }
 
         // Eq. 6.31 reads T_Rdc as the value of record, taken in whichever regime the gated shear's own was.

@@ -58,7 +58,7 @@ public static partial class SectionCheckEngine
                 if (regime is null || GateTRdc(actions, regime) is not { } cap)
                     return Array.Empty<Eq631Gate>();
 
-                return [Gate(torque, cap, vedOverVrd: null, regime)];
+                return [Gate(torque, cap, shear: null, regime)];
             }
 
             // No converged lever arm, no shear interaction to gate.

@@ -1,6 +1,4 @@
-using ZalroNo.Section.DesignCodes.Checks.Assembly;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
-using ZalroNo.Section.DesignCodes.Eurocode2.ShearTorsionVerification;
 
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 
@@ -9,38 +7,18 @@ using System.Collections.Immutable;
 
 using UnitsNet;
 
-using ZalroNo.DesignCodes.BarSchedule;
-using ZalroNo.DesignCodes.EN1168;
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 using ZalroNo.Section.DesignCodes.EN1168;
-using ZalroNo.Section.DesignCodes.Checks.LoadStates;
 using ZalroNo.Section.DesignCodes.Checks.MemberRows;
-using ZalroNo.Section.DesignCodes.Eurocode2.ANF.CrackControlRebar;
 using ZalroNo.Section.DesignCodes.Eurocode2.Anchorage;
-using ZalroNo.Section.DesignCodes.Eurocode2.Composite;
-using ZalroNo.Section.DesignCodes.Eurocode2.Frame;
-using ZalroNo.Section.DesignCodes.Eurocode2.Geometry;
-using ZalroNo.Section.DesignCodes.Eurocode2.InitialShearStrength;
-using ZalroNo.Section.DesignCodes.Eurocode2.Interaction;
-using ZalroNo.Section.DesignCodes.Eurocode2.MinLongReinforcement;
-using ZalroNo.Section.DesignCodes.Eurocode2.MinWebReinforcement;
 using ZalroNo.Section.DesignCodes.Eurocode2.Parameters;
-using ZalroNo.Section.DesignCodes.Eurocode2.PlainConcrete;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
-using ZalroNo.Section.DesignCodes.Eurocode2.ULS;
 using ZalroNo.Section.DesignCodes.Fire;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.SectionBase;
 using ZalroNo.Section.NumericExtensions;
-using ZalroNo.DesignCodes.Eurocode3.NationalAnnex;
-using ZalroNo.Section.DesignCodes.Eurocode3;
-using ZalroNo.Section.DesignCodes.Checks.Displacement;
-using ZalroNo.Section.DesignCodes.Checks.Ultimate;
-using ZalroNo.Section.DesignCodes.Checks.Serviceability;
-using ZalroNo.Section.DomainObjects.Units;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Geometry;

@@ -187,11 +187,11 @@ public static partial class SectionCheckEngine
     internal static DesignCheckResult CalculatePrestressBrittleFailureCheck(SectionCheckInput basis, RichResultsBuilder rich, SectionPrestress prestress, CancellationToken ct = default)
     {
         var ctx = CheckContext<SectionCheckInput, IDesignCase>.For(basis, rich, DesignCheckType.PrestressBrittleFailure);
-        var lcs = ctx.EvaluatedCases(LimitState.ULS_EXT_FIRE);
+        var lcs = ctx.EvaluatedCases(LimitState.ULS);
         if (lcs.Count == 0)
             return ctx.MissingInput(MissingInputReason.Combination(
-                    LimitState.ULS_EXT_FIRE,
-                    EvaluatedCombinationProjection.MissingCombinationMessage(LimitState.ULS_EXT_FIRE)));
+                    LimitState.ULS,
+                    EvaluatedCombinationProjection.MissingCombinationMessage(LimitState.ULS)));
 
         // These two exclusions are checked before staging, so a section within a transmission
         // length or with capped anchorage never waits for staging input.
@@ -258,8 +258,8 @@ public static partial class SectionCheckEngine
 
         DesignCheckResult MissingInput() =>
             ctx.MissingInput(MissingInputReason.Combination(
-                LimitState.ULS_EXT_FIRE,
-                EvaluatedCombinationProjection.MissingCombinationMessage(LimitState.ULS_EXT_FIRE)));
+                LimitState.ULS,
+                EvaluatedCombinationProjection.MissingCombinationMessage(LimitState.ULS)));
 
         DesignCheckResult Unreadable(WithheldCombinations withheld) =>
             ctx.BesideWithheld(MissingInput(), withheld, MissingInput);
@@ -300,14 +300,14 @@ public static partial class SectionCheckEngine
     /// </summary>
     public static bool ReadsColumnFireFacts(SectionShape shape) => shape switch
     {
-        SectionShape.T => true,
+        SectionShape.TSection => true,
         SectionShape.Rectangular => true,
-        SectionShape.SlabVaryingWidth => false,
+        SectionShape.SlabStrip => false,
         SectionShape.HollowCore => false,
-        SectionShape.LaminatedTshapeSlab => true,
-        SectionShape.SlabWideBeam => false,
-        SectionShape.BridgeBox => false,
-        SectionShape.Solid => false,
+        SectionShape.Circular => true,
+        SectionShape.InvertedT => false,
+        SectionShape.IGirder => false,
+        SectionShape.CustomOutline => false,
     };
 
     private static ForceRegime? Regime(SectionCheckInput basis, IDesignCase lc) => RegimeBasis(basis).Of(lc);

@@ -21,11 +21,11 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 
 public static partial class SectionCheckEngine
 {
-    private sealed partial class tw
+    private sealed partial class MemberShearScope
     {
         internal IPopupDesignResult hth(IDesignCase lc)
         {
-            global::ZalroNo.Section.DesignCodes.Loads.UlsDesignActions ulsDesignActions = hta(lc);
+            global::ZalroNo.Section.DesignCodes.Loads.UlsDesignActions ulsDesignActions = UlsDemand(lc);
             // Torsion capacity is asked for only in cases listed in torqueCaseIds. Every other
             // case carries a null outcome, so torque stays null below and the Stated branches
             // never run.
@@ -43,11 +43,11 @@ public static partial class SectionCheckEngine
                 return null;
             }
 
-            bool isChordCappedPath = htd(ulsDesignActions, arm);
+            bool isChordCappedPath = LeverArmHolds(ulsDesignActions, arm);
             // The origin function is built only when the case lies along the member, is on the
-            // capped path and has a Stated torsion outcome, and htg runs only then. In every other
+            // capped path and has a Stated torsion outcome, and LeverArmOrigin runs only then. In every other
             // case it stays null.
-            global::System.Func<UnitsNet.Length, ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearLeverArmOrigin> chordPartitionOrigin = (alongTheMember & isChordCappedPath && torsionCapacityOutcome is ZalroNo.Section.DesignCodes.Eurocode2.Torsion.TorsionCapacityOutcome.Stated) ? htg(ulsDesignActions, arm) : null;
+            global::System.Func<UnitsNet.Length, ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearLeverArmOrigin> chordPartitionOrigin = (alongTheMember & isChordCappedPath && torsionCapacityOutcome is ZalroNo.Section.DesignCodes.Eurocode2.Torsion.TorsionCapacityOutcome.Stated) ? LeverArmOrigin(ulsDesignActions, arm) : null;
             // On the capped path along the member, a case without an origin is dropped here with
             // nothing recorded. Because this test runs before the NoEquilibrium test, such a case
             // never sets beyondCapacity either.

@@ -140,8 +140,8 @@ public static partial class SectionCheckEngine
         var holds = strict ? subject.Evaluate() < limit.Evaluate() : subject.Evaluate() <= limit.Evaluate();
 
         var op = strict
-            ? (holds ? LimitOperator.StrictlyBelow : LimitOperator.AtOrAbove)
-            : (holds ? LimitOperator.AtOrBelow : LimitOperator.StrictlyAbove);
+            ? (holds ? LimitOperator.LessThan : LimitOperator.GreaterOrEqual)
+            : (holds ? LimitOperator.LessOrEqual : LimitOperator.GreaterThan);
 
         return new LimitCheck(line, subject, op, limit, reference);
     }
@@ -151,7 +151,7 @@ public static partial class SectionCheckEngine
     /// depends on that mapping.
     /// </summary>
     private static bool Met(LimitCheck line) =>
-        line.Op is LimitOperator.AtOrBelow or LimitOperator.StrictlyBelow;
+        line.Op is LimitOperator.LessOrEqual or LimitOperator.LessThan;
 
     /// <summary>
     /// The fire resistance of a column by EN 1992-1-2 §5.3.2: Method A where its conditions
@@ -220,9 +220,9 @@ public static partial class SectionCheckEngine
 
         var section = new ColumnFireSection(
             outline,
-            Width: width,
-            ConcreteArea: Expr.Var("A_c", outline.A_c, "mm²") with { Label = "concrete area" },
-            BarArea: Expr.Var("A_s", barArea_mm2, "mm²") with { Label = "longitudinal reinforcement area" },
+            B: width,
+            A_c: Expr.Var("A_c", outline.A_c, "mm²") with { Label = "concrete area" },
+            A_s: Expr.Var("A_s", barArea_mm2, "mm²") with { Label = "longitudinal reinforcement area" },
             CylinderStrength: MaterialExprs.Fcd(code.Version,
                     UnitsNet.Pressure.FromMegapascals(basis.ConcreteGrade
                         .Fck_MPa), nationalAnnex,
@@ -323,7 +323,7 @@ public static partial class SectionCheckEngine
                     {
                         tableLines.Add(new LimitCheck("Bars for the combination",
                             Expr.Var("n_bars", bars.Count, null) with { Label = "number of longitudinal bars" },
-                            LimitOperator.AtOrAbove, new Const(8, null), "EN 1992-1-2 Table 5.2a"));
+                            LimitOperator.GreaterOrEqual, new Const(8, null), "EN 1992-1-2 Table 5.2a"));
                     }
 
                     results[uls.Id] = ColumnVerdict(tab, width, axis => FireAxisDistanceResult.Of(tab.B_min, axis), tableLines);
@@ -336,7 +336,7 @@ public static partial class SectionCheckEngine
                 // The table has no cell for fewer than eight bars.
                 missedMethodA.Add(new LimitCheck("Bars for the combination",
                     Expr.Var("n_bars", bars.Count, null) with { Label = "number of longitudinal bars" },
-                    LimitOperator.StrictlyBelow, new Const(8, null), "EN 1992-1-2 Table 5.2a"));
+                    LimitOperator.LessThan, new Const(8, null), "EN 1992-1-2 Table 5.2a"));
             }
 
             // Method B is not read for prestressed columns.

@@ -2,23 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using ZalroNo.Section.DesignCodes.ACI.ULS;
-using ZalroNo.Section.DesignCodes.Checks.Annotation;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
 using ZalroNo.Section.DesignCodes.Eurocode2;
-using ZalroNo.Section.DesignCodes.Eurocode2.Accidental;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
-using ZalroNo.Section.DesignCodes.Eurocode2.SLS.GeometricCracking;
-using ZalroNo.Section.DesignCodes.Eurocode2.SLS.Slab;
-using ZalroNo.Section.DesignCodes.Eurocode2.ULS;
-using ZalroNo.Section.DesignCodes.Eurocode8;
-using ZalroNo.Section.DesignCodes.Fib;
 using ZalroNo.Section.DesignCodes.Fire;
-using ZalroNo.Section.DesignCodes.Records;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.Parameters;
 using MathNet.Numerics.LinearAlgebra.Double;
 using UnitsNet;
 using UnitsNet.Units;
@@ -117,19 +107,19 @@ public static partial class SectionCheckEngine
         ruled.AddRange(elsewhere.Where(l => !Met(l)));
         ruled.Add(upperBand
             ?new LimitCheck("Method B: slenderness in fire", s.Lambda_fi,
-                LimitOperator.LessThanOrEqual, new Const(30), "EN 1992-1-2 §5.3.3(2)")
+                LimitOperator.LessOrEqual, new Const(30), "EN 1992-1-2 §5.3.3(2)")
             :new LimitCheck(
                 "Slenderness in fire", s.Lambda_fi,
-                LimitOperator.LessThanOrEqual, new Const(80), "EN 1992-1-2 Annex C(1)"));
+                LimitOperator.LessOrEqual, new Const(80), "EN 1992-1-2 Annex C(1)"));
         ruled.Add(new LimitCheck(upperBand ? "Method B: first-order eccentricity" : "First-order eccentricity", e,
-            LimitOperator.LessThanOrEqual, eCap, upperBand ? "EN 1992-1-2 §5.3.3(2)" : annexC));
-        ruled.Add(new LimitCheck("Load level", xi, LimitOperator.LessThanOrEqual,
+            LimitOperator.LessOrEqual, eCap, upperBand ? "EN 1992-1-2 §5.3.3(2)" : annexC));
+        ruled.Add(new LimitCheck("Load level", xi, LimitOperator.LessOrEqual,
             new Const(TableLoadLevel), annexC));
-        ruled.Add(new LimitCheck("Mechanical reinforcement ratio", omega, LimitOperator.GreaterThanOrEqual,
+        ruled.Add(new LimitCheck("Mechanical reinforcement ratio", omega, LimitOperator.GreaterOrEqual,
             new Const(FireColumnTable.Omegas[0]), annexC));
         ruled.Add(new LimitCheck("Mechanical reinforcement ratio", omega,
-            LimitOperator.LessThanOrEqual, new Const(FireColumnTable.Omegas[^1]), annexC));
-        ruled.Add(new LimitCheck("Width", b, LimitOperator.LessThanOrEqual,
+            LimitOperator.LessOrEqual, new Const(FireColumnTable.Omegas[^1]), annexC));
+        ruled.Add(new LimitCheck("Width", b, LimitOperator.LessOrEqual,
             new Const(600, "mm"), "EN 1992-1-2 Annex C(1)"));
         List<LimitCheck> elementChecks = ruled;
         // The axis distance check waits for a_tab from the table and applies no adjustment.
@@ -196,7 +186,7 @@ public static partial class SectionCheckEngine
         if (slenderness.Evaluate() > 40)
             return ctx.NotImplemented(FireCheckCopy.WallTooSlender(slenderness.Evaluate()));
         var slendernessCheck = new LimitCheck("Clear height over thickness", slenderness,
-            LimitOperator.LessThanOrEqual, new Const(40), "EN 1992-1-2 §5.4.1(3)");
+            LimitOperator.LessOrEqual, new Const(40), "EN 1992-1-2 §5.4.1(3)");
         FireSteelNotation notation = FireSteelNotation.Bars(null);
         var results = new Dictionary<Guid, FireAxisDistanceResult>();
         var readings = new List<string>();
@@ -226,7 +216,7 @@ public static partial class SectionCheckEngine
                     thickness, "Wall thickness")
             ],
             [
-                new LimitCheck("Load level in fire", loadLevel, LimitOperator.LessThanOrEqual,
+                new LimitCheck("Load level in fire", loadLevel, LimitOperator.LessOrEqual,
                     new Const(TableLoadLevel), "EN 1992-1-2 Table 5.4"),
                 slendernessCheck
             ]);

@@ -60,7 +60,7 @@ public static partial class SectionCheckEngine
             // combination rather than rendering "No load cases assigned".
             return WithNoLimitDisclosure(ctx.MissingInput(
                 MissingInputReason.Combination(evaluatedLimitState, EvaluatedCombinationProjection.MissingCombinationMessage(evaluatedLimitState)),
-                evaluatedCombination, evaluatedLimitState: codePrescribed,
+                evaluatedCombination, codePrescribedLimitState: codePrescribed,
                 suggestedFallback: evaluated.SuggestedFallback), noLimit);
         }
 
@@ -80,7 +80,7 @@ public static partial class SectionCheckEngine
         // A section with neither reinforcement nor a bonded tendon has no
         // steel strain to evaluate a crack width from.
         if (!project.HasReinforcement && section.BondedStrandGeometries.Count == 0)
-            return WithNoLimitDisclosure(ctx.MissingInput(NoReinforcementReason, evaluatedCombination, evaluatedLimitState: codePrescribed), noLimit);
+            return WithNoLimitDisclosure(ctx.MissingInput(NoReinforcementReason, evaluatedCombination, codePrescribedLimitState: codePrescribed), noLimit);
 
         // Only SLS cases drive this check.
         var slsAllCases = basis.LoadCases
@@ -91,7 +91,7 @@ public static partial class SectionCheckEngine
         // composite staging switches to the staged sweep.
         var staging = StagingOf(basis, slsAllCases);
         if (staging is SectionStaging.Waiting waiting)
-            return WithNoLimitDisclosure(ctx.MissingInput(waiting.Reason, evaluatedCombination, evaluatedLimitState: codePrescribed), noLimit);
+            return WithNoLimitDisclosure(ctx.MissingInput(waiting.Reason, evaluatedCombination, codePrescribedLimitState: codePrescribed), noLimit);
         var staged = staging as SectionStaging.Composite;
 
         SlsCrackingSweep sweep;
@@ -184,9 +184,9 @@ public static partial class SectionCheckEngine
 
         // The quasi-permanent section is waited for only when a quasi-permanent case is among the
         // evaluated ones.
-        if (evaluatedCases.Any(lc => lc.LimitState == ZalroNo.Section.DomainObjects.LoadCases.LimitState.Sls_QuasiPermanentLoadCombination)
+        if (evaluatedCases.Any(lc => lc.LimitState == ZalroNo.Section.DomainObjects.LoadCases.LimitState.SLS_QuasiPermanent)
             && basis.QuasiPermanent.Value is QuasiPermanentSection.Waiting quasiPermanentWaiting)
-            return WithNoLimitDisclosure(ctx.MissingInput(quasiPermanentWaiting.Reason, evaluatedCombination, evaluatedLimitState: codePrescribed), noLimit);
+            return WithNoLimitDisclosure(ctx.MissingInput(quasiPermanentWaiting.Reason, evaluatedCombination, codePrescribedLimitState: codePrescribed), noLimit);
 
         // On a staged section, w_k is evaluated on the topped composite, not the placing section.
         var evaluator = new CrackWidthCaseEvaluator(basis, staged?.Topped.Composite ?? section, slsWMax,
@@ -239,10 +239,10 @@ public static partial class SectionCheckEngine
             {
                 BondedPrestressCrackControl.CrackWidthLimit cwl =>
                     (BondedTendonWMax(project, nationalAnnex!, cwl.WMax),
-                     ZalroNo.Section.DomainObjects.LoadCases.LimitState.Sls_FrequentLoadCombination, null),
+                     ZalroNo.Section.DomainObjects.LoadCases.LimitState.SLS_Frequent, null),
                 BondedPrestressCrackControl.CrackWidthLimitAndDecompression e =>
                     (BondedTendonWMax(project, nationalAnnex!, e.WMax),
-                     ZalroNo.Section.DomainObjects.LoadCases.LimitState.Sls_FrequentLoadCombination, null),
+                     ZalroNo.Section.DomainObjects.LoadCases.LimitState.SLS_Frequent, null),
                 BondedPrestressCrackControl.Decompression => null,
                 _ => throw new SwitchExpressionException(bonded)
             };
@@ -275,7 +275,7 @@ public static partial class SectionCheckEngine
     /// Bonded tendon members read the pretensioned column of the table.
     /// </summary>
     private static AllowableCrackWidth BondedTableCrackWidth(ProjectFacts project, IEurocode2NationalAnnex nationalAnnex, Length tableWMax) =>
-        TableCrackWidth(tableWMax, project.Exposure, nationalAnnex, project.CrackWidthCovers.Value, CrackWidthColumn.Pretensioned);
+        TableCrackWidth(tableWMax, project.Exposure, nationalAnnex, project.CrackWidthCovers.Value, CrackWidthColumn.BondedTendons);
 
     /// <summary>
     /// Reads the SLS cracking state of the section, records the cracking
@@ -321,8 +321,8 @@ public static partial class SectionCheckEngine
             CrackSafetyFactorReading.Stated { Zeta: var zeta } =>
                 ((Pressure, double))(nationalAnnex.CrackingStressForm switch
                 {
-                    CrackingStressForm.Mean => meanTensileStrength,
-                    CrackingStressForm.MeanOverSafetyFactor => characteristicTensileStrength / zeta,
+                    CrackingStressForm.Fctm => meanTensileStrength,
+                    CrackingStressForm.Fctk005OverZeta => characteristicTensileStrength / zeta,
                     _ => throw new SwitchExpressionException(nationalAnnex.CrackingStressForm)
                 }, zeta),
             var reading => throw new SwitchExpressionException(reading)

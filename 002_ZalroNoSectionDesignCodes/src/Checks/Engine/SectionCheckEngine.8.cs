@@ -1,14 +1,11 @@
 using ZalroNo.DesignCodes.Eurocode2.Durability;
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.DesignCodes.Contexts;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Eurocode2.Versions;
 using ZalroNo.Section.DesignCodes.Loads;
-using ZalroNo.Section.DesignCodes.Materials;
-using ZalroNo.Section.DesignCodes.Checks.Detailing;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using UnitsNet;
@@ -81,7 +78,7 @@ public static partial class SectionCheckEngine
 
 		// The exposure-table path always reads the Main column; bonded-tendon rows supply their
 		// own width through the same scaling.
-		return TableCrackWidth(tableWidth, ecParams, nationalAnnex, covers, CrackWidthColumn.Main);
+		return TableCrackWidth(tableWidth, ecParams, nationalAnnex, covers, CrackWidthColumn.ReinforcedOrUnbonded);
 	}
 
 	/// <summary>The user's estimate for an open exposure assessment.</summary>
@@ -104,7 +101,7 @@ public static partial class SectionCheckEngine
 		// together. An annex without cover scaling never scales.
 		bool scales = nationalAnnex.CrackWidthCoverScaling.Match(
 			none: _ => false,
-			ratio: r => r.Scales(exposureClass, column));
+			coverRatio: r => r.Scales(exposureClass, column));
 		// Without scaling the table width is used as it stands, whatever the cover reading says.
 		if (!scales)
 			return new AllowableCrackWidth.Stated(tableWidth);
@@ -136,7 +133,7 @@ public static partial class SectionCheckEngine
 	/// Whether <paramref name="basis"/> was refused for a missing section or a missing catalog column.
 	/// </summary>
 	internal static bool CatalogLacksTheSection(SectionCheckInput basis) =>
-		basis.SectionRefusal is { Gap: MissingInputGap.MissingSection or MissingInputGap.MissingCatalogColumn };
+		basis.SectionRefusal is { Gap: MissingInputGap.CatalogReference or MissingInputGap.StrandReference };
 
 	/// <summary>
 	/// While <paramref name="basis"/> lacks its catalog section, re-types the rows that passed, warned or failed
@@ -163,7 +160,7 @@ public static partial class SectionCheckEngine
 			// withheld row takes the place of the one it replaces.
 			return DesignCheckResult.NotApplicable(
 				result.CheckType, result.Category, result.DisplayName, result.Ec2Paragraph, result.IsActivated,
-				NotRunKind.Incomplete, reason.Caveat, Gap: reason.Gap);
+				NotRunKind.WaitingOnPageInput, reason.Caveat, missingInput: reason.Gap);
 		}).ToList();
 	}
 

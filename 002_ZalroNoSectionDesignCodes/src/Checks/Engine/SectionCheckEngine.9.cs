@@ -40,7 +40,7 @@ public static partial class SectionCheckEngine {
         // the caller's bar depth.
         if (strands.Count == 0) {
             var total = ProvidedSteelOf(ProvidedSteel.TensionPartition, section, bars, project);
-            return new(barsDepth_mm, Governing: total, ForCracking: total);
+            return new(barsDepth_mm, Provided: total, Bars: total);
         }
         var units = PerMetreUnits.For(project.IsSlab);
         var barPieces = bars.ToList();
@@ -494,7 +494,7 @@ public static partial class SectionCheckEngine {
                 caveat
             );
         }
-        var options = ShearOptionsFor(basis, maxCotTheta: null);
+        var options = ShearOptionsFor(basis, regime: null);
         var result = basis.DesignCode.CheckMinimumShearReinforcement(section, options, gate);
         // A null result from the linked check is reported as bars on one side only.
         return result is null
@@ -547,7 +547,7 @@ public static partial class SectionCheckEngine {
             );
         }
         // The slab check reads the recorded cage in place of the options' default stirrups.
-        var options = ShearOptionsFor(basis, maxCotTheta: null) with { ProvidedStirrups = recorded };
+        var options = ShearOptionsFor(basis, regime: null) with { ProvidedStirrups = recorded };
         var result = basis.DesignCode.CheckSlabShearReinforcement(
             section,
             options,

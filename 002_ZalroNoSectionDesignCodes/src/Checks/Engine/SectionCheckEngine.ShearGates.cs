@@ -1,19 +1,16 @@
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.DesignCodes.Checks.Engines.Checks;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.MaterialLaws;
 using ZalroNo.Section.DomainObjects.StressStrainProfiles;
-using ZalroNo.Section.DomainObjects.Units;
-using ZalroNo.Section.DomainObjects.Units.Mechanics;
 using ZalroNo.Section.NumericExtensions;
 using MathNet.Numerics.LinearAlgebra;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
+using UnitsNet;
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 public static partial class SectionCheckEngine {
 	internal sealed partial class ShearGates {

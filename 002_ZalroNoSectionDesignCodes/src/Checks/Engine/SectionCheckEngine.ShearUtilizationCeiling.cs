@@ -1,8 +1,5 @@
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.DesignCodes.Checks.Engine.Formatting.Calcs;
-using ZalroNo.Section.DesignCodes.Checks.Engines.Checks;
 using ZalroNo.Section.DesignCodes.Eurocode2;
-using ZalroNo.Section.DesignCodes.Eurocode2.Precast;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects;
@@ -10,13 +7,8 @@ using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Formatting;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.MaterialLaws;
 using ZalroNo.Section.DomainObjects.StressStrainProfiles;
-using ZalroNo.Section.DomainObjects.Units;
-using ZalroNo.Section.DomainObjects.Units.Mechanics;
-using ZalroNo.Section.DomainObjects.Validation;
 using ZalroNo.Section.NumericExtensions;
-using ZalroNo.Section.NumericExtensions.Basics;
 using MathNet.Numerics.LinearAlgebra;
 using Serilog;
 using System.Collections.Concurrent;
@@ -26,6 +18,7 @@ using System.Numerics;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using UnitsNet.Units;
+using UnitsNet;
 namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 public static partial class SectionCheckEngine {
 	internal sealed partial class ShearUtilizationCeiling {
@@ -51,12 +44,12 @@ public static partial class SectionCheckEngine {
 			if (_floors.TryGetValue (key, out var cached)) return cached;
 			// The regime is forced to cracked and the stirrups and partition override are dropped,
 			// so the floor is the concrete-only capacity whatever the project options say.
-			var optionsNow = ShearOptionsForActions.For (_options, floored) with { Regime = new CrackedUncrackedRegime.Cracked (), ProvidedStirrups = null, TensilePartitionOverride = null };
+			var optionsNow = ShearOptionsForActions.For (_options, floored) with { Regime = new CrackedUncrackedRegime.Cracked (null), ProvidedStirrups = null, TensilePartitionOverride = null };
 			// No ducts and a zero tensile area at depth d, so the capacity rests only on the web
 			// width and that depth.
 			var geometry = _gross with {
 				b_w = _width.Value,
-				Partition = new ShearTensilePartition (d, Area.Zero, UsesLeverArmDefault: true),
+				Partition = new ShearTensilePartition (d, Area.Zero, true, ShearLeverArmOrigin.Shortcut),
 				SumDuctDiameter = Length.Zero, DuctConfig = null,
 			};
 			var (capacity, errored) = _designCode.CalculateConcreteOnlyShearCapacityScalar (_section, geometry, optionsNow);

@@ -17,14 +17,6 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 
 public static partial class SectionCheckEngine
 {
-    /// <summary>One reading over the cracking ledger (EN 1992-1-1 §7.3.1).</summary>
-    private readonly record struct SlsCrackingReading(
-        EC2CrackingStressCalculator.EffectiveTensileStrength EffectiveTensileStrength,
-        CrackingStressBasis CrackingStressBasisStress,
-        string GoverningCaseName,
-        CrackingVerdict CrackingVerdict,
-        IReadOnlyList<(IDesignCase Case, SlsCaseOutcome.Withheld Withheld)> NotEstablishedCases);
-
     /// <summary>Reads the cracking ledger: the uncracked-field concrete stress against f_ct,eff, or a section
     /// already cracked (EN 1992-1-1 §7.3.1).</summary>
     private static SlsCrackingReading ReadSlsCracking(
@@ -180,7 +172,7 @@ public static partial class SectionCheckEngine
         CancellationToken ct)
     {
         var ctx = CheckContext<SectionCheckInput, IDesignCase>.For(basis, rich, DesignCheckType.SlsConcreteStress);
-        var slsLoadCases = ctx.EvaluatedCases(LimitState.Sls);
+        var slsLoadCases = ctx.EvaluatedCases(LimitState.SLS_Characteristic);
         // Missing cases are reported ahead of a missing section.
         if (slsLoadCases.Count == 0)
             return ctx.MissingInput(NoSlsCharacteristicCombinationReason);
@@ -195,7 +187,7 @@ public static partial class SectionCheckEngine
             return ScopedToXdXfAndXs(ctx, basis.Project.Exposure, StagedRow(ctx, basis, staging, slsLoadCases,
                 static stressed => new StagedVerdict(stressed.SlsConcreteStress?.StrengthRatio ?? 0,
                     stressed.SlsConcreteStress?.ToString()),
-                emptyFailure: "Concrete stress could not be evaluated for any SLS case.", ct));
+                unresolvedCaveat: "Concrete stress could not be evaluated for any SLS case.", ct));
 
         if (sectionStaging is SectionStaging.Waiting waitingStaging)
             return ctx.MissingInput(waitingStaging.Reason);
@@ -263,7 +255,7 @@ public static partial class SectionCheckEngine
     {
         var ctx = CheckContext<SectionCheckInput, IDesignCase>.For(basis, rich,
             DesignCheckType.SlsConcreteStressQuasiPermanent);
-        var qpLoadCases = ctx.EvaluatedCases(LimitState.QuasiPermanent);
+        var qpLoadCases = ctx.EvaluatedCases(LimitState.SLS_QuasiPermanent);
         if (qpLoadCases.Count == 0)
             return ctx.MissingInput(NoQuasiPermanentCombinationReason);
 
@@ -276,7 +268,7 @@ public static partial class SectionCheckEngine
             return InTheSectionBeyondLinearCreep(StagedRow(ctx, basis, staging, qpLoadCases,
                 static stressed => new StagedVerdict(stressed.SlsConcreteStressQuasiPermanent?.StrengthRatio ?? 0,
                     stressed.SlsConcreteStressQuasiPermanent?.ToString()),
-                emptyFailure: "Concrete stress could not be evaluated for any quasi-permanent case.", ct),
+                unresolvedCaveat: "Concrete stress could not be evaluated for any quasi-permanent case.", ct),
                 basis, (quasiPermanent, _) => new LoadingStress(quasiPermanent.Utilization.Numerator, null));
 
         if (sectionStaging is SectionStaging.Waiting waitingStaging)
@@ -452,7 +444,7 @@ public static partial class SectionCheckEngine
         CancellationToken ct)
     {
         var ctx = CheckContext<SectionCheckInput, IDesignCase>.For(basis, rich, DesignCheckType.SlsSteelStress);
-        var slsLoadCases = ctx.EvaluatedCases(LimitState.Sls);
+        var slsLoadCases = ctx.EvaluatedCases(LimitState.SLS_Characteristic);
         if (slsLoadCases.Count == 0)
             return ctx.MissingInput(NoSlsCharacteristicCombinationReason);
 
@@ -470,7 +462,7 @@ public static partial class SectionCheckEngine
             ? StagedRow(ctx, basis, composite, slsLoadCases,
                 stressed => new StagedVerdict(stressed.SlsSteelStress?.StrengthRatio ?? 0,
                     stressed.SlsSteelStress?.ToString()),
-                emptyFailure: "Steel stress could not be evaluated for any SLS case.", ct)
+                unresolvedCaveat: "Steel stress could not be evaluated for any SLS case.", ct)
             : ctx.BestCase(slsLoadCases, lc => WithinSteelStressLimits(lc.Id, basis, history), RichResultsBuilder.MethodScope.SLS,
                 reviewReason: ReviewReasonFor.BestCase(CaseNames.FromContext, "Within the allowable stress"));
 

@@ -432,15 +432,15 @@ public static partial class SectionCheckEngine
     /// switch is exhaustive: a newly added shape must be classified here.
     public static bool ReadsBeamFireExposure(SectionShape shape) => shape switch
     {
-        SectionShape.IBeam or
+        SectionShape.TSection or
         SectionShape.Rectangular or
-        SectionShape.ISection => true,
+        SectionShape.InvertedT => true,
 
-        SectionShape.HollowBox or
-        SectionShape.Tee or
-        SectionShape.Angle or
+        SectionShape.HollowCore or
+        SectionShape.SlabStrip or
+        SectionShape.IGirder or
         SectionShape.Circular => false,
 
-        SectionShape.RegularMesh => false,
+        SectionShape.CustomOutline => false,
     };
 }

@@ -1,7 +1,7 @@
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
-using ZalroNo.Section.DesignCodes.Checks.MemberRows.CoreFill;
+using static ZalroNo.Section.DesignCodes.Checks.MemberRows.CoreFill;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
@@ -257,7 +257,7 @@ public static partial class SectionCheckEngine
         // A missing plank, or fewer core widths than filled cores, stops the row as a geometry
         // problem before the combinations are read.
         if (basis.Project.Plank.Value is not { } plank || coreWidths.Length < fill.Cores)
-            return ctx.CouldNotEvaluateGeometryRow(HollowCoreEn1168Copy.MoreFilledThanCores(fill.Cores, coreWidths.Length), transport: true);
+            return ctx.CouldNotEvaluateGeometryRow(HollowCoreEn1168Copy.MoreFilledThanCores(fill.Cores, coreWidths.Length), codePrescribedHasCombinations: true);
         var cases = ctx.ResistanceCases();
         // Torque in any one combination skips the whole filled-core row, not just that
         // combination.
@@ -309,7 +309,7 @@ public static partial class SectionCheckEngine
             return ctx.CouldNotEvaluateGeometryRow(
                 "The cores do not stand side by side, so the outermost web the torque is converted over cannot be " +
                 "identified (EN 1168 §4.3.3.2.2.4). Arrange the cores in one row across the width, or set T to zero.",
-                transport: true);
+                codePrescribedHasCombinations: true);
         var ulsActions = basis.UlsActionsFor(section);
 
         // Under a bounded reach, without torque or a crack test, only the combinations whose

@@ -11,7 +11,7 @@ public abstract record StageContext
 		/// <summary>
 		/// Age is always taken from the transfer basis.
 		/// </summary>
-		public override double ConcreteAge_days => Basis.AgeAtTransfer_days;
+		public override double ConcreteAge_days { get => Basis.AgeAtTransfer_days; init { } }
 	}
 
 	public sealed record Transient(double ConcreteAge_days, Expr Strength) : StageContext;

@@ -12,7 +12,7 @@ public abstract record TendonSpacingReading
     /// </summary>
     private TendonSpacingReading() { }
 
-    public abstract TendonSpacingEvaluator.TendonSpacingRule Rule { get; }
+    public abstract TendonSpacingEvaluator.TendonSpacingRule Rule { get; init; }
 
     public sealed record Discrete(
       TendonSpacingEvaluator.TendonSpacingRule Rule,

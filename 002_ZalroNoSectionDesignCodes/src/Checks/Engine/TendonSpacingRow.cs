@@ -1,5 +1,4 @@
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.Analysis.RebarAndTendons;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
@@ -149,7 +148,7 @@ internal static class TendonSpacingRow
         }
 
         // The diameter goes before the clear spacing here, the same order as the discrete call.
-        var result = EC2DetailingChecker.BuildMinimumTendonSpacing(rule, direction, diameter, s_clear, aggregateSize_mm);
+        var result = EC2DetailingChecker.BuildMinimumTendonSpacing(rule, direction, diameter, s_clear, aggregateSize_mm, null);
 
         // Unlike the discrete rule, a failing smeared row is returned as is, with no test evidence
         // latitude.

@@ -1,10 +1,7 @@
 using System.Collections.Immutable;
-using ZalroNo.DesignCodes.IndianNationalCodes.ConcreteStructures;
 using ZalroNo.Section.DomainObjects.Expressions;
 using Serilog;
 using Serilog.Core;
-using static ZalroNo.DesignCodes.IndianNationalCodes.ConcreteStructures.ConcreteStress;
-using static ZalroNo.Section.DesignCodes.Checks.MemberRows.DimensionExpressions;
 
 namespace ZalroNo.Section.DesignCodes.Checks.MemberRows;
 

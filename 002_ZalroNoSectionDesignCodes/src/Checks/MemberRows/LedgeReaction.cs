@@ -3,9 +3,6 @@ using ZalroNo.Section.DomainObjects.Expressions;
 using System.Collections.Immutable;
 using static ZalroNo.Section.DomainObjects.Expressions.Expr;
 using UnitsNet;
-using static ZalroNo.DesignCodes.IndianNationalCodes.ConcreteStructures.ConcreteStress;
-using static ZalroNo.Section.DesignCodes.Checks.MemberRows.DimensionExpressions;
-using static ZalroNo.Section.DesignCodes.Checks.MemberRows.MemberRowDefaults;
 
 namespace ZalroNo.Section.DesignCodes.Checks.MemberRows;
 

@@ -1,14 +1,11 @@
 using System.Collections.Immutable;
 using Serilog.Core;
 using UnitsNet;
-using static ZalroNo.Section.DesignCodes.Checks.MemberRows.DimensionExpressions;
 using MathNet.Numerics;
 using ZalroNo.Section.DomainObjects.Expressions;
 using Serilog;
-using static ZalroNo.DesignCodes.IndianNationalCodes.ConcreteStructures.ConcreteStress;
 using static UnitsNet.UnitConverter;
 using static ZalroNo.Section.DomainObjects.Expressions.Expr;
-using static ZalroNo.Section.DesignCodes.Checks.MemberRows.MemberRowDefaults;
 namespace ZalroNo.Section.DesignCodes.Checks.MemberRows;
 
 /// <summary>

@@ -57,6 +57,6 @@ public sealed class DesignCheckProfile : IDesignCheckProfiler
                    "  {0,-34} {1,9:F1} ms", "TOTAL (attributed)", total);
     }
 
-    private readonly List<(DesignCheckStage, TimeSpan)> _entries = [];
+    private readonly List<(DesignCheckStage Stage, TimeSpan Elapsed)> _entries = [];
     private readonly Lock _gate = new();
 }

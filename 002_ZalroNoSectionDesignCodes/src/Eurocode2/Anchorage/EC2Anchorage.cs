@@ -32,8 +32,8 @@ public static class EC2BarAnchorage
     /// capped at <see cref="FctkCeiling_MPa"/> — the tensile strength entering the bond expression.
     /// </summary>
     public static CalcValue<Pressure> DesignTensileStrength(Pressure f_ctk_0_05, double gamma_c, double alpha_ct)
-        => Fctd((Expr.Var("f_ctk,0.05", f_ctk_0_05, UnitsNet.Units.PressureUnit.Megapascal) with { Label = "characteristic tensile strength" })
-                   .Min(Expr.Var("f_{ctk,0.05,C60/75}", FctkCeiling_MPa, "MPa") with { Label = "tensile strength ceiling at C60/75" }),
+        => Fctd(Expr.Min(Expr.Var("f_ctk,0.05", f_ctk_0_05, UnitsNet.Units.PressureUnit.Megapascal) with { Label = "characteristic tensile strength" },
+                   Expr.Var("f_{ctk,0.05,C60/75}", FctkCeiling_MPa, "MPa") with { Label = "tensile strength ceiling at C60/75" }),
                 gamma_c, alpha_ct,
                 "Design tensile strength for anchorage",
                 ClauseCitation.Reference("8.4.2(2)")).AsCalcValue<Pressure>();

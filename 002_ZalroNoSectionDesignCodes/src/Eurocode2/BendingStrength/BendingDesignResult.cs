@@ -74,9 +74,9 @@ public sealed record BendingDesignResult(
 
     /// <summary>
     /// Whether this design's utilization is measured against the axial resistance: true on a
-    /// <see cref="BendingRegime.Tracked"/> section or when the failure state's basis is the axial force.
+    /// <see cref="BendingRegime.AxialOnly"/> section or when the failure state's basis is the axial force.
     /// </summary>
     public bool IsMeasuredAgainstAxialResistance
-        => Regime == BendingRegime.Tracked
+        => Regime == BendingRegime.AxialOnly
         || FailureState is { Basis: UlsUtilizationBasis.AxialForce };
 }

@@ -226,7 +226,7 @@ public sealed class EC2BendingStrengthCalculator
         η = eta.Evaluate();
         // A utilization exactly equal to the threshold passes; only a larger one fails.
         var status = η > opts.FailureThreshold
-            ? DesignCheckStatus.Failed
+            ? DesignCheckStatus.Fail
             : DesignCheckStatus.Pass;
 
         var resultDescription = string.Format(CultureInfo.InvariantCulture,
@@ -242,7 +242,7 @@ public sealed class EC2BendingStrengthCalculator
             try
             {
                 var mCrKnm = section.CalculateCrackingMoment(
-                    bendingAxis, Force.FromKilonewtons(N_Ed.Kilonewtons), BendingSense.Positive).KilonewtonMeters;
+                    bendingAxis, Force.FromKilonewtons(N_Ed.Kilonewtons), BendingSense.Sagging).KilonewtonMeters;
                 if (mCrKnm > 0)
                     crackingMomentCalc = MakeCapacityCalcValue<Torque>("M_{\\mathrm{cr}}", mCrKnm, opts.Units.MomentLabel, TorqueUnit.KilonewtonMeter);
             }
@@ -324,11 +324,11 @@ public sealed class EC2BendingStrengthCalculator
     // The k of EN 1992-1-1 §3.1.7(3), graded on the taper of the compression zone.
     private static StepExpr StressBlockReductionFactor(NarrowingCompressionZone zone)
     {
-        var centroidDepth = Expr.Var("c", zone.CentroidDepth) with
+        var centroidDepth = Expr.Var("c", zone.CentroidDepth, UnitsNet.Units.LengthUnit.Millimeter) with
             { Label = "centroid depth of the compression block" };
-        var blockDepth = Expr.Var("\\lambda x", zone.BlockDepth) with
+        var blockDepth = Expr.Var("\\lambda x", zone.BlockDepth, UnitsNet.Units.LengthUnit.Millimeter) with
             { Label = "depth of the compression block" };
-        var sectionDepth = Expr.Var("h_n", zone.SectionDepth) with
+        var sectionDepth = Expr.Var("h_n", zone.SectionDepth, UnitsNet.Units.LengthUnit.Millimeter) with
             { Label = "section depth across the neutral axis" };
         var depth = zone.BlockDepth.Meters < zone.SectionDepth.Meters ? blockDepth : sectionDepth;
         // t = (c/depth − 0.51)/(2/3 − 0.51). For example, c/depth = 0.6 gives 0.09/0.1567 ≈ 0.574,
@@ -422,7 +422,7 @@ public sealed class EC2BendingStrengthCalculator
         var η = eta.Evaluate();
 
         var status = η > opts.FailureThreshold
-            ? DesignCheckStatus.Failed
+            ? DesignCheckStatus.Fail
             : DesignCheckStatus.Pass;
 
         return new BendingDesignResult(

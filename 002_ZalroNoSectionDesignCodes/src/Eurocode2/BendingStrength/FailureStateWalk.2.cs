@@ -1,5 +1,4 @@
 using ZalroNo.DesignCodes.Eurocode2;
-using ZalroNo.DesignCodes.Eurocode2.BendingStrength;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DomainObjects;
 using ZalroNo.Section.DomainObjects.Expressions;

@@ -73,7 +73,7 @@ public static partial class FailureStateWalk
 
             // Layers are lists and are matched by reference, so lookups must pass the very list
             // instances held in Bars.
-            return bars.Where(BesideARow).ToHashSet(ReferenceEqualityComparer.Instance);
+            return bars.Where(BesideARow).ToHashSet<List<UltimateBarTerm>>(ReferenceEqualityComparer.Instance);
         }
 
         public bool BarsShareASize(PerMetreUnits units) =>

@@ -32,9 +32,9 @@ public static partial class FailureStateWalk
             });
             // A per-metre section states only the layer total. Otherwise the area is split into a
             // count times one bar where it can be.
-            var area = gdn.IsPerMetre
+            var area = units.IsPerMetre
                 ? LayerTotal("s", index, [.. layer.Select(t => t.Bar.Area)])
-                : LayerArea("s", index, [.. layer.Select(t => t.Bar.Area)], gdq.BarsShareASize(gdn));
+                : LayerArea("s", index, [.. layer.Select(t => t.Bar.Area)], layers.BarsShareASize(units));
             // Areas and stresses are stated as positive magnitudes, and the analysis gives
             // tension-positive forces. So a compression layer is compared with its sign flipped:
             // 1000 mm² at 400 MPa gives −400000 N.
@@ -71,7 +71,7 @@ public static partial class FailureStateWalk
                 ? tension ? area * (stress.Value + zone!.BlockStress) : area * (zone!.BlockStress - stress.Value)
                 : tension ? area * stress.Value : -(area * stress.Value);
             var forceRow = Reg(Expr.Step(
-                "F_" + tag, force, FailureStateWalkCopy.Layered("Bar force", index), gdn.Force) with
+                "F_" + tag, force, FailureStateWalkCopy.Layered("Bar force", index), units.Force) with
             {
                 Annotation = FailureStateWalkCopy.Joined(stress.ForceNote,
                     displacing ? "Adds back the concrete the steel displaces, which $C$ counts." : null),
@@ -81,11 +81,11 @@ public static partial class FailureStateWalk
         }
 
         /// A note for a layer of corner bars seated in the link's bend; null for any other layer.
-        private string? CornerNote(List<UltimateBarTerm> layer) => gdq.CornersBesideTheirRow.Contains(layer)
+        private string? CornerNote(List<UltimateBarTerm> layer) => layers.CornersBesideTheirRow.Contains(layer)
             ? "Corner bars, seated in the link's bend: further from the nearest face than the row's middle bars."
             : null;
 
-        private string? CornerSeat(List<UltimateBarTerm> layer) => gdq.CornersBesideTheirRow.Contains(layer)
+        private string? CornerSeat(List<UltimateBarTerm> layer) => layers.CornersBesideTheirRow.Contains(layer)
             ? "Tangent to the inner arc of the link's mandrel (EC2 8.3(2))."
             : null;
 
@@ -102,7 +102,7 @@ public static partial class FailureStateWalk
                 if (!_sharedSizes.TryGetValue(steel, out var bearer))
                     _sharedSizes[steel] = bearer = Reg(Expr.Var(
                         SymbolDef.Natural("A").WithSubscriptSuffix(OneMember(steel)),
-                        one, gdn.AreaLabel) with
+                        one, units.AreaLabel) with
                     {
                         Label = steel == "s" ? "area of one bar" : "area of one strand",
                     });
@@ -126,7 +126,7 @@ public static partial class FailureStateWalk
             steel == "s" ? "s,bar" : steel;
         private Var LayerTotal(string steel, int? index, IReadOnlyList<Area> members) => Reg(Expr.Var(
             SymbolDef.Natural("A").WithSubscriptSuffix(Tag(steel, index)),
-            members.Sum(m => m.SquareMillimeters), gdn.AreaLabel) with
+            members.Sum(m => m.SquareMillimeters), units.AreaLabel) with
         {
             Label = steel == "s" ? "bar layer area" : "strand layer area",
         });
@@ -177,7 +177,7 @@ public static partial class FailureStateWalk
         private LayerStress? Withheld(string tag, string why)
         {
             // Without a logger the layer is still withheld, only silently.
-            gdp?.Warning("Failure-state walk: layer {Tag} is {Why}; the walk is withheld.", tag, why);
+            log?.Warning("Failure-state walk: layer {Tag} is {Why}; the walk is withheld.", tag, why);
             return null;
         }
 
@@ -215,7 +215,7 @@ public static partial class FailureStateWalk
         {
             // The grade lookup throws if the law has no grade entry. Each grade's rows are made
             // and registered once, however many layers use it.
-            var grade = gdq.Grades[FailureStateWalk.LawKey(law)];
+            var grade = layers.Grades[FailureStateWalk.LawKey(law)];
             if (!_barGrades.TryGetValue(grade, out var barGrade))
                 _barGrades[grade] = barGrade = new Walker.BarGrade(this, grade, ec2);
             return barGrade;
@@ -224,7 +224,7 @@ public static partial class FailureStateWalk
         /// The strand grade of a design curve, made once per grade.
         private Walker.StrandGrade StrandGradeOf(StrandDesignCurve curve)
         {
-            var grade = gdq.Grades[curve.Parameters];
+            var grade = layers.Grades[curve.Parameters];
             if (!_strandGrades.TryGetValue(grade, out var strandGrade))
                 _strandGrades[grade] = strandGrade = new Walker.StrandGrade(this, grade, curve);
             return strandGrade;
@@ -259,7 +259,7 @@ public static partial class FailureStateWalk
             // added.
             var forceRow = Reg(Expr.Step(
                 "F_" + tag, displacing ? area * (stress.Value + zone!.BlockStress) : area * stress.Value,
-                FailureStateWalkCopy.Layered("Strand force", index), gdn.Force) with
+                FailureStateWalkCopy.Layered("Strand force", index), units.Force) with
             {
                 Annotation = FailureStateWalkCopy.Joined(stress.ForceNote,
                     displacing ? "Adds back the concrete the steel displaces, which $C$ counts." : null),
@@ -276,7 +276,7 @@ public static partial class FailureStateWalk
         {
             var term = layer.Terms[0];
             StepExpr planeStrain;
-            if (!gdq.StrandsShareADepth) planeStrain = PlaneStrain(plane, depth, tag, index);
+            if (!layers.StrandsShareADepth) planeStrain = PlaneStrain(plane, depth, tag, index);
             else
             {
                 // A shared value is made at the first layer, named without an index, and reused
@@ -285,13 +285,13 @@ public static partial class FailureStateWalk
             }
             var prestress = PrestressOf(layer, index);
             StepExpr prestrain;
-            if (!gdq.StrandsShareAPrestrain) prestrain = Prestrain(prestress, grade, index);
+            if (!layers.StrandsShareAPrestrain) prestrain = Prestrain(prestress, grade, index);
             else
             {
                 prestrain = _prestrain ??= Prestrain(prestress, grade, null);
             }
             Expr relative;
-            if (!gdq.StrandsShareADecompressionStrain) relative = Decompression(layer, index);
+            if (!layers.StrandsShareADecompressionStrain) relative = Decompression(layer, index);
             else
             {
                 relative = _decompression ??= Decompression(layer, null);
@@ -326,7 +326,7 @@ public static partial class FailureStateWalk
         /// A shared d_p takes the depth of the first layer that asks for it.
         /// </summary>
         private Var StrandDepth(string tag, Length depth) =>
-            gdq.StrandsShareADepth
+            layers.StrandsShareADepth
                 ? _strandDepth ??= Reg(Expr.Var("d_p", depth, LengthUnit.Millimeter) with { Label = "tendon depth" })
                 : Reg(Expr.Var(SymbolDef.Natural("d").WithSubscriptSuffix(tag), depth, LengthUnit.Millimeter) with
                 { Label = "strand layer depth" });
@@ -344,13 +344,13 @@ public static partial class FailureStateWalk
         private Expr StrandArea(FailureStateWalk.StrandLayer.Bonded layer, int? index) => _strandAreas.TryGetValue(layer, out var one)
                 ? one
                 : _strandAreas[layer] = LayerArea(
-                    "p", index, [.. layer.Terms.Select(t => t.Strand.Area)], gdq.StrandsShareASize(gdn));
+                    "p", index, [.. layer.Terms.Select(t => t.Strand.Area)], layers.StrandsShareASize(units));
 
         /// A layer's prestress: one shared by all layers where the section says so, else one per layer.
         private Var PrestressOf(FailureStateWalk.StrandLayer.Bonded layer, int? index)
         {
             // A shared prestress is read from the first term of whichever layer asks first.
-            if (gdq.StrandsShareAPrestress)
+            if (layers.StrandsShareAPrestress)
                 return _prestress ??= Prestress(layer.Terms[0], null);
 
             if (!_prestresses.TryGetValue(layer, out var prestress))

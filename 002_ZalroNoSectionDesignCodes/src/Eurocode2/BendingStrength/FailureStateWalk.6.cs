@@ -2,7 +2,6 @@ using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
 using ZalroNo.Section.DesignCodes.PrestressLossCalculators;
 using ZalroNo.Section.DomainObjects;
-using ZalroNo.Section.DomainObjects.ConcreteElements;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Formatting;
 using ZalroNo.Section.DomainObjects.Geometry;
@@ -25,7 +24,7 @@ public static partial class FailureStateWalk
             StrandGeometry strand = first.Strand;
             Pressure sigmaPk = strand.Material.PrestressStress;
             // With no loss chain ending at this stress, the value is stated as entered.
-            PrestressLossReport? report = gdo?.ChainEndingAt(sigmaPk);
+            PrestressLossReport? report = losses?.ChainEndingAt(sigmaPk);
             if (report is null)
                 return Reg(Expr.Var("σ_pm" + Suffix(index), sigmaPk, PressureUnit.Megapascal) with { Label = "tendon prestress" });
 
@@ -57,7 +56,7 @@ public static partial class FailureStateWalk
                 return _netSection.Item2;
             _netSection = (true, null);
 
-            if (gdj is not PrestressedSection prestressed)
+            if (section is not PrestressedSection prestressed)
                 return null;
             DecompressionStrainSolve solve = prestressed.DecompressionSolve;
             if (solve.Actions is not PrestressStatedUnder.PrestressAlone
@@ -72,13 +71,13 @@ public static partial class FailureStateWalk
             Var modulus = Expr.Var("E_cm", concreteModulus, PressureUnit.Gigapascal) with { Label = "concrete elastic modulus" };
             // EA in N over E in Pa gives m², scaled by 1e6 to mm². For 6.8e9 N at 34 GPa this is
             // 0.2 m², or 200000 mm².
-            Var area = Expr.Var("A_n", solve.EA.Newtons / concreteModulus.Pascals * 1e6, gdn.AreaLabel) with
+            Var area = Expr.Var("A_n", solve.EA.Newtons / concreteModulus.Pascals * 1e6, units.AreaLabel) with
             {
                 Label = "net section area",
-                Annotation = PrestressStatedUnderCopy.NetSection(solve.CountsBars, TendonStressAtZeroConcreteStrain.AppliedToOf(gdj)),
+                Annotation = PrestressStatedUnderCopy.NetSection(solve.CountsBars, TendonStressAtZeroConcreteStrain.AppliedToOf(section)),
             };
             // EI in N·m² over E in Pa gives m⁴, scaled by 1e12 to mm⁴.
-            Var secondMoment = Expr.Var("I_n", solve.EI_xx_NewtonSquareMeters / concreteModulus.Pascals * 1e12, gdn.SecondMomentLabel) with
+            Var secondMoment = Expr.Var("I_n", solve.EI_xx_NewtonSquareMeters / concreteModulus.Pascals * 1e12, units.SecondMomentLabel) with
             {
                 Label = "net second moment of area",
             };
@@ -105,7 +104,7 @@ public static partial class FailureStateWalk
             UltimateBondedStrandTerm first = layer.Terms[0];
             // With an eccentricity and strands at several depths, a layer without an index has no
             // single e_p, so it cannot be restated.
-            bool oneDepth = gdq.Strands.Count == 1 || gdq.StrandsShareADepth;
+            bool oneDepth = layers.Strands.Count == 1 || layers.StrandsShareADepth;
             if (net.Eccentricity is not null && !oneDepth && !index.HasValue)
                 return null;
 
@@ -141,7 +140,7 @@ public static partial class FailureStateWalk
             double restated = strain.Evaluate();
             if (restated < solved.Min() - tolerance || restated > solved.Max() + tolerance)
             {
-                gdp?.Debug("Failure-state walk: the restated eps_ce of strand layer {Index} does not reproduce the solve's; it is stated as a value.", index);
+                log?.Debug("Failure-state walk: the restated eps_ce of strand layer {Index} does not reproduce the solve's; it is stated as a value.", index);
                 return null;
             }
 
@@ -168,8 +167,8 @@ public static partial class FailureStateWalk
         // carries what it is stated under.
         private Expr Decompression(StrandLayer.Bonded layer, int? index)
         {
-            PrestressStatedUnder statedUnder = TendonStressAtZeroConcreteStrain.StatedUnderOf(gdj);
-            string annotation = PrestressStatedUnderCopy.ConcreteStrainAtTheStrand(statedUnder, TendonStressAtZeroConcreteStrain.AppliedToOf(gdj));
+            PrestressStatedUnder statedUnder = TendonStressAtZeroConcreteStrain.StatedUnderOf(section);
+            string annotation = PrestressStatedUnderCopy.ConcreteStrainAtTheStrand(statedUnder, TendonStressAtZeroConcreteStrain.AppliedToOf(section));
             string explanation = PrestressStatedUnderCopy.TransferCombinationNamed(statedUnder);
             // Taken and set before either branch, so only the first decompression statement
             // carries the annotation, whichever branch runs.
@@ -256,7 +255,7 @@ public static partial class FailureStateWalk
             UltimateUnbondedStrandTerm first = layer.Terms[0];
             string tag = Tag("p", index);
             Var depth = StrandDepth(tag, layer.Depth);
-            Expr area = LayerArea("p", index, [.. layer.Terms.Select(t => t.Strand.Area)], gdq.StrandsShareASize(gdn));
+            Expr area = LayerArea("p", index, [.. layer.Terms.Select(t => t.Strand.Area)], layers.StrandsShareASize(units));
 
             // Taken from the first strand alone: N over mm² gives MPa, so 150 kN on 150 mm² gives
             // 1000 MPa.
@@ -274,7 +273,7 @@ public static partial class FailureStateWalk
                 return Mismatch("unbonded strand force", tag);
 
             StepExpr force = Reg(Expr.Step("F_" + tag, area * stress,
-                FailureStateWalkCopy.Layered("Strand force", index), gdn.Force, null, null));
+                FailureStateWalkCopy.Layered("Strand force", index), units.Force, null, null));
             _forces.Add((force, depth));
             return true;
         }

@@ -24,11 +24,11 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
             /// </summary>
             private RectangleZone? Rectangle(IReadOnlyList<Hole> holes)
             {
-                if (gdl.PlateauFactor != 1d)
+                if (concrete.PlateauFactor != 1d)
                     return null;
 
-                var concreteProfiles = ConcreteProfiles(gdj);
-                if (concreteProfiles == null || concreteProfiles.Count != 1 || (concreteProfiles[0] is not RectangularStressBlock block) || block.Eurocode2 is not { } ec2 || gdk.ConcreteLaw.For(gdk.Pivot, block) is not RectangularStressBlock)
+                var concreteProfiles = ConcreteProfiles(section);
+                if (concreteProfiles == null || concreteProfiles.Count != 1 || (concreteProfiles[0] is not RectangularStressBlock block) || block.Eurocode2 is not { } ec2 || terms.ConcreteLaw.For(terms.Pivot, block) is not RectangularStressBlock)
                     return null;
                 var plateauStress = block.PlateauStress;
                 var plateau = plateauStress.Pascals;
@@ -39,10 +39,10 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
 
                 // This is the depth of the block, λ·x. For example, x = 200 mm and λ = 0.8 give
                 // 160 mm.
-                var bandDepth = gdk.DepthNA * ec2.Lambda;
-                var face = gdk.CompressionFaceLocalY;
-                var zones = gdj.ConcreteGeometries
-                    .SelectMany(g => g.ClipToBand(gdk.Theta, face, face - bandDepth, gdj.ReinforcementCentroids))
+                var bandDepth = terms.DepthNA * ec2.Lambda;
+                var face = terms.CompressionFaceLocalY;
+                var zones = section.ConcreteGeometries
+                    .SelectMany(g => g.ClipToBand(terms.Theta, face, face - bandDepth, section.ReinforcementCentroids))
                     .ToList();
                 // A band that clips into several pieces, or that encloses a void, cannot be
                 // written as b·λx, so only one solid zone is accepted.
@@ -51,7 +51,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
 
                 // The bounding box is measured in the rotated local axes, so width and height
                 // follow the neutral-axis direction rather than the global axes.
-                var points = zone.ExteriorPoints.Select(p => p.ToLocal(gdk.Theta)).ToList();
+                var points = zone.ExteriorPoints.Select(p => p.ToLocal(terms.Theta)).ToList();
                 double width = points.Max(p => p.X.Meters) - points.Min(p => p.X.Meters);
                 double height = points.Max(p => p.Y.Meters) - points.Min(p => p.Y.Meters);
                 // The zone must reach the full band depth. Otherwise part of the block lies
@@ -69,7 +69,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
                     return null;
                 // The solver reports force as tension-positive, so its compression is negated. For
                 // example, 20e6 Pa × (0.3 × 0.16 − 0) m² = 960 kN must match −(−960 kN).
-                if(!Agrees(plateau * (width * bandDepth.Meters - displaced), -gdl.TensionPositiveForce.Newtons, 1e-6, 1d))
+                if(!Agrees(plateau * (width * bandDepth.Meters - displaced), -concrete.TensionPositiveForce.Newtons, 1e-6, 1d))
                     return null;
 
                 return new RectangleZone(
@@ -118,7 +118,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
                 var thrust = Reg(Expr
                     .Step("C",
                         zone.Eta * zone.DesignStrength * zone.Width * zone.Lambda * _x,
-                        "Concrete force", gdn.Force) with
+                        "Concrete force", units.Force) with
                     {
                         EurocodeRef = "EC2 3.1.7(3)",
                         Annotation = annotation
@@ -137,12 +137,12 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
                 // True only when the single block's law, taken at this pivot, turns into the
                 // parabolic-rectangular curve. This choice sets both the annotation and the code
                 // reference.
-                var parabolicRectangular = ConcreteProfiles(gdj) is { Count: 1 } profiles
+                var parabolicRectangular = ConcreteProfiles(section) is { Count: 1 } profiles
                                            && profiles[0] is RectangularStressBlock block
-                                           && gdk.ConcreteLaw.For(gdk.Pivot, block) is ParabolicRectangularProfile;
+                                           && terms.ConcreteLaw.For(terms.Pivot, block) is ParabolicRectangularProfile;
                 var interior = (!parabolicRectangular)
                     ? "Integrated over the compression zone."
-                    : gdk.Pivot is UltimatePivot.ConcreteCrushing
+                    : terms.Pivot is UltimatePivot.ConcreteCrushing
                     ? FailureStateWalkCopy.ParabolaWhereNoBlockBalances(_epsilonCu.ToSymbol())
                     : FailureStateWalkCopy.ParabolaShortOfTheBlock(
                         plane.FaceStrain.ToSymbol(),
@@ -150,13 +150,13 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
 
                 // The concrete force is negated to give a positive thrust in kilonewtons, because
                 // the solver's force is tension-positive.
-                var force = -gdl.TensionPositiveForce.Kilonewtons;
+                var force = -concrete.TensionPositiveForce.Kilonewtons;
                 var thrust = Reg(
                     Expr.Step("C",
                         new IntegralExpr("\\sigma_{\\mathrm{c}} \\, dA", force,
-                            gdn.ForceLabel),
+                            units.ForceLabel),
                         "Concrete force",
-                        gdn.ForceKn) with
+                        units.ForceKn) with
                     {
                         EurocodeRef = parabolicRectangular ? "EC2 3.1.7(1)" : null,
                         Annotation = FailureStateWalkCopy.Joined(interior, annotation)
@@ -165,8 +165,8 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
                 // thrust gives that depth back. For example, 960 kN × 80 mm = 76 800 kN·mm, and 76
                 // 800 / 960 = 80 mm.
                 var moment = new IntegralExpr("\\sigma_{\\mathrm{c}} \\, s \\, dA",
-                    force * gdl.ResultantDepthFromCompressionFace.Millimeters,
-                    gdn.IsPerMetre ? "kN·mm/m" : "kN·mm");
+                    force * concrete.ResultantDepthFromCompressionFace.Millimeters,
+                    units.IsPerMetre ? "kN·mm/m" : "kN·mm");
 
                 var depth = Reg(Expr.Step("a_C", moment / thrust, "Depth of the concrete force", UnitConversion.Millimeters) with
                 {
@@ -199,7 +199,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
 
             /// <summary>
             /// Builds an expression for a grade and records its value, suffixing its symbol with the
-            /// grade's tag when the plain symbol is one of the symbols in <c>gdr</c>.
+            /// grade's tag when the plain symbol is one of the symbols in <c>tagged</c>.
             /// </summary>
             private T Own<T>(Grade grade, Func<string, T> build) where T : Expr
             {
@@ -207,7 +207,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
                 // needed, build runs a second time, so it must give the same expression apart from
                 // the symbol, e.g. "E_s" becomes "E_s,A".
                 var plain = build("");
-                var owned = gdr.Contains(plain.ToSymbol()) ? build("," + grade.Tag) : plain;
+                var owned = tagged.Contains(plain.ToSymbol()) ? build("," + grade.Tag) : plain;
                 Record(owned, grade);
                 return owned;
             }
@@ -232,11 +232,11 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
 
             private bool Mismatch(string what, string tag)
             {
-                gdp?.Warning(
+                log?.Warning(
                     "Failure-state walk: the {What} of layer {Tag} does not reproduce the solver's; the walk is withheld.",
                     what, tag);
                 // This always returns false, so a check can end with return Mismatch(...). When
-                // gdp is null, nothing is logged.
+                // log is null, nothing is logged.
                 return false;
             }
 
@@ -375,7 +375,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
                 /// </summary>
                 private StepExpr YieldStrainOf(StepExpr strength, [NaturalNotation] string symbol) => Expr
                     .Step(symbol, strength / Es, "Design yield strain", UnitConversion.PermilleIdentity,
-                        Precision: 2) with
+                        mandatoryDecimals: 2) with
                     {
                         EurocodeRef = "EC2 3.2.7(2)"
                     };
@@ -421,7 +421,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
                 /// </summary>
                 public StepExpr EpsilonPd => _epsilonPd ??= _walker.Own(_grade, s => Expr
                     .Step("ε_pd" + s, Fpd / Ep, "Strain at the strand design strength",
-                        UnitConversion.PermilleIdentity, Precision: 2) with {EurocodeRef = "EC2 3.3.6(7)"});
+                        UnitConversion.PermilleIdentity, mandatoryDecimals: 2) with {EurocodeRef = "EC2 3.3.6(7)"});
             }
         }
     }

@@ -6,9 +6,8 @@ using ZalroNo.DesignCodes;
 using ZalroNo.DesignCodes.Eurocode2;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Expressions.Arithmetic;
-using ZalroNo.Section.DomainObjects.Expressions.PopupVerification;
 using ZalroNo.Section.DomainObjects.Geometry;
+using static ZalroNo.Section.DomainObjects.Expressions.PopupVerification;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.DomainObjects.StressStrainProfiles;
 using UnitsNet;
@@ -105,7 +104,7 @@ public static partial class FailureStateWalk
         : "";
 
     // Agreement within a relative tolerance of the reference, or an absolute floor
-    private static bool Agrees(double value, double reference, double relative, double absolute)
+    private static bool Agrees(double value, double reference, double relative = 1e-9, double absolute = 0d)
         => Math.Abs(value - reference) <= Math.Max(relative * Math.Abs(reference), absolute);
 
     // The distinct concrete stress-strain profiles behind the section's groups, by reference; non-Concrete groups contribute none
@@ -155,5 +154,5 @@ public static partial class FailureStateWalk
     }
 
     // One main grade's evaluation key: its strain law and the operand-parent tag the optimizer keys the group's fixed inputs on
-    private sealed partial record Grade(object Key, string Tag);
+    private sealed partial record Grade;
 }

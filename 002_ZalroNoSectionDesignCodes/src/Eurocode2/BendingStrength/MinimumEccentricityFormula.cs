@@ -13,6 +13,20 @@ public static class MinimumEccentricityFormula
     /// <summary>The 20 mm absolute floor.</summary>
     public static readonly Length AbsoluteMinimum = Length.FromMillimeters(20.0);
 
+    /// <summary>e₀ = max(h/30, 20 mm) for a section of depth <paramref name="h"/>.</summary>
+    public static Length E0(Length h) =>
+        Length.FromMillimeters(System.Math.Max(h.Millimeters / DepthDivisor, AbsoluteMinimum.Millimeters));
+
+    /// <summary>e₀ = max(h/30, 20 mm) as an expression, in mm.</summary>
+    public static StepExpr E0Expr(Length h, IEurocode2Version version) =>
+        Expr.Step("e_0",
+            Expr.Max(
+                Expr.Var("h", h.Millimeters, "mm") with { Label = "section depth" } / new Const(DepthDivisor),
+                new Const(AbsoluteMinimum.Millimeters, "mm")),
+            "Minimum eccentricity",
+            UnitConversion.Millimeters) with
+        { EurocodeRef = version?.MinimumEccentricityClause };
+
     /// <summary>
     /// The least moment the minimum eccentricity carries: e_0 times the design axial force.
     /// The magnitude of the axial force is used.

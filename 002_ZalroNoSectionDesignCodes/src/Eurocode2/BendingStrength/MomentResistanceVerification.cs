@@ -36,7 +36,7 @@ public static class MomentResistanceVerification
     {
         if (solved is { } failure)
         {
-            var steps = FailureStateWalk.For(section, failure.State, failure.Theta, momentSymbol, numericalKnm, units, prestressLosses, barsInTheLinksBend, log);
+            var steps = FailureStateWalk.For(section, failure.State, failure.Theta, momentSymbol ?? SymbolDef.Natural("M_Rd"), numericalKnm, units, prestressLosses, barsInTheLinksBend, log);
             // When the walk produces a block it is shown, and no reason sentence goes with it.
             if (steps is not null)
                 return new Result(steps, null);

@@ -94,19 +94,19 @@ public sealed record PureAxialCapacityProjection(
     private static string AreaSymbol(AxialPlateauMaterial material) => material switch
     {
         AxialPlateauMaterial.Concrete => @"A_c",
-        AxialPlateauMaterial.ReinforcementSteel => @"A_s",
+        AxialPlateauMaterial.Reinforcement => @"A_s",
     };
 
     private static string AreaLabel(AxialPlateauMaterial material) => material switch
     {
         AxialPlateauMaterial.Concrete => "concrete area",
-        AxialPlateauMaterial.ReinforcementSteel => "reinforcement area",
+        AxialPlateauMaterial.Reinforcement => "reinforcement area",
     };
 
     private static Var StrengthLeaf(AxialPlateauMaterial material, Pressure designStrength) => material switch
     {
         AxialPlateauMaterial.Concrete => MaterialExprs.FcdLeaf(designStrength),
-        AxialPlateauMaterial.ReinforcementSteel => MaterialExprs.FydLeaf(designStrength),
+        AxialPlateauMaterial.Reinforcement => MaterialExprs.FydLeaf(designStrength),
     };
 
     private static string ZeroMomentNote(PureAxialResistance.AtZeroMoment arm, PerMetreUnits units)

@@ -14,11 +14,11 @@ public static class SnowPsiTable
     public static (double psi0, double psi1, double psi2) Resolve(SnowClass snowClass) =>
         snowClass switch
         {
-            SnowClass.FinlandWinterOnLand => (0.7, 0.5, 0.2),
-            SnowClass.SnowyEuropeAreaI => (0.5, 0.2, 0.0),
-            SnowClass.FinlandHighMountain => (0.7, 0.5, 0.2),
-            SnowClass.Sea => (0.6, 0.3, 0.1),
-            SnowClass.Mediterranean => (0.7, 0.4, 0.2),
-            SnowClass.Alpine => (0.8, 0.6, 0.2),
+            SnowClass.SnowNordic => (0.7, 0.5, 0.2),
+            SnowClass.SnowBelow1000m => (0.5, 0.2, 0.0),
+            SnowClass.SnowAbove1000m => (0.7, 0.5, 0.2),
+            SnowClass.SnowZone1 => (0.6, 0.3, 0.1),
+            SnowClass.SnowZone2 => (0.7, 0.4, 0.2),
+            SnowClass.SnowZone3Plus => (0.8, 0.6, 0.2),
         };
 }

@@ -135,7 +135,7 @@ public static class AnnexBCreepShrinkageExprs2023
         // εcbs,fcm = α_bs·(fcm/(60+fcm))^2.5·1e-6 (B.26), shown as ×10⁻⁶
         var εcbs_fcm = new StepExpr(@"\varepsilon_{\mathrm{cbs},f_{\mathrm{cm}}}",
             NotionalBasicShrinkage(fcm, cementClass), "Notional basic shrinkage (B.26)")
-            with { EurocodeRef = "EC2 Formula (B.26)", Display = RatioDisplay.PerMillion };
+            with { EurocodeRef = "EC2 Formula (B.26)", Display = RatioDisplay.PerMille };
         var βbst = Step(@"\beta_{\mathrm{bs},t}",
             1.0 - Expr.Exp(-0.2 * Expr.Sqrt(t)),
             "Time development of basic shrinkage (B.27)", "EC2 Formula (B.27)");
@@ -159,7 +159,7 @@ public static class AnnexBCreepShrinkageExprs2023
 
         var εcd0 = new StepExpr(@"\varepsilon_{\mathrm{cds},f_{\mathrm{cm}}}",
             NotionalDryingShrinkage(fcm, cementClass), "Notional drying shrinkage (B.28)")
-            with { EurocodeRef = "EC2 Formula (B.28)", Display = RatioDisplay.PerMillion };
+            with { EurocodeRef = "EC2 Formula (B.28)", Display = RatioDisplay.PerMille };
 
         var βRH = DryingHumidityFactor(fcm, RH);
 
@@ -298,9 +298,9 @@ public static class AnnexBCreepShrinkageExprs2023
     /// </summary>
     private static (double basic, double drying) TableB3(CementClass cementClass) => cementClass switch
     {
-        CementClass.S => (800, 3),
-        CementClass.N => (700, 4),
-        CementClass.R => (600, 6),
+        CementClass.Slow => (800, 3),
+        CementClass.Normal => (700, 4),
+        CementClass.Rapid => (600, 6),
         _ => throw new SwitchExpressionException(cementClass),
     };
 

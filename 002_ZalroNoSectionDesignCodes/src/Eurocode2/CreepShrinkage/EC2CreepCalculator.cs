@@ -105,9 +105,9 @@ public static class EC2CreepCalculator
         // The switch has no default arm, so an unlisted CementClass value throws
         // SwitchExpressionException at run time.
         return cementClass switch {
-            CementClass.C32_5 => -1.0,    // Slow hardening
-            CementClass.C42_5 => 0.0,     // Normal/rapid hardening
-            CementClass.C52_5 => 1.0,     // Rapid hardening high strength
+            CementClass.Slow => -1.0,    // Slow hardening
+            CementClass.Normal => 0.0,     // Normal/rapid hardening
+            CementClass.Rapid => 1.0,     // Rapid hardening high strength
         };
     }
 

@@ -94,9 +94,9 @@ public static class EC2ShrinkageCalculator
         // The switch has no default arm, so an unlisted CementClass value throws
         // SwitchExpressionException at run time.
         return cementClass switch {
-            CementClass.C32_5 => 3.0,   // Slow hardening, low strength
-            CementClass.C42_5 => 4.0,   // Normal/rapid hardening, medium strength
-            CementClass.C52_5 => 6.0,   // Rapid hardening, high strength
+            CementClass.Slow => 3.0,   // Slow hardening, low strength
+            CementClass.Normal => 4.0,   // Normal/rapid hardening, medium strength
+            CementClass.Rapid => 6.0,   // Rapid hardening, high strength
         };
     }
 
@@ -108,9 +108,9 @@ public static class EC2ShrinkageCalculator
         // The switch has no default arm, so an unlisted CementClass value throws
         // SwitchExpressionException at run time.
         return cementClass switch {
-            CementClass.C32_5 => 0.13,   // Slow hardening
-            CementClass.C42_5 => 0.12,   // Normal/rapid hardening
-            CementClass.C52_5 => 0.11,   // Rapid hardening
+            CementClass.Slow => 0.13,   // Slow hardening
+            CementClass.Normal => 0.12,   // Normal/rapid hardening
+            CementClass.Rapid => 0.11,   // Rapid hardening
         };
     }
 

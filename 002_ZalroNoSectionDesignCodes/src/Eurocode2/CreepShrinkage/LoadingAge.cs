@@ -29,7 +29,7 @@ public abstract record LoadingAge {
    {
       ArgumentNullException.ThrowIfNull(transfer);
       return transfer.Match<LoadingAge>(_ => new Clock(), stated =>
-         new Matured(Section.DesignCodes.Eurocode2.Materials.ConcreteAtAge.MaturedAge(stated, grade, s))); 
+         new Matured(Section.DesignCodes.Eurocode2.Materials.ConcreteAtAge.MaturedAge(stated, grade, s, null))); 
    }
 
    /// <summary>

@@ -111,9 +111,9 @@ public static class DesignWorkingLife
     /// </summary>
     public static double Years(LifeClass lifeClass) => lifeClass switch
     {
-        LifeClass.Life20Years => 20,
-        LifeClass.Life50Years => 50,
-        LifeClass.Life100Years => 100,
+        LifeClass.L20 => 20,
+        LifeClass.L50 => 50,
+        LifeClass.L100 => 100,
         _ => throw new ArgumentOutOfRangeException(nameof(lifeClass))
     };
 

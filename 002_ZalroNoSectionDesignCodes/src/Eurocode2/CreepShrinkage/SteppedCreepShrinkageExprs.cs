@@ -94,7 +94,7 @@ public static class SteppedCreepShrinkageExprs
             phi = Expr.Step($@"\varphi(t_{{{i}}},t_{{{loadedAtIndex}}})",
                 phiBefore,
                 "Creep coefficient, each interval at its own humidity (B.1)",
-                UnitConversion.Dimensionless, significantDigits: 2)
+                UnitConversion.Dimensionless, mandatoryDecimals: 2)
                 with { EurocodeRef = "EC2 Eq. B.1" };
 
             steps.Add(new CalcExpr(phi));
@@ -127,7 +127,7 @@ public static class SteppedCreepShrinkageExprs
                     ageAtTransfer + (ages[j] - ages[0]),
                     "Matured age at loading: the age the stated strength at transfer gives, "
                     + "plus the time since transfer",
-                    UnitConversion.Days, significantDigits: 1)
+                    UnitConversion.Days, mandatoryDecimals: 1)
                     with { EurocodeRef = "EC2 10.3.1.2(2)" };
                 return loadingAge;
             // A loading-age kind with no case here throws.

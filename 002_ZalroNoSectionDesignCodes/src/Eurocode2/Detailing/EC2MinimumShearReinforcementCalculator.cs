@@ -55,7 +55,7 @@ internal class EC2MinimumShearReinforcementCalculator(IEurocode2NationalAnnex na
 		// A lone V plane keeps the bare symbol names and reports as plain vertical shear. Any
 		// other single axis, or several planes, goes through the by-direction path with
 		// direction-lettered names.
-		if (planes is [{ Axis: ShearAxis.V } p])
+		if (planes is [{ Axis: ShearAxis.Vy } p])
 		{
 			MeasuredPlane? measured = Measure(section, options, p, LinkPlaneNaming.Bare, rho_w_min_expr);
 			return measured is null ? null
@@ -104,7 +104,7 @@ internal class EC2MinimumShearReinforcementCalculator(IEurocode2NationalAnnex na
 			directions.Count == 1
 				? RatioCheck.MaxOf(withRatio, d => d.Governing.Eta.Inner)
 				: RatioCheck.MaxOf(withRatio, d => (Expr)(Expr.Step(d.Item2.Of("η"), d.Governing.Eta.Inner,
-					d.Item2.Described("Utilisation"), UnitConversion.Dimensionless) with { Display = RatioDisplay.Dedicated }));
+					d.Item2.Described("Utilisation"), UnitConversion.Dimensionless) with { Display = RatioDisplay.Percent }));
 		(MeasuredPlane plane, LinkPlaneNaming.Direction direction, GoverningRatio<Arm> arms) = governing.Governing;
 		ShearRequirements requirements = plane.Requirements;
 		ProvidedShearReinforcement links = plane.Legs;
@@ -176,7 +176,7 @@ internal class EC2MinimumShearReinforcementCalculator(IEurocode2NationalAnnex na
 		=> ratio(nationalAnnex.MinimumShearReinforcementCoefficient,
 			Expr.Var("f_ck", f_ck_MPa, "MPa") with { Label = "characteristic concrete strength" },
 			Expr.Var("f_yk", f_yk.Megapascals, "MPa") with { Label = "characteristic link yield strength" })
-			with { Display = RatioDisplay.Summary };
+			with { Display = RatioDisplay.Percent };
 
 	private static Arm RatioArm(StepExpr rho_w_min_expr, ProvidedShearReinforcement links, SectionShearGeometry props, LinkPlaneNaming naming)
 	{
@@ -191,7 +191,7 @@ internal class EC2MinimumShearReinforcementCalculator(IEurocode2NationalAnnex na
 			/ ((Expr.Var(naming.Of("b_w"), b_w, "mm") with { Label = "web width" })
 			* (Expr.Var("s", s, "mm") with { Label = "link spacing" })),
 			naming.Described("Provided shear reinforcement ratio"), UnitConversion.Dimensionless)
-			with { Display = RatioDisplay.Summary };
+			with { Display = RatioDisplay.Percent };
 		Expr rho_w_min = rho_w_min_expr;
 		double met = ((Expr)rho_w_actual).Evaluate();
 		// The note's wording switches on the same comparison that makes the ratio ≤ 1, so the

@@ -14,7 +14,8 @@ public sealed record CompressionMemberMinReinforcement(StepExpr AsMinStep, Expr 
     public override string Clause { get; } = Clause;
 }
 
-public sealed record LargerOfTwoMinReinforcement(CompressionMemberMinReinforcement Compression, MinReinforcementArm Flexural) : MinReinforcementArm
+public sealed record LargerOfTwoMinReinforcement(CompressionMemberMinReinforcement Compression, MinReinforcementArm Flexural)
+    : MinReinforcementArm(GoverningOf(Compression, Flexural).UtilizationExpr, GoverningOf(Compression, Flexural).UtilizationRatio, GoverningOf(Compression, Flexural).As_provided)
 {
     /// <summary>
     /// Re-picked on every access, so Minimum, ReadsTotal and Clause below always come from the same

@@ -161,7 +161,7 @@ public sealed class ProvidedSteel
         return Expr.Step(
                 SymbolDef.Natural("A").WithSubscriptSuffix("ϕ" + dMm),
                 new Const(ReinforcementBarCatalog.BarAreaMm2(diameter_mm)),
-                label: DetailingNoteCopy.OneBarArea(dMm),
+                description: DetailingNoteCopy.OneBarArea(dMm),
                 conversion: UnitConversion.SquareMillimeters);
     }
 

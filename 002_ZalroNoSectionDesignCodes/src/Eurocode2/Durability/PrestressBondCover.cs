@@ -7,7 +7,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.Durability
     /// Table 4.2's bond-cover figure for a pre-tensioned strand (Note to
     /// EN 1992-1-1 Table 4.2).
     /// </summary>
-    public static class PrestressBondCover
+    public static partial class PrestressBondCover
     {
 
         /// <summary>
@@ -37,8 +37,8 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.Durability
         {
             // Every strand bond cover is labelled c_min,b,p and tagged with the same Table 4.2
             // Note reference, so one figure reads the same wherever it is shown.
-            return (Expr.Step("c_min,b,p", derivation, source: "Tendon bond cover",
-                unit: UnitConversion.Millimeters) with
+            return (Expr.Step("c_min,b,p", derivation, description: "Tendon bond cover",
+                conversion: UnitConversion.Millimeters) with
             {
                 EurocodeRef = "EC2 Table 4.2 Note",
             }).AsCalcValue<Length>();

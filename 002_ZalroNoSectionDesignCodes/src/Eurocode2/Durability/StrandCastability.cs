@@ -81,7 +81,7 @@ public abstract record StrandCastability
         // The annex is asked about prestressing steel before any cover is computed. An unmodelled
         // case therefore never reaches the calculator, and the throwing arm below relies on that.
         if (nationalAnnex.GetMinimumCoverDurability(
-            exposureClass, durability, SteelType.Prestressed) is CoverDurability.NotModelled unmodelled)
+            exposureClass, durability, SteelType.Prestressing) is CoverDurability.NotModelled unmodelled)
         {
             return new NotVerified(unmodelled.Reason);
         }
@@ -101,11 +101,11 @@ public abstract record StrandCastability
         // PlacedAt is the larger of demanded and standard cover. Demanded 35 mm with standard 30
         // mm places the strand at 35 mm. Demanded 25 mm places it at 30 mm.
         return strandEvaluation.Verdict.Match<StrandCastability>(
-            Pass: () => new Castable(demanded, demanded > standardCover ? demanded : standardCover),
-            Fail: () => new NotCastable(demanded, deepestCover),
+            adequate: () => new Castable(demanded, demanded > standardCover ? demanded : standardCover),
+            inadequate: () => new NotCastable(demanded, deepestCover),
 
             // NotModelled is returned above, so this arm is not reached.
-            NotVerified: () => throw new InvalidOperationException(
+            notVerified: () => throw new InvalidOperationException(
                 $"CoverAdequacyCalculator returned NotVerified for a single {exposureClass} strand " +
                 $"under '{nationalAnnex.Name}', which only ComputeGoverning can produce. The NotModelled check above is the one door to that outcome and it did not fire."));
     }

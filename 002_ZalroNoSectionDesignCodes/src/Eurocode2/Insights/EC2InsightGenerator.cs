@@ -91,7 +91,7 @@ public static class EC2InsightGenerator
 
                 // Without a known minimum the ratio is never reported Acceptable, even when no
                 // maximum is breached.
-                return (InsightSeverity.OutOfSpec, "The EC2 minimum reinforcement is unknown.",
+                return (InsightSeverity.Fail, "The EC2 minimum reinforcement is unknown.",
                     InsightCopy.MinimumReinforcementUnknown(u.Fragment));
             });
 
@@ -100,8 +100,8 @@ public static class EC2InsightGenerator
         return new DesignInsight(
             InsightKind.ReinforcementRatio, severity, basis.Title, title, reading,
             rho.Expr, InsightHeadline.FormulaWithDefinition(rho),
-            fullWidth: true,
-            ec2Reference: basis.Ec2Reference, Guid.Empty, "-");
+            HeadlineIsFormula: true,
+            Ec2Reference: basis.Ec2Reference, Guid.Empty, "-");
     }
 
     /// <summary>
@@ -131,7 +131,7 @@ public static class EC2InsightGenerator
         // passes.
         if (againstMin.Mm2 < As_min.SquareMillimeters)
         {
-            return (InsightSeverity.OutOfSpec, "Below the EC2 minimum reinforcement.",
+            return (InsightSeverity.Fail, "Below the EC2 minimum reinforcement.",
                 $"Lightly reinforced: {againstMin.Stated} is below the EC2 minimum " +
                 $"$A_{{s,min}}$ = {As_min.ResultPlainText}.");
         }
@@ -140,7 +140,7 @@ public static class EC2InsightGenerator
         // the annex sets none.
         if (As_max is not { } max)
         {
-            return (InsightSeverity.Acceptable, "Meets the EC2 minimum reinforcement.",
+            return (InsightSeverity.Healthy, "Meets the EC2 minimum reinforcement.",
                 $"Healthy reinforcement ratio: {againstMin.Stated} meets the EC2 minimum " +
                 $"$A_{{s,min}}$ = {As_min.ResultPlainText}; the national annex sets no maximum.");
         }
@@ -153,7 +153,7 @@ public static class EC2InsightGenerator
 
         // Different symbols mean the minimum and maximum measured different steel, so each gets
         // its own clause.
-        return (InsightSeverity.Acceptable, "Within the EC2 reinforcement envelope.",
+        return (InsightSeverity.Healthy, "Within the EC2 reinforcement envelope.",
             againstMin.Latex == againstMax.Latex
                 ? $"Healthy reinforcement ratio: {againstMin.Stated} sits within the EC2 " +
                   $"envelope ($A_{{s,min}}$ = {As_min.ResultPlainText}, $A_{{s,max}}$ = {max.ResultPlainText})."
@@ -168,7 +168,7 @@ public static class EC2InsightGenerator
     private static (InsightSeverity, string, string) AboveMaximum(
         SteelArea againstMax, CalcValue<Area> As_max, string? also)
     {
-        return (InsightSeverity.OutOfSpec, "Above the EC2 maximum reinforcement.",
+        return (InsightSeverity.Fail, "Above the EC2 maximum reinforcement.",
             $"Heavily reinforced: {againstMax.Stated} exceeds the EC2 maximum " +
             $"$A_{{s,max}}$ = {As_max.ResultPlainText}." +
             (also == null ? "" : " " + also));
@@ -212,7 +212,7 @@ public static class EC2InsightGenerator
         var verdict = Expr.Step(
                 @"\frac{M_{\mathrm{cr}}}{M_{\mathrm{Rd}}}", mCrExpr / mRdExpr,
                 "First-crack to bending-capacity ratio", UnitConversion.Dimensionless)
-            with { EurocodeRef = "EC2 9.2.1.1", Display = RatioDisplay.SubstitutionWithSideToggles };
+            with { EurocodeRef = "EC2 9.2.1.1", Display = RatioDisplay.None };
         // Under an axial tension the governing M brings its own axial, so the sentence names the
         // load axis; with no axial demand the plain wording is used.
         var associated = !ForceRegime.IsNoDemand(N_Ed.Kilonewtons);
@@ -224,13 +224,13 @@ public static class EC2InsightGenerator
         // The test is strict, so equal moments read as ductile. For example, M_cr = 30 kNm with
         // M_Rd = 25 kNm is brittle.
         var (severity, title, valueText) = mRd_kNm < mCr_kNm
-            ? (InsightSeverity.OutOfSpec, "Reaches capacity before cracking: brittle.",
+            ? (InsightSeverity.Fail, "Reaches capacity before cracking: brittle.",
                 associated
                     ? $"Reaches bending capacity before cracking: $M_{{Rd}}$ = {mRd_kNm:F1} kNm is below " +
                       $"$M_{{cr}}$ = {mCr_kNm:F1} kNm about this load axis."
                     : $"Fails at first crack: $M_{{Rd}}$ = {mRd_kNm:F1} kNm is below " +
                       $"$M_{{cr}}$ = {mCr_kNm:F1} kNm.")
-            : (InsightSeverity.Acceptable, "Keeps carrying load after cracking.",
+            : (InsightSeverity.Healthy, "Keeps carrying load after cracking.",
                 associated
                     ? $"Ductile cracking margin: $M_{{Rd}}$ = {mRd_kNm:F1} kNm exceeds " +
                       $"$M_{{cr}}$ = {mCr_kNm:F1} kNm about this load axis."
@@ -242,8 +242,8 @@ public static class EC2InsightGenerator
         return new DesignInsight(
             InsightKind.FirstCrack, severity, "First-crack behaviour", title, valueText,
             verdict, FormulaHeadline(verdict),
-            fullWidth: true,
-            ec2Reference: "EC2 9.2.1.1",
+            HeadlineIsFormula: true,
+            Ec2Reference: "EC2 9.2.1.1",
             governingLoadCaseId, governingLoadCaseName);
     }
 
@@ -296,7 +296,7 @@ public static class EC2InsightGenerator
         // For example, x = 120 mm and d = 400 mm give x/d = 0.30, quoted as "30 %".
         var ratio = Expr.Step(@"\frac{x}{d}", xRatio, "Neutral-axis depth ratio",
                 UnitConversion.Dimensionless)
-            with { EurocodeRef = "EC2 5.5(4)", Display = RatioDisplay.SubstitutionWithSideToggles };
+            with { EurocodeRef = "EC2 5.5(4)", Display = RatioDisplay.None };
         var ratioValue = ratio.Evaluate();
 
         // The Ductile and SteelStrainLimit arms end with the rotation-capacity note instead of a
@@ -305,25 +305,25 @@ public static class EC2InsightGenerator
         var (severity, title, body) = mode switch
         {
             BendingFailureMode.OverReinforced =>
-                (InsightSeverity.OutOfSpec, $"Concrete crushes before the {noun} yield: sudden failure.",
+                (InsightSeverity.Fail, $"Concrete crushes before the {noun} yield: sudden failure.",
                 $"Over-reinforced (brittle): at ultimate the concrete crushes ($\\varepsilon_{{cu}}$ = {concreteUltimatePermille:F1}\u202f‰) " +
                 $"before the extreme tension {sing} reaches yield ({strainSymbol} = {steelStrainPermille:F2}\u202f‰ is below {yieldSymbol} = {yieldPermille:F2}\u202f‰). " +
                 $"Failure would be sudden, with little warning. " +
                 $"$x/d$ = {ratioValue * 100:F0}\u202f%."),
             BendingFailureMode.Balanced =>
-                (InsightSeverity.CloseToLimit, $"{bars} yield as the concrete crushes: on the boundary.",
+                (InsightSeverity.Warning, $"{bars} yield as the concrete crushes: on the boundary.",
                 $"Balanced: the extreme tension {sing} reaches yield just as the concrete crushes " +
                 $"({strainSymbol} = {steelStrainPermille:F2}\u202f‰, {yieldSymbol} = {yieldPermille:F2}\u202f‰). " +
                 $"The section sits on the boundary between ductile and brittle. " +
                 $"$x/d$ = {ratioValue * 100:F0}\u202f%."),
             BendingFailureMode.Ductile =>
-                (InsightSeverity.Acceptable, $"{bars} yield well before the concrete crushes: gradual failure.",
+                (InsightSeverity.Healthy, $"{bars} yield well before the concrete crushes: gradual failure.",
                 $"Ductile: the extreme tension {sing} yields well before the concrete crushes " +
                 $"({strainSymbol} = {steelStrainPermille:F2}\u202f‰ exceeds {yieldSymbol} = {yieldPermille:F2}\u202f‰), so failure " +
                 $"is gradual with visible warning." +
                 RotationCapacityNote(ratioValue, isUniaxial)),
             BendingFailureMode.SteelStrainLimit =>
-                (InsightSeverity.Acceptable, $"{bars} reach their strain limit before the concrete crushes: gradual failure.",
+                (InsightSeverity.Healthy, $"{bars} reach their strain limit before the concrete crushes: gradual failure.",
                 $"Steel strain limit: at ultimate the extreme tension {sing} reaches its strain limit " +
                 $"$\\varepsilon_{{ud}}$ = {steelStrainPermille:F1}\u202f‰ while the concrete is at " +
                 $"$\\varepsilon_c$ = {state.ExtremeFibreStrain * 1000:F2}\u202f‰, short of " +
@@ -331,7 +331,7 @@ public static class EC2InsightGenerator
                 $"is gradual with visible warning." +
                 RotationCapacityNote(ratioValue, isUniaxial)),
             BendingFailureMode.StrandAnchorage =>
-                (InsightSeverity.OutOfSpec, "A strand is held at its anchorage before the concrete crushes.",
+                (InsightSeverity.Fail, "A strand is held at its anchorage before the concrete crushes.",
                 $"Strand anchorage (EC2 §8.10.2.3): at ultimate a strand sits at the stress its anchorage " +
                 $"develops at this section, so it cannot take more force as the section rotates. " +
                 $"$x/d$ = {ratioValue * 100:F0}\u202f%."),
@@ -340,8 +340,8 @@ public static class EC2InsightGenerator
 
         return new DesignInsight(
             InsightKind.FailureMode, severity, "Failure mode", title, body,
-            evidence: ratio, headline: FormulaHeadline(ratio),
-            fullWidth: true,
+            Root: ratio, HeadlineDisplay: FormulaHeadline(ratio),
+            HeadlineIsFormula: true,
             ec2Reference: "EC2 5.5(4)",
             governingLoadCaseId, governingLoadCaseName);
     }
@@ -418,17 +418,17 @@ public static class EC2InsightGenerator
 
         // The comparison is inclusive: μ = 3.0 exactly already counts as a large reserve.
         var (severity, title, body) = value >= LargeReserveThreshold
-            ? (InsightSeverity.Acceptable, "Large reserve for moment redistribution.",
+            ? (InsightSeverity.Healthy, "Large reserve for moment redistribution.",
                 $"$\\mu$ = $\\kappa_u$ / $\\kappa_y$ = {value:F1}, at or above the large-reserve " +
                 $"threshold of {LargeReserveThreshold:F1}.")
-            : (InsightSeverity.CloseToLimit, "Little reserve beyond first yield.",
+            : (InsightSeverity.Warning, "Little reserve beyond first yield.",
                 $"$\\mu$ = $\\kappa_u$ / $\\kappa_y$ = {value:F1}, below the large-reserve " +
                 $"threshold of {LargeReserveThreshold:F1}.");
 
         return new DesignInsight(
             InsightKind.Ductility, severity, "Ductility ratio", title, body,
-            evidence: ratio, headline: FormulaHeadline(ratio),
-            fullWidth: true,
+            Root: ratio, HeadlineDisplay: FormulaHeadline(ratio),
+            HeadlineIsFormula: true,
             ec2Reference: "EC2 5.6.3",
             governingLoadCaseId, governingLoadCaseName);
     }
@@ -486,7 +486,7 @@ public static class EC2InsightGenerator
             PermilleStrain("ε_c,max", compressed.ExtremeFibreStrain, "extreme concrete strain")
             / x_u,
         UltimatePivot.ReinforcementStrainLimit limit =>
-            MaterialExprs.StrainLimitPermille(limit.Branch, onTheKLine:
+            MaterialExprs.StrainLimitPermille(limit.Branch, ultimateStrainPermilleOnTheKLine:
                     line => PermilleStrain("ε_uk", line.UltimateStrain, "strain at maximum force"), "ε_ud")
                 / (Expr.Var("d", limit.DepthFromCompressionFace.Millimeters, "mm")
                     with { Label = "depth of the limiting bar" }
@@ -498,7 +498,7 @@ public static class EC2InsightGenerator
     /// curvature's units read correctly.
     /// </summary>
     private static Var PermilleStrain([NaturalNotation] string symbol, double strain, string label) =>
-        Expr.Strain(symbol, strain, decimals: 1) with { Label = label, AlwaysShowUnit = true };
+        Expr.Strain(symbol, strain, mandatoryDecimals: 1) with { Label = label, AlwaysShowUnit = true };
 
     /// <summary>
     /// Combined-shear-utilisation insight: flags when each axis passes its own EC2 shear check but
@@ -536,11 +536,11 @@ public static class EC2InsightGenerator
 
         // No EC2 clause is cited, because the interaction is not an EC2 rule.
         return new DesignInsight(
-            InsightKind.BiaxialShear, InsightSeverity.OutOfSpec, "Biaxial shear",
+            InsightKind.BiaxialShear, InsightSeverity.Fail, "Biaxial shear",
             "Both axes pass, but their combined diagonal shear" +
             " may be unconservative.", body,
-            evidence: interactionStep, headline: FormulaHeadline(interactionStep),
-            fullWidth: true,
+            Root: interactionStep, HeadlineDisplay: FormulaHeadline(interactionStep),
+            HeadlineIsFormula: true,
             ec2Reference: null,
             governingLoadCaseId, governingLoadCaseName);
     }

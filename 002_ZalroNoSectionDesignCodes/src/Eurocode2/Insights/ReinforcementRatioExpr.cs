@@ -50,13 +50,13 @@ public static class ReinforcementRatioExpr
         }
 
         // The value stays a decimal fraction, with no factor of 100 applied here.
-        // RatioDisplay.AsPercent scales it only for display, so 1256 mm² of steel over 90000 mm²
+        // RatioDisplay.Percent scales it only for display, so 1256 mm² of steel over 90000 mm²
         // of concrete is stored as 0.01396 and shown as 1.40 %.
         return (Expressions.Step(symbol, steel / concreteArea, description,
                 UnitConversion.Dimensionless) with
         {
             EurocodeRef = eurocodeRef,
-            Display = RatioDisplay.AsPercent,
+            Display = RatioDisplay.Percent,
         }).AsCalcValue<Ratio>(RatioUnit.DecimalFraction);
     }
 }

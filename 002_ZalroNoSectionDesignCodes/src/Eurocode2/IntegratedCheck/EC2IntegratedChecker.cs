@@ -38,9 +38,9 @@ public static class EC2IntegratedChecker
 		var flexuralUtil = CalculateFlexuralUtilization(section, N_Ed, M_Ed);
 
 		var shearOptions = new ShearCalculationOptions(
-			characteristicConcreteStrength: options.CharacteristicConcreteStrength,
-			regime: options.Regime,
-			cotTheta: options.CotTheta,
+			CharacteristicConcreteStrength: options.CharacteristicConcreteStrength,
+			Regime: options.Regime,
+			CotTheta: options.CotTheta,
 			N_Ed: N_Ed,
 			moments: new SectionMoments(M_Ed, Torque.Zero),
 			appliedShearForce: ShearDemands.SmallerCarried(V_Ed, Force.Zero))
@@ -54,9 +54,9 @@ public static class EC2IntegratedChecker
 		// Torsion reuses the shear options' applied force, so the torsion and shear checks see the
 		// same shear demand; interaction is switched on here.
 		var torsionOptions = new TorsionCalculationOptions(
-			characteristicConcreteStrength: options.CharacteristicConcreteStrength,
-			regime: options.Regime,
-			cotTheta: options.CotTheta,
+			CharacteristicConcreteStrength: options.CharacteristicConcreteStrength,
+			Regime: options.Regime,
+			CotTheta: options.CotTheta,
 			includeShearTorsionInteraction: true,
 			N_Ed: N_Ed,
 			shearForceMagnitude: shearOptions.AppliedShearForce)
@@ -146,9 +146,9 @@ public static class EC2IntegratedChecker
 					  $"{(overallPass ? "PASS" : "FAIL")}";
 
 		return new IntegratedCheckResult(
-			flexuralUtilization: flexuralUtil,
-			shearUtilization: shearUtil,
-			torsionUtilization: torsionUtil,
+			FlexuralUtilization: flexuralUtil,
+			ShearUtilization: shearUtil,
+			TorsionUtilization: torsionUtil,
 			shearTorsionInteractionUtilization: interactionUtil,
 			governingUtilization: governingUtil,
 			governingMode: governingMode,
@@ -231,9 +231,9 @@ public static class EC2IntegratedChecker
 		var action = designCode.CheckMinimumShearReinforcement(
 			section,
 			new ShearCalculationOptions(
-				characteristicConcreteStrength: options.CharacteristicConcreteStrength,
+				CharacteristicConcreteStrength: options.CharacteristicConcreteStrength,
 				providedShearReinforcement: new ProvidedShearReinforcement(
-					stirrupArea: transverseReinforcementConfig.Asw,
+					A_sw: transverseReinforcementConfig.Asw,
 					spacingToApply: transverseReinforcementConfig.Spacing,
 					steelStrength: transverseReinforcementConfig.Fywk,
 					legSpacingToApply: legSpacing))

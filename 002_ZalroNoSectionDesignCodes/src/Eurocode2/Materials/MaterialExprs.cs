@@ -153,11 +153,11 @@ public static class MaterialExprs
             onTheKLine:
                 line => Expr.Step(symbol, line.StrainLimitFactor * ultimateStrainPermilleOnTheKLine(line),
                         "Design strain limit", UnitConversion.PermilleIdentity,
-                        minDisplayDecimals: 1, mandatoryDecimals: 1)
+                        mandatoryDecimals: 1)
                     with { EurocodeRef = "EC2 3.2.7(2)" },
             toATabulatedEnd:
                 end => Expr.Step(symbol, new Const(end.StrainLimit * 1000), "Design strain limit",
-                        UnitConversion.PermilleIdentity, minDisplayDecimals: 1, mandatoryDecimals: 1)
+                        UnitConversion.PermilleIdentity, mandatoryDecimals: 1)
                     with { EurocodeRef = end.Reference });
     }
 
@@ -641,7 +641,7 @@ public static class MaterialExprs
         return new StepExpr((SymbolDef)EpsCaInfSymbol, eps_ca_inf, "Final autogenous shrinkage (3.12)", null) with
         {
             EurocodeRef = "EC2 Eq. 3.12",
-            Display = RatioDisplay.Straight
+            Display = RatioDisplay.None
         };
     }
 
@@ -712,7 +712,7 @@ public static class MaterialExprs
         {
             CementClass.Slow => (3.0, 0.13),
             CementClass.Normal => (4.0, 0.12),
-            CementClass.Fast => (6.0, 0.11)
+            CementClass.Rapid => (6.0, 0.11)
         };
         // The cement class selects (α_ds1, α_ds2) in the switch above. It has no default arm, so
         // an unlisted CementClass throws a SwitchExpressionException.
@@ -735,7 +735,7 @@ public static class MaterialExprs
                 "Nominal drying shrinkage (B.11)", null) with
         {
             EurocodeRef = "EC2 Eq. B.11",
-            Display = RatioDisplay.Straight
+            Display = RatioDisplay.None
         };
     }
 
@@ -959,22 +959,22 @@ public static class MaterialExprs
         string unit, int mandatoryDecimals) =>
         quantity.Source switch
         {
-            MaterialValueSource.StatedForThisGrade =>
+            MaterialValueSource.Tabulated =>
                 GivenLeaf(symbol, quantity.Value, unit, mandatoryDecimals,
                     Table31Ref),
-            MaterialValueSource.StatedForThisDocument =>
+            MaterialValueSource.Published =>
                 GivenLeaf(symbol, quantity.Value, unit, mandatoryDecimals,
                     Table31Ref),
-            MaterialValueSource.CallerEntered =>
+            MaterialValueSource.PublishedMinimum =>
                 GivenLeaf(symbol, quantity.Value, unit, mandatoryDecimals,
                     quantity.CitedIn(Table31Ref)),
-            MaterialValueSource.CallerChosen =>
+            MaterialValueSource.CodeMinimum =>
                 GivenLeaf(symbol, quantity.Value, unit, mandatoryDecimals,
                     quantity.CitedIn(Table31Ref)),
-            MaterialValueSource.EnteredForThisGrade =>
+            MaterialValueSource.UserSupplied =>
                 GivenLeaf(symbol, quantity.Value, unit, mandatoryDecimals,
                     EnteredForThisGrade),
-            MaterialValueSource.NotStated => null
+            MaterialValueSource.Expression => null
         };
 
     /// <summary>

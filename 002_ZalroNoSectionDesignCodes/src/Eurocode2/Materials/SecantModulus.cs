@@ -68,7 +68,7 @@ public sealed record SecantModulus
 		return stated is null
 			? new SecantModulus(
 				MaterialExprs.EcmFormula51(Pressure.FromMegapascals(grade.Fcm_MPa.Value), kE),
-				MaterialValueSource.DesignCodeFormula, null, "EC2 §5.1.4(2)")
+				MaterialValueSource.Expression, null, "EC2 §5.1.4(2)")
 			: new SecantModulus(MaterialExprs.Ecm(grade), stated.Source, stated.Reference, "EC2 §5.1.4(2)");
 	}
 }

@@ -1,7 +1,6 @@
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DomainObjects;
-using ZalroNo.Section.DomainObjects.SectionBuilders;
 using UnitsNet;
 
 namespace ZalroNo.Section.DesignCodes.Eurocode2.Parameters;
@@ -68,6 +67,7 @@ public record CrackWidthParameters(
         {
             Cover = cover,
             Scope = scope,
+            StressOrigin = new SteelStressOrigin.NumberOnly(),
         }, fck, fctm, ecm, barSpacing, d, h, x, stressedSteel, effectiveTensionArea, loadDuration, strainRatio)
         {
             StrainLevel = strainLevel

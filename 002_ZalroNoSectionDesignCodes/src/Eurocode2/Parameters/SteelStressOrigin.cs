@@ -1,4 +1,4 @@
-using ZalroNo.Section.DesignCodes.Eurocode2.SLS.ConcreteStiffness;
+using static ZalroNo.Section.DesignCodes.Eurocode2.SLS.ConcreteStiffness;
 using ZalroNo.Section.DomainObjects.Geometry;
 
 namespace ZalroNo.Section.DesignCodes.Eurocode2.Parameters;

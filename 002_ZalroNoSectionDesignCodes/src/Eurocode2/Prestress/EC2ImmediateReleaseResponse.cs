@@ -147,7 +147,7 @@ public static class EC2TransmissionLength
         // three cases throws SwitchExpressionException.
         var (l_pt1Basic, l_pt2Basic) = release switch
         {
-            StrandRelease.Both => (
+            StrandRelease.NotStated => (
                 Boundary(Alpha1GradualRelease, new ExprNote.Surface("Both checked: $l_{\\mathrm{pt1}}$ takes gradual release, $\\alpha_1 = 1.0$.")),
                 Boundary(Alpha1SuddenRelease, new ExprNote.Surface("Both checked: $l_{\\mathrm{pt2}}$ takes sudden release, $\\alpha_1 = 1.25$."))),
             StrandRelease.Gradual => Same(Premised(Alpha1GradualRelease, "Gradual release: $\\alpha_1 = 1.0$.")),

@@ -40,7 +40,7 @@ public static class EC2StrandAnchorage
     {
         // The input is entered in megapascals, the same unit as the 3.1 cap it is compared with in
         // the working.
-        NamedExpr fctk = Expr.Var("f_ctk,0.05", f_ctk_0_05, UnitsNet.Units.PressureUnit.Megapascal) with
+        Var fctk = Expr.Var("f_ctk,0.05", f_ctk_0_05, UnitsNet.Units.PressureUnit.Megapascal) with
         {
             Label = "characteristic tensile strength"
         };
@@ -125,7 +125,7 @@ public static class EC2StrandAnchorage
         // two decimals.
         Expr epsPd = fpd / (Expr.Var("E_p", law.ElasticModulus, UnitsNet.Units.PressureUnit.Gigapascal) with { Label = "tendon elastic modulus" });
         StepExpr epsilonPd = Expr.Step(epsPdSymbol, epsPd, "Strain at the strand design strength", UnitConversion.PermilleIdentity,
-                decimals: 2)
+                mandatoryDecimals: 2)
             with
             { EurocodeRef = "EC2 3.3.6(7)" };
         Var epsilonUd = Expr.Strain("ε_ud", p.EpsilonUd) with { Label = "design strain limit" };

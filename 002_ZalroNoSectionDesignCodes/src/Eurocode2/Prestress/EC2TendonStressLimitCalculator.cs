@@ -30,11 +30,11 @@ public static class EC2TendonStressLimitCalculator
         var capMpa = Math.Min(lim1.Megapascals, lim2.Megapascals);
         var cap    = Pressure.FromMegapascals(capMpa);
 
-        var fpk = (Expr.Var("f_pk", f_pk) with { Label = "tendon tensile strength" });
-        var fp01 = (Expr.Var("f_p0,1k", f_p01k) with { Label = "tendon 0.1 % proof stress" });
+        var fpk = (Expr.Var("f_pk", f_pk, PressureUnit.Megapascal) with { Label = "tendon tensile strength" });
+        var fp01 = (Expr.Var("f_p0,1k", f_p01k, PressureUnit.Megapascal) with { Label = "tendon 0.1 % proof stress" });
         var k1 = (Expr.Var("k_1", factors.K1) with { Label = "tensile strength factor" });
         var k2 = (Expr.Var("k_2", factors.K2) with { Label = "proof stress factor" });
-        var demandVar = (Expr.Var("σ_p0", demand) with { Label = "tendon stress at tensioning", Annotation = sigma_p0Source })!;
+        var demandVar = (Expr.Var("σ_p0", demand, PressureUnit.Megapascal) with { Label = "tendon stress at tensioning", Annotation = sigma_p0Source })!;
         var stepCap = Expr.Step("σ_p,max", Expr.Min(k1 * fpk, k2 * fp01),
                 "Maximum stressing stress", UnitConversion.Megapascals)
             with
@@ -67,11 +67,11 @@ public static class EC2TendonStressLimitCalculator
         var capMpa = Math.Min(lim1.Megapascals, lim2.Megapascals);
         var cap = Pressure.FromMegapascals(capMpa);
 
-        var fpk = (Expr.Var("f_pk", f_pk) with { Label = "tendon tensile strength" });
-        var fp01 = (Expr.Var("f_p0,1k", f_p01k) with { Label = "tendon 0.1 % proof stress" });
+        var fpk = (Expr.Var("f_pk", f_pk, PressureUnit.Megapascal) with { Label = "tendon tensile strength" });
+        var fp01 = (Expr.Var("f_p0,1k", f_p01k, PressureUnit.Megapascal) with { Label = "tendon 0.1 % proof stress" });
         var k7 = (Expr.Var("k_7", factors.K7) with { Label = "tensile strength factor" });
         var k8 = (Expr.Var("k_8", factors.K8) with { Label = "proof stress factor" });
-        var demandVar = (Expr.Var("σ_pm0", demand) with { Label = "prestress immediately after transfer" })!;
+        var demandVar = (Expr.Var("σ_pm0", demand, PressureUnit.Megapascal) with { Label = "prestress immediately after transfer" })!;
         var stepCap = Expr.Step("σ_pm0,max", Expr.Min(k7 * fpk, k8 * fp01),
                 "Initial prestress limit", UnitConversion.Megapascals)
             with

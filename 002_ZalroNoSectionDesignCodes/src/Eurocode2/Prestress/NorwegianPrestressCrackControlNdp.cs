@@ -1,5 +1,5 @@
 using ZalroNo.DesignCodes.Eurocode2.Durability;
-using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes.PrestressBondedCrackControlScheme;
+using static ZalroNo.DesignCodes.Eurocode2.NationalAnnexes.PrestressBondedCrackControlScheme;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using System.Runtime.CompilerServices;
 using UnitsNet;
@@ -51,13 +51,13 @@ public sealed record NorwegianPrestressCrackControlNdp(
             or ExposureClass.XS2 =>
                 new BondedPrestressCrackControl.CrackWidthLimitAndDecompression(
                     Column.MaxCrackWidth,
-                    Decompression(LimitState.QuasiPermanent, companion: null)),
+                    Decompression(LimitState.SLS_QuasiPermanent, companion: null)),
 
             ExposureClass.XD3 
             or ExposureClass.XS3 =>
                 new BondedPrestressCrackControl.CrackWidthLimitAndDecompression(
                     Column.MaxCrackWidth, 
-                    Decompression(LimitState.Frequent, LimitState.QuasiPermanent)),
+                    Decompression(LimitState.SLS_Frequent, LimitState.SLS_QuasiPermanent)),
 
             _ => throw new SwitchExpressionException(exposureClass),
         };

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using UnitsNet;
 using UnitsNet.Units;
 using ZalroNo.DesignCodes.Eurocode2.Durability;
-using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes.PrestressBondedCrackControlScheme;
+using static ZalroNo.DesignCodes.Eurocode2.NationalAnnexes.PrestressBondedCrackControlScheme;
 
 namespace ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
 
@@ -80,12 +80,12 @@ public sealed record PrestressCrackControlNdp
     /// to XC4.
     /// </summary>
     private DecompressionRequirement QuasiPermanentDecompression => new DecompressionRequirement.Ec2Table71N(
-            DecompressionDistance, LimitState.QuasiPermanent);
+            DecompressionDistance, LimitState.SLS_QuasiPermanent);
 
     /// <summary>
     /// Used for XD1 to XS3. It has the same distance as the quasi-permanent requirement; only the
     /// load combination differs.
     /// </summary>
     private DecompressionRequirement FrequentDecompression => new DecompressionRequirement.Ec2Table71N(
-            DecompressionDistance, LimitState.Frequent);
+            DecompressionDistance, LimitState.SLS_Frequent);
 }

@@ -144,7 +144,7 @@ public static class TransferStressWalk
                 SymbolDef.Natural("P_m").Indexed(index), stress * area,
                 TransferStressWalkCopy.UnbondedTendonForce, units.Force);
 
-            forces.Add(walker.Lists(new SLS.PointForce(force, layer.Depth, index)));
+            forces.Add(walker.Lists(new SLS.PointForce(force, layer.Depth, index, area)));
         }
 
         return forces;

@@ -29,7 +29,7 @@ public static class CiriaBondFactor
     /// </summary>
     public static double LongTerm(EarlyAgeCrackingOutcome earlyAgeOutcome, double h_mm, double cover_mm) => earlyAgeOutcome switch
     {
-        EarlyAgeCrackingOutcome.CrackingChecked => FullBond,
+        EarlyAgeCrackingOutcome.Uncracked => FullBond,
         EarlyAgeCrackingOutcome.Cracked => EarlyAge(h_mm, cover_mm)
     };
 
@@ -50,12 +50,12 @@ public static class CiriaBondFactor
     /// </summary>
     private static string DisregardedSurfaceNote(BondCondition bond) => bond.Surface switch
     {
-        BondType.Ribbed => "",
+        BondType.HighBond => "",
         BondType.Plain => " These bars are plain and ignored here; EN 1992-3 applies the grade.",
         BondType.Profiled => bond.ProfiledSource switch
         {
-            ProfiledBarBondSource.Declared => " These bars are profiled and ignored here; EN 1992-3 applies the grade.",
-            ProfiledBarBondSource.EffectivelyPlain => " These bars are profiled, read as effectively plain, and ignored here; EN 1992-3 applies the grade."
+            ProfiledBarBondSource.Bbk04 => " These bars are profiled and ignored here; EN 1992-3 applies the grade.",
+            ProfiledBarBondSource.En1992 => " These bars are profiled, read as effectively plain, and ignored here; EN 1992-3 applies the grade."
         }
     };
 }

@@ -1,6 +1,4 @@
 using System;
-using ZalroNo.DesignCodes.Eurocode2.Ec2Constants;
-using static ZalroNo.DesignCodes.Eurocode2.Ec2Constants.Ec2Eq;
 using ZalroNo.Section.DomainObjects.Expressions;
 using static ZalroNo.Section.DomainObjects.Expressions.Expr;
 using static ZalroNo.Section.DomainObjects.Expressions.UnitConversion;
@@ -10,7 +8,6 @@ using static UnitsNet.Units.AreaUnit;
 using static UnitsNet.Units.LengthUnit;
 using static UnitsNet.Units.MassUnit;
 using static UnitsNet.Units.PressureUnit;
-using static UnitsNet.Units.StrainUnit;
 
 namespace ZalroNo.Section.DesignCodes.Eurocode2.Restraint;
 
@@ -102,9 +99,9 @@ public static class CiriaRestraintFactorCalculator
 	{
 		var areaRatioStep = Expr.Step(
 				@"\frac{A_{\mathrm{n}}}{A_{\mathrm{o}}}",
-				Expr.Var("A_new", areaRatio, displayDigits: 3) with { Label = "new to old area ratio" },
+				Expr.Var("A_new", areaRatio, mandatoryDecimals: 3) with { Label = "new to old area ratio" },
 				"Relative effective areas $A_{new}/A_{old}$ (C766 Figure 4.17 rule of thumb)",
-				eqMapping: UnitConversion.Dimensionless())
+				UnitConversion.Dimensionless)
 			with
 			{ EurocodeRef = "C766 Fig. 4.17" };
 
@@ -112,10 +109,10 @@ public static class CiriaRestraintFactorCalculator
 		// of 0.7 gives 0.588.
 		var restraintAtJoint = Expr.Step(
 				"R_j",
-				1.0.Constant() /
-				(1.0.Constant() +
+				new Const(1.0) /
+				(new Const(1.0) +
 				 areaRatioStep *
-				 Expr.Var(@"\frac{E_{\mathrm{n}}}{E_{\mathrm{o}}}", eModulusRatio, displayDigits: 2) with { Label = "new to old modulus ratio" }),
+				 Expr.Var(@"\frac{E_{\mathrm{n}}}{E_{\mathrm{o}}}", eModulusRatio, mandatoryDecimals: 2) with { Label = "new to old modulus ratio" }),
 				"Restraint at the joint (creep not included)")
 			with
 			{ EurocodeRef = "C766 Eq. 4.7" };
@@ -125,7 +122,7 @@ public static class CiriaRestraintFactorCalculator
 		var lengthToHeight = effectiveLength / geom.PourHeight_mm;
 		var edgeFactor = Expr.Step(
 				"f_4.18",
-				Expr.Var("f", f, displayDigits: 3) with { Label = "reduction to the crack location" },
+				Expr.Var("f", f, mandatoryDecimals: 3) with { Label = "reduction to the crack location" },
 				$"Figure 4.18 reduction to the maximum-crack location (0.1 x L = {locationFraction:0.0#} m from the joint), L/H = {lengthToHeight:0.0#}")
 			with
 			{

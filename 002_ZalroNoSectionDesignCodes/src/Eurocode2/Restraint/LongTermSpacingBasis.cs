@@ -1,12 +1,9 @@
-using ZalroNo.DesignCodes.Eurocode2.Ec2Constants;
-using static ZalroNo.DesignCodes.Eurocode2.Ec2Constants.Ec2Eq;
 using UnitsNet;
 using UnitsNet.Units;
 using static UnitsNet.Units.AreaUnit;
 using static UnitsNet.Units.LengthUnit;
 using static UnitsNet.Units.MassUnit;
 using static UnitsNet.Units.PressureUnit;
-using static UnitsNet.Units.StrainUnit;
 
 namespace ZalroNo.Section.DesignCodes.Eurocode2.Restraint;
 

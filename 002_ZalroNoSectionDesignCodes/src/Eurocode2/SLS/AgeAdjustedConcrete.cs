@@ -1,5 +1,4 @@
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.NumericExtensions.UnitsNet;
 using UnitsNet;
 
 namespace ZalroNo.Section.DesignCodes.Eurocode2.SLS;

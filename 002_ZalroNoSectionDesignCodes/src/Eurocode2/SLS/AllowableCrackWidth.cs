@@ -121,8 +121,8 @@ public abstract record AllowableCrackWidth
         // came from.
         var minimumCoverDurability = Expr.Step("c_min,dur",
             new Const(factor.MinimumCoverDurability.Millimeters),
-            label: "Durability cover, 50-year design working life",
-            unit: UnitConversion.Millimeters) with
+            description: "Durability cover, 50-year design working life",
+            conversion: UnitConversion.Millimeters) with
             {
                 EurocodeRef = factor.MinimumCoverDurabilityReference
             };
@@ -132,9 +132,9 @@ public abstract record AllowableCrackWidth
         var coverFactor = Expr.Step("k_c,cov",
             Expr.Min(nominalCover / minimumCoverDurability,
                 new Const(factor.Cap)),
-            label: "Cover factor on the crack width limit",
-            unit: UnitConversion.Dimensionless,
-            decimalPlaces: 2) with
+            description: "Cover factor on the crack width limit",
+            conversion: UnitConversion.Dimensionless,
+            mandatoryDecimals: 2) with
             {
                 EurocodeRef = scaled.TableReference
             };
@@ -143,8 +143,8 @@ public abstract record AllowableCrackWidth
         // the same table entry.
         return Expr.Step("w_k,max",
             new Const(scaled.TableWidth.Millimeters) * coverFactor,
-            label: "Maximum allowable crack width",
-            unit: UnitConversion.Millimeters) with
+            description: "Maximum allowable crack width",
+            conversion: UnitConversion.Millimeters) with
             {
                 EurocodeRef = scaled.TableReference
             };

@@ -34,7 +34,7 @@ public static class BondProvenanceCopy
         source switch
         {
             ProfiledBarBondSource.Bbk04 => Bbk04Clause,
-            ProfiledBarBondSource.Ec2 => Ec2Clause,
+            ProfiledBarBondSource.En1992 => Ec2Clause,
         };
 
     /// <summary>
@@ -44,7 +44,7 @@ public static class BondProvenanceCopy
         source switch
         {
             ProfiledBarBondSource.Bbk04 => "Profiled bars",
-            ProfiledBarBondSource.Ec2 => "Profiled bars read as effectively plain",
+            ProfiledBarBondSource.En1992 => "Profiled bars read as effectively plain",
         };
 
     /// <summary>
@@ -54,7 +54,7 @@ public static class BondProvenanceCopy
         source switch
         {
             ProfiledBarBondSource.Bbk04 => $"{Bbk04Clause}'s {Coefficient(source)} for a profiled bar",
-            ProfiledBarBondSource.Ec2 => $"{Ec2Clause}'s {Coefficient(source)} for an effectively plain surface",
+            ProfiledBarBondSource.En1992 => $"{Ec2Clause}'s {Coefficient(source)} for an effectively plain surface",
         };
 
     /// <summary>
@@ -63,8 +63,8 @@ public static class BondProvenanceCopy
     public static ProfiledBarBondSource Declined(ProfiledBarBondSource source) =>
         source switch
         {
-            ProfiledBarBondSource.Bbk04 => ProfiledBarBondSource.Ec2,
-            ProfiledBarBondSource.Ec2 => ProfiledBarBondSource.Bbk04,
+            ProfiledBarBondSource.Bbk04 => ProfiledBarBondSource.En1992,
+            ProfiledBarBondSource.En1992 => ProfiledBarBondSource.Bbk04,
         };
 
     /// <summary>
@@ -74,7 +74,7 @@ public static class BondProvenanceCopy
         source switch
         {
             ProfiledBarBondSource.Bbk04 => "narrower",
-            ProfiledBarBondSource.Ec2 => "wider",
+            ProfiledBarBondSource.En1992 => "wider",
         };
 
     /// <summary>

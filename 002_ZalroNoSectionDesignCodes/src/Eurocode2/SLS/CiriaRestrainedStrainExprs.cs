@@ -36,7 +36,7 @@ public static class CiriaRestrainedStrainExprs
                 Stage1(aggregate, sand, t1_degC, epsCa3_magnitude, r1),
                 "Restrained strain, early age (C766 Eq. 3.1, first stage)",
                 UnitConversion.Dimensionless) with
-            { Display = RatioDisplay.Sci6, EurocodeRef = "C766 Eq. 3.1" };
+            { Display = RatioDisplay.PerMille, EurocodeRef = "C766 Eq. 3.1" };
 
     /// <summary>
     /// <c>ε_r</c> = <c>K_c1</c> · <c>ε_ΔT</c> · <c>R_1</c> — the restrained strain from internal
@@ -71,7 +71,7 @@ public static class CiriaRestrainedStrainExprs
                 "Restrained strain, internal restraint (C766 Eq. 3.4)",
                 UnitConversion.Dimensionless) with
             {
-                Display = RatioDisplay.Sci6,
+                Display = RatioDisplay.PerMille,
                 EurocodeRef = "C766 Eq. 3.4",
                 Explanation = "$R_1=0.42$ and $K_{c1}=0.65$; only differential thermal strain applies (" +
                     "C766 §3.2.2, §4.8.5).",
@@ -98,11 +98,11 @@ public static class CiriaRestrainedStrainExprs
         // Stage 1 reuses Stage1, so it matches the early-age ε_r exactly; wrapping it in its own
         // step shows it as a named part of the sum.
         var epsR1 = ZalroNo.Section.DomainObjects.Expressions.Expr.Step(
-            name: "ε_r,1",
-            expr: Stage1(aggregate, sand, t1_degC, epsCa3_magnitude, r1),
+            symbol: "ε_r,1",
+            inner: Stage1(aggregate, sand, t1_degC, epsCa3_magnitude, r1),
             description: "Restrained strain stage 1 (early thermal + autogenous, $R_1$)",
-            unit: UnitConversion.Dimensionless) with
-        { Display = RatioDisplay.Sci6, EurocodeRef = "C766 Eq. 3.1" };
+            conversion: UnitConversion.Dimensionless) with
+        { Display = RatioDisplay.PerMille, EurocodeRef = "C766 Eq. 3.1" };
         // Only the autogenous shrinkage after day 3 is added, because the day-3 part is already in
         // stage 1. For example, ε_ca(28) = 50e-6 and ε_ca(3) = 30e-6 leave 20e-6.
         var deltaCa = (Expr.Var(
@@ -115,8 +115,8 @@ public static class CiriaRestrainedStrainExprs
             "Δε_ca",
             deltaCa,
             description: "Autogenous shrinkage increment from 3 to 28 days",
-            unit: UnitConversion.Dimensionless) with
-        { Display = RatioDisplay.Sci6, EurocodeRef = "C766 Eq. 3.1" };
+            conversion: UnitConversion.Dimensionless) with
+        { Display = RatioDisplay.PerMille, EurocodeRef = "C766 Eq. 3.1" };
         var epsT2 = Thermal(
             symbol: "ε_T2",
             tSymbol: "T2",
@@ -133,22 +133,22 @@ public static class CiriaRestrainedStrainExprs
             (epsT2 + deltaCaStep) *
             (Expr.Var("R_2", r2) with { Label = "stage 2 restraint factor" });
         var epsR2 = ZalroNo.Section.DomainObjects.Expressions.Expr.Step(
-            name: "ε_r,2",
-            expr: epsR2Expr,
+            symbol: "ε_r,2",
+            inner: epsR2Expr,
             description: "Restrained strain stage 2 " + "(seasonal thermal + autogenous increment, $R_2$)",
-            unit: UnitConversion.Dimensionless) with
-        { Display = RatioDisplay.Sci6, EurocodeRef = "C766 Eq. 3.1" };
+            conversion: UnitConversion.Dimensionless) with
+        { Display = RatioDisplay.PerMille, EurocodeRef = "C766 Eq. 3.1" };
 
         // The 0.5 is the long-term factor K_c2 = 0.50, which applies to stage 3 only. ε_cd arrives
         // as an expression, so its own derivation carries into the working.
         var epsR3Expr = new Const(0.5) * epsCd * (Expr.Var("R_3", r3) with { Label = "stage 3 restraint factor" });
         var epsR3 = ZalroNo.Section.DomainObjects.Expressions.Expr.Step(
-            name: "ε_r,3",
-            expr: epsR3Expr,
+            symbol: "ε_r,3",
+            inner: epsR3Expr,
             description: "Restrained strain stage 3 (drying shrinkage, $R_3$; $K_{c2}$ = 0.50 applies here only)",
-            unit: UnitConversion.Dimensionless) with
+            conversion: UnitConversion.Dimensionless) with
         {
-            Display = RatioDisplay.Sci6,
+            Display = RatioDisplay.PerMille,
             EurocodeRef = "C766 Eq. 3.1",
             Explanation = "Restraining element taken as dimensionally stable (C766 §4.7.3).",
         };
@@ -161,7 +161,7 @@ public static class CiriaRestrainedStrainExprs
                 epsR1 + epsR2 + epsR3,
                 "Restrained strain, long term (C766 Eq. 3.1, three-stage sum)",
                 UnitConversion.Dimensionless) with
-            { Display = RatioDisplay.Sci6, EurocodeRef = "C766 Eq. 3.1" };
+            { Display = RatioDisplay.PerMille, EurocodeRef = "C766 Eq. 3.1" };
     }
 
     /// <summary>
@@ -212,7 +212,7 @@ public static class CiriaRestrainedStrainExprs
             epsR - new Const(0.5) * epsCtu,
             "Crack-inducing strain (C766 Eq. 3.6)",
             UnitConversion.Dimensionless) with
-        { Display = RatioDisplay.Sci6, EurocodeRef = "C766 Eq. 3.6" };
+        { Display = RatioDisplay.PerMille, EurocodeRef = "C766 Eq. 3.6" };
 
     /// <summary>
     /// This returns a bare expression, not a step, so each caller names it: ε_r in the early-age
@@ -258,7 +258,7 @@ public static class CiriaRestrainedStrainExprs
         var t = Expr.Var(tSymbol, t_degC, "K") with { Label = tLabel };
         return Expr
             .Step(symbol, alphaC * t, description, UnitConversion.Dimensionless) with
-            { Display = RatioDisplay.Sci6, EurocodeRef = "C766 Table 4.6", Explanation = explanation };
+            { Display = RatioDisplay.PerMille, EurocodeRef = "C766 Table 4.6", Explanation = explanation };
     }
 
     private static StepExpr TensileStrainCapacity(
@@ -278,7 +278,7 @@ public static class CiriaRestrainedStrainExprs
                 "f_ct,r",
                 new Const(0.7) * global::ZalroNo.Section.DesignCodes.Eurocode2.Materials.MaterialExprs.FctmLeaf(fctm_MPa),
                 description: "Cracking tensile strength " + "$f_{ct,r} = 0.7 f_{ctm}$ " + "($f_{ctk,0.05}$, EC2 Table 3.1)",
-                unit: UnitConversion.Megapascals) with
+                conversion: UnitConversion.Megapascals) with
         { EurocodeRef = "C766 Eq. 3.12" };
         // The sand is fixed to SandFromSameRock here, so k_E depends only on the coarse aggregate
         // type.
@@ -292,7 +292,7 @@ public static class CiriaRestrainedStrainExprs
                 (Expr.Var("E_cm,q", EcmEn_MPa, "MPa") with { Label = "elastic modulus for quartzite aggregate" }),
                 "Elastic modulus with the Table 4.14 aggregate stiffness coefficient " +
                 "(BS EN 1992-1-1 assumes quartz)",
-                unit: UnitConversion.Megapascals) with
+                conversion: UnitConversion.Megapascals) with
         { EurocodeRef = "C766 Table 4.14" };
 
         // For example, f_ctm(3) = 2.0 MPa gives f_ct,r = 1.4 MPa. With k_E = 1.0 and E_cm = 30000
@@ -303,6 +303,6 @@ public static class CiriaRestrainedStrainExprs
                 new Const(coefficient) * fctr / es,
                 description,
                 UnitConversion.Dimensionless) with
-            { Display = RatioDisplay.Sci6, EurocodeRef = eurocodeRef, Explanation = coefficientExplanation };
+            { Display = RatioDisplay.PerMille, EurocodeRef = eurocodeRef, Explanation = coefficientExplanation };
     }
 }

@@ -81,7 +81,7 @@ public abstract record ConcreteStiffness
                         ecm,
                         PressureUnit.Gigapascal) with
                     { Label = "concrete elastic modulus" }).AsCalcValue<Pressure>(
-                UnitConversion.Gigapascals);
+                PressureUnit.Gigapascal);
         // The same creep-coefficient expression feeds both the effective modulus and Phi, so the
         // wording and the modulus always cite the same φ.
         return new LongTerm(version.EffectiveModulus(ecmValue, creepCoefficient), creepCoefficient);

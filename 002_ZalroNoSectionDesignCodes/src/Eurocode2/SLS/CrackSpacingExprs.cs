@@ -76,7 +76,7 @@ public static class CrackSpacingExprs
         // SwitchExpressionException.
         return bond.Surface switch
         {
-            BondType.Ribbed => leaf with { Explanation = "Ribbed bars: EC2 Eq. 7.11's high-bond coefficient. Set by the reinforcement grade." },
+            BondType.HighBond => leaf with { Explanation = "Ribbed bars: EC2 Eq. 7.11's high-bond coefficient. Set by the reinforcement grade." },
             BondType.Plain => leaf with { Explanation = "Plain bars: EC2 Eq. 7.11 effectively-plain coefficient; set by the grade." },
 
             // An own reading; its annotation names the governing reading.
@@ -311,7 +311,7 @@ public static class CrackSpacingExprs
         // k₃ follows the annex model. A constant model is looked up at φ and c. The swedish model
         // is 7φ/c, e.g. φ = 16, c = 32 gives 3.5. The danish model is 3.4(25/c)^(2/3), e.g. c = 25
         // gives 3.4.
-        Expr k3 = na.CrackSpacingK3Model.Match(
+        Expr k3 = na.CrackSpacingK3Model.Match<Expr>(
             constant => Expr.Var("k_3", na.GetCrackSpacingK3(Length.FromMillimeters(barDiameter_mm), Length.FromMillimeters(cover_mm))) with { Label = "cover coefficient" },
             swedish => Expr.Step("k_3", 7 * φ / c, "Crack spacing coefficient", UnitConversion.Dimensionless) with { EurocodeRef = swedish.Citation },
             danish => Expr.Step("k_3", 3.4 * Expr.Pow(25.0 / c, (Expr)2.0 / 3.0), "Crack spacing coefficient", UnitConversion.Dimensionless) with { EurocodeRef = danish.Citation });

@@ -21,7 +21,7 @@ internal static class CrackingEpisodeExprs
                 FctmAtAgeComposition(fctm28_MPa, sCement, t_days),
                 "Mean tensile strength at the episode age (full $f_{ctm}(t)$,"
                     + " no sustained-load reduction)",
-                expressionUnits: UnitConversion.Megapascals)
+                conversion: UnitConversion.Megapascals)
             // Per-row inline citation — the βtc leaf inside the composition
             // carries EC2 3.1.2(8); leaves surface via DependencyLeaves.
             with
@@ -68,7 +68,7 @@ internal static class CrackingEpisodeExprs
             "f_ct,eff",
             new Const(0.7, null) * fctm,
             "C766 cracking tensile strength $f_{ct,r} = f_{ctk,0.05}$",
-            expressionUnits: UnitConversion.Megapascals)
+            conversion: UnitConversion.Megapascals)
         // Explicit inline citation rather than relying on
         // EurocodeRefResolver's structural Const*fctm match.
         with

@@ -70,7 +70,7 @@ public sealed class DifferentialShrinkageRelease : IDifferentialShrinkageStress
             ? TendonAt(location, steel.ElasticModulus)
             : Stress(
                 "\\sigma_{\\mathrm{s},\\Delta\\mathrm{cs}}",
-                Expr.Var("E_s", steel.ElasticModulus, Units.PressureUnit.Gigapascal)
+                Expr.Var("E_s", steel.ElasticModulus, UnitsNet.Units.PressureUnit.Gigapascal)
                     with
                 {
                     Label = "steel elastic modulus",
@@ -83,7 +83,7 @@ public sealed class DifferentialShrinkageRelease : IDifferentialShrinkageStress
     public CalcValue<Pressure> TendonAt(Point location, Pressure E_p) =>
         Stress(
             "\\sigma_{\\mathrm{p},\\Delta\\mathrm{cs}}",
-            Expr.Var("E_p", E_p, Units.PressureUnit.Gigapascal) with
+            Expr.Var("E_p", E_p, UnitsNet.Units.PressureUnit.Gigapascal) with
             {
                 Label = "tendon elastic modulus",
             },
@@ -126,6 +126,6 @@ public sealed class DifferentialShrinkageRelease : IDifferentialShrinkageStress
         Expr strain,
         string description
     ) =>
-        Expr.Step(symbol, modulus * strain, description, UnitConversion.Megapascals, Round: 2)
+        Expr.Step(symbol, modulus * strain, description, UnitConversion.Megapascals, mandatoryDecimals: 2)
             .AsCalcValue<Pressure>();
 }

@@ -274,8 +274,8 @@ public static class EC2CrackWidthCalculator
         ProfiledBarBondSource source)
         => source switch
         {
-            ProfiledBarBondSource.Bbk04Eurocode => K1ProfiledBbk04,
-            ProfiledBarBondSource.Generic => K1EffectivelyPlain,
+            ProfiledBarBondSource.Bbk04 => K1ProfiledBbk04,
+            ProfiledBarBondSource.En1992 => K1EffectivelyPlain,
             _ => throw new SwitchExpressionException(source)
         };
 

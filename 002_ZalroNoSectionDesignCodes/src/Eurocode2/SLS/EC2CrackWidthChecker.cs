@@ -21,7 +21,7 @@ public static class EC2CrackWidthChecker
     {
         // Check and Size build the expression the same way, so a width from Size equals the one
         // Check compares.
-        CrackWidthCalcExpression crackWidthCalcExpression
+        CalcValue<UnitsNet.Length> crackWidthCalcExpression
             = version.BuildCrackWidthExpression(parameters, na);
         // The limit is converted to the same calc-value form so the result can compare the two.
         var limitCalc = effectiveMaxCrackWidth.ToCalcValue();
@@ -37,7 +37,7 @@ public static class EC2CrackWidthChecker
         IEurocode2NationalAnnex na,
         CrackWidthParameters parameters)
     {
-        CrackWidthCalcExpression crackWidthCalcExpression
+        CalcValue<UnitsNet.Length> crackWidthCalcExpression
             = version.BuildCrackWidthExpression(parameters, na);
         return new CrackWidthWithoutLimitResult(crackWidthCalcExpression);
     }

@@ -253,11 +253,11 @@ public static class EC2CrackingStressCalculator
         // ζ, so 2.0 MPa / 1.25 gives 1.60 MPa. An unlisted form throws.
         var denominator = fCtEff.Form switch
         {
-            CrackingStressForm.MedianStrength => MaterialExprs.FctmLeaf(
+            CrackingStressForm.Fctm => MaterialExprs.FctmLeaf(
                 fCtEff.Criterion.Megapascals,
                 concrete
             ),
-            CrackingStressForm.CharacteristicPercentile => Expr.Var(
+            CrackingStressForm.Fctk005OverZeta => Expr.Var(
                 "f_ctk,0.05",
                 fCtEff.Fctk005.Megapascals,
                 "MPa"

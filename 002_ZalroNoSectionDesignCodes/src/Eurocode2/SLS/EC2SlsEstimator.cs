@@ -283,7 +283,7 @@ public static class EC2StressLimitCalculator
         // Example: σc 14 MPa over 26.2 MPa gives kσ ≈ 0.534.
         var kSigma = Expr.Step(new SymbolDef("k", @"\sigma"),
             stressAtLoading / strengthAtLoading,
-            "Stress-strength ratio at loading", decimals: 3)
+            "Stress-strength ratio at loading", mandatoryDecimals: 3)
             .With(eurocodeRef: "EC2 3.1.4(4)");
 
         // The factor equals 1 at kσ = 0.45. For kσ 0.534 it is exp(1.5·0.084) ≈ 1.134.

@@ -144,7 +144,7 @@ public abstract record EffectiveTensionDepthRule
     /// <summary>(6.64): <c>φ_p = 1,6·√A_p</c> from the tendon area.</summary>
     private static StepExpr BundleDiameter(Var A_p) =>
         Expr.Step("φ_p", 1.6 * Expr.Sqrt(A_p), "Equivalent tendon diameter",
-            UnitConversion.Millimeters, effectiveFigures: null)
+            UnitConversion.Millimeters)
             with { EurocodeRef = TendonDiameterRef };
 
     /// <summary>§3.3.6(6)(c)/(9.15): <c>φ_wire = √(4·A_p / (7π))</c> from the tendon area.</summary>
@@ -158,13 +158,12 @@ public abstract record EffectiveTensionDepthRule
             "φ_wire",
             Expr.Sqrt(4 * A_p / (7 * pi)),
             "Diameter of one of seven equal wires",
-            UnitConversion.Millimeters,
-            effectiveFigures: null);
+            UnitConversion.Millimeters);
 
         // phi_wire is nested as its own step, so the witness shows the wire diameter before φ_p.
         // Continuing the example, 1.75·4.26 ≈ 7.46 mm.
         return Expr.Step("φ_p", 1.75 * phi_wire, "Equivalent tendon diameter",
-            UnitConversion.Millimeters, effectiveFigures: null)
+            UnitConversion.Millimeters)
             with { EurocodeRef = TendonDiameterRef };
     }
 

@@ -13,14 +13,14 @@ public sealed record ReinforcedCrackWidthCombinations
     /// Companion is null, so the quasi-permanent combination is the only one checked.
     /// </summary>
     public static readonly ReinforcedCrackWidthCombinations QuasiPermanentOnly =
-        new(LimitState.SLS_Quasipermanent, null);
+        new(LimitState.SLS_QuasiPermanent, null);
 
     /// <summary>
     /// SLS_Exceedance is the prescribed check and the quasi-permanent combination is checked
     /// alongside it.
     /// </summary>
     public static readonly ReinforcedCrackWidthCombinations FrequentAndQuasiPermanent =
-        new(LimitState.SLS_Exceedance, LimitState.SLS_Quasipermanent);
+        new(LimitState.SLS_Frequent, LimitState.SLS_QuasiPermanent);
 
     /// <summary>
     /// No validation is done, so any pairing of limit states is accepted.

@@ -100,7 +100,7 @@ public static class SlsStressWalk
         var step = Expr.Step("σ_s", barStress, "Maximum steel tensile stress", conversion);
         // The walk name separates this check's disagreements from those of the crack-width walk.
         // The part noun says whether steel or concrete was compared.
-        return ElasticStressWalker.Agreed(walker.Finish(step), solved, name: WalkName, partNoun: "steel");
+        return ElasticStressWalker.Agreed(walker.Finish(step), solved, walkName: WalkName, material: "steel");
     }
 
     /// <summary>The bar stress in the crack, walked on the cracked section of <paramref name="origin"/> and agreed
@@ -124,7 +124,7 @@ public static class SlsStressWalk
         // again for the most tensile one.
         var (stress, conversion) = cracked.BarStressAt(origin.Bar);
         var step = Expr.Step("σ_s", stress, "Steel stress in the crack", conversion);
-        return ElasticStressWalker.Agreed(cracked.Finish(step), solved, name: CrackWalkName, partNoun: "steel");
+        return ElasticStressWalker.Agreed(cracked.Finish(step), solved, walkName: CrackWalkName, material: "steel");
     }
 
     // The concrete compressive stress for one combination, agreed back against the stress the analysis reports; zero
@@ -149,7 +149,7 @@ public static class SlsStressWalk
         // The note is attached to this step only. Under the long-term stiffness it marks the
         // stress as read on the effective modulus.
         var step = Expr.Step("σ_c", fibreStress, "Maximum concrete compressive stress", conversion).Noted(stressNote);
-        return ElasticStressWalker.Agreed(walker.Finish(step), solved, name: WalkName, partNoun: "concrete");
+        return ElasticStressWalker.Agreed(walker.Finish(step), solved, walkName: WalkName, material: "concrete");
     }
 
     // The elastic section the walk reads, when it is not read on strands and holds only bars; otherwise null.

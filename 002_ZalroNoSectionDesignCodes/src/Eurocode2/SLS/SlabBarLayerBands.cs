@@ -9,7 +9,7 @@ using ZalroNo.Section.DomainObjects.Geometry;
 namespace ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 
 /// <summary>
-/// Bands over a slab's bar layers. A layer's <see cref="ISlabBarLayer.Depth_Y_mm"/> is measured from the bottom fibre; under <see cref="BendingSense.PositiveM"/> its depth from the
+/// Bands over a slab's bar layers. A layer's <see cref="ISlabBarLayer.Depth_Y_mm"/> is measured from the bottom fibre; under <see cref="BendingSense.Sagging"/> its depth from the
 /// tension face is the section height less that depth.
 /// </summary>
 public static class SlabBarLayerBands
@@ -45,7 +45,7 @@ public static class SlabBarLayerBands
     {
         // A top tension face maps to PositiveM, so DepthFromFace_mm measures h − d from the top
         // fibre. A bottom face uses d as it stands.
-        var senseForLayers = face.IsTopLocalFibre ? BendingSense.PositiveM : BendingSense.NegativeM;
+        var senseForLayers = face.IsTopLocalFibre ? BendingSense.Sagging : BendingSense.Hogging;
         var band           = LayersInBand(layers, sectionHeight_mm, bandDepth_mm, senseForLayers);
 
         if (band == null || band.Count <= 0)
@@ -84,11 +84,11 @@ public static class SlabBarLayerBands
                      .ToList();
     }
 
-    /// <summary>The layer's depth from the tension face: <c>h − d</c> under <see cref="BendingSense.PositiveM"/>, otherwise <c>d</c>.</summary>
+    /// <summary>The layer's depth from the tension face: <c>h − d</c> under <see cref="BendingSense.Sagging"/>, otherwise <c>d</c>.</summary>
     private static double DepthFromFace_mm(ISlabBarLayer l, double sectionHeight_mm, BendingSense sense)
     {
         // Example: h = 250 and d = 40 give 210 under PositiveM and 40 otherwise.
-        return sense == BendingSense.PositiveM ? sectionHeight_mm - l.Depth_Y_mm : l.Depth_Y_mm;
+        return sense == BendingSense.Sagging ? sectionHeight_mm - l.Depth_Y_mm : l.Depth_Y_mm;
     }
 
     /// <summary>

@@ -57,8 +57,8 @@ public static class SlsEdgeRestraintCrackWidthCalculator
         Expr free = RestrainedFreeStrainExprs.En1992_3LongTerm(
             t1_degC: t1_degC,
             t2_degC: t2_degC,
-            epsCa_inf: epsCaInf,
-            epsCd_inf: epsCdInf);
+            epsCaInf: epsCaInf,
+            epsCdInf: epsCdInf);
 
         return BuildEpisode(
             Spacing(layout),
@@ -86,14 +86,12 @@ public static class SlsEdgeRestraintCrackWidthCalculator
         // so it shows up in the published working.
         Var rAx = Expr.Var("R_ax", factor.R) with { Label = "edge restraint factor" };
         var epsCrExpr = Expr.Step(
-            id: "ε_cr",
-            rhs: rAx * ε_free,
-            label: "Crack-inducing (restrained) strain",
-            display: UnitConversion.Dimensionless,
-            decimals: null,
-            precision: null) with
+            symbol: "ε_cr",
+            inner: rAx * ε_free,
+            description: "Crack-inducing (restrained) strain",
+            conversion: UnitConversion.Dimensionless) with
         {
-            Display = RatioDisplay.Permille,
+            Display = RatioDisplay.PerMille,
             EurocodeRef = "EN 1992-3 Eq. M.3",
         };
         // The dispatch and the annotation use this evaluated value of the published expression, so
@@ -160,8 +158,8 @@ public static class SlsEdgeRestraintCrackWidthCalculator
         StepExpr srMax = CrackSpacingExprs.BuildForRestrainedFace(
             na: na,
             faces: spacing.Faces,
-            H_mm: spacing.H_mm,
-            X_mm: spacing.X_mm,
+            h_mm: spacing.H_mm,
+            x_mm: spacing.X_mm,
             k1: k1);
 
         // w_max is turned into an expression once, so both branches check against the same
@@ -181,7 +179,7 @@ public static class SlsEdgeRestraintCrackWidthCalculator
                     EurocodeRef = cis.WkEurocodeRef,
                     Annotation = cis.UncrackedAnnotation,
                 };
-            return new SlsRestraintCrackWidthEpisodeResult(wkNoCrack.AsCalcValue<Length>(), RatioCheck.For(wkNoCrack, wMax), IsCracked: false);
+            return new SlsRestraintCrackWidthEpisodeResult(wkNoCrack.AsCalcValue<Length>(), RatioCheck.For(wkNoCrack, wMax), Cracked: false);
         }
 
         // s_r,max in mm times the dimensionless ε_cr gives w_k in mm. For example, 300 mm × 0.15‰
@@ -193,7 +191,7 @@ public static class SlsEdgeRestraintCrackWidthCalculator
                 Annotation = cis.CrackedAnnotation,
             };
 
-        return new SlsRestraintCrackWidthEpisodeResult(wkCrack.AsCalcValue<Length>(), RatioCheck.For(wkCrack, wMax), IsCracked: true);
+        return new SlsRestraintCrackWidthEpisodeResult(wkCrack.AsCalcValue<Length>(), RatioCheck.For(wkCrack, wMax), Cracked: true);
     }
 
     /// <summary>
@@ -240,7 +238,7 @@ public static class SlsEdgeRestraintCrackWidthCalculator
             sand: layout.Sand,
             t1_degC: t1_degC,
             epsCa3_magnitude: epsCa3_magnitude,
-            R1: layout.R1);
+            r1: layout.R1);
 
         StepExpr strainCapacity = CiriaRestrainedStrainExprs.TensileStrainCapacityEarlyAge(
             aggregate: layout.Aggregate,
@@ -279,9 +277,9 @@ public static class SlsEdgeRestraintCrackWidthCalculator
             epsCa3_magnitude: epsCa3_magnitude,
             epsCa28_magnitude: epsCa28_magnitude,
             epsCd: epsCd,
-            R1: layout.R1,
-            R2: layout.R2,
-            R3: layout.R3);
+            r1: layout.R1,
+            r2: layout.R2,
+            r3: layout.R3);
 
         StepExpr strainCapacity = CiriaRestrainedStrainExprs.TensileStrainCapacityLongTerm(
             aggregate: layout.Aggregate,

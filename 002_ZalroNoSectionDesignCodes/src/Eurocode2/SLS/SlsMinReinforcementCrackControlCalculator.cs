@@ -581,7 +581,7 @@ public static class SlsMinReinforcementCrackControlCalculator
 
         var sigmaP0 = Expr.Step(
                 "σ_p,0",
-                rInf * t.AtZeroConcreteStrain.ReadAt(instant).AsExpr(),
+                rInf * t.AtZeroConcreteStrain.ReadAt(instant, null).AsExpr(),
                 "Tendon stress at zero concrete strain at its level, where the stress variation starts",
                 UnitConversion.Megapascals)
             with
@@ -851,10 +851,10 @@ public static class SlsMinReinforcementCrackControlCalculator
         var deltaTarget = Expr.Step("Δε_target", wMaxExpr / sr, TargetAtWMax, UnitConversion.Dimensionless) with
         {
             EurocodeRef = "EC2 Eq. 7.8",
-            Display = RatioDisplay.Decimal
+            Display = RatioDisplay.None
         };
         var modularRatio = Expr.Var("α_e", alphaE) with { Label = "modular ratio" };
-        var ratio = Expr.Var("ρ", rho) with { Label = "reinforcement ratio", Display = RatioDisplay.Decimal };
+        var ratio = Expr.Var("ρ", rho) with { Label = "reinforcement ratio", Display = RatioDisplay.None };
         var steelModulus = Expr.Var("E_s", es_MPa, "MPa") with { Label = "steel elastic modulus" };
         // For example, w_max 0.2 mm over s_r 400 mm gives Δε = 0.0005. With E_s 200000 MPa, α_e 6
         // and ρ 0.01, σ_s,allowed = 200/1.06 ≈ 189 MPa before the f_yk cap.
@@ -927,7 +927,7 @@ public static class SlsMinReinforcementCrackControlCalculator
         with
     {
         EurocodeRef = "EC2 Eq. 7.8",
-        Display = RatioDisplay.Decimal
+        Display = RatioDisplay.None
     };
 
     // σ_s,allowed solved for the layout on the tension face: the crack spacing, then Eq. 7.8's target strain, then Eq. 7.9's two arms.
@@ -972,7 +972,7 @@ public static class SlsMinReinforcementCrackControlCalculator
         // arm differs from the plain spacing only in the explanation it carries.
         return inv.StrainLevel switch
         {
-            CrackWidthStrainLevel.Surface => (selected, inv.StressedSteel) switch
+            CrackWidthStrainLevel.TensionSurface => (selected, inv.StressedSteel) switch
             {
                 (SelectedCrackSpacing.WidelySpaced widely, StressedSteelDepth.BelowCompressionFibre steelAt) => AllowedOverTheLayout(AllowedOverTheArms(
                     TargetStrain(wMax / widely.SrMax * ToTheSteel(steelAt), "Target strain difference at the steel at $w_k = w_{max}$") with
@@ -1042,7 +1042,7 @@ public static class SlsMinReinforcementCrackControlCalculator
             with
         {
             EurocodeRef = "EC2 Eq. 7.8",
-            Display = RatioDisplay.Decimal
+            Display = RatioDisplay.None
         };
         return Expr.Step(
                 "σ_s,7.11",
@@ -1076,7 +1076,7 @@ public static class SlsMinReinforcementCrackControlCalculator
             with
         {
             EurocodeRef = "EC2 Eq. 7.8, 7.14; EN 1992-1-1:2023 Eq. (9.9)",
-            Display = RatioDisplay.Decimal,
+            Display = RatioDisplay.None,
             Explanation = "Eq. 7.14 bounds the crack width at the concrete surface, so the strain it allows there is carried in to the steel, where $\\sigma_s$ is read."
         };
         return Expr.Step(

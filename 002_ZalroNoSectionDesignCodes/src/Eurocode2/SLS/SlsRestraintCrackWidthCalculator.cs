@@ -129,7 +129,7 @@ public static class SlsRestraintCrackWidthCalculator
             UnitConversion.Dimensionless) with
             {
                 EurocodeRef  = "EN 1992-3 Eq. M.1",
-                Display = RatioDisplay.WithBrackets
+                Display = RatioDisplay.None
             };
 
         // s_rm: crack spacing for the restrained faces
@@ -166,10 +166,10 @@ public static class SlsRestraintCrackWidthCalculator
 
             // w_k = s_rm * (εsm − εcm): Step expression
             var w_kStepExprOnset = Expr.Step("w_k",
-                    expr: s_rm_SpacingExpr * w_r_maxStepExpr,
+                    inner: s_rm_SpacingExpr * w_r_maxStepExpr,
                     "Calculated restraint crack width",
-                    unit: UnitConversion.Millimeters,
-                    minSigDigits: 1, maxSigDigits: 1) with
+                    conversion: UnitConversion.Millimeters,
+                    mandatoryDecimals: 1, optionalDecimals: 1) with
                     {
                         EurocodeRef = "EC2 Eq. 7.8",
                         Annotation = $"Cracked: {trace}; width follows the cracking force (C766 Eq. 3.12)."
@@ -184,8 +184,8 @@ public static class SlsRestraintCrackWidthCalculator
             Expr.Step("w_k",
                 s_rm_SpacingExpr * w_r_maxStepExpr,
                 "Calculated restraint crack width",
-                unit: UnitConversion.Millimeters,
-                minSigDigits: 1, maxSigDigits: 1) with
+                conversion: UnitConversion.Millimeters,
+                mandatoryDecimals: 1, optionalDecimals: 1) with
                 {
                     EurocodeRef = "EC2 Eq. 7.8"
                 };

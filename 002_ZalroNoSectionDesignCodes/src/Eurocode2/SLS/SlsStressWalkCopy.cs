@@ -219,12 +219,12 @@ public sealed record StressActions
     /// </summary>
     public static StressActions? OfServiceCombination(LimitState limitState) => limitState switch
     {
-        LimitState.CharacteristicServiceability => Characteristic,
-        LimitState.FrequentServiceability => Frequent,
-        LimitState.QuasiPermanentServiceability => QuasiPermanent,
-        LimitState.ContingentUltimate
-            or LimitState.ExceptionalUltimate
-            or LimitState.PersistentAndTransientUltimate => null,
+        LimitState.SLS_Characteristic => Characteristic,
+        LimitState.SLS_Frequent => Frequent,
+        LimitState.SLS_QuasiPermanent => QuasiPermanent,
+        LimitState.EQU
+            or LimitState.ACC
+            or LimitState.ULS => null,
     };
 
     /// <summary>

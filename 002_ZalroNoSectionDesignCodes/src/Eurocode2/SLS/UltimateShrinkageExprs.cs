@@ -49,7 +49,7 @@ public static class UltimateShrinkageExprs
                   {
                         // h_0 is printed with at most one decimal, so 200 shows as "200" and 187.5
                         // as "187.5".
-                        Display = RatioDisplay.Tex,
+                        Display = RatioDisplay.None,
                         EurocodeRef = "EC2 Eq. 3.9",
                         Explanation = $"$\\beta_{{ds}}=1.0$, independent of the entered concrete age; "
                               + $"$h_0$ = {h0_mm:0.#} mm selects $k_h$ (EC2 Table 3.3)."
@@ -80,7 +80,7 @@ public static class UltimateShrinkageExprs
             return Expr.Step( @"\varepsilon_{\mathrm{cbs}}(\infty)", AnnexBCreepShrinkageExprs2023.NotionalBasicShrinkage( fMPa, cementClass ),
                         "Ultimate basic shrinkage (B.26)", Dimensionless ) with
                   {
-                        Display = RatioDisplay.Tex,
+                        Display = RatioDisplay.None,
                         EurocodeRef = "EC2 Formula (B.26)",
                         Explanation = "$\\beta_{bs,t}=1.0$, independent of the entered concrete age (EC2 Formula (B.27))."
                   };
@@ -104,7 +104,7 @@ public static class UltimateShrinkageExprs
                         AnnexBCreepShrinkageExprs2023.NotionalDryingShrinkage( fMPa, cementClass ) * betaRH,
                         "Ultimate drying shrinkage (B.28)", Dimensionless ) with
                   {
-                        Display = RatioDisplay.Tex,
+                        Display = RatioDisplay.None,
                         EurocodeRef = "EC2 Formula (B.28)",
                         Explanation = "$\\beta_{ds}=1.0$, independent of the entered concrete age; $h_n$ sets only how fast it develops (EC2 Formula (B.33))."
                   };

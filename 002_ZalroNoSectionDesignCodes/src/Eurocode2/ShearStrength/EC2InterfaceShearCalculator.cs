@@ -69,7 +69,7 @@ public static class EC2InterfaceShearCalculator
 		{ EurocodeRef = "EC2 Eq. 6.25" };
 		var annotation = string.Join(" ", notes.OfType<string>());
 		// An empty join becomes null so that no blank annotation is attached.
-		unbounded.Annotation = string.IsNullOrEmpty(annotation) ? null : annotation;
+		unbounded = unbounded with { Annotation = string.IsNullOrEmpty(annotation) ? null : annotation };
 		var vRdi = unbounded.AsCalcValue<Pressure>();
 		var ν = Expr.Var("ν", nu) with { Label = "strength reduction factor" };
 		var vRdimax = (Expr.Step("v_Rdi,max", new Const(0.5) * ν * MaterialExprs.FcdLeaf(f_cd),
@@ -108,7 +108,7 @@ public static class EC2InterfaceShearCalculator
 			Expr.Step("ρ", crossingArea / (b_i * spacing), "Ratio of the steel crossing the interface",
 						UnitConversion.Dimensionless) with
 				{ };
-		ratio.EurocodeRef = ClauseCitation.Reference("6.2.5(1)");
+		ratio = ratio with { EurocodeRef = ClauseCitation.Reference("6.2.5(1)") };
 		var sinAlpha = Expr.Var("\\sin\\alpha", System.Math.Sin(crossing.α.Radians)) with
 		{
 			Label = "sine of the bar inclination"

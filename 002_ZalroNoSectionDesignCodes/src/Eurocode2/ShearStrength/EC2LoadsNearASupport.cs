@@ -66,7 +66,7 @@ internal static class EC2LoadsNearASupport
             ? Expr.Max(reduced / capacity.V_Rdc.Expr, V_Ed.Expr / upper.Expr)
             : reduced / capacity.V_Rdc.Expr;
 
-        return new(eta.Utilization() with { Display = RatioDisplay.Margin }, reduced);
+        return new(eta.Utilization() with { Display = RatioDisplay.Percent }, reduced);
     }
 
     /// <summary>
@@ -95,7 +95,7 @@ internal static class EC2LoadsNearASupport
         // governs.
         return new(
             Expr.Max(forBearing / capacity.V_Rds.Expr, V_Ed.Expr / capacity.V_Rdmax.Expr).Utilization()
-                with { Display = RatioDisplay.Margin },
+                with { Display = RatioDisplay.Percent },
             forBearing);
     }
 
@@ -176,7 +176,7 @@ internal static class EC2LoadsNearASupport
         if (ordinaryResistance is not { } ordinary)
         {
             return new(
-                forLinks.Utilization() with { Display = RatioDisplay.Margin },
+                forLinks.Utilization() with { Display = RatioDisplay.Percent },
                 reduced,
                 V_Rds,
                 "Judged by Expression 6.19 on the reduced V_Ed,red over the links within the "
@@ -189,7 +189,7 @@ internal static class EC2LoadsNearASupport
 
         // The lower ratio governs. On a tie the note names Expression 6.8.
         return new(
-            Expr.Min(forConcrete, forLinks).Utilization() with { Display = RatioDisplay.Margin },
+            Expr.Min(forConcrete, forLinks).Utilization() with { Display = RatioDisplay.Percent },
             reduced,
             V_Rds,
             (forConcrete.Evaluate() <= forLinks.Evaluate())

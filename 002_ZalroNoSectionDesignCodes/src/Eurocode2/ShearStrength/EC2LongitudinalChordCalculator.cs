@@ -103,7 +103,7 @@ internal static class EC2LongitudinalChordCalculator
             deltaFtd = Expr.Step("Δ F_td", new Const(0.5) * shear.V_Ed.Expr * cot,
                     "Additional longitudinal tensile force", units.ForceKn)
                 with { EurocodeRef = "EC2 Eq. 6.18" };
-            deltaFtd.Explanation = $"Vertical stirrups ($\\alpha$ = 90°), so $\\cot\\alpha = 0$";
+            deltaFtd = deltaFtd with { Explanation = $"Vertical stirrups ($\\alpha$ = 90°), so $\\cot\\alpha = 0$" };
         }
 
         // V_Ed and T_Ed share one cot.
@@ -172,7 +172,7 @@ internal static class EC2LongitudinalChordCalculator
             // Here the compression-chord check is the whole check.
             return new LongitudinalChordAdequacyResult(
                 shared.Demand, shared.Capacity, addends, geom.z, shared.A_sl, shared.Utilization,
-                compressionChord: null);
+                CompressionChord: null);
         }
 
         return new LongitudinalChordAdequacyResult(

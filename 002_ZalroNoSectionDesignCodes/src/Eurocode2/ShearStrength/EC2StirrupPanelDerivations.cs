@@ -54,7 +54,7 @@ public static class EC2StirrupPanelDerivations
                 Expr.Var("f_ck", f_ck_MPa, "MPa") with { Label = "characteristic concrete strength" },
                 Expr.Var("f_yk", f_yk_MPa, "MPa") with { Label = "characteristic link yield strength" })
             with
-        { Display = RatioDisplay.ValueTimesSymbol };
+        { Display = RatioDisplay.None };
         // The ratio is dimensionless, so ratio·b_w in mm comes out directly in mm²/mm. For
         // example, 0.0008 · 300 mm = 0.240 mm²/mm. The step takes the ratio's clause reference,
         // since it only scales that ratio.

@@ -27,8 +27,8 @@ public sealed record LongitudinalChordAdequacyResult(
         RatedCompressionChord is { } compressionChord
             ? MaxOf<CompressionChordCheck>([null, compressionChord], chord =>
                 chord is not null
-                    ? Expr.Step("η_c", chord.Utilization.Eta.Inner, "Compression chord", UnitConversion.Dimensionless) with { Display = RatioDisplay.Linear }
-                    : Expr.Step("η_t", Utilization.Eta.Inner, "Tension chord", UnitConversion.Dimensionless) with { Display = RatioDisplay.Linear })
+                    ? Expr.Step("η_c", chord.Utilization.Eta.Inner, "Compression chord", UnitConversion.Dimensionless) with { Display = RatioDisplay.None }
+                    : Expr.Step("η_t", Utilization.Eta.Inner, "Tension chord", UnitConversion.Dimensionless) with { Display = RatioDisplay.None })
             : null;
 
     /// <summary>

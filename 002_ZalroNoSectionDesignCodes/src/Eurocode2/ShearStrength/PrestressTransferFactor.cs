@@ -197,6 +197,13 @@ public static class PrestressTransferFactor
         string symbol,
         IReadOnlyList<(StepExpr Alpha, Force Force)> layers,
         string eurocodeRef)
+        => Weighted(SymbolDef.Natural(symbol), layers, eurocodeRef);
+
+    /// <summary>The weighted share, as above, under a symbol built too.</summary>
+    public static StepExpr Weighted(
+        SymbolDef symbol,
+        IReadOnlyList<(StepExpr Alpha, Force Force)> layers,
+        string eurocodeRef)
     {
         // A single term keeps its own symbol, and the symbol argument is not applied. With no
         // terms at all, weighted[0] below throws.

@@ -372,7 +372,7 @@ internal static class SectionShearPropertyExtractor
                 var (bandLower, bandUpper) = band.Over(env.MinX, env.MaxX);
                 return g.NarrowestWebHeight(bandLower, bandUpper, reinforcementCentroids);
             })
-            .MinBy(r => r.Height.Meters);
+            .MinBy(r => r.Thinnest.Meters);
         return (height, governingY.Meters);
     }
 

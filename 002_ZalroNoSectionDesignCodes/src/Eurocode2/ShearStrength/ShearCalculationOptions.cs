@@ -34,7 +34,7 @@ public record ShearCalculationOptions(
     /// A null Regime means cracked; each read builds a new Cracked instance.
     /// </summary>
     public CrackedUncrackedRegime EffectiveRegime =>
-        Regime ?? new CrackedUncrackedRegime.Cracked();
+        Regime ?? new CrackedUncrackedRegime.Cracked(null);
 
     /// <summary>
     /// These init values take part in record equality and are copied by with-expressions; the

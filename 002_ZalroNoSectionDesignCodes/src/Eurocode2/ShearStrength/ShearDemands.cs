@@ -1,5 +1,4 @@
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
-using ZalroNo.Section.DesignCodes.Shared;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Formatting;
 using UnitsNet;

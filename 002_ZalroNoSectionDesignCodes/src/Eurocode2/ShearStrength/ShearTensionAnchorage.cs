@@ -63,11 +63,11 @@ public abstract record ShearTensionAnchorage
 
         var A_slEff = fullyAnchored.SquareMillimeters > 1e-9
             ? counted.Aggregate(
-                Var.Var("A_s,anch", fullyAnchored, AreaUnit.SquareMillimeter) with
+                (Expr)(Var.Var("A_s,anch", fullyAnchored, AreaUnit.SquareMillimeter) with
                 {
                     Label = "fully anchored bar area",
                     Explanation = "Tension bars anchored beyond the section."
-                },
+                }),
                 (sum, share) => sum + share)
             // Nothing anchored beyond the section: the shares carry the whole of A_sl.
             : counted.Aggregate((sum, share) => sum + share);

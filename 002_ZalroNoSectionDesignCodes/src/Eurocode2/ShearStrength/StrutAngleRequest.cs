@@ -104,7 +104,7 @@ public abstract record StrutAngleRange
         /// </summary>
         static StepExpr ForClassALinks(StepExpr? classBOrCUnderTension)
         {
-            Expr under = classBOrCUnderTension ?? new Var(ClassBOrCSymbol, FlattestWithoutAxialForce)
+            Expr under = (Expr?)classBOrCUnderTension ?? new Var(ClassBOrCSymbol, FlattestWithoutAxialForce)
             {
                 Label = "flattest strut for B/C links",
                 Explanation = "The flattest strut angle 8.2.3(4) allows class B or C links without axial force.",

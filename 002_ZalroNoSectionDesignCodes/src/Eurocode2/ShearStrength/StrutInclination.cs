@@ -129,7 +129,7 @@ internal static class StrutInclination
             _ => throw new System.Runtime.CompilerServices.SwitchExpressionException(request),
         };
         var result = Expr.Var(@"\cot\theta", value) with { Label = "cotangent of the strut angle" };
-        result.Explanation = explanation;
+        result = result with { Explanation = explanation };
         return result;
     }
 

@@ -1,4 +1,3 @@
-using ZalroNo.Section.DesignCodes.Hyperstatic;
 using ZalroNo.Section.DesignCodes.Loads;
 using System.Numerics;
 using UnitsNet;

@@ -152,7 +152,7 @@ public class EC2TorsionCalculator
     /// </summary>
     internal static StepExpr SubSectionTorque(Expr T_Ed, TorsionSubSectionGeometry subSection, CalcValue<AreaMomentOfInertia> ΣC, int index, TorsionClauses clauses)
     {
-        return Expr.Step(TorsionSubSectionGeometries.Suffix("T_Ed", index), T_Ed * subSection.C.Expr / ΣC.Expr, "Torque carried by the sub-section", unit: UnitConversion.KilonewtonMeters)
+        return Expr.Step(TorsionSubSectionGeometries.Suffix("T_Ed", index), T_Ed * subSection.C.Expr / ΣC.Expr, "Torque carried by the sub-section", conversion: UnitConversion.KilonewtonMeters)
                    with
                    {
                        EurocodeRef = clauses.StiffnessShare,
@@ -180,7 +180,7 @@ public class EC2TorsionCalculator
 
         // EC2 6.3.1(4): the sum over the sub-sections of their stiffness.
         Expr ΣC_expr = subSections.Skip(1).Aggregate((Expr)subSections[0].C.Expr, (acc, s) => acc + s.C.Expr);
-        StepExpr ΣC = Expr.Step("Σ C", ΣC_expr, "Sum of the sub-sections' torsion constants", unit: UnitConversion.MillimetersToTheFourth)
+        StepExpr ΣC = Expr.Step("Σ C", ΣC_expr, "Sum of the sub-sections' torsion constants", conversion: UnitConversion.MillimetersToTheFourth)
                       with
                       {
                           EurocodeRef = _version.TorsionClauses.StiffnessShare,
@@ -363,7 +363,7 @@ public class EC2TorsionCalculator
         List<(TorsionSubSectionGeometry Section, Expr Distributed)> distributed = parts.Select(p => (p.Section, (Expr)p.Resistance * ΣC.Expr / p.Section.C.Expr)).ToList();
         Expr governingExpr = distributed.Skip(1).Aggregate(distributed[0].Distributed, (acc, s) => Expr.Min(acc, s.Distributed));
         TorsionSubSectionGeometry section = distributed.MinBy(s => s.Distributed.Evaluate()).Section;
-        NamedExpr named = Expr.Step(symbol, governingExpr, description, unit: UnitConversion.KilonewtonMeters, equationNumber: 1, iterations: 0)
+        NamedExpr named = Expr.Step(symbol, governingExpr, description, conversion: UnitConversion.KilonewtonMeters)
                           with
                           {
                               EurocodeRef = clauses.StiffnessShare,
@@ -379,7 +379,7 @@ public class EC2TorsionCalculator
         CalcValue<Pressure> f_ctd_calc,
         TorsionClauses clauses)
     {
-        return Expr.Step(symbol, f_ctd_calc.Expr * 2 * A_k.Expr * t_ef.Expr, "Torsional cracking resistance", unit: UnitConversion.NewtonMm_to_kNm, equationNumber: 1, iterations: 0)
+        return Expr.Step(symbol, f_ctd_calc.Expr * 2 * A_k.Expr * t_ef.Expr, "Torsional cracking resistance", conversion: UnitConversion.NewtonMm_to_kNm)
                    with
                    {
                        EurocodeRef = clauses.Cracking,
@@ -409,7 +409,7 @@ public class EC2TorsionCalculator
         Expr rootExpr = Expr.Sqrt(radicand);
         Expr denominator = J_tot * f_ctd_calc.Expr * rootExpr;
 
-        NamedExpr T_Rdc = Expr.Step(symbol, denominator, "Torsional cracking resistance (uncracked)", unit: UnitConversion.NewtonMm_to_kNm, equationNumber: 1, iterations: 0)
+        NamedExpr T_Rdc = Expr.Step(symbol, denominator, "Torsional cracking resistance (uncracked)", conversion: UnitConversion.NewtonMm_to_kNm)
                                with
                                {
                                    EurocodeRef = clauses.CrackingUncracked,

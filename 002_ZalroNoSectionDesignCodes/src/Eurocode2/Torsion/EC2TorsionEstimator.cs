@@ -29,14 +29,14 @@ public static class EC2TorsionEstimator
 
         double fcd = x.Fcd_MPa;
         double cotTheta = x.CotTheta;
-        var alpha = new Const(EC2Formulas.alpha_cw(comp, fcd), label: null);
-        var fcdC = new Const(fcd, label: null);
-        var cotC = new Const(cotTheta, label: null);
+        var alpha = new Const(EC2Formulas.alpha_cw(comp, fcd), Unit: null);
+        var fcdC = new Const(fcd, Unit: null);
+        var cotC = new Const(cotTheta, Unit: null);
         TorsionCrushing.SharedLeaves leaves = x.Crushing.LeavesFor(
             Pressure.FromMegapascals(x.Fck_MPa), alpha, fcdC, cotC, x.WallSteel, x.GammaS);
         // T_Rdmax from the crushing closed form; T_Rdc = 2·f_ctd·Ak·t_ef.
-        NamedExpr T_Rdmax = x.Crushing.T_Rdmax(SymbolDef.Natural("T_Rd,max"), new Const(x.CrushingAkTef_mm3, label: null),
-            new Const(1.0, label: null), leaves);
+        NamedExpr T_Rdmax = x.Crushing.T_Rdmax(SymbolDef.Natural("T_Rd,max"), new Const(x.CrushingAkTef_mm3, Unit: null),
+            new Const(1.0, Unit: null), leaves);
         // MPa · mm³ is N·mm, hence the division by 1000 for N·m: f_ctd 1.2 and Ak · t_ef 2.0e7
         // give 4.8e7 N·mm, or 48 kN·m.
         double akt = 2.0 * x.Fctd_MPa * x.CrackingAkTef_mm3;

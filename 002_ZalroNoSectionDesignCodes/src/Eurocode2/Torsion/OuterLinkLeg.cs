@@ -1,8 +1,6 @@
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Services;
 using UnitsNet;
 
-using R = ZalroNo.Section.DomainObjects.Resx;
 
 namespace ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 

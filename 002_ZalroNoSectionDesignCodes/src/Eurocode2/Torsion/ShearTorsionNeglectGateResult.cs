@@ -60,7 +60,7 @@ public sealed record ShearTorsionNeglectGateResult(
         Expr gate = torsion / T_Rdc.Expr;
         if (shear is not null) gate += shear.V_Ed.Expr / shear.V_Rdc.Expr;
 
-        return Expr.Step("η_6.31", gate, "Torsion-neglect gate") with
+        return Expr.Step("η_6.31", gate, "Torsion-neglect gate", UnitConversion.Dimensionless) with
         {
             EurocodeRef = "EC2 6.3.2(5)",
             Annotation = regime == CrackedUncrackedRegime.Eq631Gate

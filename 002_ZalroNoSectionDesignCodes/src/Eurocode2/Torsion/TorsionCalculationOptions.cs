@@ -18,7 +18,7 @@ public record TorsionCalculationOptions(
   /// <summary>
   ///     Effective regime; null defaults to cracked.
   /// </summary>
-  public CrackedUncrackedRegime EffectiveRegime => Regime ?? new CrackedUncrackedRegime.Cracked();
+  public CrackedUncrackedRegime EffectiveRegime => Regime ?? new CrackedUncrackedRegime.Cracked(null);
 
   /// <summary>
   ///     Hollow-wall longitudinal steel (own or composition-shared).

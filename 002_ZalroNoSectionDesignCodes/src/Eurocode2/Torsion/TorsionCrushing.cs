@@ -228,7 +228,7 @@ public abstract record TorsionCrushing
                 ),
                 "Principal tensile strain across the compression field",
                 UnitConversion.Dimensionless,
-                significantDigits: 5
+                mandatoryDecimals: 5
             ) with
             {
                 EurocodeRef = "EC2 G.3(7)(b)",
@@ -240,7 +240,7 @@ public abstract record TorsionCrushing
                     1.0 / (1 + StrainCoefficient_G_9 * ε_1),
                     "Strength reduction factor for the compression field",
                     UnitConversion.Dimensionless,
-                    significantDigits: 2
+                    mandatoryDecimals: 2
                 ) with
                 {
                     EurocodeRef = "EC2 Formula (G.9)",
@@ -260,7 +260,7 @@ public abstract record TorsionCrushing
 
         /// <summary>A direction's design yield strain, f over E.</summary>
         static StepExpr YieldStrain([NaturalNotation] string symbol, Expr body, string description) =>
-            Expr.Step(symbol, body, description, UnitConversion.Dimensionless, significantDigits: 5)
+            Expr.Step(symbol, body, description, UnitConversion.Dimensionless, mandatoryDecimals: 5)
                 with
                 {
                     EurocodeRef = "EC2 G.3(7)(b)",
@@ -282,7 +282,7 @@ public abstract record TorsionCrushing
                     new Const(value),
                     "Strength reduction factor for the compression field",
                     UnitConversion.Dimensionless,
-                    significantDigits: 2
+                    mandatoryDecimals: 2
                 ) with
                 {
                     EurocodeRef = clause,

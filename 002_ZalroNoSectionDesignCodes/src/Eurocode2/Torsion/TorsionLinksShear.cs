@@ -1,9 +1,7 @@
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DomainObjects.Expressions;
-using ZalroNo.Section.DomainObjects.Services;
 using UnitsNet;
 
-using R = ZalroNo.Section.DomainObjects.Resx;
 
 namespace ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 

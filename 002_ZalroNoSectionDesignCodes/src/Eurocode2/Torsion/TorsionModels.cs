@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using UnitsNet;
 using ZalroNo.Section.DomainObjects;
-using ZalroNo.Section.DomainObjects.Codes;
 using ZalroNo.Section.DomainObjects.Expressions;
 using static ZalroNo.Section.DomainObjects.Expressions.Expr;
 

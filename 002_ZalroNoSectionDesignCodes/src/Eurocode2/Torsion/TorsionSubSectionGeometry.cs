@@ -71,7 +71,7 @@ public static class TorsionSubSections
   /// unchanged, and the parts of the crossing bands to the left and right of the column. Returns null when no band
   /// spans the cage's width or when some band height at the cage's level is not spanned.
   /// </summary>
-  private static (TorsionSubSection Wrapped, List<TorsionSubSection> Rest)? WrappedColumn(List<TorsionSubSection> bands, LinkCageOutline cage)
+  private static (TorsionSubSection Wrapped, List<TorsionSubSection> Remaining)? WrappedColumn(List<TorsionSubSection> bands, LinkCageOutline cage)
   {
     // The cage is given in millimetres, and the bands are in metres.
     double left = cage.Left_mm / 1000d;

@@ -3,7 +3,6 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Geometry;
-using ZalroNo.Section.DomainObjects.Services;
 using UnitsNet;
 using UnitsNet.Units;
 

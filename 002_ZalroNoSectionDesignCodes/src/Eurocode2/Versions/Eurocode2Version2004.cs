@@ -67,7 +67,7 @@ public sealed class Eurocode2Version2004 : IEurocode2Version
 
     public double NarrowingZoneReduction => 0.1;
 
-    public (string Clause, string EquationClause) FcdPopupReference => ("EC2 §3.1.6(1)", "EC2 Equation 3.15");
+    public (string Clause, string Formula) FcdPopupReference => ("EC2 §3.1.6(1)", "EC2 Equation 3.15");
 
     /// <summary>The 2004 table: one E_cm per grade.</summary>
     public SecantModulus SecantModulus(ConcreteGrade grade) => Materials.SecantModulus.Ec2004(grade);

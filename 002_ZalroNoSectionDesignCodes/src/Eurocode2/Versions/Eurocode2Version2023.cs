@@ -367,7 +367,7 @@ public sealed class Eurocode2Version2023 : IEurocode2Version
         return bond.Surface switch
         {
             // Ribbed and indented bars take the ribbed formula.
-            BondType.Ribbed or BondType.Indented
+            BondType.HighBond or BondType.Profiled
                 => MeanCrackSpacing(
                     c, phi, rhoPEff.Step(ratio, RhoPEffRef, RhoPEffDividesFormula915), bars.HighestAsCast, h, x),
             BondType.Plain => PlainBarMeanCrackSpacing(
@@ -449,7 +449,7 @@ public sealed class Eurocode2Version2023 : IEurocode2Version
         // ξ₁ is wrapped as its own step so the calculation trail shows ξ being taken over
         // unchanged when only prestressing steel controls cracking.
         var xi1 = Expr.Step(
-            new SymbolDef(@"\xi_1", null, IsGreek: true),
+            new SymbolDef(@"\xi_1", null),
             Expr.Var("ξ", tendons.BondStrengthRatio, null)
                 with { Label = "bond strength ratio" },
             "Adjusted bond strength ratio (only prestressing steel controls cracking)")

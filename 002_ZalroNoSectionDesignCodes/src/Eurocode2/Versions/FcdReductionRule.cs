@@ -3,7 +3,6 @@ using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 
 using UnitsNet;
 
-using static ZalroNo.NumericExtensions.Interval;
 
 namespace ZalroNo.Section.DesignCodes.Eurocode2.Versions
 {

@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
-using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes.Catalog;
 using ZalroNo.Section.DesignCodes.Eurocode2.CreepShrinkage;
 using ZalroNo.Section.DesignCodes.Eurocode2.Materials;
 using ZalroNo.Section.DesignCodes.Eurocode2.Parameters;
@@ -45,7 +44,7 @@ public interface IEurocode2Version
     FcdReductionRule FcdReduction { get; }
 
     /// <summary>The visible per-revision reference string.</summary>
-    (string Revision, string Reference) FcdPopupReference { get; }
+    (string Clause, string Formula) FcdPopupReference { get; }
 
     /// <summary>
     /// The secant modulus of the concrete for the given grade.

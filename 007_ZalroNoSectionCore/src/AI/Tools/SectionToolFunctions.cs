@@ -95,7 +95,7 @@ public class SectionToolFunctions
 
         // Removal goes by Id, so other load cases sharing the same name stay in place.
         _stateStore.DispatchImmediate(EditDescriptors.AssistantDeleteLoadCase(load.Name), s =>
-            s.RemoveBasicLoads(load.Id));
+            s.RemoveBasicLoads([load.Id]));
 
         return SectionToolCopy.LoadCaseRemoved(load.Name);
     }
@@ -621,9 +621,9 @@ public class SectionToolFunctions
         // leg count; smeared links ignore it. Spacing and grade are applied after the diameter
         // step, so they are what ends up stored.
         _stateStore.DispatchImmediate(EditDescriptors.AssistantEnableStirrups(), s => s.WithStirrups(
-            s.Stirrups.Match(
-                    onClosedLink: link => link.Enable() with { LegCount = legCount },
-                    onSmearedLinks: links => links.Enable())
+            s.Stirrups.Match<StirrupState>(
+                    closedLink: link => link.Enable() with { LegCount = legCount },
+                    smearedLinks: links => links.Enable())
                 .WithDiameterTrackingTheMinimumMandrel(diameterMm) with
             {
                 Spacing = spacingMm,
@@ -641,8 +641,8 @@ public class SectionToolFunctions
     /// </summary>
     private static string LinksPhrase(StirrupState stirrups) =>
         stirrups.Match(
-            onClosedLink: link => SectionToolCopy.ClosedLinkLegs(link.LegCount),
-            onSmearedLinks: links => SectionToolCopy.SmearedLinksAcrossTheStrip(links.TransverseSpacing));
+            closedLink: link => SectionToolCopy.ClosedLinkLegs(link.LegCount),
+            smearedLinks: links => SectionToolCopy.SmearedLinksAcrossTheStrip(links.TransverseSpacing));
 
     [Description("Disable stirrups (shear reinforcement).")]
     public string DisableStirrups()

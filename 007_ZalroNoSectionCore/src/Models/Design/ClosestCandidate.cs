@@ -1,4 +1,5 @@
 using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.Core.Models.Section;
 
 namespace ZalroNo.Section.Core.Models.Design;
 

@@ -1,5 +1,6 @@
 using System;
 using ZalroNo.DesignCodes.Eurocode2.Materials;
+using ZalroNo.DesignCodes.Sustainability;
 
 namespace ZalroNo.Section.Core.Models.Design;
 

@@ -52,8 +52,8 @@ public sealed record DesignCandidate
     /// smeared one at transverse spacing 150 gives "S10.0/t150.0/200.0".
     /// </summary>
     private static string LinkKey(StirrupState stirrups) => stirrups.Match(
-        closed: link => FormattableString.Invariant($"{link.LegCount}"),
-        smeared: links => FormattableString.Invariant($"t{links.TransverseSpacing:F1}"));
+        closedLink: link => FormattableString.Invariant($"{link.LegCount}"),
+        smearedLinks: links => FormattableString.Invariant($"t{links.TransverseSpacing:F1}"));
 
     /// <summary>A stable, culture-free key for the geometry and the bars, with the bars sorted
     /// ordinally so their order in the layout doesn't matter.</summary>

@@ -180,7 +180,7 @@ public abstract record DesignObjective
             var total =
                 new StepExpr("G_s", takeoff.SteelMassPerMetre.Expr * steelCo2, "Steel CO₂", "kg CO₂e/m") +
                 new StepExpr("G_c", takeoff.ConcreteVolumePerMetre.Expr * concreteCo2, "Concrete CO₂", "kg CO₂e/m");
-            return new CalcExpr(new StepExpr("G", total, "Total CO₂", "kg CO₂e/m"), factor: 1d);
+            return new CalcExpr(new StepExpr("G", total, "Total CO₂", "kg CO₂e/m"), siConversionFactor: 1d);
         }
 
         public override ImmutableArray<DesignRateSlot> RateSlots => rateSlots;
@@ -223,7 +223,7 @@ public abstract record DesignObjective
             var total =
                 new StepExpr("K_s", takeoff.SteelMassPerMetre.Expr * steelCost, "Steel cost", "SEK/m") +
                 new StepExpr("K_c", takeoff.ConcreteVolumePerMetre.Expr * concreteCost, "Concrete cost", "SEK/m");
-            return new CalcExpr(new StepExpr("K", total, "Total cost", "SEK/m"), factor: 1d);
+            return new CalcExpr(new StepExpr("K", total, "Total cost", "SEK/m"), siConversionFactor: 1d);
         }
 
         public override ImmutableArray<DesignRateSlot> RateSlots => rateSlots;
@@ -254,7 +254,7 @@ public abstract record DesignObjective
         /// Ignores rates and never returns null, so PriceRated never throws for this objective.
         /// </summary>
         public override CalcExpr? Price(QuantityTakeoff takeoff, MaterialRateResolution rates) =>
-            new CalcExpr(takeoff.SteelMassPerMetre.Expr, factor: 1d);
+            new CalcExpr(takeoff.SteelMassPerMetre.Expr, siConversionFactor: 1d);
 
         /// <summary>
         /// Charges no rate, so PricedInputs yields no rows.

@@ -46,7 +46,7 @@ public static class GeometryRangeSeed
             rectangular: r => (r.Width, r.Height),
             circular: _ => null,
             tSection: t => (t.FlangeWidth, t.FlangeThickness + t.WebDepth),
-            invertedTSection: t => (t.FlangeWidth, t.FlangeThickness + t.WebDepth),
+            invertedT: t => (t.FlangeWidth, t.FlangeThickness + t.WebDepth),
             slabStrip: _ => null,
             iGirder: _ => null,
             hollowCore: _ => null,

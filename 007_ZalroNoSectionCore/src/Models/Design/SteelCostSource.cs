@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using ZalroNo.DesignCodes.Sustainability;
 
 namespace ZalroNo.Section.Core.Models.Design;
 

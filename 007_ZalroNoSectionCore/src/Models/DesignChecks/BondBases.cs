@@ -1,6 +1,6 @@
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 using ZalroNo.Section.Core.Services;
-using ZalroNo.Section.Core.State.TendonSystem;
+using static ZalroNo.Section.Core.State.TendonSystem;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;

@@ -1,7 +1,7 @@
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.Core.Services;
-using ZalroNo.Section.Core.State.TendonSystem;
+using static ZalroNo.Section.Core.State.TendonSystem;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Eurocode2.Prestress;
 using ZalroNo.Section.DomainObjects.Expressions;

@@ -8,7 +8,7 @@ using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
-using ZalroNo.Section.DesignCodes.Checks.Engine.StageContext;
+using static ZalroNo.Section.DesignCodes.Checks.Engine.StageContext;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 using ZalroNo.Section.DomainObjects.Materials;

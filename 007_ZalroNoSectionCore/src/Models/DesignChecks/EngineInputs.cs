@@ -11,6 +11,7 @@ using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.Core.Models.DesignChecks.Restraint;
+using ZalroNo.Section.DesignCodes;
 
 namespace ZalroNo.Section.Core.Models.DesignChecks;
 
@@ -173,7 +174,7 @@ internal static class EngineInputs
     /// A null DistanceFromMemberEnd_mm stays null and is not read as zero.
     /// </summary>
     internal static ProjectFacts Facts(
-        ApplicationState state,
+        this ApplicationState state,
         ZalroNo.DesignCodes.Eurocode2.NationalAnnexes.IEurocode2NationalAnnex nationalAnnex,
         StrandDetailing strandDetailing) => new()
     {
@@ -292,7 +293,7 @@ internal static class EngineInputs
     /// The tendon system is a closed set of types matched by type. A new system needs an arm here,
     /// in the transfer allowance and in the crack-width member type, or each one throws.
     /// </summary>
-    internal static TendonTensioning TensioningOf(TendonSystem system) => system switch
+    internal static TendonTensioning TensioningOf(this TendonSystem system) => system switch
     {
         TendonSystem.PreTensioned => new TendonTensioning.PreTensioned(),
         TendonSystem.PostTensionedBonded => new TendonTensioning.PostTensionedBonded(),
@@ -322,16 +323,16 @@ internal static class EngineInputs
     /// the unbonded tendon moving with the concrete like a reinforcing bar — and
     /// post-tensioned bonded is member 2 like its pre-tensioned brother.
     /// </summary>
-    private static ZalroNo.Section.DesignCodes.Eurocode2.Prestress.CrackWidthMemberType DeriveCrackWidthMemberType(ApplicationState state)
+    private static ZalroNo.Section.DesignCodes.Eurocode2.SLS.CrackWidthMemberType DeriveCrackWidthMemberType(ApplicationState state)
     {
         // A member that is not prestressed is member 1 whatever tendon system is stored, and the
         // system is read only when the member is prestressed.
-        if (!state.Prestressing.IsPrestressed) return ZalroNo.Section.DesignCodes.Eurocode2.Prestress.CrackWidthMemberType.Member1;
+        if (!state.Prestressing.IsPrestressed) return ZalroNo.Section.DesignCodes.Eurocode2.SLS.CrackWidthMemberType.None;
         return state.Prestressing.System switch
         {
-            TendonSystem.PreTensioned => ZalroNo.Section.DesignCodes.Eurocode2.Prestress.CrackWidthMemberType.Member2,
-            TendonSystem.PostTensionedBonded => ZalroNo.Section.DesignCodes.Eurocode2.Prestress.CrackWidthMemberType.Member2,
-            TendonSystem.PostTensionedUnbonded => ZalroNo.Section.DesignCodes.Eurocode2.Prestress.CrackWidthMemberType.Member1,
+            TendonSystem.PreTensioned => ZalroNo.Section.DesignCodes.Eurocode2.SLS.CrackWidthMemberType.PrestressedBondedTendons,
+            TendonSystem.PostTensionedBonded => ZalroNo.Section.DesignCodes.Eurocode2.SLS.CrackWidthMemberType.PrestressedBondedTendons,
+            TendonSystem.PostTensionedUnbonded => ZalroNo.Section.DesignCodes.Eurocode2.SLS.CrackWidthMemberType.None,
             var other => throw new InvalidOperationException($"Unhandled tendon system '{other.GetType().Name}'.")
         };
     }
@@ -585,7 +586,7 @@ internal static class EngineInputs
     }
 
     internal static ExposureReading ExposureOf(
-        ExposureClassParametersState parameters,
+        this ExposureClassParametersState parameters,
         ZalroNo.DesignCodes.Eurocode2.NationalAnnexes.IEurocode2NationalAnnex nationalAnnex)
     {
         var durability = parameters.ToDurabilityInput();
@@ -618,9 +619,9 @@ internal static class EngineInputs
     /// </summary>
     private static CheckSettings SettingsOf(DesignCheckSettingsState settings) => new(
         Deactivated: settings.DeactivatedChecks,
-        NoLongitudinalShear: settings.Overrides(OverridableCheck.NoLongitudinalShear),
-        FlangeTransverseBending: settings.Overrides(OverridableCheck.FlangeTransverseBending),
-        ConcreteCompressionCapped: settings.Overrides(OverridableCheck.ConcreteCompressionCapped));
+        CrackWidth: settings.Overrides(OverridableCheck.CrackWidth),
+        Decompression: settings.Overrides(OverridableCheck.Decompression),
+        MinReinforcementCrackControl: settings.Overrides(OverridableCheck.MinReinforcementCrackControl));
 
     private static TendonSpacingReading? TendonSpacingOf(ApplicationState state, StrandDetailing strandDetailing)
     {
@@ -675,10 +676,10 @@ internal static class EngineInputs
             .Select(tendon =>
             {
                 // Half the strand's occupied width is the wall half-width the placement carries.
-                var (occupiedWidth_mm, _) = ReinforcementOccupancy.StrandFootprint(p.System, nominalStrandDiameterOf_mm(tendon.LayerId));
+                var (occupiedWidth_mm, _) = ReinforcementOccupancy.StrandFootprint(p.System, nominalStrandDiameterOf_mm(tendon.StrandId));
                 return new PlacedTendon(
-                    tendon.LayerId, tendon.X_From_Left_mm, tendon.X_From_Right_mm,
-                    tendon.Y_From_Top_mm, WallHalfWidth_mm: occupiedWidth_mm / 2d);
+                    tendon.StrandId, tendon.X, tendon.Y,
+                    tendon.Area_mm2, OutlineRadius_mm: occupiedWidth_mm / 2d);
             }).ToImmutableArray();
     }
 
@@ -698,7 +699,7 @@ internal static class EngineInputs
     /// the live state is to hand.
     /// </summary>
     internal static HollowCorePlank PlankOf(
-        HollowCoreGeometryState plank, PrestressingState prestressing, ReinforcementState reinforcement)
+        this HollowCoreGeometryState plank, PrestressingState prestressing, ReinforcementState reinforcement)
     {
         var grade = EC2PrestressingSteel.GradeByName(prestressing.StrandGrade);
         // Placements and levels use the plank's own overall width. Bars are copied with their
@@ -819,11 +820,11 @@ internal static class EngineInputs
         t => new FlangeJunctions.Declared([new FlangeJunction("flange",
             Mm(t.FlangeWidth), Mm(t.WebWidth), Mm(t.FlangeThickness),
             Mm(t.WebDepth), Mm(t.WebDepth + t.FlangeThickness),
-            webBelow: true, Mm((t.FlangeWidth - t.WebWidth) / 2d), Mm((t.FlangeWidth - t.WebWidth) / 2d))]),
+            FlangeIsAtTop: true, Mm((t.FlangeWidth - t.WebWidth) / 2d), Mm((t.FlangeWidth - t.WebWidth) / 2d))]),
         t => new FlangeJunctions.Declared([new FlangeJunction("flange",
             Mm(t.FlangeWidth), Mm(t.WebWidth), Mm(t.FlangeThickness),
             UnitsNet.Length.Zero, Mm(t.FlangeThickness),
-            webBelow: false, Mm(t.LeftLedge), Mm(t.LeftLedge))]),
+            FlangeIsAtTop: false, Mm(t.LeftLedge), Mm(t.LeftLedge))]),
         _ => new FlangeJunctions.Declared([]),
         i =>
         {
@@ -840,10 +841,10 @@ internal static class EngineInputs
             var belowTopFlange = bottomFlangeDepth + lowerTaperDepth + webDepth + upperTaperDepth;
             return new FlangeJunctions.Declared([
                 new FlangeJunction("top flange", Mm(topFlangeWidth), Mm(webWidth), Mm(topFlangeDepth),
-                    Mm(belowTopFlange), Mm(belowTopFlange + topFlangeDepth), webBelow: true, outerLedge_mm,
+                    Mm(belowTopFlange), Mm(belowTopFlange + topFlangeDepth), FlangeIsAtTop: true, outerLedge_mm,
                     Mm((topFlangeWidth - webWidth) / 2d)),
                 new FlangeJunction("bottom flange", Mm(bottomFlangeWidth), Mm(webWidth), Mm(bottomFlangeDepth),
-                    UnitsNet.Length.Zero, Mm(bottomFlangeDepth), webBelow: false, outerLedge_mm,
+                    UnitsNet.Length.Zero, Mm(bottomFlangeDepth), FlangeIsAtTop: false, outerLedge_mm,
                     Mm((bottomFlangeWidth - webWidth) / 2d))
             ]);
         },

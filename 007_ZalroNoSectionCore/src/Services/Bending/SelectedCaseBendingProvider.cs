@@ -61,24 +61,23 @@ public class SelectedCaseBendingProvider : ISelectedCaseBendingProvider, IDemand
             .DistinctUntilChanged();
 
         // CombineLatest emits nothing until each of the four streams has emitted at least once.
-        var bendingInputs = Observable
+        var bendingInputs = Computed.Lift(Observable
             .CombineLatest(selectedStream, settingsStream, crackedStream, onceCrackedStream,
                 (selected, settings, cracked, onceCracked) => new BendingInputs(
                     selected,
                     LoadPath: settings.Item1,
                     MinimumEccentricityMode: settings.Item2,
                     CrackedAtTheAnchorage: cracked,
-                    OnceCracked: onceCracked))
-            .Lift();
+                    OnceCracked: onceCracked)));
 
 
         _core = DemandGatedCompute.Create<ConcreteSection, BendingInputs, SelectedCaseBending>(
             "SelectedCaseBending",
-            source: sectionProvider.UlsSection,
-            input: bendingInputs,
-            debounce: TimeSpan.FromMilliseconds(50),
-            compute: (section, bendingInputs, ct) => ComputeAsync(section, bendingInputs, ct),
-            logger: PerformanceLogger.LogInfo);
+            gatingInput: sectionProvider.UlsSection,
+            in2: bendingInputs,
+            throttle: TimeSpan.FromMilliseconds(50),
+            computeAsync: (section, bendingInputs, ct) => ComputeAsync(section, bendingInputs, ct),
+            log: PerformanceLogger.LogInfo);
     }
 
     public IDisposable RequestDemand(string reason) => _core.RequestDemand(reason);

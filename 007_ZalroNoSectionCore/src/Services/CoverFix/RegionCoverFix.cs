@@ -114,7 +114,7 @@ internal static class RegionCoverFix
             return CoverFixResult.NoChange(pieces) with { Refusals = refusals.ToImmutable() };
 
         var (bars, strands) = pieces.With(moved);
-        return new CoverFixResult(bars, strands, changes.ToImmutable(), refusals.ToImmutable(), Changed: true);
+        return new CoverFixResult(bars, strands, changes.ToImmutable(), refusals.ToImmutable(), AnyChanges: true);
     }
 
     /// <summary>

@@ -52,7 +52,7 @@ public static class ChecksTheReinforcementResists {
         DesignCheckType.ShearTensionReinforcementAndDetailing or
         DesignCheckType.ShearCompressionChord or
         DesignCheckType.LocalPunchingAndEdgeBeam or
-        DesignCheckType.SteelStress or
+        DesignCheckType.SlsSteelStress or
         DesignCheckType.MinimumCrackReinforcement or
         DesignCheckType.CrackWidths or
         DesignCheckType.StressesAndCracking or

@@ -4,6 +4,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 
+using ReactiveUI;
 using ZalroNo.Desktop.Reactive;
 using ZalroNo.Section.Core.Models.Design;
 using ZalroNo.Section.Core.State;
@@ -44,6 +45,69 @@ public sealed class DesignProposalProvider : IDesignProposalProvider, IDisposabl
     // What the outcome slot should say when a run ends that did not finish,
     // and whether the cancellation should be announced.
     private Settle? _settle;
+
+    // ==========================================================================
+    // Construction
+    // ==========================================================================
+
+    /// <summary>
+    /// Runs the proposal search for each <see cref="RequestRun"/>; a newer request, or
+    /// <see cref="CancelRun"/>, cancels the run in flight. A new, opened or recovered project forgets
+    /// the proposals of the one before.
+    /// </summary>
+    public DesignProposalProvider(
+        IDesignProposalService service,
+        StateStore stateStore,
+        IDesignCriteriaDefaults defaults,
+        IScheduler? uiScheduler = null)
+    {
+        _uiScheduler = uiScheduler ?? RxSchedulers.MainThreadScheduler;
+        _disposables = new CompositeDisposable();
+
+        _disposables.Add(_trigger
+            .Select(request => request is null
+                // A cancel ends the run: the slot's own outcome, no longer in flight (RevertOnCancel
+                // puts back what stood before the run).
+                ? Observable.Return(new Computed<DesignProposalSet>(_results.Value.Outcome, false))
+                : Observable.Return(new Computed<DesignProposalSet>(_results.Value.Outcome, true))
+                    .Concat(Observable.FromAsync(ct => Run(service, request, ct))))
+            .Switch()
+            .Select(RevertOnCancel)
+            .Subscribe(_results.OnNext));
+
+        _disposables.Add(stateStore.StateChanges
+            .Where(static e => e.Cause is EditCause.ProjectNew or EditCause.FileLoad or EditCause.CrashRecover)
+            .Subscribe(_ => Forget()));
+
+        _staleness = _results
+            .CombineLatest(
+                stateStore.State,
+                defaults.Changed.StartWith(Unit.Default),
+                (computed, state, _) => computed.Answer is { } set
+                    ? StalenessNow(set, state, defaults)
+                    : ProposalSetStaleness.Current.Instance)
+            .DistinctUntilChanged();
+    }
+
+    private async Task<Computed<DesignProposalSet>> Run(IDesignProposalService service, RunRequest request, CancellationToken ct)
+    {
+        var live = OpenChannels();
+        try
+        {
+            var set = await service.ProposeSectionDesignAsync(
+                request.State,
+                request.Criteria,
+                request.Seed,
+                new DesignRunSinks { Progress = new SubjectProgress(_progress), Verified = live },
+                new EngineerStop(ct));
+            live.Flush();
+            return Computed<DesignProposalSet>.Success(set);
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            return new Computed<DesignProposalSet>(new Outcome<DesignProposalSet>.Failed(ex.Message), false);
+        }
+    }
 
     // ==========================================================================
     // IDesignProposalProvider

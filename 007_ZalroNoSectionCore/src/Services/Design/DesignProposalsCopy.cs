@@ -4,6 +4,7 @@ using System.Linq;
 using ZalroNo.Section.Core.Models.Design;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DomainObjects.Formatting;
+using ZalroNo.Section.Core.Models.Section;
 
 namespace ZalroNo.Section.Core.Services.Design
 {

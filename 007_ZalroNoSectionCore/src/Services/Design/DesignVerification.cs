@@ -1,16 +1,12 @@
 using System.Collections.Immutable;
 using ZalroNo.DesignCodes.Reinforcement;
 using ZalroNo.Section.Analysis;
-using ZalroNo.Section.Analysis.Moment;
 using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.Models.Design;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes;
 using ZalroNo.Section.DesignCodes.Checks;
-using ZalroNo.Section.DesignCodes.Checks.Combined;
-using ZalroNo.Section.DesignCodes.Forces;
-using ZalroNo.Section.DesignCodes.Checks.Detailing;
-using ZalroNo.Section.DesignCodes.Checks.StrandDetailing;
+using static ZalroNo.Section.DesignCodes.Checks.StrandDetailing;
 using ZalroNo.Section.DomainObjects.LoadCases;
 
 namespace ZalroNo.Section.Core.Services.Design;
@@ -52,7 +48,7 @@ public static class DesignVerification
     return await checks.CalculateAllChecksAsync(
       new DesignCheckSnapshot(design, concrete, surface, sls.Evaluated, null, sls.Outcomes)
       {
-        StrandDetailing = new Checked(),
+        StrandDetailing = new StrandDetailing.Checked(),
       },
       ct);
   }

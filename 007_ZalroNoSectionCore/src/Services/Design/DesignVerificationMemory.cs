@@ -1,6 +1,6 @@
 using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.State;
-using ZalroNo.Section.DesignCodes.Checks.StrandDetailing;
+using static ZalroNo.Section.DesignCodes.Checks.StrandDetailing;
 
 namespace ZalroNo.Section.Core.Services.Design;
 

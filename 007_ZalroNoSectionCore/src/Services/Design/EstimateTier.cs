@@ -74,7 +74,7 @@ public static class EstimateTier
         var lever = new[]
         {
             (DesignCheckType.ShearResistance, EstimatedShearUtilization(faces, candidate, context)),
-            (DesignCheckType.ShearTorsionInteraction, EstimatedInteractionUtilization(tOnly, faces, context)),
+            (DesignCheckType.UlsShearTorsionInteraction, EstimatedInteractionUtilization(tOnly, faces, context)),
             (DesignCheckType.CombinedShearTorsionResistance, EstimatedLinksUtilization(tOnly, torsion, faces, candidate, context)),
         };
         // Lever terms are dropped when the other checks all pass, one of these terms exceeds one,

@@ -86,7 +86,7 @@ public static class PatternLayoutProjection
     /// </summary>
     public static ReinforcementState Relaid(ReinforcementState reinforcement, GeometryState geometry) =>
         reinforcement.Layout.Match(
-            explicitly: _ => reinforcement,
+            explicitBars: _ => reinforcement,
             pattern: p => reinforcement with
             {
                 Layout = p with { DerivedBars = DerivedBars(geometry, p.Request, p.Extras) },

@@ -66,7 +66,7 @@ public static class ProposalLayoutDifference
             // phrase whenever either face moved.
             changes.AddRange(
                 proposal.Faces.Match<IEnumerable<string>>(
-                    regular: () =>
+                    beam: () =>
                         [
                             .. Moved(
                                 ProposalLayoutDifferenceCopy.BottomCover,
@@ -75,7 +75,7 @@ public static class ProposalLayoutDifference
                             ),
                             .. Moved(ProposalLayoutDifferenceCopy.TopCover, proposalTop, currentTop),
                         ],
-                    centred: () =>
+                    compressionMember: () =>
                         Moved(proposalBottom, currentBottom) || Moved(proposalTop, currentTop)
                             ? [
                                 ProposalLayoutDifferenceCopy.CoverAlongB(

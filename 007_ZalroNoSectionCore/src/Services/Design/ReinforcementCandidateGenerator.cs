@@ -105,7 +105,8 @@ public static class ReinforcementCandidateGenerator
         }
 
         // The cover to the bars: the rule's cover for the links where there are any, the required nominal cover where there are none.
-        var barCoverMm = stirrups.IsEnabled ? cover.ForStirrup(stirrups.Diameter) : CoverAdequacyService.GetRequiredNominalCover_mm(cover.ExposureClassParameters, cover.NationalAnnex);
+        var barCoverMm = stirrups.IsEnabled ? cover.ForStirrup(stirrups.Diameter) : CoverAdequacyService.GetRequiredNominalCover_mm(cover.ExposureClassParameters, cover.NationalAnnex,
+            reinforcement.Bars.Count > 0 ? reinforcement.Bars.Max(b => b.Diameter) : null);
 
         string nearestSide(ReinforcementBarState bar)
         {

@@ -60,7 +60,7 @@ public static class ReinforcementLayoutGenerator
             tSection: t => Web(t.FlangeWidth, t.WebWidth, flangeOnTop: true),
             invertedT: i => Web(i.FlangeWidth, i.WebWidth, flangeOnTop: false),
             slabStrip: _ => BoxLimits(),
-            girder: g =>
+            iGirder: g =>
             {
                 var cage = GirderCage(g, cover, diameter / 2.0);
                 var bottomBars = Row(cover + diameter / 2.0);
@@ -132,7 +132,7 @@ public static class ReinforcementLayoutGenerator
             tSection: _ => false,
             invertedT: _ => false,
             slabStrip: _ => true,
-            girder: _ => true,
+            iGirder: _ => true,
             hollowCore: _ => false,
             customOutline: _ => false);
 
@@ -176,7 +176,7 @@ public static class ReinforcementLayoutGenerator
                 GenerateOnCage(bars, halfDia =>
                     BoxCage(geometry.OverallWidth, geometry.OverallHeight, cover, halfDia),
                     request),
-            girder: g =>
+            iGirder: g =>
                 GenerateOnCage(bars, halfDia => GirderCage(g, cover, halfDia), request),
             hollowCore: _ => { },
             customOutline: c =>

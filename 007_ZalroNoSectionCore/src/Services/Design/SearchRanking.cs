@@ -17,7 +17,7 @@ public static class SearchRanking
 	/// The candidates, the lowest score first, until the <paramref name="cancellation"/> token is
 	/// cancelled. The token is checked before each candidate; once it is cancelled the sequence ends.
 	/// </summary>
-	public static IEnumerable<ScoredCandidate> BestFirst(IEnumerable<ScoredCandidate> candidates, CancellationToken cancellation)
+	public static IEnumerable<ScoredCandidate> BestFirst(this IEnumerable<ScoredCandidate> candidates, CancellationToken cancellation)
 	{
 		// OrderBy is stable, so ties keep generation order. It reads every candidate before
 		// yielding any, so cancellation cannot shorten that read.

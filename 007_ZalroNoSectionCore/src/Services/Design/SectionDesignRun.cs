@@ -7,6 +7,7 @@ using ZalroNo.Section.DomainObjects;
 using System.Collections.Immutable;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using ZalroNo.Section.Core.Models.Section;
 
 namespace ZalroNo.Section.Core.Services.Design;
 

@@ -132,7 +132,7 @@ public sealed record SectionGenomeBounds
     /// reads the type its gene's value names.
     /// </summary>
     public static GeometryState Geometry(ImmutableArray<GeometryAxisDomain> axes, GeometryGenes genes) =>
-        genes.Match(
+        genes.Match<GeometryState>(
             (GeometryGenes.Rectangle r) => RectangularGeometryState.Create(axes[0].Value(r.Width), axes[1].Value(r.Height)),
             (GeometryGenes.Circle c) => CircularGeometryState.Create(axes[0].Value(c.Diameter)),
             (GeometryGenes.SlabStrip s) => SlabStripGeometryState.Create(

@@ -249,8 +249,8 @@ public static class SectionGenomeEncoder
         g => new GeometryGenes.InvertedT(axes[0].Nearest(g.FlangeWidth), axes[1].Nearest(g.FlangeThickness), axes[2].Nearest(g.WebWidth), axes[3].Nearest(g.WebDepth)),
         g => new GeometryGenes.SlabStrip(axes[0].Nearest(g.Height)),
         g => new GeometryGenes.IGirder(axes[0].Nearest(g.GirderType)),
-        Unsupported,
-        Unsupported);
+        Unsupported<HollowCoreGeometryState, GeometryGenes>,
+        Unsupported<CustomOutlineGeometryState, GeometryGenes>);
 
     /// <summary>
     /// The drawn bar area split into bottom, top and middle rows: a bar within one band of the

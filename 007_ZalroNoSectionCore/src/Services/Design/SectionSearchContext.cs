@@ -3,6 +3,7 @@ using System.Collections.Immutable;
 using System.Threading;
 using ZalroNo.Section.Core.Models.Design;
 using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.Core.Models.Section;
 
 namespace ZalroNo.Section.Core.Services.Design;
 

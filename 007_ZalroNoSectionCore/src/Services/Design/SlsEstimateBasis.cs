@@ -9,6 +9,7 @@ using ZalroNo.Section.DesignCodes.Eurocode2.Versions;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Section.DomainObjects.Materials;
+using ZalroNo.Section.DesignCodes;
 
 namespace ZalroNo.Section.Core.Services.Design;
 
@@ -62,7 +63,7 @@ public sealed record SlsEstimateBasis
 
         // The evaluated crack-width combination: the override setting's choice, given whether any
         // case uses the code-prescribed combination.
-        var setting = state.DesignCheckSettings.Overrides(OverridableCheck.ConcreteExposure).EvaluatedCombination;
+        var setting = state.DesignCheckSettings.Overrides(OverridableCheck.CrackWidth).EvaluatedCombination;
         // The second argument tells the setting whether any SLS case actually uses the
         // code-prescribed combination.
         LimitState evalLimitState = setting.Resolve(

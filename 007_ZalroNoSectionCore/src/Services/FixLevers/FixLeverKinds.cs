@@ -40,7 +40,7 @@ public sealed record FixLeverKinds
         DesignCheckType.CrackWidth_w_s_max => CrackWidth,
 
         DesignCheckType.Section_width or DesignCheckType.Clear_spacing
-            or DesignCheckType.Cover or DesignCheckType.Prestress_cross_section or DesignCheckType.Prestress_not_overdone
+            or DesignCheckType.DetailingCover or DesignCheckType.Prestress_cross_section or DesignCheckType.Prestress_not_overdone
             or DesignCheckType.Lmin or DesignCheckType.M0_cracking or DesignCheckType.CrackWidth_min_steel
             or DesignCheckType.SLS_qp_stress or DesignCheckType.Fatigue_general or DesignCheckType.Fatigue_shear
             or DesignCheckType.Fire_width or DesignCheckType.Fire_asdreq_410 or DesignCheckType.Fire_crack_REI120

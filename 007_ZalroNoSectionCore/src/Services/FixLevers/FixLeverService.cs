@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using System.Runtime.InteropServices;
-using ZalroNo.Section.Core.DesignCodes.Services.Design;
 using ZalroNo.Section.Core.Models.Design;
 using ZalroNo.Section.Core.Models.DesignChecks;
 using ZalroNo.Section.Core.Projections;
@@ -24,8 +23,10 @@ public sealed class FixLeverService : IFixLeverService
         designChecks = checks;
         criteriaDefaults = criteria;
     }
-    public async System.Threading.Tasks.Task<FixLeverRun> ProposeFixLeversAsync(ApplicationState state, DesignCheckType row, IProgress<LeverTrial> verified, EngineerStop stop)
+    public async System.Threading.Tasks.Task<FixLeverRun> ProposeFixLeversAsync(ApplicationState state, DesignCheckType row, IProgress<LeverTrial>? verified, EngineerStop? stoppedBy)
     {
+        // No stop given: a stop that is never requested.
+        var stop = stoppedBy ?? EngineerStop.None;
         ImmutableArray<LeverKind>? found = FixLeverKinds.Table.For(row);
         if (!found.HasValue)
         {
@@ -87,7 +88,7 @@ public sealed class FixLeverService : IFixLeverService
                     tried.Add(record);
                     // Every trial is reported, whatever its verdict, before that verdict is acted
                     // on.
-                    verified.Report(record);
+                    verified?.Report(record);
                     if (trial is TrialVerdict.StillFails f)
                     {
                         DesignCheckResult still = f.Row;

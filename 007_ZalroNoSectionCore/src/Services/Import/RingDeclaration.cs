@@ -1,3 +1,5 @@
+using ZalroNo.Section.Cad;
+
 namespace ZalroNo.Section.Core.Services.Import;
 
 /// <summary>

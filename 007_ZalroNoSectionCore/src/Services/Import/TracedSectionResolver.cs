@@ -68,8 +68,8 @@ public static class TracedSectionResolver
         // The geometry is one state per shape, and each carries the drawing's own reading as its
         // origin.
         var geometry = declaration.Match<GeometryState>(
-            custom: _ => CustomOutlineGeometryState.Create(outline, voidShapes) with { Origin = origin },
-            hollowCore: _ => HollowCoreGeometryState.Create(outline, voidShapes) with { Origin = origin });
+            customOutline: _ => CustomOutlineGeometryState.Create(outline, voidShapes) with { Origin = origin },
+            hollowCoreSlab: _ => HollowCoreGeometryState.Create(outline, voidShapes) with { Origin = origin });
 
         // This is the strand declaration with the largest nominal diameter across rings and marks,
         // or null when none is a strand. OrderByDescending is stable, so on a tie the first
@@ -80,8 +80,8 @@ public static class TracedSectionResolver
         // StrandGrade is null whenever no ring or mark was declared a strand.
         return new TracedSection(
             Geometry: geometry,
-            Reinforcement: reinforcement,
-            Layout: LayoutOf(strands, governing),
+            Bars: reinforcement,
+            Strands: LayoutOf(strands, governing),
 
             // The certified strand a declaration names, whenever a declaration names one. The
             // reader without a declaration names none, and a national layout diameter is not its

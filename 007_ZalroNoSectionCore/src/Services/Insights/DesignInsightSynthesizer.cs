@@ -155,13 +155,13 @@ public static class DesignInsightSynthesizer
         return new DesignInsight(
             Kind: InsightKind.Governing,
             Severity: governing.Status == DesignCheckStatus.Fail ? InsightSeverity.Fail : InsightSeverity.Advisory,
-            Headline: headline,
-            Answer: answer,
-            Detail: detail,
-            Expr: sub,
-            PercentText: percentText,
-            ExprIsUnbounded: exprIsUnbounded,
-            EurocodeRef: DesignCheckClause.Reference(governing.Ec2Paragraph),
+            Title: headline,
+            Summary: answer,
+            Message: detail,
+            Root: sub,
+            HeadlineDisplay: percentText,
+            HeadlineIsFormula: exprIsUnbounded,
+            Ec2Reference: DesignCheckClause.Reference(governing.Ec2Paragraph),
             GoverningLoadCaseId: governing.GoverningLoadCaseId,
             GoverningLoadCaseName: governing.GoverningLoadCaseName);
     }
@@ -252,13 +252,13 @@ public static class DesignInsightSynthesizer
         return new DesignInsight(
             Kind: InsightKind.SlsStory,
             Severity: severity,
-            Headline: "SLS state",
-            Answer: answer,
-            Detail: detail,
-            Expr: expr,
-            PercentText: value,
-            ExprIsUnbounded: false,
-            EurocodeRef: "EC2 7.1",
+            Title: "SLS state",
+            Summary: answer,
+            Message: detail,
+            Root: expr,
+            HeadlineDisplay: value,
+            HeadlineIsFormula: false,
+            Ec2Reference: "EC2 7.1",
             GoverningLoadCaseId: System.Guid.Empty,
             GoverningLoadCaseName: c.GoverningLoadCaseName);
     }

@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using ZalroNo.Section.DesignCodes.Concrete;
 using ZalroNo.Section.DesignCodes.Eurocode2.CreepShrinkage;
 using ZalroNo.Section.DesignCodes.Eurocode2.Materials;
 using ZalroNo.Section.DesignCodes.Eurocode2.Versions;
@@ -58,7 +57,7 @@ internal static class ConcretePopupBuilder
             Title: "Design Compressive Strength",
             Symbol: "f_{\\mathrm{cd}}",
             Reference: reference,
-            Conclusion: "",
+            Description: "",
             Inputs: [],
             Steps: steps);
     }

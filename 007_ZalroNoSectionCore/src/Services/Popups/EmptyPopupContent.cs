@@ -20,7 +20,7 @@ public static class EmptyPopupContent
         Title: title,
         Symbol: symbol,
         Reference: "",
-        Calculation: message,
+        Description: message,
         Inputs: ImmutableArray<InputParameter>.Empty,
         Steps: ImmutableArray<CalculationStep>.Empty);
 }

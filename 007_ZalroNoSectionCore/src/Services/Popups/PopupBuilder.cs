@@ -47,14 +47,14 @@ public static class PopupBuilder
         Expr root,
         string title,
         string symbol,
-        string reference,
-        string resultTitle,
+        string reference = "",
+        string? resultTitle = null,
         string inputsTitle = "Inputs",
         string description = "",
         PopupVerification? verification = null) =>
         InputSteps(root, inputsTitle) is var inputs
         && DerivationSteps(root) is var derivation
-        && (root is StepExpr ? [] : new[] { new CalculationStep(resultTitle, root.ToDerivation(), (root as NamedExpr)?.Annotation, Explanation: (root as NamedExpr)?.Explanation) }) is var result
+        && (root is StepExpr ? [] : new[] { new CalculationStep(resultTitle ?? title, root.ToDerivation(), (root as NamedExpr)?.Annotation, Explanation: (root as NamedExpr)?.Explanation) }) is var result
         && (verification is null ? [] : VerificationSteps(verification)) is var attestation
         && inputs.Concat(derivation).Concat(result).Concat(attestation).ToImmutableArray() is var calculationSteps
         && calculationSteps.SetItem(0, calculationSteps[0] with { IsFirstSection = true }) is var calculationStepsFirstSection
@@ -123,7 +123,7 @@ public static class PopupBuilder
             .. laidOut.Where(leaf => !shownLeaves.Contains(leaf.Symbol.ToLaTeX())).Select((leaf, i) =>
                 new CalculationStep(
                     "", leaf.ToSymbol() + " = " + leaf.Result, leaf.Annotation, false,
-                    Explanation: leaf.Explanation, SourceLabel: leaf.Label)),
+                    Explanation: leaf.Explanation, Label: leaf.Label)),
         ];
     }
 
@@ -189,7 +189,7 @@ public static class PopupBuilder
             .Where(leaf => !derived.Contains(leaf.ToSymbol()))
             .Select((leaf, i) => new CalculationStep(
                 i == 0 ? "Inputs" : "", leaf.ToSymbol() + " = " + leaf.Result, leaf.Annotation, false,
-                Explanation: leaf.Explanation, SourceLabel: leaf.Label)));
+                Explanation: leaf.Explanation, Label: leaf.Label)));
     }
 
     /// <summary>
@@ -253,7 +253,7 @@ public static class PopupBuilder
         foreach (var check in result.LimitChecks)
         {
             yield return new CalculationStep(check.Description, check.ToLaTeX(),
-                EurocodeRef: check.EurocodeRef);
+                Reference: check.EurocodeRef);
         }
 
         foreach (var step in beforeVerdict ?? [])
@@ -342,7 +342,7 @@ public static class PopupBuilder
                 vars[i].Annotation,
                 false,
                 Explanation: vars[i].Explanation,
-                SourceLabel: vars[i].Label);
+                Label: vars[i].Label);
         }
     }
 

@@ -29,11 +29,11 @@ public static class ProfileSelfWeightPopupBuilder
 	/// Both per-metre entries share this title and description, so the self-weight and weight
 	/// pop-overs differ only in their root and symbol.
 	/// </summary>
-	private static PopupContent PerMetre(NamedExpr root)
+	private static PopupContent PerMetre(Expr root)
 		=> PopupBuilder.BuildContent(
 			root: root,
 			title: "Self-weight per metre",
-			symbol: root.ToSymbol(),
+			symbol: root is NamedExpr named ? named.ToSymbol() : "",
 			reference: "",
 			description: "Self-weight per metre");
 
@@ -54,11 +54,11 @@ public static class ProfileSelfWeightPopupBuilder
 	/// <summary>
 	/// Same sharing as the per-metre helper: only the root and its symbol vary.
 	/// </summary>
-	private static PopupContent PerSquareMetre(NamedExpr root)
+	private static PopupContent PerSquareMetre(Expr root)
 		=> PopupBuilder.BuildContent(
 			root: root,
 			title: "Self-weight per square metre of floor",
-			symbol: root.ToSymbol(),
+			symbol: root is NamedExpr named ? named.ToSymbol() : "",
 			reference: "",
 			description: "Self-weight per square metre");
 }

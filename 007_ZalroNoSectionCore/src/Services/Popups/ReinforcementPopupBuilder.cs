@@ -3,6 +3,7 @@ using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
 using ZalroNo.Section.DesignCodes.Eurocode2.Insights;
 using ZalroNo.Section.DomainObjects.Expressions;
 using UnitsNet;
+using ZalroNo.UI.Models;
 namespace ZalroNo.Section.Core.Services.Popups;
 
 /// <summary>
@@ -20,9 +21,9 @@ internal static class ReinforcementPopupBuilder
 		return ReinforcementRatioExpr.Rho(
 			ReinforcementRatioExpr.AllBars,
 			Expr.Var("A_s,tot", totalBarArea_mm2, "mm^2") with { Label = "total reinforcement area" },
-			EC2InsightGenerator.GrossConcreteArea(Ac_mm2),
-			caption: "Longitudinal reinforcement ratio",
-			clause: Clause(minReinf));
+			EC2InsightGenerator.GrossConcreteArea(Ac_mm2, PerMetreUnits.Total),
+			description: "Longitudinal reinforcement ratio",
+			eurocodeRef: Clause(minReinf) is { } clause ? DesignCheckClause.Full(clause) : null!);
     }
 
     /// <summary>The slab's longitudinal ratio over a one-metre strip.</summary>
@@ -36,7 +37,7 @@ internal static class ReinforcementPopupBuilder
 			ReinforcementRatioExpr.AllBars,
             Expr.Var("A_s,tot", totalAreaPerMetre_mm2, "mm²/m") with { Label = "total reinforcement area" },
             EC2InsightGenerator.GrossConcreteArea(1000 * h_mm, PerMetreUnits.PerMetre),
-			caption: "Longitudinal reinforcement ratio");
+			description: "Longitudinal reinforcement ratio", eurocodeRef: null);
 	}
 
 	/// <summary>The ratio as indicator-line text, or empty when there is none.</summary>

@@ -25,13 +25,13 @@ internal static class ShearReinforcementPopupBuilder
         {
             TorsionCapacityOutcome.Stated stated => PopupBuilder.BuildContent(
                 stated.Capacity.T_Rdmax.Expr,
-                titleText: "Maximum Torsional Resistance",
-                symbolLatex: "T_{\\mathrm{Rd,max}}",
-                clauseText: stated.Capacity.Crushing.PopupClause,
-                popupTitle: "Maximum Torsional Resistance",
-                inputsSectionTitle: "Inputs",
-                descriptionText: "",
-                stepSectionTitle: null),
+                title: "Maximum Torsional Resistance",
+                symbol: "T_{\\mathrm{Rd,max}}",
+                reference: stated.Capacity.Crushing.PopupClause,
+                resultTitle: "Maximum Torsional Resistance",
+                inputsTitle: "Inputs",
+                description: "",
+                verification: null),
             TorsionCapacityOutcome.AxialStressNotBelowFcd axial => EmptyPopupContent.WithMessage(
                 "Maximum Torsional Resistance",
                 "T_{\\mathrm{Rd,max}}",
@@ -52,13 +52,13 @@ internal static class ShearReinforcementPopupBuilder
         }
         return PopupBuilder.BuildContent(
             stirrups.AswPerS,
-            titleText: "Stirrup Area per Unit Length", 
-            symbolLatex: "\\frac{A_{\\mathrm{sw}}}{s}", 
-            clauseText: "Geometry", 
-            popupTitle: "Stirrup Area per Unit Length", 
-            inputsSectionTitle: "Inputs",
-            descriptionText: stirrups.CageDescription,
-            stepSectionTitle: null);
+            title: "Stirrup Area per Unit Length", 
+            symbol: "\\frac{A_{\\mathrm{sw}}}{s}", 
+            reference: "Geometry", 
+            resultTitle: "Stirrup Area per Unit Length", 
+            inputsTitle: "Inputs",
+            description: stirrups.CageDescription,
+            verification: null);
     }
 
     /// <summary>
@@ -66,12 +66,12 @@ internal static class ShearReinforcementPopupBuilder
     /// and any other expression gets the plain narrowest-width text.
     /// </summary>
     public static PopupContent BuildWebWidth(ShearPropertyData d) => PopupBuilder.BuildContent(
-        d.Shear.B_w, titleText: "Web Width", symbolLatex: "b_{\\mathrm{w}}",
-        clauseText: "EC2 §6.2.2(1)", popupTitle: "Web Width", inputsSectionTitle: "Inputs",
-        descriptionText: d.Shear.B_w is StepExpr
+        d.Shear.B_w, title: "Web Width", symbol: "b_{\\mathrm{w}}",
+        reference: "EC2 §6.2.2(1)", resultTitle: "Web Width", inputsTitle: "Inputs",
+        description: d.Shear.B_w is StepExpr
             ? "Narrowest width of the section, reduced for the prestressing ducts crossing it."
             : "Narrowest width of the section.",
-        stepSectionTitle: null);
+        verification: null);
 
     public static PopupContent BuildAswMinPerS(ShearPropertyData d)
     {
@@ -82,11 +82,11 @@ internal static class ShearReinforcementPopupBuilder
                 "Stirrups not enabled. Enable them for this calculation.");
         }
         return PopupBuilder.BuildContent(
-            stirrups.AswMinPerS, titleText: "Minimum Stirrup Reinforcement", 
-            symbolLatex: "\\frac{A_{\\mathrm{sw,min}}}{s}",
-            clauseText: stirrups.AswMinPerS.EurocodeRef ?? "", 
-            popupTitle: "Minimum Stirrup Reinforcement", inputsSectionTitle: "Inputs",
-            descriptionText: "",
-            stepSectionTitle: null);
+            stirrups.AswMinPerS, title: "Minimum Stirrup Reinforcement", 
+            symbol: "\\frac{A_{\\mathrm{sw,min}}}{s}",
+            reference: stirrups.AswMinPerS.EurocodeRef ?? "", 
+            resultTitle: "Minimum Stirrup Reinforcement", inputsTitle: "Inputs",
+            description: "",
+            verification: null);
     }
 }

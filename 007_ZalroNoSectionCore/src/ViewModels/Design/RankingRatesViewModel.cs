@@ -95,7 +95,7 @@ public sealed partial class RankingRatesViewModel : ReactiveObject, IDisposable
             // signature.
             _ = slot.Match<bool>(
                 steelCo2: _ => { _steel.Co2.Load(SteelCo2Source.SwedishDefault); return true; },
-                concreteCo2: _ => UsePublishedConcrete(new ConcreteRateRow.Boverket(BoverketConcreteColumn.B50_52)),
+                concreteCo2: _ => UsePublishedConcrete(new ConcreteRateRow.Boverket(BoverketConcreteColumn.Typical)),
                 steelCost: _ => { _steel.Cost.Load(SteelCostSource.Default); return true; },
                 concreteCost: _ => UseIndicativeConcretePrice());
         }
@@ -140,8 +140,8 @@ public sealed partial class RankingRatesViewModel : ReactiveObject, IDisposable
 
         return
         [
-            PublishedOption(BoverketSteelQuality.ImportReinforcement),
-            PublishedOption(BoverketSteelQuality.DomesticReinforcement),
+            PublishedOption(BoverketSteelQuality.Conservative),
+            PublishedOption(BoverketSteelQuality.Typical),
             own
         ];
 
@@ -198,9 +198,9 @@ public sealed partial class RankingRatesViewModel : ReactiveObject, IDisposable
 
         return
         [
-            PublishedOption(BoverketConcreteColumn.B40_43_61),
-            PublishedOption(BoverketConcreteColumn.B50_52),
-            PublishedOption(BoverketConcreteColumn.B_54_56),
+            PublishedOption(BoverketConcreteColumn.KlimatForbattrad),
+            PublishedOption(BoverketConcreteColumn.Typical),
+            PublishedOption(BoverketConcreteColumn.Conservative),
             own
         ];
 
@@ -276,7 +276,7 @@ public sealed partial class RankingRatesViewModel : ReactiveObject, IDisposable
         // unused by existing rows.
         ConcreteRateRow quote = table.Rows.OfType<ConcreteRateRow.Engineer>().LastOrDefault()
             ?? new ConcreteRateRow.Engineer(ConcreteRateRowCopy.NextQuoteName(table.Rows.Select(ConcreteRateRowCopy.For)),
-                Co2PerM3: null, Grade: state.Concrete.Grade.Name, QuotedOn: DateOnly.FromDateTime(DateTime.Today));
+                Co2PerM3: null, QuotedFor: state.Concrete.Grade.Name, Quoted: DateOnly.FromDateTime(DateTime.Today));
 
         _ = _stateStore.DispatchImmediate(EditDescriptors.SetActiveConcreteRate(ConcreteRateRowCopy.For(quote)), s => s with
         {

@@ -17,7 +17,7 @@ public partial class SteelCo2RateViewModel : ReactiveObject, IDisposable
     private SteelCo2SourceKind _sourceKind;
 
     [Reactive]
-    private BoverketSteelQuality _quality = BoverketSteelQuality.HighQualityBof;
+    private BoverketSteelQuality _quality = BoverketSteelQuality.Typical;
 
     [Reactive]
     private double? _customPerTon;

@@ -74,7 +74,7 @@ public static class SawnWidthCopy
     private static string Where(SawnStrandFate fate) => fate switch
     {
         SawnStrandFate.InOffcut => "in the offcut",
-        SawnStrandFate.CrossedBySaw => "the saw line crosses",
+        SawnStrandFate.SawnThrough => "the saw line crosses",
         SawnStrandFate.Kept => "kept",
     };
 

@@ -232,7 +232,7 @@ public partial class SectionPickerViewModel : ReactiveObject, IDisposable
                 x => x.SearchQuery, x => x.Filter, x => x.SectionGeometry, x => x.Scope)
             .Select(inputs => SectionPickerListing.Build(inputs.Item1, inputs.Item2,
                 manufacturer => SupplierUsageRank(manufacturer),
-                originations: GeometryOriginStandings.CitedProfile(inputs.Item3),
+                citedProfile: GeometryOriginStandings.CitedProfile(inputs.Item3),
                 scope: inputs.Item4))
             .Replay(1).RefCount();
 

@@ -56,9 +56,9 @@ public static class StatedBoundaryCopy
     refusal switch
     {
       BoundaryRingRefusal.None => null,
-      BoundaryRingRefusal.TooFewPoints => "A section boundary needs at least three points.",
-      BoundaryRingRefusal.Parallel => "These points lie on one line, so they enclose no section.",
-      BoundaryRingRefusal.SelfOverlapping => "The boundary crosses itself. Reorder the points so it runs once around the section.",
+      BoundaryRingRefusal.TooFewCorners => "A section boundary needs at least three points.",
+      BoundaryRingRefusal.NoArea => "These points lie on one line, so they enclose no section.",
+      BoundaryRingRefusal.SelfCrossing => "The boundary crosses itself. Reorder the points so it runs once around the section.",
       BoundaryRingRefusal.NotClosed => "The boundary does not come back to its first point.",
       BoundaryRingRefusal.Clockwise => "The boundary runs clockwise. Reverse the order of the points.",
     };

@@ -160,7 +160,7 @@ public abstract record StatedRingSlot {
             // null, and ExistsIn is false unless the index is the append one.
             return geometry.Voids[Index].Match<VoidShape.Explicit?>(
                 circular: _ => null,
-                explicitHole: hole => hole
+                @explicit: hole => hole
             );
         }
     }

@@ -164,9 +164,9 @@ public partial class EnvelopeCombinationsViewModel : ReactiveObject, IDisposable
         // existing one.
         _binder = ProjectedRowsBinder.ReadOnly(
             source: combinations.Envelopes.Select(rows => (IReadOnlyList<EnvelopeCombinationRow>)rows),
-            key: row => row.Id,
-            create: initial => new EnvelopeCombinationRowViewModel(initial),
-            update: (vm, updated) => vm.UpdateFrom(updated),
+            keySelector: row => row.Id,
+            transformFactory: initial => new EnvelopeCombinationRowViewModel(initial),
+            updateAction: (vm, updated) => vm.UpdateFrom(updated),
             scheduler: uiScheduler
         );
         EnvelopeCombinations = _binder.Items;
@@ -174,9 +174,9 @@ public partial class EnvelopeCombinationsViewModel : ReactiveObject, IDisposable
 
         _equationBinder = ProjectedRowsBinder.ReadOnly(
             source: combinations.EquationRows.Select(rows => (IReadOnlyList<EquationRow>)rows),
-            key: row => row.Id,
-            create: initial => new EquationRowViewModel(initial, SetEquationSelected),
-            update: (vm, updated) => vm.UpdateFrom(updated),
+            keySelector: row => row.Id,
+            transformFactory: initial => new EquationRowViewModel(initial, SetEquationSelected),
+            updateAction: (vm, updated) => vm.UpdateFrom(updated),
             scheduler: uiScheduler
         );
         EquationRows = _equationBinder.Items;

@@ -201,9 +201,9 @@ public partial class ConcreteViewModel : RoutableViewModelBase, IDisposable
         // the aggregate size are throttled; the rest dispatch immediately.
         _binder = ScalarSliceBinder.For<ConcreteState>(
             stateStore,
-            select: s => s.Concrete,
-            embed: (s, c) => s with { Concrete = c },
-            owner: this,
+            readSlice: s => s.Concrete,
+            writeSlice: (s, c) => s with { Concrete = c },
+            host: this,
             scheduler: sched);
         // The binder is disposed with the subscriptions, ending every field it created.
         _subscriptions.Add(_binder);
@@ -568,18 +568,18 @@ public partial class ConcreteViewModel : RoutableViewModelBase, IDisposable
         // The Ecm line ends at responsePoint. With fcm = 38 MPa and Ecm = 33000 MPa it reaches
         // 0.4·38 = 15.2 MPa at 15.2/33000·1000 ≈ 0.46 ‰.
         var curves = ImmutableArray.Create(
-            new CurveSeriesData("curve", chartCurves, role: CurveRole.Primary, isInteractive: true),
+            new CurveSeriesData("curve", chartCurves, Role: CurveRole.Primary),
             new CurveSeriesData("fcm-line", ImmutableArray.Create(
                     new CurvePoint(0, fcm), new CurvePoint(epsC1, fcm)),
-                role: CurveRole.Reference, style: CurveStyle.Dashed),
+                Role: CurveRole.Reference, Style: CurveStyle.Dashed),
             new CurveSeriesData("εc1-line", ImmutableArray.Create(
                     new CurvePoint(epsC1, 0), new CurvePoint(epsC1, fcm)),
-                role: CurveRole.Reference, style: CurveStyle.Dashed),
+                Role: CurveRole.Reference, Style: CurveStyle.Dashed),
             new CurveSeriesData("Ecm-line",
                 ImmutableArray.Create(new CurvePoint(0, 0), responsePoint),
-                role: CurveRole.Reference, style: CurveStyle.Solid),
+                Role: CurveRole.Reference, Style: CurveStyle.Solid),
             new CurveSeriesData(FormattableString.Invariant($"$E_{{cm}}$ = {ecm / 1000:F1} GPa"),
-                [responsePoint], role: CurveRole.Note, style: CurveStyle.Solid));
+                [responsePoint], Role: CurveRole.Note, Style: CurveStyle.Solid));
 
         var xTicks = ImmutableArray.Create(
             new AxisTick(0, "0"),
@@ -643,10 +643,10 @@ public partial class ConcreteViewModel : RoutableViewModelBase, IDisposable
             new CurvePoint(ecu3, 0));
 
         var curves = ImmutableArray.Create(
-            new CurveSeriesData("stress-block", points, role: CurveRole.Primary, isInteractive: true),
+            new CurveSeriesData("stress-block", points, Role: CurveRole.Primary),
             new CurveSeriesData("fcd-line", ImmutableArray.Create(
                     new CurvePoint(0, fcd), new CurvePoint(xStress, fcd)),
-                role: CurveRole.Reference, style: CurveStyle.Dashed));
+                Role: CurveRole.Reference, Style: CurveStyle.Dashed));
 
         var xTicks = ImmutableArray.Create(
             new AxisTick(xStress, FormattableString.Invariant($"$\\varepsilon_{{cu3}}(1-\\lambda)$ = {xStress:F1}")),
@@ -687,13 +687,13 @@ public partial class ConcreteViewModel : RoutableViewModelBase, IDisposable
         points.Add(new CurvePoint(epsCu2, 0));
 
         var curves = ImmutableArray.Create(
-            new CurveSeriesData("curve", points.ToImmutable(), role: CurveRole.Primary, isInteractive: true),
+            new CurveSeriesData("curve", points.ToImmutable(), Role: CurveRole.Primary),
             new CurveSeriesData("fcd-line", ImmutableArray.Create(
                     new CurvePoint(0, fcd), new CurvePoint(epsC2, fcd)),
-                role: CurveRole.Reference, style: CurveStyle.Dashed),
+                Role: CurveRole.Reference, Style: CurveStyle.Dashed),
             new CurveSeriesData("εc2-line", ImmutableArray.Create(
                     new CurvePoint(epsC2, 0), new CurvePoint(epsC2, fcd)),
-                role: CurveRole.Reference, style: CurveStyle.Dashed));
+                Role: CurveRole.Reference, Style: CurveStyle.Dashed));
 
         var xTicks = ImmutableArray.Create(
             new AxisTick(0, "0"),

@@ -236,7 +236,7 @@ public partial class CustomSteelGradeEditorViewModel : ReactiveObject, IDisposab
         }
         // For an unclassified grade the current tag is kept, so the class choice is still there if
         // classification is turned back on.
-        CustomDuctilityClassTag = g.Ductility.Match(A: "A", B: "B", C: "C", Unclassified: CustomDuctilityClassTag);
+        CustomDuctilityClassTag = g.Ductility.Match(ifA: "A", ifB: "B", ifC: "C", ifUnclassified: CustomDuctilityClassTag);
 
         IsOpen = true;
     }
@@ -272,7 +272,7 @@ public partial class CustomSteelGradeEditorViewModel : ReactiveObject, IDisposab
             CustomEpsilonUk = unclassified.SuppliedEpsilonUk_Percent;
             CustomHardeningRatio = unclassified.SuppliedHardeningRatio;
         }
-        CustomDuctilityClassTag = recognised.Ductility.Match(A: "A", B: "B", C: "C", Unclassified: CustomDuctilityClassTag);
+        CustomDuctilityClassTag = recognised.Ductility.Match(ifA: "A", ifB: "B", ifC: "C", ifUnclassified: CustomDuctilityClassTag);
 
         IsOpen = true;
     }
@@ -298,7 +298,7 @@ public partial class CustomSteelGradeEditorViewModel : ReactiveObject, IDisposab
         // user's input intact.
         if (edit is not { } saved)
         {
-            _toastService.Show(GradeLibraryCopy.NoLongerInYourLibrary(grade.Grade.Name), ToastType.Information);
+            _toastService.Show(GradeLibraryCopy.NoLongerInYourLibrary(grade.Grade.Name), ToastType.Info);
             return;
         }
 
@@ -348,7 +348,7 @@ public partial class CustomSteelGradeEditorViewModel : ReactiveObject, IDisposab
         CustomIsUnclassified = false;
         CustomDuctilityClassTag = "B";
         Es.Stated = null;
-        CustomBond = BondType.Ribbed;
+        CustomBond = BondType.HighBond;
         CustomForming = ReinforcementForming.UnspecifiedByStandard.Anonymous;
         CustomDescription = "";
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Immutable;
 using System.Linq;
 using ZalroNo.Section.Core.PrecastElement;
+using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Member;
 
 namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
@@ -76,6 +77,6 @@ public sealed record EnvelopeStrip(
             section.X_m,
             setting.Stage,
             setting.Check.DisplayName,
-            PrecastElementCopy.Eta(setting.Check));
+            ResultText.Eta(setting.Check));
     }
 }

@@ -34,7 +34,7 @@ public sealed partial class GoverningRowViewModel : ReactiveObject
         // Like X, this matches only the two place kinds. A member-wide row is marked as having no
         // station rather than being left blank.
         XDoesNotApply = Place switch { GoverningPlace.OncePerMember => true, GoverningPlace.AtSection => false };
-        Percent = PrecastElementCopy.Eta(row.Check);
+        Percent = ResultText.Eta(row.Check);
         // Test evidence overrides a withheld figure, so such a row still counts as having a
         // percentage slot.
         PercentDoesNotApply = row.Check.Standing.WithholdsFigure && !FamilyReading.PassesOnTestEvidenceAlone(row.Check);

@@ -70,10 +70,10 @@ public static class LinkZonesCopy
             DesignCheckType.MemberEndAnchorage or DesignCheckType.MemberEndAnchorage =>
                 "Review the position of the first link and the reinforcement at the beam end.",
             DesignCheckType.DetailingStirrups
-                when row.Popup is StirrupsProvidedResult { GoverningLimit: StirrupDetailingLimit.SpacingNotReduced } =>
+                when row.Popup is StirrupsProvidedResult { GoverningLimit: StirrupDetailingLimit.TransverseLegSpacing } =>
                     "Add more legs across the web.",
             DesignCheckType.DetailingStirrups
-                when row.Popup is StirrupsProvidedResult { GoverningLimit: StirrupDetailingLimit.StrutAngle90 } =>
+                when row.Popup is StirrupsProvidedResult { GoverningLimit: StirrupDetailingLimit.LongitudinalSpacing } =>
                     "Increase the beam depth.",
             _ => "Add more legs or use a larger link diameter.",
         };

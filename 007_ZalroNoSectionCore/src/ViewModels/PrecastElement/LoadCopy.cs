@@ -353,8 +353,8 @@ public static class LoadCopy
     /// Masses show in kg/m² with up to one decimal. Weights show in kN/m² with two.
     /// </summary>
     private static string Published(PublishedPerSquareMetre figure) => figure.Match(
-        mass: mass => mass.PerSquareMetre_kg.ToString("0.#", CultureInfo.InvariantCulture) + "\u00A0kg/m²",
-        weight: weight => Figure(weight.PerSquareMetre_kN) + "\u00A0kN/m²");
+        inKilograms: mass => mass.PerSquareMetre_kg.ToString("0.#", CultureInfo.InvariantCulture) + "\u00A0kg/m²",
+        inKilonewtons: weight => Figure(weight.PerSquareMetre_kN) + "\u00A0kN/m²");
 
     /// <summary>The heaviest metre of a varying member.</summary>
     public static string SelfWeightFigure(SelfWeightAlong selfWeight) => selfWeight switch

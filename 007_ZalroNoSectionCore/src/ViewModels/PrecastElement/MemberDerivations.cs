@@ -190,7 +190,7 @@ public static class MemberDerivations
 
         CrackWidthDesignResult => ("Crack width over its limit", ClauseCitation.Reference(check.Ec2Paragraph)),
 
-        BendingDesignResult { IsValid: true, Regime: BendingRegime.Crack } mid => (
+        BendingDesignResult { IsValid: true, Regime: BendingRegime.PureBending } mid => (
             mid.CrackingProximity is null
                 ? "Design moment over the moment resistance"
                 : "The larger of the design moment over the moment resistance and how close the section is to cracking",

@@ -286,7 +286,7 @@ public static class MemberDiagrams
         // ultimate equation. Otherwise no standing is given, even where a resistance line is
         // drawn.
         if (!shows(MemberCombinationNames.EquationOf(check.GoverningLoadCaseName))) return null;
-        return new QuantityStanding(PrecastElementCopy.Eta(check), check.Utilization.BarFill,
+        return new QuantityStanding(ResultText.Eta(check), check.Utilization.BarFill,
             UtilizationBands.Classify(check.Status, check.Utilization, check.Standing));
     }
 

@@ -263,7 +263,7 @@ public static class MemberDrawingCopy
     /// </summary>
     public static ImmutableArray<TextPart> LoadLabel(string name, string figure,
         PrecastLoadCategory category, double start_m, double end_m) =>
-        [.. LoadLabel(name, figure, category), new(EventSeparator + PrecastElementCopy.Extent(start_m, end_m), false)];
+        [.. LoadLabel(name, figure, category), new(EventSeparator + PrecastElementCopy.Position(start_m, end_m), false)];
 
     public static ImmutableArray<TextPart> GoverningAt(string check, string eta, double x_m) =>
         Governing(ZoneAt(check, eta, x_m));
@@ -296,7 +296,7 @@ public static class MemberDrawingCopy
     public static string DiagramsUnder => $"M, V and δ under the combination picked above them; δ stays under {QuasiPermanent} for an ultimate or fire one";
 
     /// <summary>A probe's reading: the section, then η of the worst check there.</summary>
-    public static ImmutableArray<TextPart> Probe(double x_m, DesignCheckResult worst) => [At(x_m), Separator, new("η ", false), new(PrecastElementCopy.Eta(worst), true)];
+    public static ImmutableArray<TextPart> Probe(double x_m, DesignCheckResult worst) => [At(x_m), Separator, new("η ", false), new(ResultText.Eta(worst), true)];
 
     /// <summary>A probe at a section no check reaches.</summary>
     public static ImmutableArray<TextPart> ProbeUnmeasured(double x_m) => [At(x_m), Separator, new("no check reaches this section", false)];

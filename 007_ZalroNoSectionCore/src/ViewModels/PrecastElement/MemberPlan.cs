@@ -63,16 +63,16 @@ public sealed record MemberPlan(
                     length_m, strand.Free,
                     blocks.Where(block => block.Cuts(strand.Y_mm, across.StrandFootprint_mm)))))],
             Blocks: [.. blocks.Select((block, index) => new PlanBlock(
-                Origin: index,
+                Index: index,
                 Name: PlanCopy.Name(index),
                 FromX_m: block.FromX_m,
                 ToX_m: block.ToX_m,
                 // A block described for a wider breadth is drawn clamped to the
                 // current one.
-                FromLeftEdge_mm: Math.Min(block.FromLeftEdge_mm, across.Width_mm),
-                ToLeftEdge_mm: Math.Min(block.ToLeftEdge_mm, across.Width_mm),
-                Selected: index == selected,
-                Refused: refusals.Any(refusal => refusal.Blocks.Contains(index + 1))))],
+                FromY_mm: Math.Min(block.FromLeftEdge_mm, across.Width_mm),
+                ToY_mm: Math.Min(block.ToLeftEdge_mm, across.Width_mm),
+                IsSelected: index == selected,
+                IsRefused: refusals.Any(refusal => refusal.Blocks.Contains(index + 1))))],
             Loads: [.. member.Loads
                 .Where(load => load.Window.Covers(stage))
                 .Select(load => PlanLoad.Of(load, length_m, across.Width_mm))

@@ -2,6 +2,7 @@ using System.Collections.Immutable;
 using System.Globalization;
 using ZalroNo.Section.Core.Charts;
 using ZalroNo.Section.Core.PrecastElement;
+using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.DesignCodes.Checks;
 using static ZalroNo.Section.DesignCodes.Checks.RowUtilization;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
@@ -176,7 +177,7 @@ public sealed record MemberResultsTable(ImmutableArray<ResultsColumn> Columns, I
                     SectionAt.NotChecked => new ResultsCell("n/a", null)
                 });
 
-                var eta = governing is null ? "" : PrecastElementCopy.Eta(governing);
+                var eta = governing is null ? "" : ResultText.Eta(governing);
 
                 cells.Add(new ResultsCell(
                     eta,

@@ -19,9 +19,9 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
     /// <summary>The releases the member can choose.</summary>
     private static readonly ImmutableArray<StrandRelease> OfferedReleases =
     [
-        StrandRelease.Transfer
-      , StrandRelease.Girder
-      , StrandRelease.Deck
+        StrandRelease.NotStated
+      , StrandRelease.Gradual
+      , StrandRelease.Sudden
     ];
 
     /// <summary>The fire classes the gauge offers, each with no beam exposure set.</summary>

@@ -221,7 +221,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
         IReadOnlyList<GeometryProblem> problems = ReinforcementPlacementValidator.ValidateCandidate(
             new OccupancyDisk(moved.Id, x, y, diameter, kind),
             everythingElse,
-            ReinforcementOccupancy.EnvironmentFor(cleared, stirrupDiameter_mm: 0.0, element: null));
+            ReinforcementOccupancy.EnvironmentFor(cleared, requiredClearance_mm: 0.0, reinforcementOverride: null));
 
         return problems.Count == 0 ? null : ReinforcementValidationStrings.ForPlacement(problems);
     }

@@ -313,7 +313,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
                 : EditDescriptors.ClearPrecastMemberHeatCuring(current.Name);
 
             EditMember(edit, member => member.WithHeatCuring(value is { } received
-                ? PrecastElementCopy.HeatCuringInKelvin(received)
+                ? received
                 : (double?)null));
         }
     }
@@ -433,7 +433,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
     // The camber's card: the camber stage's grid, its deflection revealed on the drawing.
     [ReactiveCommand] private void ShowCamber()
     {
-        Grid.Draw(NamedAges.Stage(NamedAge.Camber));
+        Grid.Draw(NamedAges.Stage(NamedAge.Final));
         Drawing.RevealDeflection();
     }
 

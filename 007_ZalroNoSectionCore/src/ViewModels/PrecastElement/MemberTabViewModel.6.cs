@@ -167,7 +167,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
         var member = Member;
         if (member is null || option.FreeEdges == member.FreeEdges) return;
         // The default option clears the stated edges instead of writing the default.
-        EditMember(option.FreeEdges == PrecastFreeEdges.FreeEdges
+        EditMember(option.FreeEdges == PrecastFreeEdges.NotStated
                 ? EditDescriptors.ClearPrecastMemberFreeEdges(member.Name)
                 : EditDescriptors.SetPrecastMemberFreeEdges(member.Name, option.Label),
             current => current.WithFreeEdges(option.FreeEdges));

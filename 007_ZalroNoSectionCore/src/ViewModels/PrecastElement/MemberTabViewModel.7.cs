@@ -70,7 +70,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
         // The switch covers both setters and has no default arm, so a new setter would throw here.
         TransferAgeSource = transfer.AgeSetBy switch
         {
-            TransferAgeSetBy.BasisPublished => null,
+            TransferAgeSetBy.AppDefault => null,
             TransferAgeSetBy.Engineer => "Age typed here; it stays when the drawing changes.",
         };
     }
@@ -324,7 +324,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
                         DesignCodes.Eurocode2.EC2Formulas.s_time_development(cement),
                         member.Stages.Transfer.Basis,
                         Core.State.PrestressPremises.For(member.Section.Prestressing).StrengthAtTransferOrigin,
-                        maturedAgeKnown: _result?.Member.Ageing[Stage.Transfer].MaturedAgeAtTransfer != null);
+                        creepCountsFromTheMaturedAge: _result?.Member.Ageing[Stage.Transfer].MaturedAgeAtTransfer != null);
         }
     }
 }

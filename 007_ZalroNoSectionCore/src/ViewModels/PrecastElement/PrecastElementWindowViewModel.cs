@@ -1143,7 +1143,7 @@ public sealed partial class PrecastElementWindowViewModel : ReactiveObject, IDis
             FilePath is null ? null : Path.GetFileName(FilePath));
         if (result == ConfirmationResult.Cancel)
             return false;
-        if (result == ConfirmationResult.No)
+        if (result == ConfirmationResult.DontSave)
             return true;
 
         // Save may end in the save dialog. A dialog that is cancelled leaves the changes unsaved,

@@ -52,7 +52,7 @@ public sealed partial class ResultCellViewModel: StageGridCellViewModel
 
         // Fallback order: a result shows its eta; otherwise "n/a" if the checks ran, "Waiting" if
         // the stage waits, and "Not run" only when neither holds.
-        Percent = governing is not null ? PrecastElementCopy.Eta(governing) : ran ? "n/a" : waits ? "Waiting" : "Not run";
+        Percent = governing is not null ? ResultText.Eta(governing) : ran ? "n/a" : waits ? "Waiting" : "Not run";
         Fraction = governing?.Utilization.BarFill ?? 0;
         Name     = governing?.DisplayName ?? "";
 

@@ -130,7 +130,7 @@ public static class SectionCells
                         ? measured.Ratio
                         : ceiling,
                     entry.Check.DisplayName,
-                    PrecastElementCopy.Eta(entry.Check),
+                    ResultText.Eta(entry.Check),
                     entry.Check.Utilization,
                     entry.Check.Status == DesignCheckStatus.NotCalculated
                         || MemberGap.CouldNotBeChecked(entry.Check));
@@ -217,15 +217,15 @@ public static class SectionCells
 
         return runs
             .Select(zone => new FailZone(
-                From: zone.From.From_m,
-                To: zone.To.To_m,
-                Utilisation: zone.SpanX,
+                From_m: zone.From.From_m,
+                To_m: zone.To.To_m,
+                Peak_m: zone.SpanX,
                 // The check that failed there, at the stage it was read at.
-                CheckName: zone.Governs.Check.DisplayName,
+                Check: zone.Governs.Check.DisplayName,
                 Stage: zone.Governs.Stage,
-                CitationEta: PrecastElementCopy.Eta(zone.Governs.Check),
-                IsGoverning: ReferenceEquals(zone.Governs, governs),
-                OncePerMember: GoverningTable.FailingOncePerMemberIn(zone.Governs.Stage, reading.OncePerMember)
+                Eta: ResultText.Eta(zone.Governs.Check),
+                Governs: ReferenceEquals(zone.Governs, governs),
+                HoldsTheMember: GoverningTable.FailingOncePerMemberIn(zone.Governs.Stage, reading.OncePerMember)
                     .Any(check => ReferenceEquals(check, zone.Governs.Check))))
             .ToArray()
             .ToImmutableArray();
@@ -278,7 +278,7 @@ public static class SectionCells
                 governing.DisplayName,
                 stage,
                 section.X_m,
-                PrecastElementCopy.Eta(governing));
+                ResultText.Eta(governing));
         }
 
         return null;

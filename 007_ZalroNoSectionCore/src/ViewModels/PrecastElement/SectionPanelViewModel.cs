@@ -274,7 +274,7 @@ public sealed partial class SectionPanelViewModel : ReactiveObject, IDisposable
         Here = reading.Stages[drawn] is SectionAt.Solved at
             ? (MemberRowReach.Leading(at.Checks.Where(check => check.IsActivated)
                     .Concat(GoverningTable.FailingOncePerMemberIn(drawn, oncePerMember))) is { } worst
-                ? PrecastElementCopy.Eta(worst)
+                ? ResultText.Eta(worst)
                 : "n/a")
             : "not run";
 

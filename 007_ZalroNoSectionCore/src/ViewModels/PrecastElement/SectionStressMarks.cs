@@ -56,8 +56,8 @@ public static class SectionStressMarks
         var underscore = label.IndexOf('_', StringComparison.Ordinal);
 
         return underscore < 0
-            ? new StressMark(Symbol: label, Sub: "", Figure: Compressive(operand.Figure), Value: operand.Value)
-            : new StressMark(Symbol: label[..underscore], Sub: label[(underscore + 1)..], Figure: Compressive(operand.Figure), Value: operand.Value);
+            ? new StressMark(Symbol: label, Index: "", Figure: Compressive(operand.Figure), Compression_MPa: operand.Value)
+            : new StressMark(Symbol: label[..underscore], Index: label[(underscore + 1)..], Figure: Compressive(operand.Figure), Compression_MPa: operand.Value);
     }
 
     /// <summary>

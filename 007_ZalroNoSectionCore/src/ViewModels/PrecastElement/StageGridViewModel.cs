@@ -1339,11 +1339,11 @@ public sealed partial class StageGridViewModel : ReactiveObject
         CamberRange?                  range = final?.Camber.Range;
 
         return new CamberCard(
-            Figure:              final is null ? null : PrecastElementCopy.Camber(final.Camber.Total.Value.Millimeters),
-            Age:                 SectionPanelCopy.CamberFinalAt(DesignWorkingLife.Years(member.Stages.DesignWorkingLife)),
+            Final:               final is null ? null : PrecastElementCopy.Camber(final.Camber.Total.Value.Millimeters),
+            FinalAt:             SectionPanelCopy.CamberFinalAt(DesignWorkingLife.Years(member.Stages.DesignWorkingLife)),
             Range:               range is null ? null : SectionPanelCopy.CamberRange(
                                      range.Low.Value.Millimeters, range.High.Value.Millimeters),
-            RangeSources:        final is null ? null : MemberDerivations.CamberRange(final.Camber),
+            RangeDerivation:     final is null ? null : MemberDerivations.CamberRange(final.Camber),
             RestsOn:             CamberRestsOn(reading, member, basis));
     }
 

@@ -30,4 +30,10 @@ public sealed class PrestressingInputValidator : AbstractValidator<PrestressingV
             .GreaterThanOrEqualTo(0).When(x => x.IsManualLoss)
             .WithMessage("Time-dependent loss cannot be negative");
     }
+
+    /// <summary>The message beside the strand table when a post-tensioned system holds no tendon; empty otherwise.</summary>
+    public static string CountErrorMessage(TendonSystemKind system, bool hasStrands) =>
+        system != TendonSystemKind.PreTensioned && !hasStrands
+            ? "A post-tensioned system needs at least one tendon."
+            : string.Empty;
 }

@@ -82,14 +82,14 @@ public partial class PrestressingViewModel
 
         // Adding the binder to the subscriptions ends its state-store binding when the view model
         // is disposed.
-        _binder = ScalarSliceBinder.For(stateStore, SliceExtractors.Prestressing, SliceTransformers.Prestressing, this, _mainScheduler);
+        _binder = ScalarSliceBinder.For(stateStore, static s => s.Prestressing, static (s, p) => s with { Prestressing = p }, this, _mainScheduler);
         _subscriptions.Add(_binder);
 
         // Discrete choices (grade, flags, enums) use Immediate dispatch; typed numeric fields use
         // Throttled dispatch, so each keystroke is not dispatched on its own.
         _strandGrade = _binder.Value<string>(
             nameof(StrandGrade),
-            slice: EditDescriptor.PrestressOverrideStrandGrade,
+            (_, to) => EditDescriptors.SetStrandGrade(to),
             mode: DispatchMode.Immediate,
             get: p => p.StrandGrade,
             set: (p, v) => p with { StrandGrade = v });
@@ -97,70 +97,70 @@ public partial class PrestressingViewModel
         // The getter and setter are methods rather than inline lambdas.
         _defaultStrandArea = _binder.Value<double?>(
             nameof(DefaultStrandArea),
-            slice: EditDescriptor.PrestressStrandArea,
+            (_, to) => EditDescriptors.EditDefaultStrandArea(to),
             mode: DispatchMode.Throttled,
             get: DiscreteDefaultAreaOf,
             set: WithDiscreteDefaultArea);
 
         _individualStrandDiameter = _binder.Value<double?>(
             nameof(IndividualStrandDiameter),
-            slice: EditDescriptor.PrestressStrandDiameter,
+            (_, to) => EditDescriptors.EditIndividualStrandDiameter(to),
             mode: DispatchMode.Throttled,
-            get: p => p.IndividualStrandDiameter,
+            get: DiscreteDiameterOf,
             set: WithDiscreteDiameter);
 
         _defaultInitialStress = _binder.Double(
             nameof(DefaultInitialStress),
-            slice: EditDescriptor.PrestressStrandStress,
+            (_, to) => EditDescriptors.EditDefaultInitialStress(to),
             mode: DispatchMode.Throttled,
-            get: p => p.DefaultInitialStress,
-            set: (p, v) => p with { DefaultInitialStress = v });
+            get: p => p.DefaultInitialStress_MPa,
+            set: (p, v) => p with { DefaultInitialStress_MPa = v });
 
         _distanceFromMemberEnd = _binder.Value<double?>(
             nameof(DistanceFromMemberEnd),
-            slice: EditDescriptor.StrandDistanceFromMemberEnd,
+            (_, to) => EditDescriptors.EditDistanceFromMemberEnd(to),
             mode: DispatchMode.Throttled,
-            get: p => p.DistanceFromMemberEnd,
-            set: (p, v) => p with { DistanceFromMemberEnd = v });
+            get: p => p.DistanceFromMemberEnd_mm,
+            set: (p, v) => p with { DistanceFromMemberEnd_mm = v });
 
         _releaseTensileStrength = _binder.Value<double?>(
             nameof(ReleaseTensileStrength),
-            slice: EditDescriptor.PrestressReleaseTensileStrength,
+            (_, to) => EditDescriptors.EditReleaseTensileStrength(to),
             mode: DispatchMode.Throttled,
-            get: p => p.ReleaseTensileStrength,
-            set: (p, v) => p with { ReleaseTensileStrength = v });
+            get: p => p.ReleaseTensileStrength_MPa,
+            set: (p, v) => p with { ReleaseTensileStrength_MPa = v });
 
         _ageAtTransfer = _binder.Double(
             nameof(AgeAtTransfer),
-            slice: EditDescriptor.StrandAgeAtTransfer,
+            (_, to) => EditDescriptors.EditAgeAtTransfer(to),
             mode: DispatchMode.Throttled,
-            get: p => p.AgeAtTransfer,
-            set: (p, v) => p with { AgeAtTransfer = v });
+            get: p => p.TransferBasis.AgeAtTransfer_days,
+            set: (p, v) => p with { TransferBasis = p.TransferBasis with { AgeAtTransfer_days = v } });
 
         _strengthAtTransfer = _binder.Double(
             nameof(StrengthAtTransfer),
-            slice: EditDescriptor.StrandCompressiveStrengthAtTransfer,
+            (_, to) => EditDescriptors.EditStrengthAtTransfer(to),
             mode: DispatchMode.Throttled,
-            get: static p => p.StrengthAtTransfer,
-            set: (p, v) => p with { StrengthAtTransfer = v });
+            get: StrengthAtTransferFor,
+            set: (p, v) => p with { TransferBasis = ComposeTransfer(p.TransferBasis is TransferBasis.ByStrength, v, p.TransferBasis.AgeAtTransfer_days) });
 
         _isTransferByStrength = _binder.Value<bool>(
             nameof(IsTransferByStrength),
-            slice: EditDescriptor.StrandIsTransferByStrength,
+            (_, to) => EditDescriptors.SetTransferBasis(to),
             mode: DispatchMode.Immediate,
-            get: p => p.IsTransferByStrength,
-            set: static (p, v) => p with { IsTransferByStrength = v });
+            get: p => p.TransferBasis is TransferBasis.ByStrength,
+            set: WithTransferByStrength);
 
         _relaxationClass = _binder.Value<RelaxationClass>(
             nameof(RelaxationClass),
-            slice: EditDescriptor.StrandRelaxationClass,
+            (_, to) => EditDescriptors.SetRelaxationClass(to),
             mode: DispatchMode.Immediate,
             get: p => p.RelaxationClass,
             set: (p, v) => p with { RelaxationClass = v });
 
         _strandRelease = _binder.Value<StrandRelease>(
             nameof(StrandRelease),
-            slice: EditDescriptor.StrandRelease,
+            (_, to) => EditDescriptors.SetStrandRelease(to),
             mode: DispatchMode.Immediate,
             get: p => p.StrandRelease,
             set: (p, v) => p with { StrandRelease = v });
@@ -169,85 +169,82 @@ public partial class PrestressingViewModel
         // design-check settings slice, not in the prestressing slice.
         _designCheckSettingsBinder = ScalarSliceBinder.For(
             stateStore,
-            SliceExtractors.DesignCheckSettings,
-            SliceTransformers.DesignCheckSettings,
+            static s => s.DesignCheckSettings,
+            static (s, d) => s with { DesignCheckSettings = d },
             this,
             _mainScheduler);
         _subscriptions.Add(_designCheckSettingsBinder);
 
         _allowTransferCompressionIncrease = _designCheckSettingsBinder.Value<bool>(
             nameof(AllowTransferCompressionIncrease),
-            slice: EditDescriptor.PrestressAllowTransferCompressionIncrease,
+            (_, to) => EditDescriptors.SwitchTransferCompressionIncrease(to),
             mode: DispatchMode.Immediate,
-            get: p => p.AllowTransferCompressionIncrease,
-            set: static (p, v) => p with { AllowTransferCompressionIncrease = v });
+            get: p => p.AllowPretensionedTransferCompressionIncrease,
+            set: static (p, v) => p with { AllowPretensionedTransferCompressionIncrease = v });
 
         _ductDiameter = _binder.Double(
             nameof(DuctDiameter),
-            slice: EditDescriptor.PrestressDuctDiameter,
+            (_, to) => EditDescriptors.EditDuctDiameter(to),
             mode: DispatchMode.Throttled,
-            get: p => p.DuctDiameter,
-            set: (p, v) => p with { DuctDiameter = v });
+            get: DuctDiameterFor,
+            set: (p, v) => p with { System = ComposeSystem(DecomposeSystem(p.System).Kind, v) });
 
         _systemType = _binder.Value<TendonSystemKind>(
             nameof(SystemType),
-            slice: EditDescriptor.PrestressTendonSystem,
+            (_, to) => EditDescriptors.SetTendonSystem(to),
             mode: DispatchMode.Immediate,
-            get: p => p.TendonSystem,
-            set: (p, v) => p with { TendonSystem = v });
+            get: p => DecomposeSystem(p.System).Kind,
+            set: WithSystem);
 
         _manualElasticLoss = _binder.Double(
             nameof(ManualElasticLoss),
-            slice: EditDescriptor.PrestressManualElasticLoss,
+            (_, to) => EditDescriptors.EditManualElasticLoss(to),
             mode: DispatchMode.Throttled,
-            get: p => p.ManualElasticLoss,
-            set: (p, v) => p with { ManualElasticLoss = v });
+            get: ManualElasticLossFor,
+            set: (p, v) => p with { Losses = ComposeLosses(DecomposeLosses(p.Losses).Manual, v, ManualTimeDependentLossFor(p)) });
 
         _manualTimeDependentLoss = _binder.Double(
             nameof(ManualTimeDependentLoss),
-            slice: EditDescriptor.PrestressManualTimeDependentLoss,
+            (_, to) => EditDescriptors.EditManualTimeDependentLoss(to),
             mode: DispatchMode.Throttled,
-            get: p => p.ManualTimeDependentLoss,
-            set: (p, v) => p with { ManualTimeDependentLoss = v });
+            get: ManualTimeDependentLossFor,
+            set: (p, v) => p with { Losses = ComposeLosses(DecomposeLosses(p.Losses).Manual, ManualElasticLossFor(p), v) });
 
         _isManualLoss = _binder.Value<bool>(
             nameof(IsManualLoss),
-            slice: EditDescriptor.PrestressIsManualLoss,
+            (_, to) => EditDescriptors.SetLossDetermination(to),
             mode: DispatchMode.Immediate,
-            get: p => p.IsManualLoss,
-            set: static (p, v) => p with { IsManualLoss = v });
+            get: p => DecomposeLosses(p.Losses).Manual,
+            set: WithManualLosses);
 
-        // The duct diameter is re-derived only when the tendon system or the strand diameter
-        // changes; other edits to the slice do not reach UpdateDuctDiameterForSystem.
+        // The remembered duct diameter, strength at transfer and manual losses follow the state,
+        // so switching a mode away and back restores the last value shown.
         _binder.Slice
-            .Select(static p => (p.TendonSystem, p.IndividualStrandDiameter))
+            .Select(static p => DecomposeSystem(p.System))
             .DistinctUntilChanged()
-            .Subscribe(UpdateDuctDiameterForSystem)
-            .DisposeWith(_subscriptions);
-
-        // This and the next subscription differ only in the middle tuple member. Strength edits
-        // reach only the stress adjuster, stress edits reach only the strength adjuster, and a
-        // change of mode or release tensile strength reaches both.
-        _binder.Slice
-            .Select(static p => (p.IsTransferByStrength, p.StrengthAtTransfer, p.ReleaseTensileStrength))
-            .DistinctUntilChanged()
-            .Subscribe(AdjustStressOnTransferModeChanged)
+            .Subscribe(t => RememberDuctDiameter(t))
             .DisposeWith(_subscriptions);
 
         _binder.Slice
-            .Select(static p => (p.IsTransferByStrength, p.StressAtTransfer, p.ReleaseTensileStrength))
+            .Select(static p => DecomposeTransfer(p.TransferBasis))
             .DistinctUntilChanged()
-            .Subscribe(AdjustStrengthOnTransferModeChanged)
+            .Subscribe(t => RememberStrengthAtTransfer(t))
             .DisposeWith(_subscriptions);
 
-        // The first emitted tendon system is skipped, so default friction coefficients are applied
-        // only when the system changes after subscription, not to the value first read.
         _binder.Slice
-            .Select(static p => p.TendonSystem)
+            .Select(static p => DecomposeLosses(p.Losses))
+            .DistinctUntilChanged()
+            .Subscribe(t => RememberManualLosses(t))
+            .DisposeWith(_subscriptions);
+
+        // The first emitted tendon system is skipped, so IsPostTensioned is re-announced only when
+        // the system changes after subscription, not for the value first read.
+        _binder.Slice
+            .Select(static p => DecomposeSystem(p.System).Kind)
             .DistinctUntilChanged()
             .Skip(1)
             .ObserveOn(_mainScheduler)
-            .Subscribe(SetDefaultFrictionCoefficientsForSystem)
+            .Subscribe(OnSystemChanged)
             .DisposeWith(_subscriptions);
 
         Cover = new StrandCoverViewModel(
@@ -257,28 +254,29 @@ public partial class PrestressingViewModel
         _subscriptions.Add(Cover);
 
         // Placement checks run on the background scheduler and treat every strand as a discrete
-        // piece of kind PrestressStrand.
+        // piece of the current system's strand kind.
         Placement = new PrestressPlacementFeedbackViewModel(
             validityProvider,
             coordinateConvention,
-            static () => ReinforcementRowOrdering.DuplicateRowIds,
-            static () => ElementKind.PrestressStrand,
+            DiscreteStrandIds,
+            CurrentStrandKind,
             background,
             PlacementDotVocabulary.DiscretePieces);
         _subscriptions.Add(Placement);
 
-        // Rows are keyed by Id and capped at 25. Writes send the rows in ReinforcementRowOrdering
-        // order, so the stored block order follows that sort, not the order shown on screen.
-        _strandsBinder = ProjectedRowsBinder.Editable(
+        // Rows are keyed by Id; a batch of more than 25 changes resets the view. A row edit
+        // replaces the strand at its index in the state list.
+        _strandsBinder = ProjectedRowsBinder.Editable<StrandState, StrandRowViewModel>(
             static item => item.Id,
-            stateStore.State.Select(static state => state.Prestressing.UserStrands).DistinctUntilChanged(),
+            stateStore.State.Select<ApplicationState, IReadOnlyList<StrandState>>(static state => DiscreteStrandsOf(state.Prestressing)).DistinctUntilChanged(),
             static state => state.Id,
             CreateStrandVm,
-            static (vm, model) => vm.Apply(model),
-            () => ReinforcementRowOrdering.Sort(Strands).Select(static vm => vm.ToModel()).ToImmutableList(),
-            (descriptor, index, model) => _stateStore.Dispatch(new ReplacePrestressBlockAction(index, model, descriptor)),
-            maxCount: 25,
-            schedulerOverride: _mainScheduler);
+            static (vm, model) => vm.UpdateFrom(model),
+            CurrentDiscreteStrands,
+            (descriptor, index, model) => _stateStore.Dispatch(descriptor,
+                s => s with { Prestressing = WithDiscreteStrands(s.Prestressing, strands => strands.SetItem(index, model)) }),
+            resetThreshold: 25,
+            scheduler: _mainScheduler);
         Strands = _strandsBinder.Items;
         _subscriptions.Add(_strandsBinder);
         // The rejection subject is disposed with the rest of the screen.
@@ -288,11 +286,11 @@ public partial class PrestressingViewModel
 
         // This must run after Strands is assigned, because it is given that collection to mark
         // invalid rows.
-        Placement.DeliverTo(Strands, static vm => vm.Id, static (vm, text) => vm.MarkRowsInvalid(text))
+        Placement.DeliverTo(Strands, static vm => vm.Id, static (vm, text) => vm.SetPlacementFault(text))
             .DisposeWith(_subscriptions);
 
         _placementValidationMessageHelper = Placement.Dots
-            .Select(static r => r.RejectionMessage)
+            .Select(static r => r.GlobalMessage)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(PlacementValidationMessage));
@@ -300,8 +298,8 @@ public partial class PrestressingViewModel
         // MergeMany fires when any row's chip flag changes. The flag is then re-read across all
         // rows, because one row clearing its chip does not mean no other row still shows one.
         _anyVisibleCoverViolationChipHelper = Strands.ToObservableChangeSet()
-            .MergeMany(static vm => vm.AnyCoverViolationChip)
-            .Select(_ => Strands.Any(static vm => vm.AnyCoverViolationChip))
+            .MergeMany(static vm => vm.WhenAnyValue(x => x.ShowCoverViolationChip))
+            .Select(HasCoverViolation)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(AnyVisibleCoverViolationChip));
@@ -311,49 +309,44 @@ public partial class PrestressingViewModel
         _transferCombosBinder = ProjectedRowsBinder.ReadOnly(
             loadCaseSelection.Combos,
             static item => item.Id,
-            LoadCaseItemViewModel.FromCombination,
-            static (viewModel, combo) => viewModel.UpdateFromCombination(combo),
-            schedulerOverride: _mainScheduler,
-            resetWhenReplaced: SyncSelectedTransferCaseToAvailable);
+            static combo => new LoadCaseItemViewModel(combo),
+            static (viewModel, combo) => viewModel.UpdateFrom(combo),
+            onChangeset: OnLoadCasesChanged,
+            scheduler: _mainScheduler);
         TransferCombinations = _transferCombosBinder.Items;
         _subscriptions.Add(_transferCombosBinder);
 
         _hasStrandsHelper = _stateStore.State
-            .Select(static state => state.Prestressing.UserStrands.Count > 0)
+            .Select(static state => DiscreteStrandsOf(state.Prestressing).Count > 0)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(HasStrands));
 
-        // The flag follows the concrete section currently referenced by the geometry's section
-        // Guid, so switching sections updates it.
         _isPrestressedHelper = _stateStore.State
-            .Select(static state => state.ConcreteSections.ByGuid(state.Geometry.ConcreteSectionGuid).IsPrestressed)
+            .Select(static state => state.Prestressing.IsPrestressed)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(IsPrestressed));
 
         _isSlabHelper = _stateStore.State
-            .Select(static state => state.Geometry.MemberType == ZalroNo.Section.DesignCodes.Loads.MemberType.Slab)
+            .Select(static state => state.MemberType == ZalroNo.Section.DesignCodes.Loads.MemberType.Slab)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(IsSlab));
 
-        // Only pretensioned premises can ask for release tensile strength; any other premises
+        // Only pretensioned strands ask for the tensile strength at release; any other system
         // gives false.
         _readsReleaseTensileStrengthHelper = _stateStore.State
-            .Select(static state => {
-                var premises = PrestressPremises.For(state.Prestressing);
-                return premises is PrestressPremises.Pretensioned && premises.ReadsReleaseTensileStrength;
-            })
+            .Select(static state => state.Prestressing is { IsPrestressed: true, System: TendonSystem.PreTensioned })
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(ReadsReleaseTensileStrength));
 
         _stateStore.State
-            .Select(static state => state.Prestressing.StrandPatternOrigin as StrandPatternOrigin.Published)
+            .Select(static state => state.Prestressing.StrandPattern as StrandPatternOrigin.Published)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
-            .Subscribe(ApplyStrandPatternOrigin)
+            .Subscribe(OnStrandPatternPublished)
             .DisposeWith(_subscriptions);
 
         Patterns = new StrandPatternLibraryViewModel(
@@ -368,28 +361,17 @@ public partial class PrestressingViewModel
         // CombineLatest needs before it emits, so the band does not wait on usage changes.
         var libraryNames = (_patternUsage is null
                 ? Observable.Never<Unit>()
-                : Observable.FromEvent(h => _patternUsage.Changed += h, h => _patternUsage.Changed -= h))
+                : Observable.FromEvent(SubscribeUsageChanged, UnsubscribeUsageChanged))
             .StartWith(Unit.Default);
         // The band is reclassified on changes to member type, geometry, prestressing, rung,
         // alternative, the pattern library or pattern usage. CombineLatest emits only after every
         // input has produced a value.
         var bandSource = _stateStore.State.Select(
-                static state => (state.Geometry.MemberType, state.Geometry, state.Prestressing))
+                static state => (state.MemberType, state.Geometry, state.Prestressing))
             .DistinctUntilChanged()
             .CombineLatest(this.WhenAnyValue(static x => x.StrandRung), this.WhenAnyValue(static x => x.StrandAlternative),
                 patternLibrary.Patterns, libraryNames,
-                (state, rung, alternative, _, _) =>
-                {
-                    var geometry = state.Geometry;
-                    var prestressing = state.Prestressing;
-                    var selection = StrandPatternSelection.For(prestressing);
-                    // The current pattern is resolved against the key member type, while the
-                    // library lookup below uses the geometry's own member type.
-                    var keyGeometry = geometry with { MemberType = StrandPatternSelection.KeyMemberTypeOf(geometry) };
-                    var currentPattern = CurrentStrandPatternOptionResolver.Resolve(prestressing, keyGeometry);
-                    return StrandPatternBandClassifier.Classify(selection, currentPattern, rung, alternative,
-                        _patternLibrary.ResolveSelectionForGeometry(geometry.MemberType, PatternAuthoringSelection.GeometryShape(geometry), rung, alternative));
-                })
+                StrandPatternBandFor)
             .DistinctUntilChanged()
             .Replay(1)
             .RefCount();
@@ -397,33 +379,10 @@ public partial class PrestressingViewModel
         _strandPatternsHelper = bandSource
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(StrandPatterns)).DisposeWith(_subscriptions);
-        // Rules for the note: no tendon system gives no note; a published origin with an authored
-        // name names that source; the Verify, RefCheck and Reference bands give no note; any other
-        // band uses the informer text.
-        _strandPatternNoteHelper = _stateStore.State
-            .Select(static state => (state.Prestressing, state.Prestressing.DuctDiameter))
-            .DistinctUntilChanged()
-            .CombineLatest(bandSource, patternLibrary.Patterns,
-                static (input, band, _) =>
-                {
-                    var prestressing = input.Prestressing;
-                    if (prestressing.TendonSystem == TendonSystemKind.None)
-                    {
-                        return string.Empty;
-                    }
-
-                    if (prestressing.StrandPatternOrigin is StrandPatternOrigin.Published published
-                        && !string.IsNullOrWhiteSpace(published.Authored.Name))
-                    {
-                        return $"Coordinates authored in {published.Authored.Name}.";
-                    }
-
-                    return band switch
-                    {
-                        StrandPatternBand.Verify or StrandPatternBand.RefCheck or StrandPatternBand.Reference => string.Empty,
-                        _ => StrandPatternStateInformer.ScreenInformerText(band)
-                    };
-                })
+        // The note names where the published patterns come from; a band without a published
+        // ladder gives no note.
+        _strandPatternNoteHelper = bandSource
+            .Select(static band => band?.Provenance ?? string.Empty)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(StrandPatternNote)).DisposeWith(_subscriptions);
@@ -433,7 +392,7 @@ public partial class PrestressingViewModel
             .DistinctUntilChanged().Select(GradeNamesShowing)
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(GradeNames), KnownGradeNames).DisposeWith(_subscriptions);
-        _strandGradeWarningHelper = _stateStore.State.Select(static state => StrandGradeWarning.For(state.Prestressing.StrandGrade))
+        _strandGradeWarningHelper = _stateStore.State.Select(static state => PrestressPremises.For(state.Prestressing).StrandGrade ?? string.Empty)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(StrandGradeWarning)).DisposeWith(_subscriptions);
@@ -446,27 +405,30 @@ public partial class PrestressingViewModel
             .Select(PrestressPremises.For);
 
         _initialStressSourceHelper = prestressPremisesObs
-            .Select(static p => p.InitialStressSource)
+            .Select(static p => p.InitialStress)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(InitialStressSource));
 
         _strengthAtTransferSourceHelper = prestressPremisesObs
-            .Select(static p => p.StrengthAtTransferSource)
+            .Select(static p => p.StrengthAtTransfer)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(StrengthAtTransferSource));
 
         _allowsPostTensioningHelper = _stateStore.State
-            .Select(static s => s.Prestressing.TransferCase == TransferCaseKind.PostTensioned)
+            .Select(static s => MemberTypeCapabilities.AllowsPostTensioning(s.MemberType))
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(AllowsPostTensioning));
+        this.WhenAnyValue(static x => x.AllowsPostTensioning)
+            .Subscribe(OnSystemSelectorEnabledChanged)
+            .DisposeWith(_subscriptions);
 
         // The count message depends only on the tendon system and on whether any strand exists,
         // not on how many strands there are.
         _strandCountValidationMessageHelper = _stateStore.State
-            .Select(static state => (state.Prestressing.TendonSystem, HasStrands: state.Prestressing.UserStrands.Count > 0))
+            .Select(static state => (TendonSystem: DecomposeSystem(state.Prestressing.System).Kind, HasStrands: DiscreteStrandsOf(state.Prestressing).Count > 0))
             .DistinctUntilChanged()
             .Select(static state => PrestressingInputValidator.CountErrorMessage(state.TendonSystem, state.HasStrands))
             .ObserveOn(_mainScheduler)
@@ -483,25 +445,18 @@ public partial class PrestressingViewModel
         // value that stays unchanged for 200 ms, and the projection and popups are built on the
         // background scheduler.
         var lossResults = recomputeResult
-            .Select(static artifacts => (artifacts.Report, artifacts.Error))
+            .Select(static artifacts => (Report: artifacts.Answer?.Losses, artifacts.Error))
             .DistinctUntilChanged()
             .Throttle(TimeSpan.FromMilliseconds(200), background)
             .ObserveOn(background)
-            .Select(static tuple =>
+            .Select(tuple =>
             {
-                // A report is projected only when the error text is blank. Otherwise the empty
-                // projection carries the message, and the popups explain it instead of the losses.
-                if (string.IsNullOrWhiteSpace(tuple.Error) && tuple.Report is not null)
-                {
-                    var projection = PrestressLossProjection.For(tuple.Report);
-                    var popups     = PrestressLossPopupCatalog.For(tuple.Report);
-                    return (Projection: projection, Popups: popups);
-                }
-
-                // A null error with no report is shown as "Not computed".
-                var msg         = tuple.Error ?? "Not computed";
-                var lossPopups = PrestressLossPopups.For(msg);
-                return (Projection: PrestressLossProjection.Empty with { Error = msg }, Popups: lossPopups);
+                // A report is projected only when the error text is blank. Otherwise the
+                // projection carries the message, and the popups stay empty.
+                var (projection, popups) = LossesOf(string.IsNullOrWhiteSpace(tuple.Error)
+                    ? (tuple.Report, null)
+                    : (null, tuple.Error));
+                return (Projection: projection, Popups: popups);
             })
             .Publish()
             .RefCount();
@@ -512,17 +467,17 @@ public partial class PrestressingViewModel
             .ToProperty(this, nameof(LossProjection));
 
         _sigmaP0PopupContentHelper = lossResults
-            .Select(static tuple => tuple.Popups.CalculatedStress)
+            .Select(static tuple => tuple.Popups.InitialStress)
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(SigmaP0PopupContent));
 
         _elasticLossPopupContentHelper = lossResults
-            .Select(static tuple => tuple.Popups.ElasticLoss)
+            .Select(static tuple => tuple.Popups.ElasticShortening)
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(ElasticLossPopupContent));
 
         _sigmaPm0PopupContentHelper = lossResults
-            .Select(static tuple => tuple.Popups.RelaxationLoss)
+            .Select(static tuple => tuple.Popups.SigmaPm0)
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(SigmaPm0PopupContent));
 
@@ -532,12 +487,12 @@ public partial class PrestressingViewModel
             .ToProperty(this, nameof(TimeDependentPopupContent));
 
         _sigmaPmInfinityPopupContentHelper = lossResults
-            .Select(static tuple => tuple.Popups.FinalStress)
+            .Select(static tuple => tuple.Popups.SigmaPmInfinity)
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(SigmaPmInfinityPopupContent));
 
         _percentLossPopupContentHelper = lossResults
-            .Select(static tuple => tuple.Popups.PercentageLoss)
+            .Select(static tuple => tuple.Popups.PercentLoss)
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(PercentLossPopupContent));
 
@@ -549,7 +504,7 @@ public partial class PrestressingViewModel
         // Progress is read from the raw recompute stream, without the throttle, so the in-flight
         // flag turns on as soon as a recompute starts.
         _lossesInFlightHelper = recomputeResult
-            .Select(static computed => !computed.Completed)
+            .Select(static computed => computed.InFlight)
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(LossesInFlight));

@@ -66,13 +66,13 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
                     return;
 
                 _stateStore.DispatchImmediate(
-                    EditDescriptors.SetTransferLoading(),
+                    EditDescriptors.SetTransferLoading(selection.Name),
                     state => state with
                     {
                         Prestressing = state.Prestressing with
                         {
                             TransferLoading = new TransferLoading.FromCombination(
-                                selection.Model, selection.RuntimeId)
+                                selection.Reference)
                         }
                     });
 
@@ -329,7 +329,12 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
             var additions = columnXs
                 .Select(x => SeedStrandAt(_stateStore.CurrentState.Prestressing, x, y))
                 .ToArray();
-            _strandsBinder.AddRows(additions);
+            _stateStore.DispatchImmediate(
+                EditDescriptors.AddStrand(),
+                s => s with
+                {
+                    Prestressing = WithDiscreteStrands(s.Prestressing, strands => strands.AddRange(additions))
+                });
         }
     }
 
@@ -466,10 +471,12 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
     {
         // The with expression copies what Create returned, so the two property writes below change
         // only this template.
-        var template = StrandState.Create(x_mm, y_mm, 1) with { };
-        template.A_p_strand_mm2 = DiscreteDefaultAreaOf(ps)
-            ?? throw new UnreachableException($"{nameof(DiscreteDefaultAreaOf)} is null where RememberedLayout guarantees {nameof(DiscreteStrands)}.");
-        template.InitialStress_MPa = ps.DefaultInitialStress_MPa;
+        var template = StrandState.Create(x_mm, y_mm, 1) with
+        {
+            A_p_strand_mm2 = DiscreteDefaultAreaOf(ps)
+                ?? throw new UnreachableException($"{nameof(DiscreteDefaultAreaOf)} is null where RememberedLayout guarantees {nameof(DiscreteStrands)}."),
+            InitialStress_MPa = ps.DefaultInitialStress_MPa,
+        };
         return template;
     }
 

@@ -88,7 +88,7 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
 
         return report.Count == 0
             ? error
-            : (report.Any(h => h.Kind is ElementKind.Strand or ElementKind.Tendon)
+            : (report.Any(h => h.Kind is ElementKind.Strand or ElementKind.Duct)
                 ? "The strands table above has placement errors. Clear them to compute the losses."
                 : "The bars on the Reinforcement page have placement errors. Clear them to compute the losses.");
     }
@@ -143,7 +143,7 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
 
         // A missing strip or selection leaves the state untouched.
         StrandPatternRef? rung = SectionPicker.StrandLadderStrip.For(
-            catalog, StrandRung.Value, StrandAlternative, _stateStore.CurrentState.Prestressing)
+            catalog, StrandRung, StrandAlternative, _stateStore.CurrentState.Prestressing)
             ?.Selected;
 
         if (rung is null)
@@ -161,7 +161,7 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
 
         ApplicationState SetPattern(ApplicationState x) => x with
         {
-            Prestressing = WithDiscreteDiameter(x.Prestressing, pick.Diameter_mm) with { StrandPattern = pick.Pattern }
+            Prestressing = pick.ApplyTo(x.Prestressing)
         };
         _stateStore.DispatchImmediate(
             EditDescriptors.PickStrandPattern(pick.Pattern.Name), SetPattern);
@@ -185,7 +185,7 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
 
     void IStrandPatternHost.ApplySavedPattern(StrandPatternSubset subset)
     {
-        ApplicationState ApplyChosen(ApplicationState x) => x with { ChosenSavedStrandPatternSubset = subset };
+        ApplicationState ApplyChosen(ApplicationState x) => x with { Prestressing = SavedStrandPatternApply.ApplyTo(subset.Pattern, x.Prestressing, subset.Units, subset.Placement, subset.Anchor) };
         _stateStore.DispatchImmediate(DescriptorFor(subset), ApplyChosen);
     }
 

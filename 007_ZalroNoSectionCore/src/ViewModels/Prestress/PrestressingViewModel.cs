@@ -99,11 +99,7 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
     [ObservableAsProperty] private StrandPatternBand _strandPatterns;
 
     // ── Flexural rung picker ─────────────────
-    /// <summary>Selected flexural section entry id.</summary>
-    [Reactive] private string _strandRung;
-
-    /// <summary>Selected alternative rung.</summary>
-    [Reactive] private string _strandAlternative;
+    // _strandRung and _strandAlternative are declared in PrestressingViewModel.5.cs.
 
     /// <summary>
     /// The warning shown next to the strand grade.

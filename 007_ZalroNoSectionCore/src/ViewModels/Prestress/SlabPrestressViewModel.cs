@@ -93,7 +93,7 @@ public partial class SlabPrestressViewModel : ReactiveObject, IDisposable
         // match the state order.
         _binder = ProjectedRowsBinder.Editable<SlabPrestressLayer, SlabPrestressLayerViewModel>(
             row => row.Id, layers, layer => layer.Id,
-            initial => SlabPrestressLayerViewModel.FromState(initial, SectionHeight(), cover: this),
+            initial => SlabPrestressLayerViewModel.FromState(initial, SectionHeight(), owner: this),
             (vm, updated) => vm.UpdateFrom(updated, SectionHeight()),
             () => LayersOf(_stateStore.CurrentState.Prestressing),
             (edit, index, updated) => _stateStore.Dispatch(edit,
@@ -102,7 +102,7 @@ public partial class SlabPrestressViewModel : ReactiveObject, IDisposable
                     Prestressing = WithLayers(s.Prestressing,
                         l => l.SetItem(index, updated)),
                 }),
-            renderInterval: 25);
+            25);
         _subscriptions.Add(_binder);
 
         _edits = new SlabPrestressLayerEditsViewModel(_stateStore, conventionSource, _binder, SectionHeight);

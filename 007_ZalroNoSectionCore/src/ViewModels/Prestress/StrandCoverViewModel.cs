@@ -140,7 +140,7 @@ public partial class StrandCoverViewModel : ReactiveObject, IDisposable
         // an empty one, yields no rows, so no violation is reported and Fix cover stays disabled.
         if (_stateStore.CurrentState.Prestressing.Layout is not DiscreteStrands { Strands: { IsEmpty: false } })
             return [];
-        return [.. CoverAdequacyDisplay.Compute(_coverAdequacyService.Current).Row];
+        return [CoverAdequacyDisplay.Compute(_coverAdequacyService.Current).Row];
     }
 
     /// <summary>

@@ -349,9 +349,8 @@ public partial class ReinforcementBarsViewModel : ReactiveObject, IDisposable
             // A layer seat is used only when the flag is set and the suggester reports one of the
             // second-layer phases.
             var atLayerSeat = FillsBeamBottomLayers && suggestion.Phase is
-                PlacementPhase.SecondLayer
-                    or PlacementPhase.LeftSecondLayer
-                    or PlacementPhase.RightSecondLayer;
+                PlacementPhase.NewRow
+                    or PlacementPhase.FillRow;
 
             if (atLayerSeat)
             {
@@ -378,8 +377,8 @@ public partial class ReinforcementBarsViewModel : ReactiveObject, IDisposable
 
             // A FillsBeamBottomLayers run also takes the layer seat when the corner search lands
             // somewhere other than the corner it started from.
-            if (FillsBeamBottomLayers && suggestion.Phase is PlacementPhase.Init
-                    or PlacementPhase.Corners
+            if (FillsBeamBottomLayers && suggestion.Phase is PlacementPhase.Empty
+                    or PlacementPhase.BottomRight or PlacementPhase.TopLeft or PlacementPhase.TopRight
                 && Abs(placed.X - corner.Item1) + Abs(placed.Y - corner.Item2) > 1.0)
             {
                 // If no layer seat is left, this falls through and the bar is added at the corner
@@ -407,7 +406,7 @@ public partial class ReinforcementBarsViewModel : ReactiveObject, IDisposable
             {
                 BarPlace.WithItsCover => null,
                 BarPlace.CloserToAHole hole =>
-                    state.MemberType == MemberType.Column
+                    state.MemberType == MemberType.HollowCoreSlab
                         ? ReinforcementValidationStrings.AddedCloserToACore(diameter,
                             hole.ClearToHole_mm, minimumMm, placementMm)
                         : ReinforcementValidationStrings.AddedCloserToAVoid(diameter,

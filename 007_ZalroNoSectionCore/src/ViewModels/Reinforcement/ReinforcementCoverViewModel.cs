@@ -240,8 +240,8 @@ public class ReinforcementCoverViewModel : ReactiveObject, IDisposable
             // SwitchExpressionException. The finally still clears the dialog flag.
             var accepted = consent switch
             {
-                CoverFixConsent.Accept => true,
-                CoverFixConsent.Decline or CoverFixConsent.Dismiss => false,
+                CoverFixConsent.Apply => true,
+                CoverFixConsent.Skip or CoverFixConsent.NotShown => false,
             };
             if (!accepted) return;
 

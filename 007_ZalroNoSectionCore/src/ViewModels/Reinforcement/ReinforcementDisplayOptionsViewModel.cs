@@ -45,7 +45,7 @@ public sealed partial class ReinforcementDisplayOptionsViewModel : ReactiveObjec
         // relies on this when it clears the set.
         _subscriptions.Add(
             ViewSettingsBinder.Bind(
-                getter: () => appSettings.ReinforcementView,
+                load: () => appSettings.ReinforcementView,
                 apply: s =>
                 {
                     ShowArea = s.ShowArea;
@@ -53,15 +53,15 @@ public sealed partial class ReinforcementDisplayOptionsViewModel : ReactiveObjec
                     ShowCover = s.ShowCover;
                     DisplayByRow = s.DisplayByRow;
                 },
-                toSettings: () => new ReinforcementViewSettings
+                capture: () => new ReinforcementViewSettings
                 {
                     ShowArea = ShowArea,
                     ShowWeight = ShowWeight,
                     ShowCover = ShowCover,
                     DisplayByRow = DisplayByRow,
                 },
-                setter: appSettings.SetReinforcementView,
-                inputs: this.WhenAnyValue(
+                save: appSettings.SetReinforcementView,
+                changes: this.WhenAnyValue(
                         x => x.ShowArea,
                         x => x.ShowWeight,
                         x => x.ShowCover,

@@ -93,7 +93,7 @@ public partial class ReinforcementEditorViewModel : ReactiveObject, IDisposable
 
         // Top row vs bottom row: for TopHalf the cover is measured from the top face,
         // for BottomHalf from the bottom face.
-        var y = layer == SlabFaceRegion.TopHalf
+        var y = layer == SlabFaceRegion.Top
             ? cover + halfDia
             : SectionHeight - cover - halfDia;
 
@@ -204,7 +204,7 @@ public partial class ReinforcementEditorViewModel : ReactiveObject, IDisposable
         var cover = SpecifiedLongitudinalBarCoverMm(state, diameter);
         var halfDia = diameter / 2.0;
 
-        var y = layer == SlabFaceRegion.TopHalf
+        var y = layer == SlabFaceRegion.Top
             ? cover + halfDia
             : SectionHeight - cover - halfDia;
 

@@ -85,7 +85,7 @@ public partial class ReinforcementPatternLineViewModel : ReactiveObject, IDispos
         return QuickPatternsCopy.FollowsTheSection(
             patternName,
             link?.Cover_mm ?? p.Request.Cover,
-            seatConstrains: link is not null,
+            coverIsTheLinks: link is not null,
             p.Request.Diameter,
             ReinforcementLayoutGenerator.TopRowDiameter(geometry, p.Request),
             PatternLayoutProjection.DisplacedByExtras(geometry, p.Request, p.Extras));

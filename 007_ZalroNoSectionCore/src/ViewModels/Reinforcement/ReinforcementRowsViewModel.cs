@@ -79,7 +79,7 @@ public partial class ReinforcementRowsViewModel : ReactiveObject, IDisposable
                 vm.UpdateFrom(g, RowContext(g));
                 WithSeatNote(vm);
             },
-            snapshotLimit: 25,
+            resetThreshold: 25,
             onItemsChanged: rows => _settled.OnNext(rows),
             scheduler: binderScheduler);
         Rows = _rowsBinder.Items;

@@ -36,7 +36,7 @@ internal static class CapacityBlockRows
 	/// The pure-bending row name along one display axis.
 	/// </summary>
 	private static string BendingName(DisplayAxis axis)
-		=> EnvelopeControlPointKind.PureBending.Name() + ", " + axis.Letter + "-axis";
+		=> ControlPointCopy.Name(EnvelopeControlPointKind.PureBending) + ", " + axis.Letter + "-axis";
 
 	/// <summary>
 	/// The design axial force the capacity figures are evaluated at, as stated under the table.
@@ -101,16 +101,16 @@ internal static class CapacityBlockRows
 	private static ResistanceRowViewModel Axial(
 		EnvelopeControlPointKind kind, PureAxialCapacityProjection? axial)
 	{
-		string name = kind.Name();
+		string name = ControlPointCopy.Name(kind);
 		// Clause 6.1 is cited for the axial tips as well as for bending.
 		return axial is not null
 			? ResistanceRowViewModel.Reported(
 				name, BendingClause, axial.N_Rd,
 				symbol: NRdSymbol,
-				detail: axial.NumericalCapacityReason is { } reason
+				assumption: axial.NumericalCapacityReason is { } reason
 					? axial.DetailNote + " " + reason
 					: axial.DetailNote)
-			: ResistanceRowViewModel.NotEvaluated(name, BendingClause);
+			: ResistanceRowViewModel.NotEvaluated(name, BendingClause, "");
 	}
 
 	private static ResistanceRowViewModel Shear(ShearCapacityResult? shear, string notEvaluatedReason)
@@ -157,7 +157,7 @@ internal static class CapacityBlockRows
 		{
 			TorsionCapacityReport.Figures{ Result: var figures } => ResistanceRowViewModel.Reported(
 				TorsionCrackingName, torsion.Clauses!.CrackingRow, figures.T_Rdc,
-				symbol: TRdcSymbol),
+				assumption: "", symbol: TRdcSymbol),
 
 			TorsionCapacityReport.NotImplemented => ResistanceRowViewModel.NotImplemented(
 				TorsionCrackingName, torsion.Clauses.CrackingRow),
@@ -197,11 +197,11 @@ internal static class CapacityBlockRows
 	private static string ShearClause(ShearGoverningMechanism? mechanism)
 		=> mechanism switch
 		{
-			ShearGoverningMechanism.WithoutSpecialShearReinforcement => "6.2.2",
-			ShearGoverningMechanism.WithoutSpecialShearReinforcementUnderFire => "6.2.2",
-			ShearGoverningMechanism.ShearCompressionFlange => "6.2.3",
-			ShearGoverningMechanism.ShearTensionFlange => "6.2.3",
-			ShearGoverningMechanism.ShearCoverDeflection => "6.2.3",
+			ShearGoverningMechanism.ConcreteOnly => "6.2.2",
+			ShearGoverningMechanism.UpperLimitWithoutShearReinforcement => "6.2.2",
+			ShearGoverningMechanism.NoTensionChord => "6.2.2",
+			ShearGoverningMechanism.StirrupYield => "6.2.3",
+			ShearGoverningMechanism.StrutCrushing => "6.2.3",
 			null => "6.2",
 		};
 }

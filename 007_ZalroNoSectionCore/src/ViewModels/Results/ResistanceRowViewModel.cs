@@ -108,8 +108,8 @@ public sealed partial class ResistanceRowViewModel : CapacityBlockRowViewModel, 
         where T : IQuantity =>
         Reported(name, clause, DesignCheckHeadlineValueProjection.Headline(figure), assumption,
             PopupBuilder.BuildContent(figure.Expr, /*metadataClause:*/name, /*metadataSymbol:*/symbol,
-                currentResultClause: clause, currentResultName: name, stepSectionTitle: "Inputs",
-                description: verification is null ? description : "", verificationOverride: verification),
+                reference: clause, resultTitle: name, inputsTitle: "Inputs",
+                description: verification is null ? description : "", verification: verification),
             published);
 
     /// <summary>

@@ -208,7 +208,7 @@ public sealed partial class StrandConfigurationsViewModel : ReactiveObject, IDis
 
         // A leftover AddsBeside is ignored once the table has no strands to add beside.
         var placement = PlacementIsOffered && AddsBeside
-            ? StrandPatternPlacement.AddBeside
+            ? StrandPatternPlacement.Add
             : StrandPatternPlacement.Replace;
         // The toasts go back over the main window before the subset is published, so any toast
         // raised in response appears there.

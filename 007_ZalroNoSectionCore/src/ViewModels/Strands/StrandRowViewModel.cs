@@ -249,10 +249,10 @@ namespace ZalroNo.Section.Core.ViewModels.Strands
         /// Null movability falls back to the movable text, so the tooltip is never empty.
         /// </summary>
         private string Tooltip(string whenMovable) => CoverMovability?.Match(
-            onMovable: () => whenMovable,
-            onMoving: () => Localization.ReinforcementCoverStrings.NoPositionInSection(Kind, RefusalCover, Footprint),
-            onFixed: () => Localization.ReinforcementCoverStrings.NoPositionNearThisBar(Kind, RefusalCover),
-            onFrozen: () => "The saw left this strand short of splitting cover to the sawn face. It was cast before the slab was sawn, so Fix cover leaves it where it is.") ?? whenMovable;
+            movable: () => whenMovable,
+            noPositionInSection: () => Localization.ReinforcementCoverStrings.NoPositionInSection(Kind, RefusalCover, Footprint),
+            noPositionNearThisBar: () => Localization.ReinforcementCoverStrings.NoPositionNearThisBar(Kind, RefusalCover),
+            castAtSawnFace: () => "The saw left this strand short of splitting cover to the sawn face. It was cast before the slab was sawn, so Fix cover leaves it where it is.") ?? whenMovable;
 
         public void SetPlacementFault(string tooltip)
         {

@@ -326,13 +326,13 @@ public sealed partial class SectionAnnotationsViewModel : ReactiveObject, IDispo
             _viewport.ZoomLevel,
             $"{topValue:0.#} mm", pairedMaxDim,
             DimensionSide.Right,
-            yOffsetInBounds: stagger);
+            additionalOffset: stagger);
         CentroidBottomDimensionLine = DimensionLineCalculator.Create(
             new Point2D(cx, cy), new Point2D(cx, 0.0),
             _viewport.ZoomLevel,
             $"{bottomValue:0.#} mm", pairedMaxDim,
             DimensionSide.Right,
-            yOffsetInBounds: stagger);
+            additionalOffset: stagger);
     }
 
     /// <summary>
@@ -363,13 +363,13 @@ public sealed partial class SectionAnnotationsViewModel : ReactiveObject, IDispo
             _viewport.ZoomLevel,
             $"{topValue:0.#} mm", dimThreshold,
             DimensionSide.Right,
-            yOffsetInBounds: 0.0);
+            additionalOffset: 0.0);
         CgBottomDimensionLine = DimensionLineCalculator.Create(
             new Point2D(cx, CentroidY), new Point2D(cx, 0.0),
             _viewport.ZoomLevel,
             $"{bottomValue:0.#} mm", dimThreshold,
             DimensionSide.Right,
-            yOffsetInBounds: 0.0);
+            additionalOffset: 0.0);
     }
 
     /// <summary>
@@ -441,12 +441,12 @@ public sealed partial class SectionAnnotationsViewModel : ReactiveObject, IDispo
             ? DimensionLineCalculator.Create(new Point2D(bounds.Width, 0.0), new Point2D(0.0, 0.0),
                 _viewport.ZoomLevel, $"{bounds.Width:F0} mm", sectionMaxDim,
                 DimensionSide.Left,
-                yOffsetInBounds: 0.0)
+                additionalOffset: 0.0)
             : DimensionLineCalculator.Create(
                 new Point2D(0.0, bounds.Height), new Point2D(bounds.Width, bounds.Height),
                 _viewport.ZoomLevel, $"{bounds.Width:F0} mm", sectionMaxDim,
                 DimensionSide.Left,
-                yOffsetInBounds: 0.0);
+                additionalOffset: 0.0);
 
         // Height: along the right face by default, but steered to the left face while a part hangs
         // past the right end; there it is staggered clear of the centroid dimensions.
@@ -454,12 +454,12 @@ public sealed partial class SectionAnnotationsViewModel : ReactiveObject, IDispo
             ? DimensionLineCalculator.Create(new Point2D(0.0, bounds.Height), new Point2D(0.0, 0.0),
                 _viewport.ZoomLevel, $"{bounds.Height:F0} mm", sectionMaxDim,
                 DimensionSide.Right,
-                yOffsetInBounds: CentroidDimensionsOnTheLeft() * DimensionLineConstants.CalculateCentroidStagger(sectionMaxDim))
+                additionalOffset: CentroidDimensionsOnTheLeft() * DimensionLineConstants.CalculateCentroidStagger(sectionMaxDim))
             : DimensionLineCalculator.Create(
                 new Point2D(bounds.Width, bounds.Height), new Point2D(bounds.Width, 0.0),
                 _viewport.ZoomLevel, $"{bounds.Height:F0} mm", sectionMaxDim,
                 DimensionSide.Left,
-                yOffsetInBounds: 0.0);
+                additionalOffset: 0.0);
     }
 
     /// <summary>
@@ -488,7 +488,7 @@ public sealed partial class SectionAnnotationsViewModel : ReactiveObject, IDispo
             new Point2D(xRightWeb, 0.0), new Point2D(xLeftWeb, 0.0),
             _viewport.ZoomLevel, $"{fw.WebWidth_mm:F0} mm", sectionMaxDim,
             DimensionSide.Left,
-            yOffsetInBounds: 0.0);
+            additionalOffset: 0.0);
 
         // Flange thickness: along the left face, staggered past the centroid dimensions and,
         // while the height dimension is on the left too, past that as well.
@@ -496,7 +496,7 @@ public sealed partial class SectionAnnotationsViewModel : ReactiveObject, IDispo
             new Point2D(0.0, bounds.Height), new Point2D(0.0, yFlangeTop),
             _viewport.ZoomLevel, $"{fw.FlangeThickness_mm:F0} mm", sectionMaxDim,
             DimensionSide.Right,
-            yOffsetInBounds: (CentroidDimensionsOnTheLeft() + (heightOnTheLeft ? 1 : 0)) * stagger);
+            additionalOffset: (CentroidDimensionsOnTheLeft() + (heightOnTheLeft ? 1 : 0)) * stagger);
     }
 
     /// <summary>
@@ -554,7 +554,7 @@ public sealed partial class SectionAnnotationsViewModel : ReactiveObject, IDispo
                 _viewport.ZoomLevel,
                 $"c/c {pitch.Pitch_mm:F0} mm", sectionMaxDim,
                 DimensionSide.Left,
-                yOffsetInBounds: bounds.Height - pitch.CenterY_mm)
+                additionalOffset: bounds.Height - pitch.CenterY_mm)
             : null;
     }
 

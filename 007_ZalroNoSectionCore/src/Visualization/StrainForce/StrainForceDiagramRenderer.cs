@@ -168,7 +168,7 @@ public static class StrainForceDiagramRenderer
         var flip = data.CompressionAtBottom;
 
         static SectionFigure Closed(IReadOnlyList<Point2D> r) =>
-            new SectionFigure.Path(r, Closed: true, Fill: true);
+            new SectionFigure.Path(r, IsClosed: true, IsFilled: true);
 
         // flip mirrors u about xCenter so the figure stays upright when turned.
         Point2D ToPanel((double U_mm, double Depth_mm) p) => new(
@@ -347,7 +347,7 @@ public static class StrainForceDiagramRenderer
         if (points.Count < 3)
             return null;
         // Absent strands widen the span by their radius so their circles stay inside the fit.
-        var uValues = points.Select(p => p.U_mm)
+        var uValues = points.Select(p => p.X_mm)
             .Concat(data.AbsentStrandPositions.SelectMany(strand =>
                 new[] { strand.U_mm - strand.Diameter_mm / 2, strand.U_mm + strand.Diameter_mm / 2 }))
             .ToList();
@@ -456,8 +456,8 @@ public static class StrainForceDiagramRenderer
                 .. hingePoints,
                 new(xBottom, yBottomStrain),
                 new(xn, yBottomStrain)],
-            Closed: true,
-            Fill: true);
+            IsClosed: true,
+            IsFilled: true);
 
         SectionFigure.Segment? naLine = null;
         // No zero-strain line is drawn when the strain includes creep and shrinkage.
@@ -568,7 +568,7 @@ public static class StrainForceDiagramRenderer
                 new(pressureRight + arrowPart, cy),
                 new(pressureRight, cy),
                 "c",
-                " = " + DisplayFormat.AsDesignValue(concrete.Force_kN, provider: null) + " kN",
+                " = " + DisplayFormat.AsDesignValue(concrete.Force_kN, culture: null) + " kN",
                 IsCompression: true,
                 IsStrand: false));
         }
@@ -585,7 +585,7 @@ public static class StrainForceDiagramRenderer
                 new Point2D(horizontal.X1, ly),
                 new Point2D(horizontal.X2, ly),
                 layer.IsStrand ? "p" : "s",
-                " = " + DisplayFormat.AsDesignValue(layer.Force_kN, provider: null) + " kN",
+                " = " + DisplayFormat.AsDesignValue(layer.Force_kN, culture: null) + " kN",
                 IsCompression: !layer.IsTension,
                 IsStrand: layer.IsStrand));
         }
@@ -929,16 +929,16 @@ public static class StrainForceDiagramRenderer
                     new(baseX, yBase2),
                     new(xTip, yBase2), .. interfaceStress, new(xBase, yEnd2), new(baseX, yEnd2),
                 ],
-                Closed: true,
-                Fill: true);
+                IsClosed: true,
+                IsFilled: true);
         }
 
         if (data.StressBlock.Type == StressBlockType.Rectangular)
         {
             return new(
                 [new(x, yBase), new(baseX, yBase), new(baseX, yEnd), new(x, yEnd)],
-                Closed: true,
-                Fill: true);
+                IsClosed: true,
+                IsFilled: true);
         }
 
         if (data.StressBlock.Type == StressBlockType.ParabolicRectangular && data.StressBlock.CurvePoints is { Count: > 0 } curve)
@@ -958,7 +958,7 @@ public static class StrainForceDiagramRenderer
                 points.Add(new(baseX + stress * blockWidth, yBase + y * (yEnd - yBase)));
             }
 
-            return new([.. points], Closed: true, Fill: true);
+            return new([.. points], IsClosed: true, IsFilled: true);
         }
 
         // Without a checked stress the triangle spans the whole block width; with one it is scaled
@@ -969,8 +969,8 @@ public static class StrainForceDiagramRenderer
                 new(data.CheckedStress is null ? x : baseX + data.StressBlock.MaxStress_MPa / StressReach(data) * blockWidth, yBase),
                 new(baseX, yEnd),
             ],
-            Closed: true,
-            Fill: true);
+            IsClosed: true,
+            IsFilled: true);
     }
 
     /// <summary>The depth where the strain line crosses zero inside the section, if any.</summary>

@@ -1,4 +1,4 @@
-using SectionFigure = ZalroNo.Section.Core.Cad.Shapes;
+using SectionFigure = ZalroNo.Section.Core.Visualization.SectionFigure;
 
 namespace ZalroNo.Section.Core.Visualization.StrainForce;
 

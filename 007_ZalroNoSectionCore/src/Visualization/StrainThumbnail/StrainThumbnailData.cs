@@ -52,7 +52,7 @@ public static class StrainThumbnailProjection
 
         // Both infinities and NaN skip the strain state, so strains stays null and the fallbacks
         // below apply.
-        var state = double.IsFinite(depthNA_mm)
+        var state = !ZalroNo.Section.Core.Services.UnboundedDepth.IsUnbounded_mm(depthNA_mm)
             ? section.GetUltimateStrainState(depthNA, theta)
             : null;
         // These are indexed by the rebar index, so their order must match
@@ -60,7 +60,7 @@ public static class StrainThumbnailProjection
         var strains = state?.Reinforcement;
         // With no strain state the extreme fibre is taken at the concrete ultimate strain.
         var extremeFibreStrain = state?.ExtremeFibreStrain ?? ε_cu;
-        var tensionPlateau = double.IsNegativeInfinity(depthNA_mm);
+        var tensionPlateau = depthNA_mm < 0 && ZalroNo.Section.Core.Services.UnboundedDepth.IsUnbounded_mm(depthNA_mm);
 
         // Bars: strain read from the strain state; without one, the plateau uses the ultimate tensile strain
         // and any other case the concrete ultimate strain.
@@ -73,7 +73,7 @@ public static class StrainThumbnailProjection
         // Finite depthNA → linear between the extreme fibre and the far fibre; tension plateau → a constant plane.
         var (strainAtExtreme, strainAtFarFibre) = tensionPlateau
             ? TensionPlateauPlane(bars)
-            : double.IsFinite(depthNA_mm) && depthNA_mm != 0
+            : !ZalroNo.Section.Core.Services.UnboundedDepth.IsUnbounded_mm(depthNA_mm) && depthNA_mm != 0
                 ? (extremeFibreStrain, extremeFibreStrain * (depthNA_mm - Ytop_mm) / depthNA_mm)
                 : (extremeFibreStrain, extremeFibreStrain);
 

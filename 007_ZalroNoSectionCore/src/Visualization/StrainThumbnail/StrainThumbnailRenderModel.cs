@@ -1,6 +1,5 @@
 namespace ZalroNo.Section.Core.Visualization.StrainThumbnail;
 
-using ZalroNo.Section.Core.Visualization.Figures;
 
 /// <summary>
 /// Strain members default to null when no strain diagram is drawn.

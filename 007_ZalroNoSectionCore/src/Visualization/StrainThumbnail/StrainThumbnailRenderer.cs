@@ -1,6 +1,7 @@
 using System.Windows;
 using ZalroNo.Section.Core.Models;
-using SectionFigure;
+using static ZalroNo.Section.Core.Visualization.SectionFigure;
+using ZalroNo.Section.Core.Visualization;
 
 namespace ZalroNo.Section.Core.Visualization.StrainThumbnail;
 
@@ -81,24 +82,24 @@ public static class StrainThumbnailRenderer
             .ToList();
 
         var silhouette = rings
-            .Select(ring => new global::SectionFigure.Path(ring, Closed: true, Filled: true))
+            .Select(ring => new SectionFigure.Path(ring, IsClosed: true, IsFilled: true))
             .ToList();
 
         var (strainProfile, compressionField, tensionField, zeroLine, strainTicks) =
             BuildStrainPanel(data, strainLeft, strainWidth, MapDepth);
 
         return new StrainThumbnailRenderModel(
-            Section: silhouette,
+            Silhouette: silhouette,
             CompressionZone: CompressionZone(data, silhouette, rings, scale, MapDepth),
             TensionZone: TensionZone(data, silhouette, rings, scale, MapDepth),
-            Rebar: Dots(data, ThumbnailBarKind.Rebar, scale, MapU, MapDepth),
-            Strand: Dots(data, ThumbnailBarKind.Strand, scale, MapU, MapDepth),
+            Rebars: Dots(data, ThumbnailBarKind.Rebar, scale, MapU, MapDepth),
+            Strands: Dots(data, ThumbnailBarKind.Strand, scale, MapU, MapDepth),
             NeutralAxis: NeutralAxisLine(data, silhouette, strainLeft + strainWidth, MapDepth),
             StrainProfile: strainProfile,
-            CompressionFieldUnderStrain: compressionField,
-            TensionFieldUnderStrain: tensionField,
+            StrainCompressionSide: compressionField,
+            StrainTensionSide: tensionField,
             StrainZeroLine: zeroLine,
-            StrainBarTicks: strainTicks);
+            BarStrainTicks: strainTicks);
     }
 
     // Horizontal extent of the rendered shape, taken over every silhouette loop with at least three points.
@@ -127,9 +128,9 @@ public static class StrainThumbnailRenderer
     }
 
     // The compression block: from the extreme compression fibre down to the neutral axis.
-    private static IReadOnlyList<global::SectionFigure.Path> CompressionZone(
+    private static IReadOnlyList<SectionFigure.Path> CompressionZone(
         StrainThumbnailData data,
-        IReadOnlyList<global::SectionFigure.Path> silhouette,
+        IReadOnlyList<SectionFigure.Path> silhouette,
         IReadOnlyList<IReadOnlyList<Point2D>> rings,
         double scale,
         Func<double, double> mapDepth)
@@ -137,7 +138,7 @@ public static class StrainThumbnailRenderer
         // The negated test also rejects NaN.
         if (!(data.DepthNA_mm > 0))
         {
-            return Array.Empty<global::SectionFigure.Path>();
+            return Array.Empty<SectionFigure.Path>();
         }
 
         // With the neutral axis at or below the far edge, the whole section is compressed, so no
@@ -155,9 +156,9 @@ public static class StrainThumbnailRenderer
 
     // The working-concrete block: from the neutral axis down to the concrete working depth, bounded by
     // the section's far edge.
-    private static IReadOnlyList<global::SectionFigure.Path> TensionZone(
+    private static IReadOnlyList<SectionFigure.Path> TensionZone(
         StrainThumbnailData data,
-        IReadOnlyList<global::SectionFigure.Path> silhouette,
+        IReadOnlyList<SectionFigure.Path> silhouette,
         IReadOnlyList<IReadOnlyList<Point2D>> rings,
         double scale,
         Func<double, double> mapDepth)
@@ -167,7 +168,7 @@ public static class StrainThumbnailRenderer
         var bottom = Math.Min(data.ConcreteWorkingDepth_mm, data.SectionDepth_mm);
         if (!(bottom > top))
         {
-            return Array.Empty<global::SectionFigure.Path>();
+            return Array.Empty<SectionFigure.Path>();
         }
 
         if (top == 0 && bottom == data.SectionDepth_mm)
@@ -197,7 +198,7 @@ public static class StrainThumbnailRenderer
 
     private static Segment? NeutralAxisLine(
         StrainThumbnailData data,
-        IReadOnlyList<global::SectionFigure.Path> silhouette,
+        IReadOnlyList<SectionFigure.Path> silhouette,
         double strainRight,
         Func<double, double> mapDepth)
     {
@@ -218,8 +219,8 @@ public static class StrainThumbnailRenderer
     // Strain profile beside the section, on the section's depth scale. Positive (compressive) strain lies
     // to the right of the zero-strain line, tension to its left; a profile that straddles zero is split at
     // the crossing into a compression field and a tension field.
-    private static (global::SectionFigure.Path? Profile, global::SectionFigure.Path? CompressionField,
-        global::SectionFigure.Path? TensionField, Segment? ZeroLine, IReadOnlyList<Segment> Ticks)
+    private static (SectionFigure.Path? Profile, SectionFigure.Path? CompressionField,
+        SectionFigure.Path? TensionField, Segment? ZeroLine, IReadOnlyList<Segment> Ticks)
         BuildStrainPanel(
             StrainThumbnailData data,
             double left,
@@ -276,8 +277,8 @@ public static class StrainThumbnailRenderer
         return (profile, compressionField, tensionField, zeroLine, ticks);
     }
 
-    private static (global::SectionFigure.Path? CompressionField, global::SectionFigure.Path? TensionField) SplitAtZeroStrain(
-        global::SectionFigure.Path profile,
+    private static (SectionFigure.Path? CompressionField, SectionFigure.Path? TensionField) SplitAtZeroStrain(
+        SectionFigure.Path profile,
         double near,
         double far,
         Point2D nearOnZero,
@@ -310,5 +311,5 @@ public static class StrainThumbnailRenderer
         return near > 0 ? (nearSide, farSide) : (farSide, nearSide);
     }
 
-    private static global::SectionFigure.Path Filled(params Point2D[] points) => new(points, Closed: true, Filled: true);
+    private static SectionFigure.Path Filled(params Point2D[] points) => new(points, IsClosed: true, IsFilled: true);
 }

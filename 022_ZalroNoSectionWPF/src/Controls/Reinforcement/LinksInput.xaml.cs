@@ -58,7 +58,7 @@ public partial class LinksInput : ReactiveUserControl<ShearReinforcementViewMode
             this.WhenAnyValue(x => x.ViewModel.CoverKind)
                 .Subscribe(kind =>
                 {
-                    RequiredCoverText.Visibility = (kind == LinkCoverKind.Nominal).ToVisibility();
+                    RequiredCoverText.Visibility = (kind == LinkCoverKind.Required).ToVisibility();
                     CustomCoverNumberBox.Visibility = (kind == LinkCoverKind.Custom).ToVisibility();
                 })
                 .DisposeWith(disposables);

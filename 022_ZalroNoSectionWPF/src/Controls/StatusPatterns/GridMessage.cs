@@ -21,7 +21,7 @@ public sealed class GridMessage : Control
     /// </summary>
     public static readonly DependencyProperty SeverityProperty = DependencyProperty.Register(
         nameof(Severity), typeof(StatusSeverity), typeof(GridMessage),
-        new FrameworkPropertyMetadata(StatusSeverity.Caution));
+        new FrameworkPropertyMetadata(StatusSeverity.Warning));
 
     /// <summary>
     /// Coercion stores an empty string as null, so Message never reads back as an empty string.

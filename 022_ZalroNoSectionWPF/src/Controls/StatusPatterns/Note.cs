@@ -23,7 +23,7 @@ public sealed class Note : Control
 {
     public static readonly DependencyProperty SeverityProperty = DependencyProperty.Register(
         nameof(Severity), typeof(StatusSeverity), typeof(Note),
-        new FrameworkPropertyMetadata(StatusSeverity.Information));
+        new FrameworkPropertyMetadata(StatusSeverity.Info));
 
     public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
         nameof(Text), typeof(string), typeof(Note),

@@ -301,7 +301,7 @@ public partial class GeometryViewModel : RoutableViewModelBase, IDisposable
             {
                 // Imports are tracked under the same event name as picked sections, tagged with
                 // the shape's display name.
-                _telemetryService?.TrackFeatureUsage("SectionType.Selected", new Dictionary<string, string>{["Type"] = result.Section.Geometry.Shape.DisplayName()});
+                _telemetryService?.TrackFeatureUsage("SectionType.Selected", new Dictionary<string, string>{["Type"] = SectionShapes.DisplayName(result.Section.Geometry.Shape)});
                 stateStore.SwitchToImportedSection(result.Section, result.FileName);
             }).DisposeWith(_subscriptions);
         }
@@ -323,7 +323,7 @@ public partial class GeometryViewModel : RoutableViewModelBase, IDisposable
                             // No stated outline means a plain parametric switch, carrying the
                             // picker's parametric geometry.
                             case null:
-                                stateStore.SwitchSectionType(p.Shape.DisplayName(), null, pick.ParametricGeometry);
+                                stateStore.SwitchSectionType(SectionShapes.DisplayName(p.Shape), null, pick.ParametricGeometry);
                                 break;
                             case StatedOutlineCommit.Typed(var typed):
                                 stateStore.SwitchToStatedOutline(typed);
@@ -533,7 +533,7 @@ public partial class GeometryViewModel : RoutableViewModelBase, IDisposable
     private ScalarField<double?> BindDimension(string propertyName, Dimension dimension,
         Func<double?, EditDescriptor> edit) => _binder.Value(propertyName,
         (_, to) => edit(to),
-        DispatchMode.Debounced,
+        DispatchMode.Throttled,
         dimension.Get,
         (g, v) => v is { } value ? dimension.Set(g, value) : g,
         DimensionTolerance);
@@ -694,22 +694,22 @@ public partial class GeometryViewModel : RoutableViewModelBase, IDisposable
     private static bool IsTSectionType(SectionShape shape) => shape switch
     {
         SectionShape.TSection or SectionShape.InvertedT => true,
-        SectionShape.Custom or SectionShape.Rectangular or SectionShape.Circle or SectionShape.SlabStrip or SectionShape.HollowCore or SectionShape.Girder => false,
+        SectionShape.CustomOutline or SectionShape.Rectangular or SectionShape.Circular or SectionShape.SlabStrip or SectionShape.HollowCore or SectionShape.IGirder => false,
         _ => throw new SwitchExpressionException(shape)
     };
 
     private static bool IsCircularType(SectionShape shape) => shape switch
     {
-        SectionShape.Circle => true,
-        SectionShape.Custom or SectionShape.Rectangular or SectionShape.TSection or SectionShape.InvertedT or SectionShape.SlabStrip or SectionShape.HollowCore or SectionShape.Girder => false,
+        SectionShape.Circular => true,
+        SectionShape.CustomOutline or SectionShape.Rectangular or SectionShape.TSection or SectionShape.InvertedT or SectionShape.SlabStrip or SectionShape.HollowCore or SectionShape.IGirder => false,
         _ => throw new SwitchExpressionException(shape)
     };
 
     private static bool IsSlabStripType(SectionShape shape) => shape switch
     {
         SectionShape.SlabStrip => true,
-        SectionShape.Custom or SectionShape.Rectangular or SectionShape.Circle or SectionShape.TSection
-            or SectionShape.InvertedT or SectionShape.HollowCore or SectionShape.Girder => false,
+        SectionShape.CustomOutline or SectionShape.Rectangular or SectionShape.Circular or SectionShape.TSection
+            or SectionShape.InvertedT or SectionShape.HollowCore or SectionShape.IGirder => false,
         _ => throw new SwitchExpressionException(shape)
     };
 
@@ -717,9 +717,9 @@ public partial class GeometryViewModel : RoutableViewModelBase, IDisposable
     /// to offer.</summary>
     private static bool HasNoTypedDimensionsFor(SectionShape shape) => shape switch
     {
-        SectionShape.Custom => true,
-        SectionShape.Rectangular or SectionShape.Circle or SectionShape.TSection or SectionShape.InvertedT
-            or SectionShape.SlabStrip or SectionShape.HollowCore or SectionShape.Girder => false,
+        SectionShape.CustomOutline => true,
+        SectionShape.Rectangular or SectionShape.Circular or SectionShape.TSection or SectionShape.InvertedT
+            or SectionShape.SlabStrip or SectionShape.HollowCore or SectionShape.IGirder => false,
         _ => throw new SwitchExpressionException(shape)
     };
 

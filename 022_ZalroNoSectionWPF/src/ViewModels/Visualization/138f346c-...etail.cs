@@ -181,7 +181,7 @@ internal static class LoadCaseMarkerBuckets
         // Band the utilisation rate against the warning and failure thresholds.
         switch (UtilizationMath.GetUtilizationStatus(utilization, warningThreshold, failureThreshold))
         {
-            case UtilizationStatus.Failing: failing.Add(point); break;
+            case UtilizationStatus.Failure: failing.Add(point); break;
             case UtilizationStatus.Warning: warning.Add(point); break;
             // Every status other than Failing or Warning lands in Safe.
             default: safe.Add(point); break;

@@ -539,8 +539,8 @@ public partial class AnalysisChartsViewModel : ReactiveObject, IDisposable, INot
                     ? new[] { 1, 2, 3, 4 }
                     : diagramSet switch
                     {
-                        InteractionDiagramSet.MxNOnly => new[] { 1, 2 },
-                        InteractionDiagramSet.MyNOnly => new[] { 0, 2 },
+                        InteractionDiagramSet.MxOnly => new[] { 1, 2 },
+                        InteractionDiagramSet.MyOnly => new[] { 0, 2 },
                         _ => Array.Empty<int>(),
                     };
                 // Without capacity reinforcement the 3D and M-kappa tabs are hidden too. For
@@ -1236,7 +1236,7 @@ public partial class AnalysisChartsViewModel : ReactiveObject, IDisposable, INot
     private bool SelectedCaseShowsCapacity()
     {
         var limitState = SelectedLoadCase?.LimitState;
-        return limitState is LimitState.ULS_Fundamental or LimitState.ULS_Accidental or LimitState.ULS_Seismic;
+        return limitState is LimitState.ULS or LimitState.ACC;
     }
 
     /// <summary>Place or clear one chart's capacity point. A projection at the origin is not drawn.</summary>
@@ -1427,11 +1427,11 @@ public partial class AnalysisChartsViewModel : ReactiveObject, IDisposable, INot
 
     // ── Popout Commands ──
     [ReactiveCommand]
-    private void PopOutMxN() => _popoutWindowService.PopOut(PopoutContentType.MxN);
+    private void PopOutMxN() => _popoutWindowService.PopOut(PopoutContentType.MxNChart, null);
 
     [ReactiveCommand]
-    private void PopOutMyN() => _popoutWindowService.PopOut(PopoutContentType.MyN);
+    private void PopOutMyN() => _popoutWindowService.PopOut(PopoutContentType.MyNChart, null);
 
     [ReactiveCommand]
-    private void PopOutMxMy() => _popoutWindowService.PopOut(PopoutContentType.MxMy);
+    private void PopOutMxMy() => _popoutWindowService.PopOut(PopoutContentType.MxMyChart, null);
 }

@@ -164,7 +164,7 @@ internal static class ChartLabelDeclutter
 			// Collected only inside a measure pass, so nothing accumulates between resolves.
 			if (!Collectors.TryGetValue(point.Context.Chart, out var collector) || !collector.IsCollecting) return;
 
-			label.CompleteTransition(BaseLabelGeometry.XProperty, BaseLabelGeometry.YProperty);
+			label.CompleteTransition(nameof(BaseLabelGeometry.X), nameof(BaseLabelGeometry.Y));
 			var size = label.Measure();
 			// The label's X and Y are its centre. A 40×12 label at (100, 50) gives the rectangle
 			// (80, 44, 40, 12).
@@ -257,7 +257,7 @@ internal static class ChartLabelDeclutter
 		{
 			label.Opacity = 0;
 			// Completed at once, so the label vanishes rather than fading.
-			label.CompleteTransition(BaseLabelGeometry.OpacityProperty);
+			label.CompleteTransition(nameof(BaseLabelGeometry.Opacity));
 			collector.HiddenUnderCard.Add(label);
 		}
 		// Checked after the card pass, so an empty frame still shows again every hidden label.
@@ -289,7 +289,7 @@ internal static class ChartLabelDeclutter
 				(float)(desired.X + delta.X + desired.Width / 2d),
 				(float)(desired.Y + delta.Y + desired.Height / 2d));
 			// Snaps to the new position rather than animating from the paint's.
-			label.CompleteTransition(BaseLabelGeometry.XProperty, BaseLabelGeometry.YProperty);
+			label.CompleteTransition(nameof(BaseLabelGeometry.X), nameof(BaseLabelGeometry.Y));
 		}
 	}
 
@@ -299,7 +299,7 @@ internal static class ChartLabelDeclutter
 		foreach (var label in collector.HiddenUnderCard.Where(l => !stillUnderCard.Contains(l)).ToList())
 		{
 			label.Opacity = 1;
-			label.CompleteTransition(BaseLabelGeometry.OpacityProperty);
+			label.CompleteTransition(nameof(BaseLabelGeometry.Opacity));
 			collector.HiddenUnderCard.Remove(label);
 		}
 	}

@@ -1,5 +1,4 @@
 using ZalroNo.Section.WPF.Theming;
-using ZalroNo.UI.Visualization.WPF;
 using LiveChartsCore.Drawing;
 
 namespace ZalroNo.Section.WPF.ViewModels.Visualization;

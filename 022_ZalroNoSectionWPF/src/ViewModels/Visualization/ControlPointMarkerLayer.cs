@@ -37,12 +37,12 @@ internal sealed class ControlPointMarkerLayer
     /// </summary>
     public static readonly EnvelopeControlPointKind[] Kinds =
     [
-        EnvelopeControlPointKind.PureCompression,
-        EnvelopeControlPointKind.MaximumCompression,
-        EnvelopeControlPointKind.ZeroTension,
+        EnvelopeControlPointKind.CompressionTip,
+        EnvelopeControlPointKind.TruncationExtreme,
+        EnvelopeControlPointKind.TendonDecompression,
         EnvelopeControlPointKind.Balanced,
-        EnvelopeControlPointKind.KCompressionTensionTransition,
-        EnvelopeControlPointKind.PureTension,
+        EnvelopeControlPointKind.PureBending,
+        EnvelopeControlPointKind.TensionTip,
     ];
 
     /// <summary>
@@ -176,7 +176,7 @@ internal sealed class ControlPointMarkerLayer
             DataLabelsPadding = ChartLabelPlate.Padding,
             DataLabelsPosition = kind is
                 EnvelopeControlPointKind.Balanced
-                or EnvelopeControlPointKind.KCompressionTensionTransition
+                or EnvelopeControlPointKind.PureBending
                 ? DataLabelsPosition.Middle
                 : DataLabelsPosition.Right,
             DataLabelsFormatter = p => p.Model!.Name,
@@ -190,7 +190,7 @@ internal sealed class ControlPointMarkerLayer
         };
         // Registers the labels with the declutter solve, so their placement is settled there
         // rather than fixed by DataLabelsPosition alone.
-        ChartLabelDeclutter.Track(series, LabelMobility.Tangential, 0, ChartLabelRole.Free);
+        ChartLabelDeclutter.Track(series, LabelMobility.Anchored, 0, ChartLabelRole.Free);
         return series;
     }
 }

@@ -98,7 +98,7 @@ internal sealed class InteractionChartSeriesFactory(ISectionChartTheme theme)
         };
 
         ChartLabelDeclutter.Track(value,
-            LabelMobility.Draggable,
+            LabelMobility.MovableAnchor,
             2,
             ChartLabelRole.DesignForce);
 

@@ -122,7 +122,7 @@ internal static class InteractionMarkerSeries
         // The plate is reapplied on every measure pass, and only to points that have a label.
         series.PointMeasured += point => { if (point.Label is { } label) ChartLabelPlate.Apply(label, theme); };
         // Each call registers a new series, so each AppendRay call adds another tracked entry.
-        ChartLabelDeclutter.Track(series, LabelMobility.Yieldable, 1, ChartLabelRole.CapacityPoint);
+        ChartLabelDeclutter.Track(series, LabelMobility.Mobile, 1, ChartLabelRole.CapacityPoint);
         return series;
     }
 

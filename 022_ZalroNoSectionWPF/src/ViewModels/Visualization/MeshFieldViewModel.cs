@@ -55,16 +55,19 @@ public partial class MeshFieldViewModel : ReactiveObject, IDisposable
     public MeshFieldViewModel(
         IConcreteSectionProvider sectionProvider,
         IStressResultsProvider stressResults,
-        ISectionMeshProvider meshProvider,
+        IObservable<LoadCombinationState?> selectedLoadCase,
+        IObservable<bool> meshTabSelected,
         IAppSettingsService appSettings)
     {
-        var loadCaseChanged = sectionProvider.CurrentLoadCase.Changes
-            .Select(_ => Unit.Default);
+        // Showing the Mesh tab again redraws the field for what is current now.
+        var loadCaseChanged = selectedLoadCase
+            .Select(_ => Unit.Default)
+            .Merge(meshTabSelected.Where(selected => selected).Select(_ => Unit.Default));
         var kindChanged = this.WhenAnyValue(x => x.Kind)
             .Select(_ => Unit.Default);
-        var sectionChanged = sectionProvider.CurrentSection.Changes
+        var sectionChanged = sectionProvider.Section
             .Select(_ => Unit.Default);
-        var computedResultsChanged = stressResults.CurrentResults.Changes
+        var computedResultsChanged = stressResults.StressResults
             .Select(_ => Unit.Default);
         // Any settings change triggers a redraw, not only the compression-only setting.
         var compressionOnlyChanged = appSettings.Changed
@@ -85,11 +88,6 @@ public partial class MeshFieldViewModel : ReactiveObject, IDisposable
             })
             .DisposeWith(_subscriptions);
 
-        // Explicit refresh: marks the draw owed only.
-        Owed.RefreshRequested.Select(_ => Unit.Default)
-            .Subscribe(_ => Owed.Requested())
-            .DisposeWith(_subscriptions);
-
         // Every trigger starts a new draw. Switch drops a draw still computing, so only the latest
         // trigger's result is applied. The ticket is taken when the trigger fires, and it is
         // flagged by whether neither the section nor the results were in flight at that moment.
@@ -100,7 +98,7 @@ public partial class MeshFieldViewModel : ReactiveObject, IDisposable
                 section: sectionProvider.CurrentSection.Ghost,
                 sectionInFlight: sectionProvider.CurrentSection.InFlight,
                 results: stressResults.CurrentResults.Ghost))
-            .WithLatestFrom(sectionProvider.CurrentLoadCase, (x, loadCase) => (x.ticket, x.kind, loadCase, x.section, x.sectionInFlight, x.results))
+            .WithLatestFrom(selectedLoadCase, (x, loadCase) => (x.ticket, x.kind, loadCase, x.section, x.sectionInFlight, x.results))
             .Select(x => Observable.Defer(() => Draw(x.kind, x.loadCase, x.section, x.sectionInFlight, x.results)).Select(t => (t.Drawing, t.Message, t.Hold, x.ticket)))
             .Switch()
             .ObserveOn(RxSchedulers.MainThreadScheduler)
@@ -121,7 +119,7 @@ public partial class MeshFieldViewModel : ReactiveObject, IDisposable
         // WhenAnyValue emits once on subscribe, so the restored values are written back once
         // straight away.
         this.WhenAnyValue(x => x.Kind, x => x.ShowMeshEdges)
-            .Subscribe(_ => appSettings.SetMeshFieldViewAsync(new MeshFieldViewSettings
+            .Subscribe(_ => appSettings.SetMeshFieldView(new MeshFieldViewSettings
             {
                 Field = Kind,
                 ShowMeshEdges = ShowMeshEdges,

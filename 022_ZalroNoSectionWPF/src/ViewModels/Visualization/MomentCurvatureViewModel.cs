@@ -12,6 +12,7 @@ using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
 using ZalroNo.Section.DomainObjects.Formatting;
 using ZalroNo.UI.Charts.Factories;
 using ZalroNo.Section.WPF.Charts;
+using ZalroNo.Section.WPF.Theming;
 using LiveChartsCore;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.Drawing;

@@ -580,7 +580,7 @@ public partial class MxMyN3DViewModel : ReactiveObject, IDisposable, INotifyDisp
     [ReactiveCommand]
     private void PopOut()
     {
-        _popoutWindowService.PopOut(PopoutContentType.MxMyN3DUtilization);
+        _popoutWindowService.PopOut(PopoutContentType.MxMyN3D, null);
     }
 
     public event EventHandler? Disposed;

@@ -1,9 +1,7 @@
-using ZalroNo.Section.Core.Contributions;
 using ZalroNo.Section.Core.Models;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Visualization;
 using ZalroNo.Section.WPF.Helpers;
-using ZalroNo.Section.WPF.Helpers.Diagrams;
 
 
 namespace ZalroNo.Section.WPF.ViewModels.Visualization

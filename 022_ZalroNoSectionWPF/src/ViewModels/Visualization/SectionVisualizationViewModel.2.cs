@@ -10,27 +10,22 @@ using System.Reactive.Subjects;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using ZalroNo.Desktop.Contracts;
 using ZalroNo.Desktop.Reactive;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.Core.Extensions;
 using ZalroNo.Section.Core.Loads;
 using ZalroNo.Section.Core.Models;
 using ZalroNo.Section.Core.Models.DesignChecks;
-using ZalroNo.Section.Core.Models.Streaming;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Bending;
 using ZalroNo.Section.Core.State;
-using ZalroNo.Section.Core.Stateful;
-using ZalroNo.Section.Core.Utils;
 using ZalroNo.Section.Core.ViewModels;
 using ZalroNo.Section.Core.ViewModels.LoadCases;
 using ZalroNo.Section.Core.ViewModels.Visualization;
 using ZalroNo.Section.Core.Validation;
 using ZalroNo.Section.Core.Visualization;
 using ZalroNo.Section.Core.Visualization.StrainForce;
-using ZalroNo.Section.Core.Visualization.Streaming;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Common;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
@@ -41,14 +36,10 @@ using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Section.DomainObjects.Materials;
 using ZalroNo.Section.WPF.Helpers;
-using ZalroNo.Section.WPF.Models;
 using Splat;
-using ZalroNo.Section.WPF.Rendering;
 using ZalroNo.Section.WPF.Services;
-using ZalroNo.Section.WPF.ViewModels.Strandpattern;
 using ZalroNo.Telemetry;
 using DynamicData;
-using DynamicData.Annotations;
 using ReactiveUI;
 using UnitsNet.Units;
 using ZalroNo.UI;
@@ -128,9 +119,9 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
         var geometryChanges = new Subject<Unit>();
 
         Viewport = new SectionViewportViewModel(
-            geometryChanged: geometryChanges,
-            contributeFitItems: ContributeActiveTabFitItems,
-            clock: CompositionTargetFrameClock.Instance);
+            refitTriggers: geometryChanges,
+            contributeAnnotations: ContributeActiveTabFitItems,
+            frameClock: CompositionTargetFrameClock.Instance);
 
         Annotations = new SectionAnnotationsViewModel(Viewport);
         _subscriptions.Add(Annotations);
@@ -500,10 +491,10 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
               .Select(g => g.Match(
                   rectangular: _ => HollowCoreCoreDimensions.None,
                   circular: _ => HollowCoreCoreDimensions.None,
-                  t: _ => HollowCoreCoreDimensions.None,
+                  tSection: _ => HollowCoreCoreDimensions.None,
                   invertedT: _ => HollowCoreCoreDimensions.None,
                   slabStrip: _ => HollowCoreCoreDimensions.None,
-                  girder: _ => HollowCoreCoreDimensions.None,
+                  iGirder: _ => HollowCoreCoreDimensions.None,
                   hollowCore: HollowCoreCoreDimensions.For,
                   customOutline: _ => HollowCoreCoreDimensions.None))
               .ObserveOn(RxSchedulers.MainThreadScheduler)
@@ -554,68 +545,74 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
                         if (x.SelectedLoadCase is null || x.section is null ||
                             x.SelectedLoadCase.HasNoAxialOrMomentDemand)
                         {
-                            return Observable.Return(new StrainForcePass(
-                                new StrainForceDiagramState.AwaitingInput(
-                                    "Select a load case to view the strain and force diagram")));
+                            return Settled(new StrainForceDiagramState.AwaitingInput(
+                                "Select a load case to view the strain and force diagram"));
                         }
 
-                        // Only these outlines are drawn directly. Inverted-T, hollow-core and
-                        // custom outlines get a diagram only when the analysed section comes from
-                        // the crack mesh.
-                        var active = x.section.Match(
-                            rectangular: _ => true,
-                            t: _ => true,
-                            invertedT: _ => false,
-                            slabStrip: _ => true,
-                            girder: _ => true,
-                            circular: _ => true,
-                            hollowCore: _ => false,
-                            customOutline: _ => false);
+                        var loadCase = x.SelectedLoadCase;
+                        var section = x.section;
+                        var bars = x.barsToDraw;
 
-                        if ((active || x.section?.MeshSource is MeshSource.Crack) &&
-                            x.SelectedLoadCase is not null &&
-                            !x.SelectedLoadCase.HasNoAxialOrMomentDemand)
+                        // There is no discard arm, so a new StrainForceView case throws
+                        // SwitchExpressionException here until it gets its own arm.
+                        return StrainForceDiagramService.ViewOf(section, x.rest.Item3, loadCase, x.rest.Item8) switch
                         {
-                            var section = x.section;
+                            StrainForceView.Staged staged => SettledTask(() => new StrainForcePass.Settled(
+                                staged.Draw(x.rest.Item4, x.rest.Item5, x.memberType, bars) switch
+                                {
+                                    StagedStrainForceDiagram.Drawn drawn =>
+                                        new StrainForceDiagramState.Drawn(drawn.Data),
+                                    StagedStrainForceDiagram.NoDemand =>
+                                        new StrainForceDiagramState.AwaitingInput("Enter forces to view the strain and force diagram"),
+                                    StagedStrainForceDiagram.WaitingOn waiting =>
+                                        new StrainForceDiagramState.AwaitingInput(waiting.Reason),
+                                    StagedStrainForceDiagram.PastTheTensileStrength =>
+                                        new StrainForceDiagramState.Withheld(
+                                            "The staged stresses exceed the tensile strength of a concrete, so the uncracked reading does not hold."),
+                                }, null)),
+                            StrainForceView.AtCharacteristic at => SettledTask(() => new StrainForcePass.Settled(
+                                StrainForceDiagramState.Of(at.Draw(x.memberType, x.rest.Item1, bars, x.controlling, x.rest.Item2), loadCase),
+                                null)),
+                            StrainForceView.WithheldAtCharacteristic => Settled(CrackedDiagramNotComputed),
+                            StrainForceView.AwaitingTheRun => Observable.Return<StrainForcePass>(new StrainForcePass.Hold()),
+                            StrainForceView.OnTheSection => OnTheSection(),
+                        };
 
-                            // Stress results are passed only when the evaluated map exists. The
-                            // case's own stress result is looked up here, and is null when the
-                            // case has none.
-                            var request = new StrainForceDrawingRequest(
-                                section,
-                                x.SelectedLoadCase,
-                                x.memberType,
-                                x.barsToDraw,
-                                x.controlling,
-                                x.rest.Item1,
-                                x.rest.Item4,
-                                x.rest.Item3,
-                                x.rest.Item2,
-                                x.rest.Item5,
-                                x.rest.Item7?.Evaluate(x.SelectedLoadCase)?.Result,
-                                x.rest.Item6 is null ? null : x.rest.Item7);
+                        IObservable<StrainForcePass> OnTheSection()
+                        {
+                            StressAnalysisResult? slsStress = null;
+                            if (loadCase.LimitState.IsSls())
+                            {
+                                // A withheld case has no cracked diagram; a missing stress result
+                                // holds the current diagram until the stresses arrive.
+                                if (x.rest.Item7?.IsWithheld(loadCase.Id) ?? false)
+                                    return Settled(CrackedDiagramNotComputed);
+                                if (x.rest.Item6 == null || !x.rest.Item6.TryGetValue(loadCase.Id, out slsStress))
+                                    return Observable.Return<StrainForcePass>(new StrainForcePass.Hold());
+                            }
 
-                            var evaluation = _sectionProvider.Evaluate(request);
+                            return SettledTask(() =>
+                            {
+                                // At an ULS case the applied moment's direction is traced to the
+                                // section's M_Rd; a direction with no moment resistance has no
+                                // failure state to draw.
+                                bool tracesUntilCapacity = loadCase.LimitState is LimitState.ULS or LimitState.ACC;
+                                CompressionZoneProjection? projection = tracesUntilCapacity
+                                    ? CompressionZoneProjection.FromUls(section, loadCase, x.memberType,
+                                        x.rest.Item1, x.controlling, x.rest.Item2)
+                                    : null;
+                                if (tracesUntilCapacity && projection is null)
+                                    return new StrainForcePass.Settled(new StrainForceDiagramState.Withheld(
+                                        "With N held at the design value, the section has no moment resistance in the direction of the applied moment, so there is no failure state to draw."), null);
 
-                            // The Evaluating state shows first, with the evaluation's deadline.
-                            // The first non-null drawing then replaces it and ends the pass. A
-                            // newer trigger drops the pass through Switch before any drawing
-                            // arrives.
-                            return evaluation.Drawing
-                                .Select(drawing => StrainForceDiagramState.From(drawing))
-                                .Where(d => d is not null)
-                                .Take(1)
-                                .StartWith((StrainForceDiagramState)new StrainForceDiagramState.Evaluating(
-                                    "Evaluating…", StrainForceActionState.From(evaluation.Deadline)))
-                                .Select(drawing => new StrainForcePass(drawing!))
-                                .FinallyDrop(evaluation);
+                                return new StrainForcePass.Settled(
+                                    StrainForceDiagramState.Of(
+                                        StrainForceDiagramService.Compute(section, loadCase, x.memberType,
+                                            x.rest.Item1, bars, x.controlling, x.rest.Item2, slsStress),
+                                        loadCase),
+                                    projection?.CapacityPoint);
+                            });
                         }
-
-                        // Unsupported outlines get an explicit unavailable state, so a previous
-                        // diagram is never left on screen for the new case.
-                        return Observable.Return(new StrainForcePass(
-                            new StrainForceDiagramState.Unavailable(
-                                "Strain and force diagram unavailable for this load case")));
                     })
                     .Select(pass => (pass, x.ticket)))
                 .Switch()
@@ -638,7 +635,7 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
                         .StartWith(designCheckRunProvider.Current)
                         .Select(c => c.Ghost?.Rich.Cracking)
                         .DistinctUntilChanged(),
-                    (diagram, cracking) => diagram.SlsVerdictLabels(cracking))
+                    (diagram, cracking) => SlsVerdictLabels.Project((diagram as StrainForceDiagramState.Drawn)?.Data.Stage, cracking))
                 .DistinctUntilChanged()
                 .ObserveOn(RxSchedulers.MainThreadScheduler)
                 .Subscribe(labels =>
@@ -689,12 +686,12 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
             .ToProperty(this, x => x.ShowForceArrows, scheduler: null)
             .DisposeWith(_subscriptions);
 
-        // Rest is the arrows' visible state, and Hidden removes them.
+        // All is the arrows' visible state, and None removes them.
         _subscriptions.Add(
             this.WhenAnyValue(x => x.ShowForceArrows)
                 .Subscribe(on => ForceArrowVisibility = on
-                    ? ForceArrowVisibility.Rest
-                    : ForceArrowVisibility.Hidden));
+                    ? ForceArrowVisibility.All
+                    : ForceArrowVisibility.None));
 
         // A selected basic-load id that no longer matches any load, as well as no selection, gives
         // zero forces.

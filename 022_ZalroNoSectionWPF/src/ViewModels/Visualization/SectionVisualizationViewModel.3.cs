@@ -11,13 +11,7 @@ using ZalroNo.Section.Analysis;
 using ZalroNo.Section.Core.ViewModels.Visualization;
 using System.Windows;
 using ZalroNo.Section.Core.Models;
-using ZalroNo.Section.Core.Operations.Commands;
-using ZalroNo.Section.Core.Operations.Undo;
 using ZalroNo.Section.Core.Projections;
-using ZalroNo.Section.Core.ViewModels.Common;
-using ZalroNo.Section.Core.ViewModels.Features;
-using ZalroNo.Section.Core.ViewModels.Primitives;
-using ZalroNo.Section.Core.ViewModels.Tools;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Telemetry;
 using ZalroNo.Section.Core.State;
@@ -27,16 +21,12 @@ using ZalroNo.Section.DesignCodes.Common;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.Geometry;
-using ZalroNo.Section.Materials.Models.Concrete;
 using ZalroNo.Section.WPF.Helpers;
 using ZalroNo.Section.WPF.Services;
-using ZalroNo.Section.WPF.Services.ShapeCreation;
 using Microsoft.Extensions.Logging;
 using ZalroNo.UI;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using ZalroNo.Section.WPF.Services.Telemetry;
-using ZalroNo.Desktop.Telemetry;
 
 using System.Reactive;
 namespace ZalroNo.Section.WPF.ViewModels.Visualization;
@@ -82,7 +72,7 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
     /// The popped-out view receives the index of the currently selected tab.
     /// </summary>
     [ReactiveCommand]
-    private void PopOut() => _popoutWindowService.PopOut(PopoutContentType.Section, SelectedTabIndex);
+    private void PopOut() => _popoutWindowService.PopOut(PopoutContentType.SectionVisualization, SelectedTabIndex);
 
     private void UpdateVisualization(CPGeom geom, bool isSlab)
     {
@@ -285,7 +275,7 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
 
         var placements = prestressing.Layout
             .ResolvePlacements(sectionWidth)
-            .Select(p => new StrandPlacement(p.X, p.Y, p.Diameter))
+            .Select(p => new StrandPlacement(p.X, p.Y, EquivalentDiameter.Of(UnitsNet.Area.FromSquareMillimeters(p.Area_mm2)).Millimeters))
             .ToList();
 
         // Post-tensioned systems carry a duct diameter; others draw no ducts.

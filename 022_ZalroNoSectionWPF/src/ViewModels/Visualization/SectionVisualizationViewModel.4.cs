@@ -11,6 +11,8 @@ using UnitsNet;
 
 namespace ZalroNo.Section.WPF.ViewModels.Visualization;
 
+using Geometry = System.Windows.Media.Geometry;
+
 /// <summary>
 /// ViewModel for the section visualization UI (2D drawing and 3D model). Sole owner of
 /// Stage B: it subscribes to the queue-emitted <see cref="SectionVisualizationService.StageBReady"/>
@@ -93,11 +95,6 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
         _subscriptions.Dispose();
     }
 
-    /// <summary>
-    /// Asks the host to pop the visualization out into its own window.
-    /// </summary>
-    [ReactiveCommand]
-    private void PopOut() => RequestPopOut?.Invoke(this, EventArgs.Empty);
 
     /// <summary>
     /// The generator exposes this as a read-only IsReinforcementPageActive backed by an observable
@@ -135,17 +132,7 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
     [ObservableAsProperty]
     private ForceArrowsRenderModel _forceArrows = ForceArrowsRenderModel.Empty;
 
-    /// <summary>
-    /// Subscript of the x-axis moment-capacity annotation on the body text.
-    /// </summary>
-    [ObservableAsProperty]
-    private string _capacityMRdxSubscript = string.Empty;
 
-    /// <summary>
-    /// Subscript of the y-axis moment-capacity annotation on the body text.
-    /// </summary>
-    [ObservableAsProperty]
-    private string _capacityMRdySubscript = string.Empty;
 
     /// <summary>
     /// No load case has been resolved from the selected combination.
@@ -290,7 +277,7 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
     /// The current drawn mesh-surface state, or <see cref="MeshSurfaceState.CleanSlate"/> with no mesh.
     /// </summary>
     [Reactive]
-    private MeshSurfaceState _meshSurface = MeshSurfaceState.CleanSlate();
+    private MeshSurfaceState _meshSurface = MeshSurfaceState.Ghost;
 
     /// <summary>
     /// Geometry of the mesh bar outlines — rendered separately so they can be styled as mesh

@@ -38,13 +38,6 @@ namespace ZalroNo.Section.WPF.ViewModels.Visualization
         private CPGeom _currentGeometry;
         private Rect _currentBounds;
 
-        [Reactive]
-        private Geometry _sectionPath;
-
-        [Reactive]
-        private Geometry _toppingGeometry;
-        [Reactive]
-        private Geometry _toppingMeshGeometry;
         public Rect2D ToppingBounds { get; private set; }
 
         public MeshFieldViewModel MeshField { get; }
@@ -53,71 +46,7 @@ namespace ZalroNo.Section.WPF.ViewModels.Visualization
         private readonly BehaviorSubject<IReadOnlyList<LabelObstacle>> _barLabelObstacles = new(Array.Empty<LabelObstacle>());
         private Rect2D _strandsBounds;
 
-        [Reactive]
-        private Rect2D _drawnPiecesBounds;
-
-        [Reactive]
-        private Geometry _slabStripEdgeGeometry;
-
-
-        [Reactive]
-        private GeometryGroup _reinforcementGeometry;
-
-        [ObservableAsProperty]
-        private bool _isReinforcementPageActive;
-
-        [Reactive]
-        private GeometryGroup _strandGeometry;
-        [Reactive]
-        private GeometryGroup _ductGeometry;
-        [Reactive]
-        private string _strandInfo;
-
-        [Reactive]
-        private double _sectionWidth;
-
-        [Reactive]
-        private double _sectionHeight;
-        [Reactive]
-        private string _sectionInfo;
-
-        [Reactive]
-        private string _reinforcementInfo;
-
-        [Reactive]
-        private Geometry _stirrupGeometry;
-        [Reactive]
-        private string _stirrupInfo;
-        [Reactive]
-        private double _stirrupStrokeThickness;
-        [Reactive]
-        private double _stirrupOutlineThickness;
         private double _stirrupDiameter;
-        [Reactive]
-        private string _meshInfo;
-
-        // Surface state of the reinforcement mesh shown on the reinforcement-mesh tab.
-        [Reactive]
-        private MeshSurfaceState _meshSurface;
-
-        [Reactive]
-        private Geometry _meshBarOutlinesGeometry;
-
-        // Layer-junction bars, drawn on their own layer.
-        [Reactive]
-        private Geometry _junctionBarsGeometry;
-        [Reactive]
-        private double _junctionBarsStrokeThickness;
-        [Reactive]
-        private double _junctionBarsOutlineThickness;
-        [Reactive]
-        private string _junctionBarsInfo;
-
-        [Reactive]
-        private bool _isCompressionGhosted;
-
-        [ObservableAsProperty]
-        private bool _isInFlight;
 
         // Owed-draw state for the two result-invalidated layers: each keeps drawing its
         // retained shapes while the re-solve is in flight.
@@ -128,62 +57,14 @@ namespace ZalroNo.Section.WPF.ViewModels.Visualization
         /// </summary>
         private readonly OwedDraw _diagramOwed = new();
 
-        [Reactive]
-        private int _selectedTabIndex;
-
         // Set when the one-shot auto-follow switched tabs for a check-row inspection; the
         // remembered tab is restored once that inspection clears.
         private int? _tabBeforeInspection;
 
         [Reactive]
-        private Geometry _meshTriangleGeometry;
-
-
-
-        [Reactive]
-        private PathGeometry _compressionZoneGeometry;
-        [Reactive]
-        private Geometry _neutralAxisLine;
-
-        /// <summary>
-        /// Applied-Moment Axis line, oriented by the input case's moments.
-        /// </summary>
-        [Reactive]
-        private Geometry _appliedMomentAxisLine;
-
-        /// <summary>
-        /// The show flag for the Applied-Moment Axis.
-        /// </summary>
-        [Reactive]
-        private bool _showAppliedMomentAxis;
-
-        [Reactive]
-        private bool _canShowAppliedMomentAxis;
-
-        [Reactive]
-        private Length _neutralAxisDepth;
-
-        [Reactive]
-        private Angle _neutralAxisAngle;
-        [Reactive]
-        private bool _showCompressionZone;
-
-        /// <summary>
-        /// Reason the compression audit rows carry no value.
-        /// </summary>
-        [Reactive]
-        private string _compressionWithheldExplanation;
-
-        [Reactive]
         private bool _showNeutralAxis;
         [Reactive]
         private bool _showUlsLoadPathLink;
-
-        /// <summary>
-        /// Summary text for the load-path link (null when the link is hidden).
-        /// </summary>
-        [ObservableAsProperty]
-        private string _ulsLoadPathSummary;
 
         [Reactive]
         private AnalysisStage _currentStage;
@@ -199,20 +80,6 @@ namespace ZalroNo.Section.WPF.ViewModels.Visualization
         [Reactive]
         private bool? _userForceArrowsToggle;
 
-        /// <summary>
-        /// The derived force-arrow show flag, combining the user toggle over the
-        /// <see cref="ForceArrowVisibility"/> default.
-        /// </summary>
-        [ObservableAsProperty]
-        private bool _showForceArrows;
-
-        /// <summary>
-        /// The force-arrows render model.
-        /// </summary>
-        [ObservableAsProperty]
-        private ForceArrowsRenderModel _forceArrows;
-
-        
         [Reactive]
         private GeometryGroup _compressionHatchLinesGeometry;
          [Reactive] private string _stageBadgeText;
@@ -234,26 +101,6 @@ namespace ZalroNo.Section.WPF.ViewModels.Visualization
 
          // True while a section is loaded and no load case is selected; drives the
          // empty-state text.
-         [ObservableAsProperty]
-         private bool _noLoadCaseSelected;
-
-        /// <summary>
-        /// Compression-tab empty-state text.
-        /// </summary>
-        [ObservableAsProperty]
-         private string _compressionEmptyStateMessage;
-
-         /// <summary>
-         /// True when a section is loaded and at least one load case is present.
-         /// </summary>
-        [ObservableAsProperty]
-        private bool _hasLoadCases;
-
-        /// <summary>
-        /// The picker's current selection.
-        /// </summary>
-        [ObservableAsProperty]
-        private LoadCombinationState _selectedLoadCase;
 
         /// <summary>
         /// Toggles the Strain–Force tab's visibility.
@@ -289,7 +136,6 @@ namespace ZalroNo.Section.WPF.ViewModels.Visualization
         public StrainForceDiagramViewModel StrainForceDiagram { get; }
         #endregion
         #endregion
-
 
         /// <summary>
         /// Null when the index matches no known tab, so callers must handle the no-tab case.

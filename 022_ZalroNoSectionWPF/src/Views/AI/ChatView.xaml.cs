@@ -25,7 +25,7 @@ public partial class ChatView: ReactiveUserControl<ChatViewModel>
         {
             this.OneWayBind(ViewModel, vm => vm.Messages, v => v.MessageList.ItemsSource)
                 .DisposeWith(d);
-            RefusedEditBinding.Bind(ViewModel, vm => vm.InputText, v => v.InputBox.Text).DisposeWith(d);
+            RefusedEditBinding.Bind(this, ViewModel, vm => vm.InputText, v => v.InputBox.Text).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.SendCommand, v => v.SendButton)
                 .DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.ClearCommand, v => v.ClearButton)
@@ -65,7 +65,7 @@ public partial class ChatView: ReactiveUserControl<ChatViewModel>
             Observable.FromEventPattern<RoutedEventArgs>(AiStudioLink, "Click").Subscribe(_ =>
             {
                 // UseShellExecute is required on .NET to open a URL in the default browser.
-                _ = Process.Start(
+                Process.Start(
                     new ProcessStartInfo("https://aistudio.google.com/apikey")
                     {
                         UseShellExecute = true

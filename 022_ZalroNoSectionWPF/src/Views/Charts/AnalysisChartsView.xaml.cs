@@ -197,9 +197,9 @@ public partial class AnalysisChartsView : ReactiveUserControl<AnalysisChartsView
                 MomentCurvatureTabItem.Visibility = (hasCapacity && !isSlab).ToVisibility();
                 // Slab sections show only the Mx-N tab, whatever the diagram set. Otherwise, set
                 // MxN shows Mx-N only, set MyN shows My-N only, and set MxMy shows all three tabs.
-                bool showMxN = isSlab || diagramSet != InteractionDiagramSet.MyN;
-                bool showMyN = !isSlab && diagramSet != InteractionDiagramSet.MxN;
-                bool showMxMy = !isSlab && diagramSet == InteractionDiagramSet.MxMy;
+                bool showMxN = isSlab || diagramSet != InteractionDiagramSet.MyOnly;
+                bool showMyN = !isSlab && diagramSet != InteractionDiagramSet.MxOnly;
+                bool showMxMy = !isSlab && diagramSet == InteractionDiagramSet.Biaxial;
                 MxNTabItem.Visibility = showMxN.ToVisibility();
                 MyNTabItem.Visibility = showMyN.ToVisibility();
                 MxMyTabItem.Visibility = showMxMy.ToVisibility();

@@ -171,7 +171,7 @@ internal static class MxMyN3DSceneFactory
 		return new Point3D(p.X, p.Y, p.Z);
 	}
 
-	public static Point3D ToPoint3D(Interaction3DPoint p, double zScale)
+	public static Point3D ToPoint3D(this Interaction3DPoint p, double zScale)
 	{
 		// Mx maps to X and My maps to Y. N is mapped to Z through NToZ with the given scale.
 		return new Point3D(p.Mx_kNm, p.My_kNm, MxMyN3DRenderer.NToZ(p.N_kN, zScale));
@@ -186,8 +186,8 @@ internal static class MxMyN3DSceneFactory
 		// "Nearest" = closer to the start of the leg; "farthest" = the other end.
 		bool appliedIsNearest = (applied - start).LengthSquared <= (capacity - start).LengthSquared;
 		return appliedIsNearest
-			? new RayLine3D(from: start, nearest: applied, farthest: capacity)
-			: new RayLine3D(from: start, nearest: capacity, farthest: applied);
+			? new RayLine3D(start, applied, capacity)
+			: new RayLine3D(start, capacity, applied);
 	}
 
 	/// <summary>

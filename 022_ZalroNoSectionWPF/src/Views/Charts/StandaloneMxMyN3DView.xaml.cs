@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using ZalroNo.Desktop.Notifications;
 using ZalroNo.Section.DomainObjects.LoadCases;
-using ZalroNo.Section.DomainObjects.Visualization;
 using ZalroNo.Section.WPF.Controls;
 using ZalroNo.Section.WPF.Helpers;
 using ZalroNo.Section.WPF.ViewModels.Visualization;

@@ -90,11 +90,11 @@ public partial class DesignProposalsView : ReactiveUserControl<DesignViewModel>
                 })
                 .DisposeWith(d);
 
-            ReRunWithSeedLink.BindCommand(ViewModel, vm => vm.ReRunWithSeedCommand)
+            this.BindCommand(ViewModel, vm => vm.ReRunWithSeedCommand, v => v.ReRunWithSeedLink)
                 .DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.Proposals, v => v.ProposalsItemsControl.ItemsSource)
                 .DisposeWith(d);
-            ShowMoreButton.BindCommand(ViewModel, vm => vm.ShowEveryProposalCommand)
+            this.BindCommand(ViewModel, vm => vm.ShowEveryProposalCommand, v => v.ShowMoreButton)
                 .DisposeWith(d);
 
             // the empty-state panel shows only while the view model offers one

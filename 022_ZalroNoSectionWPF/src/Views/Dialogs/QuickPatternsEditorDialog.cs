@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using System.Windows;
 
-using ZalroNo.Section.Core.Geometry;
 using ZalroNo.Section.Core.Helpers;
 using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.State;

@@ -15,7 +15,6 @@ using ZalroNo.Section.Core;
 using ZalroNo.Section.Core.Extensions;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.ViewModels.Geometry;
-using ZalroNo.Section.Core.ViewModels.Geometry.Sawing;
 using ZalroNo.Section.WPF.ViewModels.Geometry;
 using ZalroNo.UI.Controls;
 using ZalroNo.Section.WPF.Helpers;

@@ -150,7 +150,7 @@ public partial class ForcesView : ReactiveUserControl<ForcesViewModel>
         // DisplayIndex follows the columns' current display order, not their order in XAML. So 0–1
         // mean Type and Name, and 2–7 mean N to T, only while that order holds. A collapsed column
         // keeps its display index, so hiding zero-only columns does not shift these ranges.
-        var nameCell = row.Kind is not LoadCombinationKind.UserForce && cell.Column.DisplayIndex is >= 0 and <= 1;
+        var nameCell = row.Kind is not DesignForceRowKind.Entered && cell.Column.DisplayIndex is >= 0 and <= 1;
         var outOfScope = row.HasNoForceValues &&
             cell.Column.DisplayIndex is >= 2 and <= 7;
         // Marking the preview handled keeps the grid from selecting the cell or starting an edit

@@ -8,6 +8,7 @@ using ZalroNo.Section.DomainObjects.Formatting;
 using ZalroNo.Section.WPF.Charts;
 using ZalroNo.Section.WPF.Helpers;
 using ZalroNo.Section.WPF.Theming;
+using ZalroNo.Desktop.Notifications;
 using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
 using Splat;

@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using ZalroNo.Section.Core.Charts;
 using ZalroNo.Section.Core.Projections;
-using ZalroNo.Section.Core.Rebar;
 using ZalroNo.Section.Core.ViewModels.PrecastElement;
 using ZalroNo.Section.WPF.Charts;
 using ZalroNo.Section.WPF.Controls;
@@ -448,7 +447,7 @@ public partial class MemberDrawingView
     {
         // Only the first Response series counts. A null spec, no such series, or no points means
         // one-sided.
-        if (spec?.Series.FirstOrDefault(series => series.Role == CurveRole.Response)?.Points
+        if (spec?.Series.FirstOrDefault(series => series.Role == CurveRole.Primary)?.Points
             is not { Length: > 0 } points)
         {
             return false;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ZalroNo.Section.Core.ViewModels.PrecastElement;
 using ZalroNo.Section.WPF.Helpers;
-using ZalroNo.Section.WPF.Labels;
 using ReactiveUI;
 
 namespace ZalroNo.Section.WPF.Views.PrecastElement;

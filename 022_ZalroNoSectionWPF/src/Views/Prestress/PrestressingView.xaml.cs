@@ -377,7 +377,7 @@ public partial class PrestressingView : ReactiveUserControl<PrestressingViewMode
                     LossEmptyState.LiteralText = p.EmptyNote;
                     // A projection that cannot be computed is shown as a warning. Any other empty
                     // state is informational.
-                    LossEmptyState.Severity = p.IsNotComputable ? StatusSeverity.Warning : StatusSeverity.Informational;
+                    LossEmptyState.Severity = p.IsNotComputable ? StatusSeverity.Warning : StatusSeverity.Info;
                 })
                 .DisposeWith(disposables);
 

@@ -12,6 +12,7 @@ using ZalroNo.Section.Core.ViewModels.Reinforcement;
 using ZalroNo.Section.WPF.Controls;
 using ZalroNo.DesignCodes.Reinforcement;
 using ZalroNo.Section.WPF.Helpers;
+using ZalroNo.UI.Controls;
 
 namespace ZalroNo.Section.WPF.Views.Reinforcement;
 

@@ -129,7 +129,7 @@ public partial class DesignCheckDetailsView : ReactiveUserControl<DesignCheckRow
                     x => x.ViewModel.Details,
                     x => x.ViewModel.HasCalculationSteps,
                     x => x.ViewModel.LoadCaseDisplayMode)
-                .Select(t => t.Item4 || t.Item5 == LoadCaseDisplayMode.ExpandAll
+                .Select(t => t.Item4 || t.Item5 == LoadCaseDisplayMode.Multi
                     || t.Item3?.BreakdownNote is not null
                     || !string.IsNullOrEmpty(DesignCheckNarrativeProjection.PopupNote(t.Item1.Disclosure?.DetailNote, t.Item2)))
                 .ObserveOn(RxSchedulers.MainThreadScheduler)
@@ -235,9 +235,9 @@ public partial class DesignCheckDetailsView : ReactiveUserControl<DesignCheckRow
                 {
                     // The caption is suppressed while lent, since the counter it sits beside has
                     // moved.
-                    SingleLoadCaseLabel.Visibility = (!_verdictLent && t.Item1 == LoadCaseDisplayMode.CaptionSingle
+                    SingleLoadCaseLabel.Visibility = (!_verdictLent && t.Item1 == LoadCaseDisplayMode.Single
                         && DesignCheckNarrativeProjection.NamesTheLoadCaseInTheVerdict(t.Item2)).ToVisibility();
-                    LoadCaseExpander.Visibility = (t.Item1 == LoadCaseDisplayMode.ExpandAll).ToVisibility();
+                    LoadCaseExpander.Visibility = (t.Item1 == LoadCaseDisplayMode.Multi).ToVisibility();
                 })
                 .DisposeWith(d);
 
@@ -256,7 +256,7 @@ public partial class DesignCheckDetailsView : ReactiveUserControl<DesignCheckRow
                     // the badge and counter have moved out, the band needs summary, lines, note or
                     // comparison of its own.
                     var visible = !_verdictLent
-                        ? show || mode == LoadCaseDisplayMode.CaptionSingle
+                        ? show || mode == LoadCaseDisplayMode.Single
                         : show && (!string.IsNullOrEmpty(summary) || verdictLines is { Count: > 0 }
                             || !string.IsNullOrEmpty(verdictNote) || headComparison is not null);
                     VerdictBand.Visibility = visible.ToVisibility();
@@ -279,7 +279,7 @@ public partial class DesignCheckDetailsView : ReactiveUserControl<DesignCheckRow
             // verdict itself does not name the load case, which complements the caption rule
             // above.
             this.WhenAnyValue(x => x.ViewModel.OpenCaseText, x => x.ViewModel.LoadCaseDisplayMode, x => x.ViewModel.SingleLoadCaseText, x => x.ViewModel.Standing)
-                .Select(t => t.Item1 ?? (t.Item2 == LoadCaseDisplayMode.CaptionSingle && !DesignCheckNarrativeProjection.NamesTheLoadCaseInTheVerdict(t.Item4) ? t.Item3 : null))
+                .Select(t => t.Item1 ?? (t.Item2 == LoadCaseDisplayMode.Single && !DesignCheckNarrativeProjection.NamesTheLoadCaseInTheVerdict(t.Item4) ? t.Item3 : null))
                 .Subscribe(text => { OpenCaseLabel.Text = text ?? ""; OpenCaseLabel.Visibility = (text is not null).ToVisibility(); })
                 .DisposeWith(d);
 

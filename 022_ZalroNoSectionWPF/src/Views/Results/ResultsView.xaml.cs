@@ -16,6 +16,7 @@ using ZalroNo.Section.Core.ViewModels.Results;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.WPF.Controls;
 using ZalroNo.Section.WPF.Helpers;
+using ZalroNo.UI.Controls;
 using ReactiveUI;
 
 /// <summary>

@@ -50,13 +50,13 @@ public partial class StatusBarView : ReactiveUserControl<StatusBarViewModel>
                 .DisposeWith(d);
 
             // DistinctUntilChanged matters because StartStatusDotPulse never stops an earlier
-            // storyboard, so a repeated Implicit would stack pulses.
+            // storyboard, so a repeated Calculating would stack pulses.
             this.WhenAnyValue(x => x.ViewModel!.Reading.Analysis)
                 .DistinctUntilChanged()
                 .ObserveOn(RxSchedulers.MainThreadScheduler)
                 .Subscribe(status =>
                 {
-                    if (status is AnalysisStatus.Implicit)
+                    if (status is AnalysisStatus.Calculating)
                     {
                         StartStatusDotPulse();
                     }
@@ -93,7 +93,7 @@ public partial class StatusBarView : ReactiveUserControl<StatusBarViewModel>
 
     private void StartStatusDotPulse()
     {
-        var colour = StatusBarColours.Dot(AnalysisStatus.Implicit);
+        var colour = StatusBarColours.Dot(AnalysisStatus.Calculating);
         StatusDot.Fill = new SolidColorBrush(colour);
         StatusDotGlow.Color = colour;
 

@@ -28,7 +28,7 @@ internal static class BarInteractionBinder
         view.OutOfBoundsItemsControl.ItemsSource = vm.BarInteraction.OutOfBoundsPieces;
 
         view.SectionCanvas.Events().PreviewMouseLeftButtonDown
-            .Subscribe(args => OnSectionCanvasMouseDown(view, args.EventArgs))
+            .Subscribe(args => OnSectionCanvasMouseDown(view, args))
             .DisposeWith(d);
 
         // Moves made while panning are dropped before sampling, so the hover does not change
@@ -41,7 +41,7 @@ internal static class BarInteractionBinder
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Subscribe(args =>
             {
-                var pos = args.EventArgs.GetPosition(view.SectionCanvas);
+                var pos = args.GetPosition(view.SectionCanvas);
                 // HitTestBar returns null off a bar, which clears the hover.
                 view.ViewModel!.BarInteraction.HoveredBarId =
                     view.ViewModel.BarInteraction.HitTestBar(pos.X, pos.Y);
@@ -72,13 +72,13 @@ internal static class BarInteractionBinder
                 }
                 else
                 {
-                    var pos = args.EventArgs.GetPosition(view.SectionCanvas);
+                    var pos = args.GetPosition(view.SectionCanvas);
                     if (view.ViewModel.BarInteraction.HitTestBar(pos.X, pos.Y) is not null)
                         cursor = Cursors.Hand;
                 }
 
-                args.EventArgs.Cursor = cursor;
-                args.EventArgs.Handled = true;
+                args.Cursor = cursor;
+                args.Handled = true;
             })
             .DisposeWith(d);
 

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ZalroNo.Section.Core.Visualization;
+using ZalroNo.Section.WPF.ViewModels.Visualization;
 
 namespace ZalroNo.Section.WPF.Views.Visualization;
 

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using ReactiveUI;
 using ZalroNo.Section.WPF.Controls;
 using ZalroNo.Section.WPF.ViewModels.Visualization;
+using ZalroNo.UI.Controls;
 
 namespace ZalroNo.Section.WPF.Views.Visualization;
 

@@ -190,7 +190,7 @@ internal sealed class SectionViewportController
         CenterCanvases();
 
         // Falls back to the tab border when no pan/zoom container exists.
-        var viewport = chrome.PanZoomContainer ?? chrome.Border;
+        var viewport = (FrameworkElement?)chrome.PanZoomContainer ?? chrome.Border;
         if (viewport.ActualWidth <= 0 || viewport.ActualHeight <= 0) return;
 
         try

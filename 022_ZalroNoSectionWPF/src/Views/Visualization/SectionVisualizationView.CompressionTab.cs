@@ -5,6 +5,8 @@ using System.Windows.Shapes;
 
 namespace ZalroNo.Section.WPF.Views.Visualization;
 
+using Geometry = System.Windows.Media.Geometry;
+
 /// <summary>
 /// Compression diagram fills: strain/stress-block split fills at the zero-strain line, the
 /// strain-side fills, and the compression-zone gradient graded away from the extreme fibre.

@@ -7,5 +7,6 @@ public sealed record CiriaInternal {
 	/// Must be set at initialization, though null is allowed.
 	/// </summary>
 	public required double? DeltaT_degC { get; init; }
-	public required AggregateSelection Aggregate { get; init; }
+	/// <summary>The aggregate, as on the CIRIA edge and end factors; null until chosen.</summary>
+	public AggregateSelection? Aggregate { get; init; }
 }

@@ -145,7 +145,7 @@ public abstract record RestraintCondition
         /// </summary>
         public InternallyRestrained()
         {
-            Internal = new CiriaInternal();
+            Internal = new CiriaInternal { DeltaT_degC = null };
         }
 
         public CiriaInternal Internal { get; init; }

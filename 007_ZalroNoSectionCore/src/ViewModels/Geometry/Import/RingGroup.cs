@@ -69,19 +69,19 @@ public sealed class RingGroup : ReactiveObject, IDisposable
       // A group without rings is asked once, as one row seeded from the printed diameter beside it, if any.
       ? ImmutableArray.Create(new StrandSizeRow(
         layer,
-        nominalDiameter_mm: null,
+        measured_mm: null,
         ImmutableArray<RingRow>.Empty,
         marks.Length,
         Seeded(printed, measured_mm: null),
-        onTaken: Restated))
+        restated: Restated))
       // Otherwise one row per measured ring size.
       : [..Rows.GroupBy(row => SizeKey(row.Ring)).OrderBy(size => size.Key).Select(size => new StrandSizeRow(
           layer,
-          nominalDiameter_mm: size.Key,
+          measured_mm: size.Key,
           [..size],
-          strands: 0,
+          marks: 0,
           Seeded(Sizes.Length is 1 ? printed : null, size.Key),
-          onTaken: Restated))];
+          restated: Restated))];
     // Runs before any subscription, so the strand rows know from the start whether they share the
     // view.
     RestrandSizes();

@@ -1,4 +1,3 @@
-using ZalroNo.Section.DesignCodes.Member;
 
 namespace ZalroNo.Section.PrefabCatalog
 {

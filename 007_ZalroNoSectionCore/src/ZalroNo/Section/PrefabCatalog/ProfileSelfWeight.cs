@@ -90,14 +90,14 @@ public sealed record ProfileSelfWeight
     /// </summary>
     private StepExpr WeightPerMetreStep => new(
         SymbolDef.Simple("w"), ConcreteAreaVar * UnitWeightVar,
-        Description: "Weight per metre run", TargetUnit: "kN/m");
+        Description: "Weight per metre run", Unit: "kN/m");
 
     /// <summary>
     /// A card's own mass per metre run as a calculation step named by its own symbol (<c>m</c>).
     /// </summary>
     private StepExpr PerMetreStep => new(
         SymbolDef.Simple("m"), ConcreteAreaVar * DensityVar,
-        Description: "Mass per metre run", TargetUnit: "kg/m");
+        Description: "Mass per metre run", Unit: "kg/m");
 
     /// <summary>
     /// How far this card's own answer sits from the publisher's, in percent — positive when

@@ -1,0 +1,13 @@
+namespace ZalroNo.Section.DesignCodes.Checks;
+
+/// <summary>Why a Not applicable row formed no verdict.</summary>
+public enum NotRunKind
+{
+    WaitingOnPageInput,
+    WaitingOnRowSetting,
+    SwitchedOff,
+    NothingToCheck,
+
+    // Names the callers in 007 use (issue 13).
+    NotImplemented,
+}
