@@ -370,14 +370,14 @@ internal sealed class CheckContext<TInput, TCase>
     /// <see cref="DesignCheckStatus.Fail"/> above 100 % and <see cref="DesignCheckStatus.Pass"/>
     /// at or below.
     /// </summary>
-    public DesignCheckResult Row(double utilization, string governingLoadCaseName, Guid governingLoadCaseId, IPopupDesignResult popup, string? detailNote = null, EvaluatedCombinationSetting? evaluatedCombination = null, LimitState? codePrescribedLimitState = null, bool codePrescribedHasCombinations = false, string? caveat = null, PublishedResistanceComparison? publishedComparison = null)
+    public DesignCheckResult Row(double utilization, string governingLoadCaseName, Guid governingLoadCaseId, IPopupDesignResult popup = null, string? detailNote = null, EvaluatedCombinationSetting? evaluatedCombination = null, LimitState? codePrescribedLimitState = null, bool codePrescribedHasCombinations = false, string? caveat = null, PublishedResistanceComparison? publishedComparison = null)
         => Row(RowUtilization.Of(utilization, new UnboundedCause.InItsDeficitShape()), governingLoadCaseName, governingLoadCaseId, popup, detailNote, evaluatedCombination, codePrescribedLimitState, codePrescribedHasCombinations, caveat, publishedComparison);
 
     /// <summary>
     /// The row a check assembles from a <see cref="RowUtilization"/>. The raw <c>double</c> overload
     /// delegates to this with <see cref="UnboundedCause.InItsDeficitShape"/>.
     /// </summary>
-    public DesignCheckResult Row(RowUtilization utilization, string governingLoadCaseName, Guid governingLoadCaseId, IPopupDesignResult popup, string? detailNote = null, EvaluatedCombinationSetting? evaluatedCombination = null, LimitState? codePrescribedLimitState = null, bool codePrescribedHasCombinations = false, string? caveat = null, PublishedResistanceComparison? publishedComparison = null)
+    public DesignCheckResult Row(RowUtilization utilization, string governingLoadCaseName, Guid governingLoadCaseId, IPopupDesignResult popup = null, string? detailNote = null, EvaluatedCombinationSetting? evaluatedCombination = null, LimitState? codePrescribedLimitState = null, bool codePrescribedHasCombinations = false, string? caveat = null, PublishedResistanceComparison? publishedComparison = null)
     {
         // Only a Measured ratio at or below 1 passes; every other RowUtilization shape fails. For
         // example, 1.0 passes and 1.0001 fails. A NaN ratio compares false against 1 and so fails
@@ -473,7 +473,7 @@ internal sealed class CheckContext<TInput, TCase>
         string governingLoadCaseName,
         Guid governingLoadCaseId,
         string caveat,
-        bool codePrescribedHasCombinations,
+        bool codePrescribedHasCombinations = false,
         IPopupDesignResult? popup = null,
         string? detailNote = null,
         EvaluatedCombinationSetting? evaluatedCombination = null,
@@ -639,7 +639,7 @@ internal sealed class CheckContext<TInput, TCase>
     /// <summary>
     /// The could-not-evaluate row for a geometry check: no governing load case.
     /// </summary>
-    public DesignCheckResult CouldNotEvaluateGeometryRow(string caveat, bool codePrescribedHasCombinations, IPopupDesignResult? popup = null, string? detailNote = null, EvaluatedCombinationSetting? evaluatedCombination = null, LimitState? codePrescribedLimitState = null)
+    public DesignCheckResult CouldNotEvaluateGeometryRow(string caveat, bool codePrescribedHasCombinations = false, IPopupDesignResult? popup = null, string? detailNote = null, EvaluatedCombinationSetting? evaluatedCombination = null, LimitState? codePrescribedLimitState = null)
         => CouldNotEvaluate("-", Guid.Empty, caveat, codePrescribedHasCombinations, popup, detailNote, evaluatedCombination, codePrescribedLimitState);
 
     /// <summary>

@@ -196,6 +196,23 @@ public static class DesignCheckNarrativeProjection {
         DesignCheckType.RcWebReinforcement or DesignCheckType.RcCoverInResistanceZone
                 => DeficitShape.BoundMissed,
         DesignCheckType.Availability => DeficitShape.BoundMissed,
+        // The engine's own check types (002).
+        DesignCheckType.UlsShearTorsionInteraction or DesignCheckType.UlsTorsionLinks or DesignCheckType.UlsWebFlangeShear or DesignCheckType.UlsInterfaceShear or DesignCheckType.HollowCoreWebShear or DesignCheckType.HollowCoreToppingShearTension or DesignCheckType.FireShearAtSupport or DesignCheckType.LedgeTie or DesignCheckType.LedgeHangers or DesignCheckType.LedgeNode or DesignCheckType.LedgeNibLinks or DesignCheckType.LedgeSlabBearing or DesignCheckType.BeamSplittingAtRelease or DesignCheckType.BeamBurstingAtRelease or DesignCheckType.BeamSpallingAtRelease or DesignCheckType.BeamLateralStability or DesignCheckType.LinksNearASupport or DesignCheckType.GroutedJointShearCapacity or DesignCheckType.SlabVEdPunchingShear or DesignCheckType.SlabPunchingShearSet or DesignCheckType.MemberEndAnchorage or DesignCheckType.UltimateBondStress or DesignCheckType.MaximumLongitudinalF or DesignCheckType.PrestressBrittleFailure or DesignCheckType.SlabReinforcementDesign or DesignCheckType.FireColumn or DesignCheckType.FireWall
+            => DeficitShape.ResistanceShortfall,
+        DesignCheckType.UlsLongitudinalChordAdequacy
+            => DeficitShape.ChordResistanceShortfall,
+        DesignCheckType.SlsCrackWidth or DesignCheckType.SlsRestraintCrackWidth
+            => DeficitShape.CrackWidthExceeded,
+        DesignCheckType.SlsConcreteStress or DesignCheckType.SlsConcreteStressQuasiPermanent or DesignCheckType.SlsSteelStress or DesignCheckType.SlsPrestressTendonStress or DesignCheckType.PrestressJacking or DesignCheckType.PrestressInitialForce or DesignCheckType.PrestressTransferConcrete or DesignCheckType.MemberTopFibreTension or DesignCheckType.MemberSag or DesignCheckType.MemberMovementAfterFinishes or DesignCheckType.MemberCrackedState or DesignCheckType.DetailingSlabMaxSpacing
+            => DeficitShape.LimitExceeded,
+        DesignCheckType.PrestressDecompression
+            => DeficitShape.DecompressionLost,
+        DesignCheckType.DetailingLinkMandrel
+            => DeficitShape.MandrelBelowMinimum,
+        DesignCheckType.DetailingReinforcement or DesignCheckType.DetailingBarSpacing or DesignCheckType.DetailingCover or DesignCheckType.DetailingStirrups or DesignCheckType.DetailingTendonSpacing or DesignCheckType.SlsMinReinforcementCrackControl or DesignCheckType.SlsSkinReinforcement or DesignCheckType.FireSlabThickness or DesignCheckType.FireStrandAxisDistance or DesignCheckType.FireSolidSlabThickness or DesignCheckType.FireAxisDistance or DesignCheckType.FireBeamAxisDistance or DesignCheckType.MemberBearingLength or DesignCheckType.LapLength or DesignCheckType.HollowCoreFilledCores
+            => DeficitShape.BelowRequiredMinimum,
+        DesignCheckType.ProductStandardNotIdentified or DesignCheckType.HollowCoreSpallingAtRelease
+            => DeficitShape.BoundMissed,
     };
 
     /// <summary>

@@ -95,6 +95,23 @@ public abstract record FixPage
             or DesignCheckType.LoFlange => new NoSinglePage(),
         DesignCheckType.VEdi => new On(RailPage.Shear),
         DesignCheckType.TEd => new NoSinglePage(),
+        // The engine's own check types (002).
+        DesignCheckType.UlsBending or DesignCheckType.UlsLongitudinalChordAdequacy or DesignCheckType.SlsSteelStress or DesignCheckType.SlsMinReinforcementCrackControl or DesignCheckType.SlsSkinReinforcement or DesignCheckType.DetailingReinforcement or DesignCheckType.DetailingBarSpacing or DesignCheckType.DetailingSlabMaxSpacing or DesignCheckType.DetailingCover or DesignCheckType.LapLength or DesignCheckType.UltimateBondStress or DesignCheckType.MaximumLongitudinalF or DesignCheckType.SlabReinforcementDesign
+            => new On(RailPage.Longitudinal),
+        DesignCheckType.UlsShear or DesignCheckType.UlsTorsion or DesignCheckType.UlsShearTorsionInteraction or DesignCheckType.UlsTorsionLinks or DesignCheckType.UlsWebFlangeShear or DesignCheckType.UlsInterfaceShear or DesignCheckType.DetailingStirrups or DesignCheckType.DetailingLinkMandrel or DesignCheckType.LinksNearASupport
+            => new On(RailPage.Shear),
+        DesignCheckType.PrestressJacking or DesignCheckType.PrestressInitialForce or DesignCheckType.PrestressTransferConcrete or DesignCheckType.SlsPrestressTendonStress or DesignCheckType.PrestressDecompression or DesignCheckType.PrestressBrittleFailure or DesignCheckType.DetailingTendonSpacing
+            => new On(RailPage.Prestressing),
+        DesignCheckType.SlsConcreteStress or DesignCheckType.SlsConcreteStressQuasiPermanent
+            => new On(RailPage.Concrete),
+        DesignCheckType.SlsRestraintCrackWidth
+            => new On(RailPage.CreepShrinkage),
+        DesignCheckType.HollowCoreWebShear or DesignCheckType.HollowCoreToppingShearTension or DesignCheckType.HollowCoreSpallingAtRelease or DesignCheckType.HollowCoreFilledCores or DesignCheckType.FireSlabThickness or DesignCheckType.FireStrandAxisDistance or DesignCheckType.FireShearAtSupport or DesignCheckType.FireSolidSlabThickness or DesignCheckType.FireAxisDistance or DesignCheckType.FireBeamAxisDistance or DesignCheckType.FireColumn or DesignCheckType.FireWall or DesignCheckType.MemberCrackedState or DesignCheckType.MemberEndAnchorage or DesignCheckType.MemberBearingLength or DesignCheckType.MemberTopFibreTension or DesignCheckType.MemberSag or DesignCheckType.MemberMovementAfterFinishes or DesignCheckType.LedgeTie or DesignCheckType.LedgeHangers or DesignCheckType.LedgeNode or DesignCheckType.LedgeNibLinks or DesignCheckType.LedgeSlabBearing or DesignCheckType.BeamSplittingAtRelease or DesignCheckType.BeamBurstingAtRelease or DesignCheckType.BeamSpallingAtRelease or DesignCheckType.BeamLateralStability or DesignCheckType.GroutedJointShearCapacity or DesignCheckType.SlabVEdPunchingShear or DesignCheckType.SlabPunchingShearSet
+            => new NoSinglePage(),
+        DesignCheckType.ProductStandardNotIdentified
+            => new NeverFails(),
+        // The names the engine never produces.
+        _ => new NoSinglePage(),
     };
 
     /// <summary>What reinforcement area, if any, this check needs in order to pass; <c>null</c>

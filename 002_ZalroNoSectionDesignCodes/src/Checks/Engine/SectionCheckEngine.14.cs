@@ -130,7 +130,7 @@ public static partial class SectionCheckEngine
 	{
 		CheckContext<SectionCheckInput, IDesignCase> ctx = CheckContext<SectionCheckInput, IDesignCase>.For(basis, rich, DesignCheckType.LinksNearASupport);
 		ConcreteSection? section = basis.Section;
-		StirrupReading? stirrups = basis.Project.StirrupsY.Value;
+		Eurocode2.ShearStrength.ProvidedShearReinforcement? stirrups = basis.Project.StirrupsY.Value;
 		// Missing links are reported with the same reason as a missing section.
 		if (section is null || stirrups is null)
 			return ctx.MissingInput(SectionUnavailableReasonFor(ctx.Basis));
@@ -138,20 +138,20 @@ public static partial class SectionCheckEngine
 		if (cases.Count == 0)
 			return ctx.MissingInput(NoUlsCombinationReason);
 
-		Demand actions = basis.UlsActionsFor(section);
-		ShearGates gates = ShearGatesFor(basis);
-		PerMetreUnits units = PerMetreUnits.For(basis.Project.IsSlab);
 		// Once the concrete carries a combination's shear there is no design shear reinforcement
-		// there for EC2 6.2.3(8) to be intensified above.
-		bool theConcreteCarries = false;
-		// The flag is assigned before each case's call and read in the same case's switch arm, so
-		// every result carries its own gate. After ranking it holds only the last evaluated case's
-		// value, and that value picks the message below.
-		var nearest = CheckRunner<SectionCheckInput, IDesignCase>.Rank<LinksNearASupportResult>(ctx, cases, lc => basis.RankedLoadNearASupport(lc, actions, linksInTheCentralZone, theConcreteCarries = gates.Carries(lc), units, ct) switch
+		// there for EC2 6.2.3(8) to be intensified above; the scope's flag records it.
+		var scope = new LinksNearASupportScope
 		{
-			null => null,
-			var near => section.Height_mm.Value is { } sectionDepth_mm && near.SectionDepth_mm.Value.IsNear(sectionDepth_mm) ? new LinksNearASupportResult(near.Load with {LoadWidth_mm = near.LoadWidth_mm.WithCaveats(near.SectionDepth_mm.WhereSubstituted)}, actions.Vertical.DesignShear_kN, near.LoadShare, basis.IsSlab, stirrups, near.SectionDepth_mm, near.HeartWidth_mm, section.CoverToReinforcement_mm, theConcreteCarries) : null
-		}, GoverningPick.FirstEvaluated, ct);
+			basis = basis,
+			actions = basis.UlsActionsFor(section),
+			gates = ShearGatesFor(basis),
+			section = section,
+			units = PerMetreUnits.For(basis.Project.IsSlab),
+			stirrups = stirrups,
+			linksInTheCentralZone = linksInTheCentralZone,
+		};
+		var nearest = CheckRunner<SectionCheckInput, IDesignCase>.Rank<LinksNearASupportResult>(ctx, cases, scope.Check, GoverningPick.FirstEvaluated, ct);
+		bool theConcreteCarries = scope.theConcreteCarries;
 
 		if (!nearest.HasValue)
 
@@ -189,14 +189,25 @@ public static partial class SectionCheckEngine
 	private static DesignCheckResult ChordAdequacy(SectionCheckInput basis, RichResultsBuilder rich, bool alongTheMember, CancellationToken ct)
 	{
 		ProjectFacts facts = basis.Project;
-		DesignCodeCheck designCode = basis.DesignCode;
+		Eurocode2DesignCode designCode = basis.DesignCode;
 		var ctx = CheckContext<SectionCheckInput, IDesignCase>.For(basis, rich, DesignCheckType.UlsLongitudinalChordAdequacy);
-		CheckMemberType memberType = facts.MemberType;
+		// The ranking's state lives on the scope, whose hth evaluates one case.
+		var scope = new MemberShearScope
+		{
+			alongTheMember = alongTheMember,
+			memberType = facts.MemberType,
+			ctx = ctx,
+			section = basis.Section!,
+			minimumEccentricityMode = facts.MinimumEccentricity,
+			designCode = designCode,
+			basis = basis,
+			ct = ct,
+		};
 		// The check is opt-in for the project; a member's own run takes it along the member.
 		bool inScope = facts.EvaluateLongitudinalChordAdequacy || alongTheMember;
-		// Torsion in any published case brings the check into scope even when the project leaves
-		// it off.
-		bool torsionControls = ctx.ResistanceCases().Any(lc => CheckEvaluation.DescribesTorsion(lc.Design.CasesPublished));
+
+		// Torsion in any case brings the check into scope even when the project leaves it off.
+		bool torsionControls = ctx.ResistanceCases().Any(scope.CarriesTorsion);
 
 		if (!inScope && !torsionControls)
 			return Off();
@@ -205,15 +216,15 @@ public static partial class SectionCheckEngine
 		if (section is null)
 			return ctx.MissingInput(SectionUnavailableReasonFor(ctx.Basis));
 
-		var minimumEccentricityMode = facts.MinimumEccentricity;
 		IReadOnlyList<IDesignCase> cases = ctx.ResistanceCases();
 		var gates = GatesFor(basis);
+		scope.gates = gates;
 		// Torsion needs the sub-section geometry, so without it the row reports the check as not
 		// implemented.
 		if (torsionControls && gates.TorsionGeometry is null)
 			return ctx.NotImplemented(TorsionCheckCopy.NoSubSectionDecomposition(basis.DesignCode.Version.TorsionClauses));
 
-		List<IDesignCase> drivers = torsionControls ? cases.Where(lc => CheckEvaluation.DescribesTorsion(lc.Design.CasesPublished)).ToList() : new List<IDesignCase>();
+		List<IDesignCase> drivers = torsionControls ? cases.Where(scope.DemandsTorsion).ToList() : new List<IDesignCase>();
 		HashSet<Guid> torqueCaseIds = drivers.Select(lc => lc.Id).ToHashSet();
 		if (!inScope && drivers.Count == 0)
 			return Off();
@@ -227,13 +238,14 @@ public static partial class SectionCheckEngine
 
 		var baseShearOpts = gates.ShearOptionsY;
 		PerMetreUnits units = PerMetreUnits.For(facts.IsSlab);
-		StirrupReading? stirrups = facts.StirrupsY.Value;
+		Eurocode2.ShearStrength.ProvidedShearReinforcement? stirrups = facts.StirrupsY.Value;
 		bool offPeak = false;
+		var grossGeom = gates.ShearGeometry(Eurocode2.ShearStrength.ShearAxis.Vy);
 
 		if (inScope)
 		{
-			UnitsNet.Force vertical = UnitsNet.Force.FromKilonewtons(cases.Max(lc => basis.UlsActionsFor(section).Vertical.DesignShear_kN));
-			ShearStrength.ShearDesignResult gate = designCode.CheckShearDesign(section, vertical, baseShearOpts with {ProvidedStirrups = stirrups});
+			UnitsNet.Force vertical = UnitsNet.Force.FromKilonewtons(cases.Max(scope.ShearMagnitude));
+			Eurocode2.ShearStrength.ShearDesignResult gate = designCode.CheckShearDesign(section, vertical, grossGeom, baseShearOpts with {ProvidedStirrups = stirrups});
 			// The chord is only checked through the truss when the shear capacity counts provided
 			// links.
 			offPeak = gate.Capacity.HasProvidedStirrups;
@@ -255,52 +267,30 @@ public static partial class SectionCheckEngine
 
 		// The peaking case carries no vertical shear; say that directly rather than falling through
 		// to a row that stops for an unrelated reason.
-		if (offPeak && drivers.Count == 0 && !cases.Any(lc => lc.Design.NonZeroShearForcesAtTension(section, hasProvidedReinforcement: false).Any()))
+		if (offPeak && drivers.Count == 0 && !cases.Any(scope.CarriesShear))
 			return ctx.NothingToCheck("Vertical shear is zero in every ULS combination, so the chord carries no additional tension.");
-		var grossGeom = gates.ShearGeometry(ShearStrength.ShearAxis.Vy);
 		// The remark is null with links. Otherwise it depends on whether the project opted in or
 		// torsion alone brought the check in.
 		string? tensionRemark = offPeak ? null : inScope ? ShearCheckCopy.ChordTorsionWithoutShearReinforcement(designCode.Version.TorsionClauses) : ShearCheckCopy.ChordTorsionAtPeakMoment(designCode.Version.TorsionClauses);
 		var levers = new LeverArmTally<SectionCheckInput, IDesignCase>();
-		IDesignCase? beyondCapacity = null;
 		HashSet<Guid> torsionAlone = new();
 		HashSet<Guid> onPlane = new();
 		HashSet<Guid> oppositeTheStrands = new();
-		var governing = CheckRunner<SectionCheckInput, IDesignCase>.Rank<IPopupDesignResult>(ctx, corners, lc =>
-		{
-			ChordForces chord;
-			if (offPeak)
-			{
-				UnitsNet.Force lc_vertical = UnitsNet.Force.FromKilonewtons(section.Design(lc).Vertical.DesignShear_kN);
-				var peaking = designCode.CheckShearDesign(section, lc_vertical, baseShearOpts with {ProvidedStirrups = stirrups});
-				// The added chord force is V over tan θ. For example, V = 200 kN at θ = 45° gives
-				// 200 kN, and at cot θ = 2.5 it gives 500 kN.
-				chord = ConvertTDesignCheck(facts, section, lc.Loads(section), UnitsNet.Force.FromKilonewtons(designCode.LongitudinalSteel(section, baseShearOpts.LayoutIndex, baseShearOpts.ConfigIndex)), UnitsNet.Force.FromKilonewtons(lc_vertical.Kilonewtons / Math.Tan(peaking.ChosenTheta_rad)), mustGovern: true, descriptionOfLoadCase: null);
-			}
-			else chord = ConvertTDesignCheck(facts, section, lc.Loads(section), null, null, true, null);
-			// A case without a chord diagram is withheld with its reason and takes no part in
-			// ranking.
-			if (chord.Diagram is null)
-			{
-				levers.Withhold(lc, chord.DiagramWithheld);
-				return null;
-			}
+		scope.prestressed = prestressed;
+		scope.torqueCaseIds = torqueCaseIds;
+		scope.levers = levers;
+		scope.baseShearOpts = baseShearOpts;
+		scope.stirrups = stirrups!;
+		scope.grossGeom = grossGeom;
+		scope.units = units;
+		scope.oppositeTheStrands = oppositeTheStrands;
+		scope.offPeak = offPeak;
+		scope.onPlane = onPlane;
+		scope.torsionAlone = torsionAlone;
+		var governing = CheckRunner<SectionCheckInput, IDesignCase>.Rank<IPopupDesignResult>(ctx, corners, scope.hth, GoverningPick.FirstEvaluated, ct);
 
-			LoadCombinationDesignResult lc_design = lc.Design.Apply(ctx, section, baseShearOpts with {ProvidedStirrups = stirrups}, DesignCheckType.UlsLongitudinalChordAdequacy);
-			// A steel refusal is withheld rather than ranked, so it still reaches the row through
-			// the tally.
-			if (lc_design is LoadCombinationSteelRefusal lc_refusal)
-			{
-				levers.Withhold(lc, lc_refusal.Caveat);
-				return null;
-			}
-
-			return new ChordTensileStressResult(lc, section, facts.Topping is not null, lc_design.Citation);
-		}, GoverningPick.FirstEvaluated, ct);
-
-		if (beyondCapacity is not null)
-			return ctx.Row(new RowUtilization.Unbounded(new UnboundedCause.Stated("The design moment is beyond the bending resistance here, so the section has no lever arm and no chord force. Bending fails at this section.", null)), beyondCapacity.Name, beyondCapacity.Id, new ShearStrength.ChordBeyondBendingCapacityResult(), tensionRemark, null, null, false, "The design moment is beyond the bending resistance here, so the section has no lever arm and no chord force. Bending fails at this section.");
-
+		if (scope.beyondCapacity is { } beyondCapacity)
+			return ctx.Row(new RowUtilization.Unbounded(new UnboundedCause.Stated("The design moment is beyond the bending resistance here, so the section has no lever arm and no chord force. Bending fails at this section.", null)), beyondCapacity.Name, beyondCapacity.Id, new Eurocode2.ShearStrength.ChordBeyondBendingCapacityResult(), tensionRemark, null, null, false, "The design moment is beyond the bending resistance here, so the section has no lever arm and no chord force. Bending fails at this section.");
 		// When nothing ranks and nothing is withheld, the check is stated not to apply instead of
 		// giving an empty row.
 		if (!governing.HasValue && !levers.HasWithheld)
@@ -320,12 +310,12 @@ public static partial class SectionCheckEngine
 		// The compression-chord note is added only when the tally does not withhold the governing
 		// pick.
 		if (governing is { } pick && pick.Item3 is Eurocode2.ShearStrength.LongitudinalChordAdequacyResult chordResult && chordResult.CompressionChordGoverns && levers.Decide((pick.Item1, pick.Item2)) is not LeverArmVerdict<IDesignCase>.Withheld)
-			ctx.WhereTheCompressionChordGoverns();
+			ctx = ctx.WhereTheCompressionChordGoverns();
 
 		return levers.Row(ctx, governing, LeverCaveats.Join(route, strandsRemark), torsionAloneRemark);
 
 		// Off is a plain result row with a remark, not a refusal.
-		DesignCheckResult Off() => new LongitudinalChordAdequacyCheckDesignResult(FalseRemark: "Longitudinal chord adequacy is off for this project.");
+		DesignCheckResult Off() => scope.SwitchedOff();
 	}
 
 	/// <summary>

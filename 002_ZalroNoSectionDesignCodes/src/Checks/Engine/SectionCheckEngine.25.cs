@@ -86,7 +86,7 @@ public static partial class SectionCheckEngine
         // Each case's reading is computed once, so the ranking and the reported verdict read the
         // same stresses.
         var readings = cases.ToDictionary(lc => lc.Id, lc => UncrackedStagedReading(
-            composite.Topped, composite.Topping, composite.Topping.Grade, composite.SplitFor(lc), basis.CarriedCompositeStress));
+            composite.Topped, composite.Cast, basis.ConcreteGrade, composite.Splits[lc.Id], basis.CarriedCompositeStress));
         var unheld = cases.Where(lc => readings[lc.Id] is null).ToList();
         // The reading failing to hold withholds the row.
         if (unheld.Count == cases.Count)
@@ -116,24 +116,24 @@ public static partial class SectionCheckEngine
     private static StagedVerdict StagedConcreteStress(SectionCheckInput basis, IToppedSlab topping, Expr slabStrength,
         StagedStresses stresses, bool quasiPermanent, string? noCompressionNote)
     {
-        var choice = new SlsConcreteStressChoice
+        var choice = new WebStraight
         {
-            QuasiPermanent = quasiPermanent,
-            Limits = StressLimitCoefficients.For(basis.DesignCode.NationalAnnex),
+            quasiPermanent = quasiPermanent,
+            limits = StressLimitCoefficients.For(basis.DesignCode.NationalAnnex),
         };
         // One choice is passed by ref to both readings, so the slab and the topping share the same
         // quasi-permanent setting and limit coefficients.
-        var slab = ConcreteStress(stresses.Slab, slabStrength, "Peak compressive stress in the slab", ref choice);
+        var slab = WorstDuctStress(stresses.Slab, slabStrength, "Peak compressive stress in the slab", ref choice);
         // A carried topping strength, when stated, takes the place of the topping's 28-day
         // strength.
-        var tope = ConcreteStress(stresses.Topping, basis.CarriedToppingStrength ?? TwentyEightDayStrength(topping.Grade), "Peak compressive stress in the topping", ref choice);
+        var tope = WorstDuctStress(stresses.Topping, basis.CarriedToppingStrength ?? TwentyEightDayStrength(topping.Grade), "Peak compressive stress in the topping", ref choice);
 
         // With no compression in either material, a zero stress against the slab strength still
         // yields a verdict. The topping governs only when its utilization is strictly greater, so
         // a tie goes to the slab.
         return (slab, topping: tope) switch
         {
-            (null, null) => new StagedVerdict(ConcreteStress(new StressReading.Stated(Pressure.Zero), slabStrength, ref choice)!, noCompressionNote),
+            (null, null) => new StagedVerdict(WorstStressResult(new StressReading.Stated(Pressure.Zero), slabStrength, ref choice)!, noCompressionNote),
             (null, { } t) => new StagedVerdict(t, "The peak compression is in the topping."),
             ({ } s, null) => new StagedVerdict(s, null),
             (var s, { } t) when t!.UtilizationRatio > s!.UtilizationRatio => new StagedVerdict(t, "The peak compression is in the topping."),

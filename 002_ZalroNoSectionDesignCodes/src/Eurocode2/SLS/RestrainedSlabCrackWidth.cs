@@ -145,7 +145,7 @@ public static class SlsStressWalk
         // The modulus comes from a delegate evaluated on the section, so each caller picks E_cm at
         // loading or the long-term effective modulus without this method knowing which.
         var walker = WalkerOn(section, actions, combination, axes, units, modulus(section));
-        var (fibreStress, conversion) = walker.ConcreteCompressionAtTheFibre();
+        var (fibreStress, conversion) = walker.ConcreteCompressionAtTheFibre([]);
         // The note is attached to this step only. Under the long-term stiffness it marks the
         // stress as read on the effective modulus.
         var step = Expr.Step("σ_c", fibreStress, "Maximum concrete compressive stress", conversion).Noted(stressNote);
@@ -165,7 +165,7 @@ public static class SlsStressWalk
         => new(section,
             actions.N, actions.Mx, actions.My, axes, units,
             modulus,
-            combination);
+            combination, listsTheActions: true);
 
     // E_cm at loading, taken from whichever kind of elastic section the walk is given.
     private static WalkedModulus AtLoading(ElasticSectionState section, string modulusExplanation)

@@ -19,6 +19,22 @@ public static class ChecksTheReinforcementResists {
     /// as false.
     /// </summary>
     public static bool Includes(DesignCheckType check) => check switch {
+        // The engine's rows the longitudinal bars answer: bending and its chord, the steel's stress,
+        // crack control, the longitudinal reinforcement limits and the bars' own layout.
+        DesignCheckType.UlsBending or
+        DesignCheckType.UlsLongitudinalChordAdequacy or
+        DesignCheckType.SlsSteelStress or
+        DesignCheckType.SlsCrackWidth or
+        DesignCheckType.SlsMinReinforcementCrackControl or
+        DesignCheckType.SlsSkinReinforcement or
+        DesignCheckType.DetailingReinforcement or
+        DesignCheckType.DetailingBarSpacing or
+        DesignCheckType.DetailingSlabMaxSpacing or
+        DesignCheckType.DetailingCover or
+        DesignCheckType.LapLength or
+        DesignCheckType.UltimateBondStress or
+        DesignCheckType.MaximumLongitudinalF or
+        DesignCheckType.SlabReinforcementDesign or
         DesignCheckType.FlexuralResistance or
         DesignCheckType.BiaxialFlexure or
         DesignCheckType.CombinedBendingAndAxial or
@@ -34,6 +50,58 @@ public static class ChecksTheReinforcementResists {
         DesignCheckType.TorsionLongitudinalReinforcement
             => true,
 
+        // The engine's rows the bars do not answer: the links, the concrete, the prestress, the
+        // member, the fire tables and the ledges.
+        DesignCheckType.UlsShear or
+        DesignCheckType.UlsTorsion or
+        DesignCheckType.UlsShearTorsionInteraction or
+        DesignCheckType.UlsTorsionLinks or
+        DesignCheckType.UlsWebFlangeShear or
+        DesignCheckType.UlsInterfaceShear or
+        DesignCheckType.SlsConcreteStress or
+        DesignCheckType.SlsConcreteStressQuasiPermanent or
+        DesignCheckType.SlsRestraintCrackWidth or
+        DesignCheckType.DetailingStirrups or
+        DesignCheckType.DetailingLinkMandrel or
+        DesignCheckType.DetailingTendonSpacing or
+        DesignCheckType.PrestressJacking or
+        DesignCheckType.PrestressInitialForce or
+        DesignCheckType.PrestressTransferConcrete or
+        DesignCheckType.SlsPrestressTendonStress or
+        DesignCheckType.PrestressDecompression or
+        DesignCheckType.PrestressBrittleFailure or
+        DesignCheckType.HollowCoreWebShear or
+        DesignCheckType.HollowCoreToppingShearTension or
+        DesignCheckType.HollowCoreSpallingAtRelease or
+        DesignCheckType.HollowCoreFilledCores or
+        DesignCheckType.ProductStandardNotIdentified or
+        DesignCheckType.FireSlabThickness or
+        DesignCheckType.FireStrandAxisDistance or
+        DesignCheckType.FireShearAtSupport or
+        DesignCheckType.FireSolidSlabThickness or
+        DesignCheckType.FireAxisDistance or
+        DesignCheckType.FireBeamAxisDistance or
+        DesignCheckType.FireColumn or
+        DesignCheckType.FireWall or
+        DesignCheckType.MemberCrackedState or
+        DesignCheckType.MemberEndAnchorage or
+        DesignCheckType.MemberBearingLength or
+        DesignCheckType.MemberTopFibreTension or
+        DesignCheckType.MemberSag or
+        DesignCheckType.MemberMovementAfterFinishes or
+        DesignCheckType.LedgeTie or
+        DesignCheckType.LedgeHangers or
+        DesignCheckType.LedgeNode or
+        DesignCheckType.LedgeNibLinks or
+        DesignCheckType.LedgeSlabBearing or
+        DesignCheckType.BeamSplittingAtRelease or
+        DesignCheckType.BeamBurstingAtRelease or
+        DesignCheckType.BeamSpallingAtRelease or
+        DesignCheckType.BeamLateralStability or
+        DesignCheckType.LinksNearASupport or
+        DesignCheckType.GroutedJointShearCapacity or
+        DesignCheckType.SlabVEdPunchingShear or
+        DesignCheckType.SlabPunchingShearSet or
         DesignCheckType.TopAndBottomLayerSelection or
         DesignCheckType.ReinforcementFitsInSection or
         DesignCheckType.RectangularConcreteMaterialCoverage or

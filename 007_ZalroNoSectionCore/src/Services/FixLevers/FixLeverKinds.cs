@@ -55,6 +55,17 @@ public sealed record FixLeverKinds
             or DesignCheckType.NA_623_im55 or DesignCheckType.NA_624_im55 or DesignCheckType.NA_634_im55
             or DesignCheckType.NA_644_im55 or DesignCheckType.CrackWidth_s_r_max or DesignCheckType.CrackWidth_s_max_sls
             => null,
+        // The engine's own check types (002).
+        DesignCheckType.UlsBending
+            => Bending,
+        DesignCheckType.UlsShear
+            => Shear,
+        DesignCheckType.SlsCrackWidth
+            => CrackWidth,
+        DesignCheckType.UlsTorsion or DesignCheckType.UlsShearTorsionInteraction or DesignCheckType.SlsConcreteStress or DesignCheckType.SlsConcreteStressQuasiPermanent or DesignCheckType.SlsSteelStress or DesignCheckType.DetailingReinforcement or DesignCheckType.DetailingBarSpacing or DesignCheckType.DetailingStirrups or DesignCheckType.PrestressJacking or DesignCheckType.PrestressInitialForce or DesignCheckType.PrestressTransferConcrete or DesignCheckType.SlsPrestressTendonStress or DesignCheckType.PrestressDecompression or DesignCheckType.DetailingSlabMaxSpacing or DesignCheckType.SlsMinReinforcementCrackControl or DesignCheckType.SlsRestraintCrackWidth or DesignCheckType.UlsLongitudinalChordAdequacy or DesignCheckType.HollowCoreWebShear or DesignCheckType.HollowCoreToppingShearTension or DesignCheckType.HollowCoreSpallingAtRelease or DesignCheckType.ProductStandardNotIdentified or DesignCheckType.DetailingTendonSpacing or DesignCheckType.SlsSkinReinforcement or DesignCheckType.UlsWebFlangeShear or DesignCheckType.FireSlabThickness or DesignCheckType.FireStrandAxisDistance or DesignCheckType.FireShearAtSupport or DesignCheckType.FireSolidSlabThickness or DesignCheckType.FireAxisDistance or DesignCheckType.FireBeamAxisDistance or DesignCheckType.FireColumn or DesignCheckType.FireWall or DesignCheckType.UlsTorsionLinks or DesignCheckType.PrestressBrittleFailure or DesignCheckType.UlsInterfaceShear or DesignCheckType.MemberCrackedState or DesignCheckType.MemberEndAnchorage or DesignCheckType.MemberBearingLength or DesignCheckType.DetailingLinkMandrel or DesignCheckType.MemberTopFibreTension or DesignCheckType.HollowCoreFilledCores or DesignCheckType.LedgeTie or DesignCheckType.LedgeHangers or DesignCheckType.LedgeNode or DesignCheckType.LedgeNibLinks or DesignCheckType.BeamSplittingAtRelease or DesignCheckType.BeamBurstingAtRelease or DesignCheckType.BeamSpallingAtRelease or DesignCheckType.BeamLateralStability or DesignCheckType.LedgeSlabBearing or DesignCheckType.LinksNearASupport or DesignCheckType.MemberSag or DesignCheckType.MemberMovementAfterFinishes or DesignCheckType.LapLength or DesignCheckType.UltimateBondStress or DesignCheckType.GroutedJointShearCapacity or DesignCheckType.MaximumLongitudinalF or DesignCheckType.SlabVEdPunchingShear or DesignCheckType.SlabPunchingShearSet or DesignCheckType.SlabReinforcementDesign
+            => null,
+        // The names the engine never produces.
+        _ => null,
     };
 
     /// <summary>
