@@ -79,7 +79,7 @@ internal sealed class LeverArmTally<TInput, TCase>
         CheckContext<TInput, TCase> ctx,
         (TCase Lc, double Utilization, TPayload Payload)? governing,
         string? detailNote,
-        string? scope)
+        string? scope = null)
         where TPayload : class, IPopupDesignResult =>
         Row(
             ctx,
@@ -96,7 +96,7 @@ internal sealed class LeverArmTally<TInput, TCase>
         CheckContext<TInput, TCase> ctx,
         (TCase Lc, double Utilization)? governing,
         Func<TCase, LeverRow> build,
-        string? scope)
+        string? scope = null)
     {
         var verdict = Decide(governing);
         // Returns before build runs, so build never sees a missing governing case.

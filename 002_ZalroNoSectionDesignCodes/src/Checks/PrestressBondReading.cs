@@ -9,13 +9,13 @@ namespace ZalroNo.Section.DesignCodes.Checks;
 public sealed record PrestressBondReading(string Line, ImmutableArray<StepExpr> Walk)
 {
     /// <summary>The input this reading was taken at.</summary>
-    public required ICheckInput ReadAt { get; init; }
+    public ICheckInput ReadAt { get; init; }
 
     /// <summary>The characteristic prestress reading behind this resolution.</summary>
-    public required CharacteristicPrestressReading Characteristic { get; init; }
+    public CharacteristicPrestressReading Characteristic { get; init; }
 
     /// <summary>
     /// The limit check this reading resolves to.
     /// </summary>
-    public required LimitCheck Gate { get; init; }
+    public LimitCheck Gate { get; init; }
 }

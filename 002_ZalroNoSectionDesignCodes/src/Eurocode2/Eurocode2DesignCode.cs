@@ -72,7 +72,7 @@ public class Eurocode2DesignCode
     /// </summary>
     public static Eurocode2DesignCode CreateSwedish(SafetyClass safetyClass = SafetyClass.SC2)
         => new(
-            nationalAnnex: NationalAnnex.Swedish(),
+            nationalAnnex: ZalroNo.DesignCodes.Eurocode2.NationalAnnexes.NationalAnnex.Swedish(),
             version: Eurocode2Version2004.Instance,
             safetyClass: safetyClass);
 
@@ -81,7 +81,7 @@ public class Eurocode2DesignCode
     /// </summary>
     public static Eurocode2DesignCode CreateGeneral(SafetyClass safetyClass = SafetyClass.SC2)
         => new(
-            nationalAnnex: NationalAnnex.General(),
+            nationalAnnex: ZalroNo.DesignCodes.Eurocode2.NationalAnnexes.NationalAnnex.General(),
             version: Eurocode2Version2004.Instance,
             safetyClass: safetyClass);
 
@@ -93,7 +93,7 @@ public class Eurocode2DesignCode
         double gammaSteel = 1.21,
         double gammaConcrete = 1.65)
         => new(
-            nationalAnnex: NationalAnnex.Swedish(),
+            nationalAnnex: ZalroNo.DesignCodes.Eurocode2.NationalAnnexes.NationalAnnex.Swedish(),
             version: Eurocode2Version2004.Instance,
             safetyClass: SafetyClass.SC2,
             customGammaSteel: gammaSteel,
@@ -466,8 +466,8 @@ public class Eurocode2DesignCode
         return new EC2WebFlangeShearCalculator.WebFlangeShearTerms(
             k: NationalAnnex.WebFlangeShearK,
             f_ctd: MaterialExprs.Fctd(section.ConcreteCharacteristicTensileStrength, gamma_c, NationalAnnex.AlphaCT),
-            factor_v: EC2Formulas.v(f_ck.Megapascals),
-            F_cd: EC2Formulas.Fcd(Version, f_ck, NationalAnnex, gamma_c));
+            nu: EC2Formulas.v(f_ck.Megapascals),
+            f_cd: EC2Formulas.Fcd(Version, f_ck, NationalAnnex, gamma_c));
     }
 
     /// <summary>

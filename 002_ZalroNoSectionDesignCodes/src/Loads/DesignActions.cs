@@ -115,6 +115,7 @@ public sealed record DesignActions
         {
             MemberType.Slab => true,
             MemberType.Beam => true,
+            MemberType.CompositeBeam => true,
             MemberType.HollowCoreSlab => false
         };
     }
@@ -131,6 +132,7 @@ public sealed record DesignActions
         return m switch
         {
             MemberType.Beam => true,
+            MemberType.CompositeBeam => true,
             MemberType.HollowCoreSlab => true,
             MemberType.Slab => false
         };

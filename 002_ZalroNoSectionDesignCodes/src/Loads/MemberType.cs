@@ -16,7 +16,4 @@ public enum MemberType
 
     /// <summary>A beam acting with a slab cast over it.</summary>
     CompositeBeam,
-
-    /// <summary>A double-tee unit.</summary>
-    DoubleTee,
 }

@@ -22,6 +22,7 @@ namespace ZalroNo.Section.DesignCodes.Loads
         public static bool HostsStirrupCage(MemberType memberType) => memberType switch
         {
             MemberType.Beam => true,
+            MemberType.CompositeBeam => true,
             MemberType.Slab => true,
             MemberType.HollowCoreSlab => false,
         };
@@ -33,6 +34,7 @@ namespace ZalroNo.Section.DesignCodes.Loads
         public static bool OwesMinimumShearReinforcement(MemberType memberType) => memberType switch
         {
             MemberType.Beam => true,
+            MemberType.CompositeBeam => true,
             MemberType.Slab => false,
             MemberType.HollowCoreSlab => false,
         };
@@ -44,6 +46,7 @@ namespace ZalroNo.Section.DesignCodes.Loads
         public static bool AllowsPostTensioning(MemberType memberType) => memberType switch
         {
             MemberType.Beam => true,
+            MemberType.CompositeBeam => true,
             MemberType.Slab => false,
             MemberType.HollowCoreSlab => false,
         };
@@ -55,6 +58,7 @@ namespace ZalroNo.Section.DesignCodes.Loads
         public static bool HoldsPrestressingSteel(MemberType memberType) => memberType switch
         {
             MemberType.Beam => true,
+            MemberType.CompositeBeam => true,
             MemberType.Slab => true,
             MemberType.HollowCoreSlab => true,
         };

@@ -263,16 +263,16 @@ internal sealed partial class SectionStageStep :
 			// under one link set.
 			MemberDefinition rightMember = _right.Member with { Links = links };
 			// The template lookup is built from the same candidate links as the member, so the
-			// placed links and the templates they are read against always agree. The leftEnd flag
+			// placed links and the templates they are read against always agree. The left flag
 			// picks which member end the links are placed from.
 			ImmutableArray<PlacedLink> leftLinks = BeamEndLinks.FromEnd(
 				leftMember, x_m => _left.TemplateFor(links, x_m),
-				leftEnd: true);
+				left: true);
 			// The right end places its links from the other end of the same candidate set, with
-			// leftEnd false.
+			// left false.
 			ImmutableArray<PlacedLink> rightLinks = BeamEndLinks.FromEnd(
 				rightMember, x_m => _right.TemplateFor(links, x_m),
-				leftEnd: false);
+				left: false);
 			(DesignCheckResult LeftSpalling, int LeftStirrups) leftSpalling =
 				BeamSpalling.AtEnd(_left.Section, _left.Template, builder,
 					_left.Template, leftLinks, _left.Member.FirstLink_mm);
@@ -284,14 +284,14 @@ internal sealed partial class SectionStageStep :
 			DesignCheckResult leftBursting =
 				BeamBursting.AtEnd(_left.Section, _left.Template, builder,
 					_left.Template, leftLinks, leftSpalling.LeftStirrups,
-					releaseDesignTensileStrength:
+					tensileLimit:
 						_left.ReleaseDesignTensileStrength);
 			// As on the left, the right end's stirrup count comes from its own spalling read,
 			// never the left one.
 			DesignCheckResult rightBursting =
 				BeamBursting.AtEnd(_right.Section, _right.Template, builder,
 					_right.Template, rightLinks, rightSpalling.RightStirrups,
-					releaseDesignTensileStrength:
+					tensileLimit:
 						_right.ReleaseDesignTensileStrength);
 			// The arguments follow the read's parameter order: left spalling, right spalling, left
 			// bursting, right bursting.

@@ -92,8 +92,10 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         public SectionFrame? CompositeFrame { get; init; }
         public VariantTopping? Topping { get; init; }
         /// <summary>The per-stage sections the checks read.</summary>
-        public required PerStage<PrestressedSection> SectionIn { get; init; }
-        public required PerStage<StageContext> ContextIn { get; init; }
+        public PerStage<PrestressedSection> SectionIn =>
+            LazyInitializer.EnsureInitialized(ref _sectionIn, ref _stagesLock, () => PerStage.Of(SectionOf));
+        public PerStage<StageContext> ContextIn =>
+            LazyInitializer.EnsureInitialized(ref _contextIn, ref _stagesLock, () => PerStage.Of(ContextOf));
         public required double Width_m { get; init; }
         public required double Height_m { get; init; }
         public required double Area_m2 { get; init; }

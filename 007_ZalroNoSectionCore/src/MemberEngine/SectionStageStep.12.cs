@@ -104,14 +104,15 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             var levelStress_MPa = levels.Select(level => level.InitialStress_MPa).ToImmutableArray();
             var area_m2 = cut.Body.Area.SquareMeters;
 
+            // At transfer each level keeps its initial stress, taken at mid-length.
             var prototype = new AemmStageStep(new StageSection(
-                Regions: concreteRegions,
-                RebarPositions: rebarLayers,
-                Tendons: levels.Select((level, i) => new TendonLayer(
-                    level.Id, levelY_m[i], levelArea_m2[i], Pressure.FromMegapascals(levelStress_MPa[i]))).ToImmutableArray(),
-                ReferenceModulus: referenceModulus,
-                Strips: Strips,
-                LaterSegments: topping is { } later ? ImmutableArray.Create(later.Concrete) : ImmutableArray<LaterConcrete>.Empty));
+                concrete: concreteRegions,
+                rebar: rebarLayers,
+                tendons: levels.Select((level, i) => Tendon(
+                    grade, levelY_m[i], levelArea_m2[i], levelStress_MPa[i], member.Length_m / 2, null)).ToImmutableArray(),
+                creepReferenceModulus_MPa: referenceModulus,
+                strips: Strips,
+                laterConcretes: topping is { } later ? ImmutableArray.Create(later.Concrete) : ImmutableArray<LaterConcrete>.Empty));
             var national = designCode.NationalAnnex;
             // The release state: the cut's concrete at transfer and the stresses after release.
             var (_, releasedConcrete) = PrestressConcreteAgeing.TransferConcrete(inputs, finalConcrete, designCode);
@@ -119,11 +120,14 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             // of the release analysis.
             var transferAge_days = member.StageChain[Stage.Transfer].StartAge_days;
             var heatCuringLoss = HeatCuringLoss(member.HeatCuring, grade);
-            // The prototype is retensioned to each level's initial stress less the heat-curing
-            // loss, then evaluated with the concrete at the transfer age, so heat curing must be
-            // resolved before this step.
+            // The prototype is retensioned to each level's initial stress after relaxation up to
+            // transfer, less the heat-curing loss, then evaluated with the concrete at the transfer
+            // age, so heat curing must be resolved before this step.
             var released = ReleasedStresses(prototype.Retensioned(levels.Select(
-                    (level, i) => new TendonLayer(level.Id, levelY_m[i], levelArea_m2[i], sigmaP0[level.Id] - heatCuringLoss)).ToImmutableArray()),
+                    (level, i) => Tendon(grade, levelY_m[i], levelArea_m2[i],
+                        AtRelease_MPa(grade, state.Prestressing.RelaxationClass, transferAge_days, levelStress_MPa[i])
+                        - (heatCuringLoss?.Evaluate() ?? 0.0),
+                        member.Length_m / 2, heatCuringLoss)).ToImmutableArray()),
                 levels.Count, StageConcrete.At(state.Concrete.Grade, ecm_MPa, s, transferBasis, transferAge_days),
                 transferAge_days);
             // Maps each level id to its position, so the positional stresses of the released
@@ -136,26 +140,30 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             // Each level gets both its stress after release and its initial stress. Both are
             // looked up by position through levelOf.
             layers = ReleasedLayers(layers,
-                levelId => released.LevelStress(levelOf[levelId]),
+                levelId => released[levelOf[levelId]],
                 levelId => levelStress_MPa[levelOf[levelId]],
                 designTensileStrength, state.Prestressing.StrandRelease, grade);
             if (full is not null)
             {
-                // With a full variant, each layer takes the full variant's first layer on the same
-                // level. Levels the full variant lacks keep the layer just released here.
+                // With a full variant, each layer keeps its placements and takes its transmission
+                // lengths from the full variant's layer carrying the same strand.
                 layers = layers
-                    .Select(layer => full.Layers.FirstOrDefault(other => other.LevelId == layer.LevelId, layer))
+                    .Select(layer => layer with
+                    {
+                        TransmissionLengths = full.Layers.Single(
+                            source => source.TendonIds.Contains(layer.TendonIds[0])).TransmissionLengths
+                    })
                     .ToImmutableArray();
             }
 
             // Without a release prestress, the full variant's prestress is used. The tendon losses
-            // still come only from the release template, or are empty, and each one carries this
-            // cut's heat-curing loss.
+            // still come only from the release template, or are empty, and each one's σ_pm0 is its
+            // level's released stress, the heat-curing loss deducted.
             var prestress = (releaseTemplate.Prestress ?? full!.Template.Prestress) with
             {
                 StrandLayers = layers,
                 TendonLosses = (releaseTemplate.Prestress?.TendonLosses ?? ImmutableArray<TendonLossReport>.Empty)
-                    .Select(loss => loss with { HeatCuringLoss = heatCuringLoss })
+                    .Select(loss => loss with { Losses = loss.Losses with { SigmaPm0 = released[levelOf[loss.TendonId]] } })
                     .ToImmutableArray(),
             };
             // The regions built above are solid or void polygons only, so the circle arm is never
@@ -177,15 +185,14 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
                 SlabLoops_m = SlabLoops(plan.Slab, cut),
                 DrawnStrands = state.Prestressing.Layout.ResolvePlacements(geometry.OverallWidth)
                     .Select(placement => new FrameStrand(
-                        X_m: placement.X_mm / 1000, Y_m: placement.Y_mm / 1000, Area_m2: placement.Area_mm2 / 1e6))
+                        X_m: placement.X / 1000, Y_m: placement.Y / 1000, Area_m2: placement.Area_mm2 / 1e6))
                     .ToImmutableArray(),
                 Bars = bars,
             };
-            // Only the transfer stage uses the released section and the release context; every
-            // other stage gets the built section and the service context. A level with no strand
-            // layer gets a transmission length of 0. The composite frame raises the top by the
-            // topping thickness, for example 60 mm moves it up 0.06 m, and appends the topping
-            // loops to the concrete loops.
+            // The per-stage sections and contexts are read off the build values set below
+            // (SectionOf, ContextOf). A level with no strand layer gets a transmission length of 0.
+            // The composite frame raises the top by the topping thickness, for example 60 mm moves
+            // it up 0.06 m, and appends the topping loops to the concrete loops.
             return new CutVariant
             {
                 Section = cut,
@@ -199,11 +206,12 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
                 LevelArea_m2 = levelArea_m2,
                 LevelInitialStress_MPa = levelStress_MPa,
                 LevelLpt1_m = levels
-                    .Select(level => layers.Where(layer => layer.LevelId == level.Id).Select(layer => layer.Lpt1_m).DefaultIfEmpty().Max())
+                    .Select(level => layers.Where(layer => layer.TendonIds.Contains(level.Id))
+                        .Select(layer => layer.TransmissionLengths.Lower.Value.Meters).DefaultIfEmpty().Max())
                     .ToImmutableArray(),
                 LevelAcross_m = levels.Select(level => plan.AcrossOf(cut, level.X_mm)).ToImmutableArray(),
                 Placements = state.Prestressing.Layout.ResolvePlacements(geometry.OverallWidth)
-                    .Select(placement => (placement.X_mm / 1000, placement.Y_mm / 1000, placement.LevelId)).ToArray().ToImmutableArray(),
+                    .Select(placement => (placement.X / 1000, placement.Y / 1000, placement.StrandId)).ToArray().ToImmutableArray(),
                 Prototype = prototype,
                 Frame = frame,
                 Topping = topping,
@@ -216,8 +224,29 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
                         ToppingBars = composite.Mesh,
                     }
                     : null,
-                SectionIn = PerStage.Of<PrestressedSection>(stage => stage == Stage.Transfer ? released : build.Section),
-                ContextIn = PerStage.Of(stage => stage == Stage.Transfer ? StageContext.Release : StageContext.Service),
+                build = build,
+                inputs = inputs,
+                finalConcrete = finalConcrete,
+                designCode = designCode,
+                grade = grade,
+                sigmaP0 = sigmaP0,
+                ct = ct,
+                state = state,
+                s = s,
+                transferBasis = transferBasis,
+                member = member,
+                levelY_m = levelY_m,
+                levelArea_m2 = levelArea_m2,
+                levelStress_MPa = levelStress_MPa,
+                transferAge_days = transferAge_days,
+                heatCuringLoss = heatCuringLoss,
+                released = released,
+                levelOf = levelOf,
+                full = full,
+                layers = layers,
+                plan = plan,
+                cut = cut,
+                prestress = prestress,
                 Width_m = cut.Body.Width.Meters,
                 Height_m = depth_m,
                 Area_m2 = area_m2,

@@ -219,9 +219,9 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
 
         private static RebarLayer LayerOf(FrameBar bar) => bar.Layer;
 
-        private static double LevelY_m(TendonLevel level) => level.Y_mm / 1000.0;
+        private static double LevelYOf_m(TendonLevel level) => level.Y_mm / 1000.0;
 
-        private static double LevelArea_m2(TendonLevel level) => level.Area_mm2 / 1e6;
+        private static double LevelAreaOf_m2(TendonLevel level) => level.Area_mm2 / 1e6;
 
         private static double LevelStress_MPa(TendonLevel level) => level.InitialStress_MPa;
 

@@ -138,14 +138,14 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
                 return new FlangePanelsReading.Unresolved();
 
             var panels = new List<FlangeShearPanel>();
-            foreach (var (other_m, otherMoment, isPauseRegion, otherIsFreeEnd) in force.FlangePanelEnds(input.NeighbouringSections.LeftX_m, input.NeighbouringSections.RightX_m))
+            foreach (var (other_m, otherMoment, isPauseRegion, otherIsFreeEnd) in force.FlangePanelEnds(input.NeighbouringSections.Item1, input.NeighbouringSections.Item2))
             {
                 // In a pause region the moment at this end is taken as zero.
                 var hereMoment = isPauseRegion ? 0d : moment;
                 var zeroAtAnAxis = isPauseRegion || otherIsFreeEnd;
                 // Stations at the neighbouring sections are cached per stage and position, so each
                 // is built only once.
-                var station = other_m == input.NeighbouringSections.LeftX_m || other_m == input.NeighbouringSections.RightX_m
+                var station = other_m == input.NeighbouringSections.Item1 || other_m == input.NeighbouringSections.Item2
                     ? owner._flangeStations.Stations.GetOrAdd((input.Stage, other_m), _ => new Lazy<FlangeStation>(() => owner.FlangeStationAt(input.UncheckedAt, input.Stage, other_m, ct)))
                     : owner.PanelEndStation(input, other_m, ct);
                 var otherStation = station.Value;
@@ -244,10 +244,11 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         internal StageConcrete ConcreteAt(Stage stage) => StageConcrete.At(state.Concrete.Grade, ecm_MPa, s, transferBasis, member.StageChain[stage].StartAge_days);
 
         /// <summary>
-        /// Topping concrete exists only from the topping stage on and only for a cast topping. Its
-        /// age counts from the start of the slab stage. Otherwise this returns null.
+        /// Topping concrete exists only once it acts with the slab, from final short on, and only
+        /// for a cast topping. Its age counts from its casting at the start of erection. Otherwise
+        /// this returns null.
         /// </summary>
-        internal StageConcrete ToppingAt(Stage stage) => stage >= Stage.Erection && member.Topping is MemberTopping.Cast cast ? StageConcrete.ForTopping(cast.Concrete, slabInputs.DesignCode.CreateDesignCode().Version, s, member.StageChain[stage].StartAge_days - member.StageChain[Stage.Erection].StartAge_days) : null;
+        internal StageConcrete ToppingAt(Stage stage) => stage >= Stage.FinalShort && member.Topping is MemberTopping.Cast cast ? StageConcrete.ForTopping(cast.Concrete, slabInputs.DesignCode.CreateDesignCode().Version, s, member.StageChain[stage].StartAge_days - member.StageChain[Stage.Erection].StartAge_days) : null;
 
         internal double StartAge(Stage stage) => member.StageChain[stage].StartAge_days;
 

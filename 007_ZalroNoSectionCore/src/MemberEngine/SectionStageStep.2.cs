@@ -231,7 +231,7 @@ namespace ZalroNo.Section.Core.MemberEngine
                 .Concat(_slab.Layers.SelectMany(layer => new[] { (layer, x_m: _length_m, side: -1) }))
                 .Concat(_plan.Partial.SelectMany(block => _slab.Layers
                     .Where(layer => layer.TendonIds.Any(id => block.Cuts(_slab.AcrossOf(id), _plan.StrandFootprint_m)))
-                    .SelectMany(layer => new[] { (layer, x_m: block.From_m, side: -1), (layer, x_m: block.To_m, side: 1) }))
+                    .SelectMany(layer => new[] { (layer, x_m: block.FromX_m, side: -1), (layer, x_m: block.ToX_m, side: 1) }))
                     .Where(origin => !origin.layer.TendonIds.IsEmpty));
 
             // Origins are solved in parallel, so uncheckedAt must bear concurrent calls. AsOrdered
@@ -260,7 +260,7 @@ namespace ZalroNo.Section.Core.MemberEngine
             // among the layer's strands governs the whole layer.
             var force_kN = layer.TendonIds.Where(variant.LevelIds.Contains)
                 .Select(id => tendons[variant.LevelIds.IndexOf(id)].Stress).MinBy(stress => stress.Value);
-            var length = EC2StrandAnchorage.AnchorageLength(layer.TransmissionLengths.Upper, layer.NominalDiameter, force_kN, layer.BondStrength, sigma_pd);
+            var length = EC2StrandAnchorage.AnchorageLength(layer.TransmissionLengths.Upper, layer.NominalDiameter, force_kN, layer.BondStrength, sigma_pd, null);
             // The anchorage length evaluates in millimetres and is returned in metres, so 650 mm
             // becomes 0.65.
             return length.Evaluate() / 1000d;

@@ -28,28 +28,28 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // shrinkage and relaxation, so the stresses are the instant elastic ones at the transfer
         // age. An unsolved result means the section itself does not build.
         var state = released.Step(new StageStepInput(
-            AppliedUntilIndex: 0,
-            LoadingDayOfAge: transferAge_days,
-            ModulusAtLoadingDay: transfer.Modulus,
-            StrengthAtInitialLoading: transfer.Strength,
-            TensileStrengthAtInitialLoading: transfer.TensileStrength,
-            Duration: new LoadDuration.ShortTerm(),
-            Creep: AgeingCoefficient,
-            AppliedRoots: [new CalcExpr(
+            stage: 0,
+            startAge_days: transferAge_days,
+            concreteModulus_MPa: transfer.Modulus,
+            strengthAtLoading_MPa: transfer.Strength,
+            effectiveTensileStrength_MPa: transfer.TensileStrength,
+            duration: new LoadDuration.ShortTerm(),
+            ageingCoefficient: AgeingCoefficient,
+            creepCoefficients: [new CalcExpr(
                 Expr.Var(new SymbolDef("\\varphi", "0", true), 0) with { Label = "creep at the instant of release" },
                 1)],
-            Shrinkage: new CalcExpr(
+            shrinkageIncrement_permille: new CalcExpr(
                 Expr.Var(new SymbolDef("\\Delta\\varepsilon", "cs", true), 0) with { Label = "shrinkage at the instant of release" },
                 1),
-            RelaxationIncrements: [.. Enumerable.Range(0, levels).Select(_ =>
+            relaxationLosses: [.. Enumerable.Range(0, levels).Select(_ =>
                 Expr.Named(
                     new SymbolDef("\\Delta\\sigma", "pr", true),
                     Expr.Var(new SymbolDef("\\Delta\\sigma", "pr", true), 0, "MPa") with { Label = "relaxation at the instant of release" },
                     UnitConversion.Megapascals)
                     .AsCalcValue<Pressure>())],
-            LockOffLoss: 0,
-            Sustained: new SustainedMoment(0, 0, 0),
-            Inherited: new InheritedStageState.NoneAtTransfer()))
+            n_kN: 0,
+            moment: new SustainedMoment(0, 0, 0),
+            inherited: new InheritedStageState.NoneAtTransfer()))
             is StageStepResult.Solved solved
             ? solved.State
             : throw new SectionConstructionException(
@@ -163,21 +163,21 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // AppliedRoots holds k + 1 creep coefficients, one for each stage from ordinal 0 up to k.
         // Only the Working stage is loaded short-term.
         return chain.Step(new StageStepInput(
-            AppliedUntilIndex: k,
-            LoadingDayOfAge: start_days,
-            ModulusAtLoadingDay: concrete.Modulus,
-            StrengthAtInitialLoading: concrete.Strength,
-            TensileStrengthAtInitialLoading: concrete.TensileStrength,
-            Duration: input.Stage == Stage.FinalShort ? new LoadDuration.ShortTerm() : new LoadDuration.Sustained(),
-            Creep: AgeingCoefficient,
-            AppliedRoots: [.. Enumerable.Range(0, k + 1).Select(
+            stage: k,
+            startAge_days: start_days,
+            concreteModulus_MPa: concrete.Modulus,
+            strengthAtLoading_MPa: concrete.Strength,
+            effectiveTensileStrength_MPa: concrete.TensileStrength,
+            duration: input.Stage == Stage.FinalShort ? new LoadDuration.ShortTerm() : new LoadDuration.Sustained(),
+            ageingCoefficient: AgeingCoefficient,
+            creepCoefficients: [.. Enumerable.Range(0, k + 1).Select(
                 applied => input.Ageing.PhiForActionAppliedIn(Stages.StageAtOrdinal(applied, input.Stage)))],
-            Shrinkage: shrinkage,
-            RelaxationIncrements: relaxationIncrements,
-            LockOffLoss: 0,
-            Sustained: input.Sustained,
-            Inherited: inherited,
-            LaterConcrete: laterConcrete));
+            shrinkageIncrement_permille: shrinkage,
+            relaxationLosses: relaxationIncrements,
+            n_kN: 0,
+            moment: input.Sustained,
+            inherited: inherited,
+            laterConcretes: laterConcrete));
     }
 
     private static TendonLayer Tendon(

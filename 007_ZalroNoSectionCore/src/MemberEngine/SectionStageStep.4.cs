@@ -112,9 +112,9 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // Lazy builds each end's placed links only when a load near that end asks for them, and at
         // most once for this call.
         var fromTheLeft = new Lazy<ImmutableArray<PlacedLink>>(() => BeamEndLinks.FromEnd(
-            variant.Member, variant.TemplateAt, beginEnd: true));
+            variant.Member, variant.TemplateAt, left: true));
         var fromTheRight = new Lazy<ImmutableArray<PlacedLink>>(() => BeamEndLinks.FromEnd(
-            variant.Member, variant.TemplateAt, beginEnd: false));
+            variant.Member, variant.TemplateAt, left: false));
         return SectionCheckEngine.LinksNearASupport(run, RichResultsBuilder.ForMemberChecks(),
             load =>
             {
@@ -221,7 +221,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             .ToImmutableDictionary();
         // The sustained actions the prestress is stated under: the sustained moment only
         var under = MemberCopy.SustainedActions(Stages.Name(stage));
-        var sustained = DesignActions.For(new MemberCaseForces(0, sustained_kNm, 0, 0, 0, 0),
+        var sustained = DesignActions.For(new ZalroNo.Section.Core.State.Forces(0, sustained_kNm, 0, 0, 0, 0),
             variant.Template.Project.MemberType);
         var statedUnder = new PrestressStatedUnder.UnderCombination(under, sustained.N, sustained.Mx, sustained.My);
         // A fibre left cracked by an earlier stage stays cracked

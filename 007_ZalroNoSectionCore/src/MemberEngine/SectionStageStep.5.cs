@@ -47,18 +47,19 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             beamEndAnchorageApplies: reading.Anchorage is StrandAnchorage.Capped,
             toppedAfterBond: topping is not null), input.Actions, input.X_m, side, marked);
         var start = CheckedInstant.Of(input.Stage) is CheckedInstant.StageStart;
-        // While the cut lies within a bond transition, the carried stresses are read on the lower
-        // bound's final section rather than on this cut's section.
-        var carriedOn = reading.Bond is SectionBond.Within within
-            ? within.Lower.FinalSection
-            : section;
-        var carriedStress = carried.Uncracked.Analysis(_concreteModel, _cells, carriedOn, layers);
+        // The carried chain's stresses at the stage's checked instant, on the slab's bars and
+        // levels and on the topping's mesh.
+        ImmutableArray<RebarLayer> slabBars = [.. variant.Frame.Bars.Select(bar => bar.Layer)];
+        ImmutableArray<RebarLayer> mesh = variant.Topping is { } cast ? [.. cast.Mesh.Select(bar => bar.Layer)] : [];
+        var carriedStress = new MemberCompositeStress(carried.Uncracked, k, variant.LevelY_m, slabBars, mesh,
+            variant.Frame.Top_m, start);
         // At the start of stage k, only a crack set in an earlier stage counts. With k = 2, a
         // crack set in stage 2 is ignored at the start and used at the end.
         var crack = carried.Crack is CrackState.Cracked { SetInStage: var set } cracked && (!start || set < k)
             ? cracked : null;
         var forLimits = crack is { } c
-            ? c.Chain.Analysis(_concreteModel, _cells, carriedOn, layers) : carriedStress;
+            ? new MemberCompositeStress(c.Chain, k, variant.LevelY_m, slabBars, mesh, variant.Frame.Top_m, start)
+            : carriedStress;
         var crackedFace = crack?.Face;
         // A top-face crack in concrete 0 gives no bending sense once a topping is placed.
         // Otherwise a top crack means sagging and a bottom crack means hogging.
@@ -238,5 +239,88 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             // ULS actions are always dropped once this cut is done.
             run.ForgetUlsActions();
         }
+
+        // The check input of a set of cases at this cut: the stage's section with its strands
+        // at this reading, the carried stresses, and the member's own readings around it.
+        SectionCheckInput CasesOf(ImmutableArray<MemberDesignCase> caseSet) =>
+            new StageCheck(variant.TemplateAt(linksAt_m), layers, section, reading, caseSet, l_x, earlier,
+                    new TransferLoadingBasis.FromCombination(sustainedName, sustained), topping, toppingProperties,
+                    carriedStress, forLimits, crackSense, reducedTendonArea, StressesOf(input, side, ct), ct)
+                .Input(section, new SectionCheckInput.BasisKind.Run()) with
+            {
+                Reach = _screen.Reach,
+                MemberSectionAt = PeakSectionsFor(input),
+                MemberLoadsNearASupport = NearASupportOf,
+                FullyBondedMemberTendonStresses = stressPerLevel,
+            };
+
+        // Rows a trial of the links does not read are left out of it.
+        ImmutableArray<DesignCheckResult> RowsOf(Func<IEnumerable<DesignCheckResult>> rowsOf) =>
+            _rows is StepRows.TheLinksResist ? [] : [.. rowsOf()];
+
+        // A row read at this cut: in its link zone, with the member's own moment and torque
+        // derivations and the web shear method it was read by.
+        DesignCheckResult AtThisCut(DesignCheckResult row) =>
+            InItsLinkZone(
+                WithMemberAppliedTorque(
+                    WithMemberCombinationMoment(
+                        WithWebShearMethodsNamed(row, run.Project.HollowCoreWebShearMethod),
+                        cases, input.Actions, variant.Member),
+                    cases, input.Actions, side),
+                variant.Member.Links.ZoneAt(linksAt_m),
+                variant.Topping?.LinksCrossTheInterface ?? false);
+
+        // The shear rows read at d from the support face, on the actions there.
+        ImmutableArray<DesignCheckResult> ShearTakenAtD(
+            ImmutableArray<DesignCheckResult> own, ShearNearASupport.TakenAtD takenAtD)
+        {
+            var atD = CasesOf(WithLoadsNearASupport(MemberDesignCase.For(
+                takenAtD.Actions,
+                variant.Template.Project.MemberType,
+                side,
+                beamEndAnchorageApplies: reading.Anchorage is StrandAnchorage.Capped,
+                toppedAfterBond: topping is not null), takenAtD.Actions, takenAtD.At_m, side, marked));
+            LeversOf(input, side, true, atD);
+            try
+            {
+                return SectionCheckEngine.MemberShearRowsReadAtD(own, atD, AtThisCut, takenAtD.Face_m,
+                    takenAtD.D_m, takenAtD.FromTheLeft, Math.Abs(input.X_m - takenAtD.Face_m) <= SamePlace_m, ct);
+            }
+            finally
+            {
+                atD.ForgetUlsActions();
+            }
+        }
+
+        DesignCheckResult BeforeErection(DesignCheckResult row) => BeforeTheFinalStages(row, input, run);
+
+        DesignCheckResult AtErection(DesignCheckResult row) => BeforeTheFinalStages(row, input, run);
+
+        // After the topping acts with the slab, a row reads on the composite section.
+        IEnumerable<DesignCheckResult> AfterCompositeRows(DesignCheckResult row) =>
+            InTheFinalStages(row, input, run, ct).Select(final => topping is null ? final : ToppedReading(final));
+
+        // At service the quasi-permanent stress row is also read against creep and the cracked section.
+        IEnumerable<DesignCheckResult> AtServiceRows(DesignCheckResult row) =>
+            InTheFinalStages(row, input, run, ct)
+                .Select(final => QuasiPermanentRead(final, run, input.Stage, carried))
+                .Select(final => topping is null ? final : ToppedReading(final));
+
+        // The strands' cracked state through the stages, on the slab's faces and, once it acts,
+        // the topping's.
+        IEnumerable<DesignCheckResult> StrandRowsBeforeErection() => CrackedState(variant, input, k, carried, run, ct);
+
+        IEnumerable<DesignCheckResult> StrandRowsAtErection() => CrackedState(variant, input, k, carried, run, ct);
+
+        IEnumerable<DesignCheckResult> ToppingRowsAfterComposite() => CrackedState(variant, input, k, carried, run, ct);
+
+        IEnumerable<DesignCheckResult> ToppingRowsAtService() => CrackedState(variant, input, k, carried, run, ct);
+
+        // The rows whose stresses a checked stress state reads.
+        IEnumerable<DesignCheckResult> StressRowsOf(IEnumerable<DesignCheckResult> rows) =>
+            rows.Where(row => row.Popup is ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsConcreteStressResult);
+
+        CheckedStressState? StressStateOf(DesignCheckResult row) =>
+            StressRead(row, run, variant, topping is null ? variant.Frame : variant.CompositeFrame!);
     }
 }

@@ -44,7 +44,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
 
         // Only vertical shear and top-exposed filled-core shear at a place inside a fill produce
         // two rows. Other check types pass through unchanged, even inside a fill.
-        if (row.CheckType is not (DesignCheckType.VerticalShear or DesignCheckType.TopExposedFilledCoreShear)
+        if (row.CheckType is not (DesignCheckType.HollowCoreWebShear or DesignCheckType.HollowCoreToppingShearTension)
             || FillAt(input.X_m) is not { } fill)
         {
             yield return overFreeEnd;
@@ -55,8 +55,8 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // member's shear there, otherwise as the fill-core shear, topped or not.
         var filled = withinHalfDepth
             ? SectionCheckEngine.MemberShearWithinHalfDepth(run, RichResultsBuilder.ForMemberChecks(),
-                DesignCheckType.FilledCoreShear)
-            : row.CheckType == DesignCheckType.TopExposedFilledCoreShear
+                DesignCheckType.HollowCoreFilledCores)
+            : row.CheckType == DesignCheckType.HollowCoreToppingShearTension
                 ? SectionCheckEngine.MemberFilledCoresTopped(run, RichResultsBuilder.ForMemberChecks(),
                     fill, Transmission, ct)
                 : SectionCheckEngine.MemberFilledCoreShear(run, RichResultsBuilder.ForMemberChecks(), fill,
@@ -100,7 +100,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     {
         // Before the final stages, only vertical shear near a support is re-read. Every other row
         // is returned as given.
-        if (row.CheckType != DesignCheckType.VerticalShear || !WithinHalfDepth(input)) return row;
+        if (row.CheckType != DesignCheckType.HollowCoreWebShear || !WithinHalfDepth(input)) return row;
 
         return SectionCheckEngine.MemberShearWithinHalfDepth(run, RichResultsBuilder.ForMemberChecks(),
             row.CheckType);
@@ -149,15 +149,15 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // unchanged when the exposure is XD, XF or XS.
         return row.CheckType switch
         {
-            DesignCheckType.VerticalShear or DesignCheckType.TopExposedFilledCoreShear or DesignCheckType.FireShear
+            DesignCheckType.HollowCoreWebShear or DesignCheckType.HollowCoreToppingShearTension or DesignCheckType.FireShearAtSupport
                 when withinHalfDepth =>
                 SectionCheckEngine.MemberShearWithinHalfDepth(run, RichResultsBuilder.ForMemberChecks(),
                     row.CheckType),
-            DesignCheckType.FireShear =>
+            DesignCheckType.FireShearAtSupport =>
                 SectionCheckEngine.MemberFireShearOnItsBearing(run, RichResultsBuilder.ForMemberChecks(), row,
                     UnitsNet.Length.FromMeters(
                         ProvidedBearing_m(input.X_m <= _length_m / 2.0 ? supports.Left : supports.Right))),
-            DesignCheckType.CharacteristicConcreteStress when !run.Project.Exposure.IsXdXfOrXs =>
+            DesignCheckType.SlsConcreteStress when !run.Project.Exposure.IsXdXfOrXs =>
                 SectionCheckEngine.MemberCharacteristicStressOutsideItsScope(run,
                     RichResultsBuilder.ForMemberChecks()),
             _ => row,
@@ -185,7 +185,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // Every other row yields null.
         if (row is not
             {
-                CheckType: DesignCheckType.CharacteristicConcreteStress or DesignCheckType.QuasiPermanentConcreteStress,
+                CheckType: DesignCheckType.SlsConcreteStress or DesignCheckType.SlsConcreteStressQuasiPermanent,
                 Popup: SlsConcreteStressResult,
             })
             return null;
@@ -288,7 +288,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     
     /// <summary>The result with its after-the-topping note prepended to its detail notes.</summary>
     private static DesignCheckResult ToppedReading(DesignCheckResult row) =>
-        row is { CheckType: DesignCheckType.FlexuralStrength, Popup: not null }
+        row is { CheckType: DesignCheckType.UlsBending, Popup: not null }
             ? row with
             {
                 Disclosure = DesignCheckDisclosure.For(
@@ -305,7 +305,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     {
         // Only these check types receive a member-combination moment. Rows without a popup are
         // left as they are.
-        if (row.Popup is null || row.CheckType is not (DesignCheckType.FlexuralStrength
+        if (row.Popup is null || row.CheckType is not (DesignCheckType.UlsBending
                 or DesignCheckType.CrackingUncracked or DesignCheckType.CrackingCracked or DesignCheckType.BitWise1
                 or DesignCheckType.BitWise2 or DesignCheckType.BitWise3)) return row;
         // A governing case that is not found, or one with a negative index, has no analysed
@@ -330,7 +330,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     {
         // Only the torsion and clamp-service rows with a popup receive a torque derivation for the
         // given side.
-        if (row.Popup is null || row.CheckType is not (DesignCheckType.TorsionStrength
+        if (row.Popup is null || row.CheckType is not (DesignCheckType.UlsTorsion
                 or DesignCheckType.TorsionCrackingMinimum or DesignCheckType.ClampServiceLimit)) return row;
         // The same case lookup applies as for the moment derivation: no matching analysed case
         // leaves the row unchanged.
@@ -362,11 +362,11 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
                  DesignCheckType.HorizontalShear or DesignCheckType.Punching
                  or DesignCheckType.ClampServiceLimit
                  // A ledge's four checks read its own reinforcement at this zone of the stem.
-                 or DesignCheckType.LedgeHorizontalTie or DesignCheckType.LedgeHangerLinks
-                 or DesignCheckType.LedgePunching or DesignCheckType.LedgeNibLinks
+                 or DesignCheckType.LedgeTie or DesignCheckType.LedgeHangers
+                 or DesignCheckType.LedgeNode or DesignCheckType.LedgeNibLinks
                  or DesignCheckType.TransferLinks
                  // The interface reads the links standing at the cut's zone where it is asked to.
-                 || interfaceReadsTheLinks && row.CheckType == DesignCheckType.InterfaceStrength)
+                 || interfaceReadsTheLinks && row.CheckType == DesignCheckType.UlsInterfaceShear)
             ? row with
             {
                 // The zone is disclosed beside the check's own detail notes.

@@ -38,7 +38,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     /// any existing caveat, and null rows are returned as they are.
     /// </summary>
     private static DesignCheckResult WithWebShearMethodsNamed(DesignCheckResult row, HollowCoreWebShearMethod method)
-        => row is null || row.CheckType != DesignCheckType.ShearResistance || row.Status != DesignCheckStatus.Pass
+        => row is null || row.CheckType != DesignCheckType.HollowCoreWebShear || row.Status != DesignCheckStatus.Pass
             || method != HollowCoreWebShearMethod.En1168Simplified
             ? row
             : row with { Disclosure = DesignCheckDisclosure.For(row.Disclosure?.Caveat is { } cav
@@ -80,23 +80,27 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     {
         var stage = input.Stage;
         var increments = carried.Uncracked.Increments;
-        var afterSudden = increments.Where(i => i.Kind is IncrementKind.Sudden);
+        var scope = new StageStressScope
+        {
+            k = k, increments = increments, carried = carried, stage = stage, input = input, variant = variant,
+        };
+        var afterSudden = increments.Where(scope.IsKeptAfterSudden);
+        scope.afterSudden = afterSudden;
 
-        // Only sudden increments count. Each one adds its strain times the chosen fibre factor,
-        // and the total is scaled by this stage's precast elastic modulus, which is used for the
-        // topping fibre too.
-        double StressAtTheLimitFibre(Func<ConcreteStressIncrement, double> edgeStrain)
-            => afterSudden.Sum(i => i.Strain.Value * edgeStrain(i)) * _concreteIn[stage].ElasticModulus.Value;
+        // Each fibre's stress is the larger of the stress just after this stage's sudden
+        // increments and the stress with every increment in.
+        double StressAtTheLimitFibre(Func<ConcreteStressIncrement, double> stressOf)
+            => scope.PeakStress(stressOf);
 
         var strength = _concreteIn[stage].TensileStrength;
-        var topStress = StressAtTheLimitFibre(i => i.TopFibreStrain);
-        var bottomStress = StressAtTheLimitFibre(i => i.BottomFibreStrain);
+        var topStress = StressAtTheLimitFibre(scope.TopStress);
+        var bottomStress = StressAtTheLimitFibre(scope.BottomStress);
         var faceStress = topStress;
         var faceStrength = strength;
         string? faceNote = null;
         if (_toppingIn[stage] is { } topping)
         {
-            var stressAtTheTopOfTheTopping = StressAtTheLimitFibre(i => i.TopToppingFibreStrain);
+            var stressAtTheTopOfTheTopping = StressAtTheLimitFibre(scope.CompositeTopStress);
             // Compares utilisation ratios, not raw stresses, because the topping and the precast
             // slab have different tensile strengths. For example, 1.0/2.0 for the topping against
             // 1.5/3.0 for the precast gives 0.5 each, and the tie keeps the precast face because
@@ -127,9 +131,9 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         return new[]
         {
             top is null
-                ? SectionCheckEngine.MemberCrackedState(run, builder, "top", faceStress, faceStrength.Expr, AtTheCrackedState(stage, k, carried, true), faceNote)
-                : SectionCheckEngine.MemberTopCrackedStateUnderEitherPrestress(run, builder, faceStress, top, strength.Expr, AtTheCrackedState(stage, k, carried, true), null),
-            SectionCheckEngine.MemberCrackedState(run, builder, "bottom", bottomStress, strength.Expr, AtTheCrackedState(stage, k, carried, false), null)
+                ? SectionCheckEngine.MemberCrackedState(run, builder, "top", faceStress, faceStrength.Expr, scope.CrackNote(true), faceNote)
+                : SectionCheckEngine.MemberTopCrackedStateUnderEitherPrestress(run, builder, faceStress, top, strength.Expr, scope.CrackNote(true), null),
+            SectionCheckEngine.MemberCrackedState(run, builder, "bottom", bottomStress, strength.Expr, scope.CrackNote(false), null)
         };
     }
 
@@ -137,7 +141,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         DesignCheckResult row, SectionCheckInput run, Stage stage, StageState carried)
     {
         var k = Stages.ChainOrdinal(stage);
-        if (row is null || row.CheckType != DesignCheckType.BondStrength
+        if (row is null || row.CheckType != DesignCheckType.SlsConcreteStressQuasiPermanent
             || row.Popup is not SlsConcreteStressResult)
             return row;
         // The beyond-linear-creep read belongs to the governing sudden increment. With no
@@ -152,7 +156,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // Precedence: an Information row with an overlay creep factor and a governing sudden
         // increment gets the beyond-linear read. Otherwise only a Met, Judged row gets the
         // within-linear read, and any other row passes through unchanged.
-        var read = row?.Standing is Information
+        var read = row?.Standing is RowStanding.Information
             && row.NonLinearCreepFactor is { } overlayCreep
             && governingSudden?.NonLinearCreepFactor.Expr is StepExpr profileCreep and not null
             && governingSuddenKind is not null

@@ -73,7 +73,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         // with cut shift 600 and slab shift 0 lands at 1300 mm.
         double shift_mm = cut.ShiftX_mm - slab.ShiftX_mm;
         return slab.State.Prestressing.Layout.ResolvePlacements(slab.Outline.Geometry.OverallWidth)
-            .Select(placement => (X_mm: placement.X_mm + shift_mm, placement.Y_mm, placement.PArea_mm2))
+            .Select(placement => (X_mm: placement.X + shift_mm, Y_mm: placement.Y, PArea_mm2: placement.Area_mm2))
             .Where(placement => !present.Any(kept =>
                 Math.Abs(kept.X_mm - placement.X_mm) < 1 && Math.Abs(kept.Y_mm - placement.Y_mm) < 1))
             .Select(placement => new FrameStrand(placement.X_mm / 1000.0, placement.Y_mm / 1000.0, placement.PArea_mm2 / 1e6))
@@ -138,7 +138,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         double visual = carried ? shift_mm : 0;
 
         ImmutableArray<StrandDisplayData> strands = cut.State.Prestressing.Layout.ResolvePlacements(geometry.OverallWidth)
-            .Select(placement => new StrandDisplayData(placement.X_mm + visual, placement.Y_mm, placement.PArea_mm2))
+            .Select(placement => new StrandDisplayData(placement.X + visual, placement.Y, placement.Area_mm2))
             .ToArray().AsImmutableArray();
         // The carried arm must stay ahead of the plain Whole arm, which would otherwise catch
         // every whole body.
@@ -196,7 +196,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         List<DesignCheckResult> oncePerMember = [
             .. SectionCheckEngine.RunOncePerMember(
                 template, alternatives, RichResultsBuilder.ForMemberChecks())
-                .Where(row => !_slab.LinksVary || row.CheckType != DesignCheckType.MemberLinkSpacing)];
+                .Where(row => !_slab.LinksVary || row.CheckType != DesignCheckType.DetailingStirrups)];
         // Without a topping the rows pass through unchanged. With one, each row is disclosed as a
         // topped-slab reading.
         return Facts.Topping is null
@@ -225,7 +225,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         };
 
         IReadOnlyList<CPGeom> pieces = SectionGeometryBuilder.BuildMemberToppingPieces(
-            inputs, cut.Body, input, skin: null);
+            inputs, cut.Body, input, factors: null);
         CPGeom[] concrete = pieces.Where(piece => piece.Material is Concrete).ToArray();
         double modulus_MPa = inputs.DesignCode.CreateDesignCode().Version.SecantModulus(cast.Concrete)
             .Value.Megapascals;
@@ -247,8 +247,9 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             .Select(bar => new FrameBar(
                 bar.Centroid.X.Meters, bar.Centroid.Y.Meters,
                 bar.Area.SquareMeters, bar.Material.ElasticModulus.Megapascals))];
+        // The topping acts with the slab from final short on.
         LaterConcrete frame = new LaterConcrete(
-            Stages.ChainOrdinal(Stage.Transfer),
+            Stages.ChainOrdinal(Stage.FinalShort),
             [.. concrete.Select(
                     piece => new ConcreteRegion.SolidPolygon(Vertices(piece.Polygon.Shell)))],
             [.. bars.Select(bar => bar.Layer)],

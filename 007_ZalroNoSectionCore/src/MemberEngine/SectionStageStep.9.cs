@@ -54,10 +54,15 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         var here = _flangeStations.Stations.GetOrAdd((input.Stage, here_m),
                                                      _ => PanelEndStation(input, here_m, ct));
 
-        // Every design case gets the same reading. The station is solved when this delegate is
-        // first called, not when FlangePanels returns, and the Lazy solves it only once per cached
-        // entry.
-        return _ => here.Value.FlangePanels!;
+        // Each design case reads its panels between this station and the stations at its panel
+        // ends. The station is solved when this delegate is first called, not when FlangePanels
+        // returns, and the Lazy solves it only once per cached entry.
+        var scope = new FlangeScope
+        {
+            section = section, prestress = prestress, owner = this, here_m = here_m, input = input,
+            here = here, ct = ct, parabola = parabola, junctions = junctions,
+        };
+        return scope.PanelsFor;
     }
 
     /// <summary>

@@ -282,21 +282,23 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         var grade = EC2PrestressingSteel.GradeByName(state.Prestressing.StrandGrade);
         var heatCuringLoss = HeatCuringLoss(member.HeatCuring, grade);
 
-        var variants = plan.Sections.ToImmutableDictionary(
-            pair => pair.Key,
-            pair => new CutVariant(
-                pair.Value,
-                SectionBuildInputs.From(pair.Value.State)));
+        // The variants, their debonding and the stage concrete are built through one scope over
+        // this build's values.
+        var scope = new VariantScope
+        {
+            plan = plan, member = member, transferBasis = transferBasis, s = s, grade = grade,
+            strandDetailing = strandDetailing, ct = ct, state = state,
+        };
+        var variants = plan.Sections.ToImmutableDictionary(pair => pair.Key, scope.BuildVariant);
 
         var slab = variants[plan.SlabCovering];
-        // Only coverings whose section debonds strands get boundaries. Each is cut against the
-        // slab section, and a covering with no position reads its debonded lengths at 0.
+        // Only coverings with a debonded strand get boundaries, one per face where a strand's
+        // debonding starts or ends.
         var debondedVariants = variants
-            .Where(static pair => pair.Value.Section.State.Detailing.DebondedStrandsByX_m.Count > 0)
-            .ToImmutableDictionary(static pair => pair.Key, pair => pair.Value.Section
-                .BoundariesCutAt(slab.Section, member.DebondedLengths(pair.Key.Position_m ?? 0d))
-                .ToImmutableArray());
+            .Where(scope.HasDebonding)
+            .ToImmutableDictionary(static pair => pair.Key, scope.BoundariesOf);
         var slabInputs = SectionBuildInputs.From(slab.Section.State);
+        scope.slabInputs = slabInputs;
 
         // Both the creep and the shrinkage need a notional size, so a slab with no drying
         // perimeter stops the build.
@@ -307,19 +309,19 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         }
 
         var slabSection = new SectionFacts(
-            Height_m: slab.Height_m,
-            Width_m: slab.Width_m,
-            Area_m2: slab.Area_m2,
-            NotionalSizeFor_h_m: h_mm / 1000d,
-            Mix: state.Concrete.Grade,
-            Layers: ImmutableCollectionsMarshal.AsImmutableArray(slab.Layers.Select(LengthsOf).ToArray()),
-            NominalToRealWidthOffset_m: GeometryOriginStandings.CitedProfile(state.Geometry) is { } cited
+            height_m: slab.Height_m,
+            width_m: slab.Width_m,
+            concreteArea_m2: slab.Area_m2,
+            notionalSize_m: h_mm / 1000d,
+            concrete: state.Concrete.Grade,
+            strandLayers: ImmutableCollectionsMarshal.AsImmutableArray(slab.Layers.Select(LengthsOf).ToArray()),
+            nominalToRealWidthOffset_m: GeometryOriginStandings.CitedProfile(state.Geometry) is { } cited
                 ? cited.NominalToRealWidthOffset_mm / 1000d
                 : 0,
-            JointAllowance_m: GeometryOriginStandings.CitedProfile(state.Geometry) is { } joined
+            jointAllowance_m: GeometryOriginStandings.CitedProfile(state.Geometry) is { } joined
                 ? joined.JointAllowance_mm / 1000d
                 : 0,
-            Cuts: member.Blocks.IsEmpty
+            cuts: member.Blocks.IsEmpty
                 ? new SectionCuts.NotTaken()
                 : CutsOf(plan, member, variants, slab))
         {
@@ -329,18 +331,16 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             HeatCuring = member.HeatCuring,
 
             DebondedLayers = ImmutableCollectionsMarshal.AsImmutableArray(slab.Layers.SelectMany(
-                layer => member.DebondedLengths(layer.Position_m).Lengths.Select(debonded => (
-                    Strand: LengthsOf(layer),
-                    Debonded: debonded))).ToArray()),
+                scope.DebondedLengthsOf).ToArray()),
 
             // The ledges of an inverted T and where the slabs bear on them; none for any other geometry.
             LedgeBearings = state.Geometry is InvertedTGeometryState inverted
                 ? new LedgeBearings(
-                    WebWidth: inverted.WebWidth,
-                    LedgeA: inverted.LeftLedge,
-                    LedgeB: inverted.RightLedge,
-                    Setbacks: member.LedgeBearingSetbacks,
-                    SlabSpan: LedgeSlabSpans.Longest(member.Loads))
+                    webWidth_mm: inverted.WebWidth,
+                    leftProjection_mm: inverted.LeftLedge,
+                    rightProjection_mm: inverted.RightLedge,
+                    setbacks: member.LedgeBearingSetbacks,
+                    slabSpans: LedgeSlabSpans.Longest(member.Loads))
                 : null,
 
             // The largest core of a hollow-core plank; zero where there is no plank.
@@ -355,21 +355,16 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         };
 
         var ecm_MPa = slab.Template.Ecm.Megapascals;
+        scope.ecm_MPa = ecm_MPa;
 
-        // The stage concrete computations take these as ordinals rather than as stages.
-        int[] heldWhileTheSlabsArePlaced = slabSection.HeldWhileTheSlabsArePlaced.Select(Stages.OrdinalOf).ToArray();
+        // The slab's concrete at each stage's start age.
+        PerStage<StageConcrete> concreteIn = PerStage.Of(scope.ConcreteAt);
 
-        // The slab's concrete takes the held stages as a constructor argument.
-        PerStage<StageConcrete> concreteIn = PerStage.Of(stage =>
-            new StageConcreteComputation(grade, ecm_MPa, member.StageChain[stage], heldWhileTheSlabsArePlaced).Concrete);
-
-        // The topping's concrete takes the same stages as the ones it holds against, so the two
-        // chains differ only there.
-        PerStage<StageConcrete> toppingIn = PerStage.Of(stage =>
-            new StageConcreteComputation(grade, ecm_MPa, member.StageChain[stage]) { HoldsAgainstTheToppingOf = heldWhileTheSlabsArePlaced }.Concrete);
+        // The topping's concrete, where a cast topping acts with the slab.
+        PerStage<StageConcrete> toppingIn = PerStage.Of(scope.ToppingAt);
 
         // Each stage's start age is read straight from the member's chain.
-        PerStage<double> startAge_days = PerStage.Of(stage => member.StageChain[stage].StartAge_days);
+        PerStage<double> startAge_days = PerStage.Of(scope.StartAge);
 
         return new SectionStageStep(
             slabSection,
@@ -428,9 +423,9 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         {
             Mode = DryingExposureMode.BySides,
             TopExposed = false,
-            BottomExposed = toppingDrying.Mode is DryingExposureMode.AllSides || toppingDrying.BottomExposed,
-            LeftExposed = toppingDrying.Mode is DryingExposureMode.AllSides || toppingDrying.LeftExposed,
-            RightExposed = toppingDrying.Mode is DryingExposureMode.AllSides || toppingDrying.RightExposed
+            BottomExposed = toppingDrying.Mode is DryingExposureMode.AllSidesExposed || toppingDrying.BottomExposed,
+            LeftExposed = toppingDrying.Mode is DryingExposureMode.AllSidesExposed || toppingDrying.LeftExposed,
+            RightExposed = toppingDrying.Mode is DryingExposureMode.AllSidesExposed || toppingDrying.RightExposed
         };
 
         if (PrestressConcreteAgeing.DryingNotionalSize(slabInputs with
@@ -484,7 +479,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     {
         // Only the first shear-strength row is read. A row that is neither Fit nor Unfit gives no
         // depth, and neither does a result without a capacity d.
-        if (atTheFace.Checks.FirstOrDefault(static row => row.CheckType == DesignCheckType.ShearStrength) is
+        if (atTheFace.Checks.FirstOrDefault(static row => row.CheckType == DesignCheckType.UlsShear) is
             {
                 Status: DesignCheckStatus.Pass or DesignCheckStatus.Fail,
                 Popup: ShearDesignResult

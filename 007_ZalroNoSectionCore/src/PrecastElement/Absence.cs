@@ -80,7 +80,7 @@ public abstract record Absence
 			DesignCheckStatus.Pass or DesignCheckStatus.Fail => null,
 			DesignCheckStatus.NotRun or DesignCheckStatus.NotRun => new Absence.NotRun(),
 			DesignCheckStatus.NotCalculated => new Absence.NotComputed(),
-			DesignCheckStatus.NotApplicable => new Absence.DoesNotApply(),
+			DesignCheckStatus.NotRequired => new Absence.DoesNotApply(),
 			DesignCheckStatus.NotApplicable => check.NotRun switch
 			{
 				NotRunKind.WaitingOnPageInput => check.MissingInput is { } gap

@@ -114,7 +114,7 @@ public static class AssumedInputs
         var transfer = inputs.Prestressing.TransferBasis;
 
         var mean = ConcreteAtAge.After(transfer, inputs.ConcreteGrade, EC2Formulas.s_time_development(inputs.CreepShrinkage.CementClass),
-            transfer.AgeAtTransfer_days).Fctm(inputs.ConcreteGrade.Fctm_MPa!.Value);
+            transfer.AgeAtTransfer_days, statedSource: null).Fctm(inputs.ConcreteGrade.Fctm_MPa!.Value);
 
         // Rounded to two decimals: a mean of 2.9 MPa gives 0.7 × 2.9 = 2.03 MPa.
         return Math.Round(CharacteristicOverMeanTensileStrength * mean!.Value.Megapascals, 2);

@@ -115,7 +115,7 @@ public sealed record FamilyWorst(
                 Awaited(new CheckFamily.Fire()),
                 Awaited(new CheckFamily.Detailing())),
             AcceptsTheStrandsAsPlaced = judged.Any(check =>
-                check.SwitchedOffBy is CheckSwitch.TheDesignerAcceptsTheStrandsAtWhichTheyAreAlreadyPlaced),
+                check.SwitchedOffBy is CheckSwitch.StrandDetailing),
         };
     }
 
@@ -163,7 +163,7 @@ public sealed record FamilyWorst(
         // higher failing one. With 0.8 Passed and 1.2 Failed, the reading is the 0.8 check, and
         // the second argument is true only on this path.
         var underLimitAfterALimit = pastLimit
-            .Where(check => check.Status is DesignCheckStatus.Passed)
+            .Where(check => check.Status is DesignCheckStatus.Pass)
             .MaxBy(check => check.Utilization);
         if (underLimitAfterALimit is null)
         {

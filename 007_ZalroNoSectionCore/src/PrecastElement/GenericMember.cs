@@ -33,13 +33,13 @@ public static class GenericMember
         HollowCoreProfile profile = HollowCoreProfileCatalog.Find(ProfileId);
         // A profile that publishes no pattern for this rung and symbol stops creation here rather
         // than giving a member with no strands.
-        StrandPattern pattern = StrandPatternPick.Resolve(profile, Strands)
+        StrandPatternPick pattern = StrandPatternPick.Resolve(profile, Strands)
             ?? throw new InvalidOperationException($"{profile.Designation} publishes no {Strands.Rung} under {Strands.AlternativeSymbol}.");
         PrestressingState prestressing = pattern.ApplyTo(PrestressingState.Empty);
         // The strand-derived transfer basis with only its age replaced. The same value goes into
         // both the section's prestressing and the transfer stage, so the two agree.
         TransferBasis areaFromStrands = prestressing.TransferBasis with { AgeAtTransfer_days = TransferAge_days };
-        SectionGeometry section = HollowCoreProfileResolver.Resolve(profile);
+        HollowCoreGeometryState section = HollowCoreProfileResolver.Resolve(profile);
         ConcreteState concrete = new() { Grade = global::ZalroNo.Section.DomainObjects.Materials.StandardMaterials.Concrete.Named(profile.ConcreteGrade) };
         // Casting-bed supports sit at the very ends, at 0 m and 8.0 m.
         PrecastSupports ground = Ends(inset_m: 0, new PrecastBearingLength.Stated(BedBearing_m));

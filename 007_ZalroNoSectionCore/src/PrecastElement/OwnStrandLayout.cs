@@ -41,7 +41,7 @@ public sealed record OwnStrandLayout {
             // without checking for a missing value.
             if (!StrandSizeCatalog.AreaOf(value).HasValue) {
                 throw new ArgumentOutOfRangeException(nameof(Diameter_mm), value,
-                    $"A strand size the product knows: {string.Join(", ", StrandSizeCatalog.Strands.Select(s => $"Ø{s.diameter:0.0}"))}.");
+                    $"A strand size the product knows: {string.Join(", ", StrandSizeCatalog.Strands.Select(s => $"Ø{s.Diameter_mm:0.0}"))}.");
             }
 
             _diameter_mm = value;

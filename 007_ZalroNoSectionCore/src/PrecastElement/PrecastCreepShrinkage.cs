@@ -199,9 +199,9 @@ public static class PrecastCreepShrinkageCopy {
     /// before the last.
     /// </summary>
     private static string StageList(ImmutableArray<Stage> stages) => stages.Length switch {
-        1 => Name(stages[0]).ToLowerInvariant(),
-        _ => string.Join(", ", stages.Take(stages.Length - 1).Select(stage => Name(stage).ToLowerInvariant()))
-            + " and " + Name(stages[^1]).ToLowerInvariant(),
+        1 => Stages.Name(stages[0]).ToLowerInvariant(),
+        _ => string.Join(", ", stages.Take(stages.Length - 1).Select(stage => Stages.Name(stage).ToLowerInvariant()))
+            + " and " + Stages.Name(stages[^1]).ToLowerInvariant(),
     };
 
     public const string ToppingTypedMissing

@@ -17,6 +17,6 @@ public static class PrecastCutRefusals
         ArgumentNullException.ThrowIfNull(member);
         ArgumentNullException.ThrowIfNull(basis);
 
-        return member.Profile(basis).CutRefusals(member.Length_m, member.CutBlocksAcross());
+        return SectionMember.CutRefusals(member.Profile(basis), member.Length_m, member.CutBlocksAcross());
     }
 }

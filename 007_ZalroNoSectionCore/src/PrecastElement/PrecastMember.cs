@@ -264,7 +264,7 @@ public sealed record PrecastMember
         },
         SelfWeightOnTheMember(),
         CutBlocksAcross(),
-        Topping?.ToMemberTopping() ?? new MemberTopping.None())
+        (MemberTopping?)Topping?.ToMemberTopping() ?? new MemberTopping.None())
     {
         // These are set after the constructor. LoadNames throws where a member load shares an id
         // with a diagram's own load, because ToImmutableDictionary refuses duplicate keys.
@@ -881,7 +881,7 @@ public sealed record PrecastMember
         var prestressing = Section.Prestressing;
         // Each strand or layer, and the default as well, take the one stress. Any other layout is
         // refused.
-        var layout = prestressing.Layout switch
+        PrestressLayout layout = prestressing.Layout switch
         {
             DiscreteStrands discrete => discrete with
             {
@@ -1020,6 +1020,24 @@ public sealed record PrecastMember
             Transfer = Stages.Transfer with { AllowPretensionedTransferCompressionIncrease = allowed }
         }
     };
+
+    /// <summary>The member with where creep is counted from at transfer, set on its chain's transfer stage.</summary>
+    public PrecastMember WithCreepCountedFrom(CreepFromTransferAge countedFrom) => this with
+    {
+        Stages = Stages with
+        {
+            Transfer = Stages.Transfer with { CreepCountedFrom = countedFrom }
+        }
+    };
+
+    /// <summary>The member with its heat-curing temperature rise stated in K, or unset as null.</summary>
+    public PrecastMember WithHeatCuring(double? rise_K) => this with { HeatCuringRise_K = rise_K };
+
+    /// <summary>The member with spalling at release checked, or left to the producer.</summary>
+    public PrecastMember WithSpallingAtRelease(bool checks) => this with { ChecksSpallingAtRelease = checks };
+
+    /// <summary>The member with the dynamic factor on its self-weight at release.</summary>
+    public PrecastMember WithSelfWeightFactorAtRelease(double factor) => this with { SelfWeightFactorAtRelease = factor };
 
     /// <summary>The premises the prestressing still awaits: an initial stress not stated for a layout that has strands, and a strength at transfer not stated.</summary>
     public SectionPicker.AwaitedPremises Awaited() => new(

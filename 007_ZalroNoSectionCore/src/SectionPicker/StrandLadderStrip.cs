@@ -91,7 +91,7 @@ public sealed record StrandLadderStrip
             null => null
         };
 
-        var picked = pattern is null ? null : StrandPatternPick.Resolve(profile, new(pattern.Name, alternative.Symbol));
+        var picked = pattern is null ? null : StrandPatternPick.Resolve(profile, new StrandPatternRef(pattern.Name, alternative.Symbol));
 
         // The row the table drew, never the catalogue's intact count: where a cut plate
         // decides, the read-back IS the premises - the strands left, and force, area

@@ -16,7 +16,7 @@ namespace ZalroNo.Section.Core.Services;
 /// A repeated request does nothing. Reads run off the calling thread, after
 /// <see cref="Debounce"/> on the clock handed in. A read that fails leaves an empty slot.
 /// </remarks>
-public sealed class StrainThumbnailFetcher : IDisposable
+public sealed partial class StrainThumbnailFetcher : IDisposable
 {
     /// <summary>
     /// One request for a picture. The reader rides along with the key, so it is checked again

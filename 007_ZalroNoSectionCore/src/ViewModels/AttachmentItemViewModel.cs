@@ -11,7 +11,7 @@ namespace ZalroNo.Section.Core.ViewModels;
 /// It wraps the payload plus display metadata and treats the bytes as immutable (only the remove
 /// command is exposed).
 /// </remarks>
-public class AttachmentItemViewModel : ReactiveObject
+public partial class AttachmentItemViewModel : ReactiveObject
 {
     private readonly Action<AttachmentItemViewModel> _removeFromParent;
 

@@ -1,5 +1,4 @@
-using ZalroNo.Section.Core.Projections;
-using ZalroNo.Section.DomainObjects.Materials;
+using ZalroNo.Section.Core.State;
 
 namespace ZalroNo.Section.Core.ViewModels;
 

@@ -77,8 +77,8 @@ public static partial class SectionCheckEngine
             Ac, h, memberType, project.MinimumEccentricity, ctx);
 
         var status = resolved.Status;
-        var flexural = resolved.Governing;
-        var withheld = resolved.Withheld;
+        var flexural = resolved.PerCase;
+        var withheld = resolved.Grout;
 
         // Compression dominance is decided after the limits are resolved but before any of them is
         // used, so a compression-dominated member always leaves through the compression row and
@@ -104,7 +104,7 @@ public static partial class SectionCheckEngine
         // Only a graded status takes the result, charted area and case from the resolved governing
         // case. Every other status rebuilds the limits from the directly placed tension steel and
         // names no case.
-        if (status == ReinforcementLimitStatus.Graded)
+        if (status == ReinforcementLimitStatus.PerCase)
         {
             result = flexural.Result;
             chartedArea = flexural.MaxSteel;
@@ -148,7 +148,7 @@ public static partial class SectionCheckEngine
 
         // a load combination left outside the partition is the honest referral
         // when the limit section was consulted - say that, with the case in hand
-        if (withheld is not null && status != ReinforcementLimitStatus.Graded)
+        if (withheld is not null && status != ReinforcementLimitStatus.PerCase)
         {
             // The withheld referral replaces the limit row entirely, and no rich
             // minimum-reinforcement result is set on this path.
@@ -236,7 +236,7 @@ public static partial class SectionCheckEngine
         // Graded flexural limits are combined with the compression minimum, and the larger of the
         // two governs. Where the flexural arm governs, the row's case switches to the flexural
         // case; the copy names the flexural case whichever arm governs.
-        if (limitStatus == ReinforcementLimitStatus.Graded)
+        if (limitStatus == ReinforcementLimitStatus.PerCase)
         {
             var combined = new LargerOfTwoMinReinforcement(asmin, flexural.Result.MinArm);
             minReinforcementArm = combined;
@@ -264,7 +264,7 @@ public static partial class SectionCheckEngine
         Guid guid;
         // When a limit surface governs, the row names no case: "-" and an empty id, even though a
         // compression case was found.
-        if (result.GoverningLimit != ReinforcementLimitSurface.None)
+        if (result.GoverningLimit != LongitudinalReinforcementLimit.MinimumArea)
         {
             guid = Guid.Empty;
             casename = "-";

@@ -63,19 +63,11 @@ public static partial class SectionCheckEngine
         SectionCheckInput basis,
         CheckContext<SectionCheckInput, IDesignCase> coverCtx,
         CoverAdequacyResult cover) =>
-        cover.Verdict.Match(() => coverCtx.Ok(cover), () =>
-        {
-            // The reference work travels with the verdict (FigureBasis). Naming the bar rule here
-            // again would restate it per row and read as if the work were ever the strands'.
-            var placing = cover.Basis is PlacingRule.Lap ? LapRules.LapReference : LapRules.BarReference;
-            // The reference in the detail note follows the cover basis. A lap basis names the lap
-            // reference, and any other basis names the bar reference.
-            return coverCtx.NotMet(
-                SectionEngineCopy.CoverBelowRequired(cover.UsedMm, cover.RequiredMm),
-                detailNote: $"Raise the cover, revise the reference, or disclose the assumption ({placing}).",
-                explanation: Explanation.For(new ExplanationSubject.CoverCheck(basis.Project.Cover, cover)));
-        },
-            () => coverCtx.NotVerified(SectionEngineCopy.CoverReadingUnavailable, PlacementBasis()));
+        cover.Verdict.Match(() => coverCtx.GeometryRow(cover.UtilizationRatio, cover),
+            // The reference work travels with the verdict (FigureBasis); the note asks for the remedy.
+            () => coverCtx.GeometryRow(cover.UtilizationRatio, cover,
+                detailNote: "Raise the cover, revise the reference, or disclose the assumption."),
+            () => coverCtx.CouldNotEvaluateGeometryRow("The cover could not be read for every bar, link and tendon.", popup: cover));
     #endregion
 
     #region Robustness under fire.
@@ -413,6 +405,7 @@ public static partial class SectionCheckEngine
     private static Expr FireMoment(UlsDesignActions actions, BendingCalculationOptions options)
     {
         var units = options.Units;
+        var floorActions = new FloorActions { actions = actions, options = options, units = units };
 
         // The arms are tried in order. The first arm must stay ahead of the second, because the
         // second matches any shift. A floor that was not applied is ignored, and the raw
@@ -422,12 +415,12 @@ public static partial class SectionCheckEngine
             // The floor is the section's bare moment, which the shift then re-arms.
             (var shift, var floorEx and { WasApplied: true }) when shift is not null => shift.Moment(
                 "M_Ed,fi",
-                cmp(floorEx, "M_Ed,0", units), units),
+                MinimumMoment(floorEx, "M_Ed,0", ref floorActions), units),
             (var shift, _) when shift is not null => shift.Moment(
                 "M_Ed,fi",
                 Expr.Var("M_Ed,fi,comb", shift.Bare.KilonewtonMeters, units.MomentLabel) with { Label = "fire combination bending moment" },
                 units),
-            (_, var floorEx and { WasApplied: true }) => cmp(floorEx, "M_Ed,fi", units),
+            (_, var floorEx and { WasApplied: true }) => MinimumMoment(floorEx, "M_Ed,fi", ref floorActions),
             _ => Expr.Var("M_Ed,fi", actions.Mx.KilonewtonMeters, units.MomentLabel) with { Label = "design bending moment in fire" },
         };
     }

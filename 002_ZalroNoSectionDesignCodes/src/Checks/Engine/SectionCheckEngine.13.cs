@@ -58,8 +58,8 @@ public static partial class SectionCheckEngine
             ?? throw new InvalidOperationException($"{ctx.Type} governing case unresolved despite a loaded ledge; invariant violated.");
 
         // Within the governing case, the side with the higher node ratio gives the reported node.
-        var node = nodes[governing.LoadCase.Id].MaxBy(node => node.Node.UtilizationRatio);
-        return ctx.Row(node.Node.UtilizationRatio, governing.LoadCase.Name, governing.LoadCase.Id, node.Node,
+        var node = nodes[governing.Case.Id].MaxBy(node => node.Node.UtilizationRatio);
+        return ctx.Row(node.Node.UtilizationRatio, governing.Case.Name, governing.Case.Id, node.Node,
             LedgeCopy.NodeUnder(node.Ledge.Side));
     }
 

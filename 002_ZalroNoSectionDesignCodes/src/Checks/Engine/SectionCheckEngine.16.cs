@@ -134,15 +134,21 @@ public static partial class SectionCheckEngine
         double z_mm = z.Evaluate();
         double F_Rd_kN = F_Rd.Evaluate();
 
+        // The ranking's state lives on the scope: the quick ratio ranks, the governing case is built in full.
+        var anchorage = new ub
+        {
+            tensionAreaPerLayer = tensionAreaPerLayer, caps = caps, strandStrength = strandStrength,
+            a_l_mm = a_l_mm, z_mm = z_mm, f_Rd_kN = F_Rd_kN, a_l = a_l, z = z, F_Rd = F_Rd,
+        };
         (IDesignCase Case, double Demand)? governing = CheckRunner<SectionCheckInput, IDesignCase>.Rank(ctx, cracked,
-            dc => AnchorageDemand_kN(dc, caps, a_l_mm, z_mm), GoverningPick.FirstEvaluated, ct);
+            anchorage.hto, GoverningPick.FirstEvaluated, ct);
         // cracked is non-empty at this point, so Rank is expected to return a case. A null result
         // is treated as a broken invariant and throws, rather than being reported as nothing to
         // check.
         if (governing is not { } best)
             throw new InvalidOperationException($"{ctx.Type} governing case unresolved despite an evaluated case being expected; invariant violated.");
 
-        EndAnchorageResult result = EndAnchorageResultFor(best.Case, caps, tensionAreaPerLayer, a_l, z, strandStrength, F_Rd, F_Rd_kN);
+        EndAnchorageResult result = anchorage.htp(best.Case);
         return ctx.Row(result.UtilizationRatio, best.Case.Name, best.Case.Id, result);
     }
 
@@ -323,19 +329,25 @@ public static partial class SectionCheckEngine
         // The padstone test runs before any ranking and stops at the first case that needs one.
         // That case is returned as unbounded with no result object, even if another case would
         // govern the bearing length.
-        IDesignCase? padstoneCase = cases.FirstOrDefault(dc => BrickworkNeedsPadstone(dc, support, reactions, b1_mm, fcd_MPa));
+        var bearing = new uc
+        {
+            span = span, b1_mm = b1_mm, fRd_MPa = fRd_MPa, fcd_MPa = fcd_MPa, reactions = reactions, support = support,
+            a3_mm = a3_mm, da_mm = da_mm, provided_mm = provided_mm, b_1 = b_1, f_Rd = f_Rd, f_cd = f_cd, a_3 = a_3,
+            Δa_2 = Δa_2, Δa_3 = Δa_3, provided = provided,
+        };
+        IDesignCase? padstoneCase = cases.FirstOrDefault(bearing.htv);
         if (padstoneCase is not null)
             return ctx.Row(new RowUtilization.Unbounded(new UnboundedCause.InItsDeficitShape()), padstoneCase.Name, padstoneCase.Id,
                 null, null, null, null, false, "Brickwork at this bearing stress needs a concrete padstone (EC2 Table 10.3).");
 
         (IDesignCase Case, double Demand)? governing = CheckRunner<SectionCheckInput, IDesignCase>.Rank(ctx, cases,
-            dc => RequiredBearingLength_mm(dc, reactions, b1_mm, fRd_MPa, a3_mm, da_mm), GoverningPick.FirstEvaluated, ct);
+            bearing.htt, GoverningPick.FirstEvaluated, ct);
         // No case evaluates here when no case has a reaction at this support, so the row reports
         // noReaction rather than failing.
         if (governing is not { } best)
             return ctx.NothingToCheck(noReaction);
 
-        BearingLengthResult result = BearingLengthResultFor(best.Case, reactions, f_cd, f_Rd, b_1, a_3, Δa_2, Δa_3, provided, da_mm, provided_mm);
+        BearingLengthResult result = bearing.htu(best.Case);
         return ctx.Row(result.UtilizationRatio, best.Case.Name, best.Case.Id, result, detailNote);
     }
 

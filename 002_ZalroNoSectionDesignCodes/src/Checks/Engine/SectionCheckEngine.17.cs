@@ -193,7 +193,16 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine
             // §7.3.3: the stress comes from the load causing the first crack, so a case
             // the section is never in tension under cannot drive crack control — a
             // reversing design load must not take the result from its opposite face.
-            var strongest = CheckRunner<SectionCheckInput, IDesignCase>.Rank(context, cases, CalculateAndEvaluate, GoverningPick.StrictlyAboveZero);
+            // The ranking's state lives on the scope, whose htx evaluates one case.
+            var scope = new ue
+            {
+                actionScope = actionScope, section = section, crackSpacing = crackSpacing,
+                shallowTensionCaseNames = shallowTensionCaseNames, effectiveWMax = effectiveWMax,
+                couldNotCompleteCaseNames = couldNotCompleteCaseNames, project = project, fctEff_MPa = fctEff_MPa,
+                alphaE = alphaE, Es_MPa = Es_MPa, Ac_mm2 = Ac_mm2, nationalAnnex = nationalAnnex, k = k,
+                fyk_MPa = fyk_MPa, units = units, division = division, h_mm = h_mm,
+            };
+            var strongest = CheckRunner<SectionCheckInput, IDesignCase>.Rank(context, cases, scope.htx, GoverningPick.StrictlyAboveZero);
 
             // With no ranked case, the default leaves the case and work null and the ratio zero.
             var worked = strongest is (var theCase, var theRatio, var theWork) ? (theCase, theRatio, theWork) : default;
@@ -206,6 +215,9 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine
                 var sCement = EC2Formulas.s_time_development(project.CementClass);
                 var asTotal_mm2 = CrackControlSteelArea_mm2(project);
                 var t_days = restrained.EarlyAgeCrackingAge_days;
+                var pour = new uf { sCement = sCement, t_days = t_days, asTotal_mm2 = asTotal_mm2 };
+                SlsMinReinforcementCrackControlResult HtMech(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inputs) => scope.hty(inputs, ref pour);
+                SlsMinReinforcementCrackControlResult HtzMech(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inputs) => scope.htz(inputs, ref pour);
                 var endsForce = restrained.IncludesEndMechanism;
                 var edgeForce = restrained is RestraintReading.EdgeMechanism;
                 var endInputs = (SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs?)null;

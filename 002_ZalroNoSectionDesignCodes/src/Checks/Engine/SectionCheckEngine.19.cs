@@ -60,7 +60,7 @@ public static partial class SectionCheckEngine
             PreTensioned: preTensioned,
             SigmaPCracking_MPa: band.Sum(t => stressInTheCrackOf(t.Strand).Megapascals * t.Strand.Area.SquareMillimeters) / apEff_mm2,
             AtZeroConcreteStrain: MeasuredWhen(),
-            ActWithinReach_mm2: tensileZone.WithinTendonReach(band.Select(t => t.Strand.Geom)).SquareMillimeters,
+            ActWithinReach_mm2: TensileZoneGeometry.WithinTendonReach(tensileZone, band.Select(t => t.Strand.Geom)).SquareMillimeters,
             ProofStress_MPa: proof_MPa,
             HeldAtProofStress_MPa: band.Any(t => section.BondedStrandGeometries.Contains(t.Strand)) ? band.Where(t => section.BondedStrandGeometries.Contains(t.Strand)).Sum(t => Math.Min(stressInTheCrackOf(t.Strand).Megapascals, proof_MPa) * t.Strand.Area.SquareMillimeters) / band.Where(t => section.BondedStrandGeometries.Contains(t.Strand)).Sum(t => t.Strand.Area.SquareMillimeters) : null,
             PhiP: band.Select(t => EffectiveTensionDepthRule.TendonDiameterStep(t.Strand)).MaxBy(phi => phi.Evaluate()))
@@ -94,7 +94,7 @@ public static partial class SectionCheckEngine
         return bars.Count == 0 ? null
             : new SlsMinReinforcementCrackControlCalculator.BarsInTheZone(
                 As_mm2: bars.Sum(area => area.SquareMillimeters),
-                PhiS_mm: bars.Max(area => area.DiameterOf().Millimeters)) { Sizes = BarSizes(bars) };
+                PhiS_mm: bars.Max(area => RebarGeometry.DiameterOf(area).Millimeters)) { Sizes = BarSizes(bars) };
     }
 
     /// <summary>The lumped reinforcement whose centroid lies within the height spanned by the tensile zone's
@@ -115,7 +115,7 @@ public static partial class SectionCheckEngine
 
     /// <summary>The bar diameters, rounded to 0.1 mm, and the number of each, by descending diameter.</summary>
     private static ImmutableArray<SlsMinReinforcementCrackControlCalculator.BarSize> BarSizes(IEnumerable<Area> barAreas) =>
-        [.. barAreas.GroupBy(area => Math.Round(area.DiameterOf().Millimeters, 1))
+        [.. barAreas.GroupBy(area => Math.Round(RebarGeometry.DiameterOf(area).Millimeters, 1))
                     .OrderByDescending(size => size.Key)
                     .Select(size => new SlsMinReinforcementCrackControlCalculator.BarSize(Count: size.Count(), Phi_mm: size.Key))];
 
@@ -185,7 +185,7 @@ public static partial class SectionCheckEngine
         var governing = tendons.MaxBy(tendon => tendon.result.UtilizationRatio);
         return ctx.Row(governing.result.UtilizationRatio,
             governingLoadCaseName: governing.tendon.TendonName, governingLoadCaseId: governing.tendon.TendonId,
-            popup: governing.result, calculationNotes: governing.result.CalculationNotes);
+            popup: governing.result, detailNote: governing.result.CalculationNotes);
     }
 
     private static DesignCheckResult EvaluatePrestressTransferConcreteCheck(SectionCheckInput basis, RichResultsBuilder rich, SectionPrestress prestress, StageContext.Transfer stage)
@@ -236,7 +236,7 @@ public static partial class SectionCheckEngine
         {
             SectionStaging.Composite composite =>
                 StagedRow(ctx, basis, composite, slsLoadCases,
-                    stresses => EvaluateSlsTendonStressFor(prestress, stresses),
+                    stresses => StagedTendonStress(basis, stresses)!,
                     unresolvedCaveat: "Tendon stress could not be evaluated for any SLS case.", ct),
             // The staging cannot be resolved yet — report the missing input.
             SectionStaging.Waiting waiting => ctx.MissingInput(waiting.Reason),
@@ -252,7 +252,7 @@ public static partial class SectionCheckEngine
             var stressCache = history.Stress;
             // Stress alone: a withheld combination can still pass or fail the check where its tendon stresses
             // are on record.
-            return BesideWithheldCases(ctx, history.CaseOutcomes, slsLoadCases, () => EvaluateSlsTendonStress(prestress, basis, slsLoadCases, stressCache, f_pk));
+            return BesideWithheldCases(ctx, history.CaseOutcomes, slsLoadCases, () => EvaluateSlsTendonStress(ctx, prestress, basis, slsLoadCases, stressCache, f_pk));
         }
     }
 

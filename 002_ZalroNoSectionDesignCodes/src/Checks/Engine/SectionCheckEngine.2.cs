@@ -249,7 +249,7 @@ public static partial class SectionCheckEngine
         {
             notes.Add("The steel stress divides by the cold bending resistance the bending row reads at this section.");
         }
-        DesignCheckResult result = ctx.RankToRowRequired(loads, fireCase => results[fireCase.Id], String.Join(" ", notes), ct);
+        DesignCheckResult result = CheckRunner<SectionCheckInput, IDesignCase>.RankToRowRequired(ctx, loads, fireCase => results[fireCase.Id], String.Join(" ", notes), ct);
         // The bond is attached only when the governing case had a cold bending reading.
         if (fireReadings.TryGetValue(result.GoverningLoadCaseId, out var governingReading)
             && AnchorageBond(basis, governingReading) is { } bond)

@@ -103,7 +103,7 @@ public static partial class SectionCheckEngine {
                 // above.
                 var stated = compositeStaging.Splits[theCase.Id];
                 var slabActions = compositeStaging.Topped.SlabEquivalentOf(
-                    stated.SlabAloneElastic, stated.CompositeElastic, compositeStaging.Release);
+                    stated.SlabAloneElastic, stated.CompositeElastic, compositeStaging.Release, 1);
                 var slabSection = compositeStaging.Topped.Slab;
                 tension = slabSection.UncrackedTensionDirection(slabActions.N, slabActions.M_x, slabActions.M_y);
                 stagedAt = (x, y) => compositeStaging.Topped.SlabConcreteAt(
@@ -189,7 +189,7 @@ public static partial class SectionCheckEngine {
 
         return context.Row(
             requirement_result.UtilizationRatio, governingCase.Name, governingCase.Id, popup: requirement_result,
-            evaluatedCombination: EvaluatedCombinationProjection.Disclosure(combinationSetting, evaluatedState,
+            detailNote: EvaluatedCombinationProjection.Disclosure(combinationSetting, evaluatedState,
                 requirement.CodePrescribed, context.Identity.Ec2Paragraph),
             evaluatedCombination: combinationSetting, codePrescribedLimitState: requirement.CodePrescribed,
             codePrescribedHasCombinations: codePrescribedHasCombinations);

@@ -88,7 +88,13 @@ public static partial class SectionCheckEngine
         var fcm = UnitsNet.Pressure.FromMegapascals(basis.ConcreteGrade.Fcm_MPa!.Value);
         var version = basis.DesignCode.Version;
         var cementClass = prjF.CementClass;
-        double epsCa = CircumstantialRestraintContraction(earlyAgeCrackingAge_days);
+        // The restrained concrete's state, read by the arms' closures.
+        var ageState = new RestraintAgeState
+        {
+            version = version, fck = fck, fcm = fcm, cementClass = cementClass, restrained = restrained, early = early,
+            fctm28_MPa = fctm28_MPa, Ecm28_MPa = Ecm28_MPa, nationalAnnex = nationalAnnex,
+        };
+        double epsCa = ageState.epsCa = ageState.AutogenousStrainAt(earlyAgeCrackingAge_days);
         SlsRestraintCrackWidthResult? edgeArm = null;
         SlsRestraintCrackWidthResult? endArm = null;
         string? edgeNote = null;
@@ -145,7 +151,7 @@ public static partial class SectionCheckEngine
 
                 // CIRIA long-term uses autogenous shrinkage already developed at 28 days. The EN
                 // branch passes the ultimate autogenous value instead.
-                var epsCa28 = CircumstantialRestraintContraction(28d);
+                var epsCa28 = ageState.AutogenousStrainAt(28d);
 
                 var edgeLayout = new SlsEdgeRestraintCrackWidthCalculator.CiriaEdgeRestraintLayout(
                     aggregate.Rock, aggregate.Sand, r1, r2, r3, layout.Faces, layout.H_mm, 0d, effectiveWMax);
@@ -155,23 +161,27 @@ public static partial class SectionCheckEngine
                     t1_degC, epsCa, fctm_MPa, Ecm_MPa);
                 // Deferred because the long-term result depends on whether either arm cracked at
                 // early age. It is only known after the end arm runs.
-                edgeLongTermAt = outcome => SlsEdgeRestraintCrackWidthCalculator.BuildCiriaEdgeLongTerm(
-                    edgeLayout, nationalAnnex, t2_degC,
-                    epsCa, epsCa28, epsCdInf, earlyAgeCrackingAge_days, outcome);
+                edgeLongTermAt = new CiriaEdgeLongTerm
+                {
+                    ciriaLayout = edgeLayout, epsCa28 = epsCa28,
+                    temperatures = new RestraintTemperatures { t1_degC = t1_degC, t2_degC = t2_degC, epsCdInf = epsCdInf, ageState = ageState },
+                }.Build;
                 edgeNote = "Edge restraint (CIRIA C766 Eq. 3.6): $w_k = s_{r,max} (\\varepsilon_r - 0.5 \\varepsilon_{ctu})$, gated on cracking onset - below the tensile strain capacity $\\varepsilon_{ctu}$ the episode reports an uncracked $w_k$ = 0. Under C766 the $T_2$ range is the DIFFERENTIAL seasonal change between the member and the restraining element (near zero for a wall and its base in one climate), and $\\varepsilon_{cd}$ assumes the restraining element is dimensionally stable (C766 §4.7.3). Methodology: CIRIA C766, UK guidance not referenced by EKS or the Norwegian NA; the National Annex still supplies $k_3/k_4$.";
             }
             else if (edgeMechanism.Edge is RestraintEdgeReading.EnEdge en)
             {
                 var edgeLayout = new SlsEdgeRestraintCrackWidthCalculator.EdgeRestraintLayout(
                     new FigL1 { R = en.R_ax }, layout.Faces, layout.H_mm, 0d, effectiveWMax);
-                double epsCaInf = version.UltimateAutogenousShrinkage(
+                var epsCaInf = version.UltimateAutogenousShrinkage(
                     new UltimateAutogenousShrinkageInputs(fck, fcm, cementClass));
                 edgeEarlyAge = SlsEdgeRestraintCrackWidthCalculator.BuildEdgeEarlyAge(
                     edgeLayout, nationalAnnex,
                     t1_degC, epsCa, fctm_MPa, Ecm_MPa);
-                edgeLongTermAt = outcome => SlsEdgeRestraintCrackWidthCalculator.BuildEdgeLongTerm(
-                    edgeLayout, nationalAnnex, t2_degC,
-                    epsCa, epsCaInf, epsCdInf, earlyAgeCrackingAge_days, outcome);
+                edgeLongTermAt = new EdgeLongTerm
+                {
+                    edgeLayout = edgeLayout, epsCaInf = epsCaInf,
+                    temperatures = new RestraintTemperatures { t1_degC = t1_degC, t2_degC = t2_degC, epsCdInf = epsCdInf, ageState = ageState },
+                }.Build;
                 edgeNote = "Edge restraint (EN 1992-3 Eq. M.3): $w_k = s_{r,max} \\cdot R_{ax} \\cdot \\varepsilon_{free}$, gated on cracking onset - below the tensile strain capacity $f_{ct,eff}/E_{cm}$ the episode reports an uncracked $w_k$ = 0. Onset uses the un-relaxed $E_{cm}$ (no creep), the conservative side in 2004 mode.";
             }
             else
@@ -207,15 +217,16 @@ public static partial class SectionCheckEngine
             EndRestraintBasis endBasis = endRestrained.EndMechanismFactors switch
             {
                 RestraintEndReading.EnEnd => new EndRestraintBasis.En(),
-                RestraintEndReading.CiriaEnd ciria => ResolveCiriaEndRestraint(ciria, out criticalRestraintEnd),
+                RestraintEndReading.CiriaEnd ciria => ageState.CiriaBasis(ciria, out criticalRestraintEnd),
             };
             endEarlyAge = SlsRestraintCrackWidthCalculator.BuildEndRestraintEarlyAge(
                 endLayout, nationalAnnex, endBasis, alphaEEarly,
                 fctm28_MPa, cementRatePerDay, earlyAgeCrackingAge_days);
             var endMethodology = endBasis.Methodology;
-            endLongTermAt = outcome => SlsRestraintCrackWidthCalculator.BuildEndRestraintLongTerm(
-                endLayout, nationalAnnex, endBasis, alphaEEarly, alphaELong,
-                fctm28_MPa, cementRatePerDay, earlyAgeCrackingAge_days, outcome);
+            endLongTermAt = new EndLongTerm
+            {
+                endLayout = endLayout, endMethodology = endMethodology, alphaELong = alphaELong, ageState = ageState,
+            }.Build;
             string eq = endMethodology == RestraintMethodology.CiriaC766 ? "CIRIA C766 Eq. 3.12" : "EN 1992-3 Eq. M.1";
             string fctPolicyNote = endMethodology == RestraintMethodology.CiriaC766
                 ? " Methodology: CIRIA C766, UK guidance not referenced by EKS or the Norwegian NA, which bases the width on $f_{ctk,0.05} = 0.7 f_{ctm}$ - 70 per cent of the EN 1992-3 value; the National Annex still supplies $k_3/k_4$."

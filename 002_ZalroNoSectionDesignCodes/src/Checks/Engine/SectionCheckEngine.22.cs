@@ -273,9 +273,9 @@ public static partial class SectionCheckEngine
         var walked = Descendants(popup.UtilizationExpr).ToHashSet(ReferenceEqualityComparer.Instance);
         var walk = walked.OfType<Var>().ToList();
         // A variable is matched by both name and unit, and only the first match is used.
-        var tEd = walk.FirstOrDefault(v => v is { Name: "T_Ed", Unit: var u } && u == TorqueUnit.NewtonMeter);
-        var nEd = walk.FirstOrDefault(v => v is { Name: "N_Ed", Unit: var u } && u == ForceUnit.Newton);
-        var strandPulls = (basis.Prestress?.StrandLayers.Select(l => l.PullMm2ExprFor(ClosureSet.None)) ?? [])
+        var tEd = walk.FirstOrDefault(v => v.Symbol == (SymbolDef)"T_Ed");
+        var nEd = walk.FirstOrDefault(v => v.Symbol == (SymbolDef)"N_Ed");
+        var strandPulls = (basis.Prestress?.StrandLayers.Select(l => l.FinalStress.Expr) ?? [])
             .Select(e => (Expr)e).ToList();
         var stressReplaced = strandPulls.Any(walked.Contains);
         // When any strand pull expression is found in the tree, no bond line is carried on any
@@ -295,10 +295,8 @@ public static partial class SectionCheckEngine
                     e,
                     stressReplaced ? ShearCheckCopy.BondedPrestressAxialStress(basis.PrestressInstant) : ShearCheckCopy.PrestressAxialStress(basis.PrestressInstant),
                     stressReplaced ? bondedLine : null)),
-                .. caps.IsDefault ? ImmutableArray<StepExpr>.Empty : caps
-                    .Select(s => s.Expr).OfType<Add>()
-                    .SelectMany(a => a.Terms).OfType<Mul>()
-                    .Select(m => new CarriedValue(m, m.Op(v => v, (av, _) => av, (v, _) => v)))
+                .. caps.IsDefault ? [] : caps
+                    .SelectMany(s => s.Inner is Add a ? new[] { a.Left, a.Right }.OfType<Mul>().Select(m => new CarriedValue(m, s.Description)) : [])
             ],
         };
         return carried;

@@ -63,8 +63,8 @@ public static partial class SectionCheckEngine
             return ctx.NotImplemented(reason);
 
         // EN 1992-1-2 §5.3 takes the layers arranged in the lower half of the member.
-        var eligibleBars = bars.Where(EligibleForFireAxisDistance).ToList();
-        var eligibleTendons = tendons.Where(EligibleForFireAxisDistance).ToList();
+        var eligibleBars = bars.Where(level => EligibleForFireAxisDistance(level, strip)).ToList();
+        var eligibleTendons = tendons.Where(level => EligibleForFireAxisDistance(level, strip)).ToList();
         // The lower-half filter runs after the post-tensioned refusal, so post-tensioned tendons
         // are refused even when they all lie above mid-depth.
         if (eligibleBars.Count + eligibleTendons.Count == 0)
@@ -218,7 +218,7 @@ public static partial class SectionCheckEngine
 
             // The indexer assumes FireReadings gave a reading for every case passed to it.
             AnchorageReading reference = readings[lc.Id];
-            FireDemand? demand = FireDemand(basis, reference);
+            FireBendingDemand? demand = FireDemand(basis, reference);
             if (demand is null)
                 return ctx.NoBendingResistance(lc.Name, lc.Id,
                     "No bending resistance could be resolved for the fire combination.");

@@ -109,31 +109,41 @@ public static partial class SectionCheckEngine
         var legsX = basis.Project.OuterLinkHorizontalLegs.Value;
 
         var levers = new LeverArmTally<SectionCheckInput, IDesignCase>();
-        var pick = ctx.Rank(ulsLoadCases, lc =>
+        var pick = CheckRunner<SectionCheckInput, IDesignCase>.Rank<ZalroNo.Section.DesignCodes.Eurocode2.Torsion.TorsionLinksResult>(ctx, ulsLoadCases, lc =>
         {
             var reportedActions = ZalroNo.Section.DesignCodes.Loads.DesignActions.For(lc.Forces, memberType);
             // The floored actions drive the evaluation; the unfloored ones are rebuilt later only
             // for the note that compares the two.
-            var flooredActions = minimumEccentricityMode.ApplyTo(reportedActions);
+            var flooredActions = ZalroNo.Section.DesignCodes.Loads.UlsDesignActions.For(reportedActions, section, memberType, minimumEccentricityMode);
             governingArms[lc] = flooredActions;
 
-            var evaluated = gates.EvaluateTorsionLinks(
-                gates.EvaluateShear(section, flooredActions, ct),
-                link,
-                gates.BarFy,
-                legsY,
-                legsX,
-                ct);
+            // A case without torsion, or whose torsion may be neglected, has nothing for the links to resist.
+            if (!flooredActions.CarriesTorsion() || gates.NeglectsTorsion(flooredActions))
+                return null;
+            // Without a closed link there is no hoop to resist the torsion.
+            if (link is null)
+            {
+                levers.Withhold(lc, "No closed links are placed. Add stirrups.");
+                return null;
+            }
+            if (levers.Withholds(lc, gates.LeverArm(flooredActions, ct)))
+                return null;
 
-            // A case with no result that is fully in bounds (and, with a link, agrees with shear
-            // and fits the column) yields null and cannot govern.
-            var inBounds = evaluated.Where(r => r.Parts.All(IsInBounds));
-            // Without a closed link there is no hoop, so the shear-agreement and hoop-fit filters
-            // do not apply.
-            inBounds = link is null
-                ? inBounds
-                : inBounds.Where(r => r.ShearAgreement() && r.OuterHoopFitsTheColumn());
-            return inBounds.FirstOrDefault();
+            // The links also carry the shear of each direction whose legs are stated.
+            var demands = gates.Demands(flooredActions);
+            var shear = new[]
+                {
+                    LinkShearDemand(section, gates, flooredActions, demands, ShearAxis.Vy, legsY),
+                    LinkShearDemand(section, gates, flooredActions, demands, ShearAxis.Vx, legsX),
+                }
+                .OfType<ZalroNo.Section.DesignCodes.Eurocode2.Torsion.TorsionLinksShearDemand>().ToList();
+            return gates.TorsionLinks(flooredActions, link, shear).Match<ZalroNo.Section.DesignCodes.Eurocode2.Torsion.TorsionLinksResult?>(
+                stated => stated.Result,
+                refused =>
+                {
+                    levers.Withhold(lc, ZalroNo.Section.DesignCodes.Checks.Copy.TorsionCheckCopy.AxialStressNotBelowFcd(refused.Refusal));
+                    return null;
+                });
         }, GoverningPick.FirstEvaluated, ct);
 
         // No case produced a usable result and none was withheld, so torsion is reported as
@@ -145,7 +155,8 @@ public static partial class SectionCheckEngine
         // there.
         ZalroNo.Section.DesignCodes.Loads.UlsDesignActions Floored(IDesignCase lc) => governingArms[lc];
         ZalroNo.Section.DesignCodes.Loads.UlsDesignActions Reported(IDesignCase lc)
-            => ZalroNo.Section.DesignCodes.Loads.DesignActions.For(lc.Forces, memberType);
+            => ZalroNo.Section.DesignCodes.Loads.UlsDesignActions.For(ZalroNo.Section.DesignCodes.Loads.DesignActions.For(lc.Forces, memberType),
+                section, memberType, MinimumEccentricityMode.NotApplied);
 
         var detailNote = LeverCaveats.Join(
             pick is null ? null : ReversedFloorNote(basis, Floored(pick.Value.Item1), Reported(pick.Value.Item1)),
@@ -223,6 +234,21 @@ public static partial class SectionCheckEngine
         var f_ck = Pressure.FromMegapascals(basis.ConcreteGrade.Fck_MPa);
 
         var steel = FlangeTransverseSteelOf(project.WebFlange.Value.TransverseBars, designCode);
+        var terms = designCode.WebFlangeShearTermsFor(section, f_ck);
+
+        // One junction under one case: the flange's share of the chord force carried as shear flow into the web.
+        // A flange holding no tension element is read as the compression flange.
+        JunctionOutcome? CheckOneJunction(FlangeJunction junction, ZalroNo.Section.DesignCodes.Loads.UlsDesignActions actions,
+            IReadOnlyList<CPGeom> tensionSet, Expr z)
+        {
+            var noShear = !actions.CarriesShear(ShearAxis.Vy);
+            var compression = !tensionSet.Any(element => element.Centroid.Y >= junction.BandBottom && element.Centroid.Y <= junction.BandTop);
+            var (share, value) = compression ? CompressionFlangeShare(junction) : TensionFlangeShare(junction, tensionSet);
+            var flow = LongitudinalShearFlow(Force.FromKilonewtons(Math.Abs(actions.Vy.Kilonewtons)), z, share);
+            var result = designCode.CheckWebFlangeShear(terms, flow, junction.FlangeThickness, cotThetaF,
+                compression ? nationalAnnex.CotThetaFCompressionFlange : nationalAnnex.CotThetaFTensionFlange, steel);
+            return result is null ? null : new JunctionOutcome(result, junction, compression, !compression && value <= 0, noShear);
+        }
 
         var gates = GatesFor(basis);
 
@@ -234,8 +260,8 @@ public static partial class SectionCheckEngine
         foreach (var lc in ulsLoadCases)
         {
             ct.ThrowIfCancellationRequested();
-            var actions = minimumEccentricityMode.ApplyTo(
-                ZalroNo.Section.DesignCodes.Loads.DesignActions.For(lc.Forces, memberType));
+            var actions = ZalroNo.Section.DesignCodes.Loads.UlsDesignActions.For(
+                ZalroNo.Section.DesignCodes.Loads.DesignActions.For(lc.Forces, memberType), section, memberType, minimumEccentricityMode);
 
             // Only shear along Vy solves a lever arm, so a case without it is never withheld by
             // the tally.
@@ -280,7 +306,8 @@ public static partial class SectionCheckEngine
             levers.Record(lc, chordDirectionAction ? gates.ChordFlag(actions) : null, governing.Value.Result.UtilizationRatio);
         }
 
-        var pick = ctx.Rank(
+        var pick = CheckRunner<SectionCheckInput, IDesignCase>.Rank<WebFlangeShearResult>(
+            ctx,
             ulsLoadCases,
             lc => governingPerCase.TryGetValue(lc.Id, out var outcome) ? outcome.Result : null,
             GoverningPick.FirstEvaluated, ct);
@@ -288,7 +315,8 @@ public static partial class SectionCheckEngine
         return levers.Row(
             ctx,
             pick,
-            pick is null ? null : DetailNoteFor(governingPerCase[pick.Value.Item1.Id], junctions.Count, cotThetaF));
+            pick is null ? null : DetailNoteFor(governingPerCase[pick.Value.Item1.Id], junctions.Count, cotThetaF),
+            null);
     }
 
     /// <summary>

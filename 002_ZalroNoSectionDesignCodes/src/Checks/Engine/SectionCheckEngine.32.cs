@@ -89,7 +89,7 @@ public static partial class SectionCheckEngine
 				// was not sized. The row only carries the information wrapper.
 				var result = ctx.Row(0.0, notSizedOnCrackedBareFace.LoadCase.Name, notSizedOnCrackedBareFace.LoadCase.Id,
 					null, notes, appliedTo, codePrescribedState,
-					evaluated.CodePrescribedHasCombinations, null, comparison: null);
+					evaluated.CodePrescribedHasCombinations, null, publishedComparison: null);
 				return ctx.InformationOutsideTheClauseScope(result,
 					CrackWidthCopy.NotSizedOnACrackedBareFace(notSizedOnCrackedBareFace.Face, notSizedOnCrackedBareFace.FaceName),
 					CrackWidthCopy.NotSizedOnACrackedBareFaceWhy(notSizedOnCrackedBareFace.Face, notSizedOnCrackedBareFace.FaceName),

@@ -187,17 +187,17 @@ public static partial class SectionCheckEngine
             if (!_uncrackedProvable.Value)
                 return static _ => false;
 
-            var spans = new Dictionary<double, (UlsDesignActions proof, UlsDesignActions reading)>();
+            var spans = new Dictionary<UlsDesignActions, (UlsDesignActions proof, UlsDesignActions reading)>();
             foreach (var actions in floored)
             {
                 if (actions.Alternates.IsEmpty)
                 {
-                    Enroll(actions);
+                    Enroll(actions, actions);
                 }
                 else
                 {
                     foreach (var arm in actions.Arms)
-                        Enroll(arm);
+                        Enroll(actions, arm);
                 }
             }
 
@@ -205,13 +205,12 @@ public static partial class SectionCheckEngine
             var spanProven = spans.ToDictionary(
                 span => span.Key,
                 span => UncrackedArm(span.Value.proof) && UncrackedArm(span.Value.reading));
-            // The lookup uses the exact X in metres; an X that was never enrolled gives false.
-            return span => spanProven.TryGetValue(span.Point3d.X.Meters, out var verdict) && verdict;
+            // The lookup uses the case's floored actions; actions never enrolled give false.
+            return span => spanProven.TryGetValue(span, out var verdict) && verdict;
 
-            void Enroll(UlsDesignActions arm)
+            void Enroll(UlsDesignActions key, UlsDesignActions arm)
             {
-                var key = arm.Point3d.X.Meters;
-                // The first arm at an X stays as the proof, and each later arm replaces the
+                // The case's first arm stays as the proof, and each later arm replaces the
                 // reading; a lone arm fills both.
                 spans[key] = spans.TryGetValue(key, out var pair) ? (pair.proof, arm) : (arm, arm);
             }
@@ -221,4 +220,11 @@ public static partial class SectionCheckEngine
             _gross, ShearOptionsForActions.For(_options, arm) with
             {ProvidedStirrups = _stirrups});
     }
+
+    /// <summary>
+    /// The moment, in N·m, below which a face's tension has no settled sign: one that shows as no demand on the
+    /// forces page.
+    /// </summary>
+    private static double FaceUnsettledBelow_Nm(SectionCheckInput basis, ConcreteSection section, SectionShearGeometry grossY)
+        => ForceRegime.DemandTolerance_kN_kNm * 1000d;
 }

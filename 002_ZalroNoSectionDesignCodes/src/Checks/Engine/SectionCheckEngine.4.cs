@@ -64,12 +64,12 @@ public static partial class SectionCheckEngine
         {EurocodeRef = ClauseCitation.Reference("8.10.2.3(1)")};
 
         // With no prestress, the explanation is null.
-        stress.Explanation = prestress switch
+        stress = stress with { Explanation = prestress switch
         {
             { Topping: null } => "Prestress at $l_{\\mathrm{pt2}}$.",
             { Topping: not null } => "Prestress at $l_{\\mathrm{pt2}}$. Read on the slab alone under the whole combination. This over-states the tension under the loads on the composite section (condition II), so it is on the safe side.",
             null => null,
-        };
+        } };
 
         return stress;
     }
@@ -196,19 +196,19 @@ public static partial class SectionCheckEngine
         // These two exclusions are checked before staging, so a section within a transmission
         // length or with capped anchorage never waits for staging input.
         if (prestress.Bond is SectionBond.Within)
-            return ctx.NotApplicable("Brittle failure by method E is not evaluated for a section within a strand's transmission length.");
+            return ctx.NotImplemented("Brittle failure by method E is not evaluated for a section within a strand's transmission length.");
         if (prestress.Anchorage is StrandAnchorage.Capped)
-            return ctx.NotApplicable("Brittle failure by method E is not evaluated for a section where a strand's anchorage limits the stress it can develop.");
+            return ctx.NotImplemented("Brittle failure by method E is not evaluated for a section where a strand's anchorage limits the stress it can develop.");
 
         var section = prestress.FinalSection;
-        var f_ctm = ctx.Basis.ConcreteGrade.Fctm();
+        var f_ctm = MaterialExprs.Fctm(Pressure.FromMegapascals(ctx.Basis.ConcreteGrade.Fck_MPa));
         var factors = AccidentalPartialFactors.Of(ctx.Basis.DesignCode.NationalAnnex);
         var units = PerMetreUnits.For(ctx.Basis.Project.IsSlab);
         // One dictionary is passed to every case's calculation, so each case sees the same reduced
         // sections.
         var reducedSections = new Dictionary<double, PrestressedSection>();
 
-        StagedPrestress? staged = null;
+        SectionStaging.Composite? staged = null;
         // A section still waiting on staging reports missing input. A monolithic section leaves
         // staged null.
         switch (StagingOf(basis, lcs))
@@ -245,7 +245,7 @@ public static partial class SectionCheckEngine
         const string Departure = "Where the National Annex also requires method D, it is verified outside this section. Redistribution of moments along the member, which EN 1992-2 §6.1(109) allows, is not taken.";
 
         BrittleFailureResult BrittleFailure(IDesignCase lc) =>
-            PrestressBrittleFailure.Calculate(ctx.Basis.DesignCode,
+            PrestressBrittleFailure.Calculate(prestress,
                 section,
                 lc.Forces,
                 AccidentalForces.Of(lc, basis.AccidentalPartner, lc.Forces),
@@ -261,10 +261,10 @@ public static partial class SectionCheckEngine
                 LimitState.ULS,
                 EvaluatedCombinationProjection.MissingCombinationMessage(LimitState.ULS)));
 
-        DesignCheckResult Unreadable(WithheldCombinations withheld) =>
+        DesignCheckResult Unreadable(WithheldCases withheld) =>
             ctx.BesideWithheld(MissingInput(), withheld, MissingInput);
 
-        DesignCheckRow Governing(IDesignCase lc, double utilization, BrittleFailureResult result) => ctx.Row(
+        DesignCheckResult Governing(IDesignCase lc, double utilization, BrittleFailureResult result) => ctx.Row(
             utilization,
             lc.Name,
             lc.Id,

@@ -19,6 +19,9 @@ public static partial class SectionCheckEngine
 {
     private sealed partial class HollowCoreCrackingScope
     {
+        public SectionCheckInput basis;
+        public HollowCoreWebShearReading.General general;
+
         internal bool CrackedInBending(ConcreteSection section, SectionShearGeometry geometry, ShearCalculationOptions options)
             => basis.DesignCode.HollowCoreCrackedInBending(section, geometry, options, general);
     }
@@ -65,7 +68,7 @@ public static partial class SectionCheckEngine
                     true);
 
             // The check is skipped when no combination states any shear.
-            if (!stated.ByCase.Values.Any(StatesShear<TResult>))
+            if (!stated.ByCase.Values.Any(SplitCarriesVyShear<TResult>))
                 return ctx.NothingToCheck("Shear is zero in every ULS combination.");
 
             var h = Length.FromMillimeters(plank.OverallHeight_mm);
@@ -75,7 +78,7 @@ public static partial class SectionCheckEngine
             {
                 var split = stated[lc.Id];
                 // A case with no stated shear yields no row.
-                if (!StatesShear<TResult>(split))
+                if (!SplitCarriesVyShear<TResult>(split))
                     return null;
                 var actions = basis.UlsActionsOf(lc, section);
                 // Both shears enter as magnitudes, and the axial force is taken per case.
@@ -436,7 +439,7 @@ public static partial class SectionCheckEngine
 
             // The separation is the gap between the two centroid levels. E.g. 40 mm and 160 mm
             // give 120 mm, so a 400 mm depth yields chords at 280 mm and 400 mm.
-            var separation = Length.FromMillimeters(Math.Abs(CentroidLevel(inTension.ToList()) - CentroidLevel(outsideTension)));
+            var separation = Length.FromMillimeters(Math.Abs(WeightedCentroidHeight(inTension.ToList()) - WeightedCentroidHeight(outsideTension)));
             return depth => ShearLeverArmOrigin.BetweenChords(depth - separation, depth);
         }
     }

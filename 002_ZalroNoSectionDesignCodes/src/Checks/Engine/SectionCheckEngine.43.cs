@@ -35,30 +35,42 @@ public static partial class SectionCheckEngine
         // instead of rows.
         var family = basis.Project.FireSection.Value.Outline switch
         {
-            FireOutline.RectangularWall => new FireFamily([.. BeamFireChecks, .. WallFireChecks],
-                @class => [.. FireRows(basis, rich, WallTableCapability(@class)), .. FireRows(basis, rich, WallExposedTableCapability(@class))]),
+            FireOutline.RectangularWall r => new FireFamily([.. BeamFireChecks, .. WallFireChecks],
+                @class => [CalculateBeamFireCheck(basis, rich, BeamFireOutline.Rectangle(r.Width, r.Height), wall, @class, ct),
+                           CalculateRectangularWallFireCheck(basis, rich, r, @class, ct)]),
 
-            FireOutline.Rectangle => new FireFamily([.. BeamFireChecks, .. ColumnFireChecks],
-                @class => FireRows(basis, rich, ColumnFireCapability(@class))),
+            FireOutline.Rectangle r => new FireFamily([.. BeamFireChecks, .. ColumnFireChecks],
+                @class => [CalculateBeamFireCheck(basis, rich, BeamFireOutline.Rectangle(r.Width, r.Height), column, @class, ct),
+                           CalculateColumnFireCheck(basis, rich, ColumnFireOutline.Rectangle(r.Width, r.Height), beam, @class, ct)]),
 
-            FireOutline.Circle => new FireFamily([.. BeamFireChecks, .. ColumnFireChecks],
-                @class => FireRows(basis, rich, ColumnFireCapability(@class))),
+            // Table 5.5 reads a beam's width b, which a circle has none of; its column is read from the tables.
+            FireOutline.Circle c => new FireFamily([.. BeamFireChecks, .. ColumnFireChecks],
+                @class => [CheckContext<SectionCheckInput, IDesignCase>.ForGeometryRow(basis, rich, DesignCheckType.FireBeamAxisDistance)
+                               .NotImplemented("Not verified: Table 5.5 reads the width b of a beam, and a circle has none."),
+                           CalculateColumnFireCheck(basis, rich, ColumnFireOutline.Circle(c.Diameter), beam, @class, ct)]),
 
             FireOutline.TSection t => new FireFamily([.. BeamFireChecks, .. ColumnFireChecks],
-                @class => ResultsFor(AssessTSectionFire(basis, t, TSectionSpan(basis, t), @class), rich)),
+                @class => [CalculateBeamFireCheck(basis, rich, BeamFireOutline.TSection(t), noColumnTable, @class, ct)]),
 
             FireOutline.InvertedT i => new FireFamily([.. BeamFireChecks, .. ColumnFireChecks],
-                @class => FireRows(basis, rich, NoColumnTable(i.InFire is InFireFace.Top or InFireFace.Bottom, rich, InvertedTBeamFireCapability(basis, i, @class)))),
+                @class => [CalculateBeamFireCheck(basis, rich, BeamFireOutline.InvertedT(i), noColumnTable, @class, ct)]),
 
-            FireOutline.SlabStrip => new FireFamily([.. SlabStripFireChecks, .. WallFireChecks], @class => FireRows(basis, rich, WallTableCapability(@class))),
+            FireOutline.SlabStrip s => new FireFamily([.. SlabStripFireChecks, .. WallFireChecks],
+                @class => [CalculateSlabStripFireThicknessCheck(basis, rich, s, @class),
+                           CalculateSlabStripFireAxisDistanceCheck(basis, rich, s, @class, ct),
+                           CalculateSlabStripWallFireCheck(basis, rich, s, @class, ct)]),
 
-            FireOutline.HollowCore => new FireFamily(HollowCoreFireChecks, @class => FireRows(basis, rich, HollowCoreTableCapability(@class))),
+            FireOutline.HollowCore h => new FireFamily(HollowCoreFireChecks, @class => HollowCoreFireRows(basis, rich, h.Plank, @class, ct)),
 
             // The a_eff and d_eff of a bottom flange are not computed yet, so the check is declined.
-            FireOutline.IGirder => Fire("Not verified: a bottom flange needs $d_{eff}$ and $a_{eff}$ by EN 1992-1-2 §5.6.1(5)-(6), which are not evaluated."),
+            FireOutline.IGirder => Declined("Not verified: a bottom flange needs $d_{eff}$ and $a_{eff}$ by EN 1992-1-2 §5.6.1(5)-(6), which are not evaluated."),
 
-            FireOutline.CustomOutline => Fire("Not verified: Tables 5.5 and 5.6 read the width of a section in EN 1992-1-2 Figure 5.4 (§5.6.1(3)), and a drawn outline has none."),
+            FireOutline.CustomOutline => Declined("Not verified: Tables 5.5 and 5.6 read the width of a section in EN 1992-1-2 Figure 5.4 (§5.6.1(3)), and a drawn outline has none."),
         };
+
+        // A declined outline answers its beam row with the reason alone.
+        FireFamily Declined(string reason) => new(BeamFireChecks, _ =>
+            [CheckContext<SectionCheckInput, IDesignCase>.ForGeometryRow(basis, rich, DesignCheckType.FireBeamAxisDistance).NotImplemented(reason)]);
 
         // This method is an iterator, so the outline switch above runs only when the caller first
         // enumerates. Any exception from it surfaces at that point, not at the call.

@@ -189,8 +189,8 @@ public static partial class SectionCheckEngine
         if (fire.BucklingLengthInFire_m is not { } sectionDepth)
             return ctx.MissingInput(NoBucklingLengthReason);
 
-        var bars = fire.Bars.Select(b => b.ToSteelLevel()).ToList();
-        var tendons = fire.Tendons.Select(t => t.ToSteelLevel()).ToList();
+        var bars = fire.Bars.Select(b => b.ToSteelLevel(outline)).ToList();
+        var tendons = fire.Tendons.Select(t => t.ToSteelLevel(outline)).ToList();
 
         // At least one bar or tendon is needed. The areas and notations below read both.
         if (bars.Count + tendons.Count == 0)
@@ -223,20 +223,20 @@ public static partial class SectionCheckEngine
             B: width,
             A_c: Expr.Var("A_c", outline.A_c, "mm²") with { Label = "concrete area" },
             A_s: Expr.Var("A_s", barArea_mm2, "mm²") with { Label = "longitudinal reinforcement area" },
-            CylinderStrength: MaterialExprs.Fcd(code.Version,
+            F_cd: MaterialExprs.Fcd(code.Version,
                     UnitsNet.Pressure.FromMegapascals(basis.ConcreteGrade
                         .Fck_MPa), nationalAnnex,
                     nationalAnnex.GammaConcrete)
                 .Expr,
-            SteelStrengthAtRoomTemperature: MaterialExprs.Fyd(basis.Project.ReinforcementFyk,
+            F_yd: MaterialExprs.Fyd(basis.Project.ReinforcementFyk,
                 code.GetSteelSafetyFactor()).Expr,
-            Slenderness: Expr.Step("λ_fi", Expr.Var("l_0,fi", sectionDepth * NibStrip_mm, "mm")
+            Lambda_fi: Expr.Step("λ_fi", Expr.Var("l_0,fi", sectionDepth * NibStrip_mm, "mm")
                                                with { Label = "effective length in fire" }
                                            / outline.I(width),
                 "Slenderness in fire", UnitConversion.Dimensionless, 1) with
             { EurocodeRef = "EN 1992-1-2 Eq. (5.8c)" },
             Bars: bars,
-            BarsNotation: FireSteelNotation.Bars(tendons.Count > 0 && bars.Count > 0 ? "s" : null));
+            BarNotation: FireSteelNotation.Bars(tendons.Count > 0 && bars.Count > 0 ? "s" : null));
 
         // The reinforcement ratio reads bars and tendons together.
         var reinforcementArea = bars.Count == 0
@@ -326,7 +326,7 @@ public static partial class SectionCheckEngine
                             LimitOperator.GreaterOrEqual, new Const(8, null), "EN 1992-1-2 Table 5.2a"));
                     }
 
-                    results[uls.Id] = ColumnVerdict(tab, width, axis => FireAxisDistanceResult.Of(tab.B_min, axis), tableLines);
+                    results[uls.Id] = ColumnVerdict(tab, width, axis => FireAxisDistanceResult.Of(tab.B_min, axis, "Column width"), tableLines);
 
                     barAxisDistance_mm = tab.A_tab?.Evaluate();
                     // A table read settles the combination, so Method B is skipped.

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using ZalroNo.Section.Analysis;
 using ZalroNo.Section.DesignCodes.Checks.Copy;
+using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength;
 using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
 using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
@@ -154,43 +155,36 @@ public static partial class SectionCheckEngine {
             return (ReinforcementLimitStatus.NoCaseData, default, null);
         }
         var units = PerMetreUnits.For(memberType == MemberType.Slab);
-        // The ranking lambda fills this map as a side effect, keyed by case Guid. The lookup after
-        // ranking depends on the lambda having run for the governing case. A repeated Guid keeps
-        // the last case's arms.
-        var armByCase = new Dictionary<Guid, (MinReinforcementArm Arms, StepExpr UsefulArea)>();
+        var basis = ctx.Basis;
+        var crackSpacing = CrackSpacing(basis, RhoPEffRule.Floored);
+        // The ranking lambda fills this map as a side effect, keyed by case Id: the area charted
+        // beside the governing case's limits.
+        var chartedByCase = new Dictionary<Guid, StepExpr>();
         // The ranking fills this list with the cases it withholds. It is read only after ranking
         // finishes.
         var hardClozes = new List<string>();
 
-        var ruling = ctx.Rank(
+        var ruling = CheckRunner<SectionCheckInput, IDesignCase>.Rank<ReinforcementLimitsResult>(
+            ctx,
             ulsLoadCases,
             CheckRunner<SectionCheckInput, IDesignCase>.WhereTheGroutSettles(
                 loadCase => {
-                    var (arms, usefulArea) = BendingSteelAt(
-                        loadCase,
-                        section,
-                        ctx.Basis.CheckDesignCase,
-                        ctx.Basis.ProvidedSteelFor,
-                        ctx.Basis.Project.Detailing.Value,
-                        units
-                    );
-                    armByCase[loadCase.Guid] = (arms, usefulArea);
-                    var demandDatum = MinReinforcementArm.DemandDatumOf(
-                        loadCase,
-                        ctx.Basis.CheckDesignCase,
-                        loadCase.Guid,
-                        minimumEccentricityMode
-                    );
-                    return EC2BendingChecker.TensileSteelInequalityReinforcementLimit(
-                        UnitsNet.Pressure.FromMegapascals(fctm_MPa),
-                        UnitsNet.Pressure.FromMegapascals(fctEff_MPa),
-                        UnitsNet.Pressure.FromMegapascals(fyk_MPa),
-                        UnitsNet.Area.FromSquareMillimeters(Ac_mm2),
-                        UnitsNet.Length.FromMillimeters(h_mm),
-                        demandDatum,
-                        usefulArea,
-                        arms
-                    );
+                    // The case's tensile zone sets b_t and d; its tension bars (and pretensioned
+                    // strands on that side) are the steel graded.
+                    var actions = UlsDesignActions.For(loadCase, section, memberType, minimumEccentricityMode);
+                    var frame = TensileZoneFrame.Resolve(section, actions.N, actions.Mx, actions.My, crackSpacing);
+                    if (frame.MeanTensionZoneWidth() is not { } bt || frame.Partition.Bars.Count == 0)
+                        return null;
+                    var centroid = section.ElasticCentroid.Y;
+                    var strands = PretensionedStrands(section, basis.Prestress?.Tendons,
+                        strand => frame.TensionFaceIsTop ? strand.Centroid.Y > centroid : strand.Centroid.Y < centroid);
+                    var steel = FlexuralSteelOf(section, basis.Project, frame.Partition.Bars, frame.D.Millimeters, strands,
+                        basis.Prestress?.Tendons);
+                    chartedByCase[loadCase.Id] = steel.Bars;
+                    var minArm = EC2DetailingChecker.BuildUniaxialMinReinforcement(
+                        bt.Millimeters, steel.D_mm, fctm_MPa, fyk_MPa, steel.Provided, units, loadCase.Name, frame.TensionFaceIsTop);
+                    return EC2DetailingChecker.BuildReinforcementLimits(
+                        minArm, steel.Bars, Ac_mm2, units, basis.DesignCode.NationalAnnex.BeamMaximumReinforcement);
                 },
                 hardClozes
             ),
@@ -199,8 +193,8 @@ public static partial class SectionCheckEngine {
         var grout = CheckRunner<SectionCheckInput, IDesignCase>.GroutWithheld(hardClozes);
         // When no case yields a governing finding, the member is reported as net compression, not
         // as missing data.
-        return GoverningReinforcementLimit(ruling?.Item1, armByCase) is { } governing
-            ? (ReinforcementLimitStatus.PerCase, governing, grout)
+        return ruling is { } governing
+            ? (ReinforcementLimitStatus.PerCase, new ReinforcementLimitGoverning(governing.Case, governing.Payload, chartedByCase[governing.Case.Id]), grout)
             : (ReinforcementLimitStatus.NetCompression, default, grout);
     }
 
@@ -453,8 +447,8 @@ public static partial class SectionCheckEngine {
             project.TotalBarArea_mm2,
             project.GrossArea_mm2,
             basis.ConcreteGrade.Fck_MPa,
-            workmen.ColumnZone == ColumnLinkZone.Uncharted && !detailing.Laps.IsEmpty
-                ? ColumnLinkZone.AtLap
+            workmen.ColumnZone == Eurocode2.Detailing.ColumnLinkZone.Uncharted && !detailing.Laps.IsEmpty
+                ? Eurocode2.Detailing.ColumnLinkZone.AtLap
                 : workmen.ColumnZone,
             detailing.ColumnBarRestraint.FarthestFromAHeldBar_mm(
                 section,

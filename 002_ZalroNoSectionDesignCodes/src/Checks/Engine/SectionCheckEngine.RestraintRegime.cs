@@ -46,14 +46,16 @@ public static partial class SectionCheckEngine
             double stiffness_MPa = aggregate.StiffnessCoefficient * early.Ecm(Ecm28_MPa).Value.Megapascals;
             double capacity = CiriaOnsetCriterion.TensileStrainCapacityEarlyAge(fctEarly_MPa, stiffness_MPa);
             rCrit = CiriaOnsetCriterion.CriticalRestraint(strain, capacity);
-            EndRestraintBasis.Ciria basis = new();
             // With an unknown end restraint factor there is no onset check, but rCrit is still
             // reported.
-            basis.EarlyAgeOnset = ciria.Restraint switch
+            EndRestraintBasis.Ciria basis = new()
             {
-                EndRestraintFactorReading.Known known => new CiriaEndOnset(
-                    CiriaOnsetCriterion.RestrainedStrainEarlyAge(strain, known.R_end), capacity),
-                EndRestraintFactorReading.Unknown => null,
+                EarlyAgeOnset = ciria.Restraint switch
+                {
+                    EndRestraintFactorReading.Known known => new CiriaEndOnset(
+                        CiriaOnsetCriterion.RestrainedStrainEarlyAge(strain, known.R_end), capacity),
+                    EndRestraintFactorReading.Unknown => null,
+                },
             };
 
             return basis;

@@ -82,7 +82,7 @@ public static partial class SectionCheckEngine
             // Waiting cases leave the verdict open rather than marking the section cracked.
             if (withheld is not SlsCaseOutcome.Withheld.WithheldNonConvergence nonConverged) continue;
 
-            var unresolvedStress = nonConverged.RetainedUncrackedField.ConcreteStressField.GetMaxStress().Stress;
+            var unresolvedStress = nonConverged.RetainedUncrackedField.ConcreteStressField.GetMaxStress().Item2;
             if (unresolvedStress > maxUncrackedStress)
             {
                 maxUncrackedStress = unresolvedStress;
@@ -146,13 +146,13 @@ public static partial class SectionCheckEngine
         // Withheld cases are drawn from the relevant list, so equal counts mean nothing resolved,
         // and rankTheRest is then never called.
         if (withheld.Count == relevantCases.Count)
-            return ctx.CouldNotEvaluateGeometryRow(explanation);
+            return ctx.CouldNotEvaluateGeometryRow(explanation, false);
 
         // The first withheld case in case order stands for the could-not-evaluate fallback, which
         // is built only if BesideWithheld asks for it.
         var governingCase = withheld[0].Case;
         return ctx.BesideWithheld(rankTheRest(), explanation,
-            () => ctx.CouldNotEvaluate(governingCase.Name, governingCase.Id, explanation));
+            () => ctx.CouldNotEvaluate(governingCase.Name, governingCase.Id, explanation, false));
     }
 
     /// <summary>f_ck as a cited characteristic value (EN 1992-1-1, Table 3.1).</summary>
@@ -185,8 +185,7 @@ public static partial class SectionCheckEngine
         // listing. A stage without a concrete-stress result ranks as ratio 0.
         if (sectionStaging is SectionStaging.Composite staging)
             return ScopedToXdXfAndXs(ctx, basis.Project.Exposure, StagedRow(ctx, basis, staging, slsLoadCases,
-                static stressed => new StagedVerdict(stressed.SlsConcreteStress?.StrengthRatio ?? 0,
-                    stressed.SlsConcreteStress?.ToString()),
+                stressed => StagedConcreteStress(basis, staging.Cast, fck, stressed, false, SlsStressCopy.NoConcreteInCompressionUnderCharacteristic),
                 unresolvedCaveat: "Concrete stress could not be evaluated for any SLS case.", ct));
 
         if (sectionStaging is SectionStaging.Waiting waitingStaging)
@@ -201,9 +200,9 @@ public static partial class SectionCheckEngine
         // status. For characteristic cases the demand itself stands as the stress at loading.
         return ScopedToXdXfAndXs(ctx, basis.Project.Exposure,
             BesideWithheldCases(ctx, history.CaseOutcomes, slsLoadCases,
-                () => InTheSectionBeyondLinearCreep(ctx.BestCase(slsLoadCases,
-                    lc => WithinStressLimits(lc.Id, limits, stressCache, basis), RichResultsBuilder.MethodScope.SLS,
-                    reviewReason: ReviewReasonFor.BestCase(CaseNames.FromContext, "Within the allowable stress")),
+                () => InTheSectionBeyondLinearCreep(CheckRunner<SectionCheckInput, IDesignCase>.RankToRow(ctx, slsLoadCases,
+                    lc => WithinStressLimits(lc.Id, limits, stressCache, basis),
+                    NoConcreteInCompression(stressCache, slsLoadCases) ? SlsStressCopy.NoConcreteInCompressionUnderCharacteristic : SlsStressCopy.NoSlsCaseForConcreteStress),
                 basis, (quasiPermanent, _) => new LoadingStress(quasiPermanent.Utilization.Numerator, null))));
     }
 
@@ -266,8 +265,7 @@ public static partial class SectionCheckEngine
         // Unlike the characteristic check, the staged row here does go through the creep test.
         if (sectionStaging is SectionStaging.Composite staging)
             return InTheSectionBeyondLinearCreep(StagedRow(ctx, basis, staging, qpLoadCases,
-                static stressed => new StagedVerdict(stressed.SlsConcreteStressQuasiPermanent?.StrengthRatio ?? 0,
-                    stressed.SlsConcreteStressQuasiPermanent?.ToString()),
+                stressed => StagedConcreteStress(basis, staging.Cast, fck, stressed, true, SlsStressCopy.NoConcreteInCompressionUnderQuasiPermanent),
                 unresolvedCaveat: "Concrete stress could not be evaluated for any quasi-permanent case.", ct),
                 basis, (quasiPermanent, _) => new LoadingStress(quasiPermanent.Utilization.Numerator, null));
 
@@ -299,9 +297,9 @@ public static partial class SectionCheckEngine
         // stiffness. The stress at loading is therefore recomputed on the as-built history with
         // the stiffness at loading. On the as-built section the numerator already is that stress.
         return InTheSectionBeyondLinearCreep(BesideWithheldCases(ctx, history.CaseOutcomes, qpLoadCases,
-            () => ctx.BestCase(qpLoadCases,
-                lc => WithinStressLimits(lc.Id, limits, stressCache, basis, stiffness), RichResultsBuilder.MethodScope.QuasiPermanent,
-                reviewReason: ReviewReasonFor.BestCase(CaseNames.FromContext, "Within the allowable stress"))),
+            () => CheckRunner<SectionCheckInput, IDesignCase>.RankToRow(ctx, qpLoadCases,
+                lc => WithinStressLimits(lc.Id, limits, stressCache, basis, stiffness),
+                NoConcreteInCompression(stressCache, qpLoadCases) ? SlsStressCopy.NoConcreteInCompressionUnderQuasiPermanent : SlsStressCopy.NoQuasiPermanentCaseForConcreteStress)),
             basis, basis.QuasiPermanent.Value is QuasiPermanentSection.LongTerm
                 ? (_, caseId) => StressAtLoading(basis, qpLoadCases, caseId, ct)
                 : (quasiPermanent, _) => new LoadingStress(quasiPermanent.Utilization.Numerator, null));
@@ -460,11 +458,12 @@ public static partial class SectionCheckEngine
         // This is deferred so BesideWithheldCases calls it only when at least one case resolved.
         DesignCheckResult SteelStressRow() => staging is SectionStaging.Composite composite
             ? StagedRow(ctx, basis, composite, slsLoadCases,
-                stressed => new StagedVerdict(stressed.SlsSteelStress?.StrengthRatio ?? 0,
-                    stressed.SlsSteelStress?.ToString()),
+                stressed => StagedBarStress(basis, stressed) ?? new StagedVerdict(EC2StressLimitCalculator.CheckSteelStress(
+                    new StressReading.Stated(Pressure.Zero), basis.Project.ReinforcementFyk, StressLimitCoefficients.For(basis.DesignCode.NationalAnnex)),
+                    SlsStressCopy.NoBarInTensionUnderCharacteristic),
                 unresolvedCaveat: "Steel stress could not be evaluated for any SLS case.", ct)
-            : ctx.BestCase(slsLoadCases, lc => WithinSteelStressLimits(lc.Id, basis, history), RichResultsBuilder.MethodScope.SLS,
-                reviewReason: ReviewReasonFor.BestCase(CaseNames.FromContext, "Within the allowable stress"));
+            : CheckRunner<SectionCheckInput, IDesignCase>.RankToRow(ctx, slsLoadCases, lc => WithinSteelStressLimits(lc.Id, basis, history),
+                NoBarInTension(history.Stress, slsLoadCases) ? SlsStressCopy.NoBarInTensionUnderCharacteristic : SlsStressCopy.NoSlsCaseForSteelStress);
 
         // Only a monolithic section lists withheld cases. Unlike the concrete checks, a waiting
         // staging is not returned as missing input; it reaches the best-case ranking directly.

@@ -55,7 +55,7 @@ public static partial class SectionCheckEngine
             noCombination: NoUlsCombinationReason,
             noShearForce: () => ctx.NothingToCheck("Shear is zero in every ULS combination."),
             check: (section, geometry, h, V_Ed, options, torsion, _) =>
-                basis.DesignCode.CheckHollowCoreWebShear(section, geometry, h, V_Ed, options, reading, torsion),
+                basis.DesignCode.CheckHollowCoreWebShear(section, geometry, h, V_Ed, options, torsion, reading),
             detailNote: method switch
             {
                 HollowCoreWebShearMethod.En1168Simplified =>
@@ -77,7 +77,7 @@ public static partial class SectionCheckEngine
                 _ => throw new SwitchExpressionException(method),
             },
             crackedInBending: reading is HollowCoreWebShearReading.General general
-                ? (section, geometry, options) => HollowCoreWebShearExtractor.UsesEc26Instead(section, geometry, options, general)
+                ? new HollowCoreCrackingScope { basis = basis, general = general }.CrackedInBending
                 : null,
             ct: ct);
 
@@ -108,7 +108,7 @@ public static partial class SectionCheckEngine
                 new HollowCoreWebShearReading.General(
                     basis.Prestress is { } prestress
                         ? ImmutableCollectionsMarshal.AsImmutableArray(prestress.StrandLayers
-                            .Select(layer => GeneralLayerOf(layer, prestress.Placements, basis.TendonStresses))
+                            .Select(new GeneralLayerScope { basis = basis, prestress = prestress }.Of)
                             .ToArray())
                         : ImmutableArray<GeneralTendonLayer>.Empty,
                     basis.Project.InnerFaceFromMemberEnd is { } inner
@@ -290,15 +290,15 @@ public static partial class SectionCheckEngine
             return ctx.MissingInput(SectionUnavailableReasonFor(ctx.Basis));
 
         var memberType = basis.Project.MemberType;
-        // A DoubleTee member type makes the condition false for every case, so such a member
-        // always takes the no-shear result. Otherwise at least one case must have Vy as its
-        // governing shear share.
-        if (!cases.Any(lc => memberType is not MemberType.DoubleTee && lc.Forces.Vy.ShareOf(lc.Forces.Vz) is ShearAxis.Vy))
+        // The ranking's state lives on the scope, whose WebShear checks one combination.
+        var scope = new HollowCoreWebShearScope { memberType = memberType, section = section, check = check, cracked = crackedInBending };
+        // At least one case must carry Vy shear.
+        if (!cases.Any(scope.ForcesCarryShear))
             return noShearForce();
 
         // h is the plank's overall height, passed to every combination's check.
         var h = Length.FromMillimeters(plank.OverallHeight_mm);
-        var options = ShearOptionsFor(basis);
+        var options = ShearOptionsFor(basis, null);
         var geometry = basis.DesignCode.ExtractShearGeometry(section, options);
         var carriesTorque = cases.Any(CarriesTorque);
         var outermostWeb = carriesTorque ? OutermostWeb(plank) : null;
@@ -311,6 +311,8 @@ public static partial class SectionCheckEngine
                 "identified (EN 1168 §4.3.3.2.2.4). Arrange the cores in one row across the width, or set T to zero.",
                 codePrescribedHasCombinations: true);
         var ulsActions = basis.UlsActionsFor(section);
+        (scope.options, scope.geometry, scope.h, scope.ulsActions, scope.outermostWeb, scope.torsionWidth)
+            = (options, geometry, h, ulsActions, outermostWeb, torsionWidth);
 
         // Under a bounded reach, without torque or a crack test, only the combinations whose
         // shear can govern at their axial force are checked.
@@ -321,19 +323,14 @@ public static partial class SectionCheckEngine
             : cases;
         if (crackedInBending is { } cracked)
         {
-            cases2 = [.. cases2.Where(lc => !cracked(section, geometry, options))];
+            cases2 = [.. cases2.Where(scope.CarriesShearUncracked)];
             // When the crack test leaves no combination, the row points to the Shear check instead
             // of ranking nothing.
             if (cases2.Count == 0)
                 return ctx.NothingToCheck("Cracked in bending. See the Shear check.");
         }
 
-        return ctx.RankToRowRequired(cases2, lc => check(
-            section, geometry, h, ulsActions.Of(lc).Vy, options,
-            outermostWeb is { } web
-                ? new HollowCoreTorsion(web.I_t, web.Web, torsionWidth!, Torque.FromKilonewtonMeters(lc.Forces.T_kNm))
-                : null,
-            lc), detailNote, ct);
+        return CheckRunner<SectionCheckInput, IDesignCase>.RankToRowRequired(ctx, cases2, scope.WebShear, detailNote, ct);
     }
 
     /// <summary>

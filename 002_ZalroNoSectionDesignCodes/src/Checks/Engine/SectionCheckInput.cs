@@ -229,6 +229,9 @@ public sealed record SectionCheckInput : ICheckInput<IDesignCase>, IResistanceCa
 
     public required EarlierCrack EarlierCrack { get; init; }
 
+    /// <summary>The frequent-combination forces paired with an accidental case, where the caller states them.</summary>
+    internal Func<IDesignCase, IForceComponents?>? AccidentalPartner { get; init; }
+
     public IDifferentialShrinkageStress? CarriedCompositeStress { get; init; }
 
     public IDifferentialShrinkageStress? CarriedCompositeStressForLimits { get; init; }

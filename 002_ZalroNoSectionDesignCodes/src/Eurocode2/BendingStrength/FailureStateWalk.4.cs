@@ -30,7 +30,7 @@ public static partial class FailureStateWalk
 
         private readonly Var _x;
         private readonly Var _epsilonCu;
-        private readonly Dictionary<string, (double Value, Grade Grade)> _symbols = new();
+        private readonly Dictionary<string, (double Value, Grade Owner)> _symbols = new();
         private readonly List<Conflict> _conflicts = [];
         private readonly List<Expr> _limits = [];
         private readonly List<Expr> _planeStrains = [];
@@ -112,7 +112,7 @@ public static partial class FailureStateWalk
             ILogger? log)
         {
             var layers = Layers.Of(terms,
-                ConcreteSection.CalculateExtremeFibre_Local(section.Points, terms.Theta).Y, barsInTheLinksBend);
+                ConcreteSection.CalculateExtremeFibre_Local(section.Points, terms.Theta).extreme.Y, barsInTheLinksBend);
             var walker = new Walker(section, terms, concrete, momentSymbol, units, losses, log, layers, new HashSet<string>());
 
             var walk = walker.Build();
@@ -269,7 +269,7 @@ public static partial class FailureStateWalk
         {
             for (var i = 0; i < layers.Bars.Count; i++)
             {
-                var suffix = layers.Bars.Count == 1 ? null : i + 1;
+                int? suffix = layers.Bars.Count == 1 ? null : i + 1;
                 if (!AddBarLayer(plane, layers.Bars[i], suffix, zone)) return false;
             }
             return true;
@@ -282,7 +282,7 @@ public static partial class FailureStateWalk
         {
             for (var i = 0; i < layers.Strands.Count; i++)
             {
-                var suffix = layers.Strands.Count == 1 ? null : i + 1;
+                int? suffix = layers.Strands.Count == 1 ? null : i + 1;
 
                 var stepped = layers.Strands[i] switch
                 {

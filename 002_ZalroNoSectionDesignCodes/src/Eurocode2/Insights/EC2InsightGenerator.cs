@@ -342,7 +342,7 @@ public static class EC2InsightGenerator
             InsightKind.FailureMode, severity, "Failure mode", title, body,
             Root: ratio, HeadlineDisplay: FormulaHeadline(ratio),
             HeadlineIsFormula: true,
-            ec2Reference: "EC2 5.5(4)",
+            Ec2Reference: "EC2 5.5(4)",
             governingLoadCaseId, governingLoadCaseName);
     }
 
@@ -429,7 +429,7 @@ public static class EC2InsightGenerator
             InsightKind.Ductility, severity, "Ductility ratio", title, body,
             Root: ratio, HeadlineDisplay: FormulaHeadline(ratio),
             HeadlineIsFormula: true,
-            ec2Reference: "EC2 5.6.3",
+            Ec2Reference: "EC2 5.6.3",
             governingLoadCaseId, governingLoadCaseName);
     }
 
@@ -541,7 +541,7 @@ public static class EC2InsightGenerator
             " may be unconservative.", body,
             Root: interactionStep, HeadlineDisplay: FormulaHeadline(interactionStep),
             HeadlineIsFormula: true,
-            ec2Reference: null,
+            Ec2Reference: null,
             governingLoadCaseId, governingLoadCaseName);
     }
 }

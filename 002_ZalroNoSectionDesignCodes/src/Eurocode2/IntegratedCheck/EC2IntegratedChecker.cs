@@ -16,6 +16,9 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.IntegratedCheck;
 /// </summary>
 public static class EC2IntegratedChecker
 {
+	// An integrated check states no aggregate.
+	private static readonly ShearAggregate NoAggregateStated = ShearAggregate.Unstated;
+
 	/// <summary>
 	/// Magnitude below which an applied torque (N·m) or shear force (N) is treated as zero.
 	/// </summary>
@@ -38,12 +41,16 @@ public static class EC2IntegratedChecker
 		var flexuralUtil = CalculateFlexuralUtilization(section, N_Ed, M_Ed);
 
 		var shearOptions = new ShearCalculationOptions(
+			SectionAxisLetters.Section,
+			NoAggregateStated,
+			ShearAxis.Vy,
+			PerMetreUnits.Total,
 			CharacteristicConcreteStrength: options.CharacteristicConcreteStrength,
 			Regime: options.Regime,
 			CotTheta: options.CotTheta,
-			N_Ed: N_Ed,
-			moments: new SectionMoments(M_Ed, Torque.Zero),
-			appliedShearForce: ShearDemands.SmallerCarried(V_Ed, Force.Zero))
+			AppliedAxialForce: N_Ed,
+			AppliedMoments: new SectionMoments(M_Ed, Torque.Zero),
+			AppliedShearForce: ShearDemands.SmallerCarried(V_Ed, Force.Zero))
 		{
 			LinkDuctility = null
 		};
@@ -57,9 +64,8 @@ public static class EC2IntegratedChecker
 			CharacteristicConcreteStrength: options.CharacteristicConcreteStrength,
 			Regime: options.Regime,
 			CotTheta: options.CotTheta,
-			includeShearTorsionInteraction: true,
-			N_Ed: N_Ed,
-			shearForceMagnitude: shearOptions.AppliedShearForce)
+			AppliedAxialForce: N_Ed,
+			AppliedShearForce: shearOptions.AppliedShearForce)
 		{
 			LinkDuctility = null,
 			WallSteel = TorsionWallSteel.NotStated.Instance
@@ -68,7 +74,7 @@ public static class EC2IntegratedChecker
 		// The SectionTorsionGeometry decomposition may be absent for a concrete outline to which
 		// EC2 has no 6.3.1(3) rectangle - no reading is fabricated for it.
 		var torsionGeometry = Math.Abs(T_Ed.NewtonMeters) > NegligibleTorque_Nm ?
-			designCode.ExtractTorsionGeometry(section, options.TransverseReinforcement?.Stirrup.Cover) ??
+			designCode.ExtractTorsionGeometry(section, options.TransverseReinforcement?.Stirrup.Cover, null) ??
 			throw new InvalidOperationException(
 				"The concrete outline has no EC2 6.3.1(3) rectangle decomposition, so no torsion resistance can be stated for it.")
 		: null;
@@ -110,8 +116,8 @@ public static class EC2IntegratedChecker
 				shearOptions,
 				torsionOptions,
 				torsionGeometry,
-				torsionDistributionOption: options.TorqueDistribution,
-				torsionNeglectGate: designCode.Version.TorsionNeglectGate) switch
+				distribution: options.TorqueDistribution,
+				neglectGate: designCode.Version.TorsionNeglectGate) switch
 			{
 				CombinedShearTorsionOutcome.Stated combined => combined.Result,
 				CombinedShearTorsionOutcome.TorsionRefused => null
@@ -149,15 +155,15 @@ public static class EC2IntegratedChecker
 			FlexuralUtilization: flexuralUtil,
 			ShearUtilization: shearUtil,
 			TorsionUtilization: torsionUtil,
-			shearTorsionInteractionUtilization: interactionUtil,
-			governingUtilization: governingUtil,
-			governingMode: governingMode,
-			overallPass: overallPass,
-			shearResult: shearResult,
-			torsionResult: torsionResult,
-			shearTorsionInteractionResult: interactionResult,
-			detailingResult: detailingResult,
-			summary: summary);
+			ShearTorsionInteraction: interactionUtil,
+			GoverningUtilization: governingUtil,
+			GoverningCheck: governingMode,
+			IsPassing: overallPass,
+			ShearResult: shearResult,
+			TorsionResult: torsionResult,
+			CombinedResult: interactionResult,
+			DetailingResult: detailingResult,
+			Summary: summary);
 	}
 
 	/// <summary>
@@ -170,7 +176,7 @@ public static class EC2IntegratedChecker
 	{
 		try
 		{
-			var capacity = section.UltimateBendingCapacity(N_Ed);
+			var capacity = section.UltimateBendingCapacity(N_Ed, Angle.Zero);
 			var capacityAbs = Math.Abs(capacity.M_x.NewtonMeters);
 
 			// A capacity under 1e-10 N·m counts as zero: no applied moment scores 0, any other
@@ -213,7 +219,7 @@ public static class EC2IntegratedChecker
 		// Default shear options are enough here; only b_w is read from this geometry.
 		var geometry = SectionShearPropertyExtractor.ExtractGeometry(
 			section,
-			new ShearCalculationOptions
+			new ShearCalculationOptions(SectionAxisLetters.Section, NoAggregateStated, ShearAxis.Vy, PerMetreUnits.Total)
 			{
 				LinkDuctility = null
 			});
@@ -231,12 +237,13 @@ public static class EC2IntegratedChecker
 		var action = designCode.CheckMinimumShearReinforcement(
 			section,
 			new ShearCalculationOptions(
+				SectionAxisLetters.Section, NoAggregateStated, ShearAxis.Vy, PerMetreUnits.Total,
 				CharacteristicConcreteStrength: options.CharacteristicConcreteStrength,
-				providedShearReinforcement: new ProvidedShearReinforcement(
+				ProvidedStirrups: new ProvidedShearReinforcement(
 					A_sw: transverseReinforcementConfig.Asw,
-					spacingToApply: transverseReinforcementConfig.Spacing,
-					steelStrength: transverseReinforcementConfig.Fywk,
-					legSpacingToApply: legSpacing))
+					Spacing: transverseReinforcementConfig.Spacing,
+					F_ywk: transverseReinforcementConfig.Fywk,
+					TransverseSpacing: legSpacing))
 			{
 				LinkDuctility = null
 			});

@@ -1,3 +1,4 @@
+using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 using ZalroNo.Section.DesignCodes.Eurocode2.Parameters;
 using ZalroNo.Section.DesignCodes.Eurocode2.Versions;

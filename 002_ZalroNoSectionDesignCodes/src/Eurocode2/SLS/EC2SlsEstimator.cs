@@ -278,21 +278,19 @@ public static class EC2StressLimitCalculator
             : ((StepExpr)Expr.Step(StrengthAtLoadingSymbol,
                     ConcreteAtAge.ByAge(s, t0_days).BetaCc.Expr * (f_ck + 8d) - 8d,
                     "Concrete strength at loading"))
-                .With(eurocodeRef: "EC2 3.1.2(5)");
+                with { EurocodeRef = "EC2 3.1.2(5)" };
 
         // Example: σc 14 MPa over 26.2 MPa gives kσ ≈ 0.534.
         var kSigma = Expr.Step(new SymbolDef("k", @"\sigma"),
             stressAtLoading / strengthAtLoading,
             "Stress-strength ratio at loading", mandatoryDecimals: 3)
-            .With(eurocodeRef: "EC2 3.1.4(4)");
+            with { EurocodeRef = "EC2 3.1.4(4)" };
 
         // The factor equals 1 at kσ = 0.45. For kσ 0.534 it is exp(1.5·0.084) ≈ 1.134.
         return Expr.Step(new SymbolDef(@"\gamma", "nl"),
                 Expr.Exp(1.5d * (kSigma - 0.45d)),
-                "Factor on the creep coefficient for non-linear creep")
-            .With(eurocodeRef: "EC2 Eq. (3.7)",
-                annotation: "Not applied in this section: its creep coefficient is the linear one.",
-                decimals: 3);
+                "Factor on the creep coefficient for non-linear creep", mandatoryDecimals: 3)
+            with { EurocodeRef = "EC2 Eq. (3.7)", Annotation = "Not applied in this section: its creep coefficient is the linear one." };
     }
 
     /// <summary>

@@ -8,7 +8,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
 /// Helpers for one web band: they find where the band cracks in tension and score candidate levels
 /// for the lowest shear resistance.
 /// </summary>
-internal static class UncrackedShearLevelScan
+internal static partial class UncrackedShearLevelScan
 {
     private const double DraftingResolutionMm = 1.0;
     private const int SamplesPerStrip = 16;

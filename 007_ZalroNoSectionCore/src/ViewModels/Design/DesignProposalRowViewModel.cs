@@ -262,7 +262,7 @@ public partial class DesignProposalRowViewModel : ReactiveUI.ReactiveObject, Sys
     /// </summary>
     public UtilizationBand Band => UtilizationBands.OfAPassingProposal(MaxUtilization, UtilizationWarningThreshold);
 
-    public DesignCheckType GoverningCheck => Proposal.GoverningCheck;
+    public DesignCheckType? GoverningCheck => Proposal.GoverningCheck;
 
     public string GoverningCheckDisplay =>
         Proposal.Verification.Results.FirstOrDefault(r => r.CheckType == GoverningCheck)?.DisplayName
@@ -287,7 +287,7 @@ public partial class DesignProposalRowViewModel : ReactiveUI.ReactiveObject, Sys
     {
         get
         {
-            List<CalculationStep> steps = [.. PopupBuilder.DerivationSteps(Priced.Expr)];
+            List<ZalroNo.UI.Models.CalculationStep> steps = [.. PopupBuilder.DerivationSteps(Priced.Expr)];
             // A priced expression that yields no derivation steps still gets one step, with an
             // empty title and the whole derivation. This keeps steps[0] below always present.
             if (steps.Count == 0)
@@ -332,9 +332,9 @@ public partial class DesignProposalRowViewModel : ReactiveUI.ReactiveObject, Sys
                     r.DisplayName,
                     r.Ec2Paragraph,
                     r.Status,
-                    r.UtilizationPercentage,
+                    ResultText.Eta(r),
                     baseline?.Status,
-                    baseline?.UtilizationPercentage ?? "-");
+                    baseline is null ? "-" : ResultText.Eta(baseline));
             })
             .ToImmutableList();
     }

@@ -13,6 +13,9 @@ namespace ZalroNo.Section.Core.ViewModels.Geometry;
 /// </summary>
 public readonly partial record struct OutlineCorner(double? X_mm, double? Y_mm)
 {
+    /// <summary>Whether both coordinates are filled in.</summary>
+    public bool IsStated => X_mm.HasValue && Y_mm.HasValue;
+
     /// <summary>
     ///     The corner as the geometry model stores it, converted once to the model's own unit.
     ///     Throws on a blank coordinate: a corner unstated by its table has no position, and a

@@ -223,7 +223,7 @@ public partial class SectionPickerViewModel : ReactiveObject, IDisposable
         ToggleTagCommand = ReactiveCommand.Create<SectionPickerTag>(OnToggleTag);
         SelectFamilyCommand = ReactiveCommand.Create<SectionFamilyChip>(chip => Filter = Filter with { Family = chip.Family });
         ToggleGroupCommand = ReactiveCommand.Create<SectionRailHeading>(ToggleGroup);
-        ShowHiddenCommand = ReactiveCommand.Create(() => Filter = Filter.WithAllTagsSelected());
+        ShowHiddenCommand = ReactiveCommand.Create(() => { Filter = Filter.WithAllTagsSelected(); });
         AskForProductCommand = ReactiveCommand.Create(AskForProduct);
         ImportDrawingCommand = ReactiveCommand.Create(() => RequestImport(Scope.ImportDeclaration), this.WhenAnyValue(x => x.Scope).Select(scope => scope.OffersImport));
 

@@ -86,7 +86,7 @@ public sealed partial class StatedBoundaryViewModel : ReactiveObject, IDisposabl
     var mainThread = scheduler ?? RxSchedulers.MainThreadScheduler;
 
     OutlineTable = new(geometry, OutlineSlot, conventions, scheduler);
-    HoleTable = new(geometry, new StatedRingSlot.Hole(), conventions, scheduler);
+    HoleTable = new(geometry, new StatedRingSlot.Hole { Index = 0 }, conventions, scheduler);
 
     // Resync changes the rows and the selection, so it runs on mainThread.
     _subscriptions.Add(
@@ -106,7 +106,7 @@ public sealed partial class StatedBoundaryViewModel : ReactiveObject, IDisposabl
     CloseCommand = ReactiveCommand.Create(() => { IsWindowOpen = false; });
 
     AddHoleCommand = ReactiveCommand.Create(AddHole);
-    RemoveHoleCommand = ReactiveCommand.Create(RemoveHole, this.WhenAnyValue(x => x.SelectedHole, hole => hole is not null));
+    RemoveHoleCommand = ReactiveCommand.Create(RemoveHole, this.WhenAnyValue(x => x.SelectedHole).Select(hole => hole is not null));
 
     _subscriptions.SubscribeCommandErrors(AddHoleCommand, RemoveHoleCommand, OpenCommand, CloseCommand);
   }
@@ -235,6 +235,10 @@ public sealed partial class StatedBoundaryViewModel : ReactiveObject, IDisposabl
       ? null
       : _holes[Math.Min(selected, _holes.Count - 1)];
   }
+
+  /// <summary>One row per void of the state, and one more while a void is being added.</summary>
+  private int WantedRowCount(VoidedOutlineGeometryState outline) =>
+    outline.Voids.Count + (_beingStated is null ? 0 : 1);
 
   /// <summary>Brings the rows to the wanted count and restates each from the state's voids.</summary>
   private void SyncRows(VoidedOutlineGeometryState outline, int wanted)

@@ -448,11 +448,11 @@ public partial class ForcesViewModel : RoutableViewModelBase, IDisposable
                 expanded.CombineLatest(
                     hiding,
                     merge.Absorbed,
-                    (expanded, hiding, absorbed) => (IDesignForceRow row) =>
+                    (expanded, hiding, absorbed) => (Func<IDesignForceRow, bool>)((IDesignForceRow row) =>
                         ((row.ParentEquationKey is { } key && !expanded.Contains(key))
                             || (hiding && row.IsSwitchedOff))
                         ? false
-                        : !EquationRowMerge.IsAbsorbed(row, absorbed)),
+                        : !EquationRowMerge.IsAbsorbed(row, absorbed))),
                 ListFilterPolicy.CalculateDiff)
             .Sort(TreeOrder)
             .AsObservableList();

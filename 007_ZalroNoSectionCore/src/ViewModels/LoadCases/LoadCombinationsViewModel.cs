@@ -102,6 +102,52 @@ public partial class LoadCombinationsViewModel : RoutableViewModelBase, IDisposa
         return string.Join(", ", parts);
     }
 
+    public LoadCombinationsViewModel(
+        IScreen hostScreen,
+        StateStore stateStore,
+        ICoordinateConventionSource conventions,
+        IScheduler? scheduler = null)
+        : base(hostScreen, "loadcombinations")
+    {
+        _stateStore = stateStore;
+        _conventions = conventions;
+        var mainScheduler = scheduler ?? RxSchedulers.MainThreadScheduler;
+
+        // The rows read the basic loads by id; the dictionary follows the state.
+        _basicLoadsDict = new BehaviorSubject<IReadOnlyDictionary<Guid, BasicLoadState>>(
+            stateStore.CurrentState.BasicLoads.Items.ToDictionary(bl => bl.Id));
+        stateStore.State
+            .Select(s => s.BasicLoads.Items)
+            .DistinctUntilChanged()
+            .Select(items => (IReadOnlyDictionary<Guid, BasicLoadState>)items.ToDictionary(bl => bl.Id))
+            .Subscribe(_basicLoadsDict.OnNext)
+            .DisposeWith(_subscriptions);
+
+        _binder = ProjectedRowsBinder.Editable<LoadCombinationState, LoadCombinationRowViewModel>(
+            row => row.Id,
+            stateStore.State.Select(s => (IReadOnlyList<LoadCombinationState>)s.LoadCombinations.Items).DistinctUntilChanged(),
+            lc => lc.Id,
+            MakeRow,
+            (row, updated) => row.UpdateFrom(updated),
+            EditableProjection,
+            DispatchUpdate,
+            1,
+            null,
+            mainScheduler);
+        LoadCombinations = _binder.Items;
+        _subscriptions.Add(_binder);
+
+        // The limit-state options cite the equations of the set the national annex follows.
+        stateStore.State
+            .Select(s => CombinationEquationSets.For(s.DesignCode))
+            .DistinctUntilChanged()
+            .ObserveOn(mainScheduler)
+            .Subscribe(OnEquationSetDelivered)
+            .DisposeWith(_subscriptions);
+
+        SetupStateToViewModelBindings(mainScheduler);
+    }
+
     /// <summary>Expose the ViewModel collection for XAML binding.</summary>
     public ReadOnlyObservableCollection<LoadCombinationRowViewModel> LoadCombinations { get; }
 

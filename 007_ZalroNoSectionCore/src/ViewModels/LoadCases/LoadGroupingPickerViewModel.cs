@@ -22,7 +22,7 @@ namespace ZalroNo.Section.Core.ViewModels.LoadCases;
 /// list shows one row at a time and hides the children of a collapsed parent. Selecting a row
 /// expands every container above it.
 /// </summary>
-public sealed class LoadGroupingPickerViewModel : ReactiveUI.ReactiveObject, System.IDisposable, INotifyDisposed
+public sealed partial class LoadGroupingPickerViewModel : ReactiveUI.ReactiveObject, System.IDisposable, INotifyDisposed
 {
     [Reactive]
     private bool _showPicker;

@@ -44,7 +44,7 @@ public sealed partial class LoadGroupingRowViewModel : LoadGroupingPickerRowView
         Apply(node);
     }
 
-    public override LoadGroupingSelection Arm { get; }
+    public LoadGroupingSelection Arm { get; }
     public string Name { get; }
     public string Caption { get; }
 

@@ -393,8 +393,8 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
         // The whole CreepShrinkage slice is replaced in one dispatch by ByAnnexB(). It does not
         // pass through the per-field binder.
         CalculateByAnnexB = ReactiveCommand.Create(
-            () => _stateStore.Dispatch(EditDescriptors.CalculateCreepAndShrinkageByAnnexB(),
-                s => s with { CreepShrinkage = s.CreepShrinkage.ByAnnexB() }));
+            () => { _stateStore.Dispatch(EditDescriptors.CalculateCreepAndShrinkageByAnnexB(),
+                s => s with { CreepShrinkage = s.CreepShrinkage.ByAnnexB() }); });
         CalculateByAnnexB.DisposeWith(_subscriptions);
 
         // This can execute only while the age is manual. It goes through the same binder field as
@@ -501,17 +501,17 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
             .ToProperty(this, v => v.Development);
 
         _creepPopupHelper = reports
-            .Select(r => r.Creep)
+            .Select(r => r.PhiCalc)
             .ObserveOn(_mainScheduler)
             .ToProperty(this, x => x.CreepPopup);
 
         _shrinkagePopupHelper = reports
-            .Select(r => r.Shrinkage)
+            .Select(r => r.EpsCalc)
             .ObserveOn(_mainScheduler)
             .ToProperty(this, x => x.ShrinkagePopup);
 
         _h0PopupContentHelper = reports
-            .Select(r => r.NotionalSize)
+            .Select(r => r.H0Calc)
             .ObserveOn(_mainScheduler)
             .ToProperty(this, x => x.H0PopupContent);
 

@@ -119,6 +119,9 @@ public sealed partial class GradePropertyRow : ReactiveObject
     private double ShownValue((double? Stated, CodeDerivation FromTheCode) change) =>
         Stated ?? FromTheCode.Value;
 
+    private bool IsStatedFrom((double? Stated, CodeDerivation FromTheCode) change) =>
+        Stated.HasValue;
+
     /// <summary>
     /// Hidden whenever a value is stated, even one equal to the code's value.
     /// </summary>

@@ -16,7 +16,7 @@ namespace ZalroNo.Section.Core.ViewModels.Materials;
 ///     The <see cref="UnlistedGrade" /> this revision carries, or null when it agrees with the selected
 ///     library. Its explanation is the tooltip; its spoken text is appended to the accessible name.
 /// </param>
-public sealed record GradeSegment(string Value, string Label, bool IsDoor, UnlistedGrade? Unlisted)
+public sealed record GradeSegment(string Value, string Label, bool IsDoor, UnlistedGrade? Unlisted = null)
 {
     /// <summary>
     ///     True when this revision is not in the selected library.

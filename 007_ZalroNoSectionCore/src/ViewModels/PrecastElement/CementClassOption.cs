@@ -11,7 +11,7 @@ public sealed record CementClassOption(CementClass? CementClass, string Label, b
 {
     /// <summary>The tab order of the classes the standard gives.</summary>
     public static ImmutableArray<CementClass> Offered { get; }
-        = [CementClass.R, CementClass.N, CementClass.S];
+        = [ZalroNo.DesignCodes.Eurocode2.Materials.CementClass.Rapid, ZalroNo.DesignCodes.Eurocode2.Materials.CementClass.Normal, ZalroNo.DesignCodes.Eurocode2.Materials.CementClass.Slow];
 
     /// <summary>
     /// The radios the cards show: the project's class first and checked against a member that

@@ -34,7 +34,7 @@ public sealed record CoreFillDrawing(
         // The ring's last point repeats its first, so it is dropped for the path.
         var filledOutlines = filled.Select(i => new SectionFigure.Path(
             [.. voided.Voids[i].ResolveRing().Points.SkipLast(1)
-                .Select(p => new Point2D((p.X + dx).Millimeters, (p.Y + dy).Millimeters))])).ToArray();
+                .Select(p => new Point2D((p.X + dx).Millimeters, (p.Y + dy).Millimeters))], IsClosed: true, IsFilled: false)).ToArray();
         return new CoreFillDrawing(
             // the filled cores leave the section's voids and are drawn as outlines of their own
             voided with { Voids = [.. voided.Voids.Where((_, i) => !filled.Contains(i))] },

@@ -40,7 +40,7 @@ public sealed record EnvelopeStrip(
         var actual = member.Stages.SupportsAt(last);
 
         return new EnvelopeStrip(
-            SectionCells.Of(reading, last, keepMaximumsAndMinimums: true),
+            SectionCells.Of(reading, last, showsUtilisation: true),
             [actual.Left.X_m, actual.Right.X_m],
             [.. reading.Sections
                 .OrderBy(section => section.X_m)

@@ -17,7 +17,7 @@ namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
 public sealed class FinalBearingsCellViewModel : StageGridCellViewModel
 {
     internal FinalBearingsCellViewModel(StageGridViewModel grid)
-        : base(Stage.FinalBearingsRemoved, grid)
+        : base(Stage.FinalLong, grid)
     {
         Left = new FinalBearingEndViewModel(BearingEnd.Left, grid);
         Right = new FinalBearingEndViewModel(BearingEnd.Right, grid);

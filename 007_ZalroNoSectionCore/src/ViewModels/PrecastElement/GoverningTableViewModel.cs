@@ -490,7 +490,7 @@ public sealed partial class GoverningTableViewModel : ReactiveObject, IDisposabl
         // stops at 0, 1 and 2 m with stages A, A, B give (0, 1, A, 2) and (2, 2, B, 1).
         foreach (SectionReading section in reading.Sections.OrderBy(section => section.X_m))
         {
-            if (section.NotSolvedFrom() is Member.Stage stage)
+            if (SectionCells.NotSolvedFrom(section, Member.Stage.FinalLong) is Member.Stage stage)
             {
                 // A run grows only while consecutive sections stopped at the same stage; a solved
                 // section or another stage closes it.

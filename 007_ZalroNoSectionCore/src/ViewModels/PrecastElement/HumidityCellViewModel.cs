@@ -107,6 +107,6 @@ public sealed partial class HumidityCellViewModel : ReactiveObject
     /// the project's.
     /// </summary>
     private bool NeedsProjectHumidity(PrecastMember member, StageHumidity project)
-        => member.CreepShrinkage.Source is CreepShrinkageSource.CustomModel
+        => member.CreepShrinkage.Source is AgeingSource.FromInputs
             && member.CreepShrinkage.RelativeHumidity.InheritedAt(Stage, project) is null;
 }

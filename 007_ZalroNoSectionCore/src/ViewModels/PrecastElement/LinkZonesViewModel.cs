@@ -210,7 +210,7 @@ public sealed partial class LinkZonesViewModel : ReactiveObject
             ? "Design link zones using the beam’s checks."
             : "Run the beam before designing its link zones.";
         // IsInFlight is computed from _designing and is raised by hand.
-        RaisePropertyChanged(nameof(IsInFlight));
+        this.RaisePropertyChanged(nameof(IsInFlight));
     }
 
     [ReactiveCommand(CanExecute = nameof(WhenCanDesign))]
@@ -246,7 +246,7 @@ public sealed partial class LinkZonesViewModel : ReactiveObject
         // Passing the selected index again, or one out of range, clears the selection.
         Selected = index is { } i && i >= 0 && i < member.LinkZones.Count && i != Selected ? i : null;
         // SelectedRow is computed, so its change is raised by hand.
-        RaisePropertyChanged(nameof(SelectedRow));
+        this.RaisePropertyChanged(nameof(SelectedRow));
     }
 
     /// <summary>Fill the pane from a member. The rows are rebuilt only when the zone count changes; otherwise
@@ -285,7 +285,7 @@ public sealed partial class LinkZonesViewModel : ReactiveObject
             : LinkZonesCopy.MirrorNeedsALeftZone(member.Length_m / 2);
         ShowDesignState();
         Elsewhere = LinkZonesCopy.Elsewhere(member.Section.Stirrups, HasZones);
-        RaisePropertyChanged(nameof(SelectedRow));
+        this.RaisePropertyChanged(nameof(SelectedRow));
     }
 
     /// <summary>Apply an edited zone, or refuse it and say why.</summary>

@@ -133,7 +133,7 @@ public sealed partial class LoadEditorViewModel
         // A category that rejects its ψ factors throws ArgumentException. The exception's message,
         // without the parameter name, becomes the refusal.
         try { category = kind.Category(Psi0, Psi1, Psi2); }
-        catch (ArgumentException exception) { CategoryRefusal = why = exception.WithoutParameterName(); return Refused(why); }
+        catch (ArgumentException exception) { CategoryRefusal = why = SectionPrecastMemberRunner.WithoutParameterName(exception); return Refused(why); }
         // A null category here means a typed category still lacks one of its ψ factors.
         if (category is null) { CategoryRefusal = why = "Enter ψ₀, ψ₁ and ψ₂ for the typed category."; return Refused(why); }
 
@@ -158,11 +158,11 @@ public sealed partial class LoadEditorViewModel
         PrecastExtent along;
         // The checks above guarantee that the null-forgiving reads here have values.
         try { along = IsFullLength ? new PrecastExtent.FullLength() : new PrecastExtent.Between(Start_m!.Value, End_m!.Value); }
-        catch (ArgumentException exception) { AlongRefusal = why = exception.WithoutParameterName(); return Refused(why); }
+        catch (ArgumentException exception) { AlongRefusal = why = SectionPrecastMemberRunner.WithoutParameterName(exception); return Refused(why); }
 
         PrecastPlacement? across;
         try { across = ShowsStrip ? new PrecastPlacement.Strip(Offset_m!.Value, Width_m!.Value) : null; }
-        catch (ArgumentException exception) { AcrossRefusal = why = exception.WithoutParameterName(); return Refused(why); }
+        catch (ArgumentException exception) { AcrossRefusal = why = SectionPrecastMemberRunner.WithoutParameterName(exception); return Refused(why); }
 
         PrecastLoadShape? shape;
         try
@@ -174,12 +174,12 @@ public sealed partial class LoadEditorViewModel
             {
                 LoadKind.Uniform => new PrecastLoadShape.Uniform(along, across ?? new PrecastPlacement.FullWidth(), Value!.Value),
                 LoadKind.Trapezoid => new PrecastLoadShape.Trapezoid(along, across ?? new PrecastPlacement.FullWidth(), Value!.Value, EndValue!.Value),
-                LoadKind.Line => new PrecastLoadShape.Line(along, across, Value!.Value),
+                LoadKind.Line => new PrecastLoadShape.Line(along, (PrecastPlacement.Strip?)across, Value!.Value),
                 LoadKind.LedgeReaction => LedgeShape(along),
-                LoadKind.Point => new PrecastLoadShape.Point(X_m!.Value, across, Value!.Value, ActsOnTheTopFace),
+                LoadKind.Point => new PrecastLoadShape.Point(X_m!.Value, (PrecastPlacement.Strip?)across, Value!.Value, ActsOnTheTopFace),
             };
         }
-        catch (ArgumentException exception) { Refusal = why = exception.WithoutParameterName(); return Refused(why); }
+        catch (ArgumentException exception) { Refusal = why = SectionPrecastMemberRunner.WithoutParameterName(exception); return Refused(why); }
         // Only LedgeShape returns null here.
         if (shape is null) { Refusal = why = "Enter a reaction on at least one ledge."; return Refused(why); }
 

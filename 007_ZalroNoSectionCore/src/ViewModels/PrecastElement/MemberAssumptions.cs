@@ -80,15 +80,15 @@ public sealed class MemberAssumptions : IDisposable
 
         PrecastMember Result(PrecastMember member)
         {
+            // A null Stirrups keeps the section as it is; otherwise only its stirrups are
+            // replaced.
             var tuned = member with
             {
                 CotTheta = taken.CotTheta,
                 CotThetaF = taken.CotThetaF,
                 HollowCoreWebShearMethod = taken.HollowCoreWebShearMethod,
+                Section = taken.Stirrups is null ? member.Section : member.Section with { Stirrups = taken.Stirrups },
             };
-            // A null Stirrups keeps the section as it is; otherwise only its stirrups are
-            // replaced.
-            tuned.Section = taken.Stirrups is null ? member.Section : member.Section with { Stirrups = taken.Stirrups };
             return tuned;
         }
     }

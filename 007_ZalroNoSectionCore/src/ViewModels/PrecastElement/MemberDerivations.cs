@@ -18,6 +18,7 @@ using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.Formatting;
 using ZalroNo.Section.Member;
 using ZalroNo.UI.Models;
+using CalculationStep = ZalroNo.UI.Models.CalculationStep;
 using UnitsNet;
 
 namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
@@ -69,7 +70,7 @@ public static class MemberDerivations
 
         if (check.Bond?.Gate is { } gate)
         {
-            steps.Add(new CalculationStep(gate.Description, gate.ToLaTeX(), null, share: false, gate.EurocodeRef, null, null));
+            steps.Add(new CalculationStep(gate.Description, gate.ToLaTeX(), null, IsFirstSection: false, gate.EurocodeRef, null, null));
         }
 
         // The bond reading's line is named on the last step before the body's own chain, so the
@@ -232,7 +233,7 @@ public static class MemberDerivations
         {
             // With a gate, the bond line goes on the gate step instead of the first resistance
             // step, so it appears only once.
-            return [.. steps, new CalculationStep(gate.Description, gate.ToLaTeX(), bondLine, share: false, gate.EurocodeRef, null, null)];
+            return [.. steps, new CalculationStep(gate.Description, gate.ToLaTeX(), bondLine, IsFirstSection: false, gate.EurocodeRef, null, null)];
         }
 
         if (bondLine is not null && steps.Count > 0)
@@ -254,7 +255,7 @@ public static class MemberDerivations
             description,
             PopupBuilder.UtilizationDerivation(popup.UtilizationExpr, popup.UtilizationRatio),
             (popup.UtilizationExpr as NamedExpr)?.Annotation,
-            share: false,
+            IsFirstSection: false,
             reference,
             null,
             null);
@@ -294,7 +295,7 @@ public static class MemberDerivations
 
         foreach (var limit in popup.LimitChecks)
         {
-            yield return new CalculationStep(limit.Description, limit.ToLaTeX(), null, share: false, limit.EurocodeRef, null, null);
+            yield return new CalculationStep(limit.Description, limit.ToLaTeX(), null, IsFirstSection: false, limit.EurocodeRef, null, null);
         }
 
         if (bending?.Verification is { } verification)
@@ -318,7 +319,7 @@ public static class MemberDerivations
                 : "Cracking force over what the bonded tendons take up",
             PopupBuilder.UtilizationDerivation(minimum.UtilizationExpr, minimum.UtilizationRatio),
             (minimum.UtilizationExpr as NamedExpr)?.Annotation,
-            share: false,
+            IsFirstSection: false,
             "EC2 7.3.2(3) Eq. 7.1",
             null,
             null);
@@ -449,7 +450,7 @@ public static class MemberDerivations
                 SectionPanelCopy.CamberReference,
                 SectionPanelCopy.CamberSupports(NamedAges.Stage(age), supports.Left.X_m, supports.Right.X_m, sections_m.Length),
                 [],
-                [new CalculationStep(equation.Description, equation.ToDerivation(), null, share: true, equation.EurocodeRef, null, null)]),
+                [new CalculationStep(equation.Description, equation.ToDerivation(), null, IsFirstSection: true, equation.EurocodeRef, null, null)]),
             [.. parts.Select(part => Part(part.Name, part.Value, sections_m))]);
     }
 

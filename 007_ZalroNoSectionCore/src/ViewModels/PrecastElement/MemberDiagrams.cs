@@ -287,7 +287,7 @@ public static class MemberDiagrams
         // drawn.
         if (!shows(MemberCombinationNames.EquationOf(check.GoverningLoadCaseName))) return null;
         return new QuantityStanding(ResultText.Eta(check), check.Utilization.BarFill,
-            UtilizationBands.Classify(check.Status, check.Utilization, check.Standing));
+            UtilizationBands.Classify(check.Status, check.Utilization, check.Standing, check.IsActivated, check.FlaggedUtilization, 0.85));
     }
 
     /// <summary>
@@ -1070,7 +1070,7 @@ public static class MemberDiagrams
         if (under.Any(combination => combination is CombinationDeflection.NotComputed)) return null;
         var curves = under.OfType<CombinationDeflection.Computed>()
             .Select(combination => (Downward_m: combination.Downward_m, By: MemberDrawingCopy.By(combination.Combination, loadNames)))
-            .Append((computed.Downward_m, new EnvelopeBy(ResultText.QuasiPermanent, false, ResultText.QuasiPermanent)))
+            .Append((Downward_m: computed.Downward_m, By: new EnvelopeBy(ResultText.QuasiPermanent, false, ResultText.QuasiPermanent)))
             .Where(curve => curve.Downward_m.Length == diagram.Sections_m.Length)
             .ToImmutableArray();
         return diagram.Sections_m.Select((x_m, i) =>

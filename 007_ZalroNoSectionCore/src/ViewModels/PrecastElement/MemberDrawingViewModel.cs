@@ -557,7 +557,7 @@ public sealed partial class MemberDrawingViewModel : ReactiveObject
             return;
         }
 
-        Plan = MemberPlan.Of(member, SelectedBlock, _cutRefusals, _drawn, _freeEdges);
+        Plan = MemberPlan.Of(member, SelectedBlock, _cutRefusals, _drawn, _freeEdges ?? PrecastFreeEdges.NotStated);
         PlanCaption = IsCutting ? "Drag a rectangle over the slab to cut a block; Esc stops" : PlanCopy.Caption(member.CutBlocks.Count);
 
         // The inspected block's refusals show in the inspector; the plan shows the rest.
@@ -803,7 +803,7 @@ public sealed partial class MemberDrawingViewModel : ReactiveObject
         var stage = reading?.Diagrams[_drawn];
         var combinations = stage is null ? ImmutableArray<ChartCombination>.Empty : MemberDiagrams.ChoicesIn(stage);
         var governed = reading is null ? null : SectionCells.Governing(reading, _drawn);
-        CombinationEquationKey? governingEquation = governed is { } found ? MemberCombinationNames.EquationOf(found.Result.GoverningLoadCaseName) : null;
+        CombinationEquationKey? governingEquation = governed is { } found ? MemberCombinationNames.EquationOf(found.Check.GoverningLoadCaseName) : null;
         var shown = ShownOf(combinations, governingEquation);
         ShowCombinations(combinations, shown);
 
@@ -838,7 +838,7 @@ public sealed partial class MemberDrawingViewModel : ReactiveObject
             : MemberDiagrams.NotActing(reading, _drawn, oneLoad) ?? MemberDrawingCopy.OneLoadKey(oneLoad.Name);
         // A governing demand is marked only on the envelope. A single load's response has none.
         var demand = oneLoad is null && reading is not null && SectionCells.Governing(reading, _drawn) is { } governing
-            ? GoverningDemand.Of(governing.Result, governing.At)
+            ? GoverningDemand.Of(governing.Check, governing.X)
             : null;
 
         // The charts and both panes' governing marks read the same demand.
@@ -948,7 +948,7 @@ public sealed partial class MemberDrawingViewModel : ReactiveObject
             _drawn,
             shown,
             shearGoverning,
-            SectionCells.Governing(reading, _drawn)?.At,
+            SectionCells.Governing(reading, _drawn)?.X,
             loadNames);
     }
 

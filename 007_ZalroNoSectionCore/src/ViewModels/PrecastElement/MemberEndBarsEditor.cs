@@ -21,8 +21,8 @@ public sealed class MemberEndBarsEditor : ReactiveObject, IDisposable
 {
     private readonly MemberSectionPages _pages;
     private readonly bool _left;
-    private ZalroNo.Section.DesignCodes.Checks.MemberRows.EndBarAnchorage _anchorage;
-    private readonly Subject<ZalroNo.Section.DesignCodes.Checks.MemberRows.EndBarAnchorage> _anchorageEdits = new();
+    private ZalroNo.Section.DesignCodes.Eurocode2.Anchorage.EndBarAnchorage _anchorage;
+    private readonly Subject<ZalroNo.Section.DesignCodes.Eurocode2.Anchorage.EndBarAnchorage> _anchorageEdits = new();
     private ReinforcementGrade _grade = StandardMaterials.Reinforcement.Default;
 
     /// <summary>
@@ -30,8 +30,8 @@ public sealed class MemberEndBarsEditor : ReactiveObject, IDisposable
     /// </summary>
     public IReadOnlyList<EndBarAnchorageOption> Anchorages { get; } =
     [
-        new(ZalroNo.Section.DesignCodes.Checks.MemberRows.EndBarAnchorage.Straight, "Straight"),
-        new(ZalroNo.Section.DesignCodes.Checks.MemberRows.EndBarAnchorage.LoopOrWelded, "Loop or welded")
+        new(ZalroNo.Section.DesignCodes.Eurocode2.Anchorage.EndBarAnchorage.Straight, "Straight"),
+        new(ZalroNo.Section.DesignCodes.Eurocode2.Anchorage.EndBarAnchorage.LoopOrWelded, "Loop or welded")
     ];
 
     internal MemberEndBarsEditor(MemberSectionPages pages, bool left)

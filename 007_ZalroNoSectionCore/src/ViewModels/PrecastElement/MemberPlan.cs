@@ -58,10 +58,10 @@ public sealed record MemberPlan(
             WidthLabel: string.Create(CultureInfo.InvariantCulture, $"{across.Width_mm:0} mm"),
             Cores: across.Cores,
             Strands: [.. across.Strands.Select(strand => new PlanStrand(
-                strand.Y_mm,
+                strand.Across_mm,
                 Runs(
-                    length_m, strand.Free,
-                    blocks.Where(block => block.Cuts(strand.Y_mm, across.StrandFootprint_mm)))))],
+                    length_m, strand.Debonding,
+                    blocks.Where(block => block.Cuts(strand.Across_mm, across.StrandFootprint_mm)))))],
             Blocks: [.. blocks.Select((block, index) => new PlanBlock(
                 Index: index,
                 Name: PlanCopy.Name(index),

@@ -82,6 +82,19 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
         }
 
         HasOwnStrandRows = OwnStrandRows.Count > 0;
+
+        // A row claims the placed strand it was made for, which carries its id; that strand is
+        // then no longer free for another row.
+        int? Claim(Guid rowId)
+        {
+            var index = placed.IndexOf(placed.FirstOrDefault(strand => strand.Id == rowId)!);
+            if (index < 0 || !unplaced.Remove(index)) return null;
+            return index;
+        }
+
+        // The debonded lengths the member's own layout gives the strand at its position.
+        DebondedLengths Debonding(StrandState strand) =>
+            own?.DebondingAt(member.Section.Geometry, strand.X, strand.Y) ?? default;
     }
 
     /// <summary>
@@ -460,6 +473,14 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
 
         return null;
     }
+
+    // whether a strand already stands at the position
+    private static bool IsOccupied(ImmutableArray<OwnStrandEdit> existing, double x, double y) =>
+        existing.Any(strand => OwnStrandLayout.SamePosition(strand.X, strand.Y, x, y));
+
+    // whether the strands with the candidate added make a layout whose cover and spacing hold
+    private bool BeamCandidatePasses(PrecastMember member, ImmutableArray<OwnStrandEdit> candidate) =>
+        OwnStrandLayoutOf(member, candidate, out _) is { } layout && CoverHolds(member, layout) && SpacingHolds(member, layout);
 
     // the mirror about the centreline of a strand on this row that is off the centreline: the
     // first one inside the outline, free and passing the candidate check, or null

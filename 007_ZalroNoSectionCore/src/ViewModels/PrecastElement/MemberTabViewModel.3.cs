@@ -55,7 +55,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
     private CoverAdequacyResult CoverOf(PrecastMember member)
     {
         ApplicationState state = member.Profile(_store.Current.Basis);
-        NationalAnnex annex = CoverAdequacyService.ResolveNationalAnnex(state);
+        IEurocode2NationalAnnex annex = CoverAdequacyService.ResolveNationalAnnex(state);
         return CoverAdequacyService.Compute(state, annex);
     }
 
@@ -75,6 +75,10 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
             .OrderBy(freed => freed.Length)
             .SelectMany(freed => freed);
     }
+
+    /// <summary>Whether a drawn position is the seat a kept strand already stands in.</summary>
+    private static bool WithoutProducerSpacing((double X_mm, double Y_mm) position, (double X_mm, double Y_mm) taken) =>
+        OwnStrandLayout.SamePosition(position.X_mm, position.Y_mm, taken.X_mm, taken.Y_mm);
 
     /// <summary>The spans the voids leave free across the width, from left to right.</summary>
     private static ImmutableArray<(double X_mm, double Y_mm)> WebsOf(VoidedOutlineGeometryState geometry, double left_mm, double right_mm)
@@ -137,6 +141,6 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
             OwnStrandsRefusal = "The strands were not removed: an own layout keeps at least one strand. Leave one in the table.";
             return;
         }
-        PlaceOwnStrands(kept);
+        PlaceOwnStrands(kept, refused: null);
     }
 }

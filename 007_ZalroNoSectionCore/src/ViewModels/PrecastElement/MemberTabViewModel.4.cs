@@ -294,7 +294,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
     }
 
     private static bool HasOwnHumidity(PrecastMember member) =>
-        Stages.InOrder.Any(stage => member.HumidityDefault(stage).Percent is not null);
+        Stages.InOrder.Any(stage => member.CreepShrinkage.RelativeHumidity.At(stage) is not null);
 
     /// <summary>Whether the member has a reading.</summary>
     public bool HasResults => Reading is not null;

@@ -353,6 +353,13 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
     private bool PlacedByTheEngineer => Drawing.PickedSection is { } picked
         && (_appPlacedX is not { } app || Math.Abs(picked.X_m - app) > 1e-9);
 
+    /// <summary>
+    /// The engineer's view is kept when a reading arrives while the engineer has picked a stage or
+    /// placed a section.
+    /// </summary>
+    private bool KeepsTheEngineersView(MemberReading? reading) =>
+        reading is not null && (_choseStage || PlacedByTheEngineer);
+
     private void FollowTheGoverning(MemberReading reading, Stage stage)
     {
         if (SectionCells.GoverningX(reading, stage) is not { } x) return;

@@ -32,7 +32,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
         _checksSpallingAtRelease = this.RaiseAndSetIfChanged(ref _checksSpallingAtRelease, member.ChecksSpallingAtRelease, nameof(ChecksSpallingAtRelease));
         ReadsReleaseTensileStrength = member.Section.Geometry is Core.State.HollowCoreGeometryState;
         ShowProducersOwnPattern(member);
-        ShowOwnStrands(member);
+        ShowOwnStrandRows(member);
         ShowFire(member);
         var exposure = member.Exposure;
         Exposure = exposure.Class.ToString();
@@ -92,7 +92,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
         var humidity = member.CreepShrinkage.RelativeHumidity.Over(basis.RelativeHumidity);
         HumidityFigure = PrecastElementCopy.HumidityRange(humidity);
         // Counts every stage except the one being edited.
-        HumidityTag = PrecastElementCopy.HumidityTag(humidity, Stages.InOrder.Count(stage => stage != EditTarget));
+        HumidityTag = PrecastElementCopy.HumidityTag(humidity, Stages.InOrder.Count(stage => stage != Grid.DrawnStage));
         HumidityByStage = PrecastElementCopy.HumidityByStage(humidity);
         HumidityNotStated = HumidityFigure == null;
         HumiditySources = [new HumiditySourceOption("Project", false, !ownHumidity), new HumiditySourceOption("Own value", true, ownHumidity)];
@@ -109,14 +109,14 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
                     DesignCodes.Eurocode2.Materials.ConcreteAtAge.MaturedAge(
                         byStrength,
                         member.Section.Concrete.Grade,
-                        DesignCodes.Eurocode2.EC2Formulas.s_time_development(known)).Evaluate()),
+                        DesignCodes.Eurocode2.EC2Formulas.s_time_development(known), statedSource: null).Evaluate()),
                 CreepFromTransferAge.ClockAge => PrecastElementCopy.CreepCountedFromRelease(byStrength.AgeAtTransfer_days),
             }
             : "Matured age is when the concrete reaches the stated strength at transfer.";
 
     private void ShowRefusals(PrecastMember member, PrecastBasis basis)
     {
-        var refusals = member.Profile(basis).ProfileRefusals();
+        var refusals = SectionMember.ProfileRefusals(member.Profile(basis));
         Refusals = refusals;
         IsRefused = !refusals.IsEmpty;
         ProfileRefusal = refusals.IsEmpty ? null : PrecastElementCopy.Refused(refusals);

@@ -104,7 +104,7 @@ public sealed record MemberVerdictSurface(
         // only while unmeasured, so a measured figure with nothing awaited carries null. Gaps
         // flagged CouldNotBeChecked are left out of the not-run count but still listed by
         // WithGaps. Any gap kind other than the two matched throws.
-        string figure(FamilyFigure view, CheckFamily family, AwaitedInput waitsFor) => view
+        FamilyFigure figure(FamilyFigure view, CheckFamily family, AwaitedInput waitsFor) => view
             .Awaiting(waitsFor ?? (measured ? null : PrecastElementCopy.AwaitedBefore(verdict, family)))
             .NotRunHere(
                 // The checks that did not run in this family, counted once per name however many
@@ -114,9 +114,9 @@ public sealed record MemberVerdictSurface(
                     .Where(gap => !gap.CouldNotBeChecked)
                     .SelectMany(gap => gap.In(family))
                     .Distinct()
-                    .Count())
+                    .Count(),
             // A gap bears on a family if it was in it, or if the cut that never solved affects it.
-            .WithGaps([.. standing.Gaps
+            [.. standing.Gaps
                 .Where(gap => gap switch
                 {
                     MemberGap.CheckDidNotRun d => d.In(family).Any(),

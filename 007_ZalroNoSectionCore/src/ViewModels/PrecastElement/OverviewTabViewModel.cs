@@ -257,7 +257,7 @@ public sealed partial class OverviewTabViewModel : PrecastTabViewModel
         // Names of members that state their own cement class rather than following the project
         // setting.
         cementOwnerNames.AddRange(project.Members
-            .Where(member => member.CementClass is not null)
+            .Where(member => member.CreepShrinkage.CementClass is not null)
             .Select(member => member.Name));
         CementClassOwners = PrecastElementCopy.StatingTheirOwn(cementOwnerNames);
 

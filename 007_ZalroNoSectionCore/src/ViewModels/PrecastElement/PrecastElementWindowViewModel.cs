@@ -280,7 +280,7 @@ public sealed partial class PrecastElementWindowViewModel : ReactiveObject, IDis
         // The property is seeded from the store, so it is correct before the first change arrives.
         _hasUnsavedChangesHelper = Store.UnsavedChanges
             .ObserveOn(RxSchedulers.MainThreadScheduler)
-            .ToProperty(this, x => x.HasUnsavedChanges, Store.HasUnsavedChanges)
+            .ToProperty(this, x => x.HasUnsavedChanges, initialValue: Store.HasUnsavedChanges)
             .DisposeWith(_subscriptions);
 
         // The example's own title takes the place of the file name.
@@ -333,7 +333,7 @@ public sealed partial class PrecastElementWindowViewModel : ReactiveObject, IDis
 
         _showsExampleNoticeHelper = this.WhenAnyValue(x => x.IsExample, x => x.ExampleNoticeClosed,
                 (example, closed) => example && !closed)
-            .ToProperty(this, x => x.ShowsExampleNotice, _isExample && !_exampleNoticeClosed)
+            .ToProperty(this, x => x.ShowsExampleNotice, initialValue: _isExample && !_exampleNoticeClosed)
             .DisposeWith(_subscriptions);
 
         // The selected member tab is marked, and the grid follows the member last opened.
@@ -362,7 +362,7 @@ public sealed partial class PrecastElementWindowViewModel : ReactiveObject, IDis
 
         // The property is seeded from the selection the first board already made.
         _isMemberOpenHelper = WhenAMemberIsOpen
-            .ToProperty(this, x => x.IsMemberOpen, SelectedTab is MemberTabViewModel)
+            .ToProperty(this, x => x.IsMemberOpen, initialValue: SelectedTab is MemberTabViewModel)
             .DisposeWith(_subscriptions);
 
         // Failures of the commands are reported and shown, one at a time.
@@ -715,7 +715,7 @@ public sealed partial class PrecastElementWindowViewModel : ReactiveObject, IDis
         // FindIndex is zero-based, so +1 gives the number the consultant sees. A piece not found
         // reads as 0, and so does a strand when the layout is not discrete strands (-1 + 1).
         named.AddRange(removed.Select(piece => SectionPickerCopy.RemovedPiece(
-            piece.Kind == Validation.OccupancyRemovedKind.Bar
+            piece.Kind == Validation.ElementKind.Rebar
                 ? SectionPickerCopy.RemovedBar(bars.FindIndex(bar => bar.Id == piece.Id) + 1)
                 : SectionPickerCopy.RemovedStrand((strands?.FindIndex(strand => strand.Id == piece.Id) ?? -1) + 1),
             piece.X_mm, piece.Y_mm)));

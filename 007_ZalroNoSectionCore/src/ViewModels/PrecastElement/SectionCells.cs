@@ -24,14 +24,24 @@ public static class SectionCells
 
         // The index is the section's position in X order, and ZonesOf pairs cells with sections by
         // that position.
-        return sections
+        var cells = sections
             .Select((section, i) => SectionCellProjection.CellFor(
                 section,
                 i,
                 drawn,
                 showsUtilisation))
-            .ToArray()
-            .ToImmutableArray();
+            .ToArray();
+        // Each cell reaches halfway to its neighbours; the end cells stop at their own station.
+        for (var i = 0; i < cells.Length; i++)
+        {
+            cells[i] = cells[i] with
+            {
+                From_m = i == 0 ? cells[i].X_m : (cells[i - 1].X_m + cells[i].X_m) / 2,
+                To_m = i == cells.Length - 1 ? cells[i].X_m : (cells[i].X_m + cells[i + 1].X_m) / 2,
+            };
+        }
+
+        return cells.ToImmutableArray();
     }
 
     // The single governing check at one stage, with the section position it governs at.

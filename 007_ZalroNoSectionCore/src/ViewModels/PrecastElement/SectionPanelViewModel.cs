@@ -432,6 +432,9 @@ public sealed partial class SectionPanelViewModel : ReactiveObject, IDisposable
         _regrouped.OnNext(Unit.Default);
     }
 
+    /// <summary>Tells the view that the shown checks, or which of them are open or pinned, changed.</summary>
+    private void Mark() => this.RaisePropertyChanged(nameof(DisplayedChecks));
+
     private InspectorCheck Inspect((GoverningRow Row, DesignCheckRowViewModel Check) shown)
     {
         var governing = IsGoverning(shown.Row);

@@ -60,7 +60,7 @@ namespace ZalroNo.Section.Core.ViewModels.PrecastElement
             // counts as cut only at its bare position.
             var footprint = discrete is null
                                 ? 0d
-                                : ReinforcementOccupancy.StrandFootprint(system, discrete.IndividualStrandDiameter_mm).Across_mm;
+                                : ReinforcementOccupancy.StrandFootprint(system, discrete.IndividualStrandDiameter_mm).footprint_mm;
             // the plan contract is build-local, so the section's absolute frame recenters here.
             // Y stays absolute: a bar's side is read off the absolute centroid.
             var own = section.OwnStrands;
@@ -71,9 +71,9 @@ namespace ZalroNo.Section.Core.ViewModels.PrecastElement
             return new SlabAcross(width, cores,
                                   prestressing.Layout
                                               .ResolvePlacements(width)
-                                              .Select(placement => (Across_mm: placement.Across_mm - minX_mm,
-                                                                    Debonding: own?.DebondingAt(geometry, placement.Across_mm,
-                                                                                               placement.Above_mm) ?? default))
+                                              .Select(placement => (Across_mm: placement.X - minX_mm,
+                                                                    Debonding: own?.DebondingAt(geometry, placement.X,
+                                                                                               placement.Y) ?? default))
                                               .OrderBy(strand => strand.Across_mm)
                                               .ToArray()
                                               .ToImmutableArray(),

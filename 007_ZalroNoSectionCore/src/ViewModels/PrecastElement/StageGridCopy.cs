@@ -189,7 +189,7 @@ public static class StageGridCopy
         // The last stage has no next row, so its range runs to the design working life, printed in
         // years, for example "28 d to 50 y".
         if (Stages.Next(stage) is not { } next)
-            return Range(Age(from), Years(CreepShrinkage.DesignWorkingLife.Years(stages.DesignWorkingLife)));
+            return Range(Age(from), Years(ZalroNo.Section.DesignCodes.Eurocode2.CreepShrinkage.DesignWorkingLife.Years(stages.DesignWorkingLife)));
         var to = stages.StartAge_days(next);
         // The test is exact equality. A row whose next row starts at the same age has no duration,
         // so it prints one age instead of "3 d to 3 d".
@@ -211,7 +211,7 @@ public static class StageGridCopy
         // The last stage's end is the design working life in years, the same end that Ages prints.
         return Stages.Next(stage) is { } next
             ? Age(stages.StartAge_days(next))
-            : Years(CreepShrinkage.DesignWorkingLife.Years(stages.DesignWorkingLife));
+            : Years(ZalroNo.Section.DesignCodes.Eurocode2.CreepShrinkage.DesignWorkingLife.Years(stages.DesignWorkingLife));
     }
 
     public static string Range(string from, string to) => from + " to " + to;

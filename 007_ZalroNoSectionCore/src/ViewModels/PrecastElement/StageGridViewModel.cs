@@ -661,7 +661,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         }
         catch (ArgumentException refusal)
         {
-            Refuse(cell, refusal.WithoutParameterName());
+            Refuse(cell, SectionPrecastMemberRunner.WithoutParameterName(refusal));
 
             return;
         }
@@ -692,7 +692,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         }
         catch (ArgumentException refusal)
         {
-            Refuse(cell, refusal.WithoutParameterName());
+            Refuse(cell, SectionPrecastMemberRunner.WithoutParameterName(refusal));
 
             return;
         }
@@ -721,7 +721,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         }
         catch (ArgumentException refusal)
         {
-            Refuse(FinalBearings, refusal.WithoutParameterName());
+            Refuse(FinalBearings, SectionPrecastMemberRunner.WithoutParameterName(refusal));
 
             return;
         }
@@ -848,7 +848,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         }
         catch (ArgumentException refusal)
         {
-            return refusal.WithoutParameterName();
+            return SectionPrecastMemberRunner.WithoutParameterName(refusal);
         }
 
         // A definition that runs but means nothing against this basis is
@@ -933,7 +933,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
             // under the chart.
             row.ShowWindow();
             // The row first shows where the load stands, then carries the refusal under it.
-            Refuse(row, refusal.WithoutParameterName());
+            Refuse(row, SectionPrecastMemberRunner.WithoutParameterName(refusal));
 
             return;
         }
@@ -977,7 +977,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         }
         catch (ArgumentException refusal)
         {
-            return refusal.WithoutParameterName();
+            return SectionPrecastMemberRunner.WithoutParameterName(refusal);
         }
     }
 
@@ -1012,7 +1012,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         }
         catch (ArgumentException refusal)
         {
-            Refuse(cell, refusal.WithoutParameterName());
+            Refuse(cell, SectionPrecastMemberRunner.WithoutParameterName(refusal));
 
             return;
         }
@@ -1363,7 +1363,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         string? strength = transfer.Match(
             byAge => member.CementClassOver(basis) is { } cls
                          ? SectionPanelCopy.CamberGradeStrength(
-                               StageStrength.ConcreteAt(concrete, cls, transfer, byAge.AgeAtTransfer_days).Fck(concrete).Value,
+                               ConcreteAtAge.After(transfer, concrete, ZalroNo.Section.DesignCodes.Eurocode2.EC2Formulas.s_time_development(cls), byAge.AgeAtTransfer_days, statedSource: null).Fck(concrete).Value,
                                byAge.AgeAtTransfer_days)
                          : null,
             stated => SectionPanelCopy.CamberStatedStrength(stated.CharacteristicStrength_MPa, stated.AgeAtTransfer_days));
@@ -1448,7 +1448,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
 
         // The combination's own name, where the shared formatter knows it
         // (§18.5.03).
-        ImmutableArray<string> named = MemberCombinationNames.Of([.. solved.Select(diagram => diagram.Combination)]);
+        ImmutableArray<string> named = [.. solved.Select(diagram => MemberCombinationNames.Of(diagram.Combination.Equation))];
         // The names are read by index, one per solved combination, in the order they were solved.
         IEnumerable<string> lines = solved.Select((diagram, i) => ReactionLine(named[i], diagram));
 
@@ -1496,9 +1496,9 @@ public sealed partial class StageGridViewModel : ReactiveObject
         return age < member.Stages.Transfer.Basis.AgeAtTransfer_days
                    ? Reading.NotApplicable(StageGridCopy.StartsBeforeTransfer)
                    : StrengthOf(
-                         StageStrength.ConcreteAt(
-                             member.Section.Concrete.Grade, cls,
-                             member.Stages.Transfer.Basis, age),
+                         ConcreteAtAge.After(
+                             member.Stages.Transfer.Basis, member.Section.Concrete.Grade,
+                             ZalroNo.Section.DesignCodes.Eurocode2.EC2Formulas.s_time_development(cls), age, statedSource: null),
                          member.Section.Concrete.Grade);
     }
 
@@ -1561,7 +1561,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         }
         catch (ArgumentException refusal)
         {
-            return refusal.WithoutParameterName();
+            return SectionPrecastMemberRunner.WithoutParameterName(refusal);
         }
     }
 

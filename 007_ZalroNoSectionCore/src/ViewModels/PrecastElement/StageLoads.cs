@@ -36,12 +36,12 @@ public sealed record StageLoads(Stage Stage, ImmutableArray<ElevationLoad> Actin
                 ? ImmutableArray<ElevationLoad>.Empty
                 : [ElevationLoad.SelfWeight(member.Length_m, reading.SelfWeight),
                    .. reading.JointGrout is { } grout
-                   && StageWindow.StartingIn(Stage.InitiateServiceDesign).Covers(stage)
+                   && StageWindow.StartingIn(Stage.FinalShort).Covers(stage)
                        ? ImmutableArray.Create(ElevationLoad.JointGrout(member.Length_m, grout))
                        : [],
                    .. reading.Topping is { } topping
-                   && StageWindow.StartingIn(Stage.DemouldingDesign).Covers(stage)
-                       ? ImmutableArray.Create(ElevationLoad.Topping(member.Length_m, topping, stage < Stage.InitiateServiceDesign))
+                   && StageWindow.StartingIn(Stage.Erection).Covers(stage)
+                       ? ImmutableArray.Create(ElevationLoad.Topping(member.Length_m, topping, stage < Stage.FinalShort))
                        : []];
         // Own-weight loads go before scheduled ones, and the heading counts both; an unread member
         // gets a separate heading counting scheduled loads only.

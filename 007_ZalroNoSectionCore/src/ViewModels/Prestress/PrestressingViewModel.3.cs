@@ -379,14 +379,14 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
         // 123.75, 83.75 and 43.75. If minY exceeds maxY there are no rows.
         var minY = radius + environment.SurfaceClearance_mm;
         var maxY = state.Geometry.OverallHeight - radius - environment.SurfaceClearance_mm;
-        var rowPitch = rule.Spacing(TendonSpacingEvaluator.SpacingDirection.Vertical, footprint, d_g);
+        var rowPitch = TendonSpacingEvaluator.SpacingDirection.Vertical.Limit_mm(rule, footprint, d_g);
 
         // Vertical rows descend from the top.
         var ys = Enumerable.Range(0, int.MaxValue).TakeWhile(i => minY + i * rowPitch <= maxY)
             .Select(i => maxY - i * rowPitch);
         // The tuple slot named Footprint carries this minimum horizontal spacing, not the strand
         // diameter; the caller passes it to StrandSeedColumns as such.
-        var sliceMinimum = rule.Spacing(TendonSpacingEvaluator.SpacingDirection.Horizontal, footprint, d_g);
+        var sliceMinimum = TendonSpacingEvaluator.SpacingDirection.Horizontal.Limit_mm(rule, footprint, d_g);
         return (ys, sliceMinimum, IsClear);
 
         bool IsClear(double x, double y)

@@ -492,10 +492,8 @@ public partial class ReinforcementBarsViewModel : ReactiveObject, IDisposable
     {
         // The record is copied first so the Layout assignment below changes only the copy and
         // never the state passed in.
-        var r = s.Reinforcement with { };
-
         // The bars already present are carried over as the pattern's extras.
-        r.Layout = new ReinforcementLayout.Pattern { Request = request, Extras = s.Reinforcement.Bars };
+        var r = s.Reinforcement with { Layout = new ReinforcementLayout.Pattern { Request = request, Extras = s.Reinforcement.Bars } };
 
         return PatternLayoutProjection.Relaid(r, s.Geometry);
     }

@@ -23,7 +23,7 @@ namespace ZalroNo.Section.Core.ViewModels.Reinforcement;
 /// the bars ignored for the session, and the consent prompt raised when the cover
 /// requirement changes.
 /// </summary>
-public class ReinforcementCoverViewModel : ReactiveObject, IDisposable
+public partial class ReinforcementCoverViewModel : ReactiveObject, IDisposable
 {
     private readonly StateStore _stateStore;
     private readonly ICoverAdequacyService _coverAdequacyService;

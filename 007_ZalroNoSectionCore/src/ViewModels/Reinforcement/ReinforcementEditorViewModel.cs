@@ -133,8 +133,8 @@ public partial class ReinforcementEditorViewModel : ReactiveObject, IDisposable
         var barDiameter = SelectedDiameter;
         var cover = SpecifiedLongitudinalBarCoverMm(state, barDiameter);
         var corners = SmartBarPositionSuggester.Corners(state.Geometry, barDiameter, cover)
-            .Select(c => BarSeat.InTheBendOf(state, c.x, c.y, barDiameter))
-            .Select(c => ReinforcementBarState.Create(c.x, c.y, barDiameter))
+            .Select(c => BarSeat.InTheBendOf(state, c.X, c.Y, barDiameter))
+            .Select(c => ReinforcementBarState.Create(c.X, c.Y, barDiameter))
             .ToList();
         // With no corner positions, nothing is dispatched, so no empty edit is recorded.
         if (corners.Count == 0) return;

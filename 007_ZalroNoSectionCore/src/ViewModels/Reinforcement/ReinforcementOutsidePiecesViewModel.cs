@@ -218,7 +218,7 @@ public partial class ReinforcementOutsidePiecesViewModel : ReactiveObject, IDisp
     private static ReinforcementState WithoutBars(ReinforcementState reinforcement, IReadOnlyList<Guid> ids) =>
         reinforcement with
         {
-            Layout = reinforcement.Layout.Match(
+            Layout = reinforcement.Layout.Match<ReinforcementLayout>(
                 e => e with { Bars = e.Bars.RemoveAll(b => ids.Contains(b.Id)) },
                 p => p with { Extras = p.Extras.RemoveAll(b => ids.Contains(b.Id)) }),
         };

@@ -80,7 +80,7 @@ public partial class ReinforcementRowsViewModel : ReactiveObject, IDisposable
                 WithSeatNote(vm);
             },
             resetThreshold: 25,
-            onItemsChanged: rows => _settled.OnNext(rows),
+            onChangeset: rows => _settled.OnNext(rows),
             scheduler: binderScheduler);
         Rows = _rowsBinder.Items;
         _subscriptions.Add(_rowsBinder);

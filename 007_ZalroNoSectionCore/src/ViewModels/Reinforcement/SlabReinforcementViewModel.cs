@@ -188,7 +188,7 @@ public partial class SlabReinforcementViewModel : ReactiveObject, IDisposable
             .DisposeWith(_subscriptions);
 
         _reinforcementRatioPopupContentHelper = reinforcementRatio
-            .Select(rho => ReinforcementPopupBuilder.BuildRatio(rho))
+            .Select(rho => ReinforcementPopupBuilder.BuildRatio(rho, null))
             .ToProperty(this, x => x.ReinforcementRatioPopupContent)
             .DisposeWith(_subscriptions);
 
@@ -464,7 +464,7 @@ public partial class SlabReinforcementViewModel : ReactiveObject, IDisposable
         }
 
         var barSpacing = run?.Results.FirstOrDefault(
-            r => r.CheckType == DesignCheckType.DetailingBarSpacing && r.Status.HasVerdict());
+            r => r.CheckType == DesignCheckType.DetailingBarSpacing && DesignCheckNarrativeProjection.HasVerdict(r.Status));
         // A check that ran without a verdict shows a "could not be checked" row instead of values.
         if (barSpacing?.Status == DesignCheckStatus.NotChecked)
         {
@@ -489,7 +489,7 @@ public partial class SlabReinforcementViewModel : ReactiveObject, IDisposable
         }
 
         var maxSpacing = run?.Results.FirstOrDefault(
-            r => r.CheckType == DesignCheckType.DetailingSlabMaxSpacing && r.Status.HasVerdict());
+            r => r.CheckType == DesignCheckType.DetailingSlabMaxSpacing && DesignCheckNarrativeProjection.HasVerdict(r.Status));
         if (maxSpacing?.Status == DesignCheckStatus.NotChecked)
         {
             keys.Add(DetailingCheckRowProjection.CouldNotBeChecked("Maximum bar spacing", "EC2 §9.3.1.1(3)", maxSpacing));

@@ -57,11 +57,12 @@ public sealed partial class CheckCardViewModel : ReactiveObject, IDisposable
         _allChecks = allChecks;
         _filter = filter;
         // Rebuilt whenever a filter toggle, the reveal flag or a restatement changes.
-        _rows = filterChanges.CombineLatest(this.WhenAnyValue(x => x.RevealExcluded), _restatements.StartWith(Unit.Default),
+        _rows = ProjectedRowsBinder.FilteredView(
+                    filterChanges.CombineLatest(this.WhenAnyValue(x => x.RevealExcluded), _restatements.StartWith(Unit.Default),
                         (_, revealed, _) => CheckCardRows.Layout(VisibleRows(revealed)))
                     .Do(layout => Regroup(layout.Groups))
-                    .Select(layout => layout.Rows)
-                    .FilteredView(row => row.RowId, CardResetThreshold);
+                    .Select(layout => layout.Rows),
+                    row => row.RowId, CardResetThreshold);
         // The card stands while it shows a row, a caveat group or offers the excluded affordance to
         // reveal one; a category the filter clears leaves no empty frame behind.
         // Collection changes are the one source the view model does not convert to

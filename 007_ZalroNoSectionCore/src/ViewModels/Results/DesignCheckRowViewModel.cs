@@ -299,6 +299,12 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
         DesignCheckType.MemberEndAnchorage or
         DesignCheckType.LapLength;
 
+    /// <summary>
+    /// The evaluated combination is set through a check's overrides, so only the checks that carry
+    /// overrides offer it.
+    /// </summary>
+    public bool SupportsEvaluatedCombination => ZalroNo.Section.DesignCodes.OverridableChecks.For(CheckType) is not null;
+
     public bool ShowCheckSettings => SupportsEvaluatedCombination || SupportsRestraintCondition;
 
     public bool HasAdjustableAssumptions =>
@@ -953,7 +959,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     private void OpenLoadCase(LoadCaseUtilization row)
     {
         // Rows that cannot be opened are ignored, and the open case stays as it was.
-        if (!row.CanOpen)
+        if (!(row.IsGoverning || row.DerivationCaseId is not null))
         {
             return;
         }
@@ -981,7 +987,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
         ShowPublishedResistance(result.PublishedComparison);
         Popup = result.Popup;
         // The panel membership is worked out again from each new result. A reset sets it to false.
-        BelongsToNotCheckedPanel = NotCheckedPanelProjection.BelongsToPanel(result);
+        BelongsToNotCheckedPanel = NotCheckedPanelProjection.GroupOf(result) is not null;
         CombinationEditor?.UpdateFrom(result);
     }
 
@@ -1033,6 +1039,10 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     {
         OpenTheDesignSearch?.Invoke();
     }
+
+    /// <summary>A result that an activated row could not check at all.</summary>
+    private static bool CouldNotBeCheckedFor(DesignCheckResult? result, bool activated) =>
+        activated && result is not null && DesignRunVerificationProjection.CouldNotBeChecked(result);
 
     [ReactiveCommand]
     private void OpenFixPage()

@@ -219,7 +219,7 @@ namespace ZalroNo.Section.Core.ViewModels.Results
                 return;
             }
 
-            DesignCheckSituation situation = evaluated.Resolve(limit, CodePrescribedHasCombinations);
+            LimitState situation = evaluated.Resolve(limit, CodePrescribedHasCombinations);
             _setUnconservativeAck?.Invoke(CheckType, new AcknowledgedSituation(situation, limit));
         }
 

@@ -26,4 +26,7 @@ public sealed record LimitStateCell(
 
     /// <summary>The row the cell reads from.</summary>
     public DesignCheckRowViewModel? Governing { get; init; }
+
+    /// <summary>Whether the figure is a measured utilisation of the cell's checks.</summary>
+    public bool IsMeasured { get; init; }
 }

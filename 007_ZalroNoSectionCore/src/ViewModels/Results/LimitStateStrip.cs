@@ -212,6 +212,7 @@ public sealed record LimitStateStrip(
                 Tooltip(hottest) + ": " + InlineMathPlainText.Flatten(DesignCheckNarrativeProjection.UnboundedReason(unbounded, hottest)))
             {
                 Governing = hottest,
+                IsMeasured = true,
             };
         }
 
@@ -231,6 +232,7 @@ public sealed record LimitStateStrip(
             Tooltip(hottest))
         {
             Governing = hottest,
+            IsMeasured = true,
         };
     }
 
@@ -266,7 +268,7 @@ public sealed record LimitStateStrip(
     }
 
     private static bool AcceptsTheStrandsAsPlaced(IEnumerable<DesignCheckRowViewModel> group)
-        => group.Any(row => row.IsActivated && row.Result.SwitchedOffBy is CheckSwitch.Short);
+        => group.Any(row => row.IsActivated && row.Result.SwitchedOffBy is CheckSwitch.StrandDetailing);
 
     private static (string Figure, string Check) Unmeasured(
         IReadOnlyList<DesignCheckRowViewModel> group)

@@ -12,7 +12,7 @@ namespace ZalroNo.Section.Core.ViewModels.Settings;
 /// <see cref="Unavailable"/>, and <see cref="AccessibleName"/> appends its
 /// <see cref="UnavailableReason.Spoken"/> text when the choice is unavailable.
 /// </summary>
-public abstract class SettingsChoiceOption : ReactiveObject
+public abstract partial class SettingsChoiceOption : ReactiveObject
 {
 	/// <summary>
 	/// The choice's own wording: what an open list and the combo's closed row show.

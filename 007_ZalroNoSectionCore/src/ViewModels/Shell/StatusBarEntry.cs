@@ -54,9 +54,9 @@ public sealed record StatusBarEntry(
 	public static IReadOnlyList<StatusBarEntry> Of(LimitStateStrip strip, AnalysisStatus analysis) =>
 		analysis != default
 			? [.. strip.Cells.Select(cell => new StatusBarEntry(
-				cell.Category, cell.Title, cell.Figure, cell.IsMeasured, cell.Fails,
+				cell.Category, cell.Title, cell.Value, cell.IsMeasured, cell.Failed,
 				cell.Mark, cell.Band,
-				cell.Caption is { Length: > 0 } ? cell.Caption : null,
+				cell.Check is { Length: > 0 } ? cell.Check : null,
 				cell.Tooltip is { Length: > 0 } ? cell.Tooltip : null))]
 			: [];
 }

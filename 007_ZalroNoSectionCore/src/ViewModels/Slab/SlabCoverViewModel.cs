@@ -133,7 +133,7 @@ public partial class SlabCoverViewModel : ReactiveObject, IDisposable
             return [];
         }
 
-        return [.. CoverAdequacyDisplay.Compute(_coverAdequacyService.Current).Row];
+        return [CoverAdequacyDisplay.Compute(_coverAdequacyService.Current).Row];
     }
 
     public SlabLayerCoverContext ContextFor(SlabPrestressLayer layer)
@@ -320,7 +320,7 @@ public partial class SlabCoverViewModel : ReactiveObject, IDisposable
         SlabLayerPiece piece,
         SlabLayerCoverContext context,
         ApplicationState state,
-        Geometry? outline,
+        NetTopologySuite.Geometries.Geometry? outline,
         IReadOnlyList<SlabPrestressLayer> strandLayers,
         IReadOnlyList<SlabReinforcementLayer> barLayers) =>
         SlabLayerCover.MoveToCover(

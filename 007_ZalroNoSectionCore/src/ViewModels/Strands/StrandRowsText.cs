@@ -112,7 +112,7 @@ public sealed record StrandRowsText(ImmutableArray<StrandRowRead> Read, Immutabl
 
                 // FirstOrDefault on the tuple yields (0, 0) when no catalogued diameter lies
                 // within 0.05 mm, which the check below takes as no match.
-                var (strand_mm, _) = StrandSizeCatalog.Strands.FirstOrDefault(s => Math.Abs(s.StrandDiameter_mm - d) < 0.05);
+                var (strand_mm, _) = StrandSizeCatalog.Strands.FirstOrDefault(s => Math.Abs(s.Diameter_mm - d) < 0.05);
                 if (strand_mm <= 0)
                 {
                     // A diameter that is no standard size is refused; one that falls between two
@@ -241,7 +241,7 @@ public sealed record StrandRowsText(ImmutableArray<StrandRowRead> Read, Immutabl
         {
             // Areas are matched within 0.5 mm². No match leaves the diameter at 0, which the
             // fallback below catches.
-            double diameter_mm = StrandSizeCatalog.Strands.FirstOrDefault(s => Math.Abs(s.StrandArea_mm2 - strand.A_p_strand_mm2) < 0.5).StrandDiameter_mm;
+            double diameter_mm = StrandSizeCatalog.Strands.FirstOrDefault(s => Math.Abs(s.A_p_mm2 - strand.A_p_strand_mm2) < 0.5).Diameter_mm;
 
             // A catalogued area is written as its diameter; any other area as the layout's diameter
             // as shown.

@@ -59,6 +59,11 @@ public sealed partial class BarSizeRow : ReactiveObject, IDisposable
 	public double? Snap_mm { get; }
 
 	/// <summary>
+	/// True when there is a standard size to snap to.
+	/// </summary>
+	public bool CanSnap => Snap_mm is not null;
+
+	/// <summary>
 	/// <c>false</c>: the measured diameter, verbatim.
 	/// <c>true</c>: <see cref="Snap_mm"/>
 	/// </summary>

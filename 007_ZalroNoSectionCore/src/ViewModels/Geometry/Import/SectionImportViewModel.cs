@@ -24,7 +24,7 @@ namespace ZalroNo.Section.Core.ViewModels.Geometry.Import;
 /// <summary>
 /// Import a section profile from a DWG or DXF file.
 /// </summary>
-public class SectionImportViewModel : ReactiveObject, IDisposable
+public partial class SectionImportViewModel : ReactiveObject, IDisposable
 {
     private readonly CompositeDisposable _subscriptions = new();
     private readonly IFileDialogService _fileDialogs;

@@ -1,0 +1,201 @@
+using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
+using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DesignCodes.Checks.Engine;
+using ZalroNo.Section.DesignCodes.Combinations;
+using ZalroNo.Section.DesignCodes.Fire;
+using ZalroNo.Section.DesignCodes.Loads;
+using ZalroNo.Section.DomainObjects.LoadCases;
+using static System.Math;
+
+namespace ZalroNo.Section.DesignCodes.Tests;
+
+/// <summary>
+/// One row of the engine's catalogue per test, run through SectionCheckEngine.RunSection as 007's design-check service
+/// runs it, against hand calculations on the fixtures' beam (300 × 500, C30/37, 3 Ø20, d = 450 mm) and plank.
+/// </summary>
+public class SectionCheckEngineTests
+{
+    // The beam's hand-calculation inputs (EN 1992-1-1, general annex: γc = 1.5, γs = 1.15, αcc = 1.0, CRd,c = 0.18/γc).
+    private const double b = 300, h = 500, d = 450, fck = 30, fcd = 20, fyk = 500, fyd = fyk / 1.15, Es = 200_000, Ec = 33_000;
+    private static readonly double As = 3 * 314.16;
+
+    [Fact]
+    public void Uls_bending_reads_the_rectangular_block_capacity()
+    {
+        var row = Beam.Run([new Case("ULS", LimitState.ULS, Mx_kNm: 120)]).Row(DesignCheckType.UlsBending);
+
+        // 0.8·x·b·fcd = As·fyd → x = 85.4 mm; M_Rd = As·fyd·(d − 0.4·x) = 170.4 kNm.
+        double x = As * fyd / (0.8 * b * fcd), mRd = As * fyd * (d - 0.4 * x) / 1e6;
+        Assert.Equal(DesignCheckStatus.Pass, row.Status);
+        Assert.Equal(120 / mRd, row.Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void Uls_shear_without_links_is_the_concrete_resistance()
+    {
+        var row = Beam.Run([new Case("ULS", LimitState.ULS, Mx_kNm: 50, Vy_kN: 60)]).Row(DesignCheckType.UlsShear);
+
+        // Eq. (6.2a): k = 1 + √(200/d) = 1.667, ρl = As/(b·d) = 0.00698, V_Rd,c = 0.12·k·(100·ρl·fck)^⅓·b·d = 74.4 kN
+        // (above v_min·b·d = 0.035·k^1.5·√fck·b·d = 55.7 kN).
+        double k = 1 + Sqrt(200 / d), rho = As / (b * d), vRdc = 0.18 / 1.5 * k * Cbrt(100 * rho * fck) * b * d / 1e3;
+        Assert.Equal(60 / vRdc, row.Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void Uls_shear_with_links_is_the_link_resistance()
+    {
+        var row = Beam.Run([new Case("ULS", LimitState.ULS, Mx_kNm: 50, Vy_kN: 200)],
+            f => f with { StirrupsY = new(() => Beam.Links(200)) }).Row(DesignCheckType.UlsShear);
+
+        // Eq. (6.8), cot θ = 2.5: V_Rd,s = (A_sw/s)·z·f_ywd·cot θ = (100.5/200)·0.9·450·434.8·2.5 = 221.3 kN,
+        // below V_Rd,max = b·z·ν1·fcd/(cot θ + tan θ) = 300·405·0.528·20/2.9 = 442.4 kN.
+        double aSw = 2 * PI * 8 * 8 / 4, vRds = aSw / 200 * 0.9 * d * fyd * 2.5 / 1e3;
+        Assert.Equal(200 / vRds, row.Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void Torsion_reads_the_thin_walled_section()
+    {
+        // Only a hollow-core member's design actions keep T (beams and slabs drop it, DesignActions.For), so the solid
+        // 300 × 500 section is run under that member type.
+        var rows = Beam.Run([new Case("ULS", LimitState.ULS, Mx_kNm: 50, Vy_kN: 30, T_kNm: 10)],
+            f => f with { MemberType = MemberType.HollowCoreSlab });
+
+        // §6.3.2: t_ef = A/u = 150000/1600 = 93.75 mm, A_k = (b − t_ef)(h − t_ef) = 83 789 mm², ν = 0.6(1 − fck/250) = 0.528,
+        // cot θ = 2.5: T_Rd,max = 2·ν·fcd·A_k·t_ef·sin θ cos θ = 57.2 kNm.
+        double tef = b * h / (2 * (b + h)), ak = (b - tef) * (h - tef), nu = 0.6 * (1 - fck / 250);
+        double tRdMax = 2 * nu * fcd * ak * tef * (2.5 / (1 + 2.5 * 2.5)) / 1e6;
+        Assert.Equal(10 / tRdMax, rows.Row(DesignCheckType.UlsTorsion).Ratio(), 1e-3);
+
+        // Eq. (6.31): T_Ed/T_Rd,c + V_Ed/V_Rd,c with T_Rd,c = fctd·2·A_k·t_ef, fctd = fctk,0.05/γc = 2.0/1.5 = 1.333 MPa.
+        double tRdc = 2.0 / 1.5 * 2 * ak * tef / 1e6;
+        double vRdc = 0.18 / 1.5 * (1 + Sqrt(200 / d)) * Cbrt(100 * As / (b * d) * fck) * b * d / 1e3;
+        Assert.Equal(10 / tRdc + 30 / vRdc, rows.Row(DesignCheckType.UlsShearTorsionInteraction).Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void Sls_stress_limits_read_the_cracked_section()
+    {
+        var rows = Beam.Run([new Case("Characteristic", LimitState.SLS_Characteristic, Mx_kNm: 80)]);
+
+        // Cracked transformed section, n = Es/Ec = 6.06: b·x²/2 = n·As·(d − x) → x = 113.2 mm,
+        // I_cr = b·x³/3 + n·As·(d − x)², σc = M·x/I_cr = 11.42 MPa, σs = n·M·(d − x)/I_cr = 205.9 MPa.
+        double n = Es / Ec, x = (-n * As + Sqrt(n * As * n * As + 2 * b * n * As * d)) / b;
+        double icr = b * x * x * x / 3 + n * As * (d - x) * (d - x), m = 80e6;
+        // §7.2: σc ≤ k1·fck = 18 MPa, σs ≤ k3·fyk = 400 MPa.
+        Assert.Equal(m * x / icr / (0.6 * fck), rows.Row(DesignCheckType.SlsConcreteStress).Ratio(), 1e-3);
+        Assert.Equal(n * m * (d - x) / icr / (0.8 * fyk), rows.Row(DesignCheckType.SlsSteelStress).Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void Crack_width_follows_section_7_3_4()
+    {
+        var row = Beam.Run([new Case("Quasi-permanent", LimitState.SLS_QuasiPermanent, Mx_kNm: 80)]).Row(DesignCheckType.SlsCrackWidth);
+
+        double n = Es / Ec, x = (-n * As + Sqrt(n * As * n * As + 2 * b * n * As * d)) / b;
+        double sigmaS = n * 80e6 * (d - x) / (b * x * x * x / 3 + n * As * (d - x) * (d - x));
+        // h_c,ef = min(2.5(h − d), (h − x)/3, h/2) = 125 mm, ρp,eff = As/(b·h_c,ef) = 0.0251;
+        // s_r,max = 3.4c + 0.425·k1·k2·φ/ρ = 3.4·40 + 0.425·0.8·0.5·20/0.0251 = 271.3 mm;
+        // εsm − εcm = [σs − kt·fct,eff/ρ·(1 + αe·ρ)]/Es ≥ 0.6σs/Es, kt = 0.4, fct,eff = fctm = 0.3·fck^⅔ = 2.90 MPa.
+        double hcef = Min(Min(2.5 * (h - d), (h - x) / 3), h / 2), rho = As / (b * hcef), fctm = 0.3 * Pow(fck, 2.0 / 3);
+        double sr = 3.4 * 40 + 0.425 * 0.8 * 0.5 * 20 / rho;
+        double strain = Max((sigmaS - 0.4 * fctm / rho * (1 + n * rho)) / Es, 0.6 * sigmaS / Es);
+        // w_k = 0.207 mm against w_max = 0.4 mm (Table 7.1N, XC1, quasi-permanent).
+        Assert.Equal(sr * strain / 0.4, row.Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void Minimum_reinforcement_and_bar_spacing()
+    {
+        var rows = Beam.Run([new Case("ULS", LimitState.ULS, Mx_kNm: 120)]);
+
+        // Eq. (9.1N): A_s,min = max(0.26·fctm/fyk, 0.0013)·b·d = 203.3 mm² against A_s = 942.5 mm².
+        double fctm = 0.3 * Pow(fck, 2.0 / 3), asMin = Max(0.26 * fctm / fyk, 0.0013) * b * d;
+        Assert.Equal(asMin / As, rows.Row(DesignCheckType.DetailingReinforcement).Ratio(), 1e-3);
+
+        // §8.2(2): clear spacing ≥ max(k1·φ = 20, dg + k2 = 16 + 5, 20) = 21 mm; the bars sit at 50/150/250 mm, 80 mm clear.
+        Assert.Equal(21.0 / (100 - 20), rows.Row(DesignCheckType.DetailingBarSpacing).Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void Fire_axis_distance_of_a_simply_supported_beam()
+    {
+        var row = Beam.Run(
+            [new Case("Fire", LimitState.ULS, Mx_kNm: 100) { IsFireCombination = true }],
+            f => f with { Fire = new FireDesign.Classed(new FireClass(FireFunction.R, FireDuration.Minutes60)) },
+            fire: true).Row(DesignCheckType.FireBeamAxisDistance);
+
+        // EN 1992-1-2 Table 5.5, R 60, b = 300 mm: a = 25 mm. Eq. (5.2): σs,fi = (M_Ed,fi/M_Rd)·fyk/γs = 255.1 MPa,
+        // ks = σs,fi/fyk = 0.510, Figure 5.1 curve 1: θcr = 500 + 200·(0.61 − ks)/0.5 = 539.8 °C,
+        // Eq. (5.3): Δa = 0.1·(500 − θcr) = −4.0 mm, a_req = max(25 + Δa, 15) = 21.0 mm against a = 40 + 10 = 50 mm
+        // (the width check b_min/b = 120/300 = 0.40 governs less).
+        double x = As * fyd / (0.8 * b * fcd), mRd = As * fyd * (d - 0.4 * x) / 1e6;
+        double ks = 100 / mRd * fyd / fyk, thetaCr = 500 + 200 * (0.61 - ks) / 0.5, aReq = Max(25 + 0.1 * (500 - thetaCr), 15);
+        Assert.Equal(aReq / 50, row.Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void Hollow_core_web_shear_follows_en_1168()
+    {
+        var row = HollowCore.Run([new Case("ULS", LimitState.ULS, Mx_kNm: 20, Vy_kN: 40)]).Row(DesignCheckType.HollowCoreWebShear);
+
+        // EN 1168 Eq. (4.21), unprestressed (σcp = 0): V_Rd,c = φ·(I·b_w/S)·fctd, φ = 0.8, fctd = fctk,0.05/γc = 2.7/1.5.
+        // I is the outline's: 1200·200³/12 − 6·150·120³/12 = 670.4e6 mm⁴; b_w = 50 + 5·40 + 50 = 300 mm;
+        // S is the concrete above the transformed centroid (bars at n = 200/36): y = 98.14 mm,
+        // S = 1200·40·(180 − y) + 300·(160 − y)²/2 = 4.503e6 mm³ → V_Rd,c = 64.3 kN.
+        double n = 200.0 / 36, bars = 7 * 113.1, concrete = 1200 * 200 - 6 * 150 * 120 - bars;
+        double y = ((concrete + bars) * 100 - bars * 30 + n * bars * 30) / (concrete + n * bars);
+        double i = 1200 * Pow(200, 3) / 12 - 6 * 150 * Pow(120, 3) / 12, s = 1200 * 40 * (180 - y) + 300 * Pow(160 - y, 2) / 2;
+        double vRdc = 0.8 * i * 300 / s * (2.7 / 1.5) / 1e3;
+        Assert.Equal(DesignCheckStatus.Pass, row.Status);
+        Assert.Equal(40 / vRdc, row.Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void A_check_without_its_combination_answers_missing_input()
+    {
+        // Only a ULS case: the characteristic concrete-stress row has no SLS characteristic combination to read.
+        var row = Beam.Run([new Case("ULS", LimitState.ULS, Mx_kNm: 120)]).Row(DesignCheckType.SlsConcreteStress);
+
+        Assert.Equal(MissingInputGap.SlsCharacteristicCombination, row.MissingInput);
+        Assert.Equal(NotRunKind.WaitingOnPageInput, row.NotRun);
+        Assert.Equal(DesignCheckStatus.NotApplicable, row.Status);
+    }
+
+    [Fact]
+    public void En1990_6_10a_and_6_10b_of_one_permanent_and_two_variable_actions()
+    {
+        CombinationLoad g = new(Guid.NewGuid(), new LoadAction.Permanent()),
+            q1 = new(Guid.NewGuid(), new LoadAction.Custom(0.7, 0.5, 0.3)),
+            q2 = new(Guid.NewGuid(), new LoadAction.Custom(0.6, 0.2, 0.0));
+        var outcomes = new EN1990CombinationGenerator([g, q1, q2], NationalAnnex.General(), 1.0)
+            .OutcomesFor(new HashSet<CombinationEquationKey> { CombinationEquationKey.Uls610a, CombinationEquationKey.Uls610b })
+            .ToDictionary(o => o.Key, o => o.Outcome.Enumerated);
+
+        static Dictionary<Guid, (double Sup, double Inf)> Factors(CombinationOfActions c) =>
+            c.FactorsInTermOrder.ToDictionary(f => f.LoadId, f => (f.Pair.Superior, f.Pair.Inferior));
+
+        // 6.10a: 1.35·G (1.0 favourable) + 1.5·0.7·Q1 + 1.5·0.6·Q2, no leading action.
+        var a = Assert.Single(outcomes[CombinationEquationKey.Uls610a]);
+        Assert.Null(a.LeadingVariableLoadId);
+        AssertFactors(new() { [g.Id] = (1.35, 1.0), [q1.Id] = (1.05, 0), [q2.Id] = (0.9, 0) }, Factors(a));
+
+        // 6.10b, one per leading action: ξ·1.35·G = 0.85·1.35 = 1.1475 + 1.5·Q_lead + 1.5·ψ0·Q_other.
+        var bs = outcomes[CombinationEquationKey.Uls610b];
+        Assert.Equal(2, bs.Count);
+        AssertFactors(new() { [g.Id] = (1.1475, 1.0), [q1.Id] = (1.5, 0), [q2.Id] = (0.9, 0) },
+            Factors(bs.Single(c => c.LeadingVariableLoadId == q1.Id)));
+        AssertFactors(new() { [g.Id] = (1.1475, 1.0), [q1.Id] = (1.05, 0), [q2.Id] = (1.5, 0) },
+            Factors(bs.Single(c => c.LeadingVariableLoadId == q2.Id)));
+    }
+
+    private static void AssertFactors(Dictionary<Guid, (double Sup, double Inf)> expected, Dictionary<Guid, (double Sup, double Inf)> actual)
+    {
+        Assert.Equal(expected.Keys.Order(), actual.Keys.Order());
+        foreach (var (id, (sup, inf)) in expected)
+        {
+            Assert.Equal(sup, actual[id].Sup, 6);
+            Assert.Equal(inf, actual[id].Inf, 6);
+        }
+    }
+}
