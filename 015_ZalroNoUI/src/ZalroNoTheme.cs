@@ -21,6 +21,21 @@ public static class ZalroNoTheme
     private static readonly Lazy<BitmapImage> CompanyLogoWhite = new(() => LoadCompanyLogo("CompanyLogo_White.png"));
 
     /// <summary>
+    /// A mark lifted off its surface: the mark colour laid over the surface colour by the mark's own
+    /// alpha, as one frozen brush. Over a transparent surface it is the mark itself.
+    /// </summary>
+    public static SolidColorBrush MarkedLift(Color surface, Color mark)
+    {
+        double a = mark.A / 255.0;
+        byte Over(byte s, byte m) => (byte)Math.Round(m * a + s * (1 - a));
+        var lifted = Color.FromArgb((byte)Math.Round(mark.A + surface.A * (1 - a)),
+            Over(surface.R, mark.R), Over(surface.G, mark.G), Over(surface.B, mark.B));
+        var brush = new SolidColorBrush(lifted);
+        brush.Freeze();
+        return brush;
+    }
+
+    /// <summary>
     /// Applies the theme and patches all accent-dependent resources.
     /// </summary>
     public static void ApplyTheme(ApplicationTheme theme)

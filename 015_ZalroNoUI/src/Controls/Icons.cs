@@ -36,6 +36,10 @@ namespace ZalroNo.UI.Controls
         public static readonly Geometry QuestionCircle = Frozen(Ring + " M6.25,6.25 A1.75,1.75 0 1 1 8.75,7.85 C8.25,8.1 8,8.5 8,9.25 M8,11.25 V11.35");
         public static readonly Geometry Warning = Frozen("M8,2 L14.5,13.5 H1.5 Z M8,6.25 V9.5 M8,11.5 V11.6");
         public static readonly Geometry ArrowDownload = Frozen("M8,2.5 V10 M4.75,6.75 L8,10 L11.25,6.75 M3,13.5 H13");
+        public static readonly Geometry ChevronRight = Frozen("M6,3.5 L10.5,8 L6,12.5");
+        public static readonly Geometry ChevronDown = Frozen("M3.5,6 L8,10.5 L12.5,6");
+        public static readonly Geometry Maximize = Frozen("M3,3 H13 V13 H3 Z");
+        public static readonly Geometry ArrowMinimize = Frozen("M13,3 L9,7 M9,3.5 V7 H12.5 M3,13 L7,9 M3.5,9 H7 V12.5");
 
         /// <summary>
         /// Returns a new element on each call, since one element can have only one parent. The

@@ -258,19 +258,20 @@ namespace ZalroNo.Section.WPF.Controls
 
             SectionRenderModel model = SectionRenderer.Build(new SectionRenderInput(
                 Outline: frame,
-                PrimaryBars: primaryRenderBars,
-                ExistingBars: existingRenderBars,
+                Bars: primaryRenderBars,
+                GhostBars: existingRenderBars,
                 CollidingBars: collidingRenderBars,
                 SlabLayers: layers,
                 Stirrup: stirrupRenderInput,
                 Strands: strandPlacements,
-                DuctDiameterWorld: ductDiameterWorld,
+                DuctDiameter: ductDiameterWorld,
                 CoverDistance: _showCoverLines ? _coverDistance : null,
+                ShowBarLabels: false,
                 RefusedBoundaries: _refusedInput,
                 Topping: SectionRenderInputFactory.ToppingOf(_currentGeometry)));
             // The cut-away silhouette is derived from the non-split outline while
             // bars remain positioned inside the split pieces themselves.
-            RenderOutline? cutAwaySilhouette = _pieces.Count > 0 && originalGeom is not null
+            SectionLayer? cutAwaySilhouette = _pieces.Count > 0 && originalGeom is not null
                 ? SectionRenderer.Build(SectionRenderInput.Empty with
                 {
                     Outline = SectionRenderInputFactory.OutlineFromGeometryState(

@@ -110,7 +110,7 @@ internal sealed class InteractionChartHover
         var chart = StateOf(vm);
 
         Describe(
-            ChartHover.At(_chart, position, chart.Series, vm.MxMyN3DChart.CapacityPointExplanation, FloorOf(vm, _plane()), chart.Curve, _ringedServiceCase),
+            ChartHover.At(_chart, position, chart.Series, vm.MxMyN3DChart.CapacityPointExplanation ?? InlineMathProse.Empty, FloorOf(vm, _plane()), chart.Curve, _ringedServiceCase),
             chart,
             position);
     }
@@ -362,7 +362,7 @@ internal sealed class InteractionChartHover
         // The service case is copied into a LoadCasePoint so it can sit in the hovered layer at
         // series[5]. Every plane's series must hold a ScatterSeries<LoadCasePoint> with non-null
         // Values at that index.
-        var lc = new LoadCasePoint(point.Name, point.X, point.Y, point.N_kN, point.Mx_kNm, point.My_kNm);
+        var lc = new LoadCasePoint(point.Name, point.X, point.Y, point.N_kN, point.Mx_kNm, point.My_kNm, null);
         var values = HoveredValues(series);
         values.Clear();
         values.Add(lc);
@@ -405,7 +405,7 @@ internal sealed class InteractionChartHover
     }
 
     private static ObservableCollection<LoadCasePoint> HoveredValues(ObservableCollection<ISeries> series) =>
-        ((ScatterSeries<LoadCasePoint>)series[5]).Values!;
+        (ObservableCollection<LoadCasePoint>)((ScatterSeries<LoadCasePoint>)series[5]).Values!;
 
     private static IReadOnlyList<EnvelopeHoverRow> LoadRows(LoadCasePoint lc)
     {

@@ -6,11 +6,6 @@ using ZalroNo.Section.WPF.Theming;
 namespace ZalroNo.Section.WPF.Helpers;
 
 /// <summary>
-/// One band's filled polygons and the colour that paints them.
-/// </summary>
-public sealed record MeshFieldBandVisual(Geometry Regions, Brush Fill, string RangeLabel);
-
-/// <summary>
 /// One colour-box in the legend, topmost row first.
 /// </summary>
 /// <remarks>

@@ -8,6 +8,8 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.AI;
 using ZalroNo.Section.Core.AI;
 using ZalroNo.Section.Core.AI.Tools;
+using ChatMessage = Microsoft.Extensions.AI.ChatMessage;
+using ChatRole = Microsoft.Extensions.AI.ChatRole;
 
 namespace ZalroNo.Section.WPF.Services;
 

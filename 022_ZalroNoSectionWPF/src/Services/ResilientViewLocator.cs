@@ -14,7 +14,7 @@ namespace ZalroNo.Section.WPF.Services;
 /// </summary>
 public sealed class ResilientViewLocator(IViewLocator inner, Action<string, Exception> onFailure) : IViewLocator, IEnableLogger
 {
-    public IViewFor? ResolveView(object? viewModel, string? contract = null)
+    public IViewFor? ResolveView<T>(T? viewModel, string? contract = null)
     {
         // Worked out before the try so the catch can report it: the route segment if there is one,
         // else the view model's type name.
@@ -35,5 +35,5 @@ public sealed class ResilientViewLocator(IViewLocator inner, Action<string, Exce
     /// The generic overload gets no placeholder, so a failure here reaches the caller.
     /// </summary>
     public IViewFor<TViewModel>? ResolveView<TViewModel>(string? contract = null)
-        where TViewModel : class => inner.ResolveView<TViewModel>(contract);
+        where TViewModel : class => inner.ResolveView<TViewModel>(null, contract) as IViewFor<TViewModel>;
 }

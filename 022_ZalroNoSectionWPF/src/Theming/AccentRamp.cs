@@ -53,12 +53,12 @@ public static class AccentRamp
     /// <summary>The product accent roles, light and dark.</summary>
     public static readonly ProductAccent Accent = new(
         Light: new AccentRoles(
-            Fill: Accent600, FillPressed: Accent500, TextInFill: Accent700,
-            Text: Accent600, Mark: Accent500, SelectionFill: SelectionFillLight, SelectionText: SelectionTextLight,
+            Mark: Accent600, MarkPressed: Accent500, Tint: Accent700,
+            AccentText: Accent600, MarkHover: Accent500, SelectedFill: SelectionFillLight, SelectedText: SelectionTextLight,
             Stroke: Accent500),
         Dark: new AccentRoles(
-            Fill: Accent600, FillPressed: Accent500, TextInFill: Accent700,
-            Text: Accent200, Mark: Accent300, SelectionFill: SelectionFillDark, SelectionText: SelectionTextDark,
+            Mark: Accent600, MarkPressed: Accent500, Tint: Accent700,
+            AccentText: Accent200, MarkHover: Accent300, SelectedFill: SelectionFillDark, SelectedText: SelectionTextDark,
             Stroke: Accent400));
 
     /// <summary>The accent for the current theme.</summary>

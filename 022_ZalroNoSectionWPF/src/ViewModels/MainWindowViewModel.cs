@@ -27,6 +27,7 @@ using ZalroNo.Section.Core.ViewModels.Prestress;
 using ZalroNo.Section.Core.ViewModels.Reinforcement;
 using ZalroNo.Section.Core.ViewModels.Results;
 using ZalroNo.Section.Core.ViewModels.Shell;
+using ZalroNo.Section.Core.Validation;
 using ZalroNo.Section.WPF.Services;
 using ZalroNo.Section.WPF.ViewModels.Geometry;
 using ZalroNo.Section.WPF.ViewModels.Visualization;

@@ -67,7 +67,7 @@ public partial class PrecastElementWindow : ShellWindow
         Toasts.Bind(toasts);
         BlockedAddToast.SetService(this, toasts);
 
-        ViewModel = viewModelFor(new ErrorDialogService(() => RootDialogHost), toasts);
+        ViewModel = viewModelFor(new Services.ErrorDialogService(() => RootDialogHost), toasts);
         View.ViewModel = ViewModel;
 
         // The title follows the project session.

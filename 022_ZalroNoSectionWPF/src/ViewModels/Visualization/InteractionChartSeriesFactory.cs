@@ -64,7 +64,7 @@ internal sealed class InteractionChartSeriesFactory(ISectionChartTheme theme)
     /// the lookup.
     /// </summary>
     internal static HuedChartTheme EnvelopeHue(ISectionChartTheme theme) =>
-        new(theme, nameof(SectionChartPalette.EnvelopeCurveBrush), nameof(SectionChartPalette.EnvelopeAreaBrush));
+        new(theme, nameof(Themes.ResourceKeys.EnvelopeCurveBrush), nameof(Themes.ResourceKeys.EnvelopeAreaBrush));
 
     private static ScatterSeries<LoadCasePoint> LoadCases(string name, SKColor color, int size)
     {

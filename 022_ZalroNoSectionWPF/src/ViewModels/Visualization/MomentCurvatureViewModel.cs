@@ -622,12 +622,12 @@ public partial class MomentCurvatureViewModel : ReactiveObject, IDisposable
             UnitsNet.Torque.FromNewtonMeters(L(x.NewtonMeters, y.NewtonMeters));
         UnitsNet.Pressure LP(UnitsNet.Pressure x, UnitsNet.Pressure y) =>
             UnitsNet.Pressure.FromPascals(L(x.Pascals, y.Pascals));
-        // An infinite depth on either side returns positive infinity, because blending through
-        // infinity would give NaN (infinity minus infinity).
+        // An unbounded depth on either side returns the unbounded depth (UnitsNet refuses infinity),
+        // because blending through it would give a meaningless finite depth.
         UnitsNet.Length LL(UnitsNet.Length x, UnitsNet.Length y)
         {
-            if (double.IsInfinity(x.Meters) || double.IsInfinity(y.Meters))
-                return UnitsNet.Length.FromMeters(double.PositiveInfinity);
+            if (UnboundedDepth.IsUnbounded_m(x.Meters) || UnboundedDepth.IsUnbounded_m(y.Meters))
+                return UnitsNet.Length.FromMeters(UnboundedDepth.Meters);
             return UnitsNet.Length.FromMeters(L(x.Meters, y.Meters));
         }
 

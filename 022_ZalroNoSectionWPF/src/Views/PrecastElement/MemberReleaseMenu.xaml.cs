@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ZalroNo.Section.Core.ViewModels.PrecastElement;
-using ZalroNo.Section.Core.ViewModels.PrecastElement.MissingInput;
 using ZalroNo.Section.WPF.Helpers;
 using ReactiveUI;
 
@@ -29,6 +28,6 @@ public partial class MemberReleaseMenu : UserControl
     /// </summary>
     private void OnTransferUnderConcreteClick(object sender, RoutedEventArgs e)
     {
-        AwaitedInputLink.OpenHeaderMenu(this, new StrengthAtTransfer());
+        AwaitedInputLink.OpenHeaderMenu(this, new MissingInput.StrengthAtTransfer());
     }
 }

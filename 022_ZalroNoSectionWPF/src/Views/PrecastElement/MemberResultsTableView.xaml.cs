@@ -230,7 +230,7 @@ public partial class MemberResultsTableView : UserControl
             {
                 Header = foot?.Formula ?? column.Header,
                 HeaderStyle = header,
-                Binding = new Binding($"{nameof(ResultsRow.Cells)}[{index}].{nameof(ReadoutCell.Text)}"),
+                Binding = new Binding($"{nameof(ResultsRow.Cells)}[{index}].{nameof(ResultsCell.Text)}"),
                 CanUserSort = false,
                 // Text columns get the widest floor; figure columns a narrow one, wider
                 // for long headers.

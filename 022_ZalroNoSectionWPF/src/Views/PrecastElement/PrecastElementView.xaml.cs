@@ -227,7 +227,7 @@ public partial class PrecastElementView : ReactiveUserControl<PrecastElementWind
     }
 
     private void OnHumiditySourceInitialized(object sender, EventArgs e) =>
-        SegmentedChoiceBinding.BindOptions(
+        SegmentedChoiceBinding.BindOptions<MemberTabViewModel, HumiditySourceOption>(
             (SegmentedRadioGroup)sender,
             vm => vm.WhenAnyValue(x => x.HumiditySources),
             choice => choice.Label,
@@ -462,7 +462,7 @@ public partial class PrecastElementView : ReactiveUserControl<PrecastElementWind
             e.Handled = true;
             // Delete is marked handled even when the remove is refused, so the key goes no
             // further.
-            if (!remove.CanExecute(tab)) return;
+            if (!((ICommand)remove).CanExecute(tab)) return;
 
             // The row below takes the focus; the last row hands it upwards.
             var members = vm.Overview.Members;

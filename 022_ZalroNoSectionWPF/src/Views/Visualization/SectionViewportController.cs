@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ZalroNo.Section.Core.Models;
 using ZalroNo.Section.Core.Visualization;
+using ZalroNo.Section.Core.ViewModels.Visualization;
 using ZalroNo.Section.WPF.ViewModels.Visualization;
 using ReactiveMarbles.ObservableEvents;
 using Serilog;
@@ -203,7 +204,9 @@ internal sealed class SectionViewportController
                 viewport.ActualHeight,
                 vm.SectionWidth,
                 vm.SectionHeight,
-                BreathingMarginPx);
+                BreathingMarginPx,
+                SectionViewportViewModel.MinZoom,
+                SectionViewportViewModel.MaxZoom);
 
             vm.Viewport.AnimateTo(result.Zoom, result.PanX, result.PanY);
         }
