@@ -299,20 +299,22 @@ public sealed partial class AemmStageStep
         // The curvatures blend with the ζ expression. The section overlays take its evaluated
         // number.
         double share = zeta.Evaluate();
+        StepState state = new() { zeta = zeta, share = share };
 
         // One curvature distributed between its uncracked and cracked values by ζ.
         CalcValue<UnitsNet.ReciprocalLength> Blend(CalcValue<UnitsNet.ReciprocalLength> uncrackedValue, CalcValue<UnitsNet.ReciprocalLength> crackedValue) =>
-            uncrackedValue.Distributed(crackedValue, zeta);
+            AverageCurvature(uncrackedValue, crackedValue, ref state);
 
         // The topping's curvature, where both states record a differential shrinkage.
         CalcValue<UnitsNet.ReciprocalLength>? BlendedTopping(CurvatureByCause uncrackedCurvature, CurvatureByCause crackedCurvature) =>
-            uncrackedCurvature.DifferentialShrinkage is { } ud && crackedCurvature.DifferentialShrinkage is { } cd
-                ? Blend(ud, cd)
+            uncrackedCurvature.DifferentialShrinkage is not null && crackedCurvature.DifferentialShrinkage is not null
+            && uncrackedCurvature.Topping is { } ut && crackedCurvature.Topping is { } ct
+                ? Blend(ut, ct)
                 : null;
 
         // A section's deformation with the distributed curvature.
         SectionDeformation Overlaid(CurvatureByCause curvature, SectionDeformation uncrackedSection, SectionDeformation crackedSection) =>
-            uncrackedSection.Distributed(crackedSection, curvature, share);
+            AverageDeformation(curvature, uncrackedSection, crackedSection, ref state);
 
         CalcValue<UnitsNet.ReciprocalLength> selfWeight = Blend(uncracked.AtEnd.Curvature.SelfWeight, cracked.AtEnd.Curvature.SelfWeight);
         CalcValue<UnitsNet.ReciprocalLength> addedLoads = Blend(uncracked.AtEnd.Curvature.AddedLoads, cracked.AtEnd.Curvature.AddedLoads);

@@ -44,18 +44,18 @@ public sealed partial class AemmStageStep
             ((RI * forces.N + RB * forces.M) / Determinant, (RB * forces.N + RA * forces.M) / Determinant);
     }
 
-    private CalcValue<ReciprocalLength> AverageCurvature(
+    private static CalcValue<ReciprocalLength> AverageCurvature(
         CalcValue<ReciprocalLength> uncrackedPart,
         CalcValue<ReciprocalLength> crackedPart,
-        ref ChainState state
+        ref StepState state
     )
     {
         // When both parts are zero, the uncracked part is returned unchanged and no step is
         // recorded.
         return IsZero(uncrackedPart) && IsZero(crackedPart) ? uncrackedPart
             : (Expr.Step(
-                symbol: new SymbolDef(@"\bar{\kappa}", uncrackedPart.Expr.Symbol.Subscript),
-                value: state.zeta * crackedPart.Expr + (1.0 - state.zeta) * uncrackedPart.Expr,
+                symbol: new SymbolDef(@"\bar{\kappa}", ((NamedExpr)uncrackedPart.Expr).Symbol.Subscript),
+                inner: state.zeta * crackedPart.Expr + (1.0 - state.zeta) * uncrackedPart.Expr,
                 "Curvature between the uncracked and cracked states",
                 UnitConversion.PerMetre
             ) with { EurocodeRef = "EC2 Eq. (7.18)" }).AsCalcValue<ReciprocalLength>();
@@ -64,19 +64,19 @@ public sealed partial class AemmStageStep
     /// <summary>
     /// Averages the two instants' centroid strains under the chain's current crack state.
     /// </summary>
-    private double AverageCentroidStrain(SectionDeformation uncrackedInstant, SectionDeformation crackedInstant, ref ChainState state)
+    private static double AverageCentroidStrain(SectionDeformation uncrackedInstant, SectionDeformation crackedInstant, ref StepState state)
     {
         return state.share * crackedInstant.CentroidStrain + (1.0 - state.share) * uncrackedInstant.CentroidStrain;
     }
 
-    private CalcValue<ReciprocalLength>? AverageToppingCurvature(CurvatureByCause uncracked, CurvatureByCause cracked, ref ChainState state)
+    private CalcValue<ReciprocalLength>? AverageToppingCurvature(CurvatureByCause uncracked, CurvatureByCause cracked, ref StepState state)
     {
         // Only averages when both instants have a topping curvature. If only one has it, that
         // value is used as is. If neither has it, the result is null.
         return uncracked.Topping.HasValue && cracked.Topping.HasValue ? AverageCurvature(uncracked.Topping!.Value, cracked.Topping!.Value, ref state) : uncracked.Topping ?? cracked.Topping;
     }
 
-    private CalcValue<ReciprocalLength>? AverageShrinkageCurvature(CurvatureByCause uncracked, CurvatureByCause cracked, ref ChainState state)
+    private static CalcValue<ReciprocalLength>? AverageShrinkageCurvature(CurvatureByCause uncracked, CurvatureByCause cracked, ref StepState state)
     {
         // Unlike the topping, this gives null unless both instants have a differential-shrinkage
         // curvature.
@@ -89,7 +89,7 @@ public sealed partial class AemmStageStep
     /// Combines the two instants' deformations under the chain's crack state: the given curvature
     /// parts with the averaged differential shrinkage, and the averaged centroid and slab strains.
     /// </summary>
-    private SectionDeformation AverageDeformation(CurvatureByCause parts, SectionDeformation uncracked, SectionDeformation cracked, ref ChainState state)
+    private static SectionDeformation AverageDeformation(CurvatureByCause parts, SectionDeformation uncracked, SectionDeformation cracked, ref StepState state)
     {
         var deformation = new SectionDeformation(
             parts with { DifferentialShrinkage = AverageShrinkageCurvature(uncracked.Curvature, cracked.Curvature, ref state) },
@@ -97,20 +97,20 @@ public sealed partial class AemmStageStep
         );
 
         // The slab strain is only set when both instants have one; otherwise it stays null.
-        deformation.StrainAtSlabCentroid = uncracked.StrainAtSlabCentroid is { } uncrackedStrain && cracked.StrainAtSlabCentroid is { } crackedStrain
+        deformation = deformation with { StrainAtSlabCentroid = uncracked.StrainAtSlabCentroid is { } uncrackedStrain && cracked.StrainAtSlabCentroid is { } crackedStrain
            ? new CalcExpr(Expr.Step(
                 symbol: new SymbolDef(@"\bar{\varepsilon}", "c,slab"),
-                value: state.zeta * crackedStrain.Expr + (1.0 - state.zeta) * uncrackedStrain.Expr,
+                inner: state.zeta * crackedStrain.Expr + (1.0 - state.zeta) * uncrackedStrain.Expr,
                 "Composite strain at the precast slab centroid, weighted by the member's crack state",
                 UnitConversion.Dimensionless),
             1)
-           : null;
+           : null };
 
         return deformation;
     }
 
     /// <summary>Takes a component's contribution out of a total curvature; without a component the total is returned as is.</summary>
-    private CalcValue<ReciprocalLength> SplitCurvature(CalcValue<ReciprocalLength> total, CalcValue<ReciprocalLength>? component,
+    private static CalcValue<ReciprocalLength> SplitCurvature(CalcValue<ReciprocalLength> total, CalcValue<ReciprocalLength>? component,
         string part, ref StepState state)
     {
         // With no component, no step is recorded.

@@ -307,6 +307,35 @@ public sealed partial class AemmStageStep
             SurplusMix.OpensTheFirstCrack => WholeStateCurvature()
         };
         return new SurplusCurvature.Computed(curvature.AsCalcValue<ReciprocalLength>());
+
+        // κ = RA·M/(RA·RI − RB²) on the uncracked section, converted from per millimetre to per metre.
+        StepExpr UncrackedSurplusCurvature(SymbolDef symbol) => Expr.Step(
+            symbol,
+            ra * surplusMoment / (ra * ri - rb * rb),
+            $"Curvature from the {name}'s surplus over the sustained loads, on the uncracked section",
+            UnitConversion.PerMillimetre_to_PerMetre);
+
+        // The share of the surplus at which the most tensile face cracks.
+        Expr SurplusCrackingRatio() =>
+            SurplusRatio(k, input.Combination, moduli[face.Concrete], strengths[face.Concrete], trial.Rigidity, surplus_Nmm, faceStress, face.Level_mm);
+
+        // The surplus alone, between its uncracked and cracked curvatures by its own ζ.
+        StepExpr SurplusAloneCurvature() => Expr.Step(
+            new SymbolDef(@"\Delta\kappa", $"{c},m", true).Indexed(k),
+            zeta * crackedCurvature + (1.0 - zeta) * UncrackedSurplusCurvature(new SymbolDef(@"\Delta\kappa", $"{c},I", true).Indexed(k)),
+            $"Curvature from the {name}'s surplus, between the uncracked and cracked sections",
+            UnitConversion.PerMetre) with { EurocodeRef = "EC2 Eq. (7.18)" };
+
+        // The whole state, the sustained loads' and the surplus's together, between the uncracked and cracked histories
+        // by the surplus's ζ, less the curvature the stage reports under the sustained loads.
+        StepExpr WholeStateCurvature() => Expr.Step(
+            new SymbolDef(@"\Delta\kappa", $"{c},m", true).Indexed(k),
+            zeta * (crackedHistory.Deformation.AtEnd.Curvature.SaggingTotal + crackedCurvature)
+            + (1.0 - zeta) * (solved.Uncracked.Deformation.AtEnd.Curvature.SaggingTotal
+                              + UncrackedSurplusCurvature(new SymbolDef(@"\Delta\kappa", $"{c},I", true).Indexed(k)))
+            - solved.Reported.Deformation.AtEnd.Curvature.SaggingTotal,
+            $"Curvature from the {name}'s surplus: the whole state between the uncracked and cracked histories, less the sustained loads' reported curvature",
+            UnitConversion.PerMetre) with { EurocodeRef = "EC2 Eq. (7.18)" };
     }
 
     /// <summary>

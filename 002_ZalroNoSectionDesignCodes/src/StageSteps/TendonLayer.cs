@@ -28,6 +28,13 @@ public sealed record TendonLayer(StrandGeometry Strand, TendonBond Bond)
     /// <see cref="StrandGeometry.Material"/> `PrestressStress`, before any loss.</summary>
     public double InitialStress_MPa => Strand.Material.PrestressStress.Megapascals;
 
+    /// <summary>The stress the tendon carries into the section at transfer, before the elastic
+    /// shortening: <see cref="InitialStress_MPa"/> as a named expression.</summary>
+    public CalcValue<UnitsNet.Pressure> Stress => Expr.Named(
+        new SymbolDef("\\sigma", "p,i", true),
+        Expr.Var(new SymbolDef("\\sigma", "p,i", true), InitialStress_MPa, "MPa") with { Label = "tendon stress before transfer" },
+        UnitConversion.Megapascals).AsCalcValue<UnitsNet.Pressure>();
+
     /// <summary>The heat-curing loss the tendon lost at its stage-1 change `Δσ_tts` [eq. 5.16]
     /// — the contribution of the thermal interval to Table 5.5's `Δσ_p,tts` [clause 5.9.3.2.2].</summary>
     public StepExpr HeatCuringLoss { get; init; }

@@ -13,7 +13,7 @@ namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
 /// <see cref="ElevationPlan"/> is for the span: cores, strands with their bonded
 /// and debonded runs, cut blocks, loads and the labelled edges.
 /// </summary>
-public sealed record MemberPlan(
+public sealed partial record MemberPlan(
     double Length_m,
     double Width_mm,
     string LengthLabel,
