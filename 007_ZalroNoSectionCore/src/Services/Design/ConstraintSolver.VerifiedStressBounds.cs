@@ -226,7 +226,7 @@ internal sealed class VerifiedConcreteStressBounds
             // k1·f_ck under the characteristic combination.
             var stressLimits = StressLimitCoefficients.For(context.DesignCode.NationalAnnex);
 
-            var row = BuildRow(DesignCheckType.ConcreteCompressionStress, LimitState.SLS_Characteristic, stressLimits.K1Characteristic, context);
+            var row = BuildRow(DesignCheckType.SlsConcreteStress, LimitState.SLS_Characteristic, stressLimits.K1Characteristic, context);
 
             // A row without characteristic-combination cases gives no bound.
             if (row is not null && row.Moments_kNm.Length > 0)

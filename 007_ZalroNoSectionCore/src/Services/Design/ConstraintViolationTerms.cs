@@ -71,13 +71,11 @@ public sealed record ConstraintViolationTerms
     };
 
     /// <summary>
-    /// Holds every value the enum declares, in the order the enum sorts them. The indexer, With and
-    /// ReadsTheStirrups throw SwitchExpressionException for any value that has no arm. A check
-    /// added to DesignCheckType therefore needs an arm in all three, a property, a line in None and
-    /// a line in PrintMembers. Without them OverTheSameBars, AtLeast, Sum, Largest and ToString all
-    /// throw.
+    /// Holds every check the engine reports (the enum's values up to MemberMovementAfterFinishes;
+    /// the later ones are names other callers use), in the order the enum sorts them. The indexer,
+    /// With and ReadsTheStirrups throw SwitchExpressionException for any value that has no arm.
     /// </summary>
-    private static readonly DesignCheckType[] EveryCheck = Enum.GetValues<DesignCheckType>();
+    private static readonly DesignCheckType[] EveryCheck = Enum.GetValues<DesignCheckType>().Where(c => c <= DesignCheckType.MemberMovementAfterFinishes).ToArray();
 
     /// <summary>
     /// Every term is required, so None and any other initializer must list all of them. No range is

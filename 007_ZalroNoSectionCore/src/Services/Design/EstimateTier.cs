@@ -55,7 +55,7 @@ public static class EstimateTier
 
         // Without axial compression the reinforcement-only pruner estimate is used; otherwise
         // bending is estimated at each case's own axial load.
-        Score(DesignCheckType.UltimateLimitState, context.NoAxialCompression
+        Score(DesignCheckType.UlsBending, context.NoAxialCompression
             ? CandidatePruner.EstimatedBendingUtilization(candidate.Reinforcement, context.PruneContext)
             : EstimatedCompressedBendingUtilization(section, context));
 
@@ -65,7 +65,7 @@ public static class EstimateTier
             ? context.DesignCode.ExtractTorsionGeometry(section, DesignCheckService.LinkCoverOf(candidate), DesignCheckService.LinkCageOf(candidate)?.Outline)
             : null;
         var tOnly = EstimateTorsionCapacity(torsion, candidate, section, context);
-        Score(DesignCheckType.TorsionalResistance, EstimatedTorsionUtilization(tOnly, context));
+        Score(DesignCheckType.UlsTorsion, EstimatedTorsionUtilization(tOnly, context));
 
         foreach (var (check, util) in SlsEstimate.Utilizations(candidate, section, context))
             Score(check, util);
@@ -73,9 +73,9 @@ public static class EstimateTier
         var faces = new ShearFaces(candidate, section, context);
         var lever = new[]
         {
-            (DesignCheckType.ShearResistance, EstimatedShearUtilization(faces, candidate, context)),
+            (DesignCheckType.UlsShear, EstimatedShearUtilization(faces, candidate, context)),
             (DesignCheckType.UlsShearTorsionInteraction, EstimatedInteractionUtilization(tOnly, faces, context)),
-            (DesignCheckType.CombinedShearTorsionResistance, EstimatedLinksUtilization(tOnly, torsion, faces, candidate, context)),
+            (DesignCheckType.UlsTorsionLinks, EstimatedLinksUtilization(tOnly, torsion, faces, candidate, context)),
         };
         // Lever terms are dropped when the other checks all pass, one of these terms exceeds one,
         // and the check service withholds a lever case for this snapshot; otherwise all three are

@@ -30,8 +30,8 @@ public static class SlsEstimate
     /// The stage-one utilizations for the rectangular design <paramref name="candidate"/>: the reinforcement stress cap, the
     /// compression cap and the crack width, in that order.
     /// <list type="bullet">
-    /// <item><see cref="DesignCheckType.SlsSteelStressLimit"/> — the worst characteristic case's |σs|,max over k3·fyk.</item>
-    /// <item><see cref="DesignCheckType.SlsCompressionLimit"/> — the worst characteristic case's σc,max over k1·fck; present only where
+    /// <item><see cref="DesignCheckType.SlsSteelStress"/> — the worst characteristic case's |σs|,max over k3·fyk.</item>
+    /// <item><see cref="DesignCheckType.SlsConcreteStress"/> — the worst characteristic case's σc,max over k1·fck; present only where
     /// the basis says the limit applies (see <see cref="SlsEstimateBasis.CharacteristicCompressionLimitApplies"/>).</item>
     /// <item><see cref="DesignCheckType.SlsCrackWidth"/> — the worst case's crack width over its limit. <c>0.0</c> when no basis case cracks.</item>
     /// </list>
@@ -106,11 +106,11 @@ public static class SlsEstimate
         // reported.
         if (states is not null && states.Count > 0)
         {
-            result.Add((DesignCheckType.SlsSteelStressLimit,
+            result.Add((DesignCheckType.SlsSteelStress,
                 Deflated(states.Max(s => s.MaxAbsSteel_MPa) / (coefficients.K3Steel.Value * ctx.F_yk_MPa), 0.05)));
 
             if (sls.CharacteristicCompressionLimitApplies)
-                result.Add((DesignCheckType.SlsCompressionLimit,
+                result.Add((DesignCheckType.SlsConcreteStress,
                     Deflated(states.Max(s => s.SigmaC_MPa) / (coefficients.K1Characteristic * sls.Fck_MPa), 0.05)));
         }
 
