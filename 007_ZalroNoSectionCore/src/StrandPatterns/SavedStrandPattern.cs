@@ -28,7 +28,7 @@ public sealed record SavedStrandPattern
     /// <summary>
     /// This has no default, so a pattern built without a Note reads null.
     /// </summary>
-    private readonly string _note;
+    private readonly string? _note;
     private readonly string _savedFromSection = "";
     private readonly double? _savedFromSectionHeight_mm;
     //These are set once when the pattern is first saved to disk.
@@ -51,7 +51,7 @@ public sealed record SavedStrandPattern
             ? value
             : throw new ArgumentException("A saved strand pattern is named.", nameof(Name));
     }
-    public string Note
+    public string? Note
     {
         get => _note;
         // A null note has a null Length, which is "not > 500", so null passes. Only a note longer
