@@ -98,6 +98,9 @@ public partial class App : Application
 
     public App()
     {
+        // The focus marks' class handlers go in before any control exists.
+        Themes.Focus.FocusExpression.Initialize();
+
         // This check runs before the logger exists, so the refusal goes to stderr alone, and the
         // process ends with code 2.
         if (Environment.GetCommandLineArgs().Contains("--mcp"))

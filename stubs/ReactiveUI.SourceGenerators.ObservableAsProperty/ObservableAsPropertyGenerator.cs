@@ -1,7 +1,7 @@
 // Stand-in for the field form of ReactiveUI.SourceGenerators' [ObservableAsProperty], which the served release lacks.
 // For a field "_name" marked [ObservableAsProperty] in a partial class it writes the helper field "_nameHelper"
 // (assigned by the class with ToProperty) and a read-only property "Name" that reads the helper, or the field
-// until the helper is set. A helper field or property the class declares itself is not written again.
+// until the helper is set; for a type not marked nullable the field also stands while the helper holds null. A helper field or property the class declares itself is not written again.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -47,9 +47,13 @@ public sealed class ObservableAsPropertyGenerator : IIncrementalGenerator
                 var body = new StringBuilder();
                 foreach (var f in group)
                 {
-                    var read = f.IsReadOnly
-                        ? $"{f.HelperName} is null ? {f.FieldName} : {f.HelperName}.Value"
-                        : $"{f.HelperName} is null ? {f.FieldName} : ({f.FieldName} = {f.HelperName}.Value)";
+                    var read = f.Type.EndsWith("?") || f.IsTypeParameter
+                        ? f.IsReadOnly
+                            ? $"{f.HelperName} is null ? {f.FieldName} : {f.HelperName}.Value"
+                            : $"{f.HelperName} is null ? {f.FieldName} : ({f.FieldName} = {f.HelperName}.Value)"
+                        : f.IsReadOnly
+                            ? $"{f.HelperName}?.Value ?? {f.FieldName}"
+                            : $"{f.FieldName} = {f.HelperName}?.Value ?? {f.FieldName}";
                     if (!f.DeclaresHelper)
                     {
                         body.Append("    private global::ReactiveUI.ObservableAsPropertyHelper<").Append(f.Type).Append(">? ").Append(f.HelperName).AppendLine(";");
@@ -118,6 +122,7 @@ public sealed class ObservableAsPropertyGenerator : IIncrementalGenerator
             helper,
             field.IsReadOnly,
             field.IsStatic,
+            field.Type.TypeKind == TypeKind.TypeParameter,
             !field.ContainingType.GetMembers(helper).IsEmpty,
             !field.ContainingType.GetMembers(property).IsEmpty);
     }
@@ -132,6 +137,7 @@ public sealed class ObservableAsPropertyGenerator : IIncrementalGenerator
         string HelperName,
         bool IsReadOnly,
         bool IsStatic,
+        bool IsTypeParameter,
         bool DeclaresHelper,
         bool DeclaresProperty);
 

@@ -65,7 +65,7 @@ public static class AssumedInputs
         if (FillSlabSpans(filled) is { } spanned)
         {
             filled = spanned;
-            assumed.Add(new Assumption(new AwaitedInput.SlabSpan(), DesignCheckType.MemberSag,
+            assumed.Add(new Assumption(new AwaitedInput.SlabSpan(), DesignCheckType.Deflection,
                 PrecastElementCopy.AssumedSlabSpan(SlabSpan_m)));
         }
 

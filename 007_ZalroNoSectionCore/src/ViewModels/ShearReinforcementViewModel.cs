@@ -558,7 +558,7 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
 
         _hasWebFlangeJunctionHelper = _designCheckRunProvider.Results
             .Select(c => c.Ghost is { } cr && cr.Results.Any(
-                static r => r.CheckType == DesignCheckType.UlsWebFlangeShear))
+                static r => r.CheckType == DesignCheckType.WebFlangeJunctionShear))
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(HasWebFlangeJunction))
@@ -730,7 +730,7 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
     private IReadOnlyList<DetailingCheckDisplay> BuildDetailingChecks(DesignCheckRun? run)
     {
         // The column-link-zone row, where the latest run carries that result.
-        var linksResult = run?.Results.FirstOrDefault(r => r.CheckType == DesignCheckType.DetailingStirrups);
+        var linksResult = run?.Results.FirstOrDefault(r => r.CheckType == DesignCheckType.ColumnLinkZone);
         var linkZoneCheck = linksResult is not null
             ? DetailingCheckRowProjection.Links(linksResult)
             : null;
@@ -912,7 +912,7 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
         _designCheckRunProvider.Results
             .Select(c => c.Ghost
                 is { Rich.GoverningShearLever: GoverningShearLever.Truss, Results: var results }
-                ? results.FirstOrDefault(r => r.CheckType == DesignCheckType.UlsShear)?.Popup as ShearDesignResult
+                ? results.FirstOrDefault(r => r.CheckType == DesignCheckType.StrutCompressionCheck)?.Popup as ShearDesignResult
                 : null)
             .Select(r => r?.Capacity)
             .DistinctUntilChanged();
@@ -925,7 +925,7 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
     private IObservable<TorsionCapacityResult?> GoverningTorsionProjection() =>
         _designCheckRunProvider.Results
             .Select(c => c.Ghost is { Results: var results }
-                ? results.FirstOrDefault(r => r.CheckType == DesignCheckType.UlsTorsion)?.Popup as TorsionDesignResult
+                ? results.FirstOrDefault(r => r.CheckType == DesignCheckType.TorsionCapacity)?.Popup as TorsionDesignResult
                 : null)
             .Select(r => r?.Capacity)
             .DistinctUntilChanged();

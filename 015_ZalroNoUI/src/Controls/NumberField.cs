@@ -58,7 +58,7 @@ namespace ZalroNo.UI.Controls;
 [TemplatePart(Name = "PART_Increment", Type = typeof(RepeatButton))]
 [TemplatePart(Name = "PART_Decrement", Type = typeof(RepeatButton))]
 [TemplatePart(Name = "PART_ClampNote", Type = typeof(Popup))]
-public sealed class NumberField : TextBox
+public sealed partial class NumberField : TextBox
 {
     /// How long the clamp note stays. It goes with the next keystroke, a value set from
     ///     outside, or when the field is hidden or unloaded, if that comes sooner.
@@ -415,7 +415,7 @@ public sealed class NumberField : TextBox
         {
             // An emptied required field keeps its value, and says so.
             ShowValue();
-            ShowClampNote(NumberFieldCopy.KeptWhenEmptied(Format(committed)));
+            ShowClampNote(NumberFieldCopy.KeptWhenEmptied(FormatNumber(committed)));
             return;
         }
 
@@ -427,7 +427,7 @@ public sealed class NumberField : TextBox
             return;
         }
 
-        var parsed = FlexibleDecimalNumberFormatter.Instance.ParseDouble(text);
+        var parsed = FlexibleDecimalNumberFormatter.Instance.ParseDouble(Unformatted(text));
         if (!parsed.HasValue)
         {
             // Unparseable text is replaced by the committed value.
@@ -471,9 +471,9 @@ public sealed class NumberField : TextBox
         // The request, not the written value, decides the note, so a request exactly at a bound
         // says nothing and clears any earlier note.
         if (requested < Minimum)
-            ShowClampNote(NumberFieldCopy.RaisedToMinimum(Format(Minimum)));
+            ShowClampNote(NumberFieldCopy.RaisedToMinimum(FormatNumber(Minimum)));
         else if (requested > Maximum)
-            ShowClampNote(NumberFieldCopy.LoweredToMaximum(Format(Maximum)));
+            ShowClampNote(NumberFieldCopy.LoweredToMaximum(FormatNumber(Maximum)));
         else
             ClearClampNote();
     }
@@ -603,10 +603,10 @@ public sealed class NumberField : TextBox
 
     private string FormatValue()
     {
-        return Value is { } value ? Format(value) : string.Empty;
+        return Value is { } value ? FormatNumber(value) : string.Empty;
     }
 
-    private string Format(double value)
+    private string FormatPlain(double value)
     {
         // Math.Round accepts only 0 to 15 places, so MaxDecimalPlaces must stay in that range.
         // Midpoints round to even, so 2.5 at no places gives 2.

@@ -307,6 +307,13 @@ public partial class SettingsViewModel : RoutableViewModelBase, IDisposable
             convention.ConventionChanged,
             value => { convention.SetConvention(value); AxisLabels.SetConvention(value); });
 
+        // The page opens on the settings in force; the Skip(1)s below keep these from being written back.
+        UtilizationWarningPercent = chart3D.WarningThreshold * 100;
+        UtilizationFailurePercent = chart3D.FailureThreshold * 100;
+        IsScrollToChangeEnabled = appSettings.ScrollToChangeEnabled;
+        AreUndoRedoMessagesEnabled = appSettings.UndoRedoMessagesEnabled;
+        IsStrandDetailingChecked = appSettings.StrandDetailing is StrandDetailing.Checked;
+
         // WhenAnyValue emits the current pair as soon as it is subscribed, so Skip(1) drops that
         // first pair. Without it, opening the page would push the initial values to the chart as a
         // threshold change. The percent values are sent as fractions, so 80 and 100 become 0.8 and

@@ -145,6 +145,8 @@ public partial class LoadCombinationsViewModel : RoutableViewModelBase, IDisposa
             .Subscribe(OnEquationSetDelivered)
             .DisposeWith(_subscriptions);
 
+        // The columns start from the state in force; the bindings below follow it from there.
+        BasicLoadsForColumns = stateStore.CurrentState.BasicLoads.Items;
         SetupStateToViewModelBindings(mainScheduler);
     }
 

@@ -78,7 +78,7 @@ internal static class CheckGroups
     /// </summary>
     private static int? CrackingPlace(DesignCheckResult check) => check.CheckType switch
     {
-        DesignCheckType.SlsCrackWidth => 0,
+        DesignCheckType.FlexuralCrackCheck => 0,
         DesignCheckType.MemberCrackedState =>
             check.DisplayName == MemberRowsCopy.CrackedStateAt("top") ? 1 : 2,
         _ => null

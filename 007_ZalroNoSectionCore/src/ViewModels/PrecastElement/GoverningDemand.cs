@@ -118,14 +118,14 @@ public abstract record GoverningDemand
         // demand rather than one on the wrong chart.
         return check.CheckType switch
         {
-            DesignCheckType.UlsBending =>
+            DesignCheckType.StrengthBendingOnlyCheck =>
                 unit == PerMetreUnits.Total.MomentLabel || unit == PerMetreUnits.PerMetre.MomentLabel
                         ? new Moment(demand, equation, x_m)
                         : null,
 
-            DesignCheckType.UlsShear
-                or DesignCheckType.UlsShear
-                or DesignCheckType.HollowCoreWebShear
+            DesignCheckType.DiagonallyCrackedTest
+                or DesignCheckType.VerticalPrimaryShearCheck
+                or DesignCheckType.VerticalSecondaryShearCheck
                 or DesignCheckType.SlabVEdPunchingShear =>
                 unit == PerMetreUnits.Total.ForceLabel || unit == PerMetreUnits.PerMetre.ForceLabel
                         ? new Shear(demand, equation, x_m)

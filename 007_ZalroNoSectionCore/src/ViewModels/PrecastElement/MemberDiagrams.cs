@@ -163,11 +163,11 @@ public static class MemberDiagrams
         var labelled = Extremes(shear).Any(extreme => shearGoverning?.Labels(extreme, picked) ?? false);
         var fire = shown.LimitState() == LimitState.ACC;
         var shears = Judges(shown, check => check.CheckType is
-                DesignCheckType.UlsShear or
-                DesignCheckType.HollowCoreWebShear or
+                DesignCheckType.ShearCapacity or
+                DesignCheckType.ShearTensionCapacity or
                 DesignCheckType.GroutedJointShearCapacity,
             check => check.CheckType == DesignCheckType.FireShearAtSupport);
-        var moments = Judges(shown, check => check.CheckType == DesignCheckType.UlsBending, null);
+        var moments = Judges(shown, check => check.CheckType == DesignCheckType.MomentCapacity, null);
         var shearResistance = Resistance(reading, stage, shears, reading.Units.ForceLabel);
         var bending = Resistance(reading, stage, moments, reading.Units.MomentLabel);
         // The design-value symbols label only combinations that are neither sustained nor
@@ -917,12 +917,12 @@ public static class MemberDiagrams
         // Resistance is read only under the ultimate envelope, and with no fire variant.
         Func<DesignCheckResult, bool>? shears = ultimate
             ? check => check.CheckType is
-                DesignCheckType.UlsShear or
-                DesignCheckType.HollowCoreWebShear or
+                DesignCheckType.ShearCapacity or
+                DesignCheckType.ShearTensionCapacity or
                 DesignCheckType.GroutedJointShearCapacity
             : null;
         Func<DesignCheckResult, bool>? moments = ultimate
-            ? check => check.CheckType == DesignCheckType.UlsBending
+            ? check => check.CheckType == DesignCheckType.MomentCapacity
             : null;
         var shearResistance = Resistance(reading, stage, shears, reading.Units.ForceLabel);
         var bending = Resistance(reading, stage, moments, reading.Units.MomentLabel);

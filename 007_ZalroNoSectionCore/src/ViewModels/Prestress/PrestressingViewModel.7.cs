@@ -18,8 +18,9 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
     {
         var axisX = geometry.OverallWidth / 2;
 
-        // A seed column and its mirror image about the section's vertical axis.
-        double[] Column(double x) => new[] { x, 2 * axisX - x };
+        // A seed column and its mirror image about the section's vertical axis; a column on the
+        // axis (to 0.1 mm) is its own mirror image, so one strand.
+        double[] Column(double x) => Math.Round(x * 10) == Math.Round(axisX * 10) ? new[] { x } : new[] { x, 2 * axisX - x };
 
         // Web centres on or beyond either edge are ignored. With none left, the axis itself seeds
         // the columns.

@@ -257,7 +257,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
 
     private static bool OffersProfiledBondSource(DesignCheckType checkType) =>
         checkType is DesignCheckType.UltimateBondStress
-            or DesignCheckType.MemberEndAnchorage
+            or DesignCheckType.AnchorageLength
             or DesignCheckType.LapLength;
 
     public ProfiledBondSourceEditorViewModel? ProfiledBondSourceEditor { get; init; }
@@ -274,12 +274,12 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
 
     private static bool OffersCrackWidthStrainLevel(DesignCheckType checkType) =>
         checkType is DesignCheckType.UltimateBondStress
-            or DesignCheckType.MemberEndAnchorage;
+            or DesignCheckType.AnchorageLength;
 
     public CrackWidthStrainLevelEditorViewModel? CrackWidthStrainLevelEditor { get; init; }
 
     private static bool OffersHollowCoreWebShearMethod(DesignCheckType checkType) =>
-        checkType == DesignCheckType.HollowCoreWebShear;
+        checkType == DesignCheckType.PunchingShear;
 
     public HollowCoreWebShearMethodEditorViewModel? HollowCoreWebShearMethodEditor { get; init; }
 
@@ -296,7 +296,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     /// The restraint condition applies only to anchorage and lap lengths.
     /// </summary>
     public bool SupportsRestraintCondition => CheckType is
-        DesignCheckType.MemberEndAnchorage or
+        DesignCheckType.AnchorageLength or
         DesignCheckType.LapLength;
 
     /// <summary>
@@ -316,7 +316,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     public bool SupportsStrutAngle => StrutAngleEditor is not null;
 
     private static bool OffersStrutAngle(DesignCheckType checkType) =>
-        checkType == DesignCheckType.UlsShear;
+        checkType == DesignCheckType.CompressionChord;
 
     public DesignCheckType CheckType { get; }
 

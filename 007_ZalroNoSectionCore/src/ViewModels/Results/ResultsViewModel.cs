@@ -536,19 +536,19 @@ public partial class ResultsViewModel : RoutableViewModelBase, IDisposable
     private static readonly DesignCheckType[] DefaultCheckTypes =
     [
         DesignCheckType.DetailingReinforcement,
-        DesignCheckType.MemberEndAnchorage,
-        DesignCheckType.UlsShear,
-        DesignCheckType.UlsShear,
+        DesignCheckType.BondAnchorage,
+        DesignCheckType.ShearSection,
+        DesignCheckType.BeamShear,
         DesignCheckType.HollowCoreWebShear,
-        DesignCheckType.UlsShearTorsionInteraction,
+        DesignCheckType.ShearInteraction,
         DesignCheckType.SlabVEdPunchingShear,
         DesignCheckType.SlabPunchingShearSet,
-        DesignCheckType.UlsWebFlangeShear,
+        DesignCheckType.TransverseReinforcement,
         DesignCheckType.SlabReinforcementDesign,
-        DesignCheckType.SlsCrackWidth,
-        DesignCheckType.SlsCrackWidth,
-        DesignCheckType.MemberSag,
-        DesignCheckType.MemberSag,
+        DesignCheckType.CrackWidthForSlabs,
+        DesignCheckType.CrackWidthAtSetOfBars,
+        DesignCheckType.BeamDeflection,
+        DesignCheckType.SlabDeflection,
         DesignCheckType.MaximumLongitudinalF,
     ];
 

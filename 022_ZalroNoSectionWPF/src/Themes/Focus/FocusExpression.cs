@@ -67,10 +67,8 @@ public static class FocusExpression
 
     /// <summary>
     /// Forces the handler registrations in <see cref="FocusExpression"/> to
-    /// run before any placed control sees a focus event.
+    /// run before any placed control sees a focus event; App calls it first.
     /// </summary>
-    [SuppressMessage("Style", "IDE0051", Justification = "Runtime module initializer.")]
-    [ModuleInitializer]
     internal static void Initialize() => _ = ShowsKeyboardFocusProperty;
 
     private static void OnGotKeyboardFocus(object? sender, KeyboardFocusChangedEventArgs e)

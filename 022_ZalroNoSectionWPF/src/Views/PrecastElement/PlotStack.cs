@@ -19,7 +19,7 @@ using System.Windows.Media;
 /// infinite available height leaves no surplus to share.
 /// </para>
 /// </remarks>
-public sealed class PlotStack : Panel, IScrollInfo
+public sealed partial class PlotStack : Panel, IScrollInfo
 {
     /// <summary>Declares the child as sharing the room its siblings leave over (see the class documentation).</summary>
     public static readonly DependencyProperty SharesRoomProperty =

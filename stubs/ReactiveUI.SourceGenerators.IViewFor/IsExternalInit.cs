@@ -1,0 +1,6 @@
+// Lets records compile for netstandard2.0, which the compiler loads generators from.
+namespace System.Runtime.CompilerServices;
+
+internal static class IsExternalInit
+{
+}

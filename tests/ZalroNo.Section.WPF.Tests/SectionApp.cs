@@ -1,0 +1,48 @@
+using System.Reactive.Concurrency;
+using System.Runtime.CompilerServices;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using ReactiveUI;
+using ZalroNo.Section.Core.Services;
+
+namespace ZalroNo.Section.WPF.Tests;
+
+/// <summary>
+/// The program composed as App composes it: the same configuration sources and command line and the
+/// services App registers (<see cref="AppServices.AddSectionAppServices"/>), with the dialogs, WPF
+/// windows in the program, answered here. UI work runs at once. The main window's view
+/// model cannot be built where WPF is not installed: it builds the section drawing's view model, whose
+/// fields are WPF types.
+/// </summary>
+public sealed class SectionApp : IDisposable
+{
+    /// <summary>Every file the program keeps per user goes under a folder of this test run.</summary>
+    [ModuleInitializer]
+    internal static void KeepUserFilesHere() =>
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("section-wpf-tests").FullName);
+
+    static SectionApp() => Velopack.VelopackApp.Build().Run();
+
+    public SectionApp(params string[] commandLine)
+    {
+        RxApp.MainThreadScheduler = ImmediateScheduler.Instance;
+        RxSchedulers.MainThreadScheduler = ImmediateScheduler.Instance;
+        // No seat backend unless a test names one: the shipped address is not this machine's.
+        Host = Microsoft.Extensions.Hosting.Host.CreateDefaultBuilder()
+            .ConfigureConfiguration(["--Licensing:SeatBackendUrl=", .. commandLine])
+            .ConfigureServices(services =>
+            {
+                services.AddSectionAppServices(smoke: false);
+                services.AddSingleton<IDialogHostService>(Dialogs);
+            })
+            .Build();
+    }
+
+    public IHost Host { get; }
+
+    public ScriptedShell Dialogs { get; } = new();
+
+    public T Get<T>() where T : notnull => Host.Services.GetRequiredService<T>();
+
+    public void Dispose() => Host.Dispose();
+}
