@@ -111,13 +111,18 @@ public class UpdateBannerViewModelTests
         Assert.False(banner.IsVisible);
     }
 
-    [Theory]
+    [Fact]
     // A soft minimum is required and nags again 15 minutes after a dismissal; a warning stays
     // dismissed; a hard minimum that blocks this version leaves the banner to the blocking screen.
-    [InlineData(EnforcementLevel.SoftMinimum, true, true, BannerMode.UpdateRequired, "Dismiss", true)]
-    [InlineData(EnforcementLevel.Warning, true, true, BannerMode.UpdateWarning, "Remind Me Later", false)]
-    [InlineData(EnforcementLevel.HardMinimum, false, false, BannerMode.UpdateReady, "Later", false)]
-    public void A_version_policy_shows_its_banner(EnforcementLevel level, bool allowed, bool visible, BannerMode mode, string dismissText, bool back)
+    // (A fact over the cases: theory data naming ZalroNo.UI's enums can't be discovered where WPF is absent.)
+    public void A_version_policy_shows_its_banner()
+    {
+        ShowsPolicyBanner(EnforcementLevel.SoftMinimum, true, true, BannerMode.UpdateRequired, "Dismiss", true);
+        ShowsPolicyBanner(EnforcementLevel.Warning, true, true, BannerMode.UpdateWarning, "Remind Me Later", false);
+        ShowsPolicyBanner(EnforcementLevel.HardMinimum, false, false, BannerMode.UpdateReady, "Later", false);
+    }
+
+    private void ShowsPolicyBanner(EnforcementLevel level, bool allowed, bool visible, BannerMode mode, string dismissText, bool back)
     {
         using var banner = Banner();
         _policy.OnNext(Policy(level, allowed));
