@@ -231,7 +231,7 @@ public static class DesignCheckHeadlineValueProjection
     private static HeadlineParts BendingHeadline(BendingDesignResult result) => result.Regime switch
     {
         BendingRegime.AxialOnly => Of(result.N_Rd),
-        BendingRegime.UniaxialMx or BendingRegime.UniaxialMy => DominantMomentHeadline(result),
+        BendingRegime.UniaxialMx or BendingRegime.UniaxialMy or BendingRegime.PureBending or BendingRegime.Eccentric => DominantMomentHeadline(result),
         BendingRegime.Biaxial => ResultantMomentHeadline(result.Mx_Rd.Value, result.My_Rd.Value),
     };
 

@@ -1,0 +1,39 @@
+using System.Reactive;
+using System.Reactive.Linq;
+using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.Core.Validation;
+using ZalroNo.Section.Core.Services.Design;
+using ZalroNo.Section.Core.ViewModels.Reinforcement;
+
+namespace ZalroNo.Section.Core.ViewModels.Tests;
+
+public sealed class ReinforcementTests
+{
+    internal static ReinforcementViewModel Page(Pages pages) => new(pages.Screen, pages.Store,
+        pages.Get<ICoverAdequacyService>(), pages.Get<IReinforcementValidityProvider>(),
+        pages.Get<ICoordinateConventionSource>(), pages.Get<IDesignCheckRunProvider>(),
+        pages.Get<IDialogHostService>(), pages.Get<IAppSettingsService>());
+
+    [Fact]
+    public void ABarGoesInTheCornerAndARowOfThreeAboveIt()
+    {
+        using var pages = new Pages();
+        var page = Page(pages);
+        pages.Settle();
+
+        pages.Run(page.BarsGrid.AddBarCommand, Unit.Default);
+        // The new project's 300 × 500 rectangle holds no bars: the first 16 mm bar sits in the
+        // bottom-left corner, as far from both faces.
+        var corner = Assert.Single(pages.Store.CurrentState.Reinforcement.Bars);
+        Assert.Equal(16, corner.Diameter);
+        Assert.Equal(corner.X, corner.Y);
+
+        pages.Run(page.RowsGrid.AddRowCommand, Unit.Default);
+        // The row's first try (the corner bar's height) is taken, so it goes one step up:
+        // φ + 20 = 36 mm higher. Its three bars span the width at the same cover from each face,
+        // the third in the middle (x = 150).
+        var row = pages.Store.CurrentState.Reinforcement.Bars.Skip(1).ToList();
+        Assert.All(row, b => Assert.Equal(corner.Y + 36, b.Y, 6));
+        Assert.Equal([corner.X, 150, 300 - corner.X], row.Select(b => b.X).Order().ToArray());
+    }
+}

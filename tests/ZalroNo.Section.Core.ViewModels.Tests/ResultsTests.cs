@@ -1,0 +1,59 @@
+using System.Collections.Immutable;
+using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.Core.Services.Design;
+using ZalroNo.Section.Core.Services.FixLevers;
+using ZalroNo.Section.Core.Services.Navigation;
+using ZalroNo.Section.Core.State;
+using ZalroNo.Section.Core.ViewModels.Results;
+using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DomainObjects.LoadCases;
+using ZalroNo.Telemetry;
+
+namespace ZalroNo.Section.Core.ViewModels.Tests;
+
+public sealed class ResultsTests
+{
+    /// <summary>
+    /// 300 × 500 mm of C30/37 with three 16 mm bars 50 mm above the bottom face and three 50 mm below the top, one
+    /// ULS design force (M_x = 80 kNm, V_y = 50 kN) and one SLS characteristic (M_x = 20 kNm).
+    /// </summary>
+    internal static ApplicationState RectangularReinforced()
+    {
+        var state = ApplicationState.CreateDefault();
+        ImmutableList<ReinforcementBarState> bars =
+        [
+            ReinforcementBarState.Create(60, 50, 16), ReinforcementBarState.Create(150, 50, 16), ReinforcementBarState.Create(240, 50, 16),
+            ReinforcementBarState.Create(60, 450, 16), ReinforcementBarState.Create(150, 450, 16), ReinforcementBarState.Create(240, 450, 16),
+        ];
+        return state.WithGeometry(RectangularGeometryState.Create(300, 500)) with
+        {
+            Reinforcement = state.Reinforcement with { Bars = bars },
+            LoadCombinations = state.LoadCombinations with
+            {
+                Items =
+                [
+                    LoadCombinationState.Create("ULS design force", LimitState.ULS) with { Mx_kNm = 80, Vy_kN = 50 },
+                    LoadCombinationState.Create("SLS characteristic design force", LimitState.SLS_Characteristic) with { Mx_kNm = 20 },
+                ],
+            },
+        };
+    }
+
+    [Fact(Skip = "Open (issue 14): 002's DesignCheckCatalog.Identity has no identity for most of the results page's default rows.")]
+    public void TheResultsPageListsTheChecksWithTheirVerdicts()
+    {
+        using var pages = new Pages();
+        pages.Store.LoadState(RectangularReinforced(), new SessionOrigin.NewProject());
+        var page = new ResultsViewModel(pages.Screen, pages.Store, pages.Get<IDesignCheckRunProvider>(),
+            pages.Get<IDesignCheckService>(), pages.Get<IStrutAngleProposer>(), pages.Get<IFixLeverService>(),
+            pages.Get<ICoordinateConventionSource>(), pages.Get<INavigationService>(), pages.Get<IAppSettingsService>(),
+            pages.Get<ITelemetryService>(), pages.Get<IChart3DSettingsService>(), pages.Get<ILoadCaseSelectionService>());
+
+        pages.Until(() => page.AllChecks.Any(r => r.CheckType == DesignCheckType.UlsBending && r.Status != DesignCheckStatus.NotCalculated));
+        // M_Rd of the three bottom bars ≈ 112 kNm (A_s·f_yd = 603·435 = 262 kN, x = 55 mm) against 80 kNm; the
+        // 50 kN shear is far under V_Rd,c of the 300 × 450 mm web.
+        var bending = Assert.Single(page.AllChecks, r => r.CheckType == DesignCheckType.UlsBending);
+        Assert.Equal((DesignCheckStatus.Pass, "ULS design force"), (bending.Status, bending.GoverningLoadCaseName));
+        Assert.Contains(page.AllChecks, r => r.CheckType == DesignCheckType.UlsShear && r.Status == DesignCheckStatus.Pass);
+    }
+}

@@ -1,0 +1,37 @@
+using System.Reactive;
+using Microsoft.Extensions.DependencyInjection;
+using ZalroNo.Desktop.Notifications;
+using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.Core.Services.Design;
+using ZalroNo.Section.Materials.Services;
+
+namespace ZalroNo.Section.Core.ViewModels.Tests;
+
+public sealed class ShearLinkTests
+{
+    [Fact]
+    public void LinksAreSwitchedOnAndGiveTheirAreaPerLength()
+    {
+        using var pages = new Pages();
+        var page = new ShearReinforcementViewModel(pages.Screen, pages.Store,
+            pages.Get<ICoverAdequacyService>(), pages.Get<SteelGradeService>(), pages.Get<ReinforcementGradeCatalog>(),
+            pages.Get<IDesignCheckRunProvider>(), pages.Get<ICoordinateConventionSource>(),
+            pages.Get<IConcreteSectionProvider>(), pages.Get<IToastService>(),
+            feedbackLauncher: pages.Get<FeedbackLauncher>());
+
+        pages.Settle();
+        pages.Run(page.EnableStirrupsCommand, Unit.Default);
+        page.Diameter = 10;
+        page.Spacing = 200;
+        // The section's properties are worked out off the UI thread.
+        pages.Until(() => page.AswPerS != "--");
+
+        var links = pages.Store.CurrentState.Stirrups;
+        Assert.True(links.IsEnabled);
+        Assert.Equal((10d, 200d), (links.Diameter, links.Spacing));
+        // Two legs of 10 mm every 200 mm: 2·π·10²/4 / 200 = 0.785 mm²/mm. The minimum (EC2 (9.5N)) on the
+        // new project's 300 mm wide C30/37 web with B500 links: 0.08·√30/500·300 = 0.263 mm²/mm.
+        Assert.Equal(2, page.LegCount);
+        Assert.Equal(("0.785", "0.263"), (page.AswPerS, page.AswMinPerS));
+    }
+}
