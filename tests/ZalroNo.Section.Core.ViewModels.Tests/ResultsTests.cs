@@ -39,7 +39,7 @@ public sealed class ResultsTests
         };
     }
 
-    [Fact(Skip = "Open (issue 14): 002's DesignCheckCatalog.Identity has no identity for most of the results page's default rows.")]
+    [Fact(Skip = "Open (issue 14): a card is built per DesignCheckCategory value and FinalStagesExceeding (added for a member-engine filter) has no heading.")]
     public void TheResultsPageListsTheChecksWithTheirVerdicts()
     {
         using var pages = new Pages();

@@ -119,6 +119,21 @@ public static class DesignCheckCatalog
     DesignCheckType.FireColumn =>
       new(DesignCheckCategory.ULS, "Fire resistance, column", "EN 1992-1-2 Tables 5.2a, 5.2b, Annex C"),
     DesignCheckType.FireWall => new(DesignCheckCategory.ULS, "Fire resistance, wall", "EN 1992-1-2 Table 5.4"),
+
+    // The results page's default rows.
+    DesignCheckType.BondAnchorage => new(DesignCheckCategory.Detailing, "Bond and anchorage", "8.4"),
+    DesignCheckType.ShearSection => new(DesignCheckCategory.ULS, "Shear, section", "6.2.2"),
+    DesignCheckType.BeamShear => new(DesignCheckCategory.ULS, "Shear, beam", "6.2.3"),
+    DesignCheckType.ShearInteraction => new(DesignCheckCategory.ULS, "Shear interaction", "6.2.3(7)"),
+    DesignCheckType.SlabVEdPunchingShear => new(DesignCheckCategory.ULS, "Punching shear", "6.4.3"),
+    DesignCheckType.SlabPunchingShearSet => new(DesignCheckCategory.ULS, "Punching shear reinforcement", "6.4.5"),
+    DesignCheckType.TransverseReinforcement => new(DesignCheckCategory.Detailing, "Transverse reinforcement", "9.3.1.1(2)"),
+    DesignCheckType.SlabReinforcementDesign => new(DesignCheckCategory.Detailing, "Slab reinforcement", "9.3.1"),
+    DesignCheckType.CrackWidthForSlabs => new(DesignCheckCategory.SLS, "Crack width, slab", "7.3.4"),
+    DesignCheckType.CrackWidthAtSetOfBars => new(DesignCheckCategory.SLS, "Crack width at a set of bars", "7.3.4"),
+    DesignCheckType.BeamDeflection => new(DesignCheckCategory.SLS, "Deflection, beam", "7.4"),
+    DesignCheckType.SlabDeflection => new(DesignCheckCategory.SLS, "Deflection, slab", "7.4"),
+    DesignCheckType.MaximumLongitudinalF => new(DesignCheckCategory.Detailing, "Maximum longitudinal reinforcement", "9.2.1.1(3)"),
   };
 
   /// <summary>The restrained-member crack width computed by the CIRIA C766 route, presented under
