@@ -10,7 +10,7 @@ namespace ZalroNo.Section.Core.ViewModels.Tests;
 
 public sealed class DesignTests
 {
-    [Fact(Skip = "Open (issue 14): DesignCheckHeadlineValueProjection.Parts has no arm for a check type the engine's rows carry.")]
+    [Fact]
     public void AProposalIsFoundAcceptedAndItsApplyUndone()
     {
         using var pages = new Pages();

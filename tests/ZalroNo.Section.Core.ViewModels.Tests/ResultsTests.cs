@@ -39,7 +39,7 @@ public sealed class ResultsTests
         };
     }
 
-    [Fact(Skip = "Open (issue 14): a card is built per DesignCheckCategory value and FinalStagesExceeding (added for a member-engine filter) has no heading.")]
+    [Fact]
     public void TheResultsPageListsTheChecksWithTheirVerdicts()
     {
         using var pages = new Pages();

@@ -25,7 +25,7 @@ public class PageTests
     [InlineData(typeof(ShearReinforcementViewModel))]
     [InlineData(typeof(PrestressingViewModel))]
     [InlineData(typeof(ForcesViewModel))]
-    [InlineData(typeof(ResultsViewModel), Skip = "002's DesignCheckCatalog.Identity has no arm for DesignCheckType.SlabVEdPunchingShear")]
+    [InlineData(typeof(ResultsViewModel))]
     [InlineData(typeof(DesignViewModel))]
     [InlineData(typeof(ReportViewModel))]
     public void ThePageIsBuiltOnTheScreenItIsHanded(Type page)

@@ -185,7 +185,8 @@ public static class DemandLimitProjection
             or DesignCheckStatus.Fail
             or DesignCheckStatus.MinSpacing
             or DesignCheckStatus.MaxSpacing
-            or DesignCheckStatus.NotCalculated => false,
+            or DesignCheckStatus.NotCalculated
+            or DesignCheckStatus.NotApplicable or DesignCheckStatus.NotRequired or DesignCheckStatus.NotImplemented => false,
         };
 
         // A missing popup, an expression that isn't named, or one not displayed as a ratio yields

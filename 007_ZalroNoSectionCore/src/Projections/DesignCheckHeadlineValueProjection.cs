@@ -75,13 +75,13 @@ public static class DesignCheckHeadlineValueProjection
                 _ => throw new NotSupportedException(
                     $"Unhandled bending result '{popup.GetType().Name}' for {nameof(DesignCheckType.UlsBending)}.")
             },
-            DesignCheckType.UlsShearVRdMaxChecked => ((ShearDesignResult)popup).Capacity.ReportedResistance is { } resistance
+            DesignCheckType.UlsShearVRdMaxChecked or DesignCheckType.UlsShear => ((ShearDesignResult)popup).Capacity.ReportedResistance is { } resistance
                 ? Of(resistance)
                 : null,
-            DesignCheckType.UlsTorsionVRdMaxChecked => Of(((TorsionDesignResult)popup).Capacity.T_Rdmax),
+            DesignCheckType.UlsTorsionVRdMaxChecked or DesignCheckType.UlsTorsion => Of(((TorsionDesignResult)popup).Capacity.T_Rdmax),
             DesignCheckType.UlsTorsionPlasticChecked => null,
-            DesignCheckType.SlsConcreteStressChecked => ConcreteStressHeadline((SlsConcreteStressResult)popup),
-            DesignCheckType.SlsConcreteStressLongitudinalChecked => ConcreteStressHeadline((SlsConcreteStressResult)popup),
+            DesignCheckType.SlsConcreteStressChecked or DesignCheckType.SlsConcreteStress => ConcreteStressHeadline((SlsConcreteStressResult)popup),
+            DesignCheckType.SlsConcreteStressLongitudinalChecked or DesignCheckType.SlsConcreteStressQuasiPermanent => ConcreteStressHeadline((SlsConcreteStressResult)popup),
             DesignCheckType.SlsSteelStress => popup switch
             {
                 SlsSteelStressResult steel => StressHeadline(symbol: "σ_s", label: "peak steel tensile stress", steel.MaxTension),
@@ -105,11 +105,11 @@ public static class DesignCheckHeadlineValueProjection
             DesignCheckType.UlsFatigue => null,
             DesignCheckType.UlsSkinReinforcement => null,
             DesignCheckType.SlsSkinReinforcement => null,
-            DesignCheckType.PrestressingTendonStressJacking => StressHeadline("σ_p0", "tendon stress at jacking", ((TendonStressLimitResult)popup).AppliedStress),
-            DesignCheckType.PrestressingTendonStressTransfer => StressHeadline("σ_pm0", "initial tendon stress", ((TendonStressLimitResult)popup).AppliedStress),
-            DesignCheckType.PrestressingConcreteStressTransfer => StressHeadline("σ_c", "peak concrete stress at transfer", ((TransferConcreteStressResult)popup).MaxCompression),
-            DesignCheckType.SlsTendonStress => StressHeadline("σ_p", "peak tendon stress", ((SlsSteelStressResult)popup).MaxTension),
-            DesignCheckType.SlsDecompression => StressHeadline("σ_c,crit", "critical concrete stress", ((DecompressionResult)popup).CriticalConcreteStress),
+            DesignCheckType.PrestressingTendonStressJacking or DesignCheckType.PrestressJacking => StressHeadline("σ_p0", "tendon stress at jacking", ((TendonStressLimitResult)popup).AppliedStress),
+            DesignCheckType.PrestressingTendonStressTransfer or DesignCheckType.PrestressInitialForce => StressHeadline("σ_pm0", "initial tendon stress", ((TendonStressLimitResult)popup).AppliedStress),
+            DesignCheckType.PrestressingConcreteStressTransfer or DesignCheckType.PrestressTransferConcrete => StressHeadline("σ_c", "peak concrete stress at transfer", ((TransferConcreteStressResult)popup).MaxCompression),
+            DesignCheckType.SlsTendonStress or DesignCheckType.SlsPrestressTendonStress => StressHeadline("σ_p", "peak tendon stress", ((SlsSteelStressResult)popup).MaxTension),
+            DesignCheckType.SlsDecompression or DesignCheckType.PrestressDecompression => StressHeadline("σ_c,crit", "critical concrete stress", ((DecompressionResult)popup).CriticalConcreteStress),
             DesignCheckType.SlsGroupedTendonDecompression => null,
             DesignCheckType.SlsMinReinforcementCrackControl => popup is SlsMinReinforcementCrackControlResult { CreditsBondedTendons: true, Utilization.Numerator: StepExpr numerator }
                 ? OfStep(numerator) // the ratio's numerator when bonded tendons are credited
@@ -133,28 +133,29 @@ public static class DesignCheckHeadlineValueProjection
                 _ => throw new NotSupportedException(
                     $"Unhandled chord result '{popup.GetType().Name}' for {nameof(DesignCheckType.UlsLongitudinalChordAdequacy)}.")
             },
-            DesignCheckType.UlsStonWebShear => Of(((HollowCoreWebShearResult)popup).V_Rd),
-            DesignCheckType.UlsVecWebShear => Of(((HollowCoreWebShearResult)popup).V_Rd),
-            DesignCheckType.UlsBridgedCorewebShear => Of(((HollowCoreToppedWebShearResult)popup).Tau_Rd),
-            DesignCheckType.UlsBridgedWebBursting => Of(((HollowCoreSpallingResult)popup).Sigma_sp),
+            DesignCheckType.UlsStonWebShear or DesignCheckType.HollowCoreWebShear => Of(((HollowCoreWebShearResult)popup).V_Rd),
+            DesignCheckType.UlsVecWebShear or DesignCheckType.FireShearAtSupport => Of(((HollowCoreWebShearResult)popup).V_Rd),
+            DesignCheckType.UlsBridgedCorewebShear or DesignCheckType.HollowCoreToppingShearTension => Of(((HollowCoreToppedWebShearResult)popup).Tau_Rd),
+            DesignCheckType.UlsBridgedWebBursting or DesignCheckType.HollowCoreSpallingAtRelease => Of(((HollowCoreSpallingResult)popup).Sigma_sp),
             DesignCheckType.UlsBridgedSpalling => null,
-            DesignCheckType.UlsWebFlangeShearChecked => Of(((WebFlangeShearResult)popup).Resistance),
+            DesignCheckType.UlsWebFlangeShearChecked or DesignCheckType.UlsWebFlangeShear => Of(((WebFlangeShearResult)popup).Resistance),
             DesignCheckType.SlsStressLimitationCombination => null,
-            DesignCheckType.UlsTorsionBrittle => ((BrittleFailureResult)popup).ReducedResistance is { } reduced
+            DesignCheckType.UlsTorsionBrittle or DesignCheckType.PrestressBrittleFailure => ((BrittleFailureResult)popup).ReducedResistance is { } reduced
                 ? new HeadlineParts(reduced.ToSymbol(), reduced.Result)
                 : null,
-            DesignCheckType.UlsWeakInteraction => Of(((InterfaceShearResult)popup).Resistance),
-            DesignCheckType.FireThickness => ((HollowCoreFireThicknessResult)popup).T_e is { } t_e
+            DesignCheckType.UlsWeakInteraction or DesignCheckType.UlsInterfaceShear => Of(((InterfaceShearResult)popup).Resistance),
+            DesignCheckType.FireThickness or DesignCheckType.FireSlabThickness => ((HollowCoreFireThicknessResult)popup).T_e is { } t_e
                 ? Of(t_e)
                 : null,
             DesignCheckType.FireAxisDistance1h or DesignCheckType.FireAxisDistance90min or DesignCheckType.FireAxisDistance60min or DesignCheckType.FireAxisDistance30min or DesignCheckType.FireAxisDistance
+                or DesignCheckType.FireStrandAxisDistance or DesignCheckType.FireBeamAxisDistance or DesignCheckType.FireColumn or DesignCheckType.FireWall
                 => Of(((FireAxisDistanceResult)popup).A_req),
             DesignCheckType.FireSlab => null,
-            DesignCheckType.UlsCoreWebDemand => Of(((HollowCoreWebShearResult)popup).V_Rd),
-            DesignCheckType.SlsCrackedState => ((CrackedStateResult)popup).TensileStress is { } sigma && sigma.Evaluate() > 0
+            DesignCheckType.UlsCoreWebDemand or DesignCheckType.HollowCoreFilledCores => Of(((HollowCoreWebShearResult)popup).V_Rd),
+            DesignCheckType.SlsCrackedState or DesignCheckType.MemberCrackedState => ((CrackedStateResult)popup).TensileStress is { } sigma && sigma.Evaluate() > 0
                 ? new HeadlineParts(sigma.ToSymbol(), sigma.Result)
                 : null,
-            DesignCheckType.SlsTopFibreTension => Signed(((TopFibreTensionResult)popup).TensileStress),
+            DesignCheckType.SlsTopFibreTension or DesignCheckType.MemberTopFibreTension => Signed(((TopFibreTensionResult)popup).TensileStress),
             DesignCheckType.MemberEndAnchorage => popup switch
             {
                 BeamEndAnchorageResult { RequiredBars.Value.SquareMillimeters: > 0 } anchorage => Of(anchorage.RequiredBars),
@@ -174,6 +175,12 @@ public static class DesignCheckHeadlineValueProjection
             DesignCheckType.UlsFlangeShearReview => null,
             DesignCheckType.SlsLongitudinalStress or DesignCheckType.SlsTransverseStress or DesignCheckType.SlsMeanCompression
                 or DesignCheckType.SlsPanelStress or DesignCheckType.SlsShearStress => null,
+            DesignCheckType.UlsShearTorsionInteraction or DesignCheckType.UlsTorsionLinks or DesignCheckType.FireSolidSlabThickness
+                or DesignCheckType.DetailingReinforcement or DesignCheckType.DetailingBarSpacing or DesignCheckType.DetailingCover or DesignCheckType.DetailingStirrups
+                or DesignCheckType.DetailingSlabMaxSpacing or DesignCheckType.DetailingTendonSpacing or DesignCheckType.DetailingLinkMandrel
+                or DesignCheckType.MemberBearingLength or DesignCheckType.LedgeTie or DesignCheckType.LedgeHangers or DesignCheckType.LedgeNode or DesignCheckType.LedgeNibLinks
+                or DesignCheckType.LedgeSlabBearing or DesignCheckType.BeamSplittingAtRelease or DesignCheckType.BeamBurstingAtRelease or DesignCheckType.BeamSpallingAtRelease
+                or DesignCheckType.BeamLateralStability or DesignCheckType.LinksNearASupport or DesignCheckType.MemberSag or DesignCheckType.MemberMovementAfterFinishes => null,
         };
 
     /// <summary>

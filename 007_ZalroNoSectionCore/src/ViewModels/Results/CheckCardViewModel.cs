@@ -145,6 +145,7 @@ public sealed partial class CheckCardViewModel : ReactiveObject, IDisposable
         DesignCheckCategory.Prestress => "Prestress",
         DesignCheckCategory.Detailing => "Detailing",
         DesignCheckCategory.CiriaC766 => "CIRIA C766",
+        DesignCheckCategory.FinalStagesExceeding => "Final stages exceeding",
     };
 
     /// <summary>
