@@ -79,7 +79,7 @@ public abstract record Absence
 		{
 			DesignCheckStatus.Pass or DesignCheckStatus.Fail => null,
 			DesignCheckStatus.NotRun or DesignCheckStatus.NotRun => new Absence.NotRun(),
-			DesignCheckStatus.NotCalculated => new Absence.NotComputed(),
+			DesignCheckStatus.NotCalculated or DesignCheckStatus.NotImplemented => new Absence.NotComputed(),
 			DesignCheckStatus.NotRequired => new Absence.DoesNotApply(),
 			DesignCheckStatus.NotApplicable => check.NotRun switch
 			{

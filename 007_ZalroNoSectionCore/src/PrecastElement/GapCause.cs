@@ -34,10 +34,12 @@ public abstract record GapCause
 		{
 			DesignCheckStatus.Pass or
 			DesignCheckStatus.Fail or
-			DesignCheckStatus.NotApplicable => new NoneGiven(),
+			DesignCheckStatus.NotApplicable or
+			DesignCheckStatus.NotRequired => new NoneGiven(),
 			DesignCheckStatus.NotChecked or
 			DesignCheckStatus.NotChecked or
 			DesignCheckStatus.NotChecked or
+			DesignCheckStatus.NotImplemented or
 			DesignCheckStatus.Fail =>
 				check.Disclosure?.Caveat is "No bending resistance could be resolved for the fire combination." ? new NoFireBendingResistance()
 				: check.Disclosure?.Caveat is { Length: > 0 } caveat ? new Stated(caveat)

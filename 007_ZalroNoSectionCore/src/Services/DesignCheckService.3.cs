@@ -114,7 +114,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 ? []
                 : [.. PopupBuilder.Build(result.Popup, "Utilisation ratio"),
                    .. CrackWidthLimitBesideDecompression(basis)],
-            DesignCheckType.MinimumReinforcementCrackControl => result.Popup is SlsMinReinforcementCrackControlResult minimum
+            DesignCheckType.MinimumReinforcementCrackControl or DesignCheckType.SlsMinReinforcementCrackControl => result.Popup is SlsMinReinforcementCrackControlResult minimum
                 ? PopupBuilder.Build(minimum, "Utilisation ratio", offChain: [minimum.As_min.Expr])
                 : [],
             DesignCheckType.PrestressBrittleFailure => result.Popup switch
@@ -145,7 +145,16 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 or DesignCheckType.AnchorageLength or DesignCheckType.PrestressFlangeGeometry
                 => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
             DesignCheckType.ShearAsLimitSlabMode => [],
-            DesignCheckType.ReinforcedWebFlangeShear => result.Popup switch
+            DesignCheckType.DetailingReinforcement or DesignCheckType.DetailingBarSpacing or DesignCheckType.DetailingCover or DesignCheckType.DetailingStirrups
+                or DesignCheckType.DetailingSlabMaxSpacing or DesignCheckType.DetailingTendonSpacing or DesignCheckType.DetailingLinkMandrel
+                or DesignCheckType.PrestressJacking or DesignCheckType.PrestressInitialForce or DesignCheckType.SlsPrestressTendonStress or DesignCheckType.PrestressDecompression
+                or DesignCheckType.SlsRestraintCrackWidth or DesignCheckType.SlsSkinReinforcement
+                or DesignCheckType.HollowCoreWebShear or DesignCheckType.HollowCoreToppingShearTension or DesignCheckType.HollowCoreSpallingAtRelease or DesignCheckType.HollowCoreFilledCores
+                or DesignCheckType.FireShearAtSupport or DesignCheckType.FireSolidSlabThickness
+                or DesignCheckType.MemberCrackedState or DesignCheckType.MemberEndAnchorage or DesignCheckType.MemberTopFibreTension or DesignCheckType.MemberSag or DesignCheckType.MemberMovementAfterFinishes
+                or DesignCheckType.LedgeHangers or DesignCheckType.LedgeNode or DesignCheckType.LedgeNibLinks or DesignCheckType.LedgeSlabBearing or DesignCheckType.LinksNearASupport
+                or DesignCheckType.BeamSplittingAtRelease or DesignCheckType.BeamBurstingAtRelease or DesignCheckType.BeamSpallingAtRelease => [],
+            DesignCheckType.ReinforcedWebFlangeShear or DesignCheckType.UlsWebFlangeShear => result.Popup switch
             {
                 ReinforcedWebFlangeShearResult rwf
                     => PopupBuilder.Build(rwf, "Utilisation ratio", offChain: [rwf.ExemptionLimit.Expr], leading: [rwf.ExemptionLimit.Expr]),
@@ -153,13 +162,14 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 null => [],
             },
             DesignCheckType.BondReductions => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
-            DesignCheckType.HollowCoreFireThickness => result.Popup is HollowCoreFireThicknessResult hollowCore
+            DesignCheckType.HollowCoreFireThickness or DesignCheckType.FireSlabThickness => result.Popup is HollowCoreFireThicknessResult hollowCore
                 ? PopupBuilder.Build(hollowCore, "Utilisation ratio",
                                      offChain: [.. hollowCore.LimitChecks.Select(l => l.Limit)])
                 : [],
             DesignCheckType.FireMechanicalBasicRule or DesignCheckType.FireMechanicalConservativeRule
                 or DesignCheckType.FireThermalBasicRule or DesignCheckType.FireThermalShearBase
                 or DesignCheckType.FireThermalShearWithLinks
+                or DesignCheckType.FireStrandAxisDistance or DesignCheckType.FireAxisDistance or DesignCheckType.FireBeamAxisDistance or DesignCheckType.FireColumn or DesignCheckType.FireWall
                 => result.Popup is FireAxisDistanceResult fire
                     ? PopupBuilder.Build(fire, "Utilisation ratio",
                                          offChain: [.. fire.LimitChecks.SelectMany(l => new Expr[] { l.Subject, l.Limit })])
@@ -172,7 +182,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 ? []
                 : PopupBuilder.Build(result.Popup, "Tensile stress over tensile strength"),
             DesignCheckType.ChordAdequacy => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
-            DesignCheckType.MemberLedgeTie => result.Popup is LedgeTieResult tie
+            DesignCheckType.MemberLedgeTie or DesignCheckType.LedgeTie => result.Popup is LedgeTieResult tie
                 ? PopupBuilder.Build(tie, "Utilisation ratio", offChain: [tie.StrutInclination])
                 : [],
             DesignCheckType.MemberGravityBearing

@@ -198,7 +198,7 @@ public partial class DesignCheckDetailsView : ReactiveUserControl<DesignCheckRow
                         DesignCheckStatus.Fail => BadgeStatus.Fail,
                         DesignCheckStatus.Warning or DesignCheckStatus.Caveat => BadgeStatus.Warning,
                         DesignCheckStatus.NotRun => BadgeStatus.NotRun,
-                        DesignCheckStatus.Accepted or DesignCheckStatus.NotApplicable => BadgeStatus.Neutral,
+                        DesignCheckStatus.Accepted or DesignCheckStatus.NotApplicable or DesignCheckStatus.NotRequired => BadgeStatus.Neutral,
                     })
                 .DisposeWith(d);
 
