@@ -78,7 +78,7 @@ public abstract record Absence
 		return check.Status switch
 		{
 			DesignCheckStatus.Pass or DesignCheckStatus.Fail => null,
-			DesignCheckStatus.NotRun or DesignCheckStatus.NotRun => new Absence.NotRun(),
+			DesignCheckStatus.NotRun => new Absence.NotRun(),
 			DesignCheckStatus.NotCalculated or DesignCheckStatus.NotImplemented => new Absence.NotComputed(),
 			DesignCheckStatus.NotRequired => new Absence.DoesNotApply(),
 			DesignCheckStatus.NotApplicable => check.NotRun switch

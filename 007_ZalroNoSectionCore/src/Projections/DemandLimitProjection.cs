@@ -182,7 +182,6 @@ public static class DemandLimitProjection
             DesignCheckStatus.Pass
             or DesignCheckStatus.Warning => true,
             DesignCheckStatus.Fail
-            or DesignCheckStatus.Fail
             or DesignCheckStatus.MinSpacing
             or DesignCheckStatus.MaxSpacing
             or DesignCheckStatus.NotCalculated

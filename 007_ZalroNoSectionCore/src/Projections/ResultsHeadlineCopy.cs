@@ -53,7 +53,7 @@ public static class ResultsHeadlineCopy
         DesignCheckStatus.Pass => checkName + " passes at " + Expr.FormatPercentText(utilization),
         DesignCheckStatus.Fail => checkName + " fails at " + Expr.FormatPercentText(utilization),
         DesignCheckStatus.NotActivated or DesignCheckStatus.NotCalculated or DesignCheckStatus.NotApplicable
-            or DesignCheckStatus.NotYetVerified or DesignCheckStatus.NotCalculated =>
+            or DesignCheckStatus.NotYetVerified =>
             throw new ArgumentOutOfRangeException(nameof(status), status,
                 "Only a measured check has a verdict and an η.")
     };

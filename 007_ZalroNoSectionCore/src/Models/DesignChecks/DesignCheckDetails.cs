@@ -48,7 +48,7 @@ public sealed record DesignCheckDetails(DesignCheckType CheckType, string Displa
     /// are excluded here and have their own flags below.
     /// </summary>
     public bool IsNotApplicable =>
-        Status is DesignCheckStatus.NotApplicable or DesignCheckStatus.NotApplicable;
+        Status is DesignCheckStatus.NotApplicable;
     public bool IsNotImplemented => Status is DesignCheckStatus.NotImplemented;
 
     public bool IsNotCalculated => Status is DesignCheckStatus.NotCalculated;

@@ -108,7 +108,7 @@ public static class MemberDiagrams
         return equation.LimitState() switch
         {
             LimitState.SLS_Characteristic or LimitState.SLS_Frequent or LimitState.SLS_QuasiPermanent => true,
-            LimitState.ULS or LimitState.ACC or LimitState.ACC => false,
+            LimitState.ULS or LimitState.ACC => false,
         };
     }
 

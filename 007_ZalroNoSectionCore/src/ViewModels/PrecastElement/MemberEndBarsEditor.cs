@@ -97,7 +97,7 @@ public sealed class MemberEndBarsEditor : ReactiveObject, IDisposable
     /// The distinctness keeps a change that maps onto the current end's bars from rewriting the member.
     /// </remarks>
     internal IObservable<PrecastEndBars> Edited => _pages.Store.StateChanges
-        .Where(change => change.Cause is EditCause.UserEdit or EditCause.UserEdit or EditCause.UserEdit)
+        .Where(change => change.Cause is EditCause.UserEdit)
         .Select(change => EndBarsOf(change.State.Reinforcement, change.State.Steel))
         .Merge(_anchorageEdits.Select(_ => EndBarsOf(_pages.Store.CurrentState.Reinforcement, _pages.Store.CurrentState.Steel)))
         .DistinctUntilChanged();
