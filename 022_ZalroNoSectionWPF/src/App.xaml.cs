@@ -215,6 +215,7 @@ public partial class App : Application
                 _ = services.AddTransient<IViewFor<ForcesViewModel>, ForcesView>();
                 _ = services.AddTransient<IViewFor<ResultsViewModel>, ResultsView>();
                 _ = services.AddTransient<IViewFor<DesignViewModel>, DesignView>();
+                _ = services.AddTransient<IViewFor<ReportViewModel>, ReportView>();
                 _ = services.AddTransient<IViewFor<SettingsViewModel>, SettingsView>();
             })
             .ConfigureWpf(wpf => wpf.UseCurrentApplication<App>(this).UseWindow<MainWindow>())
