@@ -38,6 +38,13 @@ public sealed class VersionPolicyService : IDisposable
             Timeout = options.HttpTimeout
         };
 
+        // The last policy read is evaluated at once, so a check at start-up, before the first
+        // fetch, already sees it.
+        if (LoadCachedPolicy() is { } cached)
+        {
+            Publish(Evaluate(cached));
+        }
+
         _checkTimer = TimeProvider.System.CreateTimer(
             _ => _ = CheckPolicyAsync(),
             null,
@@ -51,7 +58,8 @@ public sealed class VersionPolicyService : IDisposable
     public IObservable<VersionPolicyEvaluation> PolicyEvaluation => _evaluations.AsObservable();
 
     /// <summary>
-    /// The latest evaluation, or an allowed one before any policy has been read.
+    /// The latest evaluation (from construction on, that of the policy last read, if one was kept),
+    /// or an allowed one when no policy has been read yet.
     /// </summary>
     public VersionPolicyEvaluation CurrentEvaluation => Volatile.Read(ref _currentEvaluation);
 
@@ -63,7 +71,11 @@ public sealed class VersionPolicyService : IDisposable
             return;
         }
 
-        var evaluation = Evaluate(policy);
+        Publish(Evaluate(policy));
+    }
+
+    private void Publish(VersionPolicyEvaluation evaluation)
+    {
         Volatile.Write(ref _currentEvaluation, evaluation);
         _evaluations.OnNext(evaluation);
     }

@@ -46,6 +46,7 @@ using ZalroNo.UI.Behaviors;
 using ZalroNo.UI.Charts.Theming;
 using ZalroNo.UI.Theming;
 using ZalroNo.Update;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using ReactiveMarbles.Extensions.Hosting.ReactiveUI;
@@ -64,6 +65,9 @@ namespace ZalroNo.Section.WPF;
 /// </summary>
 internal static class AppServices
 {
+    /// <summary>Configuration key of the version policy's address; unset, the vendor's.</summary>
+    internal const string VersionPolicyUrlKey = "Update:VersionPolicyUrl";
+
     internal static IServiceCollection AddSectionAppServices(this IServiceCollection services, bool smoke)
     {
         _ = services.AddSectionCoreServices(sp => sp.GetRequiredService<EditGate>());
@@ -94,7 +98,7 @@ internal static class AppServices
         _ = services.AddSingleton<IFileDialogService, FileDialogService>();
         _ = services.AddSingleton<IDocumentOpener, ShellDocumentOpener>();
         _ = services.AddSingleton(sp => new ReleaseNotesService(
-            SectionReleaseNotes.Options,
+            SectionReleaseNotes.From(sp.GetRequiredService<IConfiguration>()),
             sp.GetRequiredService<ILastSeenVersionProvider>()));
         _ = services.AddSingleton(sp => new StagedUpdateNotesCache(
             sp.GetRequiredService<UpdateService>(), sp.GetRequiredService<ReleaseNotesService>()));
@@ -108,7 +112,8 @@ internal static class AppServices
             new DialogHostService(() => (Application.Current.MainWindow as MainWindow)?.RootDialogHost,
                 sp.GetRequiredService<ReleaseNotesService>(), sp.GetRequiredService<IApplicationLifecycleService>(),
                 sp.GetRequiredService<LicenseDialogViewModel>, sp.GetRequiredService<LicenseRequestViewModel>,
-                sp.GetRequiredService<UpdateService>(), sp.GetRequiredService<UpdateOptions>()));
+                sp.GetRequiredService<UpdateService>(), sp.GetRequiredService<UpdateOptions>(),
+                sp.GetRequiredService<IConfiguration>()[FeedbackForm.EndpointKey]));
 
         // Crash reporting.
         _ = services.AddSingleton<ICrashLogService>(_ => new CrashLogService(
@@ -168,7 +173,8 @@ internal static class AppServices
         _ = services.AddSingleton(sp => new VersionPolicyService(
             new VersionPolicyOptions
             {
-                PolicyUrl   = "https://updates.example/section/version-policy.json",
+                PolicyUrl   = sp.GetRequiredService<IConfiguration>()[VersionPolicyUrlKey]
+                              ?? "https://updates.example/section/version-policy.json",
                 ProductName = "Section",
             },
             sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<VersionPolicyService>>(),

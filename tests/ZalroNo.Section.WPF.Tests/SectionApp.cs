@@ -4,6 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using ReactiveUI;
 using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.WPF.Services;
 
 namespace ZalroNo.Section.WPF.Tests;
 
@@ -23,17 +24,24 @@ public sealed class SectionApp : IDisposable
 
     static SectionApp() => Velopack.VelopackApp.Build().Run();
 
-    public SectionApp(params string[] commandLine)
+    public SectionApp(params string[] commandLine) : this(_ => { }, commandLine)
+    {
+    }
+
+    /// <param name="replace">Registers, after the program's own, what this test puts in their place.</param>
+    public SectionApp(Action<IServiceCollection> replace, params string[] commandLine)
     {
         RxApp.MainThreadScheduler = ImmediateScheduler.Instance;
         RxSchedulers.MainThreadScheduler = ImmediateScheduler.Instance;
-        // No seat backend unless a test names one: the shipped address is not this machine's.
+        // No outside host unless a test names one: the addresses the code names are not this machine's.
         Host = Microsoft.Extensions.Hosting.Host.CreateDefaultBuilder()
-            .ConfigureConfiguration(["--Licensing:SeatBackendUrl=", .. commandLine])
+            .ConfigureConfiguration(["--Licensing:SeatBackendUrl=", $"--{FeedbackForm.EndpointKey}=", $"--{SectionReleaseNotes.BaseUrlKey}=",
+                                     $"--{AppServices.VersionPolicyUrlKey}=", .. commandLine])
             .ConfigureServices(services =>
             {
                 services.AddSectionAppServices(smoke: false);
                 services.AddSingleton<IDialogHostService>(Dialogs);
+                replace(services);
             })
             .Build();
     }

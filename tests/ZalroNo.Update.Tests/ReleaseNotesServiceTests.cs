@@ -1,3 +1,5 @@
+using StaticFileHost;
+
 namespace ZalroNo.Update.Tests;
 
 public class ReleaseNotesServiceTests
@@ -8,7 +10,7 @@ public class ReleaseNotesServiceTests
     public async Task ReadsTheIndexAndNotesFromTheHostThenFromTheCacheOffline()
     {
         var options = new ReleaseNotesOptions { BlobBaseUrl = "", ProductName = "Notes" + Guid.NewGuid() };
-        using (var host = new LocalHost())
+        using (var host = new StaticFileServer())
         {
             File.WriteAllText(Path.Combine(host.Root, "releases.json"), """{ "releases": [ { "version": "1.1.0", "date": "2025-05-01", "title": "Solver" } ] }""");
             File.WriteAllText(Path.Combine(host.Root, "v1.1.0.md"), "---\ntitle: Solver\n---\r\n\n# Faster solver");

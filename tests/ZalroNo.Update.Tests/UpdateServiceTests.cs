@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Velopack;
 using Velopack.Locators;
 using ZalroNo.Telemetry;
+using StaticFileHost;
 
 namespace ZalroNo.Update.Tests;
 
@@ -34,7 +35,7 @@ public class UpdateServiceTests
     [Fact]
     public async Task FindsDownloadsAndStagesTheFeedsNewerReleaseWithItsNotes()
     {
-        using var feed = new LocalHost();
+        using var feed = new StaticFileServer();
         var package = Path.Combine(feed.Root, $"{AppId}-1.1.0-full.nupkg");
         using (var zip = ZipFile.Open(package, ZipArchiveMode.Create))
         using (var writer = new StreamWriter(zip.CreateEntry($"{AppId}.nuspec").Open()))

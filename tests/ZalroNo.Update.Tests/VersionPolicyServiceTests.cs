@@ -1,5 +1,6 @@
 using System.Reactive.Linq;
 using Microsoft.Extensions.Logging.Abstractions;
+using StaticFileHost;
 
 namespace ZalroNo.Update.Tests;
 
@@ -22,7 +23,7 @@ public class VersionPolicyServiceTests
         string level, string minimum, string? warning, int? graceHours,
         bool allowed, bool showWarning, string expectedLevel, string required, int? daysRemaining)
     {
-        using var host = new LocalHost();
+        using var host = new StaticFileServer();
         var grace = graceHours is { } h ? $"\"{DateTimeOffset.UtcNow.AddHours(h):O}\"" : "null";
         var warningJson = warning is null ? "null" : $"\"{warning}\"";
         File.WriteAllText(Path.Combine(host.Root, "version-policy.json"),
@@ -44,7 +45,7 @@ public class VersionPolicyServiceTests
     {
         var product = "Policy" + Guid.NewGuid();
         var options = new VersionPolicyOptions { ProductName = product, InitialDelay = TimeSpan.Zero, PolicyUrl = "" };
-        using (var host = new LocalHost())
+        using (var host = new StaticFileServer())
         {
             File.WriteAllText(Path.Combine(host.Root, "p.json"), """{ "minimumVersion": "2.0.0", "enforcementLevel": "HardMinimum" }""");
             using var online = new VersionPolicyService(options with { PolicyUrl = host.Url + "p.json" }, NullLogger<VersionPolicyService>.Instance, "1.0.0");

@@ -152,12 +152,17 @@ public static class LicensingServices
 				           serviceProvider.GetRequiredService<IConfiguration>()[EnforceKey],
 				           out var enforced)
 			           && enforced));
+		// Looked at as the services are registered, before this launch starts the trial or writes
+		// its settings: an install that holds neither shows no earlier use.
+		bool usedBefore = File.Exists(EncryptedFileTrialStore.PathFor(product))
+		                  || File.Exists(SettingsPersistenceService.SettingsFile);
 		services.AddSingleton(serviceProvider => new TrialSwitchAtLaunch(
 				activation: serviceProvider.GetRequiredService<ActivatingLicenseService>(),
 				granted: serviceProvider.GetRequiredService<GrantedFeatures>(),
 				machine: serviceProvider.GetRequiredService<IMachineFingerprint>(),
-				installFirstUsedUtc: () =>
-					InstallFirstUsedUtc(serviceProvider.GetRequiredService<LocalTrialLicenseService>()),
+				installFirstUsedUtc: () => usedBefore
+					? InstallFirstUsedUtc(serviceProvider.GetRequiredService<LocalTrialLicenseService>())
+					: null,
 				enforcement: serviceProvider.GetRequiredService<LicensingEnforcement>()));
 		services.AddSingleton<IEditPermission>(serviceProvider =>
 			new LicenseEditPermission(
@@ -183,11 +188,7 @@ public static class LicensingServices
 	public static void StartTrialOnUserInput(this IServiceProvider services)
 	{
 		var trial = services.GetRequiredService<LocalTrialLicenseService>();
-		trial.StartOrResumeTrialAsync();
-
-		services.GetRequiredService<TrialLengthAtLaunch>().SettleAsync(CancellationToken.None);
-
-		services.GetRequiredService<TrialSwitchAtLaunch>().DecideAsync(CancellationToken.None);
+		_ = services.StartTrial();
 
 		// Class handlers cover every UIElement in every window, and handledEventsToo counts
 		// presses a control already handled. Each call adds another handler, so calling this twice
@@ -196,6 +197,19 @@ public static class LicensingServices
 			new MouseButtonEventHandler((_, _) => trial.RecordInteraction()), handledEventsToo: true);
 		EventManager.RegisterClassHandler(typeof(UIElement), Keyboard.PreviewKeyDownEvent,
 			new KeyEventHandler((_, _) => trial.RecordInteraction()), handledEventsToo: true);
+	}
+
+	/// <summary>
+	/// Starts or resumes the trial, then settles its length and the trial switch; done when both
+	/// are.
+	/// </summary>
+	internal static Task StartTrial(this IServiceProvider services)
+	{
+		services.GetRequiredService<LocalTrialLicenseService>().StartOrResumeTrialAsync();
+
+		return Task.WhenAll(
+			services.GetRequiredService<TrialLengthAtLaunch>().SettleAsync(CancellationToken.None),
+			services.GetRequiredService<TrialSwitchAtLaunch>().DecideAsync(CancellationToken.None));
 	}
 
 	/// <summary>

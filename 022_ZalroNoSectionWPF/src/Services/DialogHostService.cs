@@ -34,6 +34,8 @@ public class DialogHostService : IDialogHostService
     private readonly IApplicationLifecycleService _lifecycleService;
     private readonly Func<LicenseDialogViewModel> _licenseDialog;
     private readonly Func<LicenseRequestViewModel> _licenseRequest;
+    /// <summary>Where the feedback form posts; null, the vendor's form.</summary>
+    private readonly string? _feedbackEndpoint;
 
     public DialogHostService(Func<DialogHost> dialogHostProvider,
         ReleaseNotesService releaseNotesService,
@@ -41,7 +43,8 @@ public class DialogHostService : IDialogHostService
         Func<LicenseDialogViewModel> licenseDialog,
         Func<LicenseRequestViewModel> licenseRequest,
         IUpdateService updateService,
-        UpdateOptions? updateOptions = null)
+        UpdateOptions? updateOptions = null,
+        string? feedbackEndpoint = null)
     {
         _dialogHostProvider = dialogHostProvider;
         _releaseNotesService = releaseNotesService;
@@ -50,6 +53,7 @@ public class DialogHostService : IDialogHostService
         _licenseRequest = licenseRequest;
         _updateService = updateService;
         _updateOptions = updateOptions;
+        _feedbackEndpoint = feedbackEndpoint;
     }
 
     public async Task ShowAboutAsync()
@@ -147,7 +151,7 @@ public class DialogHostService : IDialogHostService
     {
         // The form looks the host up only when it shows, so a null host here just makes it return
         // silently.
-        return new FeedbackForm(_dialogHostProvider, "ZalroNo Section Feedback")
+        return new FeedbackForm(_dialogHostProvider, "ZalroNo Section Feedback", _feedbackEndpoint)
             .ShowAsync(stateJson, attachmentFileName, prefill);
     }
 

@@ -14,13 +14,19 @@ namespace ZalroNo.Section.WPF.Services;
 /// </summary>
 public sealed class FeedbackForm
 {
+    /// <summary>Configuration key of the feedback endpoint's address; unset, the vendor's.</summary>
+    public const string EndpointKey = "Feedback:Endpoint";
+
     private readonly Func<DialogHost?> _host;
     private readonly string _senderName;
+    private readonly string? _apiEndpoint;
 
-    public FeedbackForm(Func<DialogHost?> host, string senderName)
+    /// <param name="apiEndpoint">Where the feedback is posted; null posts it to the vendor's form.</param>
+    public FeedbackForm(Func<DialogHost?> host, string senderName, string? apiEndpoint = null)
     {
         _host = host;
         _senderName = senderName;
+        _apiEndpoint = apiEndpoint;
     }
 
     /// <summary>
@@ -79,6 +85,19 @@ public sealed class FeedbackForm
             Content = new FeedbackSuccessContent()
         };
 
+        // Fire and forget: the submission runs in the background, and its result is discarded.
+        _ = SendAsync(feedback, _senderName, _apiEndpoint);
+
+        // Shown at once, while the submission may still be running.
+        await confirmation.ShowAsync(dialogHost);
+    }
+
+    /// <summary>
+    /// Posts the form's entries off the calling thread to <paramref name="apiEndpoint"/>, or the
+    /// vendor's form when that is null; never throws.
+    /// </summary>
+    internal static Task<(bool Success, string? Error)> SendAsync(FeedbackDialogViewModel feedback, string senderName, string? apiEndpoint)
+    {
         // Read here on the UI thread, so the background task uses only these copies and never
         // touches the view model.
         var feedbackType = feedback.FeedbackType;
@@ -88,18 +107,10 @@ public sealed class FeedbackForm
         // BuildAttachmentsForSubmit returns the project only when attachment is enabled.
         var attachments = feedback.BuildAttachmentsForSubmit();
 
-        // Fire and forget: the submission runs in the background.
-        _ = Task.Run(async () =>
+        return Task.Run(() => new FeedbackService(new FeedbackOptions
         {
-            // The result is discarded, and the confirmation below does not wait for it.
-            var (_, _) = await new FeedbackService(new FeedbackOptions
-            {
-                ApiEndpoint = "https://feedback.example/api/Contact",
-                SenderName = _senderName
-            }).SubmitFeedbackAsync(feedbackType, subject, description, email, attachments);
-        });
-
-        // Shown at once, while the submission may still be running.
-        await confirmation.ShowAsync(dialogHost);
+            ApiEndpoint = apiEndpoint ?? "https://feedback.example/api/Contact",
+            SenderName = senderName
+        }).SubmitFeedbackAsync(feedbackType, subject, description, email, attachments));
     }
 }

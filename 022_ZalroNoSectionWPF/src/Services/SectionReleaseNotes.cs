@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Configuration;
 using ZalroNo.Update;
 
 namespace ZalroNo.Section.WPF.Services;
@@ -16,4 +17,11 @@ public static class SectionReleaseNotes
         BlobBaseUrl = "https://releases.example/section/releases",
         ProductName = "Section"
     };
+
+    /// <summary>Configuration key of the release notes' address; unset, <see cref="Options"/>' own.</summary>
+    public const string BaseUrlKey = "Update:ReleaseNotesUrl";
+
+    /// <summary><see cref="Options"/> at the address the configuration names, if it names one.</summary>
+    public static ReleaseNotesOptions From(IConfiguration configuration) =>
+        configuration[BaseUrlKey] is { } address ? Options with { BlobBaseUrl = address } : Options;
 }

@@ -13,6 +13,8 @@ using ZalroNo.Section.WPF.Controls;
 using ZalroNo.Section.WPF.Helpers;
 using ZalroNo.Section.WPF.Services;
 using DesktopControls = ZalroNo.Desktop.Controls;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
 using Unit = System.Reactive.Unit;
@@ -81,7 +83,8 @@ public partial class PrecastElementWindow : ShellWindow
             .Subscribe(board => Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => ViewModel.Runs.Shown(board))))
             .DisposeWith(_subscriptions);
 
-        var feedback = new FeedbackForm(() => RootDialogHost, "ZalroNo Section Feedback");
+        var feedback = new FeedbackForm(() => RootDialogHost, "ZalroNo Section Feedback",
+            App.Services.GetRequiredService<IConfiguration>()[FeedbackForm.EndpointKey]);
         View.FeedbackButton.Click += async (_, _) =>
         {
             // The attachment is taken at click time, so it reflects the editor as it is when

@@ -5,6 +5,7 @@ using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.WPF.Controls;
 using ZalroNo.Section.WPF.Services;
 using ZalroNo.Update;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
 
@@ -52,7 +53,7 @@ public partial class ReleaseNotesWindow : ShellWindow
         // The service resolves settings from App.Services, so the container must be built before
         // this window is created.
         ReleaseNotesControl.ReleaseNotesService = new ReleaseNotesService(
-            SectionReleaseNotes.Options,
+            SectionReleaseNotes.From(App.Services.GetRequiredService<IConfiguration>()),
             new WpfLastSeenVersionProvider(
                 App.Services.GetRequiredService<IAppSettingsService>()));
     }

@@ -1,16 +1,17 @@
+// Stand-in for the hosts the update feed, the release notes and the version policy are read from,
+// which cannot be reached from here. It listens on 127.0.0.1 only and answers each GET with the file
+// of its folder the path names, or 404.
 using System.Net;
 using System.Net.Sockets;
 
-namespace ZalroNo.Update.Tests;
+namespace StaticFileHost;
 
-/// <summary>
-/// Serves the files of a folder on 127.0.0.1, standing in for the update, notes and policy hosts.
-/// </summary>
-public sealed class LocalHost : IDisposable
+/// <summary>Serves the files of a folder of its own on 127.0.0.1.</summary>
+public sealed class StaticFileServer : IDisposable
 {
     private readonly HttpListener _listener = new();
 
-    public LocalHost()
+    public StaticFileServer()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -22,9 +23,11 @@ public sealed class LocalHost : IDisposable
         _ = ServeAsync();
     }
 
+    /// <summary>The address of the folder's root, ending in a slash.</summary>
     public string Url { get; }
 
-    public string Root { get; } = Directory.CreateTempSubdirectory("update-host").FullName;
+    /// <summary>The folder served; removed on dispose.</summary>
+    public string Root { get; } = Directory.CreateTempSubdirectory("static-file-host").FullName;
 
     private async Task ServeAsync()
     {
@@ -55,27 +58,4 @@ public sealed class LocalHost : IDisposable
         _listener.Close();
         Directory.Delete(Root, true);
     }
-}
-
-/// <summary>
-/// Per-user folders (caches, packages) of the whole test run, under one temp folder.
-/// </summary>
-public static class TestMachine
-{
-    public static readonly string AppData = Directory.CreateTempSubdirectory("update-appdata").FullName;
-
-    /// <summary>
-    /// LocalApplicationData follows XDG_DATA_HOME on Linux.
-    /// </summary>
-    public static void Use() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", AppData);
-}
-
-/// <summary>
-/// The host program's last-seen version, kept in memory.
-/// </summary>
-public sealed class LastSeen : ILastSeenVersionProvider
-{
-    public string? Version;
-    public string? GetLastSeenVersion() => Version;
-    public void SetLastSeenVersion(string version) => Version = version;
 }
