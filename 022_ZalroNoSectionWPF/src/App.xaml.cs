@@ -101,6 +101,10 @@ public partial class App : Application
         // The focus marks' class handlers go in before any control exists.
         Themes.Focus.FocusExpression.Initialize();
 
+#if DEBUG
+        // Agent mode: from here on standard output carries the agent protocol alone.
+        var agentOutput = Environment.GetCommandLineArgs().Contains("--mcp") ? ZalroNo.Agent.AgentHost.TakeStandardOutput() : null;
+#else
         // This check runs before the logger exists, so the refusal goes to stderr alone, and the
         // process ends with code 2.
         if (Environment.GetCommandLineArgs().Contains("--mcp"))
@@ -108,6 +112,7 @@ public partial class App : Application
             Console.Error.WriteLine("--mcp (agent mode) runs only in a Debug build of ZalroNo Section; this build is Release.");
             Environment.Exit(2);
         }
+#endif
 
         // Log to %LocalAppData%\ZalroNo\Logs\.
         var logPath = Path.Combine(
@@ -356,6 +361,11 @@ public partial class App : Application
 
         // Under --smoke this is the last mark; after it, OnStartup exits.
         SplashScreenHost.Mark("app startup done");
+
+#if DEBUG
+        if (agentOutput is not null)
+            SectionAgentApp.Serve(_host.Services, Dispatcher, agentOutput);
+#endif
 
         // --smoke performs full startup above but never enters the WPF message loop;
         // the process exits in OnStartup before that.

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -120,6 +121,19 @@ internal static class AppServices
 
         _ = services.AddSingleton(_ => new ResumeAfterRestartStore(
             ResumeAfterRestartStore.DefaultDirectory, TimeProvider.System));
+
+        // The assistant pane. The chat signs in with the key kept in the settings, and again
+        // whenever the settings bring another key (the settings file is read after the host is built).
+        _ = services.AddSingleton<ZalroNo.Section.Core.AI.Tools.SectionToolFunctions>();
+        _ = services.AddSingleton<ZalroNo.Section.Core.AI.IChatService>(sp =>
+        {
+            var chat = new GeminiChatService(sp.GetRequiredService<ZalroNo.Section.Core.AI.Tools.SectionToolFunctions>());
+            var settings = sp.GetRequiredService<IAppSettingsService>();
+            _ = settings.Changed.Select(_ => settings.GeminiApiKey).StartWith(settings.GeminiApiKey)
+                .DistinctUntilChanged().Subscribe(key => chat.Configure(key ?? ""));
+            return chat;
+        });
+        _ = services.AddSingleton<ZalroNo.Section.Core.ViewModels.AI.ChatViewModel>();
 
         _ = services.AddSingleton(sp => new CrashReporter(
             sp.GetRequiredService<CrashRecordStore>(),

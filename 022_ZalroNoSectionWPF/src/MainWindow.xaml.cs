@@ -305,6 +305,12 @@ public partial class MainWindow : ZalroNo.Section.WPF.Controls.ShellWindow, Reac
                 .DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.ToggleChatCommand, v => v.ChatToggleButton)
                 .DisposeWith(d);
+            // The assistant pane shows its conversation and opens and closes with the toggle.
+            this.OneWayBind(ViewModel, vm => vm.ChatViewModel, v => v.ChatView.ViewModel)
+                .DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.IsChatPanelOpen, v => v.ChatPanel.Visibility,
+                    open => open.ToVisibility())
+                .DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.NavigateCommand, v => v.ResultsNavItem,
                     Observable.Return(NavDestination.Results))
                 .DisposeWith(d);

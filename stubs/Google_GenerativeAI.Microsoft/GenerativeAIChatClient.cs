@@ -1,6 +1,7 @@
 // Stand-in for the Google_GenerativeAI.Microsoft package (not served): a Gemini chat client behind IChatClient, written
 // from its one caller. It sends the conversation and the offered tools to the Gemini generateContent endpoint and turns
 // the answer into text and function calls; with autoCallFunction it runs the called tools itself and asks again.
+// The endpoint is Google's unless the setting GOOGLE_GEMINI_BASE_URL (an environment variable) names another.
 using System.Net.Http.Json;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
@@ -12,8 +13,10 @@ namespace GenerativeAI.Microsoft;
 public sealed class GenerativeAIChatClient : IChatClient
 {
     private const int MostToolRounds = 10;
-    private static readonly Uri Endpoint = new("https://generativelanguage.googleapis.com/v1beta/");
-    private readonly HttpClient _http = new() { BaseAddress = Endpoint };
+    private readonly HttpClient _http = new()
+    {
+        BaseAddress = new(Environment.GetEnvironmentVariable("GOOGLE_GEMINI_BASE_URL") ?? "https://generativelanguage.googleapis.com/v1beta/"),
+    };
     private readonly string _apiKey;
     private readonly string _model;
     private readonly bool _autoCallFunction;
