@@ -3,21 +3,25 @@ using Microsoft.Extensions.DependencyInjection;
 using ZalroNo.Desktop.Notifications;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Design;
+using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Materials.Services;
 
 namespace ZalroNo.Section.Core.ViewModels.Tests;
 
 public sealed class ShearLinkTests
 {
-    [Fact]
-    public void LinksAreSwitchedOnAndGiveTheirAreaPerLength()
-    {
-        using var pages = new Pages();
-        var page = new ShearReinforcementViewModel(pages.Screen, pages.Store,
+    private static ShearReinforcementViewModel LinksPage(Pages pages) =>
+        new(pages.Screen, pages.Store,
             pages.Get<ICoverAdequacyService>(), pages.Get<SteelGradeService>(), pages.Get<ReinforcementGradeCatalog>(),
             pages.Get<IDesignCheckRunProvider>(), pages.Get<ICoordinateConventionSource>(),
             pages.Get<IConcreteSectionProvider>(), pages.Get<IToastService>(),
             feedbackLauncher: pages.Get<FeedbackLauncher>());
+
+    [Fact]
+    public void LinksAreSwitchedOnAndGiveTheirAreaPerLength()
+    {
+        using var pages = new Pages();
+        var page = LinksPage(pages);
 
         pages.Settle();
         pages.Run(page.EnableStirrupsCommand, Unit.Default);
@@ -33,5 +37,25 @@ public sealed class ShearLinkTests
         // new project's 300 mm wide C30/37 web with B500 links: 0.08·√30/500·300 = 0.263 mm²/mm.
         Assert.Equal(2, page.LegCount);
         Assert.Equal(("0.785", "0.263"), (page.AswPerS, page.AswMinPerS));
+    }
+
+    [Fact]
+    public void LinksAroundBarsShowTheCoverOfBothPiecesWithItsDerivation()
+    {
+        using var pages = new Pages();
+        pages.Store.LoadState(ResultsTests.RectangularReinforced(), new SessionOrigin.NewProject());
+        var page = LinksPage(pages);
+
+        pages.Settle();
+        pages.Run(page.EnableStirrupsCommand, Unit.Default);
+        pages.Until(() => page.DetailingChecks?.Count > 0);
+
+        // The link and the bars are two cover pieces: the row's derivation reads each piece's required cover and
+        // ends on the headline ratio, the larger of the two.
+        var cover = Assert.Single(page.DetailingChecks!, c => c.IsCoverCheck);
+        var steps = cover.Derivation!.Steps;
+        Assert.Equal(["Required cover to the bar", "Required cover to the link"],
+            steps.Where(s => s.Description.StartsWith("Required")).Select(s => s.Description));
+        Assert.Equal("Utilisation", steps[^1].Description);
     }
 }
