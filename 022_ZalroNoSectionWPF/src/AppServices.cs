@@ -72,10 +72,9 @@ internal static class AppServices
             sp.GetRequiredService<ISectionAnalysisService>(),
             sp.GetRequiredService<ICoordinateConventionSource>())
         {
-            // WPF does have the FacadeForces dump, but composing it is CPU-bound work
-            // and would run on the UI thread under every keystroke. Fire strength is
-            // loaded on demand (LoadFireResults) from a background task.
-            ComputesFireRows = false,
+            // The fire rows are computed with the other checks, in the design-check run
+            // that the run provider makes off the UI thread.
+            ComputesFireRows = true,
         });
         // The settings file is read here, before any view or view model is built:
         // its arguments (private analysis illustrations, text scale, proportion

@@ -1,4 +1,8 @@
 using ReactiveUI;
+using ZalroNo.Section.Core.State;
+using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DesignCodes.Fire;
+using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Section.Core.ViewModels;
 using ZalroNo.Section.Core.ViewModels.Design;
 using ZalroNo.Section.Core.ViewModels.LoadCases;
@@ -50,6 +54,47 @@ public class PageTests
 
         Assert.Same(screen, settings.HostScreen);
         Assert.Equal(SettingsAnchor.UlsFailureLoadPath, settings.Highlight);
+    }
+
+    [Fact]
+    public void TheConcretePageShowsTheDesignValuesOfTheCodeInForceWhenItOpens()
+    {
+        using var app = new SectionApp();
+
+        var concrete = app.Get<Func<IScreen, ConcreteViewModel>>()(new Screen());
+
+        // The new project's C30/37 under the recommended values: f_cd = 1.0·30/1.5 = 20 MPa, λ = 0.8, η = 1.0.
+        Assert.Equal((20d, 0.8, 1d), (Math.Round(concrete.FcdValue, 9), concrete.LambdaValue, concrete.EtaValue));
+    }
+
+    [Fact]
+    public void AFireClassSetOnTheFirePageReachesTheResultsPage()
+    {
+        using var app = new SectionApp();
+        var store = app.Get<StateStore>();
+        var state = ApplicationState.CreateDefault();
+        store.LoadState(state.WithGeometry(RectangularGeometryState.Create(300, 500)) with
+        {
+            Reinforcement = state.Reinforcement with
+            {
+                Bars = [ReinforcementBarState.Create(60, 50, 20), ReinforcementBarState.Create(150, 50, 20), ReinforcementBarState.Create(240, 50, 20)],
+            },
+            LoadCombinations = state.LoadCombinations with
+            {
+                Items = [LoadCombinationState.Create("ULS", LimitState.ULS) with { Mx_kNm = 120, Vy_kN = 80 }],
+            },
+        }, new SessionOrigin.NewProject());
+        var fire = app.Get<Func<IScreen, FireViewModel>>()(new Screen());
+        var results = app.Get<Func<IScreen, ResultsViewModel>>()(new Screen());
+
+        fire.IsFireOn = true;
+        fire.SelectedClass = FireClass.All.Single(c => c.ToString() == "R 90");
+        fire.Exposure = BeamFireExposure.AllSides;
+        fire.Member.BucklingLengthInFire = 3;
+
+        // The run goes off the UI thread; the beam's axis distance (EN 1992-1-2 Table 5.5) is read for R 90.
+        Assert.True(SpinWait.SpinUntil(() => results.AllChecks.Any(r => r.CheckType == DesignCheckType.FireBeamAxisDistance
+            && r.Status != DesignCheckStatus.NotCalculated), TimeSpan.FromMinutes(1)));
     }
 
     internal sealed class Screen : IScreen

@@ -284,13 +284,14 @@ public partial class ConcreteViewModel : RoutableViewModelBase, IDisposable
         // The warning the picked profile raises against the concrete grade.
         _profileConcreteWarningHelper = ProfileConcreteWarningOf(stateStore, sched);
 
-        // Code factors driven by the active EC2 selection (national annex + version).
+        // Code factors driven by the active EC2 selection (national annex + version). The latest
+        // is replayed, so the readers subscribed further down also start from the current selection.
         var codeFactors = stateStore.State
             .Select(s => s.DesignCode)
             .DistinctUntilChanged()
             .Select(CodeFactorsOf)
             .ObserveOn(sched)
-            .Publish()
+            .Replay(1)
             .RefCount();
         _alphaCCValueHelper = codeFactors.Select(f => f.Version.FcdReduction.AlphaCc(f.Na)).ToProperty(this, x => x.AlphaCCValue);
         _gammaCValueHelper = codeFactors.Select(f => f.Na.GammaConcrete).ToProperty(this, x => x.GammaCValue);
