@@ -39,15 +39,18 @@ public sealed class ResultsTests
         };
     }
 
+    private static ResultsViewModel ResultsPage(Pages pages) =>
+        new(pages.Screen, pages.Store, pages.Get<IDesignCheckRunProvider>(),
+            pages.Get<IDesignCheckService>(), pages.Get<IStrutAngleProposer>(), pages.Get<IFixLeverService>(),
+            pages.Get<ICoordinateConventionSource>(), pages.Get<INavigationService>(), pages.Get<IAppSettingsService>(),
+            pages.Get<ITelemetryService>(), pages.Get<IChart3DSettingsService>(), pages.Get<ILoadCaseSelectionService>());
+
     [Fact]
     public void TheResultsPageListsTheChecksWithTheirVerdicts()
     {
         using var pages = new Pages();
         pages.Store.LoadState(RectangularReinforced(), new SessionOrigin.NewProject());
-        var page = new ResultsViewModel(pages.Screen, pages.Store, pages.Get<IDesignCheckRunProvider>(),
-            pages.Get<IDesignCheckService>(), pages.Get<IStrutAngleProposer>(), pages.Get<IFixLeverService>(),
-            pages.Get<ICoordinateConventionSource>(), pages.Get<INavigationService>(), pages.Get<IAppSettingsService>(),
-            pages.Get<ITelemetryService>(), pages.Get<IChart3DSettingsService>(), pages.Get<ILoadCaseSelectionService>());
+        var page = ResultsPage(pages);
 
         pages.Until(() => page.AllChecks.Any(r => r.CheckType == DesignCheckType.UlsBending && r.Status != DesignCheckStatus.NotCalculated));
         // M_Rd of the three bottom bars ≈ 112 kNm (A_s·f_yd = 603·435 = 262 kN, x = 55 mm) against 80 kNm; the
@@ -55,5 +58,35 @@ public sealed class ResultsTests
         var bending = Assert.Single(page.AllChecks, r => r.CheckType == DesignCheckType.UlsBending);
         Assert.Equal((DesignCheckStatus.Pass, "ULS design force"), (bending.Status, bending.GoverningLoadCaseName));
         Assert.Contains(page.AllChecks, r => r.CheckType == DesignCheckType.UlsShear && r.Status == DesignCheckStatus.Pass);
+    }
+
+    [Fact]
+    public void SteppingThroughTheCalculationsOpensShearWithItsSteps()
+    {
+        using var pages = new Pages();
+        var state = ApplicationState.CreateDefault();
+        pages.Store.LoadState(state.WithGeometry(RectangularGeometryState.Create(300, 500)) with
+        {
+            Reinforcement = state.Reinforcement with
+            {
+                Bars = [ReinforcementBarState.Create(60, 50, 20), ReinforcementBarState.Create(150, 50, 20), ReinforcementBarState.Create(240, 50, 20)],
+            },
+            LoadCombinations = state.LoadCombinations with
+            {
+                Items = [LoadCombinationState.Create("ULS", LimitState.ULS) with { Mx_kNm = 120, Vy_kN = 80 }],
+            },
+        }, new SessionOrigin.NewProject());
+        var page = ResultsPage(pages);
+        pages.Until(() => page.AllChecks.Any(r => r.CheckType == DesignCheckType.UlsShear && r.Status != DesignCheckStatus.NotCalculated));
+
+        pages.Run(page.StepTheCalculationCommand, 1);
+        Assert.Equal(DesignCheckType.UlsBending, page.OpenCheck!.CheckType);
+        Assert.NotEmpty(page.OpenCheck.Content!.Steps);
+        pages.Run(page.StepTheCalculationCommand, 1);
+
+        // The shear row opens on its derivation: the applied forces, V_Rd,c's inputs and the ratio.
+        Assert.Equal(DesignCheckType.UlsShear, page.OpenCheck!.CheckType);
+        Assert.Equal(("Applied forces and moments", "Utilisation ratio"),
+            (page.OpenCheck.Content!.Steps[0].Description, page.OpenCheck.Content.Steps[^1].Description));
     }
 }
