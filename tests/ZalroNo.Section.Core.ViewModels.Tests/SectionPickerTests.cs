@@ -10,7 +10,7 @@ namespace ZalroNo.Section.Core.ViewModels.Tests;
 
 public sealed class SectionPickerTests
 {
-    [Fact(Skip = "Open (issue 14): the embedded prefab extraction data the picker reads is not in the first commit.")]
+    [Fact]
     public void EachShapePickedInThePickerBecomesTheSectionsGeometry()
     {
         using var pages = new Pages();

@@ -15,7 +15,7 @@ public class PageTests
 {
     /// <summary>Each page factory App registers builds its page over the program's services, on the screen it is handed.</summary>
     [Theory]
-    [InlineData(typeof(GeometryViewModel), Skip = "007's hollow-core catalogue embeds no traced profiles (data/prefab/ is not in the repository), so the section picker throws")]
+    [InlineData(typeof(GeometryViewModel))]
     [InlineData(typeof(ConcreteViewModel))]
     [InlineData(typeof(SteelViewModel))]
     [InlineData(typeof(ExposureClassViewModel))]

@@ -10,8 +10,9 @@ namespace ZalroNo.Section.Core.SectionPicker;
 /// <summary>
 /// Quick Access ranks a candidate by Frecency: a blend of how often and how recently the
 /// user has used it, and a small static prior that orders the catalogue before any usage
-/// has accrued - squared tube first, then rectangle, then H, then I, C and angle, then
-/// circle, and last plate. A prefab section is offered only once it has been used.
+/// has accrued - squared tube first, then rectangle and slab strip, then H, then I, T, inverted T,
+/// C and angle, then circle, and last plate and custom outline. A prefab section is offered only
+/// once it has been used.
 /// </summary>
 public static class SectionQuickAccess
 {
@@ -69,11 +70,15 @@ public static class SectionQuickAccess
     {
         SectionShape.Tube      => 4.0,
         SectionShape.Rectangular => 2.0,
+        SectionShape.SlabStrip => 2.0,
         SectionShape.HSection  => 1.5,
         SectionShape.IGirder  => 1.0,
+        SectionShape.TSection  => 1.0,
+        SectionShape.InvertedT => 1.0,
         SectionShape.CSection  => 1.0,
         SectionShape.Angle     => 1.0,
         SectionShape.Plate     => 0.0,
+        SectionShape.CustomOutline => 0.0,
         SectionShape.Circular    => 0.5,
     };
 

@@ -212,8 +212,7 @@ public static class SectionGeometryBuilder
     /// <summary>
     /// The displayed compound for the current state: the concrete body (its explicit outlines, or the
     /// section built from the state geometry) with the reinforcement bars - or, for a slab, its
-    /// representative bars - voided from the concrete. Circular and I-girder state geometries give no
-    /// compound.
+    /// representative bars - voided from the concrete.
     /// </summary>
     public static CompoundGeometry? BuildCompound(ApplicationState state, CancellationToken ct = default) =>
         BuildCompound(SectionBuildInputs.From(state), ct);
@@ -255,19 +254,19 @@ public static class SectionGeometryBuilder
         CancellationToken ct)
     {
         // An explicit concrete body takes precedence over the state geometry, which is read only
-        // when Body is null. Circular and I-girder geometries give a null shell. Inverted-T and
-        // voided shells are built without steel.
+        // when Body is null. Circular, I-girder, inverted-T and voided shells are built from their
+        // outlines, without steel.
         var shell = inputs.Body switch
         {
             ConcreteBody.Whole whole => Compound(whole, concrete),
             ConcreteBody.Pieces pieces => Compound(pieces, concrete),
             null => inputs.Geometry.Match<CompoundGeometry?>(
                 rect => CreateRectangularGeometry(rect, concrete, steel),
-                _ => null,
+                circ => new CompoundGeometry(new[] { CreateCircularOutline(circ, concrete) }),
                 tS => CreateTSectionGeometry(tS, concrete, steel),
                 iT => CreateInvertedTSectionGeometry(iT, concrete),
                 slab => CreateSlabStripGeometry(slab, concrete, steel),
-                _ => null,
+                I => new CompoundGeometry(new[] { CreateIGirderOutline(I, concrete) }),
                 voided => CreateVoidedGeometry(voided, concrete),
                 custom => CreateVoidedGeometry(custom, concrete))
         };

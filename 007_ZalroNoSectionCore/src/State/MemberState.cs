@@ -43,19 +43,17 @@ public sealed record MemberState {
 }
 
 /// <summary>
-/// Shapes added to the enum later fall to uniaxial bending without torsion. Only values outside the
-/// enum throw.
+/// Shapes added to the enum later fall to a beam. Only values outside the enum throw.
 /// </summary>
 public static class MemberTypeForShape {
     /// <summary>
     /// Maps a cross-section's shape to the governing member behavior.
     /// </summary>
-    /// <remarks>A circular hollow section carries axial plus biaxial flexure next to its torque; a circular section carries axial and uniaxial flexure next to its torque; every other shape carries uniaxial flexure without torque. An undefined shape value throws.</remarks>
+    /// <remarks>A hollow-core profile is a hollow-core slab and a slab strip a slab; the rectangle and every other shape is a beam. An undefined shape value throws.</remarks>
     public static MemberType Of(SectionShape shape) => shape switch {
-        SectionShape.Circular => MemberType.Beam,
         SectionShape.HollowCore => MemberType.HollowCoreSlab,
-        SectionShape.Rectangular => MemberType.Slab,
-        _ when Enum.IsDefined(shape) => MemberType.Slab,
+        SectionShape.SlabStrip => MemberType.Slab,
+        _ when Enum.IsDefined(shape) => MemberType.Beam,
         _ => throw new SwitchExpressionException(shape),
     };
 }
