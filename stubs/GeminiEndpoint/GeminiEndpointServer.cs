@@ -3,9 +3,9 @@
 // It keeps the requests it was sent.
 using System.Collections.Concurrent;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
+using StaticFileHost;
 
 namespace GeminiEndpoint;
 
@@ -13,84 +13,42 @@ namespace GeminiEndpoint;
 public sealed record ReceivedRequest(string PathAndQuery, JsonObject Body);
 
 /// <summary>A generateContent endpoint on this machine; any other request is answered 404.</summary>
-public sealed class GeminiEndpointServer : IDisposable
+public sealed class GeminiEndpointServer() : LoopbackHttpServer("v1beta/")
 {
-    private readonly HttpListener _listener = new();
     private readonly ConcurrentQueue<ReceivedRequest> _received = new();
-    private readonly Task _loop;
-
-    public GeminiEndpointServer()
-    {
-        using TcpListener probe = new(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        Address = new Uri($"http://127.0.0.1:{port}/v1beta/");
-        _listener.Prefixes.Add(Address.ToString());
-        _listener.Start();
-        _loop = Task.Run(ServeAsync);
-    }
 
     /// <summary>The API's base address (GOOGLE_GEMINI_BASE_URL).</summary>
-    public Uri Address { get; }
+    public Uri Address => Prefix;
 
     /// <summary>What the endpoint answered, in arrival order.</summary>
     public IReadOnlyList<ReceivedRequest> Received => _received.ToArray();
 
-    private async Task ServeAsync()
+    protected override async Task HandleAsync(HttpListenerContext context)
     {
-        while (_listener.IsListening)
+        HttpListenerRequest request = context.Request;
+        if (request.HttpMethod != "POST" || !request.Url!.AbsolutePath.EndsWith(":generateContent", StringComparison.Ordinal))
         {
-            HttpListenerContext context;
-            try
-            {
-                context = await _listener.GetContextAsync();
-            }
-            catch (Exception) when (!_listener.IsListening)
-            {
-                return;
-            }
-
-            HttpListenerRequest request = context.Request;
-            if (request.HttpMethod != "POST" || !request.Url!.AbsolutePath.EndsWith(":generateContent", StringComparison.Ordinal))
-            {
-                context.Response.StatusCode = (int)HttpStatusCode.NotFound;
-                context.Response.Close();
-                continue;
-            }
-
-            JsonObject body;
-            using (StreamReader reader = new(request.InputStream, Encoding.UTF8))
-                body = JsonNode.Parse(await reader.ReadToEndAsync())!.AsObject();
-            _received.Enqueue(new ReceivedRequest(request.Url.PathAndQuery, body));
-
-            string echo = body["contents"]?.AsArray().LastOrDefault(c => c?["role"]?.GetValue<string>() == "user")?["parts"]?.AsArray()
-                .Select(p => p?["text"]?.GetValue<string>()).FirstOrDefault(t => t is not null) ?? "";
-            var answer = new JsonObject
-            {
-                ["candidates"] = new JsonArray(new JsonObject
-                {
-                    ["content"] = new JsonObject { ["role"] = "model", ["parts"] = new JsonArray(new JsonObject { ["text"] = echo }) },
-                    ["finishReason"] = "STOP",
-                }),
-            };
-            context.Response.StatusCode = (int)HttpStatusCode.OK;
-            context.Response.ContentType = "application/json";
-            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(answer.ToJsonString()));
-            context.Response.Close();
+            context.Response.StatusCode = (int)HttpStatusCode.NotFound;
+            return;
         }
-    }
 
-    public void Dispose()
-    {
-        _listener.Stop();
-        _listener.Close();
-        try
+        JsonObject body;
+        using (StreamReader reader = new(request.InputStream, Encoding.UTF8))
+            body = JsonNode.Parse(await reader.ReadToEndAsync())!.AsObject();
+        _received.Enqueue(new ReceivedRequest(request.Url.PathAndQuery, body));
+
+        string echo = body["contents"]?.AsArray().LastOrDefault(c => c?["role"]?.GetValue<string>() == "user")?["parts"]?.AsArray()
+            .Select(p => p?["text"]?.GetValue<string>()).FirstOrDefault(t => t is not null) ?? "";
+        var answer = new JsonObject
         {
-            _loop.Wait(TimeSpan.FromSeconds(5));
-        }
-        catch (AggregateException)
-        {
-        }
+            ["candidates"] = new JsonArray(new JsonObject
+            {
+                ["content"] = new JsonObject { ["role"] = "model", ["parts"] = new JsonArray(new JsonObject { ["text"] = echo }) },
+                ["finishReason"] = "STOP",
+            }),
+        };
+        context.Response.StatusCode = (int)HttpStatusCode.OK;
+        context.Response.ContentType = "application/json";
+        await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(answer.ToJsonString()));
     }
 }

@@ -2,60 +2,36 @@
 // which cannot be reached from here. It listens on 127.0.0.1 only and answers each GET with the file
 // of its folder the path names, or 404.
 using System.Net;
-using System.Net.Sockets;
 
 namespace StaticFileHost;
 
 /// <summary>Serves the files of a folder of its own on 127.0.0.1.</summary>
-public sealed class StaticFileServer : IDisposable
+public sealed class StaticFileServer : LoopbackHttpServer
 {
-    private readonly HttpListener _listener = new();
-
-    public StaticFileServer()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        Url = $"http://127.0.0.1:{port}/";
-        _listener.Prefixes.Add(Url);
-        _listener.Start();
-        _ = ServeAsync();
-    }
-
     /// <summary>The address of the folder's root, ending in a slash.</summary>
-    public string Url { get; }
+    public string Url => Prefix.ToString();
 
     /// <summary>The folder served; removed on dispose.</summary>
     public string Root { get; } = Directory.CreateTempSubdirectory("static-file-host").FullName;
 
-    private async Task ServeAsync()
+    protected override async Task HandleAsync(HttpListenerContext context)
     {
-        while (_listener.IsListening)
+        var file = Path.Combine(Root, context.Request.Url!.AbsolutePath.TrimStart('/'));
+        if (File.Exists(file))
         {
-            HttpListenerContext context;
-            try { context = await _listener.GetContextAsync(); }
-            catch { return; }
-
-            var file = Path.Combine(Root, context.Request.Url!.AbsolutePath.TrimStart('/'));
-            if (File.Exists(file))
-            {
-                var bytes = await File.ReadAllBytesAsync(file);
-                context.Response.ContentLength64 = bytes.Length;
-                await context.Response.OutputStream.WriteAsync(bytes);
-            }
-            else
-            {
-                context.Response.StatusCode = 404;
-            }
-
-            context.Response.Close();
+            var bytes = await File.ReadAllBytesAsync(file);
+            context.Response.ContentLength64 = bytes.Length;
+            await context.Response.OutputStream.WriteAsync(bytes);
+        }
+        else
+        {
+            context.Response.StatusCode = 404;
         }
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        _listener.Close();
+        base.Dispose();
         Directory.Delete(Root, true);
     }
 }
