@@ -569,7 +569,6 @@ public enum DesignCheckType {
     MaximumShearLinks,
     ShearNearSupport,
     EmergingBeamLateralStability,
-    MemberDeflectionMovement,
     BondStrength,
     BeamSpalling,
     MemberLinkSpacing,

@@ -35,7 +35,7 @@ internal static class MemberDeflectionLimit
         double height_m)
     {
         var sag = Context(basis, DesignCheckType.MemberSag, "7.4.1(4)");
-        var movement = Context(basis, DesignCheckType.MemberDeflectionMovement, "7.4.1(5)");
+        var movement = Context(basis, DesignCheckType.MemberMovementAfterFinishes, "7.4.1(5)");
         // Without solved deflections, neither limit can be judged. Both rows carry the same reason
         // naming the unsolved sections, rather than a verdict.
         if (deflections is FinalDeflections.NotComputed notComputed)
