@@ -87,8 +87,9 @@ public static partial class SectionCheckEngine
     {
         SectionCheckInput atUpper;
         StepExpr upperTendonStress;
-        // With no characteristic prestress the row is returned before any case or section lookup.
-        if (run.CharacteristicPrestress is not { } characteristic)
+        // With no characteristic prestress, or none yet transferred where the strands end, the row
+        // is returned before any case or section lookup.
+        if (run.CharacteristicPrestress is not { } characteristic || characteristic.Upper.Evaluate() == 0)
             return CheckContext<SectionCheckInput, IDesignCase>
                 .ForGeometryRow(run, rich, DesignCheckType.MemberTopFibreTension)
                 .NothingToCheck("No prestress acts on this section, so its top fibre is not checked.");
