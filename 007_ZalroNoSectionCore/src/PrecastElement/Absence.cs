@@ -79,7 +79,7 @@ public abstract record Absence
 		{
 			DesignCheckStatus.Pass or DesignCheckStatus.Fail => null,
 			DesignCheckStatus.NotRun => new Absence.NotRun(),
-			DesignCheckStatus.NotCalculated or DesignCheckStatus.NotImplemented => new Absence.NotComputed(),
+			DesignCheckStatus.NotCalculated or DesignCheckStatus.NotImplemented or DesignCheckStatus.Warning => new Absence.NotComputed(),
 			DesignCheckStatus.NotRequired => new Absence.DoesNotApply(),
 			DesignCheckStatus.NotApplicable => check.NotRun switch
 			{

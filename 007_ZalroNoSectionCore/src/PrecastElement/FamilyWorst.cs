@@ -184,7 +184,7 @@ public sealed record FamilyWorst(
     /// </summary>
     internal static bool DidNotCompute(DesignCheckStatus status) => status switch
     {
-        DesignCheckStatus.NotApplicable or DesignCheckStatus.NotRun or DesignCheckStatus.NotImplemented or DesignCheckStatus.NotRequired => true,
+        DesignCheckStatus.NotApplicable or DesignCheckStatus.NotRun or DesignCheckStatus.NotImplemented or DesignCheckStatus.NotRequired or DesignCheckStatus.NotCalculated or DesignCheckStatus.Warning => true,
         DesignCheckStatus.Pass or DesignCheckStatus.Fail or DesignCheckStatus.OutOfRange or DesignCheckStatus.SignRetaining => false,
     };
 }

@@ -37,7 +37,9 @@ public abstract record GapCause
 			DesignCheckStatus.NotApplicable or
 			DesignCheckStatus.NotRequired => new NoneGiven(),
 			DesignCheckStatus.NotChecked or
-			DesignCheckStatus.NotImplemented =>
+			DesignCheckStatus.NotImplemented or
+			DesignCheckStatus.NotCalculated or
+			DesignCheckStatus.Warning =>
 				check.Disclosure?.Caveat is "No bending resistance could be resolved for the fire combination." ? new NoFireBendingResistance()
 				: check.Disclosure?.Caveat is { Length: > 0 } caveat ? new Stated(caveat)
 				: new NoneGiven(),
