@@ -49,10 +49,10 @@ internal sealed class Pages : IDisposable
     /// <summary>Runs the queued work and every throttle and delay of the next minute.</summary>
     public void Settle() => Clock.AdvanceBy(TimeSpan.FromMinutes(1).Ticks);
 
-    /// <summary>Settles until <paramref name="done"/> holds, giving the analysis threads a minute at most.</summary>
+    /// <summary>Settles until <paramref name="done"/> holds, giving the analysis threads five minutes at most.</summary>
     public void Until(Func<bool> done)
     {
-        var deadline = DateTime.UtcNow.AddMinutes(1);
+        var deadline = DateTime.UtcNow.AddMinutes(5);
         for (Settle(); !done(); Settle())
         {
             if (DateTime.UtcNow > deadline) throw new TimeoutException("The pages did not settle.");

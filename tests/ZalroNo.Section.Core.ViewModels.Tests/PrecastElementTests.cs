@@ -1,4 +1,6 @@
+using System.IO.Compression;
 using System.Reactive;
+using System.Xml.Linq;
 using ZalroNo.Desktop;
 using ZalroNo.Desktop.Notifications;
 using ZalroNo.Persistence;
@@ -25,30 +27,42 @@ public sealed class PrecastElementTests
             pages.Get<IToastService>(), pages.Get<StrandPatternUsageService>()),
         pages.Get<ConcreteGradeCatalog>());
 
-    [Fact(Skip = "Open (issue 14): the embedded prefab extraction and strand-ladder data, and the example .aspe, are not in the first commit.")]
-    public async Task AMemberIsCalculatedSavedOpenedAsTheExampleAndItsResultsExported()
+    [Fact]
+    public async Task TheShippedExampleIsCalculatedSavedOpenedAgainAndItsResultsExported()
     {
         using var pages = new Pages();
-        var window = Window(pages, PrecastWindowOpening.First(Path.Combine(pages.Folder, "none.aspe"), starterLeft: true));
+        // Where 022's window service looks for the example it ships.
+        var shipped = Path.Combine(AppContext.BaseDirectory, "Examples", "Precast Element example.aspe");
+        var window = Window(pages, PrecastWindowOpening.First(shipped, starterLeft: false));
         pages.Settle();
-        pages.Run(window.AddMemberCommand, Unit.Default);
-        var tab = Assert.IsType<MemberTabViewModel>(window.SelectedTab);
+        Assert.True(window.IsExample);
 
         pages.Run(window.CalculateCommand, Unit.Default);
-        pages.Until(() => window.Runs.Current.States.Values.All(s => s is not MemberRunState.Running));
-        Assert.All(window.Runs.Current.States.Values, s => Assert.IsType<MemberRunState.Ran>(s));
+        pages.Until(() => !window.IsInFlight);
+        // Every section solved, the member's ends included.
+        Assert.All(window.Runs.Current.States.Values, s => Assert.Equal(0, Assert.IsType<MemberRunState.Ran>(s).FailedStationCount));
 
-        // Saved as a project file, the project opens in another window as the example it ships as.
-        pages.Files.Path = Path.Combine(pages.Folder, "Precast Element example.aspe");
+        var saved = window.Store.Current;
+        pages.Files.Path = Path.Combine(pages.Folder, "precast.aspe");
         pages.Run(window.SaveAsCommand, Unit.Default);
-        var example = Window(pages, PrecastWindowOpening.First(pages.Files.Path, starterLeft: false));
-        pages.Settle();
-        Assert.True(example.IsExample);
-        Assert.Equal(window.Store.Current.Members.Count, example.Store.Current.Members.Count);
+        pages.Until(() => window.FilePath is not null);
+        Assert.False(window.IsExample);
+        pages.Run(window.OpenCommand, Unit.Default);
+        // A project that opens is run again.
+        pages.Until(() => !ReferenceEquals(saved, window.Store.Current) && !window.IsInFlight);
+        Assert.Equal(pages.Files.Path, window.FilePath);
+        Assert.Equal(PrecastProjectFile.Write(saved), PrecastProjectFile.Write(window.Store.Current));
+        var tab = Assert.Single(window.Tabs.OfType<MemberTabViewModel>());
 
+        // Exported from the results table of the member opened.
+        pages.Run(window.OpenMemberCommand, tab);
+        tab.CanvasView = "Table";
         pages.Files.Path = Path.Combine(pages.Folder, "results.xlsx");
         Assert.True(await window.ExportResultsAsync(tab));
-        Assert.True(new FileInfo(pages.Files.Path).Length > 0);
+        using var workbook = ZipFile.OpenRead(pages.Files.Path);
+        using var sheet = workbook.GetEntry("xl/worksheets/sheet1.xml")!.Open();
+        // A heading row, then one row a station.
+        Assert.True(XDocument.Load(sheet).Descendants().Count(row => row.Name.LocalName == "row") > 2);
     }
 
     private sealed class NoErrorDialogs : IErrorDialogService
