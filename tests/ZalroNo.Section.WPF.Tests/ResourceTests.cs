@@ -1,3 +1,6 @@
+using System.Collections;
+using System.Reflection;
+using System.Resources;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
@@ -42,6 +45,42 @@ public class ResourceTests
                         .Select(key => $"{key} ({Path.GetRelativePath(root, file)})");
                 });
         }).Distinct().ToList();
+
+        Assert.Empty(missing);
+    }
+
+    private static readonly Regex Supplied = new(@"HostFallback\.SupplyMissing\(this,\s*(\w+),([^;]+)\);");
+    private static readonly Regex Quoted = new("\"([^\"]+)\"");
+
+    /// <summary>Every key a control asks HostFallback to supply is defined in the dictionary its pack URI names, and that
+    /// dictionary is compiled into the assembly the URI names (HostFallback throws on a missing dictionary or key).</summary>
+    [Fact]
+    public void EveryKeyTheHostFallbacksSupplyIsInTheDictionaryTheirUriNames()
+    {
+        var root = Path.GetFullPath(Path.Combine(HereDirectory(), "..", ".."));
+        var calls = Directory.GetDirectories(root, "0*_*")
+            .SelectMany(part => Directory.EnumerateFiles(Path.Combine(part, "src"), "*.cs", SearchOption.AllDirectories))
+            .Select(File.ReadAllText)
+            .SelectMany(text => Supplied.Matches(text).Select(call =>
+            {
+                var uri = Regex.Match(text, call.Groups[1].Value + @" = new\(\s*""pack://application:,,,/([^;]+);component/([^""]+)""");
+                return (Assembly: uri.Groups[1].Value, Path: uri.Groups[2].Value,
+                    Keys: Quoted.Matches(call.Groups[2].Value).Select(key => key.Groups[1].Value).ToList());
+            }))
+            .ToList();
+        Assert.Equal(3, calls.Count);
+
+        var missing = calls.SelectMany(call =>
+        {
+            using var reader = new ResourceReader(Assembly.Load(call.Assembly).GetManifestResourceStream(call.Assembly + ".g.resources")!);
+            var compiled = reader.Cast<DictionaryEntry>().Select(entry => (string)entry.Key).ToHashSet();
+            var project = Directory.GetDirectories(root).Select(part => Path.Combine(part, call.Assembly + ".csproj")).Single(File.Exists);
+            var linked = Regex.Match(File.ReadAllText(project), $"Update=\"([^\"]+)\" Link=\"{Regex.Escape(call.Path)}\"");
+            var source = Path.Combine(Path.GetDirectoryName(project)!, linked.Success ? linked.Groups[1].Value : call.Path);
+            var keys = Keyed.Matches(File.ReadAllText(source)).Select(match => match.Groups[1].Value).ToHashSet();
+            return call.Keys.Where(key => !keys.Contains(key)).Select(key => $"{key} ({call.Path})")
+                .Concat(compiled.Contains(Path.ChangeExtension(call.Path, ".baml").ToLowerInvariant()) ? [] : [$"{call.Assembly}: {call.Path}"]);
+        }).ToList();
 
         Assert.Empty(missing);
     }
