@@ -71,7 +71,15 @@ internal static class Beam
 
     /// <summary>The engine's input for <paramref name="section"/> as 007's EngineInputs.For builds it, and the run.</summary>
     public static IReadOnlyList<DesignCheckResult> Run(ConcreteSection section, ConcreteGrade grade, IReadOnlyList<Case> cases,
-        Func<ProjectFacts, ProjectFacts>? facts, bool fire = false)
+        Func<ProjectFacts, ProjectFacts>? facts, bool fire = false) =>
+        SectionCheckEngine.RunSection(Input(section, grade, cases, facts), new StageContext.Persistent(28), new BendingRanking.ExactSolves(),
+            fire, new NoProfiler(), new RichResultsBuilder(), CancellationToken.None);
+
+    public static SectionCheckInput Input(IReadOnlyList<Case> cases) =>
+        Input(Section.Value, ConcreteGrade.CodeDerived("C30/37", 30), cases, null);
+
+    private static SectionCheckInput Input(ConcreteSection section, ConcreteGrade grade, IReadOnlyList<Case> cases,
+        Func<ProjectFacts, ProjectFacts>? facts)
     {
         var code = Eurocode2DesignCode.CreateGeneral();
         var project = (facts ?? (f => f))(Facts(code.NationalAnnex, section));
@@ -82,7 +90,7 @@ internal static class Beam
                 var a = DesignActions.For(c, memberType);
                 return (SlsCaseOutcome)new SlsCaseOutcome.Evaluated(section.CalculateStresses(a.N, a.Mx, a.My));
             });
-        var engine = new SectionCheckInput
+        return new SectionCheckInput
         {
             DesignCode = code,
             LoadCases = cases,
@@ -106,8 +114,6 @@ internal static class Beam
             QuasiPermanent = new Lazy<QuasiPermanentSection?>(() => new QuasiPermanentSection.AsBuilt()),
             Reach = new SectionCheckInput.UltimateReach.EveryCase(),
         };
-        return SectionCheckEngine.RunSection(engine, new StageContext.Persistent(28), new BendingRanking.ExactSolves(), fire,
-            new NoProfiler(), new RichResultsBuilder(), CancellationToken.None);
     }
 
     public static ProjectFacts Facts(IEurocode2NationalAnnex annex, ConcreteSection section)

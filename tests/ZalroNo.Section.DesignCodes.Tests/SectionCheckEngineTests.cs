@@ -1,10 +1,15 @@
+using System.Collections.Immutable;
+using UnitsNet;
 using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Combinations;
 using ZalroNo.Section.DesignCodes.Fire;
+using ZalroNo.Section.DesignCodes.Checks.MemberRows;
 using ZalroNo.Section.DesignCodes.Loads;
+using ZalroNo.Section.DomainObjects.Expressions;
 using ZalroNo.Section.DomainObjects.LoadCases;
+using ZalroNo.Section.DomainObjects.Materials;
 using static System.Math;
 
 namespace ZalroNo.Section.DesignCodes.Tests;
@@ -28,6 +33,32 @@ public class SectionCheckEngineTests
         double x = As * fyd / (0.8 * b * fcd), mRd = As * fyd * (d - 0.4 * x) / 1e6;
         Assert.Equal(DesignCheckStatus.Pass, row.Status);
         Assert.Equal(120 / mRd, row.Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void Uls_bending_under_a_moment_the_design_reads_as_none_has_nothing_to_check()
+    {
+        // 0.5 N·m is demand to the row's gate (above 10⁻⁶ kNm) but below the 1 N·m the bending design counts as a moment.
+        var row = Beam.Run([new Case("ULS", LimitState.ULS, Mx_kNm: 0.0005)]).Row(DesignCheckType.UlsBending);
+
+        Assert.Equal(DesignCheckStatus.NotApplicable, row.Status);
+    }
+
+    [Fact]
+    public void Member_bearing_length_follows_eq_10_5_in_millimetres()
+    {
+        var uls = new Case("ULS", LimitState.ULS, Vy_kN: 100);
+        var support = new BearingSupport.Stated(new SupportMaterial.Concrete(ConcreteGrade.CodeDerived("C30/37", 30),
+            new ConcreteReinforcement.Reinforced(), new ConcreteCasting.Precast()), new Bedding.Dry());
+        var row = SectionCheckEngine.MemberBearingLength(Beam.Input([uls]), new RichResultsBuilder(), support, "left",
+            ImmutableDictionary<Guid, Force>.Empty.Add(uls.Id, Force.FromKilonewtons(100)),
+            new BearingGeometry(Length.FromMillimeters(1200), Length.FromMeters(8), Length.FromMeters(8), Expr.Var("a_prov", 100, "mm")),
+            CancellationToken.None);
+
+        // Dry: f_Rd = 0.4·f_cd = 8 MPa, b_1 = min(b, 600) = 600 mm, a_1,Rd = 100 kN/(600·8) = 20.8 mm; σ/f_cd at 30 mm = 0.28
+        // (Table 10.2, 0.15 to 0.4): a_1 = 30 mm, a_2 = 10 mm (reinforced C30 support), a_3 = 5 mm; Table 10.5 precast:
+        // Δa_2 = max(l/1200, 10) = 10 mm, Δa_3 = l_n/2500 = 3.2 mm: a = 30 + 10 + 5 + √(10² + 3.2²) = 55.5 mm against 100 mm.
+        Assert.Equal((45 + Sqrt(10 * 10 + 3.2 * 3.2)) / 100, row.Ratio(), 1e-3);
     }
 
     [Fact]

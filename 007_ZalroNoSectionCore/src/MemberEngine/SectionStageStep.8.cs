@@ -55,7 +55,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             Length.FromMeters(variant.Width_m),
             Length.FromMeters(position.Right.X_m - position.Left.X_m),
             Length.FromMeters(_length_m),
-            Expr.Var("a_prov", Length.FromMeters(provided), LengthUnit.Meter) with { Label = "provided bearing length" });
+            Expr.Var("a_prov", Length.FromMeters(provided), LengthUnit.Millimeter) with { Label = "provided bearing length" });
 
         return SectionCheckEngine.MemberBearingLength(run, RichResultsBuilder.ForMemberChecks(), bearing, end, reactions, geometry, ct);
     }

@@ -240,7 +240,7 @@ public static partial class SectionCheckEngine
             Annotation = support.Bedding is Bedding.Dry ? "Dry bearing, 10.9.4.3(3)" : null
         };
 
-        Var width = Expr.Var("b", geometry.Width, LengthUnit.Meter) with
+        Var width = Expr.Var("b", geometry.Width, LengthUnit.Millimeter) with
         {
             Label = "width of the bearing",
         };
@@ -268,7 +268,7 @@ public static partial class SectionCheckEngine
             Label = "ineffective length at member end",
             Annotation = "Table 10.4, tendons exposed at the end, line support",
         };
-        Var span = Expr.Var("l", geometry.Span, LengthUnit.Meter) with
+        Var span = Expr.Var("l", geometry.Span, LengthUnit.Millimeter) with
         {
             Label = "span",
         };
@@ -305,7 +305,7 @@ public static partial class SectionCheckEngine
         };
 
         // For example, a 10 m member gives l_n/2500 = 4 mm.
-        StepExpr Δa_3 = Expr.Step("Δ a_3", (Expr.Var("l_n", geometry.MemberLength, LengthUnit.Meter) with
+        StepExpr Δa_3 = Expr.Step("Δ a_3", (Expr.Var("l_n", geometry.MemberLength, LengthUnit.Millimeter) with
         {
             Label = geometry.MemberLengthLabel,
         }) / new Const(2500), "Allowance for deviations in the slab length", UnitConversion.Millimeters) with

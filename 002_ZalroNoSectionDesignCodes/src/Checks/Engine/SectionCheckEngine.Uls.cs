@@ -101,6 +101,9 @@ public static partial class SectionCheckEngine
             }
         }
 
+        // A governing case in which the design finds no force and no moment leaves nothing to check.
+        if (design.CalculationNotes == MomentCapacityMethodCopy.NothingToCheck)
+            return ctx.NothingToCheck("No ULS combination loads the section in bending.");
         var actions = anchored.ulsActions.Of(governingCase);
         var notes = JoinNotes(
             CompressionMemberAssumption(basis, actions, project.MinimumEccentricity,
