@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using ZalroNo.Desktop;
 using ZalroNo.Desktop.Notifications;
 using ZalroNo.Persistence;
+using ZalroNo.Section.Core.MemberEngine;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Import;
@@ -11,7 +12,9 @@ using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.StrandPatterns;
 using ZalroNo.Section.Core.ViewModels.PrecastElement;
 using ZalroNo.Section.Core.ViewModels.Strands;
+using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.Materials.Services;
+using ZalroNo.Section.Member;
 using ZalroNo.Telemetry;
 
 namespace ZalroNo.Section.Core.ViewModels.Tests;
@@ -41,6 +44,13 @@ public sealed class PrecastElementTests
         pages.Until(() => !window.IsInFlight);
         // Every section solved, the member's ends included.
         Assert.All(window.Runs.Current.States.Values, s => Assert.Equal(0, Assert.IsType<MemberRunState.Ran>(s).FailedStationCount));
+        // Bending at the unloaded ends has nothing to check and the bearing length passes; what fails is the placeholder's shear
+        // where the tension face carries no steel (a solid rectangle, cracked at transfer, strands only at the soffit).
+        var rows = window.Runs.Current.States.Values.Cast<MemberRunState.Ran>().SelectMany(r => r.Result.Member.Sections)
+            .SelectMany(section => Stages.InOrder.Select(stage => section.Stages[stage]))
+            .OfType<StageOutcome<SectionStageState>.Solved>().SelectMany(solved => solved.Checks).ToList();
+        Assert.Contains(rows, r => r.CheckType == DesignCheckType.MemberBearingLength && r.Status == DesignCheckStatus.Pass);
+        Assert.All(rows.Where(r => r.Status == DesignCheckStatus.Fail), r => Assert.Equal(DesignCheckType.UlsShear, r.CheckType));
 
         var saved = window.Store.Current;
         pages.Files.Path = Path.Combine(pages.Folder, "precast.aspe");
