@@ -11,42 +11,76 @@ public class ResourceTests
     private static readonly Regex Named = new(@"\{(?:Static|Dynamic)Resource\s+(?:ResourceKey=)?([^\s{},]+)");
     private static readonly Regex Keyed = new("x:Key=\"([^\"]+)\"");
     private static readonly Regex Merged = new("<ResourceDictionary Source=\"([^\"]+)\"");
-    private static readonly Regex LeftOut = new("<Page Remove=\"([^\"]+)\"");
-    // ZalroNoTheme writes these into the application's resources when the main window applies the theme.
-    private static readonly Regex WrittenByTheme = new(@"(?:SetBrush\(\w+,\s*|\br\[)""([^""]+)""");
+    private static readonly Regex LeftOut = new("<(?:Page|Compile) Remove=\"([^\"]+)\"");
+    // ZalroNoTheme and DomainColors write these into the application's resources when the main window applies the theme.
+    private static readonly Regex WrittenByTheme = new(@"(?:SetBrush\(\w+,\s*|\br\[|\bresources\[)""([^""]+)""(?:\]\s*=[^=]|,)");
+    // What C# reads with FindResource (which throws on a missing key), straight or through a field (the What's-new
+    // window's themed brushes, the command palette's row icons), and the tokens DomainColors reads (it throws too).
+    private static readonly Regex FoundInCode = new(@"(?<!Try)FindResource\(""(?<key>[^""]+)""\)|\bToken\(\w+,\s*""(?<key>[^""]+)""|\(""ReleaseNotes\.\w+"",\s*""(?<key>[^""]+)""\)|(?:NavItem|Action|CommandPaletteItem)\(\s*""[^""]*"",\s*(?:\w+,\s*)?""(?<key>[^""]+)""");
 
     /// <summary>Every resource key that the XAML of the program (022) and its controls (015) names is defined: in the
     /// same file, in a dictionary App.xaml merges, or by the theme code; a missing StaticResource throws when the view loads.</summary>
     [Fact]
     public void EveryResourceTheProgramsXamlNamesIsDefined()
     {
-        var root = Path.GetFullPath(Path.Combine(HereDirectory(), "..", ".."));
-        var app = Path.Combine(root, "022_ZalroNoSectionWPF", "src", "App.xaml");
-        var defined = Merged.Matches(File.ReadAllText(app))
-            .SelectMany(source => Keyed.Matches(File.ReadAllText(Path.Combine(Path.GetDirectoryName(app)!, source.Groups[1].Value))))
-            .Concat(WrittenByTheme.Matches(File.ReadAllText(Path.Combine(root, "015_ZalroNoUI", "src", "ZalroNoTheme.cs"))))
-            .Select(match => match.Groups[1].Value)
-            .ToHashSet();
-
-        var missing = new[] { "022_ZalroNoSectionWPF", "015_ZalroNoUI" }.SelectMany(part =>
-        {
-            var project = Directory.GetFiles(Path.Combine(root, part), "*.csproj").Single();
-            var leftOut = LeftOut.Matches(File.ReadAllText(project))
-                .Select(match => Path.GetFullPath(Path.Combine(root, part, match.Groups[1].Value.Replace('\\', '/'))))
-                .ToHashSet();
-            return Directory.EnumerateFiles(Path.Combine(root, part, "src"), "*.xaml", SearchOption.AllDirectories)
-                .Where(file => !leftOut.Contains(file))
-                .SelectMany(file =>
-                {
-                    var text = File.ReadAllText(file);
-                    var local = Keyed.Matches(text).Select(match => match.Groups[1].Value).ToHashSet();
-                    return Named.Matches(text).Select(match => match.Groups[1].Value)
-                        .Where(key => !local.Contains(key) && !defined.Contains(key))
-                        .Select(key => $"{key} ({Path.GetRelativePath(root, file)})");
-                });
-        }).Distinct().ToList();
+        var root = Root();
+        var defined = Defined(root);
+        var missing = new[] { "022_ZalroNoSectionWPF", "015_ZalroNoUI" }.SelectMany(part => Sources(root, part, "*.xaml")
+            .SelectMany(file =>
+            {
+                var text = File.ReadAllText(file);
+                var local = Keyed.Matches(text).Select(match => match.Groups[1].Value).ToHashSet();
+                return Named.Matches(text).Select(match => match.Groups[1].Value)
+                    .Where(key => !local.Contains(key) && !defined.Contains(key))
+                    .Select(key => $"{key} ({Path.GetRelativePath(root, file)})");
+            })).Distinct().ToList();
 
         Assert.Empty(missing);
+    }
+
+    /// <summary>Every resource key that the C# of the program (022) and the parts it uses (015, 011, 007) finds with
+    /// FindResource (or DomainColors as a token) is defined as the XAML's are (a code-behind's own XAML counts as its file); a missing one throws
+    /// where the code reads it, e.g. the What's-new window's constructor.</summary>
+    [Fact]
+    public void EveryResourceTheProgramsCodeFindsIsDefined()
+    {
+        var root = Root();
+        var defined = Defined(root);
+        var missing = new[] { "022_ZalroNoSectionWPF", "015_ZalroNoUI", "011_ZalroNoDesktop", "007_ZalroNoSectionCore" }
+            .SelectMany(part => Sources(root, part, "*.cs"))
+            .SelectMany(file =>
+            {
+                var xaml = file.EndsWith(".xaml.cs") ? file[..^3] : "";
+                var local = File.Exists(xaml) ? Keyed.Matches(File.ReadAllText(xaml)).Select(match => match.Groups[1].Value).ToHashSet() : [];
+                return FoundInCode.Matches(File.ReadAllText(file)).Select(match => match.Groups["key"].Value)
+                    .Where(key => !local.Contains(key) && !defined.Contains(key))
+                    .Select(key => $"{key} ({Path.GetRelativePath(root, file)})");
+            }).Distinct().ToList();
+
+        Assert.Empty(missing);
+    }
+
+    /// <summary>The keys the dictionaries App.xaml merges define and those the theme code writes.</summary>
+    private static HashSet<string> Defined(string root)
+    {
+        var app = Path.Combine(root, "022_ZalroNoSectionWPF", "src", "App.xaml");
+        return Merged.Matches(File.ReadAllText(app))
+            .SelectMany(source => Keyed.Matches(File.ReadAllText(Path.Combine(Path.GetDirectoryName(app)!, source.Groups[1].Value))))
+            .Concat(new[] { Path.Combine("015_ZalroNoUI", "src", "ZalroNoTheme.cs"), Path.Combine("022_ZalroNoSectionWPF", "src", "Themes", "DomainColors.cs") }
+                .SelectMany(file => WrittenByTheme.Matches(File.ReadAllText(Path.Combine(root, file)))))
+            .Select(match => match.Groups[1].Value)
+            .ToHashSet();
+    }
+
+    /// <summary>A part's source files of the pattern that its project compiles (the ones it removes are left out).</summary>
+    private static IEnumerable<string> Sources(string root, string part, string pattern)
+    {
+        var project = Directory.GetFiles(Path.Combine(root, part), "*.csproj").Single();
+        var leftOut = LeftOut.Matches(File.ReadAllText(project))
+            .Select(match => Path.GetFullPath(Path.Combine(root, part, match.Groups[1].Value.Replace('\\', '/'))))
+            .ToHashSet();
+        return Directory.EnumerateFiles(Path.Combine(root, part, "src"), pattern, SearchOption.AllDirectories)
+            .Where(file => !leftOut.Contains(file));
     }
 
     private static readonly Regex Supplied = new(@"HostFallback\.SupplyMissing\(this,\s*(\w+),([^;]+)\);");
@@ -57,7 +91,7 @@ public class ResourceTests
     [Fact]
     public void EveryKeyTheHostFallbacksSupplyIsInTheDictionaryTheirUriNames()
     {
-        var root = Path.GetFullPath(Path.Combine(HereDirectory(), "..", ".."));
+        var root = Root();
         var calls = Directory.GetDirectories(root, "0*_*")
             .SelectMany(part => Directory.EnumerateFiles(Path.Combine(part, "src"), "*.cs", SearchOption.AllDirectories))
             .Select(File.ReadAllText)
@@ -84,6 +118,8 @@ public class ResourceTests
 
         Assert.Empty(missing);
     }
+
+    private static string Root() => Path.GetFullPath(Path.Combine(HereDirectory(), "..", ".."));
 
     private static string HereDirectory([CallerFilePath] string path = "") => Path.GetDirectoryName(path)!;
 }
