@@ -456,6 +456,8 @@ public partial class MainWindow : ZalroNo.Section.WPF.Controls.ShellWindow, Reac
                 .Do(e => e.Handled = true)
                 .Subscribe(_ => CommandPalette.Toggle())
                 .DisposeWith(d);
+            this.OneWayBind(ViewModel, vm => vm.CommandPalette.Items, v => v.CommandPalette.ItemsSource)
+                .DisposeWith(d);
             shortcuts
                 .Where(e => e.Key == Key.OemComma && Keyboard.Modifiers == ModifierKeys.Control)
                 .Do(e => e.Handled = true)
