@@ -4,6 +4,8 @@ using ZalroNo.Desktop.Notifications;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.State;
+using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Section.Materials.Services;
 
 namespace ZalroNo.Section.Core.ViewModels.Tests;
@@ -57,5 +59,33 @@ public sealed class ShearLinkTests
         Assert.Equal(["Required cover to the bar", "Required cover to the link"],
             steps.Where(s => s.Description.StartsWith("Required")).Select(s => s.Description));
         Assert.Equal("Utilisation", steps[^1].Description);
+    }
+
+    [Fact]
+    public void TheWebWidthIsReadAtTheLeverArmTheShearCheckSolved()
+    {
+        using var pages = new Pages();
+        var state = ApplicationState.CreateDefault();
+        pages.Store.LoadState(state.WithGeometry(CustomOutlineGeometryState.Create(
+            new SectionOutline.Explicit { Boundary_mm = [0, 0, 300, 0, 200, 500, 100, 500, 0, 0] }, [])) with
+        {
+            Reinforcement = state.Reinforcement with { Bars = [ReinforcementBarState.Create(120, 50, 10), ReinforcementBarState.Create(180, 50, 10)] },
+            LoadCombinations = state.LoadCombinations with
+            {
+                Items = [LoadCombinationState.Create("ULS", LimitState.ULS) with { Mx_kNm = 20, Vy_kN = 30 }],
+            },
+        }, new SessionOrigin.NewProject());
+        var page = LinksPage(pages);
+        var runs = pages.Get<IDesignCheckRunProvider>();
+
+        pages.Settle();
+        pages.Run(page.EnableStirrupsCommand, Unit.Default);
+        pages.Until(() => runs.Current.Ghost?.Results.Any(r => r.CheckType == DesignCheckType.UlsShear) == true);
+        pages.Settle();
+
+        // A web narrowing from 300 mm at the bottom to 100 mm at the top, d = 450 mm: the shear check's solved
+        // lever arm z = 413 mm (over 0.9d = 405 mm) puts the band's top 37 mm below the top face, where the web
+        // is 100 + 200·37/500 = 115 mm; the page's own reading at 0.9d would give 118 mm.
+        Assert.Equal("115", page.Bw);
     }
 }

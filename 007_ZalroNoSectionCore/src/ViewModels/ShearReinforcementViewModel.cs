@@ -904,15 +904,15 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
             .RefCount();
 
     /// <summary>
-    /// This returns a capacity only when the run's governing shear lever is Truss and the strut
-    /// compression check carries a ShearDesignResult. Any other case yields null, so the capacity
-    /// is computed locally.
+    /// This returns a capacity only when the run's governing shear lever is Truss and the ULS
+    /// shear check (its strut compression included) carries a ShearDesignResult. Any other case
+    /// yields null, so the capacity is computed locally.
     /// </summary>
     private IObservable<ShearCapacityResult?> GoverningShearProjection() =>
         _designCheckRunProvider.Results
             .Select(c => c.Ghost
                 is { Rich.GoverningShearLever: GoverningShearLever.Truss, Results: var results }
-                ? results.FirstOrDefault(r => r.CheckType == DesignCheckType.StrutCompressionCheck)?.Popup as ShearDesignResult
+                ? results.FirstOrDefault(r => r.CheckType == DesignCheckType.UlsShear)?.Popup as ShearDesignResult
                 : null)
             .Select(r => r?.Capacity)
             .DistinctUntilChanged();

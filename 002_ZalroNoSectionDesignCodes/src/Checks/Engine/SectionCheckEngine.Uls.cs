@@ -177,8 +177,9 @@ public static partial class SectionCheckEngine
             var (demands, vy, vx) = read[lc.Id];
             var (ratio, axis) = CalculateShearUtilizationPerAxis(demands, Resistance(vy), Resistance(vx));
             var governing = (axis == ShearAxis.Vy ? vy : vx) ?? (vy ?? vx)!.Value;
-            // The row's calculation steps read the governing direction.
+            // The row's calculation steps read the governing direction; the links page, its lever.
             rich.GoverningShearAxis = axis;
+            rich.GoverningShearLever = new GoverningShearLever.Truss(gates.ResistancePartition(ActionsOf(lc), axis));
             var utilization = RowUtilization.Of(ratio, new UnboundedCause.InItsDeficitShape());
             var (invalidGeometry, detail) = ShearRowDisclosure(utilization, governing.Collapsed, governing.Result, lc,
                 ActionsOf(lc).N, demands, project, ulsLoadCases, ActionsOf, staged: false);
