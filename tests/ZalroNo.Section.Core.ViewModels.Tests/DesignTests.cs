@@ -3,6 +3,7 @@ using ZalroNo.Desktop.Notifications;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.State;
+using ZalroNo.Section.Core.Tests;
 using ZalroNo.Section.Core.ViewModels.Design;
 using ZalroNo.Telemetry;
 
@@ -14,7 +15,7 @@ public sealed class DesignTests
     public void AProposalIsFoundAcceptedAndItsApplyUndone()
     {
         using var pages = new Pages();
-        var drawn = ResultsTests.RectangularReinforced();
+        var drawn = SectionCore.RectangularReinforced();
         pages.Store.LoadState(drawn, new SessionOrigin.NewProject());
         var page = new DesignViewModel(pages.Screen, pages.Store, pages.Get<IDesignProposalProvider>(),
             pages.Get<IDesignCheckRunProvider>(), pages.Get<IDesignCriteriaDefaults>(), pages.Get<IToastService>(),

@@ -1,9 +1,9 @@
-using System.Collections.Immutable;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.Services.FixLevers;
 using ZalroNo.Section.Core.Services.Navigation;
 using ZalroNo.Section.Core.State;
+using ZalroNo.Section.Core.Tests;
 using ZalroNo.Section.Core.ViewModels.Results;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DomainObjects.LoadCases;
@@ -13,32 +13,6 @@ namespace ZalroNo.Section.Core.ViewModels.Tests;
 
 public sealed class ResultsTests
 {
-    /// <summary>
-    /// 300 × 500 mm of C30/37 with three 16 mm bars 50 mm above the bottom face and three 50 mm below the top, one
-    /// ULS design force (M_x = 80 kNm, V_y = 50 kN) and one SLS characteristic (M_x = 20 kNm).
-    /// </summary>
-    internal static ApplicationState RectangularReinforced()
-    {
-        var state = ApplicationState.CreateDefault();
-        ImmutableList<ReinforcementBarState> bars =
-        [
-            ReinforcementBarState.Create(60, 50, 16), ReinforcementBarState.Create(150, 50, 16), ReinforcementBarState.Create(240, 50, 16),
-            ReinforcementBarState.Create(60, 450, 16), ReinforcementBarState.Create(150, 450, 16), ReinforcementBarState.Create(240, 450, 16),
-        ];
-        return state.WithGeometry(RectangularGeometryState.Create(300, 500)) with
-        {
-            Reinforcement = state.Reinforcement with { Bars = bars },
-            LoadCombinations = state.LoadCombinations with
-            {
-                Items =
-                [
-                    LoadCombinationState.Create("ULS design force", LimitState.ULS) with { Mx_kNm = 80, Vy_kN = 50 },
-                    LoadCombinationState.Create("SLS characteristic design force", LimitState.SLS_Characteristic) with { Mx_kNm = 20 },
-                ],
-            },
-        };
-    }
-
     private static ResultsViewModel ResultsPage(Pages pages) =>
         new(pages.Screen, pages.Store, pages.Get<IDesignCheckRunProvider>(),
             pages.Get<IDesignCheckService>(), pages.Get<IStrutAngleProposer>(), pages.Get<IFixLeverService>(),
@@ -49,7 +23,7 @@ public sealed class ResultsTests
     public void TheResultsPageListsTheChecksWithTheirVerdicts()
     {
         using var pages = new Pages();
-        pages.Store.LoadState(RectangularReinforced(), new SessionOrigin.NewProject());
+        pages.Store.LoadState(SectionCore.RectangularReinforced(), new SessionOrigin.NewProject());
         var page = ResultsPage(pages);
 
         pages.Until(() => page.AllChecks.Any(r => r.CheckType == DesignCheckType.UlsBending && r.Status != DesignCheckStatus.NotCalculated));

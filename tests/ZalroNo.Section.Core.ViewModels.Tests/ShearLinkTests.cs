@@ -4,6 +4,7 @@ using ZalroNo.Desktop.Notifications;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.State;
+using ZalroNo.Section.Core.Tests;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Section.Materials.Services;
@@ -45,7 +46,7 @@ public sealed class ShearLinkTests
     public void LinksAroundBarsShowTheCoverOfBothPiecesWithItsDerivation()
     {
         using var pages = new Pages();
-        pages.Store.LoadState(ResultsTests.RectangularReinforced(), new SessionOrigin.NewProject());
+        pages.Store.LoadState(SectionCore.RectangularReinforced(), new SessionOrigin.NewProject());
         var page = LinksPage(pages);
 
         pages.Settle();
