@@ -7,7 +7,4 @@ public enum NotRunKind
     WaitingOnRowSetting,
     SwitchedOff,
     NothingToCheck,
-
-    // Names the callers in 007 use (issue 13).
-    NotImplemented,
 }

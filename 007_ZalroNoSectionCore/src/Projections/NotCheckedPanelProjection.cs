@@ -20,7 +20,7 @@ public static class NotCheckedPanelProjection
     public static NotCheckedGroupKind? GroupFor(NotRun kind) => kind switch
     {
         NotRun.WaitingOnPageInput => NotCheckedGroupKind.WaitingOnInput,
-        NotRun.NotImplemented => null,
+        NotRun.WaitingOnRowSetting => null,
         NotRun.SwitchedOff => NotCheckedGroupKind.SwitchedOff,
         NotRun.NothingToCheck => NotCheckedGroupKind.NothingToCheck,
     };
@@ -40,8 +40,8 @@ public static class NotCheckedPanelProjection
                     return null;
                 }
 
-                // GroupFor maps the NotImplemented kind to null, so never-ran results of that kind
-                // stay out of the panel. The NotYetImplemented group is fed only by the
+                // GroupFor maps the WaitingOnRowSetting kind to null, so never-ran results that wait on
+                // their own row's setting stay out of the panel. The NotYetImplemented group is fed only by the
                 // NotImplemented status below.
                 return GroupFor(kind);
             case DesignCheckStatus.Pass when DesignCheckNarrativeProjection.PassesOnTestEvidenceAlone(result.Status, result.Standing):
@@ -121,7 +121,7 @@ public static class NotCheckedPanelProjection
     };
 
     private static bool WaitsOnItsOwnRow(DesignCheckResult? result) =>
-        result is { Status: DesignCheckStatus.NotApplicable, NotRun: NotRun.NotImplemented };
+        result is { Status: DesignCheckStatus.NotApplicable, NotRun: NotRun.WaitingOnRowSetting };
 
     // Null while nothing is set aside, which hides the line.
     public static string? RestoreLine(int hiddenRowCount, bool revealed) =>
