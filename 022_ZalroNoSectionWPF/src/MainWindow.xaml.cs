@@ -120,12 +120,14 @@ public partial class MainWindow : ZalroNo.Section.WPF.Controls.ShellWindow, Reac
         SteelNavItem,
         ExposureClassNavItem,
         CreepShrinkageNavItem,
+        FireNavItem,
         ReinforcementNavItem,
         ShearReinforcementNavItem,
         PrestressingNavItem,
         ForcesNavItem,
         ResultsNavItem,
         DesignNavItem,
+        ReportNavItem,
         SettingsNavItem
     ];
 
@@ -1130,12 +1132,14 @@ public partial class MainWindow : ZalroNo.Section.WPF.Controls.ShellWindow, Reac
         "steel" => SteelNavItem,
         "creep-shrinkage" => CreepShrinkageNavItem,
         "exposure-class" => ExposureClassNavItem,
+        "fire" => FireNavItem,
         "reinforcement" => ReinforcementNavItem,
         "shear-reinforcement" => ShearReinforcementNavItem,
         "prestressing" => PrestressingNavItem,
         "forces" => ForcesNavItem,
         "results" => ResultsNavItem,
         "design" => DesignNavItem,
+        "report" => ReportNavItem,
         "settings" => SettingsNavItem,
         _ => null
     };
