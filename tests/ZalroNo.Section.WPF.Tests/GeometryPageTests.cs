@@ -26,6 +26,7 @@ public class GeometryPageTests
             Pick(page, choice);
 
             Assert.Equal(choice.Shape, store.CurrentState.Geometry.Shape);
+            Assert.False(page.Picker.IsWindowOpen);
             Assert.Null(page.SectionPropertiesError);
             Assert.NotEqual("", page.AreaText);
             Assert.NotEqual("", page.IxxText);
@@ -40,11 +41,44 @@ public class GeometryPageTests
         Assert.Equal(GenericMember.ProfileId, GeometryOriginStandings.CitedProfile(store.CurrentState.Geometry)?.Id);
     }
 
-    /// <summary>Picks through the page's picker as a user does, then waits for the page's properties.</summary>
-    private static void Pick(GeometryViewModel page, SectionChoice choice)
+    /// <summary>
+    /// Custom Outline picked on the Geometry page opens its outline editor seeded from the rectangle in
+    /// force; the corners edited there become the section and the page's area follows.
+    /// </summary>
+    [Fact]
+    public void CustomOutlinePickedOnThePageTakesTheCornersEditedInItsEditor()
+    {
+        using var app = new SectionApp();
+        var page = app.Get<Func<IScreen, GeometryViewModel>>()(new PageTests.Screen());
+        var outline = SectionCatalog.ParametricChoices.Single(c => c.Shape == SectionShape.CustomOutline);
+        var table = page.Picker.Boundary.OutlineTable;
+
+        // The rectangle's corners are stated; an L is cut from them: one corner moved, two added after it.
+        Pick(page, outline, () =>
+        {
+            Assert.True(page.Picker.IsStatingOutline);
+            Assert.Equal("300,0 300,500 0,500 0,0", string.Join(" ", table.Rows.Select(r => $"{r.X_mm},{r.Y_mm}")));
+            table.Rows[1].Y_mm = 200;
+            table.SelectedRow = table.Rows[1];
+            foreach (var (x, y) in new[] { (150d, 200d), (150d, 500d) })
+            {
+                table.AddPointCommand.Execute().Subscribe();
+                table.SelectedRow.X_mm = x;
+                table.SelectedRow.Y_mm = y;
+            }
+        });
+
+        // 300 × 200 + 150 × 300 = 105 000 mm².
+        Assert.Equal(SectionShape.CustomOutline, app.Get<StateStore>().CurrentState.Geometry.Shape);
+        Assert.Equal("105\u00A0000", page.AreaText);
+    }
+
+    /// <summary>Picks through the page's picker as a user does, with any edit made before Use, then waits for the page's properties.</summary>
+    private static void Pick(GeometryViewModel page, SectionChoice choice, Action? edit = null)
     {
         page.Picker.OpenWindowCommand.Execute().Subscribe();
         page.Picker.HighlightCommand.Execute(choice).Subscribe();
+        edit?.Invoke();
         page.Picker.UseHighlightedCommand.Execute(Unit.Default).Subscribe();
         var deadline = DateTime.UtcNow.AddMinutes(1);
         while (page.ArePropertiesInFlight)

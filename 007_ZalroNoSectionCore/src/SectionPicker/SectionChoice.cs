@@ -288,8 +288,9 @@ public sealed record ParametricSectionChoice : SectionChoice
     public required string Name { get; init; }
     public required string Description { get; init; }
 
-    /// <summary>True when the shape can be selected, or this is the member beam choice.</summary>
-    public bool IsBuilt => IsMemberBeamChoice || SectionShapes.IsSelectable(Shape);
+    /// <summary>True when the shape can be selected by name, is the custom outline (stated in the
+    /// picker's outline editor), or this is the member beam choice.</summary>
+    public bool IsBuilt => IsMemberBeamChoice || IsStatedOutline || SectionShapes.IsSelectable(Shape);
 
     /// <summary>
     /// Always the parametric branch.
