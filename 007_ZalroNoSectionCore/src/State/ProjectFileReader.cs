@@ -2,13 +2,15 @@ using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using ZalroNo.Persistence;
+using ZalroNo.Section.Core.Services.Design;
 
 namespace ZalroNo.Section.Core.State;
 
 /// <summary>
 /// Opens the text of a project file: checks its schema version, migrates and reads it, and fills in
 /// what a file written before the fact does not state — the design code, and the concrete rates
-/// a file from before the rate table carries none of.
+/// a file from before the rate table carries none of — and what no file states: a pattern's bars,
+/// laid out again for the read section.
 /// </summary>
 public static class ProjectFileReader
 {
@@ -72,6 +74,7 @@ public static class ProjectFileReader
             state = state with { ConcreteRates = ratesBeforeTheRateTable.TableFor(state.Concrete.Grade.Name) };
         }
 
+        state = state with { Reinforcement = PatternLayoutProjection.Relaid(state.Reinforcement, state.Geometry) };
         return new ProjectFileRead.Opened(state, fileVersion);
     }
 
