@@ -53,8 +53,7 @@ public class LicenceTests
     public async Task TheTrialLetsEditsThroughUntilItHasEnded(bool ended)
     {
         using var app = new SectionApp("--Licensing:Enforce=true");
-        var trialFile = EncryptedFileTrialStore.PathFor(app.Get<LicensedProduct>());
-        if (File.Exists(trialFile)) File.Delete(trialFile);
+        SectionApp.DeleteUserFile(EncryptedFileTrialStore.PathFor(app.Get<LicensedProduct>()));
         if (ended)
         {
             var now = DateTimeOffset.UtcNow;
@@ -84,8 +83,8 @@ public class LicenceTests
     [InlineData(true)]
     public async Task AFirstLaunchEnforcesItsTrial(bool usedBefore)
     {
-        foreach (var file in new[] { EncryptedFileTrialStore.PathFor(LicensingServices.Section), SettingsPersistenceService.SettingsFile })
-            if (File.Exists(file)) File.Delete(file);
+        SectionApp.DeleteUserFile(EncryptedFileTrialStore.PathFor(LicensingServices.Section));
+        SectionApp.DeleteUserFile(SettingsPersistenceService.SettingsFile);
         if (usedBefore)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(SettingsPersistenceService.SettingsFile)!);

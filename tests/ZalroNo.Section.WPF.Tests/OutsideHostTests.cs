@@ -46,8 +46,7 @@ public class OutsideHostTests
     [Fact]
     public async Task AVersionBelowTheMinimumIsForcedToUpdateAtTheNextStart()
     {
-        var cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZalroNo", "Section", "version-policy.json");
-        if (File.Exists(cache)) File.Delete(cache);
+        SectionApp.DeleteUserFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZalroNo", "Section", "version-policy.json"));
         using (var host = new StaticFileServer())
         {
             File.WriteAllText(Path.Combine(host.Root, "version-policy.json"), """{ "minimumVersion": "999.0.0", "enforcementLevel": "HardMinimum" }""");

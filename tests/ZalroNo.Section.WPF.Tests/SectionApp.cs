@@ -17,10 +17,20 @@ namespace ZalroNo.Section.WPF.Tests;
 /// </summary>
 public sealed class SectionApp : IDisposable
 {
-    /// <summary>Every file the program keeps per user goes under a folder of this test run.</summary>
+    /// <summary>Every file the program keeps per user goes under a folder of this test run (XDG_DATA_HOME moves it on Linux only).</summary>
     [ModuleInitializer]
     internal static void KeepUserFilesHere() =>
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("section-wpf-tests").FullName);
+
+    /// <summary>
+    /// Deletes <paramref name="file"/>, one the program keeps per user, once it is seen to lie under this test run's folder;
+    /// where it does not (on Windows the per-user folder is the user's own) the test fails here and touches nothing.
+    /// </summary>
+    public static void DeleteUserFile(string file)
+    {
+        Assert.StartsWith(Environment.GetEnvironmentVariable("XDG_DATA_HOME") + Path.DirectorySeparatorChar, file);
+        if (File.Exists(file)) File.Delete(file);
+    }
 
     static SectionApp() => Velopack.VelopackApp.Build().Run();
 

@@ -14,7 +14,7 @@ public class SettingsTests
     [Fact]
     public void SettingsChosenOnTheSettingsPageAreInForceAtTheNextLaunch()
     {
-        if (File.Exists(SettingsPersistenceService.SettingsFile)) File.Delete(SettingsPersistenceService.SettingsFile);
+        SectionApp.DeleteUserFile(SettingsPersistenceService.SettingsFile);
         using (var first = new SectionApp())
         {
             first.Get<SettingsPersistenceService>().LoadAndWire();
