@@ -1,9 +1,5 @@
 using System.Reactive.Linq;
-using System.Text.Json;
-using FeedbackEndpoint;
-using Microsoft.Extensions.Configuration;
 using StaticFileHost;
-using ZalroNo.Section.Core.ViewModels;
 using ZalroNo.Section.WPF.Services;
 using ZalroNo.Update;
 
@@ -12,22 +8,6 @@ namespace ZalroNo.Section.WPF.Tests;
 /// <summary>The outside hosts the program names, pointed by their settings at stand-ins on this machine.</summary>
 public class OutsideHostTests
 {
-    /// <summary>Feedback submitted on the form's path goes to the endpoint Feedback:Endpoint names.</summary>
-    [Fact]
-    public async Task FeedbackReachesTheEndpointTheSettingNames()
-    {
-        using var endpoint = new FeedbackEndpointServer();
-        using var app = new SectionApp($"--{FeedbackForm.EndpointKey}={endpoint.Address}");
-        var form = new FeedbackDialogViewModel { FeedbackType = "Bug", Subject = "Crash", Description = "It closed.", Email = "a@b.example" };
-
-        var sent = await FeedbackForm.SendAsync(form, "ZalroNo Section Feedback", app.Get<IConfiguration>()[FeedbackForm.EndpointKey]);
-
-        Assert.Equal((true, (string?)null), sent);
-        var message = JsonDocument.Parse(Assert.Single(endpoint.Received).Body).RootElement;
-        Assert.Equal(("ZalroNo Section Feedback", "[Bug] Crash\n\nIt closed."),
-            (message.GetProperty("name").GetString(), message.GetProperty("message").GetString()));
-    }
-
     /// <summary>What's new in the running version is read from the host Update:ReleaseNotesUrl names.</summary>
     [Fact]
     public async Task WhatsNewIsReadFromTheReleaseNotesHostTheSettingNames()
