@@ -6,8 +6,12 @@ using ZalroNo.Section.Core.ViewModels.AI;
 
 namespace ZalroNo.Section.WPF.Tests;
 
-public class AssistantTests
+public sealed class AssistantTests : IDisposable
 {
+    private readonly string? _baseUrl = Environment.GetEnvironmentVariable("GOOGLE_GEMINI_BASE_URL");
+
+    public void Dispose() => Environment.SetEnvironmentVariable("GOOGLE_GEMINI_BASE_URL", _baseUrl);
+
     /// <summary>
     /// The assistant pane App composes: with no key in the settings it reports itself unconfigured and sends
     /// nothing; with the key set, a message goes to the model (here an echo model on this machine, which
