@@ -54,12 +54,13 @@ public sealed class ShearLinkTests
         pages.Until(() => page.DetailingChecks?.Count > 0);
 
         // The link and the bars are two cover pieces: the row's derivation reads each piece's required cover and
-        // ends on the headline ratio, the larger of the two.
+        // ends on the headline ratio, the larger of the two, each named with its piece's subscript.
         var cover = Assert.Single(page.DetailingChecks!, c => c.IsCoverCheck);
         var steps = cover.Derivation!.Steps;
         Assert.Equal(["Required cover to the bar", "Required cover to the link"],
             steps.Where(s => s.Description.StartsWith("Required")).Select(s => s.Description));
         Assert.Equal("Utilisation", steps[^1].Description);
+        Assert.StartsWith(@"\eta = \mathrm{max}\left(\eta_{\mathrm{bar}},\;\eta_{\mathrm{link}}\right)", steps[^1].LaTeX);
     }
 
     [Fact]

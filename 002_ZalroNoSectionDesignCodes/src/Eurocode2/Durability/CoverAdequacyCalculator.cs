@@ -388,9 +388,10 @@ public static partial class CoverAdequacyCalculator
             };
         CalcValue<Length> c_nom_provided_mm = c_nom_provided_expr.AsCalcValue<Length>();
 
-        // The ratio's own witness — `η = c_nom,required / c_nom,provided` (dimensionless).
+        // The ratio's own witness — `η = c_nom,required / c_nom,provided` (dimensionless), beside other pieces η with
+        // the piece's subscript.
         NamedExpr utilizationNamed = Expr.Named(
-            "η",
+            Symbol("η", piece, beside),
             c_nom_required_expr / c_nom_provided_expr,
             2,
             1);
