@@ -1,5 +1,6 @@
-// The listener the stand-in servers in stubs/ share (StaticFileHost, SeatBackend, FeedbackEndpoint, GeminiEndpoint):
-// it takes a free port on 127.0.0.1, listens there only and hands each request to the server until it is disposed.
+// Part of the stand-ins for the outside hosts, which cannot be reached from here: the listener the stand-in servers in
+// stubs/ share (StaticFileHost, SeatBackend, FeedbackEndpoint, GeminiEndpoint). It takes a free port on 127.0.0.1,
+// listens there only and hands each request to the server until it is disposed.
 using System.Net;
 using System.Net.Sockets;
 
