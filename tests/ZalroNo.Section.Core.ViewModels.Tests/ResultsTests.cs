@@ -13,7 +13,7 @@ namespace ZalroNo.Section.Core.ViewModels.Tests;
 
 public sealed class ResultsTests
 {
-    private static ResultsViewModel ResultsPage(Pages pages) =>
+    internal static ResultsViewModel ResultsPage(Pages pages) =>
         new(pages.Screen, pages.Store, pages.Get<IDesignCheckRunProvider>(),
             pages.Get<IDesignCheckService>(), pages.Get<IStrutAngleProposer>(), pages.Get<IFixLeverService>(),
             pages.Get<ICoordinateConventionSource>(), pages.Get<INavigationService>(), pages.Get<IAppSettingsService>(),

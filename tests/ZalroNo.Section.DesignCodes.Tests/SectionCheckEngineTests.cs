@@ -149,23 +149,6 @@ public class SectionCheckEngineTests
     }
 
     [Fact]
-    public void Fire_axis_distance_of_a_simply_supported_beam()
-    {
-        var row = Beam.Run(
-            [new Case("Fire", LimitState.ULS, Mx_kNm: 100) { IsFireCombination = true }],
-            f => f with { Fire = new FireDesign.Classed(new FireClass(FireFunction.R, FireDuration.Minutes60)) },
-            fire: true).Row(DesignCheckType.FireBeamAxisDistance);
-
-        // EN 1992-1-2 Table 5.5, R 60, b = 300 mm: a = 25 mm. Eq. (5.2): σs,fi = (M_Ed,fi/M_Rd)·fyk/γs = 255.1 MPa,
-        // ks = σs,fi/fyk = 0.510, Figure 5.1 curve 1: θcr = 500 + 200·(0.61 − ks)/0.5 = 539.8 °C,
-        // Eq. (5.3): Δa = 0.1·(500 − θcr) = −4.0 mm, a_req = max(25 + Δa, 15) = 21.0 mm against a = 40 + 10 = 50 mm
-        // (the width check b_min/b = 120/300 = 0.40 governs less).
-        double x = As * fyd / (0.8 * b * fcd), mRd = As * fyd * (d - 0.4 * x) / 1e6;
-        double ks = 100 / mRd * fyd / fyk, thetaCr = 500 + 200 * (0.61 - ks) / 0.5, aReq = Max(25 + 0.1 * (500 - thetaCr), 15);
-        Assert.Equal(aReq / 50, row.Ratio(), 1e-3);
-    }
-
-    [Fact]
     public void Hollow_core_web_shear_follows_en_1168()
     {
         var row = HollowCore.Run([new Case("ULS", LimitState.ULS, Mx_kNm: 20, Vy_kN: 40)]).Row(DesignCheckType.HollowCoreWebShear);

@@ -81,9 +81,10 @@ public sealed record FireAxisDistanceResult(
     /// then the carried lines as-is.
     /// </summary>
     public IEnumerable<LimitCheck> AsLimitLines() {
-        // The operands are the η fraction's denominator and numerator, in that order. The Eurocode
-        // reference is null whenever the numerator is not a StepExpr.
-        var header = new LimitCheck(Line, Utilization.Denominator, LimitOperator.LessOrEqual,
+        // The operands are the η fraction's denominator and numerator, in that order: the provided
+        // value must be at least the required one. The Eurocode reference is null whenever the
+        // numerator is not a StepExpr.
+        var header = new LimitCheck(Line, Utilization.Denominator, LimitOperator.GreaterOrEqual,
             Utilization.Numerator, ((Utilization.Numerator as StepExpr)?.EurocodeRef));
         // The header comes before the carried lines, so in Front each non-front row reads as its η
         // line followed by its own lines.

@@ -184,12 +184,13 @@ public static partial class SectionCheckEngine
 
     /// <summary>
     /// The list is materialised so the callers can count it and walk it more than once without
-    /// evaluating the cases again. Only ULS cases flagged as fire combinations are kept.
+    /// evaluating the cases again. The fire combination is an accidental one (EN 1990 6.11), so
+    /// only accidental cases flagged as fire combinations are kept.
     /// </summary>
     internal static List<TCase> FireCases<TInput, TCase>(CheckContext<TInput, TCase> ctx)
         where TInput : ICheckInput<TCase>
         where TCase : class, IDesignCase =>
-        [.. ctx.EvaluatedCases(LimitState.ULS).Where(lc => lc.IsFireCombination)];
+        [.. ctx.EvaluatedCases(LimitState.ACC).Where(lc => lc.IsFireCombination)];
 
     #endregion
 

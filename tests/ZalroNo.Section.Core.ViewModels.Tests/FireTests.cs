@@ -1,0 +1,64 @@
+using System.Reactive;
+using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.Core.State;
+using ZalroNo.Section.Core.ViewModels.LoadCases;
+using ZalroNo.Section.Core.ViewModels.Results;
+using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DesignCodes.Fire;
+using ZalroNo.Section.DomainObjects.LoadCases;
+using static System.Math;
+
+namespace ZalroNo.Section.Core.ViewModels.Tests;
+
+public sealed class FireTests
+{
+    [Fact]
+    public void TheBeamFireRowReadsTheFireCombinationTheForcesPageMakes()
+    {
+        using var pages = new Pages();
+        var state = ApplicationState.CreateDefault();
+        // 300 × 500 mm of C30/37, three 20 mm bars at 50 mm axis distance from the soffit and the sides.
+        pages.Store.LoadState(state.WithGeometry(RectangularGeometryState.Create(300, 500)) with
+        {
+            Reinforcement = state.Reinforcement with
+            {
+                Bars = [ReinforcementBarState.Create(50, 50, 20), ReinforcementBarState.Create(150, 50, 20), ReinforcementBarState.Create(250, 50, 20)],
+            },
+        }, new SessionOrigin.NewProject());
+        var forces = new ForcesViewModel(pages.Screen, pages.Store, pages.Clock, pages.Get<ICoordinateConventionSource>(),
+            pages.Get<IAppSettingsService>(), pages.Get<IDesignCodeEditService>(), pages.Get<ICombinationProvider>());
+        using var fire = new FireViewModel(pages.Screen, pages.Store, pages.Clock);
+        var results = ResultsTests.ResultsPage(pages);
+        pages.Settle();
+        var loads = forces.CharacteristicLoads;
+        pages.Run(loads.AddBasicLoadCommand, Unit.Default);
+        pages.Run(loads.AddBasicLoadCommand, Unit.Default);
+        (loads.BasicLoads[0].Mx_kNm, loads.BasicLoads[0].Vy_kN) = (60, 40);
+        loads.BasicLoads[1].Kind = LoadActionKind.Imposed;
+        pages.Settle();
+        loads.BasicLoads[1].ImposedCategory = ImposedCategory.CategoryB;
+        (loads.BasicLoads[1].Mx_kNm, loads.BasicLoads[1].Vy_kN) = (40, 30);
+        fire.IsFireOn = true;
+        fire.SelectedClass = new FireClass(FireFunction.R, FireDuration.Minutes60);
+        fire.Exposure = BeamFireExposure.ThreeSides;
+        fire.Member.SupportCondition = SupportCondition.SimplySupported;
+        DesignCheckRowViewModel? Row() => results.AllChecks.SingleOrDefault(r => r.CheckType == DesignCheckType.FireBeamAxisDistance);
+        double Ratio() => Assert.IsType<RowUtilization.Measured>(Row()!.Utilization).Ratio;
+
+        // The fire combination G + ψ1·Q (category B: ψ1 = 0.5) carries M_Ed,fi = 60 + 0.5·40 = 80 kNm.
+        // R 60 (EN 1992-1-2 Table 5.5, b = 300 mm): b_min/b = 120/300 = 0.40 governs the axis distance.
+        pages.Until(() => Row()?.Status is DesignCheckStatus.Pass);
+        Assert.Equal(120.0 / 300, Ratio(), 1e-3);
+        // Its steps read each provided value against its required one, and all of them hold.
+        Assert.All(Assert.IsType<FireAxisDistanceResult>(Row()!.Popup).AsLimitLines(), line => Assert.True(line.IsSatisfied, line.Description));
+
+        // R 120: a = 55 mm at b = 300 mm, Eq. (5.3) Δa = 0.1·(500 − θcr) with M_Rd = 170.4 kNm (A_s·f_yd = 410 kN,
+        // x = 85.4 mm), k_s = (80/170.4)·f_yd/f_yk = 0.408, θcr = 500 + 200·(0.61 − k_s)/0.5 = 580.7 °C, so a = 46.9 mm,
+        // plus 10 mm for the corner bars (b < 500 mm): a_sd,req = 56.9 mm against 50 mm.
+        fire.SelectedClass = new FireClass(FireFunction.R, FireDuration.Minutes120);
+        pages.Until(() => Row()?.Status is DesignCheckStatus.Fail);
+        double As = 3 * PI * 100, fyd = 500 / 1.15, x = As * fyd / (0.8 * 300 * 20), mRd = As * fyd * (450 - 0.4 * x) / 1e6;
+        double thetaCr = 500 + 200 * (0.61 - 80 / mRd * fyd / 500) / 0.5;
+        Assert.Equal((55 + 0.1 * (500 - thetaCr) + 10) / 50, Ratio(), 1e-3);
+    }
+}
