@@ -1,3 +1,4 @@
+using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.Services.FixLevers;
@@ -62,5 +63,30 @@ public sealed class ResultsTests
         Assert.Equal(DesignCheckType.UlsShear, page.OpenCheck!.CheckType);
         Assert.Equal(("Applied forces and moments", "Utilisation ratio"),
             (page.OpenCheck.Content!.Steps[0].Description, page.OpenCheck.Content.Steps[^1].Description));
+    }
+
+    [Fact]
+    public void ARowWaitingOnItsOwnSettingStaysOnItsCardAndTheNextEditStillBringsARun()
+    {
+        using var pages = new Pages();
+        pages.Store.LoadState(SectionCore.RectangularReinforced(), new SessionOrigin.NewProject());
+        var page = ResultsPage(pages);
+        DesignCheckRowViewModel Row(DesignCheckType type) => page.AllChecks.Single(r => r.CheckType == type);
+        NotCheckedRow? Offering<T>() => page.NotChecked.Groups.SelectMany(g => g.Rows).FirstOrDefault(r => r.Action is T);
+        pages.Until(() => Offering<NotCheckedAction.TurnOnRestraintCrackWidth>() is not null);
+
+        // The panel's own action switches restraint cracking on: the row then waits on the restraint
+        // condition of its own settings, so it sits on its card rather than in the panel.
+        page.NotChecked.Perform(Offering<NotCheckedAction.TurnOnRestraintCrackWidth>()!);
+        pages.Until(() => Row(DesignCheckType.SlsRestraintCrackWidth).Result?.NotRun is NotRunKind.WaitingOnRowSetting);
+        var restraint = Row(DesignCheckType.SlsRestraintCrackWidth);
+        Assert.False(restraint.BelongsToNotCheckedPanel);
+        Assert.Contains(restraint, page.Card(restraint.Category).Rows);
+
+        // The next edit still brings a run: the tension chord, switched on from the panel, gets a result of its own,
+        // and the restraint row keeps its place.
+        page.NotChecked.Perform(Offering<NotCheckedAction.TurnOnChordAdequacy>()!);
+        pages.Until(() => Row(DesignCheckType.UlsLongitudinalChordAdequacy).Result?.NotRun is not NotRunKind.SwitchedOff);
+        Assert.Contains(Row(DesignCheckType.SlsRestraintCrackWidth), page.Card(restraint.Category).Rows);
     }
 }
