@@ -447,7 +447,6 @@ public enum DesignCheckType {
     MemberBlockingFaceFixity,
     MemberThermalExpansion,
     MemberSideBearingSeat,
-    ConcreteStressCharacteristic,
     Flexure,
     FlexuralResistance,
     BiaxialFlexure,

@@ -38,7 +38,4 @@ public enum MinimumMomentSense
 
     /// <summary>The minimum counts in the negative sense about y.</summary>
     NegativeAboutY,
-
-    // Names the callers in 007 use (issue 13).
-    My,
 }

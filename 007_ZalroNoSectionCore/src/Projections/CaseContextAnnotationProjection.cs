@@ -103,7 +103,7 @@ public static class CaseContextAnnotationProjection
     {
         // When several alternates qualify, the first one wins. When none does, the case's own
         // floor decides.
-        var alternate = actions.Alternates.FirstOrDefault(a => a.EccentricityFloor is { WasApplied: true, Sense: MinimumMomentSense.My });
+        var alternate = actions.Alternates.FirstOrDefault(a => a.EccentricityFloor is { WasApplied: true, Sense: MinimumMomentSense.PositiveAboutY or MinimumMomentSense.NegativeAboutY });
         if (alternate?.EccentricityFloor is { } floor)
             return (alternate.My.KilonewtonMeters, floor);
 

@@ -435,7 +435,7 @@ public static class DesignCheckNarrativeProjection {
     /// product standard whatever its status.
     /// </summary>
     public static string VerdictWord(DesignCheckStatus status, DesignCheckType checkType) =>
-        checkType == DesignCheckType.Availability ? "NO PRODUCT STANDARD" : status switch {
+        checkType == DesignCheckType.ProductStandardNotIdentified ? "NO PRODUCT STANDARD" : status switch {
             DesignCheckStatus.Pass => "PASS",
             DesignCheckStatus.Fail => "FAIL",
             DesignCheckStatus.Warning => "WARN",
@@ -450,7 +450,7 @@ public static class DesignCheckNarrativeProjection {
     /// its own title.
     /// </summary>
     public static string EmptyStateTitle(DesignCheckStatus status, DesignCheckType checkType) =>
-        checkType == DesignCheckType.Availability ? "No product standard identified" : EmptyStateTitle(status);
+        checkType == DesignCheckType.ProductStandardNotIdentified ? "No product standard identified" : EmptyStateTitle(status);
 
     /// <summary>
     /// The empty-state title of the pair, or "" for a verdict.

@@ -33,7 +33,7 @@ public static class ResultsChangedMarkProjection
         // Deactivated checks are left out of both the rows and the verdict, so nothing about a
         // switched-off check can light the lamp. The verdict is judged over exactly the rows that
         // are captured.
-        var reading = run.Results.Where(r => r.Status != DesignCheckStatus.NotActivated).ToList();
+        var reading = run.Results.Where(r => r.IsActivated).ToList();
         return new ResultsReadSet
         {
             Rows = [.. reading.Select(r => Row(r, run.Rich.CrackWidthCases, run.Inputs.State.Prestressing.IsPrestressed))],

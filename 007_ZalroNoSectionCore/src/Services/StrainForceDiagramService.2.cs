@@ -74,7 +74,7 @@ public static partial class StrainForceDiagramService
     private static DesignCheckType? ConcreteStressRowOf(LimitState limitState) =>
         limitState switch
         {
-            LimitState.SLS_Characteristic => DesignCheckType.ConcreteStressCharacteristic,
+            LimitState.SLS_Characteristic => DesignCheckType.SlsConcreteStress,
             LimitState.SLS_QuasiPermanent => DesignCheckType.SlsConcreteStressQuasiPermanent,
             LimitState.ULS or LimitState.ACC or LimitState.SLS_Frequent or LimitState.EQU => null,
         };

@@ -197,7 +197,7 @@ public partial class DesignCheckDetailsView : ReactiveUserControl<DesignCheckRow
                         DesignCheckStatus.Pass => BadgeStatus.Pass,
                         DesignCheckStatus.Fail => BadgeStatus.Fail,
                         DesignCheckStatus.Warning or DesignCheckStatus.Caveat => BadgeStatus.Warning,
-                        DesignCheckStatus.NotRun => BadgeStatus.NotRun,
+                        DesignCheckStatus.NotRun or DesignCheckStatus.NotImplemented or DesignCheckStatus.NotCalculated => BadgeStatus.NotRun,
                         DesignCheckStatus.Accepted or DesignCheckStatus.NotApplicable or DesignCheckStatus.NotRequired => BadgeStatus.Neutral,
                     })
                 .DisposeWith(d);
