@@ -1,6 +1,9 @@
 using Microsoft.Extensions.DependencyInjection;
+using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.Core.Services.Bending;
 using ZalroNo.Section.Core.State;
+using ZalroNo.Section.Core.Visualization;
 
 namespace ZalroNo.Section.Core.Tests;
 
@@ -42,5 +45,39 @@ public sealed class AnalysisProviderTests
         var surface = SectionCore.Answer(surfaces.Surface);
         var squash = surface.SurfacePoints.SelectMany(curve => curve).Min(point => point.N_kN);
         Assert.InRange(-squash, 3_440, 3_530);
+    }
+
+    /// <summary>
+    /// The 3D chart's ray on the ULS case selected, as its view model (022's MxMyN3DViewModel.ApplyRay, whose
+    /// fields are WPF types) draws it: the load point on the surface's ray and the bending's failure state as
+    /// the capacity, the leg between them taken on the basis the bending was measured on.
+    /// </summary>
+    [Fact]
+    public void TheSelectedUlsCaseDrawsItsLegToTheCapacityOnTheInteractionSurface()
+    {
+        using var services = SectionCore.Compose();
+        var store = services.GetRequiredService<StateStore>();
+        store.LoadState(SectionCore.RectangularReinforced(), new SessionOrigin.NewProject());
+        var uls = store.CurrentState.LoadCombinations.Items[0];
+        store.UpdateUi(ui => ui with { SelectedLoadCombinationId = uls.Id });
+
+        var surfaces = services.GetRequiredService<IInteractionSurfaceProvider>();
+        var bendings = services.GetRequiredService<ISelectedCaseBendingProvider>();
+        using var surfaceDemand = surfaces.RequestDemand("test");
+        using var bendingDemand = bendings.RequestDemand("test");
+        var surface = SectionCore.Answer(surfaces.Surface);
+        var bending = SectionCore.Answer(bendings.Bending);
+        var nmm = services.GetRequiredService<INMMPointProvider>().CurrentPoints.Single(point => point.Id == uls.Id);
+
+        var ray = UtilizationMath.TryComputeRay(MxMyN3DRenderer.LoadPoint(nmm), surface, UtilizationMath.CalculateZScale(surface), 0.9, 1.0)!;
+        var load = CapacityMarkerProjection.LoadPoint(ray.LoadPoint, bending.Result);
+        var capacity = CapacityMarkerProjection.For(ray.SurfaceIntersection, bending);
+        var leg = CapacityMarkerProjection.Leg(load, capacity, bending.Result);
+
+        // M_x = 80 kNm at N = 0 against an M_Rd of about 3·201 mm²·435 MPa at a lever arm of 0.43 m ≈ 113 kNm,
+        // scaled proportionally (the default load path): the leg runs from the axis through the load to the capacity.
+        Assert.Equal((0, 0), (leg.Start.N_kN, leg.Start.Mx_kNm));
+        Assert.Equal(80, leg.Applied.Mx_kNm, 1e-6);
+        Assert.InRange(leg.Capacity.Mx_kNm, 100, 130);
     }
 }

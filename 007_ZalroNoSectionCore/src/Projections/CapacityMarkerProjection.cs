@@ -52,7 +52,7 @@ public static class CapacityMarkerProjection
 
     /// <summary>
     /// The 6.1/8.15 ratio leg for the governing basis. Without a failure state, and for
-    /// a resultant basis, the leg runs from the origin through the load to the capacity.
+    /// a proportional basis, the leg runs from the origin through the load to the capacity.
     /// </summary>
     public static LoadPathLeg Leg(
         Interaction3DPoint load,
@@ -70,17 +70,17 @@ public static class CapacityMarkerProjection
         // There is no default arm, so a basis not listed here throws.
         return failure.Basis switch
         {
-            UlsUtilizationBasis.Resultant =>
+            UlsUtilizationBasis.ProportionalScale =>
                 new LoadPathLeg(origin, load, capacity),
 
             // The projection keeps the load's axial coordinate.
-            UlsUtilizationBasis.AxialForce =>
+            UlsUtilizationBasis.MomentAtHeldAxial =>
                 new LoadPathLeg(origin with { N_kN = load.N_kN }, load, capacity),
 
             // Zero-moment projection: the load's axial coordinate against the axial
             // resistance at which bending capacity vanishes. Where the failure state carries
             // no axial resistance the move should not have been taken at all.
-            UlsUtilizationBasis.BiaxialBending =>
+            UlsUtilizationBasis.AxialForce =>
                 new LoadPathLeg(
                     origin,
                     origin with { N_kN = load.N_kN },

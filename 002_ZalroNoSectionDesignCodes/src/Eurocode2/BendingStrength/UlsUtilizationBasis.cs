@@ -8,8 +8,6 @@ public enum UlsUtilizationBasis
     MomentAtHeldAxial,
 
     // Names the callers in 007 use (issue 13).
-    Resultant,
-    BiaxialBending,
     InteractionSurface,
     ScanLimitReached,
     StabilizedAxialResistance,
