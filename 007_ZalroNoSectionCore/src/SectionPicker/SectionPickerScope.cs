@@ -60,8 +60,8 @@ public abstract record SectionPickerScope
                         // clause. So a beam member still takes hollow-core choices and these
                         // parametric shapes, and loses only stated outlines. Any other parametric
                         // shape is refused unless its family is hollow-core.
-                        Shape: SectionShape.Corrugated or SectionShape.CanteriveredInvite
-                            or SectionShape.TrapeziumInvite,
+                        Shape: SectionShape.Rectangular or SectionShape.InvertedT
+                            or SectionShape.SlabStrip,
                     },
     };
     /// <summary>The confirm label: "Use for {MemberName}" for a member pick, a fixed label

@@ -18,7 +18,4 @@ public enum SectionShape
     CSection,
     Angle,
     Plate,
-    Corrugated,
-    CanteriveredInvite,
-    TrapeziumInvite,
 }
