@@ -6,6 +6,7 @@ using ZalroNo.Desktop.Notifications;
 using ZalroNo.Persistence;
 using ZalroNo.Section.Core.MemberEngine;
 using ZalroNo.Section.Core.PrecastElement;
+using ZalroNo.Section.Core.SectionPicker;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Import;
 using ZalroNo.Section.Core.State;
@@ -13,6 +14,7 @@ using ZalroNo.Section.Core.StrandPatterns;
 using ZalroNo.Section.Core.ViewModels.PrecastElement;
 using ZalroNo.Section.Core.ViewModels.Strands;
 using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.Materials.Services;
 using ZalroNo.Section.Member;
 using ZalroNo.Telemetry;
@@ -22,8 +24,8 @@ namespace ZalroNo.Section.Core.ViewModels.Tests;
 public sealed class PrecastElementTests
 {
     /// <summary>The window's page model as 022's window service builds it.</summary>
-    private static PrecastElementWindowViewModel Window(Pages pages, PrecastWindowOpening opening) => new(
-        new SectionPrecastMemberRunner(), pages.Get<ITelemetryService>(), pages.Get<IFileDialogService>(), new NoErrorDialogs(),
+    private static PrecastElementWindowViewModel Window(Pages pages, PrecastWindowOpening opening, List<string>? errorsShown = null) => new(
+        new SectionPrecastMemberRunner(), pages.Get<ITelemetryService>(), pages.Get<IFileDialogService>(), new NoErrorDialogs(errorsShown),
         pages.Get<ICoordinateConventionSource>(), pages.Get<ISectionDrawingReader>(), pages.Clock,
         pages.Get<IAppSettingsService>(), new PrecastSettingsService(pages.Folder), opening, pages.Gate,
         new StrandPatternServices(pages.Get<StrandPatternLibraryService>(), pages.Get<IFileDialogService>(),
@@ -75,9 +77,68 @@ public sealed class PrecastElementTests
         Assert.True(XDocument.Load(sheet).Descendants().Count(row => row.Name.LocalName == "row") > 2);
     }
 
-    private sealed class NoErrorDialogs : IErrorDialogService
+    /// <summary>
+    /// The shipped example's member made a prestressed beam on its own pages: a rectangle from the profile picker, four
+    /// strands on the beam's grid, the concrete, the initial prestress and the strength at transfer stated, and a line
+    /// load heavy enough to crush the web. The sections solve with the release rows (splitting, bursting, spalling) and
+    /// the lateral stability judged, and the link design is refused on the shear row, with its remedy.
+    /// </summary>
+    [Fact]
+    public void APrestressedBeamIsCalculatedWithItsReleaseRowsJudgedAndItsLinkDesignRefusedWhereTheWebCrushes()
     {
-        public Task ShowErrorAsync(string title, string message, string? details = null) => throw new InvalidOperationException(message + " " + details);
+        using var pages = new Pages();
+        var shipped = Path.Combine(AppContext.BaseDirectory, "Examples", "Precast Element example.aspe");
+        var errors = new List<string>();
+        var window = Window(pages, PrecastWindowOpening.First(shipped, starterLeft: false), errors);
+        pages.Settle();
+        var tab = Assert.Single(window.Tabs.OfType<MemberTabViewModel>());
+
+        pages.Run(window.PickProfileCommand, tab);
+        pages.Run(window.Picker.HighlightCommand, window.Picker.Listing.Choices.Single(c => c is ParametricSectionChoice { Shape: SectionShape.Rectangular }));
+        pages.Run(window.Picker.UseHighlightedCommand, Unit.Default);
+        pages.Run(tab.ConcreteGradePicker.SelectGradeCommand, pages.Get<ConcreteGradeCatalog>().Find("ec2-c50-60")!);
+        tab.OwnStrandSize = OwnStrandSizeOption.Of(12.5);
+        // A strand is placed only where the beam's splitting at release still passes.
+        for (var strand = 0; strand < 4; strand++)
+            pages.Run(tab.AddOwnStrandCommand, Unit.Default);
+        tab.InitialStressValue = 1200;
+        tab.TransferStrengthValue = 35;
+        pages.Run(tab.Grid.AddLoadCommand, Unit.Default);
+        var load = tab.Grid.LoadEditor!;
+        load.Name = "Wall";
+        pages.Run(load.PickFamilyCommand, load.Families.First(family => family.Label == "G"));
+        load.Value = 150;
+        pages.Run(load.SaveCommand, Unit.Default);
+        var beam = window.Store.Current.Members[0];
+        Assert.Equal(4, ((DiscreteStrands)beam.Section.Prestressing.Layout).StrandCount);
+        Assert.Single(beam.Loads);
+
+        pages.Run(window.CalculateCommand, Unit.Default);
+        pages.Until(() => !window.IsInFlight);
+        var ran = Assert.IsType<MemberRunState.Ran>(Assert.Single(window.Runs.Current.States.Values));
+        Assert.Equal(0, ran.FailedStationCount);
+        var rows = ran.Result.Member.Sections.SelectMany(section => Stages.InOrder.Select(stage => section.Stages[stage]))
+            .OfType<StageOutcome<SectionStageState>.Solved>().SelectMany(solved => solved.Checks).ToList();
+        Assert.All(new[] { DesignCheckType.BeamSplittingAtRelease, DesignCheckType.BeamBurstingAtRelease, DesignCheckType.BeamSpallingAtRelease, DesignCheckType.BeamLateralStability },
+            type => Assert.Contains(rows, row => row.CheckType == type && row.Standing is RowStanding.Judged));
+
+        // V_Ed ≈ 1.35·(150 + 3.75 kN/m)·8 m/2 ≈ 830 kN against V_Rd,max ≈ 300·405 mm·0.48·33.3 MPa/(2.5 + 0.4) ≈ 670 kN:
+        // no link spacing carries it.
+        pages.Run(tab.Drawing.LinkZones.DesignCommand, Unit.Default);
+        pages.Until(() => !tab.Drawing.LinkZones.IsInFlight);
+        Assert.Equal("For P1, Shear fails at x 0.05 m with 50 mm link spacing. Increase the web width.", Assert.Single(errors).TrimEnd());
+    }
+
+    /// <summary>An error dialog throws, unless the test keeps the errors shown.</summary>
+    private sealed class NoErrorDialogs(List<string>? shown) : IErrorDialogService
+    {
+        public Task ShowErrorAsync(string title, string message, string? details = null)
+        {
+            if (shown is null) throw new InvalidOperationException(message + " " + details);
+            shown.Add(message + " " + details);
+            return Task.CompletedTask;
+        }
+
         public Task ShowExceptionAsync(string title, Exception exception) => throw exception;
         public Task<ConfirmationResult> ShowUnsavedChangesDialogAsync(string? fileName = null) => Task.FromResult(ConfirmationResult.DontSave);
     }

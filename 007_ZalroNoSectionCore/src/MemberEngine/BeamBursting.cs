@@ -70,7 +70,7 @@ internal static class BeamBursting
         SectionCheckInput template, ImmutableArray<PlacedLink> links, int claimed, CalcValue<Pressure> tensileLimit)
     {
         var ctx = CheckContext<SectionCheckInput, IDesignCase>.ForGeometryRow(
-            run, rich, DesignCheckType.BeamBurstingReleaseAtEnds);
+            run, rich, DesignCheckType.BeamBurstingAtRelease);
 
         var prestress = BeamReleasePrestress.Read(section, template.Prestress);
         if (prestress is null)

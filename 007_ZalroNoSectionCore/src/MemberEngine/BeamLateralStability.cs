@@ -25,7 +25,7 @@ internal static class BeamLateralStability
         };
 
         var ctx = CheckContext<SectionCheckInput, IDesignCase>
-            .ForGeometryRow(basis, rich, DesignCheckType.EmergingBeamLateralStability)
+            .ForGeometryRow(basis, rich, DesignCheckType.BeamLateralStability)
             .WithClause(clause);
 
         var h = Expr.Var("h", beam.Geometry.OverallHeight, "mm") with { Label = "full beam depth" };

@@ -40,7 +40,7 @@ internal static class BeamSpalling
         double firstLink_mm)
     {
         CheckContext<SectionCheckInput, IDesignCase> context =
-            CheckContext<SectionCheckInput, IDesignCase>.ForGeometryRow(run, rich, DesignCheckType.BeamSpalling);
+            CheckContext<SectionCheckInput, IDesignCase>.ForGeometryRow(run, rich, DesignCheckType.BeamSpallingAtRelease);
 
         BeamReleasePrestress? prestress =
             BeamReleasePrestress.Read(section, template.Prestress);

@@ -16,7 +16,7 @@ internal static class BeamSplitting
     public static DesignCheckResult AtEnd(CutSection section, SectionCheckInput run, RichResultsBuilder rich)
     {
         CheckContext<SectionCheckInput, IDesignCase> context = CheckContext<SectionCheckInput, IDesignCase>.ForGeometryRow(
-            run, rich, DesignCheckType.BeamSplitting);
+            run, rich, DesignCheckType.BeamSplittingAtRelease);
 
         if (section.Strands.IsEmpty)
             return context.NothingToCheck("No strand transfers prestress at release.");

@@ -453,19 +453,14 @@ internal static class BeamLinkDesign
     /// <summary>The judged rows that the links resist, and the interface row where the links cross the topping.</summary>
     internal static IEnumerable<DesignCheckResult> LinkRows(IEnumerable<DesignCheckResult> rows, bool crossesTopping)
     => rows.Where(row => row.Standing is RowStanding.Judged
-        && (row.CheckType is DesignCheckType.ShearResistance
-            or DesignCheckType.ShearLinkSpacing
-            or DesignCheckType.MinimumShearLinks
-            or DesignCheckType.TorsionResistance
+        && (row.CheckType is DesignCheckType.UlsShear
+            or DesignCheckType.UlsTorsion
             or DesignCheckType.UlsShearTorsionInteraction
-            or DesignCheckType.StrutCrushing
-            or DesignCheckType.LinkLegSpacing
+            or DesignCheckType.UlsWebFlangeShear
             or DesignCheckType.DetailingLinkMandrel
-            or DesignCheckType.LinkDiameter
             or DesignCheckType.UlsTorsionLinks
-            or DesignCheckType.MaximumShearLinks
-            or DesignCheckType.ShearNearSupport
-            or DesignCheckType.StirrupsProvided
+            or DesignCheckType.LinksNearASupport
+            or DesignCheckType.DetailingStirrups
             || crossesTopping && row.CheckType == DesignCheckType.UlsInterfaceShear));
 
     /// <summary>True where a row neither passes nor is left out of the design.</summary>

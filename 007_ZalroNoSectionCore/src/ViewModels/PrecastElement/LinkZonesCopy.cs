@@ -55,24 +55,23 @@ public static class LinkZonesCopy
         // tension chord falls through to the default legs-or-diameter remedy.
         var remedy = row.CheckType switch
         {
-            DesignCheckType.ShearStrength
+            DesignCheckType.UlsShear
                 when row.Popup is ShearDesignResult { ExceedsUpperLimit: true } => "Increase the web width.",
-            DesignCheckType.ShearStrength
+            DesignCheckType.UlsShear
                 when row.Popup is ShearDesignResult { Capacity: ShearCapacityResult.NoTensionChord } =>
                     "Review the longitudinal reinforcement on the tension face.",
             DesignCheckType.ShearStrengthAtColumn or DesignCheckType.ShearStrengthAtSupport => "Increase the web width.",
 
-            DesignCheckType.TorsionTransverseReinforcement
-            or DesignCheckType.TorsionFlangeAtFlangeWebConnection => "Review the transverse bars at the flange-web connection.",
+            DesignCheckType.UlsWebFlangeShear => "Review the transverse bars at the flange-web connection.",
 
             DesignCheckType.LedgeNibLinks => "Review the ledge and its bearing dimensions.",
-            DesignCheckType.TopFlangeJointShear => "Review the topping joint and the links crossing it.",
+            DesignCheckType.UlsInterfaceShear => "Review the topping joint and the links crossing it.",
             DesignCheckType.AnchorageLength or DesignCheckType.AnchorageLengthForSupport =>
                 "Review the position of the first link and the reinforcement at the beam end.",
-            DesignCheckType.ShearReinforcement
+            DesignCheckType.DetailingStirrups
                 when row.Popup is StirrupsProvidedResult { GoverningLimit: StirrupDetailingLimit.TransverseLegSpacing } =>
                     "Add more legs across the web.",
-            DesignCheckType.ShearReinforcement
+            DesignCheckType.DetailingStirrups
                 when row.Popup is StirrupsProvidedResult { GoverningLimit: StirrupDetailingLimit.LongitudinalSpacing } =>
                     "Increase the beam depth.",
             _ => "Add more legs or use a larger link diameter.",
