@@ -1,3 +1,4 @@
+using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.Services.FixLevers;
@@ -62,5 +63,28 @@ public sealed class ResultsTests
         Assert.Equal(DesignCheckType.UlsShear, page.OpenCheck!.CheckType);
         Assert.Equal(("Applied forces and moments", "Utilisation ratio"),
             (page.OpenCheck.Content!.Steps[0].Description, page.OpenCheck.Content.Steps[^1].Description));
+    }
+
+    [Fact]
+    public void TheRestraintCrackWidthRowTakesItsRestraintAndComputes()
+    {
+        using var pages = new Pages();
+        pages.Store.LoadState(SectionCore.RectangularReinforced(), new SessionOrigin.NewProject());
+        var page = ResultsPage(pages);
+        NotCheckedRow? TurnOn() => page.NotChecked.Groups.SelectMany(g => g.Rows)
+            .FirstOrDefault(r => r.Action is NotCheckedAction.TurnOnRestraintCrackWidth);
+        pages.Until(() => TurnOn() is not null);
+
+        // Switched on, the row waits on the restraint its own settings declare, and offers their editor.
+        page.NotChecked.Perform(TurnOn()!);
+        pages.Until(() => page.AllChecks.Any(r => r.CheckType == DesignCheckType.SlsRestraintCrackWidth && r.Result.NotRun == NotRunKind.WaitingOnRowSetting));
+        var row = Assert.Single(page.AllChecks, r => r.CheckType == DesignCheckType.SlsRestraintCrackWidth);
+        Assert.NotNull(row.RestraintEditor);
+
+        // End restraint, with its EN 1992-3 defaults: the row computes a crack width against the exposure's limit.
+        row.RestraintEditor.RestraintKindKey = RestraintConditionProjection.EndKey;
+        pages.Until(() => row.Status != DesignCheckStatus.NotApplicable);
+        Assert.Equal(DesignCheckStatus.Pass, row.Status);
+        Assert.True(row.Utilization is RowUtilization.Measured { Ratio: > 0 });
     }
 }

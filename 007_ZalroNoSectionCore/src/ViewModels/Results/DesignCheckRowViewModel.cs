@@ -256,9 +256,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     public UlsLoadPathEditorViewModel? UlsLoadPathEditor { get; init; }
 
     private static bool OffersProfiledBondSource(DesignCheckType checkType) =>
-        checkType is DesignCheckType.UltimateBondStress
-            or DesignCheckType.AnchorageLength
-            or DesignCheckType.LapLength;
+        checkType == DesignCheckType.SlsCrackWidth;
 
     public ProfiledBondSourceEditorViewModel? ProfiledBondSourceEditor { get; init; }
 
@@ -268,18 +266,17 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     public ColdWorkedCompressionEditorViewModel? ColdWorkedCompressionEditor { get; init; }
 
     private static bool OffersBeyondMidDepthCracking(DesignCheckType checkType) =>
-        checkType == DesignCheckType.UltimateBondStress;
+        checkType == DesignCheckType.SlsCrackWidth;
 
     public BeyondMidDepthCrackingEditorViewModel? BeyondMidDepthCrackingEditor { get; init; }
 
     private static bool OffersCrackWidthStrainLevel(DesignCheckType checkType) =>
-        checkType is DesignCheckType.UltimateBondStress
-            or DesignCheckType.AnchorageLength;
+        checkType == DesignCheckType.SlsCrackWidth;
 
     public CrackWidthStrainLevelEditorViewModel? CrackWidthStrainLevelEditor { get; init; }
 
     private static bool OffersHollowCoreWebShearMethod(DesignCheckType checkType) =>
-        checkType == DesignCheckType.PunchingShear;
+        checkType == DesignCheckType.HollowCoreWebShear;
 
     public HollowCoreWebShearMethodEditorViewModel? HollowCoreWebShearMethodEditor { get; init; }
 
@@ -293,11 +290,9 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     /// </summary>
     public bool SupportsChordAdequacyToggle => CheckType == DesignCheckType.UlsLongitudinalChordAdequacy;
     /// <summary>
-    /// The restraint condition applies only to anchorage and lap lengths.
+    /// The restraint condition applies only to the restraint crack width.
     /// </summary>
-    public bool SupportsRestraintCondition => CheckType is
-        DesignCheckType.AnchorageLength or
-        DesignCheckType.LapLength;
+    public bool SupportsRestraintCondition => CheckType == DesignCheckType.SlsRestraintCrackWidth;
 
     /// <summary>
     /// The evaluated combination is set through a check's overrides, so only the checks that carry
@@ -316,7 +311,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     public bool SupportsStrutAngle => StrutAngleEditor is not null;
 
     private static bool OffersStrutAngle(DesignCheckType checkType) =>
-        checkType == DesignCheckType.CompressionChord;
+        checkType == DesignCheckType.UlsShear;
 
     public DesignCheckType CheckType { get; }
 

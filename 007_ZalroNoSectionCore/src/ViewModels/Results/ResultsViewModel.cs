@@ -1051,10 +1051,10 @@ public partial class ResultsViewModel : RoutableViewModelBase, IDisposable
                 row.UpdateFromResult(result);
             }
 
-            // The region toggle shows only on the slab punching-shear set row of a slab. Every
-            // other row has it cleared.
+            // The region toggle shows only on the maximum bar spacing row of a slab. Every other
+            // row has it cleared.
             row.ShowRegionToggle = isSlab &&
-                result.CheckType == DesignCheckType.SlabPunchingShearSet;
+                result.CheckType == DesignCheckType.DetailingSlabMaxSpacing;
             if (row.ShowRegionToggle)
             {
                 row.MaxMomentOrConcentratedLoadRegion = maxMomentOrConcentratedLoadRegion;
