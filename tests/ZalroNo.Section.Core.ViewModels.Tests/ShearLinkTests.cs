@@ -1,11 +1,13 @@
 using System.Reactive;
 using Microsoft.Extensions.DependencyInjection;
 using ZalroNo.Desktop.Notifications;
+using ZalroNo.Section.Core.Models;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Tests;
 using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Section.Materials.Services;
 
@@ -88,5 +90,55 @@ public sealed class ShearLinkTests
         // lever arm z = 413 mm (over 0.9d = 405 mm) puts the band's top 37 mm below the top face, where the web
         // is 100 + 200·37/500 = 115 mm; the page's own reading at 0.9d would give 118 mm.
         Assert.Equal("115", page.Bw);
+    }
+
+    [Fact]
+    public void UnderTorsionThePageShowsTheTorsionCapacityTheCheckSolved()
+    {
+        using var pages = new Pages();
+        // A member that carries torsion, the rectangle squeezed by 500 kN.
+        var state = MemberTypeTransition.To(SectionCore.RectangularReinforced(), MemberType.HollowCoreSlab);
+        pages.Store.LoadState(state with
+        {
+            LoadCombinations = state.LoadCombinations with
+            {
+                Items = [LoadCombinationState.Create("ULS", LimitState.ULS) with { N_kN = -500, Mx_kNm = 20, Vy_kN = 30, T_kNm = 10 }],
+            },
+        }, new SessionOrigin.NewProject());
+        var page = LinksPage(pages);
+        var runs = pages.Get<IDesignCheckRunProvider>();
+
+        pages.Until(() => runs.Current.Ghost?.Results.Any(r => r.CheckType == DesignCheckType.UlsTorsion) == true);
+        pages.Settle();
+
+        // The 300 × 500 mm C30/37 rectangle: t_ef = A/u = 93.75 mm, A_k = 206.25·406.25 = 83,789 mm², ν = 0.528,
+        // cot θ = 2.5; without the axial stress 2ν·f_cd·A_k·t_ef·sinθcosθ = 57.2 kNm. The torsion check reads
+        // σ_cp = 500 kN / 150,000 mm² = 3.33 MPa, α_cw = 1 + 3.33/20 = 1.167: T_Rd,max = 66.7 kNm.
+        Assert.Equal("66.7", page.TRdmax);
+    }
+
+    [Fact]
+    public void AColumnsLinksAreCheckedInTheZoneTheInputLeavesUnsaid()
+    {
+        using var pages = new Pages();
+        var state = SectionCore.RectangularReinforced();
+        pages.Store.LoadState(state with
+        {
+            LoadCombinations = state.LoadCombinations with
+            {
+                Items = [LoadCombinationState.Create("ULS", LimitState.ULS) with { N_kN = -1500, Mx_kNm = 20 }],
+            },
+        }, new SessionOrigin.NewProject());
+        var page = LinksPage(pages);
+
+        pages.Settle();
+        pages.Run(page.EnableStirrupsCommand, Unit.Default);
+        pages.Until(() => page.DetailingChecks?.Count > 1);
+
+        // Squeezed by 1,500 kN the rectangle is a column; its 8 mm links at 200 mm, in no zone the input names and with
+        // no lap, are read clear of a beam, a slab and a lap: s_cl,tmax = min(20·16, 300, 400) = 300 mm (0.6 of it,
+        // 180 mm, near a beam or slab).
+        var zone = Assert.Single(page.DetailingChecks!, c => !c.IsCoverCheck);
+        Assert.Equal(("Stirrup detailing", DetailingCheckVerdict.Passing), (zone.Name, zone.Verdict));
     }
 }

@@ -558,7 +558,7 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
 
         _hasWebFlangeJunctionHelper = _designCheckRunProvider.Results
             .Select(c => c.Ghost is { } cr && cr.Results.Any(
-                static r => r.CheckType == DesignCheckType.WebFlangeJunctionShear))
+                static r => r.CheckType == DesignCheckType.UlsWebFlangeShear))
             .DistinctUntilChanged()
             .ObserveOn(_mainScheduler)
             .ToProperty(this, nameof(HasWebFlangeJunction))
@@ -729,8 +729,8 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
     /// </summary>
     private IReadOnlyList<DetailingCheckDisplay> BuildDetailingChecks(DesignCheckRun? run)
     {
-        // The column-link-zone row, where the latest run carries that result.
-        var linksResult = run?.Results.FirstOrDefault(r => r.CheckType == DesignCheckType.ColumnLinkZone);
+        // The column-link-zone row, where the latest run's stirrup detailing carries the column links.
+        var linksResult = run?.Results.FirstOrDefault(r => r.CheckType == DesignCheckType.DetailingStirrups && r.Popup is ColumnLinksResult);
         var linkZoneCheck = linksResult is not null
             ? DetailingCheckRowProjection.Links(linksResult)
             : null;
@@ -925,7 +925,7 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
     private IObservable<TorsionCapacityResult?> GoverningTorsionProjection() =>
         _designCheckRunProvider.Results
             .Select(c => c.Ghost is { Results: var results }
-                ? results.FirstOrDefault(r => r.CheckType == DesignCheckType.TorsionCapacity)?.Popup as TorsionDesignResult
+                ? results.FirstOrDefault(r => r.CheckType == DesignCheckType.UlsTorsion)?.Popup as TorsionDesignResult
                 : null)
             .Select(r => r?.Capacity)
             .DistinctUntilChanged();

@@ -447,8 +447,9 @@ public static partial class SectionCheckEngine {
             project.TotalBarArea_mm2,
             project.GrossArea_mm2,
             basis.ConcreteGrade.Fck_MPa,
-            workmen.ColumnZone == Eurocode2.Detailing.ColumnLinkZone.Uncharted && !detailing.Laps.IsEmpty
-                ? Eurocode2.Detailing.ColumnLinkZone.AtLap
+            // A zone the input does not say is read at a lap where the section has one, else clear of both.
+            workmen.ColumnZone == Eurocode2.Detailing.ColumnLinkZone.Uncharted
+                ? detailing.Laps.IsEmpty ? Eurocode2.Detailing.ColumnLinkZone.ClearOfBoth : Eurocode2.Detailing.ColumnLinkZone.AtLap
                 : workmen.ColumnZone,
             detailing.ColumnBarRestraint.FarthestFromAHeldBar_mm(
                 section,

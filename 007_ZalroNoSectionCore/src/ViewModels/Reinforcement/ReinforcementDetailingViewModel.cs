@@ -123,9 +123,9 @@ public sealed partial class ReinforcementDetailingViewModel : ReactiveObject, ID
         // Only the first bar-spacing result with a verdict is used. A null run gives no spacing
         // row.
         var clearSpacingResult = run?.Results.FirstOrDefault(r =>
-            r.CheckType is DesignCheckType.BarSpacingRange && DesignCheckNarrativeProjection.HasVerdict(r.Status));
+            r.CheckType is DesignCheckType.DetailingBarSpacing && DesignCheckNarrativeProjection.HasVerdict(r.Status));
         // A could-not-be-checked status takes precedence over any popup payload.
-        if (clearSpacingResult is { Status: DesignCheckStatus.NotChecked })
+        if (clearSpacingResult is { Status: DesignCheckStatus.Warning, Unanswered: Unanswered.AnalysisStopped })
         {
             rows.Add(DetailingCheckRowProjection.CouldNotBeChecked(
                 "Min. clear spacing", "EC2 §8.2(2)", clearSpacingResult));

@@ -466,7 +466,7 @@ public partial class SlabReinforcementViewModel : ReactiveObject, IDisposable
         var barSpacing = run?.Results.FirstOrDefault(
             r => r.CheckType == DesignCheckType.DetailingBarSpacing && DesignCheckNarrativeProjection.HasVerdict(r.Status));
         // A check that ran without a verdict shows a "could not be checked" row instead of values.
-        if (barSpacing?.Status == DesignCheckStatus.NotChecked)
+        if (barSpacing is { Status: DesignCheckStatus.Warning, Unanswered: Unanswered.AnalysisStopped })
         {
             keys.Add(DetailingCheckRowProjection.CouldNotBeChecked("Minimum clear spacing", "EC2 §8.2(2)", barSpacing));
         }
@@ -490,7 +490,7 @@ public partial class SlabReinforcementViewModel : ReactiveObject, IDisposable
 
         var maxSpacing = run?.Results.FirstOrDefault(
             r => r.CheckType == DesignCheckType.DetailingSlabMaxSpacing && DesignCheckNarrativeProjection.HasVerdict(r.Status));
-        if (maxSpacing?.Status == DesignCheckStatus.NotChecked)
+        if (maxSpacing is { Status: DesignCheckStatus.Warning, Unanswered: Unanswered.AnalysisStopped })
         {
             keys.Add(DetailingCheckRowProjection.CouldNotBeChecked("Maximum bar spacing", "EC2 §9.3.1.1(3)", maxSpacing));
         }
