@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using ZalroNo.Desktop;
 using ZalroNo.Desktop.Notifications;
 using ZalroNo.Persistence;
+using ZalroNo.Section.Core.Charts;
 using ZalroNo.Section.Core.MemberEngine;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.Services;
@@ -73,6 +74,33 @@ public sealed class PrecastElementTests
         using var sheet = workbook.GetEntry("xl/worksheets/sheet1.xml")!.Open();
         // A heading row, then one row a station.
         Assert.True(XDocument.Load(sheet).Descendants().Count(row => row.Name.LocalName == "row") > 2);
+    }
+
+    [Fact]
+    public void TheMembersMomentChartCarriesItsBendingResistance()
+    {
+        using var pages = new Pages();
+        var shipped = Path.Combine(AppContext.BaseDirectory, "Examples", "Precast Element example.aspe");
+        var window = Window(pages, PrecastWindowOpening.First(shipped, starterLeft: false));
+        pages.Settle();
+        var tab = Assert.Single(window.Tabs.OfType<MemberTabViewModel>());
+        pages.Run(window.OpenMemberCommand, tab);
+        // An imposed 12 kN/m² over the example's slab, in its final stages.
+        pages.Run(tab.Grid.AddLoadCommand, Unit.Default);
+        var load = tab.Grid.LoadEditor!;
+        load.Name = "Imposed";
+        load.Value = 12;
+        pages.Run(load.PickFamilyCommand, load.Families.Single(f => f.Label == "Q"));
+        pages.Run(load.SaveCommand, Unit.Default);
+        pages.Run(window.CalculateCommand, Unit.Default);
+        pages.Until(() => !window.IsInFlight);
+        while (tab.Grid.DrawnStage != Stage.FinalLong) pages.Run(tab.Grid.NextStageCommand, Unit.Default);
+
+        // Under 6.10b the midspan moment takes 68 % of M_Rd, within the chart's reach (1/1.6): the bending checks
+        // of the solved sections draw the resistance line beside it.
+        tab.Drawing.ShownCombination = "ULS (6.10b)";
+        pages.Settle();
+        Assert.Contains(tab.Drawing.MomentChart.Series, s => s is { Role: CurveRole.Resistance, Label: "Bending resistance" });
     }
 
     private sealed class NoErrorDialogs : IErrorDialogService

@@ -61,11 +61,11 @@ public static class AssumedInputs
                 DesignCheckType.DetailingCover, "three sides"));
         }
 
-        // Null means no ledge line gained a span, so nothing is recorded against deflection.
+        // Null means no ledge line gained a span, so nothing is recorded against the sag.
         if (FillSlabSpans(filled) is { } spanned)
         {
             filled = spanned;
-            assumed.Add(new Assumption(new AwaitedInput.SlabSpan(), DesignCheckType.Deflection,
+            assumed.Add(new Assumption(new AwaitedInput.SlabSpan(), DesignCheckType.MemberSag,
                 PrecastElementCopy.AssumedSlabSpan(SlabSpan_m)));
         }
 

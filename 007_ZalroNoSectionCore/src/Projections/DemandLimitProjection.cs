@@ -188,11 +188,11 @@ public static class DemandLimitProjection
             or DesignCheckStatus.NotApplicable or DesignCheckStatus.NotRequired or DesignCheckStatus.NotImplemented => false,
         };
 
-        // A missing popup, an expression that isn't named, or one not displayed as a ratio yields
-        // no pairs.
+        // A missing popup, an expression that isn't named, or one not displayed as a percentage
+        // yields no pairs.
         if (!eta || check.Popup?.UtilizationExpr is not NamedExpr
             {
-                Display: RatioDisplay.Ratio,
+                Display: RatioDisplay.Percent,
                 Inner: { } eta2,
             })
             return [];

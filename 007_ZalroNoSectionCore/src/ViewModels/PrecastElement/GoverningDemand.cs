@@ -112,21 +112,19 @@ public abstract record GoverningDemand
         // own line.
         CombinationEquationKey? equation = MemberCombinationNames.EquationOf(check.GoverningLoadCaseName);
 
-        // Only strength bending checks yield a Moment, and only the four shear checks yield a
+        // Only the bending check yields a Moment, and only the two shear checks yield a
         // Shear. Each also needs the demand's unit to be that chart's moment or force label, total
         // or per metre. A unit of the wrong kind, or any other check type, gives no governing
         // demand rather than one on the wrong chart.
         return check.CheckType switch
         {
-            DesignCheckType.StrengthBendingOnlyCheck =>
+            DesignCheckType.UlsBending =>
                 unit == PerMetreUnits.Total.MomentLabel || unit == PerMetreUnits.PerMetre.MomentLabel
                         ? new Moment(demand, equation, x_m)
                         : null,
 
-            DesignCheckType.DiagonallyCrackedTest
-                or DesignCheckType.VerticalPrimaryShearCheck
-                or DesignCheckType.VerticalSecondaryShearCheck
-                or DesignCheckType.SlabVEdPunchingShear =>
+            DesignCheckType.UlsShear
+                or DesignCheckType.HollowCoreWebShear =>
                 unit == PerMetreUnits.Total.ForceLabel || unit == PerMetreUnits.PerMetre.ForceLabel
                         ? new Shear(demand, equation, x_m)
                         : null,

@@ -163,11 +163,12 @@ public static class MemberDiagrams
         var labelled = Extremes(shear).Any(extreme => shearGoverning?.Labels(extreme, picked) ?? false);
         var fire = shown.LimitState() == LimitState.ACC;
         var shears = Judges(shown, check => check.CheckType is
-                DesignCheckType.ShearCapacity or
-                DesignCheckType.ShearTensionCapacity or
-                DesignCheckType.GroutedJointShearCapacity,
+                DesignCheckType.UlsShear or
+                DesignCheckType.HollowCoreWebShear or
+                DesignCheckType.HollowCoreToppingShearTension or
+                DesignCheckType.HollowCoreFilledCores,
             check => check.CheckType == DesignCheckType.FireShearAtSupport);
-        var moments = Judges(shown, check => check.CheckType == DesignCheckType.MomentCapacity, null);
+        var moments = Judges(shown, check => check.CheckType == DesignCheckType.UlsBending, null);
         var shearResistance = Resistance(reading, stage, shears, reading.Units.ForceLabel);
         var bending = Resistance(reading, stage, moments, reading.Units.MomentLabel);
         // The design-value symbols label only combinations that are neither sustained nor
@@ -319,7 +320,7 @@ public static class MemberDiagrams
     }
 
     private static bool NotCheckedNearTheSupport(DesignCheckResult check) =>
-        check.Status == DesignCheckStatus.NotChecked &&
+        check.Status == DesignCheckStatus.NotRequired &&
             check.Disclosure?.Caveat == "Within 0.5h of the support's inner edge, which EN 1168 §4.3.3.2.2.3 does not check.";
 
     /// <summary>The limit of the most utilized demand–limit pair in <paramref name="unit"/> with a positive limit.</summary>
@@ -917,12 +918,13 @@ public static class MemberDiagrams
         // Resistance is read only under the ultimate envelope, and with no fire variant.
         Func<DesignCheckResult, bool>? shears = ultimate
             ? check => check.CheckType is
-                DesignCheckType.ShearCapacity or
-                DesignCheckType.ShearTensionCapacity or
-                DesignCheckType.GroutedJointShearCapacity
+                DesignCheckType.UlsShear or
+                DesignCheckType.HollowCoreWebShear or
+                DesignCheckType.HollowCoreToppingShearTension or
+                DesignCheckType.HollowCoreFilledCores
             : null;
         Func<DesignCheckResult, bool>? moments = ultimate
-            ? check => check.CheckType == DesignCheckType.MomentCapacity
+            ? check => check.CheckType == DesignCheckType.UlsBending
             : null;
         var shearResistance = Resistance(reading, stage, shears, reading.Units.ForceLabel);
         var bending = Resistance(reading, stage, moments, reading.Units.MomentLabel);
