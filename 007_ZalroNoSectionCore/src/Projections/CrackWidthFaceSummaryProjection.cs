@@ -95,9 +95,8 @@ public static class CrackWidthFaceSummaryProjection
     private static IReadOnlyList<FaceReading>? WidestPerFace(
         DesignCheckType checkType, ImmutableList<CrackWidthCaseOutcome> cases)
     {
-        // Only the characteristic crack-width check gets a summary; every other check type yields
-        // none.
-        if (checkType != DesignCheckType.CrackWidthCharacteristic) return null;
+        // Only the crack-width check gets a summary; every other check type yields none.
+        if (checkType != DesignCheckType.SlsCrackWidth) return null;
         // The pattern also turns away a null list, and a single case gives nothing to compare
         // across.
         if (cases is not { Count: >= 2 }) return null;

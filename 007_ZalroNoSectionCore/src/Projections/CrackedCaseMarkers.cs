@@ -29,10 +29,10 @@ public static class CrackedCaseMarkers
             return ImmutableDictionary<Guid, CrackedCase>.Empty;
 
         var bending = run!.Results.FirstOrDefault(
-            r => r.CheckType == DesignCheckType.BendingCompression);
+            r => r.CheckType == DesignCheckType.UlsBending);
 
         // The governing bending case takes its ratio from the check's utilization. Every other
-        // case is looked up in the ranking under the (BendingCompression, case id) key. When no
+        // case is looked up in the ranking under the (UlsBending, case id) key. When no
         // bending result exists, every case uses the ranking.
         return cracked.ToImmutableDictionary(
             c => c.Key,
@@ -41,7 +41,7 @@ public static class CrackedCaseMarkers
                 bending?.GoverningLoadCaseId == c.Key
                     ? LoadCaseBreakdownProjection.CaseRatio(bending.Utilization)
                     : run.Rich.PerCaseRankingUtilization.TryGetValue(
-                          (DesignCheckType.BendingCompression, c.Key), out var r) ? (double?)r : null));
+                          (DesignCheckType.UlsBending, c.Key), out var r) ? (double?)r : null));
     }
 
     /// <summary>Partition NMM points by the cracked substitution. Returns the

@@ -41,14 +41,14 @@ public static class DesignCheckGoverningMechanismProjection
 		{
 			DesignCheckType.UlsShear => ShearMechanism(((ShearDesignResult)popup).Capacity.GoverningMechanism),
 			DesignCheckType.UlsTorsion => popup is TorsionDesignResult ? TorsionStrutCrushing : null,
-			DesignCheckType.ShearTorsion => popup is CombinedShearTorsionResult combined ? ShearTorsionMechanism(combined.GoverningMechanism) : null,
+			DesignCheckType.UlsShearTorsionInteraction => popup is CombinedShearTorsionResult combined ? ShearTorsionMechanism(combined.GoverningMechanism) : null,
 			DesignCheckType.UlsBending => popup is BendingDesignResult combinedBending && !combinedBending.CrackingProximityGoverns
 				? BendingMechanism(combinedBending.FailureMode)
 				: null,
 			DesignCheckType.BendingWithAxialCompression => null,
 			DesignCheckType.ShearAdequacyLongitudinal => null,
 			DesignCheckType.ShearAdequacyLongitudinalReduced => null,
-			DesignCheckType.ShearAdequacyLongitudinalChord => popup is LongitudinalChordAdequacyResult chord && chord.CompressionChordGovernsInTension
+			DesignCheckType.UlsLongitudinalChordAdequacy => popup is LongitudinalChordAdequacyResult chord && chord.CompressionChordGovernsInTension
 				? ChordTensionMechanism
 				: null,
 			DesignCheckType.ShearAdequacyTransverse => null,
@@ -57,8 +57,8 @@ public static class DesignCheckGoverningMechanismProjection
 			DesignCheckType.Deflection => null,
 			DesignCheckType.Cracking => null,
 			DesignCheckType.ConcreteCover => null,
-			DesignCheckType.ReinforcementLimits => popup is ReinforcementLimitsResult limits ? ReinforcementLimitMechanism(limits) : null,
-			DesignCheckType.StirrupsProvided => popup switch
+			DesignCheckType.DetailingReinforcement => popup is ReinforcementLimitsResult limits ? ReinforcementLimitMechanism(limits) : null,
+			DesignCheckType.DetailingStirrups => popup switch
 			{
 				StirrupsProvidedResult { Directions: LinkDirections.ByDirection directional } provided =>
 					"Under $" + directional.GoverningShearLatex + "$, " + Uncapitalised(StirrupDetailingMechanism(provided.GoverningLimit)),

@@ -104,7 +104,6 @@ public static class DesignCheckHeadlineValueProjection
             DesignCheckType.SlsConePunchingShear => null,
             DesignCheckType.UlsFatigue => null,
             DesignCheckType.UlsSkinReinforcement => null,
-            DesignCheckType.SlsSkinReinforcement => null,
             DesignCheckType.PrestressingTendonStressJacking or DesignCheckType.PrestressJacking => StressHeadline("σ_p0", "tendon stress at jacking", ((TendonStressLimitResult)popup).AppliedStress),
             DesignCheckType.PrestressingTendonStressTransfer or DesignCheckType.PrestressInitialForce => StressHeadline("σ_pm0", "initial tendon stress", ((TendonStressLimitResult)popup).AppliedStress),
             DesignCheckType.PrestressingConcreteStressTransfer or DesignCheckType.PrestressTransferConcrete => StressHeadline("σ_c", "peak concrete stress at transfer", ((TransferConcreteStressResult)popup).MaxCompression),
@@ -114,7 +113,7 @@ public static class DesignCheckHeadlineValueProjection
             DesignCheckType.SlsMinReinforcementCrackControl => popup is SlsMinReinforcementCrackControlResult { CreditsBondedTendons: true, Utilization.Numerator: StepExpr numerator }
                 ? OfStep(numerator) // the ratio's numerator when bonded tendons are credited
                 : Of(((SlsMinReinforcementCrackControlResult)popup).As_min),
-            DesignCheckType.SlsSkinReinforcementPrestressChecked => Of(((SkinReinforcementResult)popup).As_surf_req),
+            DesignCheckType.SlsSkinReinforcement => Of(((SkinReinforcementResult)popup).As_surf_req),
             DesignCheckType.SlsRestraintCrackWidth => Of(popup switch
             {
                 SlsRestraintCrackWidthResult summary => summary.Governing.W_k,

@@ -47,7 +47,7 @@ public static class DesignCheckNarrativeProjection {
             DesignCheckStatus.Pass when popup is SlsMinReinforcementCrackControlResult { CreditsBondedTendons: true, UtilizationRatio: var tendonRatio } bonded && double.IsFinite(tendonRatio)
                 // A bonded application states its own ratio in the failing check's words.
                 => DesignCheckNarrativeCopy.Margin(Shape(checkType, popup), tendonRatio) ?? string.Empty,
-            DesignCheckStatus.Pass when checkType is DesignCheckType.SlsDecompression or DesignCheckType.SlsPermanentCompression or DesignCheckType.ReinforcementInformation
+            DesignCheckStatus.Pass when checkType is DesignCheckType.PrestressDecompression or DesignCheckType.SlsPermanentCompression or DesignCheckType.ReinforcementInformation
                 => disclosure?.Caveat ?? string.Empty,
             DesignCheckStatus.Pass => string.Empty,
             DesignCheckStatus.Warning => disclosure?.Caveat ?? string.Empty,

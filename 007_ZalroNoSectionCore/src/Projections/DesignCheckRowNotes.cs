@@ -222,7 +222,7 @@ public static class DesignCheckRowNotes
     /// </summary>
     private static bool MeetsBrittleFailureByMethodB(DesignCheckResult result) =>
         result is not null &&
-        result.CheckType == DesignCheckType.GBrittleFailureByMethodB &&
+        result.CheckType == DesignCheckType.PrestressBrittleFailure &&
         result.Standing is not null &&
         result.Standing.WithholdsFigure;
 

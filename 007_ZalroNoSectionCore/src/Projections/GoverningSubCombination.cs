@@ -39,9 +39,9 @@ public static class GoverningSubCombinationProjection
 
 		foreach (var member in members)
 		{
-			// Only the section strength entry ranks a member. A member without one is skipped
-			// rather than counted as zero.
-			if (!rankingUtilization.TryGetValue((DesignCheckType.SectionStrength, member.Id), out var utilization))
+			// Only the bending entry ranks a member. A member without one is skipped rather than
+			// counted as zero.
+			if (!rankingUtilization.TryGetValue((DesignCheckType.UlsBending, member.Id), out var utilization))
 				continue;
 
 			// When two members tie, the one earlier in the list is kept.

@@ -325,7 +325,7 @@ public static class LoadGroupingProjection
         cases.Select(lc => ToMember(lc, rankingUtilization)).ToList();
 
     /// <summary>
-    /// Only ULS cases carry a ranking utilization, read from the Rib check entry. SLS cases and ULS
+    /// Only ULS cases carry a ranking utilization, read from the bending check entry. SLS cases and ULS
     /// cases with no entry get null.
     /// </summary>
     private static LoadGroupingMember ToMember(
@@ -334,7 +334,7 @@ public static class LoadGroupingProjection
         new(
             lc.Id,
             lc.Name,
-            lc.LimitState == LimitState.ULS && rankingUtilization.TryGetValue((DesignCheckType.Rib, lc.Id), out var ru)
+            lc.LimitState == LimitState.ULS && rankingUtilization.TryGetValue((DesignCheckType.UlsBending, lc.Id), out var ru)
                 ? ru
                 : null);
 }

@@ -125,8 +125,8 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 caseSteps.AddRange(GetCalculationSteps(readingBasis, rich, checkType, result, governing));
             }
             else if (result.Status == DesignCheckStatus.Fail
-                || (result.Status == DesignCheckStatus.MeasuredNotAssessed
-                    && result.Popup is not null))
+                || (result.Status == DesignCheckStatus.Warning
+                    && result.FlaggedUtilization))
             {
                 caseSteps.AddRange(GetCalculationSteps(readingBasis, rich, checkType, result, null));
             }

@@ -83,14 +83,14 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
             DesignCheckType.SlsCrackWidth when result.Popup is BarAnchorageStressResult anchorage
                 => PopupBuilder.Build(anchorage, "Utilisation"),
             DesignCheckType.SlsCrackWidth => GetCrackWidthCalculationSteps(result, basis, rich),
-            DesignCheckType.ReinforcementLimits => result.Popup is ReinforcementLimitsResult limits
+            DesignCheckType.DetailingReinforcement => result.Popup is ReinforcementLimitsResult limits
                 ? PopupBuilder.Build(limits, "Governing utilisation", includeInputs: false)
                 : [],
-            DesignCheckType.MinimumReinforcement => GetDetailingCalculationSteps(checkType, basis),
-            DesignCheckType.StirrupsProvided when result.Popup is StirrupsProvidedResult { Directions: ByDirection { Checked.Count: > 1 } byDirection }
+            DesignCheckType.DetailingCover => GetDetailingCalculationSteps(checkType, basis),
+            DesignCheckType.DetailingStirrups when result.Popup is StirrupsProvidedResult { Directions: ByDirection { Checked.Count: > 1 } byDirection }
                 => [new CalculationStep("Governing shear direction", byDirection.GoverningShearLatex),
                     .. PopupBuilder.Build(result.Popup, "Utilisation")],
-            DesignCheckType.MaximumWedgeAngle or DesignCheckType.StirrupsProvided or DesignCheckType.QuasiPermanentStress
+            DesignCheckType.MaximumWedgeAngle or DesignCheckType.DetailingStirrups or DesignCheckType.QuasiPermanentStress
                 or DesignCheckType.WestergaardThinPlate or DesignCheckType.MaximumStrutSlenderness
                 => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation"),
             DesignCheckType.PrestressTransferConcrete => result.Popup switch
@@ -110,7 +110,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
             DesignCheckType.InitialCrackWidth or DesignCheckType.ShearReinforcement or DesignCheckType.TransverseRebarAtContact
                 or DesignCheckType.ShearTensionFlange or DesignCheckType.ChordBar
                => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
-            DesignCheckType.InitialDecompression => result.Popup is null
+            DesignCheckType.PrestressDecompression => result.Popup is null
                 ? []
                 : [.. PopupBuilder.Build(result.Popup, "Utilisation ratio"),
                    .. CrackWidthLimitBesideDecompression(basis)],
@@ -145,9 +145,9 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 or DesignCheckType.AnchorageLength or DesignCheckType.PrestressFlangeGeometry
                 => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
             DesignCheckType.ShearAsLimitSlabMode => [],
-            DesignCheckType.DetailingReinforcement or DesignCheckType.DetailingBarSpacing or DesignCheckType.DetailingCover or DesignCheckType.DetailingStirrups
+            DesignCheckType.DetailingBarSpacing
                 or DesignCheckType.DetailingSlabMaxSpacing or DesignCheckType.DetailingTendonSpacing or DesignCheckType.DetailingLinkMandrel
-                or DesignCheckType.PrestressJacking or DesignCheckType.PrestressInitialForce or DesignCheckType.SlsPrestressTendonStress or DesignCheckType.PrestressDecompression
+                or DesignCheckType.PrestressJacking or DesignCheckType.PrestressInitialForce or DesignCheckType.SlsPrestressTendonStress
                 or DesignCheckType.SlsRestraintCrackWidth or DesignCheckType.SlsSkinReinforcement
                 or DesignCheckType.HollowCoreWebShear or DesignCheckType.HollowCoreToppingShearTension or DesignCheckType.HollowCoreSpallingAtRelease or DesignCheckType.HollowCoreFilledCores
                 or DesignCheckType.FireShearAtSupport or DesignCheckType.FireSolidSlabThickness

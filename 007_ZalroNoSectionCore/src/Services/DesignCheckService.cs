@@ -196,10 +196,10 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         DesignCheckType checkType,
         DesignCheckBasis basis)
     {
-        // Only the bar-spacing row carries derivation steps; every other check type yields an
-        // empty sequence. Because this is an iterator, nothing is read until the caller enumerates
+        // Only the cover row carries derivation steps; every other check type yields an empty
+        // sequence. Because this is an iterator, nothing is read until the caller enumerates
         // it.
-        if (checkType != DesignCheckType.MinimumMaximumBarSpacingCheck)
+        if (checkType != DesignCheckType.DetailingCover)
             yield break;
         if (!basis.State.HasMeasurableCoverElement()) yield break;
 
@@ -212,7 +212,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
             CoverReading.OnlyStrands => null,
             _ => throw new ArgumentOutOfRangeException()
         };
-        // An OnlyStrands reading has no bar cover result, so the spacing row shows no derivation
+        // An OnlyStrands reading has no bar cover result, so the cover row shows no derivation
         // steps.
         if (result is null) yield break;
         // A NotVerified verdict has no derivation to number, so no steps are shown.

@@ -271,7 +271,7 @@ public static class DesignInsightSynthesizer
     {
         // Only the first flexure row with a computed utilisation is read; later flexure rows are
         // ignored.
-        var flexure = results.FirstOrDefault(r => r.CheckType == DesignCheckType.Flexure && DesignCheckNarrativeProjection.HasComputedUtilization(r.Status));
+        var flexure = results.FirstOrDefault(r => r.CheckType == DesignCheckType.UlsBending && DesignCheckNarrativeProjection.HasComputedUtilization(r.Status));
         if (flexure is null) return null;
         if (flexure.Popup is not BendingDesignResult d || !d.IsValid) return null;
         if (d.UltimateStrain is not { } eps) return null;
@@ -285,21 +285,20 @@ public static class DesignInsightSynthesizer
         return EC2InsightGenerator.FailureMode(fm, eps, IsUniaxial(d.Regime), flexure.GoverningLoadCaseId, flexure.GoverningLoadCaseName);
     }
 
-    private static bool IsUniaxial(BendingRegime regime) => regime is BendingRegime.UniaxialY or BendingRegime.UniaxialZ;
+    private static bool IsUniaxial(BendingRegime regime) => regime is BendingRegime.PureBending or BendingRegime.Eccentric;
 
     /// <summary>
     /// Needs the same flexure row as the failure mode, plus a yield curvature and a failure state.
     /// </summary>
     private static DesignInsight? DuctilityRatio(IReadOnlyList<DesignCheckResult> results)
     {
-        var flexure = results.FirstOrDefault(r => r.CheckType == DesignCheckType.Flexure && DesignCheckNarrativeProjection.HasComputedUtilization(r.Status));
+        var flexure = results.FirstOrDefault(r => r.CheckType == DesignCheckType.UlsBending && DesignCheckNarrativeProjection.HasComputedUtilization(r.Status));
         if (flexure is null) return null;
         if (flexure.Popup is not BendingDesignResult d || !d.IsValid) return null;
         if (d.UltimateStrain is not { } eps) return null;
         if (d.FailureMode is not { } fm) return null;
-        // Only the UniaxialY regime gets a ductility ratio. UniaxialZ, closed-form and any other
-        // regime emit nothing.
-        if (d.Regime != BendingRegime.UniaxialY) return null;
+        // Only a uniaxial regime gets a ductility ratio. Any other regime emits nothing.
+        if (!IsUniaxial(d.Regime)) return null;
         if (fm.YieldCurvature is not { } yield) return null;
         if (d.FailureState is not { } state) return null;
 
@@ -312,7 +311,7 @@ public static class DesignInsightSynthesizer
     /// </summary>
     private static DesignInsight? FailsAtFirstCrack(IReadOnlyList<DesignCheckResult> results)
     {
-        var flexure = results.FirstOrDefault(r => r.CheckType == DesignCheckType.Flexure && DesignCheckNarrativeProjection.HasComputedUtilization(r.Status));
+        var flexure = results.FirstOrDefault(r => r.CheckType == DesignCheckType.UlsBending && DesignCheckNarrativeProjection.HasComputedUtilization(r.Status));
         if (flexure is null) return null;
         if (flexure.Popup is not BendingDesignResult d || !d.IsValid) return null;
 
