@@ -22,7 +22,6 @@ public enum DesignCheckStatus {
     Unverified,
     Incomplete,
     Unconservative,
-    MeasuredNotAssessed,
     Interference,
     Vacuous,
     MaxSpacing,

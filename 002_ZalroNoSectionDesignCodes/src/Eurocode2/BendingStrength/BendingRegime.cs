@@ -11,8 +11,6 @@ public enum BendingRegime
     // Names the callers in 007 use (issue 13).
     UniaxialMx,
     UniaxialMy,
-    UniaxialY,
-    UniaxialZ,
     ClosedForm,
     Irregular,
     Stabilized,
