@@ -66,27 +66,30 @@ public sealed class ResultsTests
     }
 
     [Fact]
-    public void ARowWaitingOnItsOwnSettingStaysOnItsCardAndTheNextEditStillBringsARun()
+    public void ARowWaitingOnItsOwnSettingStaysOnItsCardOffersItsEditorAndComputesOnceSet()
     {
         using var pages = new Pages();
         pages.Store.LoadState(SectionCore.RectangularReinforced(), new SessionOrigin.NewProject());
         var page = ResultsPage(pages);
-        DesignCheckRowViewModel Row(DesignCheckType type) => page.AllChecks.Single(r => r.CheckType == type);
-        NotCheckedRow? Offering<T>() => page.NotChecked.Groups.SelectMany(g => g.Rows).FirstOrDefault(r => r.Action is T);
-        pages.Until(() => Offering<NotCheckedAction.TurnOnRestraintCrackWidth>() is not null);
+        DesignCheckRowViewModel Row() => page.AllChecks.Single(r => r.CheckType == DesignCheckType.SlsRestraintCrackWidth);
+        NotCheckedRow? TurnOn() => page.NotChecked.Groups.SelectMany(g => g.Rows)
+            .FirstOrDefault(r => r.Action is NotCheckedAction.TurnOnRestraintCrackWidth);
+        pages.Until(() => TurnOn() is not null);
 
-        // The panel's own action switches restraint cracking on: the row then waits on the restraint
-        // condition of its own settings, so it sits on its card rather than in the panel.
-        page.NotChecked.Perform(Offering<NotCheckedAction.TurnOnRestraintCrackWidth>()!);
-        pages.Until(() => Row(DesignCheckType.SlsRestraintCrackWidth).Result?.NotRun is NotRunKind.WaitingOnRowSetting);
-        var restraint = Row(DesignCheckType.SlsRestraintCrackWidth);
-        Assert.False(restraint.BelongsToNotCheckedPanel);
-        Assert.Contains(restraint, page.Card(restraint.Category).Rows);
+        // The panel's own action switches restraint cracking on: the row then waits on the restraint condition of its own
+        // settings, so it sits on its card rather than in the panel, and offers their editor.
+        page.NotChecked.Perform(TurnOn()!);
+        pages.Until(() => Row().Result?.NotRun is NotRunKind.WaitingOnRowSetting);
+        var row = Row();
+        Assert.False(row.BelongsToNotCheckedPanel);
+        Assert.Contains(row, page.Card(row.Category).Rows);
+        Assert.NotNull(row.RestraintEditor);
 
-        // The next edit still brings a run: the tension chord, switched on from the panel, gets a result of its own,
-        // and the restraint row keeps its place.
-        page.NotChecked.Perform(Offering<NotCheckedAction.TurnOnChordAdequacy>()!);
-        pages.Until(() => Row(DesignCheckType.UlsLongitudinalChordAdequacy).Result?.NotRun is not NotRunKind.SwitchedOff);
-        Assert.Contains(Row(DesignCheckType.SlsRestraintCrackWidth), page.Card(restraint.Category).Rows);
+        // The next edit still brings a run: end restraint, with its EN 1992-3 defaults, and the row computes a crack width
+        // against the exposure's limit.
+        row.RestraintEditor.RestraintKindKey = RestraintConditionProjection.EndKey;
+        pages.Until(() => row.Status != DesignCheckStatus.NotApplicable);
+        Assert.Equal(DesignCheckStatus.Pass, row.Status);
+        Assert.True(row.Utilization is RowUtilization.Measured { Ratio: > 0 });
     }
 }
