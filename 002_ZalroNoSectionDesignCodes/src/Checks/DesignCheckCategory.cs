@@ -11,6 +11,6 @@ public enum DesignCheckCategory {
     Detailing,
     CiriaC766,
 
-    // Names the callers in 007 use (issue 13).
+    // A category 007's member pages filter on; no row of the engine carries it.
     FinalStagesExceeding,
 }

@@ -17,7 +17,7 @@ public enum DesignCheckStatus {
     OutOfRange,
     SignRetaining,
 
-    // Names the callers in 007 use (issue 13).
+    // Statuses 007's pages read; no row of the engine carries them.
     NotActivated,
     Unverified,
     Incomplete,
@@ -30,7 +30,7 @@ public enum DesignCheckStatus {
     NotYetVerified,
     NotStarted,
     NotDesigned,
-    // Names the callers in 022 use (issue 15).
+    // Statuses 022's result views read; no row of the engine carries them.
     Informational,
     Caveat,
     Accepted,

@@ -8,7 +8,7 @@ public enum BendingRegime
     Biaxial,
     AxialOnly,
 
-    // Names the callers in 007 use (issue 13).
+    // Regimes 007's readings name; the engine gives none of them.
     UniaxialMx,
     UniaxialMy,
     ClosedForm,

@@ -7,7 +7,7 @@ public enum UlsUtilizationBasis
     AxialForce,
     MomentAtHeldAxial,
 
-    // Names the callers in 007 use (issue 13).
+    // Bases 007's readings name; the engine gives none of them.
     InteractionSurface,
     ScanLimitReached,
     StabilizedAxialResistance,
