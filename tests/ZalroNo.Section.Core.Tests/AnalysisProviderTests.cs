@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
+using ZalroNo.Section.DomainObjects.Materials.Prestress;
 
 namespace ZalroNo.Section.Core.Tests;
 
@@ -42,5 +43,30 @@ public sealed class AnalysisProviderTests
         var surface = SectionCore.Answer(surfaces.Surface);
         var squash = surface.SurfacePoints.SelectMany(curve => curve).Min(point => point.N_kN);
         Assert.InRange(-squash, 3_440, 3_530);
+    }
+
+    [Fact]
+    public void TheSectionProviderGivesAStrandItsTransmissionLengthsInMillimetres()
+    {
+        using var services = SectionCore.Compose();
+        var store = services.GetRequiredService<StateStore>();
+        var state = SectionCore.RectangularReinforced();
+        store.LoadState(state with
+        {
+            Prestressing = state.Prestressing with
+            {
+                Layout = DiscreteStrands.Uniform([StrandState.Create(150, 100)], 93, 1000, 12.5),
+                Losses = new LossDetermination.ManualOverride(0, 100),
+                StrandRelease = StrandRelease.Gradual,
+                TransferBasis = new TransferBasis.ByStrength(30, 1),
+            },
+        }, new SessionOrigin.NewProject());
+
+        // Ø12.5 at σ_pm0 = 1000 MPa, good bond, released gradually at f_ck(t) = 30 MPa: f_ctd(t) = 0.7·2.9/1.5 = 1.353 MPa,
+        // f_bpt = 3.2·1.353 = 4.331 MPa (Eq. 8.15), l_pt = 0.19·12.5·1000/4.331 = 548.4 mm (Eq. 8.16), so
+        // l_pt1 = 0.8·548.4 = 438.7 mm and l_pt2 = 1.2·548.4 = 658.1 mm (Eqs. 8.17, 8.18).
+        var artifacts = SectionCore.Answer(services.GetRequiredService<IConcreteSectionProvider>().Prestress);
+        var lengths = Assert.Single(artifacts.StrandLayers).TransmissionLengths;
+        Assert.Equal((438.7, 658.1), (Math.Round(lengths.Lower.Value.Millimeters, 1), Math.Round(lengths.Upper.Value.Millimeters, 1)));
     }
 }

@@ -126,7 +126,7 @@ public static class EC2TransmissionLength
             * Expr.Var("α_2", Alpha2Strand) with { Label = "strand type coefficient" }
             * phi * sigma_pm0.Expr / f_bpt_value,
             "Basic transmission length",
-            UnitConversion.Millimeters) with
+            UnitConversion.Metres_to_mm) with
         {
             EurocodeRef = "EC2 Eq. 8.16",
             Explanation = "3- and 7-wire strand: $\\alpha_2 = 0.19$.",

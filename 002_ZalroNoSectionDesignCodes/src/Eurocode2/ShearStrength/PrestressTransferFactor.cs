@@ -41,7 +41,7 @@ public static class PrestressTransferFactor
 
         // Only the member-end distance is passed on. Layers bonded from a face read their own
         // bonded lengths in BondedLength instead.
-        return AlphaL(Expr.Var("l_x", position.DistanceFromMemberEnd, LengthUnit.Meter)
+        return AlphaL(Expr.Var("l_x", position.DistanceFromMemberEnd, LengthUnit.Millimeter)
                       with {Label = "distance from member end"},
                       position.Layers,
                       eurocodeRef);
@@ -174,7 +174,7 @@ public static class PrestressTransferFactor
         TransferStart.BondedFace { BondedLength: var x0 }
             => Expr.Var(SymbolDef.Natural("l_x").Indexed(layer + 1),
                         x0,
-                        LengthUnit.Meter)
+                        LengthUnit.Millimeter)
                with
                {
                    Label = "distance from start of bond",
