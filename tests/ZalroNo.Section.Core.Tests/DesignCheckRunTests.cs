@@ -2,6 +2,8 @@ using Microsoft.Extensions.DependencyInjection;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength;
+using ZalroNo.Section.DomainObjects.LoadCases;
 
 namespace ZalroNo.Section.Core.Tests;
 
@@ -29,5 +31,36 @@ public sealed class DesignCheckRunTests
         Assert.Contains(run.Results, row => row.CheckType == DesignCheckType.UlsShear && row.Status == DesignCheckStatus.Pass);
         Assert.Contains(run.Results, row => row.CheckType == DesignCheckType.SlsConcreteStress
             && row.GoverningLoadCaseId == store.CurrentState.LoadCombinations.Items[1].Id);
+    }
+
+    [Fact]
+    public void TheLinksResistShearOverTheLeverArmSolvedBetweenTheResultants()
+    {
+        using var services = SectionCore.Compose();
+        var store = services.GetRequiredService<StateStore>();
+        var state = ApplicationState.CreateDefault().WithGeometry(TSectionGeometryState.Create(1000, 120, 300, 480));
+        store.LoadState((state with
+        {
+            Reinforcement = state.Reinforcement with
+            {
+                Bars = [ReinforcementBarState.Create(400, 60, 20), ReinforcementBarState.Create(500, 60, 20), ReinforcementBarState.Create(600, 60, 20)],
+            },
+            LoadCombinations = state.LoadCombinations with
+            {
+                Items = [LoadCombinationState.Create("ULS", LimitState.ULS) with { Mx_kNm = 60, Vy_kN = 100 }],
+            },
+        }).WithStirrups(state.Stirrups.Enable() with { Diameter = 8, Spacing = 150 }), new SessionOrigin.NewProject());
+
+        var run = SectionCore.Answer(services.GetRequiredService<IDesignCheckRunProvider>().Results);
+
+        // T-beam 1000 × 120 flange, 300 web, h = 600, 3 Ø20 at d = 540 mm, C30/37 (f_cd = 20 MPa): under 60 kNm the
+        // parabola-rectangle block stays in the flange (ε_c = 0.13 ‰, x = 92.8 mm, resultant 31.1 mm below the top),
+        // so the resultants are Δ = 508.9 mm apart, over 0.9d = 486 mm, and z = Δ. Two-leg Ø8 links at 150 mm:
+        // V_Rd,s = (100.5/150)·508.9·434.8·2.5 = 370.7 kN.
+        var lever = Assert.IsType<GoverningShearLever.Truss>(run.Rich.GoverningShearLever).Partition;
+        Assert.Equal(508.9, lever.ZNode.Evaluate(), 0.1);
+        var shear = Assert.Single(run.Results, row => row.CheckType == DesignCheckType.UlsShear);
+        var links = Assert.IsType<ShearCapacityResult.Truss>(Assert.IsType<ShearDesignResult>(shear.Popup).Capacity);
+        Assert.Equal(2 * Math.PI * 8 * 8 / 4 / 150 * 508.9 * 500 / 1.15 * 2.5 / 1000, links.V_Rds.Value.Kilonewtons, 0.1);
     }
 }

@@ -193,12 +193,12 @@ public abstract record ShearLeverArmOrigin
 
         internal override StepExpr Node(Length d)
         {
-            Var depthC = Expr.Var("a_c", DepthC, LengthUnit.Meter) with
+            Var depthC = Expr.Var("a_c", DepthC, LengthUnit.Millimeter) with
             {
                 Label = "depth of the opposite bars",
                 Explanation = "Depth of the centroid of the bars outside the tension chord."
             };
-            Var depthT = Expr.Var("a_t", DepthT, LengthUnit.Meter) with { Label = "depth of the tension chord's steel" };
+            Var depthT = Expr.Var("a_t", DepthT, LengthUnit.Millimeter) with { Label = "depth of the tension chord's steel" };
             Expr separation = depthT - depthC;
 
             return Expr.Step("z", separation, "Lever arm between the chords", UnitConversion.Millimeters)
@@ -338,12 +338,12 @@ public abstract record ShearLeverArmOrigin
 
     private static Expr BuildSeparation(ref Expr slot, (Length, Length) depths)
     {
-        Var depthC = Expr.Var("a_c", depths.Item1, LengthUnit.Meter) with
+        Var depthC = Expr.Var("a_c", depths.Item1, LengthUnit.Millimeter) with
         {
             Label = "depth of the compression resultant",
             Explanation = "Depth of the compression resultant (concrete and compressed bars) from the compressed face, in the direction of the shear force."
         };
-        Var depthT = Expr.Var("a_t", depths.Item2, LengthUnit.Meter) with
+        Var depthT = Expr.Var("a_t", depths.Item2, LengthUnit.Millimeter) with
         {
             Label = "depth of the tension resultant",
             Explanation = "Depth of the tension resultant (bars and bonded strands in tension) from the compressed face, in the direction of the shear force."
