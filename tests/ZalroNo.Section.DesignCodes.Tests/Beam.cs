@@ -65,15 +65,14 @@ internal static class Beam
         Area.FromSquareMillimeters(2 * Math.PI * 8 * 8 / 4), Length.FromMillimeters(spacing_mm), Pressure.FromMegapascals(500),
         Length.FromMillimeters(B - 2 * Cover - 8));
 
-    public static IReadOnlyList<DesignCheckResult> Run(IReadOnlyList<Case> cases, Func<ProjectFacts, ProjectFacts>? facts = null,
-        bool fire = false) =>
-        Run(Section.Value, ConcreteGrade.CodeDerived("C30/37", 30), cases, facts, fire);
+    public static IReadOnlyList<DesignCheckResult> Run(IReadOnlyList<Case> cases, Func<ProjectFacts, ProjectFacts>? facts = null) =>
+        Run(Section.Value, ConcreteGrade.CodeDerived("C30/37", 30), cases, facts);
 
     /// <summary>The engine's input for <paramref name="section"/> as 007's EngineInputs.For builds it, and the run.</summary>
     public static IReadOnlyList<DesignCheckResult> Run(ConcreteSection section, ConcreteGrade grade, IReadOnlyList<Case> cases,
-        Func<ProjectFacts, ProjectFacts>? facts, bool fire = false) =>
+        Func<ProjectFacts, ProjectFacts>? facts) =>
         SectionCheckEngine.RunSection(Input(section, grade, cases, facts), new StageContext.Persistent(28), new BendingRanking.ExactSolves(),
-            fire, new NoProfiler(), new RichResultsBuilder(), CancellationToken.None);
+            computesFireRows: false, new NoProfiler(), new RichResultsBuilder(), CancellationToken.None);
 
     public static SectionCheckInput Input(IReadOnlyList<Case> cases) =>
         Input(Section.Value, ConcreteGrade.CodeDerived("C30/37", 30), cases, null);
