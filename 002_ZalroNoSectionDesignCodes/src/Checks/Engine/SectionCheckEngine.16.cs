@@ -85,13 +85,13 @@ public static partial class SectionCheckEngine
 
         // With no shear reinforcement, the shift a_l equals d. For example, d = 250 mm gives a_l =
         // 250 mm and z = 0.9·250 = 225 mm.
-        StepExpr a_l = Expr.Step("a_l", d, "Tensile force shift", UnitConversion.Millimeters) with
+        StepExpr a_l = Expr.Step("a_l", d, "Tensile force shift", UnitConversion.Metres_to_mm) with
         {
             EurocodeRef = ClauseCitation.Reference("6.2.2(5)"),
             Explanation = "No shear reinforcement.",
         };
 
-        StepExpr z = Expr.Step("z", new Const(0.9) * d, "Inner lever arm", UnitConversion.Millimeters) with
+        StepExpr z = Expr.Step("z", new Const(0.9) * d, "Inner lever arm", UnitConversion.Metres_to_mm) with
         {
             EurocodeRef = ClauseCitation.Reference("6.2.3(1)"),
         };
