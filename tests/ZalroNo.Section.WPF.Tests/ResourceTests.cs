@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Resources;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 
 namespace ZalroNo.Section.WPF.Tests;
 
@@ -117,6 +118,50 @@ public class ResourceTests
         }).ToList();
 
         Assert.Empty(missing);
+    }
+
+    // SegmentedChoiceBinding's Bind and BindWithNone, called or used as an extension, with the group, the none segment's
+    // constant, and the property path of the value shown (the explicit type argument, where given, names the enum).
+    private static readonly Regex EnumBound = new(@"(?:SegmentedChoiceBinding\.Bind(?:<(?<type>\w+)>)?\(\s*(?<group>[\w.]+),|SegmentedChoiceBinding\.BindWithNone\(\s*(?<group>[\w.]+),\s*(?<none>\w+),|(?<group>[\w.]+?)!?\.Bind(?:<(?<type>\w+)>)?\()\s*(?:this|RefusedEditBinding)\.WhenAnyValue\((?:\w+,\s*)?\w+\s*=>\s*\w+\.(?:ViewModel!?\.)?(?<path>[\w.]+)\)");
+    private static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
+
+    /// <summary>Every segmented group the program (022) binds to an enum declares its segments inline, each valued with a
+    /// member of that enum (or the none segment's value); SegmentedChoiceBinding throws as the view activates otherwise.</summary>
+    [Fact]
+    public void EverySegmentedGroupBoundToAnEnumDeclaresSegmentsNamingItsMembers()
+    {
+        var root = Root();
+        var xamls = Sources(root, "022_ZalroNoSectionWPF", "*.xaml").ToDictionary(file => file, XDocument.Load);
+        var program = Assembly.Load("ZalroNo.Section.WPF");
+        var types = program.GetReferencedAssemblies().Where(name => name.Name!.StartsWith("ZalroNo.")).Select(Assembly.Load).Prepend(program)
+            .SelectMany(assembly => { try { return assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.OfType<Type>().ToArray(); } })
+            .ToList();
+        var calls = Sources(root, "022_ZalroNoSectionWPF", "*.xaml.cs").SelectMany(file => EnumBound.Matches(File.ReadAllText(file))
+            .Select(call => (File: file, Group: call.Groups["group"].Value, Type: call.Groups["type"].Value, None: call.Groups["none"].Value, Path: call.Groups["path"].Value)))
+            .ToList();
+        Assert.Equal(17, calls.Count);
+
+        var faults = calls.SelectMany(call =>
+        {
+            var own = xamls[call.File[..^3]];
+            var name = call.Group.Split('.')[^1];
+            var groups = (call.Group.Contains('.') ? xamls.Values.ToList() : [own]).SelectMany(xaml => xaml.Descendants())
+                .Where(element => element.Name.LocalName == "SegmentedRadioGroup" && (string?)element.Attribute(X + "Name") == name).ToList();
+            var shown = call.Type != "" ? types.Single(type => type.IsEnum && type.Name == call.Type)
+                : call.Path.Split('.').Aggregate(types.Single(type => type.Name == ((string)own.Root!.Attribute(X + "TypeArguments")!).Split(':')[^1]),
+                    (type, property) => type.GetProperty(property)!.PropertyType);
+            var members = Enum.GetNames(Nullable.GetUnderlyingType(shown) ?? shown);
+            var none = call.None == "" ? null : Regex.Match(File.ReadAllText(call.File), $@"\b{call.None} = ""([^""]+)""").Groups[1].Value;
+            var at = $"{call.Group} ({Path.GetRelativePath(root, call.File)})";
+            return groups.Count == 0 ? [$"{at}: no such group"] : groups.SelectMany(group =>
+            {
+                var values = group.Elements().Where(item => item.Name.LocalName == "SegmentedItem").Select(item => (string?)item.Attribute("Value")).ToList();
+                return values.Count == 0 ? [$"{at}: no segments"]
+                    : values.Where(value => value != none && !members.Contains(value)).Select(value => $"{at}: {value} is no {shown.Name} member");
+            });
+        }).ToList();
+
+        Assert.Empty(faults);
     }
 
     private static string Root() => Path.GetFullPath(Path.Combine(HereDirectory(), "..", ".."));
