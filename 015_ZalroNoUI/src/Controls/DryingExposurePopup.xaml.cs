@@ -103,8 +103,7 @@ namespace ZalroNo.UI.Controls
             try
             {
                 var settings = Settings ?? DryingExposureSettings.Default;
-                // Enum names must match the RadioButton Tag strings in the XAML ("BySides",
-                // "Manual").
+                // Enum names must match the segment values in the XAML ("BySides", "Manual").
                 ModeSegment.SelectedValue = settings.Mode.ToString();
 
                 var sides = Sides;
@@ -157,7 +156,7 @@ namespace ZalroNo.UI.Controls
         private void OnModeChanged(object? sender, EventArgs e)
         {
             if (_isUpdatingFromDp) return;
-            // SelectedValue is the Tag string. A value that is not an enum name is ignored.
+            // SelectedValue is the segment value. A value that is not an enum name is ignored.
             if (!Enum.TryParse<DryingExposureMode>(ModeSegment.SelectedValue, out var newMode)) return;
             var updated = (Settings ?? DryingExposureSettings.Default) with { Mode = newMode };
             // Seed Manual with the full perimeter on first switch so users don't
