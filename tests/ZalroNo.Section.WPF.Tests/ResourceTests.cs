@@ -164,6 +164,50 @@ public class ResourceTests
         Assert.Empty(faults);
     }
 
+    // A code-behind setting a group's value (to the statement's end) or reading it back (a WhenAnyValue on it or its
+    // UserSelectionChanged, to the subscription's end), and code filling a group's segments itself.
+    private static readonly Regex StringValued = new(@"(?<group>\w+)\.SelectedValue\s*=(?!=)(?<set>[^;]*)|(?<group>\w+)(?:\.SelectedValue\)|(?:\.Events\(\))?\.UserSelectionChanged)(?<read>[\s\S]*?)(?:\.DisposeWith\(|\n\s*\};)");
+    private static readonly Regex Compared = new(@"[!=]=\s*""([^""]*)""");
+    private static readonly Regex Filled = new(@"(?<group>\w+)\.(?:ItemsSource|BindOptions)\b|BindOptions<[^>]+>\(\s*(?:[\w.]+\.)?(?<group>\w+),");
+    private static readonly Regex Comment = new(@"^\s*//.*$", RegexOptions.Multiline);
+
+    /// <summary>Every segmented group of the program (022) and its controls (015) that no code fills and whose value a
+    /// code-behind sets or reads as a string declares its segments inline (an empty group offers nothing to pick), and
+    /// each string the code sets it to or compares its value with is a declared segment value.</summary>
+    [Fact]
+    public void EverySegmentedGroupItsCodeValuesAsAStringDeclaresTheSegmentsTheCodeNames()
+    {
+        var root = Root();
+        var parts = new[] { "022_ZalroNoSectionWPF", "015_ZalroNoUI" };
+        var xamls = parts.SelectMany(part => Sources(root, part, "*.xaml")).ToDictionary(file => file, XDocument.Load);
+        var codes = parts.SelectMany(part => Sources(root, part, "*.xaml.cs")).ToDictionary(file => file, file => Comment.Replace(File.ReadAllText(file), ""));
+        var filled = codes.Values.SelectMany(code => Filled.Matches(code)).Select(match => match.Groups["group"].Value).ToHashSet();
+        // Their values are the view model's rows (the strand pattern's alternatives and rungs, the section panel's property
+        // columns), which nothing hands to them as segments yet.
+        string[] fromRows = ["StrandAlternatives", "StrandRungs", "PropertyColumnChoice"];
+        IEnumerable<XElement> Named(XDocument? xaml, string name) => xaml?.Descendants()
+            .Where(element => element.Name.LocalName == "SegmentedRadioGroup" && (string?)element.Attribute(X + "Name") == name) ?? [];
+
+        var touches = codes.SelectMany(code => StringValued.Matches(code.Value).Select(touch =>
+        {
+            var name = touch.Groups["group"].Value;
+            var own = Named(xamls.GetValueOrDefault(code.Key[..^3]), name).ToList();
+            var strings = touch.Groups["set"].Success ? Quoted.Matches(touch.Groups["set"].Value) : Compared.Matches(touch.Groups["read"].Value);
+            return (Name: name, At: Path.GetRelativePath(root, code.Key), Strings: strings.Select(match => match.Groups[1].Value),
+                Groups: own.Count > 0 ? own : xamls.Values.SelectMany(xaml => Named(xaml, name)).ToList());
+        })).Where(touch => touch.Groups.Count > 0 && !filled.Contains(touch.Name) && !fromRows.Contains(touch.Name)).ToList();
+        Assert.Equal(17, touches.Select(touch => touch.Name).Distinct().Count());
+
+        var faults = touches.SelectMany(touch => touch.Groups.SelectMany(group =>
+        {
+            var values = group.Elements().Where(item => item.Name.LocalName == "SegmentedItem").Select(item => (string?)item.Attribute("Value")).ToList();
+            return values.Count == 0 ? [$"{touch.Name} ({touch.At}): no segments"]
+                : touch.Strings.Where(value => !values.Contains(value)).Select(value => $"{touch.Name} ({touch.At}): {value} is no segment");
+        })).Distinct().ToList();
+
+        Assert.Empty(faults);
+    }
+
     private static string Root() => Path.GetFullPath(Path.Combine(HereDirectory(), "..", ".."));
 
     private static string HereDirectory([CallerFilePath] string path = "") => Path.GetDirectoryName(path)!;
