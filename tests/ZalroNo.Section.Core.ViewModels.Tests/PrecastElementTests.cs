@@ -106,10 +106,11 @@ public sealed class PrecastElementTests
     }
 
     /// <summary>
-    /// The shipped example's member made a prestressed beam on its own pages: a rectangle from the profile picker, four
-    /// strands on the beam's grid, the concrete, the initial prestress and the strength at transfer stated, and a line
-    /// load heavy enough to crush the web. The sections solve with the release rows (splitting, bursting, spalling) and
-    /// the lateral stability judged, and the link design is refused on the shear row, with its remedy.
+    /// The shipped example's member made a prestressed beam on its own pages: a 100 mm wide rectangle from the profile
+    /// picker, four strands on the beam's grid (stacked in one column), the concrete, the initial prestress and the
+    /// strength at transfer stated, and a line load heavy enough to crush the web. The sections solve, the §7.3.2
+    /// minimum included where the prestress's mean compression takes k_c to 0, with the release rows (splitting,
+    /// bursting, spalling) and the lateral stability judged, and the link design is refused on the shear row, with its remedy.
     /// </summary>
     [Fact]
     public void APrestressedBeamIsCalculatedWithItsReleaseRowsJudgedAndItsLinkDesignRefusedWhereTheWebCrushes()
@@ -123,6 +124,7 @@ public sealed class PrecastElementTests
 
         pages.Run(window.PickProfileCommand, tab);
         pages.Run(window.Picker.HighlightCommand, window.Picker.Listing.Choices.Single(c => c is ParametricSectionChoice { Shape: SectionShape.Rectangular }));
+        window.Picker.Parameters.Single(row => row.Label == "Width").Value = 100;
         pages.Run(window.Picker.UseHighlightedCommand, Unit.Default);
         pages.Run(tab.ConcreteGradePicker.SelectGradeCommand, pages.Get<ConcreteGradeCatalog>().Find("ec2-c50-60")!);
         tab.OwnStrandSize = OwnStrandSizeOption.Of(12.5);
@@ -150,7 +152,7 @@ public sealed class PrecastElementTests
         Assert.All(new[] { DesignCheckType.BeamSplittingAtRelease, DesignCheckType.BeamBurstingAtRelease, DesignCheckType.BeamSpallingAtRelease, DesignCheckType.BeamLateralStability },
             type => Assert.Contains(rows, row => row.CheckType == type && row.Standing is RowStanding.Judged));
 
-        // V_Ed ≈ 1.35·(150 + 3.75 kN/m)·8 m/2 ≈ 830 kN against V_Rd,max ≈ 300·405 mm·0.48·33.3 MPa/(2.5 + 0.4) ≈ 670 kN:
+        // V_Ed ≈ 1.35·(150 + 1.25 kN/m)·8 m/2 ≈ 820 kN against V_Rd,max ≈ 100·337 mm·0.48·33.3 MPa/(2.5 + 0.4) ≈ 190 kN:
         // no link spacing carries it.
         pages.Run(tab.Drawing.LinkZones.DesignCommand, Unit.Default);
         pages.Until(() => !tab.Drawing.LinkZones.IsInFlight);

@@ -134,7 +134,9 @@ internal static class CheckRunner<TInput, TCase>
         where TKey : IComparable<TKey>
         => RankCore<TPayload>(ctx, cases,
             lc => evaluate(lc) is { } p ? (p, p.UtilizationRatio) : null,
-            GoverningPick.FirstEvaluated,
+            // The key ranks, not the utilisation: a built result stands even at zero (a §7.3.2
+            // case owing the minimum under a k_c of 0 owes a nil force, and passes).
+            GoverningPick.WorstAmongEvaluated,
             (candidate, governing) => governingKey(candidate.Payload).CompareTo(governingKey(governing.Payload)) > 0,
             ct);
 
