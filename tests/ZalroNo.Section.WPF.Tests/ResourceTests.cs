@@ -208,6 +208,83 @@ public class ResourceTests
         Assert.Empty(faults);
     }
 
+    // A binding's path (Path= or the first argument) and the rest of its arguments.
+    private static readonly Regex Bound = new(@"^\{Binding\s*(?:Path=)?(?:(?<path>[\w.]+)(?=[\s,}]))?(?<rest>.*)\}$");
+    private static readonly XNamespace D = "http://schemas.microsoft.com/expression/blend/2008";
+
+    /// <summary>Every binding path of the member drawing names a property chain of its data context's type: the view's
+    /// design-time tab, an element's bound DataContext, a template's DataType, or the view's own context through
+    /// DataContext on its UserControl ancestor (WPF shows nothing for a path no property answers). Paths through an
+    /// element, a source, another ancestor, a template without DataType or a property typed object are not followed.</summary>
+    [Fact]
+    public void EveryMemberDrawingBindingNamesAPropertyOfItsDataContext()
+    {
+        var view = XDocument.Load(Path.Combine(Root(), "022_ZalroNoSectionWPF", "src", "Views", "PrecastElement", "MemberDrawingView.xaml")).Root!;
+        Type TypeOf(XElement at, string name)
+        {
+            var clr = Regex.Match(at.GetNamespaceOfPrefix(name.Split(':')[0])!.NamespaceName, "clr-namespace:(.+);assembly=(.+)");
+            return Assembly.Load(clr.Groups[2].Value).GetType($"{clr.Groups[1].Value}.{name.Split(':')[1]}", true)!;
+        }
+        var tab = TypeOf(view, Regex.Match((string)view.Attribute(D + "DataContext")!, @"DesignInstance\s+([\w:]+)").Groups[1].Value);
+        var faults = new List<string>();
+        Type? Resolve(Type? context, string path, string rest)
+        {
+            if (rest.Contains("RelativeSource") && rest.Contains("AncestorType=UserControl") && path.StartsWith("DataContext."))
+            {
+                (context, path) = (tab, path["DataContext.".Length..]);
+            }
+            else if (rest.Contains("ElementName=") || rest.Contains("Source=") || path == "")
+            {
+                return null;
+            }
+            return path.Split('.').Aggregate(context, (type, name) =>
+            {
+                if (type is null || type == typeof(object)) return null;
+                var property = type.GetProperty(name) ?? type.GetInterfaces().Select(face => face.GetProperty(name)).FirstOrDefault(found => found is not null);
+                if (property is null) faults.Add($"{path}: {type.Name} has no {name}");
+                return property is null ? null : Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+            });
+        }
+        void Walk(XElement element, Type? context)
+        {
+            if (element.Name.LocalName == "DataTemplate")
+            {
+                context = (string?)element.Attribute("DataType") is { } type ? TypeOf(element, Regex.Match(type, @"x:Type\s+([\w:]+)").Groups[1].Value) : null;
+            }
+            // An element's bound DataContext is read in its parent's context and is the context of its other bindings.
+            var bindings = element.Attributes().Select(attribute => (Name: attribute.Name.LocalName, Match: Bound.Match(attribute.Value)))
+                .Where(binding => binding.Match.Success).OrderBy(binding => binding.Name != "DataContext");
+            foreach (var (name, match) in bindings)
+            {
+                var type = Resolve(context, match.Groups["path"].Value, match.Groups["rest"].Value);
+                context = name == "DataContext" ? type : context;
+                // A list's shown and selected member paths name properties of its items.
+                if (name == "ItemsSource" && type?.GetInterface("IEnumerable`1")?.GetGenericArguments()[0] is { } item)
+                {
+                    foreach (var member in new[] { "DisplayMemberPath", "SelectedValuePath" }.Select(path => (string?)element.Attribute(path)).OfType<string>())
+                    {
+                        Resolve(item, member, "");
+                    }
+                }
+            }
+            foreach (var child in element.Elements())
+            {
+                Walk(child, context);
+            }
+        }
+        Walk(view, tab);
+        // No member holds these values yet (the load kinds' list, the drawing key's legend, the elevation's and the η
+        // chart's markers, the plan's readouts, the pickers' open and folded states), so WPF leaves them empty.
+        string[] unheld = ["Drawing.Loads", "Drawing.Loads.Count", "Drawing.NoLoadActsLabel", "IsDrawingKeyOpen", "Drawing.Legend",
+            "Drawing.CrackSource.Method", "Drawing.DepartureSections", "Drawing.ArrivalSections", "Drawing.TendonLayout.Freedom",
+            "Drawing.TendonLayout.Stage", "Selection.Load", "Drawing.EtaChart", "CanCutBlockAt", "RequestCheck", "SectionPicking",
+            "Near.Section", "Selection.EffectivePrestress", "Generation.ConcreteAge", "Strength", "Drawing.ReadingAxes",
+            "Drawing.PickedCuts", "Drawing.PickedCutBlocks", "Drawing.Inspector.RemoveToolTip", "Selection.Load.IsOpen",
+            "Selection.Chrome.FoldReason", "Selection.Chrome.Folded", "Drawing.UnmappedReadings"];
+
+        Assert.Empty(faults.Where(fault => !unheld.Contains(fault.Split(':')[0])));
+    }
+
     private static string Root() => Path.GetFullPath(Path.Combine(HereDirectory(), "..", ".."));
 
     private static string HereDirectory([CallerFilePath] string path = "") => Path.GetDirectoryName(path)!;
