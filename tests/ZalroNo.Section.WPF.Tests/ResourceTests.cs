@@ -214,8 +214,10 @@ public class ResourceTests
 
     /// <summary>Every binding path of the member drawing names a property chain of its data context's type: the view's
     /// design-time tab, an element's bound DataContext, a template's DataType, or the view's own context through
-    /// DataContext on its UserControl ancestor (WPF shows nothing for a path no property answers). Paths through an
-    /// element, a source, another ancestor, a template without DataType or a property typed object are not followed.</summary>
+    /// DataContext on its UserControl ancestor (WPF shows nothing for a path no property answers). A list's source is a
+    /// list, and a target that writes back by default (a popup's IsOpen, a switch's SelectedValue) names a property with a
+    /// public setter (WPF throws on a read-only one). Paths through an element, a source, another ancestor, a template
+    /// without DataType or a property typed object are not followed.</summary>
     [Fact]
     public void EveryMemberDrawingBindingNamesAPropertyOfItsDataContext()
     {
@@ -227,7 +229,7 @@ public class ResourceTests
         }
         var tab = TypeOf(view, Regex.Match((string)view.Attribute(D + "DataContext")!, @"DesignInstance\s+([\w:]+)").Groups[1].Value);
         var faults = new List<string>();
-        Type? Resolve(Type? context, string path, string rest)
+        Type? Resolve(Type? context, string path, string rest, bool writes = false)
         {
             if (rest.Contains("RelativeSource") && rest.Contains("AncestorType=UserControl") && path.StartsWith("DataContext."))
             {
@@ -237,11 +239,14 @@ public class ResourceTests
             {
                 return null;
             }
-            return path.Split('.').Aggregate(context, (type, name) =>
+            // "." names the item itself.
+            var names = path.Split('.', StringSplitOptions.RemoveEmptyEntries);
+            return names.Aggregate(context, (type, name) =>
             {
                 if (type is null || type == typeof(object)) return null;
                 var property = type.GetProperty(name) ?? type.GetInterfaces().Select(face => face.GetProperty(name)).FirstOrDefault(found => found is not null);
                 if (property is null) faults.Add($"{path}: {type.Name} has no {name}");
+                else if (writes && name == names[^1] && property.SetMethod is not { IsPublic: true } && !rest.Contains("OneWay")) faults.Add($"{path}: {name} is read-only");
                 return property is null ? null : Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
             });
         }
@@ -256,8 +261,9 @@ public class ResourceTests
                 .Where(binding => binding.Match.Success).OrderBy(binding => binding.Name != "DataContext");
             foreach (var (name, match) in bindings)
             {
-                var type = Resolve(context, match.Groups["path"].Value, match.Groups["rest"].Value);
+                var type = Resolve(context, match.Groups["path"].Value, match.Groups["rest"].Value, name is "IsOpen" or "IsChecked" or "SelectedValue" or "SelectedIndex");
                 context = name == "DataContext" ? type : context;
+                if (name == "ItemsSource" && type is not null && type != typeof(object) && !type.IsAssignableTo(typeof(IEnumerable))) faults.Add($"{match.Groups["path"].Value}: {type.Name} is no list");
                 // A list's shown and selected member paths name properties of its items.
                 if (name == "ItemsSource" && type?.GetInterface("IEnumerable`1")?.GetGenericArguments()[0] is { } item)
                 {
