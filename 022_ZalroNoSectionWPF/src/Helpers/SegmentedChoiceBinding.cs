@@ -102,6 +102,8 @@ internal static class SegmentedChoiceBinding
     {
         // No choices until a view model supplies them.
         var choices = System.Collections.Immutable.ImmutableArray<TOption>.Empty;
+        // Each segment is valued with its label (the item itself), the string shown and picked below.
+        group.SelectedValuePath = ".";
 
         // Switch drops the previous view model's stream, so a stale one cannot overwrite choices;
         // a DataContext of another type yields no choices.
