@@ -168,7 +168,7 @@ public class ResourceTests
     // UserSelectionChanged, to the subscription's end), and code filling a group's segments itself.
     private static readonly Regex StringValued = new(@"(?<group>\w+)\.SelectedValue\s*=(?!=)(?<set>[^;]*)|(?<group>\w+)(?:\.SelectedValue\)|(?:\.Events\(\))?\.UserSelectionChanged)(?<read>[\s\S]*?)(?:\.DisposeWith\(|\n\s*\};)");
     private static readonly Regex Compared = new(@"[!=]=\s*""([^""]*)""");
-    private static readonly Regex Filled = new(@"(?<group>\w+)\.(?:ItemsSource|BindOptions)\b|BindOptions<[^>]+>\(\s*(?:[\w.]+\.)?(?<group>\w+),");
+    private static readonly Regex Filled = new(@"\b(?!SegmentedChoiceBinding\.)(?<group>\w+)\.(?:ItemsSource|BindOptions)\b|BindOptions<[^>]+>\(\s*(?:[\w.]+\.)?(?<group>\w+),");
     private static readonly Regex Comment = new(@"^\s*//.*$", RegexOptions.Multiline);
 
     /// <summary>Every segmented group of the program (022) and its controls (015) that no code fills and whose value a
@@ -178,23 +178,18 @@ public class ResourceTests
     public void EverySegmentedGroupItsCodeValuesAsAStringDeclaresTheSegmentsTheCodeNames()
     {
         var root = Root();
-        var parts = new[] { "022_ZalroNoSectionWPF", "015_ZalroNoUI" };
-        var xamls = parts.SelectMany(part => Sources(root, part, "*.xaml")).ToDictionary(file => file, XDocument.Load);
-        var codes = parts.SelectMany(part => Sources(root, part, "*.xaml.cs")).ToDictionary(file => file, file => Comment.Replace(File.ReadAllText(file), ""));
+        var (xamls, codes) = XamlAndCode(root);
         var filled = codes.Values.SelectMany(code => Filled.Matches(code)).Select(match => match.Groups["group"].Value).ToHashSet();
         // Their values are the view model's rows (the strand pattern's alternatives and rungs, the section panel's property
         // columns), which nothing hands to them as segments yet.
         string[] fromRows = ["StrandAlternatives", "StrandRungs", "PropertyColumnChoice"];
-        IEnumerable<XElement> Named(XDocument? xaml, string name) => xaml?.Descendants()
-            .Where(element => element.Name.LocalName == "SegmentedRadioGroup" && (string?)element.Attribute(X + "Name") == name) ?? [];
 
         var touches = codes.SelectMany(code => StringValued.Matches(code.Value).Select(touch =>
         {
             var name = touch.Groups["group"].Value;
-            var own = Named(xamls.GetValueOrDefault(code.Key[..^3]), name).ToList();
             var strings = touch.Groups["set"].Success ? Quoted.Matches(touch.Groups["set"].Value) : Compared.Matches(touch.Groups["read"].Value);
             return (Name: name, At: Path.GetRelativePath(root, code.Key), Strings: strings.Select(match => match.Groups[1].Value),
-                Groups: own.Count > 0 ? own : xamls.Values.SelectMany(xaml => Named(xaml, name)).ToList());
+                Groups: GroupsNamed(xamls, code.Key, name));
         })).Where(touch => touch.Groups.Count > 0 && !filled.Contains(touch.Name) && !fromRows.Contains(touch.Name)).ToList();
         Assert.Equal(17, touches.Select(touch => touch.Name).Distinct().Count());
 
@@ -206,6 +201,49 @@ public class ResourceTests
         })).Distinct().ToList();
 
         Assert.Empty(faults);
+    }
+
+    /// <summary>Every segmented group of the program (022) and its controls (015) that its XAML or a code-behind fills
+    /// through ItemsSource values its segments: a SelectedValuePath on the group or set where it is filled, or set by
+    /// SegmentedChoiceBinding.BindOptions for the groups it fills; a segment without a value can be neither shown nor picked.</summary>
+    [Fact]
+    public void EverySegmentedGroupFilledThroughItemsSourceHasAValuePath()
+    {
+        var root = Root();
+        var (xamls, codes) = XamlAndCode(root);
+        var shared = Regex.Match(File.ReadAllText(Path.Combine(root, "022_ZalroNoSectionWPF", "src", "Helpers", "SegmentedChoiceBinding.cs")),
+            @"void BindOptions<[\s\S]*?\n    }").Value.Contains("group.SelectedValuePath = ");
+        // Their sources name paths no view model has (Drawing.Views, Selection.Demand.Options), and no code sets or reads their value.
+        string[] unsourced = ["ViewSwitch", "CombinationSwitch"];
+        var fills = codes.SelectMany(code => Filled.Matches(code.Value).Select(fill => (Name: fill.Groups["group"].Value,
+                ByShared: fill.Value.Contains("BindOptions"), Code: code.Value, Groups: GroupsNamed(xamls, code.Key, fill.Groups["group"].Value))))
+            .Concat(xamls.Values.SelectMany(xaml => xaml.Descendants()).Where(group => group.Name.LocalName == "SegmentedRadioGroup" && group.Attribute("ItemsSource") is not null)
+                .Select(group => (Name: (string)group.Attribute(X + "Name")!, ByShared: false, Code: "", Groups: new List<XElement> { group })))
+            .Where(fill => fill.Groups.Count > 0 && !unsourced.Contains(fill.Name)).ToList();
+        Assert.Equal(27, fills.Select(fill => fill.Name).Distinct().Count());
+
+        var faults = fills.Where(fill => !(fill.ByShared ? shared : fill.Code.Contains($"{fill.Name}.SelectedValuePath =")
+                || fill.Groups.All(group => group.Attribute("SelectedValuePath") is not null)))
+            .Select(fill => fill.Name).Distinct().ToList();
+
+        Assert.Empty(faults);
+    }
+
+    /// <summary>The XAML of the program (022) and its controls (015), and their code-behinds with comments left out.</summary>
+    private static (Dictionary<string, XDocument> Xamls, Dictionary<string, string> Codes) XamlAndCode(string root)
+    {
+        var parts = new[] { "022_ZalroNoSectionWPF", "015_ZalroNoUI" };
+        return (parts.SelectMany(part => Sources(root, part, "*.xaml")).ToDictionary(file => file, XDocument.Load),
+            parts.SelectMany(part => Sources(root, part, "*.xaml.cs")).ToDictionary(file => file, file => Comment.Replace(File.ReadAllText(file), "")));
+    }
+
+    /// <summary>The segmented groups of that name in a code-behind's own XAML, or else in any of them.</summary>
+    private static List<XElement> GroupsNamed(Dictionary<string, XDocument> xamls, string code, string name)
+    {
+        IEnumerable<XElement> In(XDocument? xaml) => xaml?.Descendants()
+            .Where(element => element.Name.LocalName == "SegmentedRadioGroup" && (string?)element.Attribute(X + "Name") == name) ?? [];
+        var own = In(xamls.GetValueOrDefault(code[..^3])).ToList();
+        return own.Count > 0 ? own : xamls.Values.SelectMany(In).ToList();
     }
 
     private static string Root() => Path.GetFullPath(Path.Combine(HereDirectory(), "..", ".."));
