@@ -288,7 +288,9 @@ public class ResourceTests
 
     /// <summary>Every segmented group of the program (022) and its controls (015) that its XAML or a code-behind fills
     /// through ItemsSource values its segments: a SelectedValuePath on the group or set where it is filled, or set by
-    /// SegmentedChoiceBinding.BindOptions for the groups it fills; a segment without a value can be neither shown nor picked.</summary>
+    /// SegmentedChoiceBinding.BindOptions for the groups it fills; a segment without a value can be neither shown nor picked.
+    /// A group valued by a member of its items (a path other than ".") shows them through an item template, or its segments
+    /// read as the records' text.</summary>
     [Fact]
     public void EverySegmentedGroupFilledThroughItemsSourceHasAValuePath()
     {
@@ -306,8 +308,12 @@ public class ResourceTests
         var faults = fills.Where(fill => !(fill.ByShared ? shared : fill.Code.Contains($"{fill.Name}.SelectedValuePath =")
                 || fill.Groups.All(group => group.Attribute("SelectedValuePath") is not null)))
             .Select(fill => fill.Name).Distinct().ToList();
+        var untemplated = fills.SelectMany(fill => fill.Groups).Where(group => (string?)group.Attribute("SelectedValuePath") is { } path && path != "."
+                && !group.Elements().Any(child => child.Name.LocalName == "SegmentedRadioGroup.ItemTemplate"))
+            .Select(group => (string?)group.Attribute(X + "Name")).ToList();
 
         Assert.Empty(faults);
+        Assert.Empty(untemplated);
     }
 
     /// <summary>The XAML of the program (022) and its controls (015), and their code-behinds with comments left out.</summary>
