@@ -103,6 +103,17 @@ public sealed class PrecastElementTests
         tab.Drawing.ShownCombination = "ULS (6.10b)";
         pages.Settle();
         Assert.Contains(tab.Drawing.MomentChart.Series, s => s is { Role: CurveRole.Resistance, Label: "Bending resistance" });
+
+        // The loads toggle lists the acting loads kind by kind, ticked while drawn; the drawing key names each kind once.
+        var imposed = Assert.Single(tab.Drawing.Loads, kind => kind.Label == "Q imposed");
+        Assert.Contains("Imposed", Assert.Single(imposed.Loads, row => row.IsChecked).Label);
+        Assert.Equal(tab.Drawing.Loads.Select(kind => kind.Label), tab.Drawing.Legend.Select(key => key.Label));
+        Assert.Contains("G permanent", tab.Drawing.Legend.Select(key => key.Label));
+        // The final camber's cell opens the worked derivation its popup shows.
+        var camber = tab.Grid.Camber.Single(cell => cell.Stage == Stage.FinalLong);
+        camber.IsOpen = true;
+        Assert.NotNull(camber.ShownAge?.Total);
+        Assert.NotEmpty(camber.ShownAge!.Parts);
     }
 
     /// <summary>

@@ -308,11 +308,11 @@ public class ResourceTests
         {
             Check(file, null);
         }
-        // No member holds these values yet (the member drawing's load kinds' list, the drawing key's legend, the elevation's
-        // and the η chart's markers, the plan's readouts, the pickers' open and folded states), so WPF leaves them empty.
-        string[] unheld = ["Drawing.Loads", "Drawing.Loads.Count", "Drawing.NoLoadActsLabel", "IsDrawingKeyOpen", "Drawing.Legend",
-            "Drawing.CrackSource.Method", "Drawing.DepartureSections", "Drawing.ArrivalSections", "Drawing.TendonLayout.Freedom",
-            "Drawing.TendonLayout.Stage", "Selection.Load", "Drawing.EtaChart", "CanCutBlockAt", "RequestCheck", "SectionPicking",
+        // No member holds these values yet (the member drawing's no-load label, the drawing key's open state and crack
+        // source, the elevation's and the η chart's markers, the plan's readouts, the pickers' open and folded states), so
+        // WPF leaves them empty.
+        string[] unheld = ["Drawing.NoLoadActsLabel", "IsDrawingKeyOpen", "Drawing.CrackSource.Method", "Drawing.DepartureSections",
+            "Drawing.ArrivalSections", "Drawing.TendonLayout.Freedom", "Drawing.TendonLayout.Stage", "Selection.Load", "Drawing.EtaChart", "CanCutBlockAt", "RequestCheck", "SectionPicking",
             "Near.Section", "Selection.EffectivePrestress", "Generation.ConcreteAge", "Strength", "Drawing.ReadingAxes",
             "Drawing.PickedCuts", "Drawing.PickedCutBlocks", "Drawing.Inspector.RemoveToolTip", "Selection.Load.IsOpen",
             "Selection.Chrome.FoldReason", "Selection.Chrome.Folded", "Drawing.UnmappedReadings"];

@@ -275,6 +275,10 @@ public sealed partial class MemberDrawingViewModel : ReactiveObject
     [Reactive]
     private bool _anyLoadActs;
 
+    /// <summary>The drawing key's load kinds: what acts at the drawn stage, each kind once.</summary>
+    [Reactive]
+    private ImmutableArray<ChartLegendEntry> _legend = ImmutableArray<ChartLegendEntry>.Empty;
+
     [Reactive]
     private bool _showsCrackKey;
 
@@ -580,6 +584,14 @@ public sealed partial class MemberDrawingViewModel : ReactiveObject
     }
 
     public MemberReading? Reading => _reading;
+
+    /// <summary>The loads toggle's list: what acts at the drawn stage, kind by kind, each load ticked while the loads show.</summary>
+    public IReadOnlyList<LoadCategoryEntry> Loads
+    {
+        get => _loadKinds;
+        private set => this.RaiseAndSetIfChanged(ref _loadKinds, value);
+    }
+    private IReadOnlyList<LoadCategoryEntry> _loadKinds = new List<LoadCategoryEntry>();
 
     /// <summary>
     /// False freezes the diagrams: a hidden document's
@@ -893,6 +905,10 @@ public sealed partial class MemberDrawingViewModel : ReactiveObject
         ShowsUtilisationKey = reading is not null && ShowsUtilisation;
         AnyLoadActs = Elevation.Loads.AnyActs;
         LoadsHead = Elevation.Loads.Head;
+        // A list the view counts, so a List: its Count is public.
+        Loads = Elevation.Loads.Acting.GroupBy(load => MemberDrawingCopy.LoadLegend(load.Category))
+            .Select(kind => new LoadCategoryEntry(kind.Key, [.. kind.Select(load => new LoadRow(load.Label) { IsChecked = ShowsLoads })])).ToList();
+        Legend = [.. Elevation.Loads.Kinds.Select(kind => new ChartLegendEntry { Label = kind.Name })];
         ShowsCrackKey = Elevation.Cells.Any(cell => cell.Crack is not null);
         ShowsCutBlockKey = !Elevation.Blocks.IsEmpty;
         ShowsNotSolvedKey = Elevation.Cells.Any(cell => cell.NotSolved);
