@@ -73,6 +73,32 @@ public class GeometryPageTests
         Assert.Equal("105\u00A0000", page.AreaText);
     }
 
+    /// <summary>
+    /// Rows refused in one opening of the picker (a bow-tie) and closed without Use are gone at the next
+    /// opening, which shows the corners of the section in force.
+    /// </summary>
+    [Fact]
+    public void EachOpeningOfThePickerStartsTheOutlineFromTheSectionInForce()
+    {
+        using var app = new SectionApp();
+        var page = app.Get<Func<IScreen, GeometryViewModel>>()(new PageTests.Screen());
+        var table = page.Picker.Boundary.OutlineTable;
+        Pick(page, SectionCatalog.ParametricChoices.Single(c => c.Shape == SectionShape.CustomOutline));
+
+        string Corners() => string.Join(" ", table.Rows.Select(r => $"{r.X_mm},{r.Y_mm}"));
+
+        page.Picker.OpenWindowCommand.Execute().Subscribe();
+        var inForce = Corners();
+        // The second and third corners swap places: the rectangle becomes a bow-tie.
+        var (b, c) = (table.Rows[1].Corner, table.Rows[2].Corner);
+        (table.Rows[1].X_mm, table.Rows[1].Y_mm, table.Rows[2].X_mm, table.Rows[2].Y_mm) = (c.X_mm, c.Y_mm, b.X_mm, b.Y_mm);
+        Assert.NotNull(table.Refusal);
+        page.Picker.CancelCommand.Execute().Subscribe();
+
+        page.Picker.OpenWindowCommand.Execute().Subscribe();
+        Assert.Equal(inForce, Corners());
+    }
+
     /// <summary>Picks through the page's picker as a user does, with any edit made before Use, then waits for the page's properties.</summary>
     private static void Pick(GeometryViewModel page, SectionChoice choice, Action? edit = null)
     {

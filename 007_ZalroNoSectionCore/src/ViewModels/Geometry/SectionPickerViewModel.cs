@@ -522,6 +522,7 @@ public partial class SectionPickerViewModel : ReactiveObject, IDisposable
     {
         // Edits live for one opening only; each opening starts again from the section in force.
         _parametricEdits.Clear();
+        if (SectionGeometry is { } inForce) SeedOutlineFromSectionInForce(inForce);
         SearchQuery = "";
         Highlighted = Selected ?? Listing.Choices.FirstOrDefault();
         // The Highlighted subscription ran while IsWindowOpen was still false and cleared the
