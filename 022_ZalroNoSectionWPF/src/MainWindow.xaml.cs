@@ -484,8 +484,8 @@ public partial class MainWindow : ZalroNo.Section.WPF.Controls.ShellWindow, Reac
                 .InvokeCommand(ViewModel.NavigateForwardCommand)
                 .DisposeWith(d);
 
-            // Page transition.
-            ViewModel.Router.Navigate
+            // Page transition, forward or Back.
+            ViewModel.Router.Navigate.Merge(ViewModel.Router.NavigateBack)
                 .ObserveOn(RxSchedulers.MainThreadScheduler)
                 .Subscribe(vm =>
                 {

@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Validation;
 using ZalroNo.Section.Core.Services.Design;
+using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.ViewModels.Reinforcement;
 
 namespace ZalroNo.Section.Core.ViewModels.Tests;
@@ -35,5 +36,30 @@ public sealed class ReinforcementTests
         var row = pages.Store.CurrentState.Reinforcement.Bars.Skip(1).ToList();
         Assert.All(row, b => Assert.Equal(corner.Y + 36, b.Y, 6));
         Assert.Equal([corner.X, 150, 300 - corner.X], row.Select(b => b.X).Order().ToArray());
+    }
+
+    [Fact]
+    public void AQuickPatternWithReplaceTickedLaysTheBarsItPreviews()
+    {
+        using var pages = new Pages();
+        var page = Page(pages);
+        // A new project, as the program seeds one: its 4 Ø16 corner pattern.
+        pages.Store.LoadState(RememberedLayoutSeeder.SeedFreshProject(pages.Get<IDesignCodeDefaults>().Current),
+            new SessionOrigin.NewProject());
+        pages.Settle();
+
+        var quick = page.QuickPatterns;
+        using var dialog = new QuickPatternsDialogViewModel(quick.CurrentGeometry, quick.Seat,
+            quick.CurrentReinforcement.Bars, quick.Faces, pages.Get<IAppSettingsService>(), page.PatternLine.LivePattern)
+        {
+            SelectedPattern = "SimpleBeam", Diameter = 25, BottomBars = 3, TopDiameter = 12, TopBars = 2, ReplaceMode = true,
+        };
+        pages.Settle();
+        Assert.Equal(("5 bars", "As = 1699 mm²"), (dialog.BarCountText, dialog.AreaText));
+
+        quick.ApplyQuickPattern(dialog.Request, dialog.GeneratedBars, dialog.AppendMode);
+        pages.Settle();
+        var laid = pages.Store.CurrentState.Reinforcement;
+        Assert.Equal((5, 1699), (laid.Bars.Count, Math.Round(laid.TotalBarArea_mm2)));
     }
 }

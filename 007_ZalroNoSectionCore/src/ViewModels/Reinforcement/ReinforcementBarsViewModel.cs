@@ -492,8 +492,9 @@ public partial class ReinforcementBarsViewModel : ReactiveObject, IDisposable
     {
         // The record is copied first so the Layout assignment below changes only the copy and
         // never the state passed in.
-        // The bars already present are carried over as the pattern's extras.
-        var r = s.Reinforcement with { Layout = new ReinforcementLayout.Pattern { Request = request, Extras = s.Reinforcement.Bars } };
+        // The live pattern's extras, which the preview screened against, are carried over as the
+        // new pattern's extras; its own bars and an explicit layout's bars are replaced.
+        var r = s.Reinforcement with { Layout = new ReinforcementLayout.Pattern { Request = request, Extras = (s.Reinforcement.Layout as ReinforcementLayout.Pattern)?.Extras ?? [] } };
 
         return PatternLayoutProjection.Relaid(r, s.Geometry);
     }
