@@ -58,7 +58,12 @@ public sealed class AnalysisProviderTests
     {
         using var services = SectionCore.Compose();
         var store = services.GetRequiredService<StateStore>();
-        store.LoadState(SectionCore.RectangularReinforced(), new SessionOrigin.NewProject());
+        var state = SectionCore.RectangularReinforced();
+        var combinations = state.LoadCombinations.Items;
+        store.LoadState(state with
+        {
+            LoadCombinations = state.LoadCombinations with { Items = combinations.SetItem(0, combinations[0] with { N_kN = -200 }) },
+        }, new SessionOrigin.NewProject());
         var uls = store.CurrentState.LoadCombinations.Items[0];
         store.UpdateUi(ui => ui with { SelectedLoadCombinationId = uls.Id });
 
@@ -75,11 +80,14 @@ public sealed class AnalysisProviderTests
         var capacity = CapacityMarkerProjection.For(ray.SurfaceIntersection, bending);
         var leg = CapacityMarkerProjection.Leg(load, capacity, bending.Result);
 
-        // M_x = 80 kNm at N = 0 against an M_Rd of about 3·201 mm²·435 MPa at a lever arm of 0.43 m ≈ 113 kNm,
-        // scaled proportionally (the default load path): the leg runs from the axis through the load to the capacity.
+        // M_x = 80 kNm with N = −200 kN, scaled proportionally (the default load path): the leg runs from the origin,
+        // not from the load's N as a held-axial leg would, through the load to the capacity on the same ray (N/M_x = −2.5),
+        // past the M_Rd of about 3·201 mm²·435 MPa at a lever arm of 0.43 m ≈ 113 kNm at N = 0, as the compression raises it.
         Assert.Equal((0, 0), (leg.Start.N_kN, leg.Start.Mx_kNm));
+        Assert.Equal(-200, leg.Applied.N_kN, 1e-6);
         Assert.Equal(80, leg.Applied.Mx_kNm, 1e-6);
-        Assert.InRange(leg.Capacity.Mx_kNm, 100, 130);
+        Assert.Equal(-2.5, leg.Capacity.N_kN / leg.Capacity.Mx_kNm, 1e-6);
+        Assert.True(leg.Capacity.Mx_kNm > 113);
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using System.Resources;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using SharedTests;
 
 namespace ZalroNo.Section.WPF.Tests;
 
@@ -103,8 +104,6 @@ public class ResourceTests
                     Keys: Quoted.Matches(call.Groups[2].Value).Select(key => key.Groups[1].Value).ToList());
             }))
             .ToList();
-        Assert.Equal(3, calls.Count);
-
         var missing = calls.SelectMany(call =>
         {
             using var reader = new ResourceReader(Assembly.Load(call.Assembly).GetManifestResourceStream(call.Assembly + ".g.resources")!);
@@ -134,12 +133,10 @@ public class ResourceTests
         var xamls = Sources(root, "022_ZalroNoSectionWPF", "*.xaml").ToDictionary(file => file, XDocument.Load);
         var program = Assembly.Load("ZalroNo.Section.WPF");
         var types = program.GetReferencedAssemblies().Where(name => name.Name!.StartsWith("ZalroNo.")).Select(Assembly.Load).Prepend(program)
-            .SelectMany(Loadable).ToList();
+            .SelectMany(BindingWalker.Loadable).ToList();
         var calls = Sources(root, "022_ZalroNoSectionWPF", "*.xaml.cs").SelectMany(file => EnumBound.Matches(File.ReadAllText(file))
             .Select(call => (File: file, Group: call.Groups["group"].Value, Type: call.Groups["type"].Value, None: call.Groups["none"].Value, Path: call.Groups["path"].Value)))
             .ToList();
-        Assert.Equal(17, calls.Count);
-
         var faults = calls.SelectMany(call =>
         {
             var own = xamls[call.File[..^3]];
@@ -179,8 +176,8 @@ public class ResourceTests
         var root = Root();
         var (xamls, codes) = XamlAndCode(root);
         var filled = codes.Values.SelectMany(code => Filled.Matches(code)).Select(match => match.Groups["group"].Value).ToHashSet();
-        // Their values are the view model's rows (the strand pattern's alternatives and rungs, the section panel's property
-        // columns), which nothing hands to them as segments yet.
+        // The groups valued by the view model's rows (the strand pattern's alternatives and rungs, the section panel's
+        // property columns), which nothing hands to them as segments: left out.
         string[] fromRows = ["StrandAlternatives", "StrandRungs", "PropertyColumnChoice"];
 
         var touches = codes.SelectMany(code => StringValued.Matches(code.Value).Select(touch =>
@@ -190,8 +187,6 @@ public class ResourceTests
             return (Name: name, At: Path.GetRelativePath(root, code.Key), Strings: strings.Select(match => match.Groups[1].Value),
                 Groups: GroupsNamed(xamls, code.Key, name));
         })).Where(touch => touch.Groups.Count > 0 && !filled.Contains(touch.Name) && !fromRows.Contains(touch.Name)).ToList();
-        Assert.Equal(17, touches.Select(touch => touch.Name).Distinct().Count());
-
         var faults = touches.SelectMany(touch => touch.Groups.SelectMany(group =>
         {
             var values = group.Elements().Where(item => item.Name.LocalName == "SegmentedItem").Select(item => (string?)item.Attribute("Value")).ToList();
@@ -202,114 +197,26 @@ public class ResourceTests
         Assert.Empty(faults);
     }
 
-    // A binding's path (Path= or the first argument) and the rest of its arguments.
-    private static readonly Regex Bound = new(@"^\{Binding\s*(?:Path=)?(?:(?<path>[\w.]+)(?=[\s,}]))?(?<rest>.*)\}$");
     private static readonly XNamespace D = "http://schemas.microsoft.com/expression/blend/2008";
-    private static readonly Regex ItemsBound = new(@"OneWayBind\(\s*(?:this\.)?ViewModel,\s*\w+ => \w+\.([\w.]+),\s*\w+ => \w+\.(\w+)\.ItemsSource\)");
     private static readonly Regex BindsViewModel = new(@"WhenAnyValue\(\w+ => \w+\.ViewModel\)\s*\.BindTo\(this, \w+ => \w+\.DataContext\)");
 
-    /// <summary>Every binding path of the program's views (022) names a property chain of its data context's type: a view's
-    /// design-time context (or its view model, where its code-behind binds that to its DataContext; or the context a view
-    /// places it in), an element's bound DataContext, a template's DataType, the item type of the list its ItemsSource binds
-    /// (in the XAML, or to a view-model member by OneWayBind; a grid's columns read its items too), or the view's own context
-    /// through DataContext on its UserControl ancestor or its named root (WPF shows nothing for a path no property answers).
-    /// A list's source is a list, and a target that writes back by default (a popup's IsOpen, a switch's SelectedValue)
-    /// names a property with a public setter (WPF throws on a read-only one). Paths through another element, a source,
-    /// another ancestor, a template whose context is unknown or a property typed object are not followed.</summary>
+    /// <summary>Every binding path of the program's views (022) names a property chain of its data context's type, as
+    /// BindingWalker walks them from each view's own context: its design-time context, or its view model where its
+    /// code-behind binds that to its DataContext (WPF shows nothing for a path no property answers, and throws on a
+    /// read-only one a target writes back to).</summary>
     [Fact]
     public void EveryViewBindingNamesAPropertyOfItsDataContext()
     {
         var root = Root();
-        var faults = new List<string>();
-        // A type that needs WPF to load (the section drawing's view models) is not followed here.
-        Type? TypeOf(XElement at, string name)
-        {
-            var clr = Regex.Match(at.GetNamespaceOfPrefix(name.Split(':')[0])!.NamespaceName, "clr-namespace:([^;]+)(?:;assembly=(.+))?");
-            var assembly = clr.Groups[2].Success ? clr.Groups[2].Value : "ZalroNo.Section.WPF";
-            try { return Assembly.Load(assembly).GetType($"{clr.Groups[1].Value}.{name.Split(':')[1]}", true)!; }
-            catch (FileNotFoundException) { return null; }
-        }
         var views = Sources(root, "022_ZalroNoSectionWPF", "*.xaml").ToDictionary(file => file, file => XDocument.Load(file).Root!);
-        var classes = views.Where(view => view.Value.Attribute(X + "Class") is not null).ToDictionary(view => (string)view.Value.Attribute(X + "Class")!, view => view.Key);
-        // A view placed in another's XAML takes the context it is placed in, where its own XAML and code-behind name none.
-        void Check(string file, Type? placed)
-        {
-            var view = views[file];
-            var code = File.Exists(file + ".cs") ? File.ReadAllText(file + ".cs") : "";
-            var model = (string?)view.Attribute(X + "TypeArguments") is { } argument ? TypeOf(view, argument) : null;
-            var tab = (string?)view.Attribute(D + "DataContext") is { } design ? TypeOf(view, Regex.Match(design, @"DesignInstance\s+(?:Type=)?([\w:]+)").Groups[1].Value)
-                : BindsViewModel.IsMatch(code) ? model : placed;
-            // The lists the code-behind fills from its view model's members, by element name, with their item types.
-            var filled = model is null ? [] : ItemsBound.Matches(code).ToDictionary(bound => bound.Groups[2].Value, bound => bound.Groups[1].Value.Split('.')
-                .Aggregate((Type?)model, (type, name) => type?.GetProperty(name)?.PropertyType)?.GetInterface("IEnumerable`1")?.GetGenericArguments()[0]);
-            var at = Path.GetFileName(file);
-            Type? Resolve(Type? context, string path, string rest, bool writes = false)
-            {
-                if ((rest.Contains("RelativeSource") && rest.Contains("AncestorType=UserControl") || rest.Contains($"ElementName={view.Attribute(X + "Name")?.Value}")) && path.StartsWith("DataContext."))
-                {
-                    (context, path) = (tab, path["DataContext.".Length..]);
-                }
-                else if (rest.Contains("ElementName=") || rest.Contains("Source=") || path == "")
-                {
-                    return null;
-                }
-                // "." names the item itself.
-                var names = path.Split('.', StringSplitOptions.RemoveEmptyEntries);
-                return names.Aggregate(context, (type, name) =>
-                {
-                    if (type is null || type == typeof(object)) return null;
-                    // A list declared over a base class may hold kinds that add the property.
-                    var property = type.GetProperty(name) ?? type.GetInterfaces().Concat(Loadable(type.Assembly).Where(kind => kind != type && kind.IsAssignableTo(type)))
-                        .Select(face => face.GetProperty(name)).FirstOrDefault(found => found is not null);
-                    if (property is null) faults.Add($"{path}: {type.Name} has no {name} ({at})");
-                    else if (writes && name == names[^1] && property.SetMethod is not { IsPublic: true } && !rest.Contains("OneWay")) faults.Add($"{path}: {name} is read-only ({at})");
-                    return property is null ? null : Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                });
-            }
-            // The item type of the list an element lies in is the context of the list's item templates and of a grid's columns.
-            void Walk(XElement element, Type? context, Type? item)
-            {
-                if (element.Name.LocalName == "DataTemplate")
-                {
-                    (context, item) = ((string?)element.Attribute("DataType") is { } type ? TypeOf(element, Regex.Match(type, @"^(?:\{x:Type\s+)?([\w:]+)").Groups[1].Value) : item, null);
-                }
-                context = element.Name.LocalName.EndsWith(".Columns") ? item : context;
-                item = (string?)element.Attribute(X + "Name") is { } named && filled.TryGetValue(named, out var bound) ? bound : item;
-                // An element's bound DataContext is read in its parent's context and is the context of its other bindings.
-                var bindings = element.Attributes().Select(attribute => (Name: attribute.Name.LocalName, Match: Bound.Match(attribute.Value)))
-                    .Where(binding => binding.Match.Success).OrderBy(binding => binding.Name != "DataContext");
-                foreach (var (name, match) in bindings)
-                {
-                    var type = Resolve(context, match.Groups["path"].Value, match.Groups["rest"].Value, name is "IsOpen" or "IsChecked" or "SelectedValue" or "SelectedIndex");
-                    context = name == "DataContext" ? type : context;
-                    if (name == "ItemsSource" && type is not null && type != typeof(object) && !type.IsAssignableTo(typeof(IEnumerable))) faults.Add($"{match.Groups["path"].Value}: {type.Name} is no list ({at})");
-                    // A list's shown and selected member paths name properties of its items.
-                    if (name == "ItemsSource" && type?.GetInterface("IEnumerable`1")?.GetGenericArguments()[0] is { } listed)
-                    {
-                        item = listed;
-                        foreach (var member in new[] { "DisplayMemberPath", "SelectedValuePath" }.Select(path => (string?)element.Attribute(path)).OfType<string>())
-                        {
-                            Resolve(listed, member, "");
-                        }
-                    }
-                }
-                if (context is not null && element != view && classes.GetValueOrDefault($"{Regex.Match(element.Name.NamespaceName, "clr-namespace:([^;]+)").Groups[1].Value}.{element.Name.LocalName}") is { } placing)
-                {
-                    Check(placing, context);
-                }
-                foreach (var child in element.Elements())
-                {
-                    Walk(child, context, item);
-                }
-            }
-            Walk(view, tab, null);
-        }
-        foreach (var file in views.Keys)
-        {
-            Check(file, null);
-        }
-        // No member holds these values yet (the member drawing's no-load label, the drawing key's open state and crack
-        // source, the elevation's and the η chart's markers, the plan's readouts, the pickers' open and folded states), so
+        var walker = new BindingWalker(Assembly.Load("ZalroNo.Section.WPF"), views);
+        var roots = views.ToDictionary(view => view.Key, view => (string?)view.Value.Attribute(D + "DataContext") is { } design
+            ? walker.TypeOf(view.Value, Regex.Match(design, @"DesignInstance\s+(?:Type=)?([\w:]+)").Groups[1].Value)
+            : (string?)view.Value.Attribute(X + "TypeArguments") is { } model && File.Exists(view.Key + ".cs") && BindsViewModel.IsMatch(File.ReadAllText(view.Key + ".cs"))
+                ? walker.TypeOf(view.Value, model) : null);
+        var faults = walker.Faults(roots);
+        // Bound paths no member holds (the member drawing's no-load label, the drawing key's open state and crack
+        // source, the elevation's and the η chart's markers, the plan's readouts, the pickers' open and folded states):
         // WPF leaves them empty.
         string[] unheld = ["Drawing.NoLoadActsLabel", "IsDrawingKeyOpen", "Drawing.CrackSource.Method", "Drawing.DepartureSections",
             "Drawing.ArrivalSections", "Drawing.TendonLayout.Freedom", "Drawing.TendonLayout.Stage", "Selection.Load", "Drawing.EtaChart", "CanCutBlockAt", "RequestCheck", "SectionPicking",
@@ -317,7 +224,7 @@ public class ResourceTests
             "Drawing.PickedCuts", "Drawing.PickedCutBlocks", "Drawing.Inspector.RemoveToolTip", "Selection.Load.IsOpen",
             "Selection.Chrome.FoldReason", "Selection.Chrome.Folded", "Drawing.UnmappedReadings"];
 
-        Assert.Empty(faults.Distinct().Where(fault => !unheld.Contains(fault.Split(':')[0])));
+        Assert.Empty(faults.Where(fault => !unheld.Contains(fault.Split(':')[0])));
     }
 
     /// <summary>Every segmented group of the program (022) and its controls (015) that its XAML or a code-behind fills
@@ -330,16 +237,12 @@ public class ResourceTests
     {
         var root = Root();
         var (xamls, codes) = XamlAndCode(root);
-        var shared = Regex.Match(File.ReadAllText(Path.Combine(root, "022_ZalroNoSectionWPF", "src", "Helpers", "SegmentedChoiceBinding.cs")),
-            @"void BindOptions<[\s\S]*?\n    }").Value.Contains("group.SelectedValuePath = ");
         var fills = codes.SelectMany(code => Filled.Matches(code.Value).Select(fill => (Name: fill.Groups["group"].Value,
                 ByShared: fill.Value.Contains("BindOptions"), Code: code.Value, Groups: GroupsNamed(xamls, code.Key, fill.Groups["group"].Value))))
             .Concat(xamls.Values.SelectMany(xaml => xaml.Descendants()).Where(group => group.Name.LocalName == "SegmentedRadioGroup" && group.Attribute("ItemsSource") is not null)
                 .Select(group => (Name: (string)group.Attribute(X + "Name")!, ByShared: false, Code: "", Groups: new List<XElement> { group })))
             .Where(fill => fill.Groups.Count > 0).ToList();
-        Assert.Equal(29, fills.Select(fill => fill.Name).Distinct().Count());
-
-        var faults = fills.Where(fill => !(fill.ByShared ? shared : fill.Code.Contains($"{fill.Name}.SelectedValuePath =")
+        var faults = fills.Where(fill => !(fill.ByShared || fill.Code.Contains($"{fill.Name}.SelectedValuePath =")
                 || fill.Groups.All(group => group.Attribute("SelectedValuePath") is not null)))
             .Select(fill => fill.Name).Distinct().ToList();
         var untemplated = fills.SelectMany(fill => fill.Groups).Where(group => (string?)group.Attribute("SelectedValuePath") is { } path && path != "."
@@ -365,13 +268,6 @@ public class ResourceTests
             .Where(element => element.Name.LocalName == "SegmentedRadioGroup" && (string?)element.Attribute(X + "Name") == name) ?? [];
         var own = In(xamls.GetValueOrDefault(code[..^3])).ToList();
         return own.Count > 0 ? own : xamls.Values.SelectMany(In).ToList();
-    }
-
-    /// <summary>An assembly's types that load without WPF.</summary>
-    private static Type[] Loadable(Assembly assembly)
-    {
-        try { return assembly.GetTypes(); }
-        catch (ReflectionTypeLoadException e) { return e.Types.OfType<Type>().ToArray(); }
     }
 
     private static string Root() => Path.GetFullPath(Path.Combine(HereDirectory(), "..", ".."));

@@ -7,6 +7,8 @@ internal enum GoverningPick {
     /// </summary>
     FirstEvaluated,
     StrictlyAboveZero,
-    /// <summary>The first evaluated case is taken whatever its utilisation; a larger one then replaces it.</summary>
+    /// <summary>The first evaluated case is taken whatever its utilisation, even zero; a later one replaces it only
+    /// where it outranks it, which for RankBy (its one caller) is a larger governing key, so the first built result
+    /// stands when no later key ranks above it.</summary>
     WorstAmongEvaluated,
 }

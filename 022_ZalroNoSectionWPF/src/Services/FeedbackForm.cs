@@ -85,19 +85,6 @@ public sealed class FeedbackForm
             Content = new FeedbackSuccessContent()
         };
 
-        // Fire and forget: the submission runs in the background, and its result is discarded.
-        _ = SendAsync(feedback, _senderName, _apiEndpoint);
-
-        // Shown at once, while the submission may still be running.
-        await confirmation.ShowAsync(dialogHost);
-    }
-
-    /// <summary>
-    /// Posts the form's entries off the calling thread to <paramref name="apiEndpoint"/>, or the
-    /// vendor's form when that is null; never throws.
-    /// </summary>
-    internal static Task<(bool Success, string? Error)> SendAsync(FeedbackDialogViewModel feedback, string senderName, string? apiEndpoint)
-    {
         // Read here on the UI thread, so the background task uses only these copies and never
         // touches the view model.
         var feedbackType = feedback.FeedbackType;
@@ -107,10 +94,18 @@ public sealed class FeedbackForm
         // BuildAttachmentsForSubmit returns the project only when attachment is enabled.
         var attachments = feedback.BuildAttachmentsForSubmit();
 
-        return Task.Run(() => new FeedbackService(new FeedbackOptions
+        // Fire and forget: the submission runs in the background.
+        _ = Task.Run(async () =>
         {
-            ApiEndpoint = apiEndpoint ?? "https://feedback.example/api/Contact",
-            SenderName = senderName
-        }).SubmitFeedbackAsync(feedbackType, subject, description, email, attachments));
+            // The result is discarded, and the confirmation below does not wait for it.
+            var (_, _) = await new FeedbackService(new FeedbackOptions
+            {
+                ApiEndpoint = _apiEndpoint ?? "https://feedback.example/api/Contact",
+                SenderName = _senderName
+            }).SubmitFeedbackAsync(feedbackType, subject, description, email, attachments);
+        });
+
+        // Shown at once, while the submission may still be running.
+        await confirmation.ShowAsync(dialogHost);
     }
 }
