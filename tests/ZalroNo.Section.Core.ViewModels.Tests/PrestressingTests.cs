@@ -11,7 +11,7 @@ namespace ZalroNo.Section.Core.ViewModels.Tests;
 
 public sealed class PrestressingTests
 {
-    private static PrestressingViewModel Page(Pages pages) => new(pages.Screen, pages.Store,
+    internal static PrestressingViewModel Page(Pages pages) => new(pages.Screen, pages.Store,
         pages.Get<ILoadCaseSelectionService>(), pages.Get<ICoverAdequacyService>(),
         pages.Get<IReinforcementValidityProvider>(), pages.Get<StrandPatternLibraryService>(),
         pages.Get<IFileDialogService>(), pages.Get<ICoordinateConventionSource>(),

@@ -1,3 +1,5 @@
+using System.Reactive;
+using ZalroNo.Section.Core.Models;
 using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Design;
@@ -7,6 +9,7 @@ using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Tests;
 using ZalroNo.Section.Core.ViewModels.Results;
 using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using ZalroNo.Telemetry;
 
@@ -91,5 +94,38 @@ public sealed class ResultsTests
         pages.Until(() => row.Status != DesignCheckStatus.NotApplicable);
         Assert.Equal(DesignCheckStatus.Pass, row.Status);
         Assert.True(row.Utilization is RowUtilization.Measured { Ratio: > 0 });
+
+        // Opened, the row shows its derivation: the crack spacing, the restrained strain and the crack width.
+        page.OpenTheCalculation(row);
+        pages.Settle();
+        Assert.Equal(["s_{\\mathrm{r,max}}", "(\\varepsilon_{\\mathrm{sm}} - \\varepsilon_{\\mathrm{cm}})", "w_{\\mathrm{k}}", "\\eta"],
+            page.OpenCheck!.Content!.Steps.TakeLast(4).Select(step => step.LaTeX.Split(" = ")[0]));
+    }
+
+    [Fact]
+    public void EveryRowOfAPrestressedHollowCoreSlabOpensOnTheDerivationItsResultCarries()
+    {
+        using var pages = new Pages();
+        var state = SectionCore.RectangularReinforced();
+        pages.Store.LoadState(MemberTypeTransition.To(state.WithGeometry(HollowCoreGeometryState.CreateDefault()) with
+        {
+            Reinforcement = state.Reinforcement with { Bars = [] },
+        }, MemberType.HollowCoreSlab), new SessionOrigin.NewProject());
+        var strands = PrestressingTests.Page(pages);
+        pages.Settle();
+        pages.Run(strands.AddStrandCommand, Unit.Default);
+        pages.Run(strands.AddStrandCommand, Unit.Default);
+        var page = ResultsPage(pages);
+        pages.Until(() => page.AllChecks.Any(r => r.CheckType == DesignCheckType.HollowCoreWebShear && r.Status != DesignCheckStatus.NotCalculated));
+
+        // The web shear, the tendon rows and the tendon spacing among them.
+        var rows = page.AllChecks.Where(row => row.Result.Popup is not null).ToList();
+        Assert.Contains(rows, row => row.CheckType == DesignCheckType.DetailingTendonSpacing);
+        Assert.All(rows, row =>
+        {
+            page.OpenTheCalculation(row);
+            pages.Settle();
+            Assert.NotEmpty(page.OpenCheck!.Content!.Steps);
+        });
     }
 }

@@ -144,7 +144,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
             DesignCheckType.ShortTermLoadSequence or DesignCheckType.MaximumRebarDiameter
                 or DesignCheckType.AnchorageLength or DesignCheckType.PrestressFlangeGeometry
                 => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
-            DesignCheckType.ShearAsLimitSlabMode => [],
+            DesignCheckType.ShearAsLimitSlabMode or DesignCheckType.LedgeNibLinks => [],
             DesignCheckType.DetailingBarSpacing
                 or DesignCheckType.DetailingSlabMaxSpacing or DesignCheckType.DetailingTendonSpacing or DesignCheckType.DetailingLinkMandrel
                 or DesignCheckType.PrestressJacking or DesignCheckType.PrestressInitialForce or DesignCheckType.SlsPrestressTendonStress
@@ -152,8 +152,9 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 or DesignCheckType.HollowCoreWebShear or DesignCheckType.HollowCoreToppingShearTension or DesignCheckType.HollowCoreSpallingAtRelease or DesignCheckType.HollowCoreFilledCores
                 or DesignCheckType.FireShearAtSupport or DesignCheckType.FireSolidSlabThickness
                 or DesignCheckType.MemberCrackedState or DesignCheckType.MemberEndAnchorage or DesignCheckType.MemberTopFibreTension or DesignCheckType.MemberSag or DesignCheckType.MemberMovementAfterFinishes
-                or DesignCheckType.LedgeHangers or DesignCheckType.LedgeNode or DesignCheckType.LedgeNibLinks or DesignCheckType.LedgeSlabBearing or DesignCheckType.LinksNearASupport
-                or DesignCheckType.BeamSplittingAtRelease or DesignCheckType.BeamBurstingAtRelease or DesignCheckType.BeamSpallingAtRelease => [],
+                or DesignCheckType.LedgeHangers or DesignCheckType.LedgeNode or DesignCheckType.LinksNearASupport
+                or DesignCheckType.BeamSplittingAtRelease or DesignCheckType.BeamBurstingAtRelease or DesignCheckType.BeamSpallingAtRelease
+                => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
             DesignCheckType.ReinforcedWebFlangeShear or DesignCheckType.UlsWebFlangeShear => result.Popup switch
             {
                 ReinforcedWebFlangeShearResult rwf
@@ -199,7 +200,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 ? PopupBuilder.Build(beam, "Utilisation ratio",
                                      offChain: beam.Imperfection is { } imperfection ? [imperfection] : null)
                 : [],
-            DesignCheckType.MemberSideBearingSeat or DesignCheckType.MemberBearingLength
+            DesignCheckType.MemberSideBearingSeat or DesignCheckType.MemberBearingLength or DesignCheckType.LedgeSlabBearing
                 => result.Popup is BearingLengthResult bearingSeat ? PopupBuilder.Build(bearingSeat, "Utilisation ratio", offChain: [bearingSeat.RelativeStress]) : [],
         };
 
