@@ -2,8 +2,13 @@ using System.Reactive.Linq;
 using Akavache;
 using BeamEC2.Core.Domain.Enums;
 using BeamEC2.Core.Domain.LoadCombination;
+using BeamEC2.Core.Domain.Loads;
 using BeamEC2.Core.Eurocode.NationalAnnex;
 using BeamEC2.Model.Service;
+using BeamEC2.Utilities.Extensions;
+using BeamEC2.WPF.Helpers;
+using BeamEC2.WPF.ViewModels.Charts;
+using BeamEC2.WPF.ViewModels.Reinforcement;
 
 namespace BeamEC2.WPF.Tests;
 
@@ -59,6 +64,31 @@ public class LoadTests(BeamEC2Fixture app)
         Assert.IsType<NorwegianNationalAnnex2018>(app.Model.BeamModel.ConcreteMaterial.NationalAnnex);
         app.Main.SelectedNationalAnnex = app.Main.NationalAnnexes[0];
         WaitFor(() => CacheDatabase.UserAccount.GetOrCreateObject("UserPreferences.DefaultNationalAnnex", () => "").Wait() == "General");
+    }
+
+    [Fact]
+    public void LoadsOnTwoSpans_ReachTheCombinedCharts()
+    {
+        var live = NewProjectWithLiveLoad();
+        var spans = BeamEC2Fixture.Get<SpansViewModel>();
+        spans.MultipleSpansInput = "4000";
+        spans.ConfirmAddMultipleSpansCommand.Execute().Subscribe();
+        var loads = BeamEC2Fixture.Get<LoadService>();
+        LoadCase Live() => app.Model.BeamModel.LoadCases.Single(c => c.Id == live.Id);
+        var (first, second) = (app.Model.BeamModel.Spans.First(), app.Model.BeamModel.Spans.Last());
+        loads.RefreshLoadCase(Live().AddLoad(new UniformLoad(10.KilonewtonsPerMeter(), first.X0, first.X1, LoadCoordinates.LocalAbsolute)));
+        loads.RefreshLoadCase(Live().AddLoad(new PointLoad(50.Kilonewtons(), second.X0 + second.Length / 2, LoadCoordinates.GlobalAbsolute)));
+        BeamEC2Fixture.Get<AutoLoadCombineService>().Is610Requested = true;
+
+        // 6.10: 1.1 x 4.5 + 1.5 x 10 kN/m on the 6 m span, 1.1 x 4.5 kN/m and 1.5 x 50 kN at mid 4 m span; three
+        // moments: 2 M_B (6 + 4) = -(19.95 x 6³ + 4.95 x 4³) / 4 - 3 x 75 x 4² / 8, M_B = -80.3 kNm.
+        var moments = BeamEC2Fixture.Get<ULSChartViewModel>().SeriesMomentULS.Series.Values!.OfType<DataPoint>();
+        Assert.Equal(-80.3, moments.Where(p => p.X == 6000).Min(p => p.Y), 1);
+
+        // The SLS chart opened now shows the lower-edge crack width at every design section, not only its first line.
+        var sls = BeamEC2Fixture.Get<SLSChartViewModel>();
+        Assert.Equal(app.Model.DesignSections.Count, sls.SeriesCrackWidthLowerEdge.Series.Values?.Count());
+        BeamEC2Fixture.Get<AutoLoadCombineService>().Is610Requested = false;
     }
 
     private static (double, double) Factors(LoadComb combination, Guid loadCaseId)

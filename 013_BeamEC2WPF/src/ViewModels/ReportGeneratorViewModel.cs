@@ -728,7 +728,7 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
             markdownBuilder.AppendLine($"| Concrete Compressive Strength (Characteristic) | $f_{{ck}}={crossSectionViewModel.Concrete.fck.ToUnitValue().ToMathJax(true)}$ |");
             markdownBuilder.AppendLine($"| Concrete Compressive Strength (Mean) | $f_{{cm}}={crossSectionViewModel.Concrete.fcm.ToUnitValue().ToMathJax(true)}$ |");
             markdownBuilder.AppendLine($"| Concrete Tensile Strength (Characteristic) | $f_{{ctk0,05}}={crossSectionViewModel.Concrete.fctk005.ToUnitValue().ToMathJax(true)}$ |");
-            markdownBuilder.AppendLine($"| Concrete Tensile Strength (Mean) | $f_{{ctm}}={crossSectionViewModel.Concrete.fctk005.ToUnitValue().ToMathJax(true)}$ |");
+            markdownBuilder.AppendLine($"| Concrete Tensile Strength (Mean) | $f_{{ctm}}={crossSectionViewModel.Concrete.fctm.ToUnitValue().ToMathJax(true)}$ |");
             markdownBuilder.AppendLine($"| Concrete Elastic Modulus | $E_{{cm}}={crossSectionViewModel.Concrete.Ecm.ToUnitValue().ToMathJax(true)}$ |");
             markdownBuilder.AppendLine();
 

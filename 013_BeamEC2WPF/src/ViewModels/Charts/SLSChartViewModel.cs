@@ -30,7 +30,7 @@ namespace BeamEC2.WPF.ViewModels.Charts
             EurocodeCodeChecker = eurocodeCodeChecker ?? Splat.Locator.Current.GetService<EurocodeCodeChecker>()!;
 
             // capture design sections
-            var designSections = this.WhenAnyValue(x => x.ModelService.DesignSections).LogDebug("Refreshing SLS Charts.").Publish().RefCount();
+            var designSections = this.WhenAnyValue(x => x.ModelService.DesignSections).LogDebug("Refreshing SLS Charts.").Replay(1).RefCount();
 
             SeriesCrackWidthUpperEdge = SeriesViewModel.FromDesignSection(
                 new(Name: "Crack Width Upper Edge", "#F44336", true, true, StrokeDashArray: null, 0.15, 10), 
