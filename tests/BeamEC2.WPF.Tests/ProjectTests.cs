@@ -2,6 +2,8 @@ using System.Reactive.Linq;
 using BeamEC2.Core.Domain.Geometry;
 using BeamEC2.Core.Domain.Geometry.CrossSection;
 using BeamEC2.Core.Material.Concrete.ExposureClass.Enums;
+using BeamEC2.WPF.Helpers;
+using BeamEC2.WPF.ViewModels.Charts;
 using BeamEC2.WPF.ViewModels.Material;
 using BeamEC2.WPF.ViewModels.Reinforcement;
 using BeamEC2.WPF.ViewModels.Results;
@@ -164,5 +166,20 @@ public class ProjectTests(BeamEC2Fixture app)
             var x = section.XKey.X.Meters;
             Assert.Equal(4.5 * x * (6 - x) / 2, section.MmaxULS.KilonewtonMeters, 2);
         }
+    }
+
+    [Fact]
+    public void DeflectionChart_ShowsTheSimpleSpanUnderSelfWeight()
+    {
+        NewProject();
+        var chart = BeamEC2Fixture.Get<DeflectionChartViewModel>();
+
+        // The new project's combination checked for deflection is the self-weight alone, and the section stays
+        // uncracked: EI = 33 GPa x 0.3 x 0.6³ / 12 m⁴, M/EI = 20.25 kNm / EI = 0.114 1/km and 5qL⁴/(384 EI) = 0.426 mm
+        // at mid-span, with a maximum and a minimum at each design section.
+        var deflections = chart.SeriesDeflectionUncracked.Series.Values!.OfType<DataPoint>().ToList();
+        Assert.Equal(2 * app.Model.DesignSections.Count, deflections.Count);
+        Assert.Equal(0.426, deflections.Max(p => p.Y), 3);
+        Assert.Equal(0.114, chart.SeriesCurvatureUncracked.Series.Values!.OfType<DataPoint>().Max(p => p.Y), 3);
     }
 }

@@ -38,7 +38,7 @@ public class DeflectionService
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Do(_ => IsCalculatingDeflections = false)
             .ObserveOn(RxSchedulers.TaskpoolScheduler)
-            .Publish()       // <- multicast source
+            .Replay(1)       // <- multicast source; a later subscriber (the deflection chart) gets the results in force
             .RefCount();     // <- create on first subscriber, share afterwards
 
 
