@@ -43,8 +43,7 @@ internal static class PageViewModelFactories
     /// so any scoped service resolved through it comes from the root scope. Forces is handed
     /// Scheduler.Default directly, so an IScheduler registered in the container has no effect on
     /// that page. Settings is registered as a two-argument Func with a nullable anchor, so
-    /// resolving Func&lt;IScreen, SettingsViewModel&gt; finds nothing. Report takes no services, so
-    /// the provider argument is ignored there. If the same Func type is registered twice,
+    /// resolving Func&lt;IScreen, SettingsViewModel&gt; finds nothing. If the same Func type is registered twice,
     /// GetService returns the last registration, so each page type must appear only once.
     /// </summary>
     public static IServiceCollection AddPageViewModelFactories(this IServiceCollection services)
@@ -158,8 +157,12 @@ internal static class PageViewModelFactories
                        sp.GetRequiredService<IDesignCheckService>()));
 
         // ---- Report workspace. ---------------------------------------------------------
-        services.AddSingleton<Func<IScreen, ReportViewModel>>(_ => screen =>
-            new ReportViewModel(screen));
+        services.AddSingleton<Func<IScreen, ReportViewModel>>(sp => screen =>
+            new ReportViewModel(screen, sp.GetRequiredService<StateStore>(),
+                sp.GetRequiredService<IConcreteSectionProvider>(),
+                sp.GetRequiredService<IDesignCheckRunProvider>(),
+                sp.GetRequiredService<IDesignCheckService>(),
+                sp.GetRequiredService<IFileDialogService>()));
 
         // ---- Settings. `highlight` is the optional settings anchor passed on at construction. ------
         services.AddSingleton<Func<IScreen, SettingsAnchor?, SettingsViewModel>>(sp => (screen, highlight) =>
