@@ -23,18 +23,17 @@ public sealed class ReportTests
         var report = new ReportViewModel(pages.Screen, pages.Store, pages.Get<IConcreteSectionProvider>(), run,
             pages.Get<IDesignCheckService>(), pages.Files);
 
-        byte[] Export(bool results)
+        string Export(bool results)
         {
             report.IncludeResults = results;
             pages.Files.Path = Path.Combine(pages.Folder, $"report-{results}.pdf");
             pages.Run(report.ExportReportCommand, Unit.Default);
-            return File.ReadAllBytes(pages.Files.Path);
+            using var pdf = UglyToad.PdfPig.PdfDocument.Open(pages.Files.Path);
+            return string.Join("\n", pdf.GetPages().Select(p => p.Text));
         }
 
-        var without = Export(results: false);
-        var with = Export(results: true);
-        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(with, 0, 4));
-        // The results section adds a line for each of the run's rows.
-        Assert.True(with.Length > without.Length, $"{with.Length} against {without.Length} bytes");
+        // The results section gives each of the run's rows with its verdict.
+        Assert.DoesNotContain("PASS", Export(results: false));
+        Assert.Contains("PASS", Export(results: true));
     }
 }
