@@ -1,6 +1,8 @@
 using System.IO.Compression;
 using System.Reactive;
 using System.Xml.Linq;
+using Microsoft.Extensions.DependencyInjection;
+using ReactiveUI;
 using ZalroNo.Desktop;
 using ZalroNo.Desktop.Notifications;
 using ZalroNo.Persistence;
@@ -12,7 +14,11 @@ using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.Services.Import;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.StrandPatterns;
+using ZalroNo.Section.Core.Validation;
 using ZalroNo.Section.Core.ViewModels.PrecastElement;
+using ZalroNo.Section.Core.ViewModels.Prestress;
+using ZalroNo.Section.Core.ViewModels.Reinforcement;
+using ZalroNo.Section.Core.ViewModels.Results;
 using ZalroNo.Section.Core.ViewModels.Strands;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DomainObjects.Geometry;
@@ -25,13 +31,36 @@ namespace ZalroNo.Section.Core.ViewModels.Tests;
 public sealed class PrecastElementTests
 {
     /// <summary>The window's page model as 022's window service builds it.</summary>
-    private static PrecastElementWindowViewModel Window(Pages pages, PrecastWindowOpening opening, List<string>? errorsShown = null) => new(
+    private static PrecastElementWindowViewModel Window(Pages pages, PrecastWindowOpening opening, List<string>? errorsShown = null,
+        Func<MemberSectionPages>? sectionPages = null) => new(
         new SectionPrecastMemberRunner(), pages.Get<ITelemetryService>(), pages.Get<IFileDialogService>(), new NoErrorDialogs(errorsShown),
         pages.Get<ICoordinateConventionSource>(), pages.Get<ISectionDrawingReader>(), pages.Clock,
         pages.Get<IAppSettingsService>(), new PrecastSettingsService(pages.Folder), opening, pages.Gate,
         new StrandPatternServices(pages.Get<StrandPatternLibraryService>(), pages.Get<IFileDialogService>(),
             pages.Get<IToastService>(), pages.Get<StrandPatternUsageService>()),
-        pages.Get<ConcreteGradeCatalog>());
+        pages.Get<ConcreteGradeCatalog>(), sectionPages);
+
+    /// <summary>
+    /// A member's design pages as 022's window service composes them, each set over a service scope of its own sharing the
+    /// app's services; the section picture, whose view model holds WPF types, is left out.
+    /// </summary>
+    private static Func<MemberSectionPages> SectionPages(Pages pages) => () =>
+    {
+        var scope = new ServiceCollection().AddSectionCoreServices(_ => pages.Gate)
+            .AddSingleton(pages.Get<ITelemetryService>()).AddSingleton(pages.Get<IToastService>())
+            .AddSingleton(pages.Get<IDialogHostService>()).AddSingleton(pages.Get<IAppSettingsService>()).BuildServiceProvider();
+        T Get<T>() where T : notnull => scope.GetRequiredService<T>();
+        var store = Get<StateStore>();
+        return new MemberSectionPages(store,
+            new ReinforcementViewModel(pages.Screen, store, Get<ICoverAdequacyService>(), Get<IReinforcementValidityProvider>(),
+                Get<ICoordinateConventionSource>(), Get<IDesignCheckRunProvider>(), Get<IDialogHostService>(), Get<IAppSettingsService>()),
+            new ShearReinforcementViewModel(pages.Screen, store, Get<ICoverAdequacyService>(), Get<SteelGradeService>(), Get<ReinforcementGradeCatalog>(),
+                Get<IDesignCheckRunProvider>(), Get<ICoordinateConventionSource>(), Get<IConcreteSectionProvider>(), Get<IToastService>()),
+            new SlabPrestressViewModel(store, Get<ICoverAdequacyService>(), Get<IReinforcementValidityProvider>(),
+                Get<ICoordinateConventionSource>(), Get<IConcreteSectionProvider>()),
+            new SlabReinforcementViewModel(store, Get<IDesignCheckRunProvider>(), Get<ICoordinateConventionSource>(), Get<ICoverAdequacyService>()),
+            new ReactiveObject(), Get<ReinforcementGradeCatalog>(), scope);
+    };
 
     [Fact]
     public async Task TheShippedExampleIsCalculatedSavedOpenedAgainAndItsResultsExported()
@@ -54,6 +83,9 @@ public sealed class PrecastElementTests
             .OfType<StageOutcome<SectionStageState>.Solved>().SelectMany(solved => solved.Checks).ToList();
         Assert.Contains(rows, r => r.CheckType == DesignCheckType.MemberBearingLength && r.Status == DesignCheckStatus.Pass);
         Assert.All(rows.Where(r => r.Status == DesignCheckStatus.Fail), r => Assert.Equal(DesignCheckType.UlsShear, r.CheckType));
+        // Each row that holds a result opens on its steps, as the window derives them; a failing row says why it fails.
+        Assert.All(rows.Where(r => r.Popup is not null), r => Assert.NotEmpty(MemberDerivations.Check(r).Content.Steps));
+        Assert.All(rows.Where(r => r.Status == DesignCheckStatus.Fail), r => Assert.NotEmpty(new DesignCheckRowViewModel(r).NarrativeSummary));
 
         var saved = window.Store.Current;
         pages.Files.Path = Path.Combine(pages.Folder, "precast.aspe");
@@ -114,6 +146,42 @@ public sealed class PrecastElementTests
         camber.IsOpen = true;
         Assert.NotNull(camber.ShownAge?.Total);
         Assert.NotEmpty(camber.ShownAge!.Parts);
+    }
+
+    /// <summary>
+    /// The example's member made a rectangle and its left end given the Simple Beam quick pattern on its end-bars page, then
+    /// saved and opened again: the pattern's bars, which no file states, are laid out again.
+    /// </summary>
+    [Fact]
+    public void AQuickPatternAtAMembersEndIsThereWhenTheSavedProjectIsOpenedAgain()
+    {
+        using var pages = new Pages();
+        var shipped = Path.Combine(AppContext.BaseDirectory, "Examples", "Precast Element example.aspe");
+        var window = Window(pages, PrecastWindowOpening.First(shipped, starterLeft: false), sectionPages: SectionPages(pages));
+        pages.Settle();
+        var tab = Assert.Single(window.Tabs.OfType<MemberTabViewModel>());
+        pages.Run(window.PickProfileCommand, tab);
+        pages.Run(window.Picker.HighlightCommand, window.Picker.Listing.Choices.Single(c => c is ParametricSectionChoice { Shape: SectionShape.Rectangular }));
+        pages.Run(window.Picker.UseHighlightedCommand, Unit.Default);
+
+        var end = tab.LeftEndBars!.Bars;
+        using var dialog = new QuickPatternsDialogViewModel(end.QuickPatterns.CurrentGeometry, end.QuickPatterns.Seat, end.QuickPatterns.CurrentReinforcement.Bars,
+            end.QuickPatterns.Faces, pages.Get<IAppSettingsService>(), end.PatternLine.LivePattern)
+        {
+            SelectedPattern = "SimpleBeam", Diameter = 16, BottomBars = 3, TopDiameter = 12, TopBars = 2, ReplaceMode = true,
+        };
+        pages.Settle();
+        end.QuickPatterns.ApplyQuickPattern(dialog.Request, dialog.GeneratedBars, dialog.AppendMode);
+        pages.Settle();
+        Assert.Equal("3 Ø16, 2 Ø12", tab.LeftEndBarsChip);
+
+        pages.Files.Path = Path.Combine(pages.Folder, "precast.aspe");
+        pages.Run(window.SaveAsCommand, Unit.Default);
+        pages.Until(() => window.FilePath is not null);
+        var saved = window.Store.Current;
+        pages.Run(window.OpenCommand, Unit.Default);
+        pages.Until(() => !ReferenceEquals(saved, window.Store.Current) && !window.IsInFlight);
+        Assert.Equal("3 Ø16, 2 Ø12", Assert.Single(window.Tabs.OfType<MemberTabViewModel>()).LeftEndBarsChip);
     }
 
     /// <summary>

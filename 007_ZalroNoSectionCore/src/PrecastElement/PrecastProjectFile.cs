@@ -1,6 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using ZalroNo.Persistence;
+using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.DesignCodes.Checks;
 
 namespace ZalroNo.Section.Core.PrecastElement;
@@ -112,6 +113,9 @@ public static class PrecastProjectFile
                     $"The project holds member {twice.Key} twice.");
             }
 
+            // No file states a pattern's bars: each member's own and end bars are laid out again for its section.
+            read = read with { Members = [.. read.Members.Select(member => member with { Section = PatternBarsRelaid(member.Section) })] };
+
             // A file written before the check was a choice states no answer: it is
             // given this computer's own standard file's answer.
             return new PrecastProjectRead.Opened(
@@ -132,4 +136,11 @@ public static class PrecastProjectFile
                 "The project could not be read: " + exception.Message);
         }
     }
+
+    private static PrecastSection PatternBarsRelaid(PrecastSection section) => section with
+    {
+        Reinforcement = PatternLayoutProjection.Relaid(section.Reinforcement, section.Geometry),
+        LeftEndBars = section.LeftEndBars is { } left ? left with { Reinforcement = PatternLayoutProjection.Relaid(left.Reinforcement, section.Geometry) } : null,
+        RightEndBars = section.RightEndBars is { } right ? right with { Reinforcement = PatternLayoutProjection.Relaid(right.Reinforcement, section.Geometry) } : null,
+    };
 }
