@@ -1,8 +1,14 @@
 using System.Reactive;
 using ReactiveUI;
+using ZalroNo.Persistence;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.SectionPicker;
 using ZalroNo.Section.Core.State;
+using ZalroNo.Section.Core.ViewModels.Geometry;
+using ZalroNo.Section.Core.ViewModels.LoadCases;
+using ZalroNo.Section.Core.ViewModels.Reinforcement;
+using ZalroNo.Section.Core.ViewModels.Results;
+using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.WPF.ViewModels.Geometry;
 
@@ -58,19 +64,78 @@ public class GeometryPageTests
         {
             Assert.True(page.Picker.IsStatingOutline);
             Assert.Equal("300,0 300,500 0,500 0,0", string.Join(" ", table.Rows.Select(r => $"{r.X_mm},{r.Y_mm}")));
-            table.Rows[1].Y_mm = 200;
-            table.SelectedRow = table.Rows[1];
-            foreach (var (x, y) in new[] { (150d, 200d), (150d, 500d) })
-            {
-                table.AddPointCommand.Execute().Subscribe();
-                table.SelectedRow.X_mm = x;
-                table.SelectedRow.Y_mm = y;
-            }
+            CutTheL(table);
         });
 
         // 300 × 200 + 150 × 300 = 105 000 mm².
         Assert.Equal(SectionShape.CustomOutline, app.Get<StateStore>().CurrentState.Geometry.Shape);
         Assert.Equal("105\u00A0000", page.AreaText);
+    }
+
+    /// <summary>
+    /// The L with a hole, stated in the outline editor, carries a design force (Forces page) and a row of bars
+    /// (Reinforcement page): the Results page's rows are computed for it, and the project file Save writes opens again
+    /// with the same corners, hole, bars and rows.
+    /// </summary>
+    [Fact]
+    public void AnLWithAHoleIsCalculatedSavedAndOpenedAgainAsItWas()
+    {
+        using var app = new SectionApp();
+        var page = app.Get<Func<IScreen, GeometryViewModel>>()(new PageTests.Screen());
+        var forces = app.Get<Func<IScreen, ForcesViewModel>>()(new PageTests.Screen());
+        var bars = app.Get<Func<IScreen, ReinforcementViewModel>>()(new PageTests.Screen());
+        var store = app.Get<StateStore>();
+        var boundary = page.Picker.Boundary;
+        Pick(page, SectionCatalog.ParametricChoices.Single(c => c.Shape == SectionShape.CustomOutline), () =>
+        {
+            CutTheL(boundary.OutlineTable);
+            boundary.AddHoleCommand.Execute().Subscribe();
+            foreach (var (x, y) in new[] { (50d, 300d), (100d, 300d), (100d, 350d), (50d, 350d) })
+                Add(boundary.HoleTable, x, y);
+        });
+        forces.DesignForces.AddDesignForceCommand.Execute().Subscribe();
+        forces.DesignForces.SelectedLoadCombination!.Mx_kNm = 80;
+        bars.RowsGrid.AddRowCommand.Execute().Subscribe();
+        var rows = Rows(app);
+
+        var path = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME")!, "l.asproj");
+        File.WriteAllText(path, JsonMigrator.Serialize(new ProjectFile { State = store.CurrentState }, ProjectFileJson.Options));
+        using var reopened = new SectionApp();
+        var read = ProjectFileReader.Open(File.ReadAllText(path), DesignCodeState.Empty, ConcreteRateSeed.SwedishDefault);
+        reopened.Get<StateStore>().LoadState(Assert.IsType<ProjectFileRead.Opened>(read).State, new SessionOrigin.OpenedFile("l.asproj"));
+
+        var (written, opened) = ((CustomOutlineGeometryState)store.CurrentState.Geometry, (CustomOutlineGeometryState)reopened.Get<StateStore>().CurrentState.Geometry);
+        Assert.Equal(written.Outline, opened.Outline);
+        Assert.Equal(written.Voids, opened.Voids);
+        // 105 000 mm² for the L less the 50 × 50 hole.
+        Assert.Equal(105000d - 2500d, opened.Area_mm2, 6);
+        Assert.Equal(store.CurrentState.Reinforcement.Bars, reopened.Get<StateStore>().CurrentState.Reinforcement.Bars);
+        Assert.Equal(rows, Rows(reopened));
+    }
+
+    /// <summary>The Results page's rows once its bending row is computed.</summary>
+    private static List<(DesignCheckType, DesignCheckStatus, RowUtilization)> Rows(SectionApp app)
+    {
+        var results = app.Get<Func<IScreen, ResultsViewModel>>()(new PageTests.Screen());
+        Assert.True(SpinWait.SpinUntil(() => results.AllChecks.Any(r => r.CheckType == DesignCheckType.UlsBending
+            && r.Status != DesignCheckStatus.NotCalculated), TimeSpan.FromMinutes(1)), results.AnalysisErrorMessage);
+        return [.. results.AllChecks.Select(r => (r.CheckType, r.Status, r.Utilization))];
+    }
+
+    /// <summary>The rectangle's corners made an L: one corner moved, two added after it.</summary>
+    private static void CutTheL(CoordinateTableViewModel table)
+    {
+        table.Rows[1].Y_mm = 200;
+        table.SelectedRow = table.Rows[1];
+        Add(table, 150, 200);
+        Add(table, 150, 500);
+    }
+
+    private static void Add(CoordinateTableViewModel table, double x, double y)
+    {
+        table.AddPointCommand.Execute().Subscribe();
+        table.SelectedRow!.X_mm = x;
+        table.SelectedRow.Y_mm = y;
     }
 
     /// <summary>

@@ -8,7 +8,7 @@ internal enum GoverningPick {
     FirstEvaluated,
     StrictlyAboveZero,
     /// <summary>The first evaluated case is taken whatever its utilisation, even zero; a later one replaces it only
-    /// where it outranks it, which for RankBy (its one caller) is a larger governing key, so the first built result
-    /// stands when no later key ranks above it.</summary>
+    /// where it outranks it (for RankBy a larger governing key, elsewhere a larger utilisation), so the first built
+    /// result stands when nothing later ranks above it.</summary>
     WorstAmongEvaluated,
 }

@@ -306,11 +306,12 @@ public static partial class SectionCheckEngine
             levers.Record(lc, chordDirectionAction ? gates.ChordFlag(actions) : null, governing.Value.Result.UtilizationRatio);
         }
 
+        // A case without shear along Vy carries a zero flow and may govern, as the no-shear note expects.
         var pick = CheckRunner<SectionCheckInput, IDesignCase>.Rank<WebFlangeShearResult>(
             ctx,
             ulsLoadCases,
             lc => governingPerCase.TryGetValue(lc.Id, out var outcome) ? outcome.Result : null,
-            GoverningPick.FirstEvaluated, ct);
+            GoverningPick.WorstAmongEvaluated, ct);
 
         return levers.Row(
             ctx,
