@@ -172,7 +172,8 @@ public class GeometryPageTests
         edit?.Invoke();
         page.Picker.UseHighlightedCommand.Execute(Unit.Default).Subscribe();
         var deadline = DateTime.UtcNow.AddMinutes(1);
-        while (page.ArePropertiesInFlight)
+        // The page settles once no properties run is in flight and it shows the section's values.
+        while (page.ArePropertiesInFlight || (page.IxxText == "" && page.SectionPropertiesError is null))
         {
             if (DateTime.UtcNow > deadline) throw new TimeoutException("The section properties did not settle.");
             Thread.Sleep(20);
