@@ -2,7 +2,9 @@ using System.Reactive;
 using ReactiveUI;
 using ZalroNo.Persistence;
 using ZalroNo.Section.Core.PrecastElement;
+using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.SectionPicker;
+using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.ViewModels.Geometry;
 using ZalroNo.Section.Core.ViewModels.LoadCases;
@@ -113,11 +115,49 @@ public class GeometryPageTests
         Assert.Equal(rows, Rows(reopened));
     }
 
-    /// <summary>The Results page's rows once its bending row is computed.</summary>
-    private static List<(DesignCheckType, DesignCheckStatus, RowUtilization)> Rows(SectionApp app)
+    /// <summary>
+    /// A slab strip takes its bars per metre from the slab editor the Reinforcement page hosts and a slab moment from
+    /// the Forces page: the Results page's slab rows are computed, and the project file Save writes opens again with
+    /// the same bars and rows.
+    /// </summary>
+    [Fact]
+    public void ASlabStripWithItsBarsPerMetreIsCalculatedSavedAndOpenedAgain()
+    {
+        using var app = new SectionApp();
+        var page = app.Get<Func<IScreen, GeometryViewModel>>()(new PageTests.Screen());
+        var forces = app.Get<Func<IScreen, ForcesViewModel>>()(new PageTests.Screen());
+        var store = app.Get<StateStore>();
+        Pick(page, SectionCatalog.ParametricChoices.Single(c => c.Shape == SectionShape.SlabStrip));
+        // The Reinforcement page builds this editor once the section is a slab.
+        var slab = new SlabReinforcementViewModel(store, app.Get<IDesignCheckRunProvider>(), app.Get<ICoordinateConventionSource>(), app.Get<ICoverAdequacyService>());
+        var bottom = slab.Layers.Single(l => l.Face == SlabFace.Bottom);
+        bottom.DiameterText = "12";
+        bottom.Spacing = 150;
+        // π · 12² / 4 · 1000 / 150 = 754 mm²/m.
+        Assert.Equal(Math.PI * 144 / 4 * 1000 / 150, bottom.AsPerMetre, 6);
+        forces.DesignForces.AddDesignForceCommand.Execute().Subscribe();
+        forces.DesignForces.SelectedLoadCombination!.Mx_kNm = 30;
+        // The rows come in the run's order: these are on the page once its maximum bar spacing row is.
+        DesignCheckType[] slabRows = [DesignCheckType.UlsBending, DesignCheckType.DetailingReinforcement, DesignCheckType.DetailingBarSpacing, DesignCheckType.DetailingSlabMaxSpacing];
+        var rows = Rows(app, DesignCheckType.DetailingSlabMaxSpacing).Where(r => slabRows.Contains(r.Item1)).ToList();
+        Assert.All(rows, r => Assert.Equal(DesignCheckStatus.Pass, r.Item2));
+        // The top face's Ø16 at 200 mm against s_max,slabs = min(2h, 250) = 250 mm where the moment is greatest.
+        Assert.Equal(200d / 250, Assert.IsType<RowUtilization.Measured>(rows.Single(r => r.Item1 == DesignCheckType.DetailingSlabMaxSpacing).Item3).Ratio, 6);
+
+        var path = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME")!, "slab.asproj");
+        File.WriteAllText(path, JsonMigrator.Serialize(new ProjectFile { State = store.CurrentState }, ProjectFileJson.Options));
+        using var reopened = new SectionApp();
+        var read = ProjectFileReader.Open(File.ReadAllText(path), DesignCodeState.Empty, ConcreteRateSeed.SwedishDefault);
+        reopened.Get<StateStore>().LoadState(Assert.IsType<ProjectFileRead.Opened>(read).State, new SessionOrigin.OpenedFile("slab.asproj"));
+        Assert.Equal(store.CurrentState.SlabReinforcement.Layers, reopened.Get<StateStore>().CurrentState.SlabReinforcement.Layers);
+        Assert.Equal(rows, Rows(reopened, DesignCheckType.DetailingSlabMaxSpacing).Where(r => slabRows.Contains(r.Item1)));
+    }
+
+    /// <summary>The Results page's rows once its bending row (or the row <paramref name="computed"/> names) is computed.</summary>
+    private static List<(DesignCheckType, DesignCheckStatus, RowUtilization)> Rows(SectionApp app, DesignCheckType computed = DesignCheckType.UlsBending)
     {
         var results = app.Get<Func<IScreen, ResultsViewModel>>()(new PageTests.Screen());
-        Assert.True(SpinWait.SpinUntil(() => results.AllChecks.Any(r => r.CheckType == DesignCheckType.UlsBending
+        Assert.True(SpinWait.SpinUntil(() => results.AllChecks.Any(r => r.CheckType == computed
             && r.Status != DesignCheckStatus.NotCalculated), TimeSpan.FromMinutes(1)), results.AnalysisErrorMessage);
         return [.. results.AllChecks.Select(r => (r.CheckType, r.Status, r.Utilization))];
     }
