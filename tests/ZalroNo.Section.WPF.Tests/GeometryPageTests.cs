@@ -1,8 +1,10 @@
 using System.Reactive;
+using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
 using ZalroNo.Persistence;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.SectionPicker;
+using ZalroNo.Section.Core.Services.Import;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.ViewModels.Geometry;
 using ZalroNo.Section.Core.ViewModels.LoadCases;
@@ -111,6 +113,57 @@ public class GeometryPageTests
         Assert.Equal(105000d - 2500d, opened.Area_mm2, 6);
         Assert.Equal(store.CurrentState.Reinforcement.Bars, reopened.Get<StateStore>().CurrentState.Reinforcement.Bars);
         Assert.Equal(rows, Rows(reopened));
+    }
+
+    /// <summary>
+    /// A DXF drawn away from the origin (an L with a circular hole, two Ø16 circles on layer BARS and an open line inside),
+    /// imported from the page's picker through the file dialog: the refused line is previewed on the section's own origin,
+    /// the rings answered as bars, and the L becomes the section in force, calculated and opened again from its project file.
+    /// </summary>
+    [Fact]
+    public void ADrawingImportedFromThePageBecomesTheSectionInForce()
+    {
+        var dxf = new System.Text.StringBuilder("0\nSECTION\n2\nHEADER\n9\n$INSUNITS\n70\n4\n0\nENDSEC\n0\nSECTION\n2\nENTITIES\n");
+        void Entity(string kind, string handle, string layer, string groups) => dxf.Append($"0\n{kind}\n5\n{handle}\n8\n{layer}\n{groups}");
+        string Corners(params (int X, int Y)[] at) => string.Concat(at.Select(c => $"10\n{c.X + 1000}\n20\n{c.Y + 2000}\n"));
+        Entity("LWPOLYLINE", "A1", "CONCRETE", "90\n6\n70\n1\n" + Corners((0, 0), (300, 0), (300, 200), (150, 200), (150, 500), (0, 500)));
+        Entity("CIRCLE", "A2", "CONCRETE", "10\n1075\n20\n2350\n30\n0\n40\n25\n");
+        Entity("LWPOLYLINE", "A3", "CONCRETE", "90\n3\n70\n0\n" + Corners((20, 20), (100, 20), (100, 100)));
+        foreach (var (handle, x) in new[] { ("B1", 1050), ("B2", 1250) })
+            Entity("CIRCLE", handle, "BARS", $"10\n{x}\n20\n2050\n30\n0\n40\n8\n");
+        var path = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME")!, "l.dxf");
+        File.WriteAllText(path, dxf.Append("0\nENDSEC\n0\nEOF\n").ToString());
+        using var app = new SectionApp(services => services.AddSingleton<IFileDialogService>(new OpenDialog(path)));
+        var page = app.Get<Func<IScreen, GeometryViewModel>>()(new PageTests.Screen());
+        var import = page.Import!;
+
+        page.Picker.OpenWindowCommand.Execute().Subscribe();
+        page.Picker.ImportDrawingCommand.Execute().Subscribe();
+        import.BrowseCommand.Execute().Subscribe();
+        Assert.Equal([(20d, 20d), (100d, 20d), (100d, 100d)], Assert.Single(import.RefusedGhosts).Points.Select(p => (p.X, p.Y)));
+        Assert.False(import.CanChooseFit);
+        Assert.Single(import.RingGroups).Declaration = new RingDeclaration.Bars();
+        import.ImportCommand.Execute().Subscribe();
+
+        // 105 000 mm² for the L less the hole of radius 25 (the reader keeps a circle's own area).
+        var store = app.Get<StateStore>();
+        Assert.Equal(105000 - Math.PI * 25 * 25, store.CurrentState.Geometry.Area_mm2, 6);
+        Assert.Equal([(50d, 50d), (250d, 50d)], store.CurrentState.Reinforcement.Bars.Select(b => (b.X, b.Y)));
+        var forces = app.Get<Func<IScreen, ForcesViewModel>>()(new PageTests.Screen()).DesignForces;
+        forces.AddDesignForceCommand.Execute().Subscribe();
+        forces.SelectedLoadCombination!.Mx_kNm = 80;
+        Rows(app);
+        var read = ProjectFileReader.Open(JsonMigrator.Serialize(new ProjectFile { State = store.CurrentState }, ProjectFileJson.Options),
+            DesignCodeState.Empty, ConcreteRateSeed.SwedishDefault);
+        var opened = Assert.IsType<ProjectFileRead.Opened>(read).State;
+        Assert.Equal(store.CurrentState.Geometry.Area_mm2, opened.Geometry.Area_mm2);
+        Assert.Equal(store.CurrentState.Reinforcement.Bars, opened.Reinforcement.Bars);
+    }
+
+    private sealed class OpenDialog(string path) : IFileDialogService
+    {
+        public string? ShowOpenDialog(string filter, string windowTitle = "Open") => path;
+        public string? ShowSaveDialog(string filter, string windowTitle = "Save As", string? initialFileName = null, string? initialDirectory = null) => null;
     }
 
     /// <summary>The Results page's rows once its bending row is computed.</summary>

@@ -32,6 +32,13 @@ public static class RefusedBoundaryGhosts
                 continue;
             }
 
+            // The previewed section is drawn on the bottom-left origin, so its ghosts are moved there with it.
+            if (previewed is not null)
+            {
+                var (dx, dy) = previewed.Outline.Bounds.ShiftToOrigin;
+                points = [.. points.Select(p => new Point2D(p.X + dx.Millimeters, p.Y + dy.Millimeters))];
+            }
+
             // An open boundary is marked where its ends fail to meet.
             Point2D? gap = traced.Path.IsClosed
                 ? null
