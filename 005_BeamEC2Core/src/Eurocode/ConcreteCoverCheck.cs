@@ -21,7 +21,7 @@ public readonly record struct CoverReading(bool IsStirrup, Length Cover, Length 
 
 public static class ConcreteCoverCheck
 {
-    private const LengthUnit Unit = LengthUnit.Meter;
+    private const LengthUnit Unit = LengthUnit.Millimeter;
 
     /// <summary>
     /// Returns the reading with the highest utilisation among the longitudinal layers and the
