@@ -102,11 +102,8 @@ public class GeometryPageTests
         bars.RowsGrid.AddRowCommand.Execute().Subscribe();
         var rows = Rows(app);
 
-        var path = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME")!, "l.asproj");
-        File.WriteAllText(path, JsonMigrator.Serialize(new ProjectFile { State = store.CurrentState }, ProjectFileJson.Options));
         using var reopened = new SectionApp();
-        var read = ProjectFileReader.Open(File.ReadAllText(path), DesignCodeState.Empty, ConcreteRateSeed.SwedishDefault);
-        reopened.Get<StateStore>().LoadState(Assert.IsType<ProjectFileRead.Opened>(read).State, new SessionOrigin.OpenedFile("l.asproj"));
+        reopened.Get<StateStore>().LoadState(SavedAndOpened(store, "l.asproj"), new SessionOrigin.OpenedFile("l.asproj"));
 
         var (written, opened) = ((CustomOutlineGeometryState)store.CurrentState.Geometry, (CustomOutlineGeometryState)reopened.Get<StateStore>().CurrentState.Geometry);
         Assert.Equal(written.Outline, opened.Outline);
@@ -146,11 +143,8 @@ public class GeometryPageTests
         // The top face's Ø16 at 200 mm against s_max,slabs = min(2h, 250) = 250 mm where the moment is greatest.
         Assert.Equal(200d / 250, Assert.IsType<RowUtilization.Measured>(rows.Single(r => r.Item1 == DesignCheckType.DetailingSlabMaxSpacing).Item3).Ratio, 6);
 
-        var path = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME")!, "slab.asproj");
-        File.WriteAllText(path, JsonMigrator.Serialize(new ProjectFile { State = store.CurrentState }, ProjectFileJson.Options));
         using var reopened = new SectionApp();
-        var read = ProjectFileReader.Open(File.ReadAllText(path), DesignCodeState.Empty, ConcreteRateSeed.SwedishDefault);
-        reopened.Get<StateStore>().LoadState(Assert.IsType<ProjectFileRead.Opened>(read).State, new SessionOrigin.OpenedFile("slab.asproj"));
+        reopened.Get<StateStore>().LoadState(SavedAndOpened(store, "slab.asproj"), new SessionOrigin.OpenedFile("slab.asproj"));
         Assert.Equal(store.CurrentState.SlabReinforcement.Layers, reopened.Get<StateStore>().CurrentState.SlabReinforcement.Layers);
         Assert.Equal(rows, Rows(reopened, DesignCheckType.DetailingSlabMaxSpacing).Where(r => slabRows.Contains(r.Item1)));
     }
@@ -193,9 +187,7 @@ public class GeometryPageTests
         forces.AddDesignForceCommand.Execute().Subscribe();
         forces.SelectedLoadCombination!.Mx_kNm = 80;
         Rows(app);
-        var read = ProjectFileReader.Open(JsonMigrator.Serialize(new ProjectFile { State = store.CurrentState }, ProjectFileJson.Options),
-            DesignCodeState.Empty, ConcreteRateSeed.SwedishDefault);
-        var opened = Assert.IsType<ProjectFileRead.Opened>(read).State;
+        var opened = SavedAndOpened(store, "l.dxf.asproj");
         Assert.Equal(store.CurrentState.Geometry.Area_mm2, opened.Geometry.Area_mm2);
         Assert.Equal(store.CurrentState.Reinforcement.Bars, opened.Reinforcement.Bars);
     }
@@ -204,6 +196,15 @@ public class GeometryPageTests
     {
         public string? ShowOpenDialog(string filter, string windowTitle = "Open") => path;
         public string? ShowSaveDialog(string filter, string windowTitle = "Save As", string? initialFileName = null, string? initialDirectory = null) => null;
+    }
+
+    /// <summary>The project as Open reads the file Save writes for the state in <paramref name="store"/>.</summary>
+    private static ApplicationState SavedAndOpened(StateStore store, string name)
+    {
+        var path = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME")!, name);
+        File.WriteAllText(path, JsonMigrator.Serialize(new ProjectFile { State = store.CurrentState }, ProjectFileJson.Options));
+        var read = ProjectFileReader.Open(File.ReadAllText(path), DesignCodeState.Empty, ConcreteRateSeed.SwedishDefault);
+        return Assert.IsType<ProjectFileRead.Opened>(read).State;
     }
 
     /// <summary>The Results page's rows once its bending row (or the row <paramref name="computed"/> names) is computed.</summary>
