@@ -30,6 +30,9 @@ namespace ZalroNo.Section.Core.ViewModels.Tests;
 
 public sealed class PrecastElementTests
 {
+    /// <summary>The example the program ships beside itself.</summary>
+    private static readonly string Shipped = Path.Combine(AppContext.BaseDirectory, "Examples", "Precast Element example.aspe");
+
     /// <summary>The window's page model as 022's window service builds it.</summary>
     private static PrecastElementWindowViewModel Window(Pages pages, PrecastWindowOpening opening, List<string>? errorsShown = null,
         Func<MemberSectionPages>? sectionPages = null) => new(
@@ -67,8 +70,7 @@ public sealed class PrecastElementTests
     {
         using var pages = new Pages();
         // Where 022's window service looks for the example it ships.
-        var shipped = Path.Combine(AppContext.BaseDirectory, "Examples", "Precast Element example.aspe");
-        var window = Window(pages, PrecastWindowOpening.First(shipped, starterLeft: false));
+        var window = Window(pages, PrecastWindowOpening.First(Shipped, starterLeft: false));
         pages.Settle();
         Assert.True(window.IsExample);
 
@@ -114,8 +116,7 @@ public sealed class PrecastElementTests
     public void TheMembersMomentChartCarriesItsBendingResistance()
     {
         using var pages = new Pages();
-        var shipped = Path.Combine(AppContext.BaseDirectory, "Examples", "Precast Element example.aspe");
-        var window = Window(pages, PrecastWindowOpening.First(shipped, starterLeft: false));
+        var window = Window(pages, PrecastWindowOpening.First(Shipped, starterLeft: false));
         pages.Settle();
         var tab = Assert.Single(window.Tabs.OfType<MemberTabViewModel>());
         pages.Run(window.OpenMemberCommand, tab);
@@ -156,8 +157,7 @@ public sealed class PrecastElementTests
     public void AQuickPatternAtAMembersEndIsThereWhenTheSavedProjectIsOpenedAgain()
     {
         using var pages = new Pages();
-        var shipped = Path.Combine(AppContext.BaseDirectory, "Examples", "Precast Element example.aspe");
-        var window = Window(pages, PrecastWindowOpening.First(shipped, starterLeft: false), sectionPages: SectionPages(pages));
+        var window = Window(pages, PrecastWindowOpening.First(Shipped, starterLeft: false), sectionPages: SectionPages(pages));
         pages.Settle();
         var tab = Assert.Single(window.Tabs.OfType<MemberTabViewModel>());
         pages.Run(window.PickProfileCommand, tab);
@@ -195,9 +195,8 @@ public sealed class PrecastElementTests
     public void APrestressedBeamIsCalculatedWithItsReleaseRowsJudgedAndItsLinkDesignRefusedWhereTheWebCrushes()
     {
         using var pages = new Pages();
-        var shipped = Path.Combine(AppContext.BaseDirectory, "Examples", "Precast Element example.aspe");
         var errors = new List<string>();
-        var window = Window(pages, PrecastWindowOpening.First(shipped, starterLeft: false), errors);
+        var window = Window(pages, PrecastWindowOpening.First(Shipped, starterLeft: false), errors);
         pages.Settle();
         var tab = Assert.Single(window.Tabs.OfType<MemberTabViewModel>());
 
