@@ -143,9 +143,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 },
             DesignCheckType.ShortTermLoadSequence or DesignCheckType.MaximumRebarDiameter
                 or DesignCheckType.AnchorageLength or DesignCheckType.PrestressFlangeGeometry
-                => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
-            DesignCheckType.ShearAsLimitSlabMode or DesignCheckType.LedgeNibLinks => [],
-            DesignCheckType.DetailingBarSpacing
+                or DesignCheckType.DetailingBarSpacing
                 or DesignCheckType.DetailingSlabMaxSpacing or DesignCheckType.DetailingTendonSpacing or DesignCheckType.DetailingLinkMandrel
                 or DesignCheckType.PrestressJacking or DesignCheckType.PrestressInitialForce or DesignCheckType.SlsPrestressTendonStress
                 or DesignCheckType.SlsRestraintCrackWidth or DesignCheckType.SlsSkinReinforcement
@@ -155,6 +153,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 or DesignCheckType.LedgeHangers or DesignCheckType.LedgeNode or DesignCheckType.LinksNearASupport
                 or DesignCheckType.BeamSplittingAtRelease or DesignCheckType.BeamBurstingAtRelease or DesignCheckType.BeamSpallingAtRelease
                 => result.Popup is null ? [] : PopupBuilder.Build(result.Popup, "Utilisation ratio"),
+            DesignCheckType.ShearAsLimitSlabMode or DesignCheckType.LedgeNibLinks => [],
             DesignCheckType.ReinforcedWebFlangeShear or DesignCheckType.UlsWebFlangeShear => result.Popup switch
             {
                 ReinforcedWebFlangeShearResult rwf
