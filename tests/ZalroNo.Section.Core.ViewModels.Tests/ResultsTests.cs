@@ -30,7 +30,7 @@ public sealed class ResultsTests
         pages.Store.LoadState(SectionCore.RectangularReinforced(), new SessionOrigin.NewProject());
         var page = ResultsPage(pages);
 
-        pages.Until(() => page.AllChecks.Any(r => r.CheckType == DesignCheckType.UlsBending && r.Status != DesignCheckStatus.NotCalculated));
+        pages.Until(() => !page.IsInFlight && page.AllChecks.Any(r => r.CheckType == DesignCheckType.UlsBending && r.Status != DesignCheckStatus.NotCalculated));
         // M_Rd of the three bottom bars ≈ 112 kNm (A_s·f_yd = 603·435 = 262 kN, x = 55 mm) against 80 kNm; the
         // 50 kN shear is far under V_Rd,c of the 300 × 450 mm web.
         var bending = Assert.Single(page.AllChecks, r => r.CheckType == DesignCheckType.UlsBending);
@@ -116,7 +116,7 @@ public sealed class ResultsTests
         pages.Run(strands.AddStrandCommand, Unit.Default);
         pages.Run(strands.AddStrandCommand, Unit.Default);
         var page = ResultsPage(pages);
-        pages.Until(() => page.AllChecks.Any(r => r.CheckType == DesignCheckType.HollowCoreWebShear && r.Status != DesignCheckStatus.NotCalculated));
+        pages.Until(() => !page.IsInFlight && page.AllChecks.Any(r => r.CheckType == DesignCheckType.HollowCoreWebShear && r.Status != DesignCheckStatus.NotCalculated));
 
         // The web shear, the tendon rows and the tendon spacing among them.
         var rows = page.AllChecks.Where(row => row.Result.Popup is not null).ToList();

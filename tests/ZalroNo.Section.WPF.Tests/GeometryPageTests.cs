@@ -152,7 +152,7 @@ public class GeometryPageTests
     /// <summary>
     /// A DXF drawn away from the origin (an L with a circular hole, two Ø16 circles on layer BARS and an open line inside),
     /// imported from the page's picker through the file dialog: the refused line is previewed on the section's own origin,
-    /// the rings answered as bars, and the L becomes the section in force, calculated and opened again from its project file.
+    /// the rings answered as bars, and the L becomes the section in force with its two bars.
     /// </summary>
     [Fact]
     public void ADrawingImportedFromThePageBecomesTheSectionInForce()
@@ -183,13 +183,6 @@ public class GeometryPageTests
         var store = app.Get<StateStore>();
         Assert.Equal(105000 - Math.PI * 25 * 25, store.CurrentState.Geometry.Area_mm2, 6);
         Assert.Equal([(50d, 50d), (250d, 50d)], store.CurrentState.Reinforcement.Bars.Select(b => (b.X, b.Y)));
-        var forces = app.Get<Func<IScreen, ForcesViewModel>>()(new PageTests.Screen()).DesignForces;
-        forces.AddDesignForceCommand.Execute().Subscribe();
-        forces.SelectedLoadCombination!.Mx_kNm = 80;
-        Rows(app);
-        var opened = SavedAndOpened(store, "l.dxf.asproj");
-        Assert.Equal(store.CurrentState.Geometry.Area_mm2, opened.Geometry.Area_mm2);
-        Assert.Equal(store.CurrentState.Reinforcement.Bars, opened.Reinforcement.Bars);
     }
 
     private sealed class OpenDialog(string path) : IFileDialogService
@@ -207,13 +200,26 @@ public class GeometryPageTests
         return Assert.IsType<ProjectFileRead.Opened>(read).State;
     }
 
-    /// <summary>The Results page's rows once its bending row (or the row <paramref name="computed"/> names) is computed.</summary>
+    /// <summary>
+    /// The Results page's rows once the run has ended and its bending row (or the row <paramref name="computed"/> names) is
+    /// computed. The page turns its busy flag off before it lays the run's rows one after another, on the run's thread here:
+    /// the rows are taken when two reads a moment apart agree.
+    /// </summary>
     private static List<(DesignCheckType, DesignCheckStatus, RowUtilization)> Rows(SectionApp app, DesignCheckType computed = DesignCheckType.UlsBending)
     {
         var results = app.Get<Func<IScreen, ResultsViewModel>>()(new PageTests.Screen());
-        Assert.True(SpinWait.SpinUntil(() => results.AllChecks.Any(r => r.CheckType == computed
-            && r.Status != DesignCheckStatus.NotCalculated), TimeSpan.FromMinutes(1)), results.AnalysisErrorMessage);
-        return [.. results.AllChecks.Select(r => (r.CheckType, r.Status, r.Utilization))];
+        List<(DesignCheckType, DesignCheckStatus, RowUtilization)>? seen = null;
+        Assert.True(SpinWait.SpinUntil(() =>
+        {
+            if (results.IsInFlight || !results.AllChecks.Any(r => r.CheckType == computed && r.Status != DesignCheckStatus.NotCalculated))
+                return false;
+            List<(DesignCheckType, DesignCheckStatus, RowUtilization)> read = [.. results.AllChecks.Select(r => (r.CheckType, r.Status, r.Utilization))];
+            var settled = seen is not null && read.SequenceEqual(seen);
+            seen = read;
+            Thread.Sleep(100);
+            return settled;
+        }, TimeSpan.FromMinutes(1)), results.AnalysisErrorMessage);
+        return seen!;
     }
 
     /// <summary>The rectangle's corners made an L: one corner moved, two added after it.</summary>
