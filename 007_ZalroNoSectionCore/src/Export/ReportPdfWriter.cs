@@ -39,12 +39,14 @@ internal sealed class ReportPdfWriter
             y = Margin;
         }
 
-        // Lines too wide for the page are broken where the font says they stop fitting.
+        // Lines too wide for the page are broken at the last space before the font says they stop fitting
+        // (a word wider than the line is cut where it stops fitting).
         void Print(string value, SKFont font, float height)
         {
             do
             {
                 var count = Math.Max(1, font.BreakText(value, PageWidth - 2 * Margin));
+                if (count < value.Length && value.LastIndexOf(' ', count) is > 0 and var space) count = space + 1;
                 Room(height);
                 y += height;
                 canvas.DrawText(value[..count], Margin, y, font, ink);

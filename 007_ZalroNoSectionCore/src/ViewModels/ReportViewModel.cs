@@ -114,7 +114,7 @@ public partial class ReportViewModel : RoutableViewModelBase
         var sections = new List<ReportSection>();
         if (IncludeGeometry) sections.Add(new("Geometry", Geometry(state)));
         if (IncludeMaterials) sections.Add(new("Materials", Materials(state)));
-        if (IncludeReinforcement) sections.Add(new("Reinforcement", Reinforcement(state)));
+        if (IncludeReinforcement) sections.Add(new("Reinforcement", state.IsSlab ? SlabReinforcement(state) : Reinforcement(state)));
         if (IncludeShear) sections.Add(new("Shear reinforcement", Shear(state)));
         if (IncludeLoadCases) sections.Add(new("Load cases", state.BasicLoads.Items.Select(l =>
             $"{l.Name} ({l.Type}): " + Forces(l.N_kN, l.Mx_kNm, l.My_kNm, l.Vx_kN, l.Vy_kN, l.T_kNm)).DefaultIfEmpty("No characteristic loads.").ToList()));
@@ -168,6 +168,13 @@ public partial class ReportViewModel : RoutableViewModelBase
     [
         Invariant($"{state.Reinforcement.Bars.Count} bars, As = {state.Reinforcement.TotalBarArea_mm2:0} mm²"),
         .. state.Reinforcement.Bars.Select(b => Invariant($"Ø{b.Diameter:0} at x = {b.X:0.#} mm, y = {b.Y:0.#} mm")),
+    ];
+
+    /// <summary>A slab's bars per metre, layer by layer, as the Reinforcement page's slab editor holds them.</summary>
+    private static List<string> SlabReinforcement(ApplicationState state) =>
+    [
+        Invariant($"{state.SlabReinforcement.Layers.Count} layers, As = {state.SlabReinforcement.TotalAreaPerMetre_mm2:0} mm²/m"),
+        .. state.SlabReinforcement.Layers.Select(l => Invariant($"Ø{l.Diameter_mm:0} at {l.Spacing_mm:0} mm, y = {l.Depth_Y_mm:0.#} mm, As = {l.AsPerMetre_mm2:0} mm²/m")),
     ];
 
     private static List<string> Shear(ApplicationState state) => state.Stirrups.IsEnabled
