@@ -39,9 +39,9 @@ public sealed class ReportTests
         Assert.DoesNotContain("PASS", Export(results: false));
         var withResults = Export(results: true);
         Assert.Contains("PASS", withResults);
-        // A step too long for the page goes on at its last space that fits: the links' s / s_l,max (200 / 342.5, read back
-        // as 200342.5) starts the next line whole.
-        Assert.Contains("\n200342.5, 242342.5) = 70.7 %", withResults);
+        // A step too long for the page goes on at its last space that fits, its fractions written a / b: the links'
+        // s / s_l,max starts the next line whole.
+        Assert.Contains("\n200 / 342.5, 242 / 342.5) = 70.7 %", withResults);
 
         // A slab strip, picked as the Geometry page picks it, with its bottom layer set to Ø12 at 150 on the slab editor
         // the Reinforcement page hosts: its report lists that layer and its π · 12² / 4 · 1000 / 150 = 754 mm²/m.

@@ -124,7 +124,7 @@ public partial class ReportViewModel : RoutableViewModelBase
         if (IncludeResults) sections.Add(new("Results", rows?.Select(d =>
             $"{d.DisplayName}: {DesignCheckNarrativeProjection.VerdictWord(d.Status, d.CheckType)}, η = {d.UtilizationPercentage}, {d.GoverningLoadCaseName}").ToList() ?? [NotCalculated]));
         if (IncludeCalculationSteps) sections.Add(new("Calculation steps", rows?.SelectMany(d => d.Content.Steps
-            .Select(s => $"    {s.Description}: {InlineMathPlainText.FlattenLatex(s.LaTeX)}").Prepend(d.DisplayName)).ToList() ?? [NotCalculated]));
+            .Select(s => $"    {s.Description}: {InlineMathPlainText.FlattenLatex(Fractions(s.LaTeX))}").Prepend(d.DisplayName)).ToList() ?? [NotCalculated]));
         if (IncludeDiagrams) sections.Add(StrainDiagram(state, run));
         if (IncludeInteractionDiagrams) sections.Add(InteractionDiagram(run));
         if (IncludeEC2References) sections.Add(new("EC2 references", rows?.Select(d =>
@@ -169,6 +169,22 @@ public partial class ReportViewModel : RoutableViewModelBase
         Invariant($"{state.Reinforcement.Bars.Count} bars, As = {state.Reinforcement.TotalBarArea_mm2:0} mm²"),
         .. state.Reinforcement.Bars.Select(b => Invariant($"Ø{b.Diameter:0} at x = {b.X:0.#} mm, y = {b.Y:0.#} mm")),
     ];
+
+    /// <summary>
+    /// A step's \frac{a}{b} as "a / b", outermost first, a sum or a product below the line in brackets (the plain flattening
+    /// drops the braces and would print 200 / 342.5 as "200342.5").
+    /// </summary>
+    private static string Fractions(string latex)
+    {
+        static string Part(string part, bool below) => part[1..^1].Trim() is var p
+            && (p.IndexOfAny(['+', '-']) >= 0 || below && (p.Contains(' ') || p.Contains("\\cdot"))) ? $"({p})" : p;
+        for (string last = ""; last != latex;)
+            (last, latex) = (latex, Fraction().Replace(latex, m => $"{Part(m.Groups[1].Value, false)} / {Part(m.Groups[2].Value, true)}"));
+        return latex;
+    }
+
+    [System.Text.RegularExpressions.GeneratedRegex(@"\\[dt]?frac\s*(\{(?>[^{}]+|\{(?<o>)|\}(?<-o>))*(?(o)(?!))\})\s*(\{(?>[^{}]+|\{(?<o>)|\}(?<-o>))*(?(o)(?!))\})")]
+    private static partial System.Text.RegularExpressions.Regex Fraction();
 
     /// <summary>A slab's bars per metre, layer by layer, as the Reinforcement page's slab editor holds them.</summary>
     private static List<string> SlabReinforcement(ApplicationState state) =>
