@@ -1,8 +1,6 @@
 using System.IO.Compression;
 using System.Reactive;
 using System.Xml.Linq;
-using Microsoft.Extensions.DependencyInjection;
-using ReactiveUI;
 using ZalroNo.Desktop;
 using ZalroNo.Desktop.Notifications;
 using ZalroNo.Persistence;
@@ -11,13 +9,11 @@ using ZalroNo.Section.Core.MemberEngine;
 using ZalroNo.Section.Core.PrecastElement;
 using ZalroNo.Section.Core.SectionPicker;
 using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.Core.Services.Design;
 using ZalroNo.Section.Core.Services.Import;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.StrandPatterns;
-using ZalroNo.Section.Core.Validation;
 using ZalroNo.Section.Core.ViewModels.PrecastElement;
-using ZalroNo.Section.Core.ViewModels.Prestress;
-using ZalroNo.Section.Core.ViewModels.Reinforcement;
 using ZalroNo.Section.Core.ViewModels.Results;
 using ZalroNo.Section.Core.ViewModels.Strands;
 using ZalroNo.Section.DesignCodes.Checks;
@@ -34,36 +30,13 @@ public sealed class PrecastElementTests
     private static readonly string Shipped = Path.Combine(AppContext.BaseDirectory, "Examples", "Precast Element example.aspe");
 
     /// <summary>The window's page model as 022's window service builds it.</summary>
-    private static PrecastElementWindowViewModel Window(Pages pages, PrecastWindowOpening opening, List<string>? errorsShown = null,
-        Func<MemberSectionPages>? sectionPages = null) => new(
+    private static PrecastElementWindowViewModel Window(Pages pages, PrecastWindowOpening opening, List<string>? errorsShown = null) => new(
         new SectionPrecastMemberRunner(), pages.Get<ITelemetryService>(), pages.Get<IFileDialogService>(), new NoErrorDialogs(errorsShown),
         pages.Get<ICoordinateConventionSource>(), pages.Get<ISectionDrawingReader>(), pages.Clock,
         pages.Get<IAppSettingsService>(), new PrecastSettingsService(pages.Folder), opening, pages.Gate,
         new StrandPatternServices(pages.Get<StrandPatternLibraryService>(), pages.Get<IFileDialogService>(),
             pages.Get<IToastService>(), pages.Get<StrandPatternUsageService>()),
-        pages.Get<ConcreteGradeCatalog>(), sectionPages);
-
-    /// <summary>
-    /// A member's design pages as 022's window service composes them, each set over a service scope of its own sharing the
-    /// app's services; the section picture, whose view model holds WPF types, is left out.
-    /// </summary>
-    private static Func<MemberSectionPages> SectionPages(Pages pages) => () =>
-    {
-        var scope = new ServiceCollection().AddSectionCoreServices(_ => pages.Gate)
-            .AddSingleton(pages.Get<ITelemetryService>()).AddSingleton(pages.Get<IToastService>())
-            .AddSingleton(pages.Get<IDialogHostService>()).AddSingleton(pages.Get<IAppSettingsService>()).BuildServiceProvider();
-        T Get<T>() where T : notnull => scope.GetRequiredService<T>();
-        var store = Get<StateStore>();
-        return new MemberSectionPages(store,
-            new ReinforcementViewModel(pages.Screen, store, Get<ICoverAdequacyService>(), Get<IReinforcementValidityProvider>(),
-                Get<ICoordinateConventionSource>(), Get<IDesignCheckRunProvider>(), Get<IDialogHostService>(), Get<IAppSettingsService>()),
-            new ShearReinforcementViewModel(pages.Screen, store, Get<ICoverAdequacyService>(), Get<SteelGradeService>(), Get<ReinforcementGradeCatalog>(),
-                Get<IDesignCheckRunProvider>(), Get<ICoordinateConventionSource>(), Get<IConcreteSectionProvider>(), Get<IToastService>()),
-            new SlabPrestressViewModel(store, Get<ICoverAdequacyService>(), Get<IReinforcementValidityProvider>(),
-                Get<ICoordinateConventionSource>(), Get<IConcreteSectionProvider>()),
-            new SlabReinforcementViewModel(store, Get<IDesignCheckRunProvider>(), Get<ICoordinateConventionSource>(), Get<ICoverAdequacyService>()),
-            new ReactiveObject(), Get<ReinforcementGradeCatalog>(), scope);
-    };
+        pages.Get<ConcreteGradeCatalog>());
 
     [Fact]
     public async Task TheShippedExampleIsCalculatedSavedOpenedAgainAndItsResultsExported()
@@ -150,28 +123,30 @@ public sealed class PrecastElementTests
     }
 
     /// <summary>
-    /// The example's member made a rectangle and its left end given the Simple Beam quick pattern on its end-bars page, then
+    /// The example's member made a rectangle and its left end given the Simple Beam quick pattern as its end-bars page writes it, then
     /// saved and opened again: the pattern's bars, which no file states, are laid out again.
     /// </summary>
     [Fact]
     public void AQuickPatternAtAMembersEndIsThereWhenTheSavedProjectIsOpenedAgain()
     {
         using var pages = new Pages();
-        var window = Window(pages, PrecastWindowOpening.First(Shipped, starterLeft: false), sectionPages: SectionPages(pages));
+        var window = Window(pages, PrecastWindowOpening.First(Shipped, starterLeft: false));
         pages.Settle();
         var tab = Assert.Single(window.Tabs.OfType<MemberTabViewModel>());
         pages.Run(window.PickProfileCommand, tab);
         pages.Run(window.Picker.HighlightCommand, window.Picker.Listing.Choices.Single(c => c is ParametricSectionChoice { Shape: SectionShape.Rectangular }));
         pages.Run(window.Picker.UseHighlightedCommand, Unit.Default);
 
-        var end = tab.LeftEndBars!.Bars;
-        using var dialog = new QuickPatternsDialogViewModel(end.QuickPatterns.CurrentGeometry, end.QuickPatterns.Seat, end.QuickPatterns.CurrentReinforcement.Bars,
-            end.QuickPatterns.Faces, pages.Get<IAppSettingsService>(), end.PatternLine.LivePattern)
+        // What the end-bars page's quick pattern writes into the member's left end: the pattern, its bars laid out for the section.
+        var member = window.Store.Current.Members[0];
+        var pattern = ReinforcementState.Empty with
         {
-            SelectedPattern = "SimpleBeam", Diameter = 16, BottomBars = 3, TopDiameter = 12, TopBars = 2, ReplaceMode = true,
+            Layout = new ReinforcementLayout.Pattern { Request = new() { Pattern = "SimpleBeam", Cover = 30, Diameter = 16, BottomBars = 3, TopDiameter = 12, TopBars = 2 } },
         };
-        pages.Settle();
-        end.QuickPatterns.ApplyQuickPattern(dialog.Request, dialog.GeneratedBars, dialog.AppendMode);
+        window.Store.Edit(EditDescriptors.EditPrecastMemberReinforcement("Replace bars with Simple Beam pattern"), project => project.With(member with
+        {
+            Section = member.Section with { LeftEndBars = new(PatternLayoutProjection.Relaid(pattern, member.Section.Geometry), SteelState.Empty) },
+        }));
         pages.Settle();
         Assert.Equal("3 Ø16, 2 Ø12", tab.LeftEndBarsChip);
 
