@@ -91,6 +91,27 @@ public class LoadTests(BeamEC2Fixture app)
         BeamEC2Fixture.Get<AutoLoadCombineService>().Is610Requested = false;
     }
 
+    [Fact]
+    public void LoadsOnTheSecondSpan_MoveWithItWhenTheFirstSpanIsLengthened()
+    {
+        var live = NewProjectWithLiveLoad();
+        var spans = BeamEC2Fixture.Get<SpansViewModel>();
+        spans.MultipleSpansInput = "4000";
+        spans.ConfirmAddMultipleSpansCommand.Execute().Subscribe();
+        var loads = BeamEC2Fixture.Get<LoadService>();
+        LoadCase Live() => app.Model.BeamModel.LoadCases.Single(c => c.Id == live.Id);
+        var second = app.Model.BeamModel.Spans.Last();
+        loads.RefreshLoadCase(Live().AddLoad(new UniformLoad(10.KilonewtonsPerMeter(), second.X0, second.X1, LoadCoordinates.LocalAbsolute)));
+        loads.RefreshLoadCase(Live().AddLoad(new PointLoad(50.Kilonewtons(), second.X0, LoadCoordinates.LocalAbsolute)));
+
+        // 6000 + 4000 becomes 7000 + 4000: the second span's load and the load on its left support follow it by 1000 mm.
+        spans.Spans[0].Length = UnitsNet.Length.FromMillimeters(7000);
+
+        var uniform = Live().UniformLoads.Single();
+        Assert.Equal((7000d, 11000d), (uniform.X0_Global.Millimeters, uniform.X1_Global.Millimeters));
+        Assert.Equal(7000d, Live().PointLoads.Single().X_Global.Millimeters, 6);
+    }
+
     private static (double, double) Factors(LoadComb combination, Guid loadCaseId)
     {
         var pair = combination.LoadFactorPairs.Single(p => p.LoadCase.Id == loadCaseId);

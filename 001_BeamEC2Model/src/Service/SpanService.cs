@@ -433,8 +433,8 @@ namespace BeamEC2.Model.Service
 			{
 				var newPointLoads = lc.PointLoads.Select(load =>
 				{
-					var oldSpan = GetSpan(new XKey(load.X_Global, SectionSide.Middle), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = GetSpan(new XKey(load.X_Global, SectionSide.Middle), newSpans) ?? newSpans.FirstOrDefault() ?? oldSpan;
+					var oldSpan = GetSpan(XKey.Right(load.X_Global), oldSpans) ?? oldSpans.FirstOrDefault();
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? GetSpan(XKey.Right(load.X_Global), newSpans) ?? oldSpan;
 
 					// The flag is true when the load was past the end of the old beam.
 					var isOutsideNewBeamLength = load.X_Global > oldBeamLength;
@@ -474,8 +474,8 @@ namespace BeamEC2.Model.Service
 
 				var newPointMoments = lc.PointMoments.Select(load =>
 				{
-					var oldSpan = GetSpan(new XKey(load.X_Global, SectionSide.Middle), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = GetSpan(new XKey(load.X_Global, SectionSide.Middle), newSpans) ?? newSpans.FirstOrDefault() ?? oldSpan;
+					var oldSpan = GetSpan(XKey.Right(load.X_Global), oldSpans) ?? oldSpans.FirstOrDefault();
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? GetSpan(XKey.Right(load.X_Global), newSpans) ?? oldSpan;
 
 					var isOutsideNewBeamLength = load.X_Global > oldBeamLength;
 
@@ -508,7 +508,7 @@ namespace BeamEC2.Model.Service
 					// The span is chosen from the start point on its right side, so a load that
 					// starts on a support belongs to the span after that support.
 					var oldSpan = GetSpan(XKey.Right(load.X0_Global), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = GetSpan(XKey.Right(load.X0_Global), newSpans) ?? newSpans.FirstOrDefault() ?? oldSpan;
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? GetSpan(XKey.Right(load.X0_Global), newSpans) ?? oldSpan;
 
 					// This only happens when there were no old spans. The new span is then used on
 					// both sides, so the offset is zero.
@@ -562,7 +562,7 @@ namespace BeamEC2.Model.Service
 				var newTrapezoidalLoads = lc.TrapezoidalLoads.Select(load =>
 				{
 					var oldSpan = GetSpan(XKey.Right(load.X0_Global), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = GetSpan(XKey.Right(load.X0_Global), newSpans) ?? newSpans.FirstOrDefault() ?? oldSpan;
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? GetSpan(XKey.Right(load.X0_Global), newSpans) ?? oldSpan;
 
 					oldSpan ??= newSpan;
 
