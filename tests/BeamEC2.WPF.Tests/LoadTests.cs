@@ -92,7 +92,7 @@ public class LoadTests(BeamEC2Fixture app)
     }
 
     [Fact]
-    public void LoadsOnTheSecondSpan_MoveWithItWhenTheFirstSpanIsLengthened()
+    public void LoadsOnTheSecondSpan_FollowItWhenTheSpansAreEdited()
     {
         var live = NewProjectWithLiveLoad();
         var spans = BeamEC2Fixture.Get<SpansViewModel>();
@@ -108,6 +108,12 @@ public class LoadTests(BeamEC2Fixture app)
         spans.Spans[0].Length = UnitsNet.Length.FromMillimeters(7000);
 
         var uniform = Live().UniformLoads.Single();
+        Assert.Equal((7000d, 11000d), (uniform.X0_Global.Millimeters, uniform.X1_Global.Millimeters));
+        Assert.Equal(7000d, Live().PointLoads.Single().X_Global.Millimeters, 6);
+
+        // Removing the support between them joins the spans into one of 11000; nothing moves.
+        spans.RemoveSupportCommand.Execute(app.Model.BeamModel.Supports.ElementAt(1)).Subscribe();
+        uniform = Live().UniformLoads.Single();
         Assert.Equal((7000d, 11000d), (uniform.X0_Global.Millimeters, uniform.X1_Global.Millimeters));
         Assert.Equal(7000d, Live().PointLoads.Single().X_Global.Millimeters, 6);
     }

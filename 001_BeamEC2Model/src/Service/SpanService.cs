@@ -434,7 +434,7 @@ namespace BeamEC2.Model.Service
 				var newPointLoads = lc.PointLoads.Select(load =>
 				{
 					var oldSpan = GetSpan(XKey.Right(load.X_Global), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? GetSpan(XKey.Right(load.X_Global), newSpans) ?? oldSpan;
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X_Global), newSpans);
 
 					// The flag is true when the load was past the end of the old beam.
 					var isOutsideNewBeamLength = load.X_Global > oldBeamLength;
@@ -475,7 +475,7 @@ namespace BeamEC2.Model.Service
 				var newPointMoments = lc.PointMoments.Select(load =>
 				{
 					var oldSpan = GetSpan(XKey.Right(load.X_Global), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? GetSpan(XKey.Right(load.X_Global), newSpans) ?? oldSpan;
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X_Global), newSpans);
 
 					var isOutsideNewBeamLength = load.X_Global > oldBeamLength;
 
@@ -508,7 +508,7 @@ namespace BeamEC2.Model.Service
 					// The span is chosen from the start point on its right side, so a load that
 					// starts on a support belongs to the span after that support.
 					var oldSpan = GetSpan(XKey.Right(load.X0_Global), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? GetSpan(XKey.Right(load.X0_Global), newSpans) ?? oldSpan;
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X0_Global), newSpans);
 
 					// This only happens when there were no old spans. The new span is then used on
 					// both sides, so the offset is zero.
@@ -562,7 +562,7 @@ namespace BeamEC2.Model.Service
 				var newTrapezoidalLoads = lc.TrapezoidalLoads.Select(load =>
 				{
 					var oldSpan = GetSpan(XKey.Right(load.X0_Global), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? GetSpan(XKey.Right(load.X0_Global), newSpans) ?? oldSpan;
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X0_Global), newSpans);
 
 					oldSpan ??= newSpan;
 
