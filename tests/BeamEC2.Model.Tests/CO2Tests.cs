@@ -17,5 +17,10 @@ public class CO2Tests
         Assert.Equal(1058.4, app.CO2.TotalConcreteCO2.Kilograms, 1);
         Assert.Equal(34.53, app.CO2.TotalReinforcementWeight.Kilograms, 2);
         Assert.Equal(1078.98, app.CO2.EmbodiedCarbon.Kilograms, 1);
+
+        // Span 2 at its own height of 800 mm, as the Spans page sets it: 1.2·0.15 + 0.3·0.65 = 0.375 m²
+        // over its 6 m, 1.89 + 2.25 = 4.14 m³.
+        app.Spans.UpdateSpan(app.Model.BeamModel.Spans.Last().UpdateWith(heightOverride: (Length?)Length.FromMillimeters(800)));
+        Assert.Equal(4.14, app.CO2.TotalConcreteVolume.CubicMeters, 3);
     }
 }

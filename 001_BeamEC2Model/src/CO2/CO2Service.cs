@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using BeamEC2.Core.Extensions;
 using BeamEC2.Core.Material.Concrete.ConcreteQuality;
 using BeamEC2.Model.Model.Results;
 using BeamEC2.Model.Service;
@@ -27,7 +28,7 @@ public class CO2Service : ReactiveObject
                 // An invalid calculation yields zero volume, so both the volume and the concrete
                 // CO2 become zero instead of using partial beam data.
                 var totalVolume = calculation.Validation.IsValid
-                    ? calculation.Beam.Spans.Sum(span => (calculation.Beam.InputCrossSection.Area * span.Length)
+                    ? calculation.Beam.Spans.Sum(span => ((span.HeightOverride is { } h ? calculation.Beam.InputCrossSection.WithHeight(h) : calculation.Beam.InputCrossSection).Area * span.Length)
                         .CubicMeters).CubicMeters()
                     : Volume.Zero;
                 var totalCO2 =
