@@ -204,6 +204,9 @@ public sealed class PrecastElementTests
             .OfType<StageOutcome<SectionStageState>.Solved>().SelectMany(solved => solved.Checks).ToList();
         Assert.All(new[] { DesignCheckType.BeamSplittingAtRelease, DesignCheckType.BeamBurstingAtRelease, DesignCheckType.BeamSpallingAtRelease, DesignCheckType.BeamLateralStability },
             type => Assert.Contains(rows, row => row.CheckType == type && row.Standing is RowStanding.Judged));
+        // Their steps state the concrete's tensile strength at release in MPa.
+        Assert.Contains(rows.Where(row => row.CheckType == DesignCheckType.BeamBurstingAtRelease).SelectMany(row => MemberDerivations.Check(row).Content.Steps),
+            step => step.LaTeX.StartsWith(@"f_{\mathrm{{\mathrm{ctm}}(t)}} = ") && step.LaTeX.EndsWith(@"\, \mathrm{MPa}"));
 
         // V_Ed ≈ 1.35·(150 + 1.25 kN/m)·8 m/2 ≈ 820 kN against V_Rd,max ≈ 100·337 mm·0.48·33.3 MPa/(2.5 + 0.4) ≈ 190 kN:
         // no link spacing carries it.

@@ -34,6 +34,7 @@ internal static class UnitFormatting
 			AreaMomentOfInertiaUnit.MillimeterToTheFourth => "mm⁴",
 			AreaMomentOfInertiaUnit.MeterToTheFourth => "m⁴",
 			PressureUnit.Megapascal => "MPa",
+			PressureUnit.MeganewtonPerSquareMeter => "MPa",
 			PressureUnit.Kilopascal => "kPa",
 			PressureUnit.Pascal => "Pa",
 			PressureUnit.NewtonPerSquareMillimeter => "N/mm²",
