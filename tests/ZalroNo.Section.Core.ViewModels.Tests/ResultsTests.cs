@@ -39,6 +39,27 @@ public sealed class ResultsTests
     }
 
     [Fact]
+    public void WithNoLoadCaseTheCapacityReadoutGivesTheSectionsResistances()
+    {
+        using var pages = new Pages();
+        var state = SectionCore.RectangularReinforced();
+        pages.Store.LoadState(state with { LoadCombinations = state.LoadCombinations with { Items = [] } }, new SessionOrigin.NewProject());
+        var page = ResultsPage(pages);
+
+        pages.Until(() => page.ShowCapacityBlock);
+        // At N = 0: M_Rd of the three bottom bars = 603·435 N · (450 − 0.4·55) mm ≈ 112 kNm; pure compression
+        // (150 000 − 1 206)·20 + 1 206·435 N = 3 500 kN; pure tension 1 206·435 N = 524.5 kN.
+        var values = page.CapacityRows.OfType<ResistanceRowViewModel>().Select(row => row.Value).ToList();
+        Assert.Contains(values, value => value.Contains("= 112.2 "));
+        Assert.Contains(values, value => value.Contains("= -3500.4 "));
+        Assert.Contains(values, value => value.Contains("= 524.5 "));
+        // Torsion, t_ef = A/u = 93.75 mm and A_k = 206.25·406.25 mm²: T_Rd,c = 2·f_ctd·A_k·t_ef = 2·1.333·83 789·93.75 N·mm
+        // = 20.9 kNm, and T_Rd,max = 2·0.528·20·A_k·t_ef·2.5/7.25 = 57.2 kNm at cot θ = 2.5, each under its own symbol.
+        Assert.Contains(values, value => value.StartsWith(@"T_{\mathrm{Rd,c}} = 20.9 "));
+        Assert.Contains(values, value => value.StartsWith(@"T_{\mathrm{Rd,max}} = 57.2 "));
+    }
+
+    [Fact]
     public void SteppingThroughTheCalculationsOpensShearWithItsSteps()
     {
         using var pages = new Pages();

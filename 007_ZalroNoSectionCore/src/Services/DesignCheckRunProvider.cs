@@ -64,12 +64,12 @@ public sealed class DesignCheckRunProvider : IDesignCheckRunProvider, IDisposabl
             TimeSpan.Zero,
             async (state, section, surface, stress, ct) =>
             {
-                // A run is only worth doing once an ultimate combination has results and the
-                // section and its surface exist.
+                // A run is only worth doing once an ultimate combination has results, or with no
+                // combination at all (the capacity readout's run), and the section and its surface exist.
                 var set = CombinationSetInputs.From(state);
+                var cases = set.GetAllLoadCombinationsWithResults(generated.CasesFor(set.Generated));
                 if (section is null || surface is null
-                    || !set.GetAllLoadCombinationsWithResults(generated.CasesFor(set.Generated))
-                        .Any(static lc => lc.LimitState == LimitState.ULS))
+                    || (cases.Any() && !cases.Any(static lc => lc.LimitState == LimitState.ULS)))
                 {
                     return null!;
                 }

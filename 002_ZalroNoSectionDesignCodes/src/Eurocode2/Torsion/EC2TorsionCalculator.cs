@@ -284,10 +284,10 @@ public class EC2TorsionCalculator
             => TorsionSubSectionGeometries.Suffix(symbol, single ? null : i + 1);
 
         (TorsionSubSectionGeometry Section, NamedExpr Resistance, NamedExpr Cracking) SubSectionResistances(TorsionSubSectionGeometry s, int i)
-            => (s, crushing.T_Rdmax(SubSectionSymbol("", i), s.A_k.Expr, s.t_ef.Expr, crushingLeaves),
+            => (s, crushing.T_Rdmax(SubSectionSymbol("T_Rd,max", i), s.A_k.Expr, s.t_ef.Expr, crushingLeaves),
                 regime is CrackedUncrackedRegime.Cracked
-                    ? CalculateT_Rdc_Cracked(SubSectionSymbol("", i), s.A_k, s.t_ef, f_ctd, clauses)
-                    : CalculateT_Rdc_Uncracked(SubSectionSymbol("", i), s.J_t, f_ck_e, f_ctd, σ_cp_expr, clauses));
+                    ? CalculateT_Rdc_Cracked(SubSectionSymbol("T_Rd,c", i), s.A_k, s.t_ef, f_ctd, clauses)
+                    : CalculateT_Rdc_Uncracked(SubSectionSymbol("T_Rd,c", i), s.J_t, f_ck_e, f_ctd, σ_cp_expr, clauses));
 
         List<(TorsionSubSectionGeometry Section, NamedExpr Resistance, NamedExpr Cracking)> perSubSection
             = geom.SubSections.Select(SubSectionResistances).ToList();
