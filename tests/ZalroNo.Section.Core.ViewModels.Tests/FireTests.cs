@@ -61,4 +61,46 @@ public sealed class FireTests
         double thetaCr = 500 + 200 * (0.61 - 80 / mRd * fyd / 500) / 0.5;
         Assert.Equal((55 + 0.1 * (500 - thetaCr) + 10) / 50, Ratio(), 1e-3);
     }
+
+    [Fact]
+    public void TheColumnFireRowReadsTheBarsAxisDistanceAgainstTable52a()
+    {
+        using var pages = new Pages();
+        var state = ApplicationState.CreateDefault();
+        // A 400 × 400 mm column with eight 20 mm bars at 45 mm axis distance from its faces.
+        double[] lines = [45, 200, 355];
+        pages.Store.LoadState(state.WithGeometry(RectangularGeometryState.Create(400, 400)) with
+        {
+            Reinforcement = state.Reinforcement with
+            {
+                Bars = [.. lines.SelectMany(x => lines, (x, y) => (x, y)).Where(p => p != (200, 200)).Select(p => ReinforcementBarState.Create(p.x, p.y, 20))],
+            },
+        }, new SessionOrigin.NewProject());
+        var forces = new ForcesViewModel(pages.Screen, pages.Store, pages.Clock, pages.Get<ICoordinateConventionSource>(),
+            pages.Get<IAppSettingsService>(), pages.Get<IDesignCodeEditService>(), pages.Get<ICombinationProvider>());
+        using var fire = new FireViewModel(pages.Screen, pages.Store, pages.Clock);
+        var results = ResultsTests.ResultsPage(pages);
+        pages.Settle();
+        var loads = forces.CharacteristicLoads;
+        pages.Run(loads.AddBasicLoadCommand, Unit.Default);
+        pages.Run(loads.AddBasicLoadCommand, Unit.Default);
+        (loads.BasicLoads[0].N_kN, loads.BasicLoads[0].Mx_kNm) = (-1000, 20);
+        loads.BasicLoads[1].Kind = LoadActionKind.Imposed;
+        pages.Settle();
+        loads.BasicLoads[1].ImposedCategory = ImposedCategory.CategoryB;
+        (loads.BasicLoads[1].N_kN, loads.BasicLoads[1].Mx_kNm) = (-500, 10);
+        fire.IsFireOn = true;
+        fire.SelectedClass = new FireClass(FireFunction.R, FireDuration.Minutes90);
+        fire.Member.BucklingLengthInFire = 3;
+        fire.Member.Bracing = Bracing.Braced;
+        DesignCheckRowViewModel? Row() => results.AllChecks.SingleOrDefault(r => r.CheckType == DesignCheckType.FireColumn);
+
+        // μ_fi = (1000 + 0.5·500) / (1.35·1000 + 1.5·500) = 1250 / 2100, e = 25 kNm / 1250 kN = 20 mm: Method A
+        // (EN 1992-1-2 Table 5.2a, R 90, b = 400 mm, 8 bars) reads a = 38 mm at μ_fi = 0.5 and 46.5 mm at 0.7
+        // (350/53 to 450/40), so a_tab = 42.0 mm against the bars' 45 mm; b_min/b = 350/400 = 0.875.
+        pages.Until(() => Row()?.Status is DesignCheckStatus.Pass or DesignCheckStatus.Fail);
+        var a_tab = 38 + (1250.0 / 2100 - 0.5) / 0.2 * (46.5 - 38);
+        Assert.Equal(a_tab / 45, Assert.IsType<RowUtilization.Measured>(Row()!.Utilization).Ratio, 1e-3);
+        Assert.All(Assert.IsType<FireAxisDistanceResult>(Row()!.Popup).AsLimitLines(), line => Assert.True(line.IsSatisfied, line.Description));
+    }
 }

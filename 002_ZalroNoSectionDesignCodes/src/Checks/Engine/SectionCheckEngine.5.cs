@@ -326,7 +326,7 @@ public static partial class SectionCheckEngine
                             LimitOperator.GreaterOrEqual, new Const(8, null), "EN 1992-1-2 Table 5.2a"));
                     }
 
-                    results[uls.Id] = ColumnVerdict(tab, width, axis => FireAxisDistanceResult.Of(tab.B_min, axis, "Column width"), tableLines);
+                    results[uls.Id] = ColumnVerdict(tab, width, axis => FireAxisDistance.Check(axis, new FireAxisAdjustment.None(), [.. bars, .. tendons], section.BarNotation), tableLines);
 
                     barAxisDistance_mm = tab.A_tab?.Evaluate();
                     // A table read settles the combination, so Method B is skipped.
