@@ -6,6 +6,9 @@ using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.StrandPatterns;
 using ZalroNo.Section.Core.Validation;
 using ZalroNo.Section.Core.ViewModels.Prestress;
+using ZalroNo.Section.Core.ViewModels.Results;
+using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DomainObjects.LoadCases;
 
 namespace ZalroNo.Section.Core.ViewModels.Tests;
 
@@ -57,5 +60,29 @@ public sealed class PrestressingTests
         next.Run(imported.ImportCommand, Unit.Default);
         var applied = Assert.IsType<DiscreteStrands>(next.Store.CurrentState.Prestressing.Layout);
         Assert.Equal(strands.Strands.Select(p => (p.X, p.Y)).Order(), applied.Strands.Select(p => (p.X, p.Y)).Order());
+    }
+
+    [Fact]
+    public void TheStrandsAddPlacesKeepTheMinimumTendonSpacing()
+    {
+        using var pages = new Pages();
+        var state = ApplicationState.CreateDefault();
+        pages.Store.LoadState(state with
+        {
+            LoadCombinations = state.LoadCombinations with { Items = [LoadCombinationState.Create("ULS", LimitState.ULS) with { Mx_kNm = 60 }] },
+        }, new SessionOrigin.NewProject());
+        var page = Page(pages);
+        pages.Settle();
+        pages.Run(page.AddStrandCommand, Unit.Default);
+        pages.Run(page.AddStrandCommand, Unit.Default);
+        var results = ResultsTests.ResultsPage(pages);
+        DesignCheckRowViewModel? Row() => results.AllChecks.SingleOrDefault(r => r.CheckType == DesignCheckType.DetailingTendonSpacing);
+
+        // 15.7 mm strands want s_min = max(2φ = 31.4, d_g + 5 = 25, 20) = 31.4 mm clear (EC2 8.10.1.2), so the pair
+        // sits 15.7 + 31.4 = 47.1 mm, rounded up to 50 mm, either side of the first strand: 31.4 / 34.3 mm.
+        pages.Until(() => Row()?.Status is DesignCheckStatus.Pass or DesignCheckStatus.Fail);
+        var strands = Assert.IsType<DiscreteStrands>(pages.Store.CurrentState.Prestressing.Layout).Strands;
+        Assert.Equal(50, strands[0].X - strands[1].X, 9);
+        Assert.Equal(31.4 / 34.3, Assert.IsType<RowUtilization.Measured>(Row()!.Utilization).Ratio, 9);
     }
 }
