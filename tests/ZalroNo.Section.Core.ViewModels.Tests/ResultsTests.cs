@@ -36,6 +36,15 @@ public sealed class ResultsTests
         var bending = Assert.Single(page.AllChecks, r => r.CheckType == DesignCheckType.UlsBending);
         Assert.Equal((DesignCheckStatus.Pass, "ULS design force"), (bending.Status, bending.GoverningLoadCaseName));
         Assert.Contains(page.AllChecks, r => r.CheckType == DesignCheckType.UlsShear && r.Status == DesignCheckStatus.Pass);
+
+        // Both rows of bars removed on the Reinforcement page leave the run nothing to check: the verdicts go with them.
+        var bars = ReinforcementTests.Page(pages);
+        pages.Settle();
+        foreach (var row in bars.RowsGrid.Rows.ToList()) pages.Run(bars.RowsGrid.RemoveRowCommand, row);
+        Assert.Empty(pages.Store.CurrentState.Reinforcement.Bars);
+        pages.Until(() => pages.Get<IDesignCheckRunProvider>().Current is { InFlight: false, Answer: null });
+        pages.Settle();
+        Assert.Equal(DesignCheckStatus.NotCalculated, bending.Status);
     }
 
     [Fact]

@@ -978,9 +978,9 @@ public partial class ResultsViewModel : RoutableViewModelBase, IDisposable
             .ObserveOn(RxSchedulers.MainThreadScheduler)
             .Subscribe(computed =>
             {
-                // The busy flag and the error text follow every emission. An emission with neither
-                // an answer nor an error leaves the rows, insights and capacity block as they
-                // were.
+                // The busy flag and the error text follow every emission. An emission in flight
+                // leaves the rows, insights and capacity block as they were; a settled one without
+                // a run (an error, or nothing to run on) resets them.
                 IsInFlight = computed.InFlight;
                 AnalysisErrorMessage = computed.Error ?? "";
 
@@ -994,7 +994,7 @@ public partial class ResultsViewModel : RoutableViewModelBase, IDisposable
                     UpdateCapacityBlock(run.Capacity);
                     _mixSnapshot.EmitOnce(run);
                 }
-                else if (computed.Error is not null)
+                else if (!computed.InFlight)
                 {
                     foreach (var row in AllChecks)
                     {
