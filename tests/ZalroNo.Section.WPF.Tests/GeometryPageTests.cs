@@ -203,13 +203,27 @@ public class GeometryPageTests
     /// <summary>
     /// The Results page's rows once the run has ended and its bending row (or the row <paramref name="computed"/> names) is
     /// computed. The page turns its busy flag off before it lays the run's rows one after another, on the run's thread here:
-    /// the rows are taken when two reads a moment apart agree.
+    /// the rows are taken when two reads a moment apart agree (a read the page's update cut short counts as none).
     /// </summary>
     private static List<(DesignCheckType, DesignCheckStatus, RowUtilization)> Rows(SectionApp app, DesignCheckType computed = DesignCheckType.UlsBending)
     {
         var results = app.Get<Func<IScreen, ResultsViewModel>>()(new PageTests.Screen());
         List<(DesignCheckType, DesignCheckStatus, RowUtilization)>? seen = null;
         Assert.True(SpinWait.SpinUntil(() =>
+        {
+            try
+            {
+                return Read();
+            }
+            catch (InvalidOperationException)
+            {
+                seen = null;
+                return false;
+            }
+        }, TimeSpan.FromMinutes(1)), results.AnalysisErrorMessage);
+        return seen!;
+
+        bool Read()
         {
             if (results.IsInFlight || !results.AllChecks.Any(r => r.CheckType == computed && r.Status != DesignCheckStatus.NotCalculated))
                 return false;
@@ -218,8 +232,7 @@ public class GeometryPageTests
             seen = read;
             Thread.Sleep(100);
             return settled;
-        }, TimeSpan.FromMinutes(1)), results.AnalysisErrorMessage);
-        return seen!;
+        }
     }
 
     /// <summary>The rectangle's corners made an L: one corner moved, two added after it.</summary>
