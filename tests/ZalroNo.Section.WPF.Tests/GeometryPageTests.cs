@@ -100,7 +100,8 @@ public class GeometryPageTests
         forces.DesignForces.AddDesignForceCommand.Execute().Subscribe();
         forces.DesignForces.SelectedLoadCombination!.Mx_kNm = 80;
         bars.RowsGrid.AddRowCommand.Execute().Subscribe();
-        var rows = Rows(app);
+        var results = Results(app);
+        Rows(results);
 
         using var reopened = new SectionApp();
         reopened.Get<StateStore>().LoadState(SavedAndOpened(store, "l.asproj"), new SessionOrigin.OpenedFile("l.asproj"));
@@ -111,7 +112,7 @@ public class GeometryPageTests
         // 105 000 mm² for the L less the 50 × 50 hole.
         Assert.Equal(105000d - 2500d, opened.Area_mm2, 6);
         Assert.Equal(store.CurrentState.Reinforcement.Bars, reopened.Get<StateStore>().CurrentState.Reinforcement.Bars);
-        Assert.Equal(rows, Rows(reopened));
+        Agree(() => Rows(results), r => Rows(r), Results(reopened));
     }
 
     /// <summary>
@@ -138,7 +139,10 @@ public class GeometryPageTests
         forces.DesignForces.SelectedLoadCombination!.Mx_kNm = 30;
         // The rows come in the run's order: these are on the page once its maximum bar spacing row is.
         DesignCheckType[] slabRows = [DesignCheckType.UlsBending, DesignCheckType.DetailingReinforcement, DesignCheckType.DetailingBarSpacing, DesignCheckType.DetailingSlabMaxSpacing];
-        var rows = Rows(app, DesignCheckType.DetailingSlabMaxSpacing).Where(r => slabRows.Contains(r.Item1)).ToList();
+        List<(DesignCheckType, DesignCheckStatus, RowUtilization)> Slab(ResultsViewModel results)
+            => [.. Rows(results, DesignCheckType.DetailingSlabMaxSpacing).Where(r => slabRows.Contains(r.Item1))];
+        var results = Results(app);
+        var rows = Slab(results);
         Assert.All(rows, r => Assert.Equal(DesignCheckStatus.Pass, r.Item2));
         // The top face's Ø16 at 200 mm against s_max,slabs = min(2h, 250) = 250 mm where the moment is greatest.
         Assert.Equal(200d / 250, Assert.IsType<RowUtilization.Measured>(rows.Single(r => r.Item1 == DesignCheckType.DetailingSlabMaxSpacing).Item3).Ratio, 6);
@@ -146,7 +150,7 @@ public class GeometryPageTests
         using var reopened = new SectionApp();
         reopened.Get<StateStore>().LoadState(SavedAndOpened(store, "slab.asproj"), new SessionOrigin.OpenedFile("slab.asproj"));
         Assert.Equal(store.CurrentState.SlabReinforcement.Layers, reopened.Get<StateStore>().CurrentState.SlabReinforcement.Layers);
-        Assert.Equal(rows, Rows(reopened, DesignCheckType.DetailingSlabMaxSpacing).Where(r => slabRows.Contains(r.Item1)));
+        Agree(() => Slab(results), Slab, Results(reopened));
     }
 
     /// <summary>
@@ -200,14 +204,26 @@ public class GeometryPageTests
         return Assert.IsType<ProjectFileRead.Opened>(read).State;
     }
 
+    private static ResultsViewModel Results(SectionApp app) => app.Get<Func<IScreen, ResultsViewModel>>()(new PageTests.Screen());
+
+    /// <summary>
+    /// The reopened project's page shows the rows the first page shows. Either page can show for a moment an answer
+    /// computed before its last input settled (two rows of the L's), so the two are compared once they agree or a minute
+    /// has passed.
+    /// </summary>
+    private static void Agree<T>(Func<List<T>> first, Func<ResultsViewModel, List<T>> rows, ResultsViewModel reopened)
+    {
+        SpinWait.SpinUntil(() => first().SequenceEqual(rows(reopened)), TimeSpan.FromMinutes(1));
+        Assert.Equal(first(), rows(reopened));
+    }
+
     /// <summary>
     /// The Results page's rows once the run has ended and its bending row (or the row <paramref name="computed"/> names) is
     /// computed. The page turns its busy flag off before it lays the run's rows one after another, on the run's thread here:
     /// the rows are taken when two reads a moment apart agree (a read the page's update cut short counts as none).
     /// </summary>
-    private static List<(DesignCheckType, DesignCheckStatus, RowUtilization)> Rows(SectionApp app, DesignCheckType computed = DesignCheckType.UlsBending)
+    private static List<(DesignCheckType, DesignCheckStatus, RowUtilization)> Rows(ResultsViewModel results, DesignCheckType computed = DesignCheckType.UlsBending)
     {
-        var results = app.Get<Func<IScreen, ResultsViewModel>>()(new PageTests.Screen());
         List<(DesignCheckType, DesignCheckStatus, RowUtilization)>? seen = null;
         Assert.True(SpinWait.SpinUntil(() =>
         {

@@ -42,7 +42,12 @@ public class PageTests
         var screen = new Screen();
         var factory = (Delegate)app.Host.Services.GetService(typeof(Func<,>).MakeGenericType(typeof(IScreen), page))!;
 
-        var built = (IRoutableViewModel)factory.DynamicInvoke(screen)!;
+        // The page is built on the thread its main-thread work comes back to, as under the dispatcher: a throttle that
+        // fires while it is built waits for it (run inline on the timer's thread, the two raised on the page at once and
+        // could lock each other). The next app sets the schedulers back.
+        var ui = new System.Reactive.Concurrency.EventLoopScheduler();
+        RxApp.MainThreadScheduler = RxSchedulers.MainThreadScheduler = ui;
+        var built = (IRoutableViewModel)System.Reactive.Linq.Observable.Wait(System.Reactive.Linq.Observable.Start(() => factory.DynamicInvoke(screen)!, ui));
 
         Assert.IsType(page, built);
         Assert.Same(screen, built.HostScreen);
