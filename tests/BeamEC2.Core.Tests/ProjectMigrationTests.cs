@@ -1,4 +1,5 @@
 using BeamEC2.Core.Domain.Geometry.CrossSection;
+using BeamEC2.Core.Material.Concrete;
 using BeamEC2.Core.Serialization;
 using BeamEC2.Core.Serialization.Converters;
 using Newtonsoft.Json;
@@ -31,20 +32,8 @@ public class ProjectMigrationTests
            {"$id":"5","Id":"33333333-3333-3333-3333-333333333333","Version":1,"Name":"ULS","CalculateULS":true,
             "LoadFactorPairs":[{"LoadCaseId":"22222222-2222-2222-2222-222222222222","SuperiorFactor":1.5,"InferiorFactor":0}],"ExcludedLoadFactorPairs":[]}]}
         """;
-        var settings = new JsonSerializerSettings
-        {
-            PreserveReferencesHandling = PreserveReferencesHandling.All,
-            MetadataPropertyHandling = MetadataPropertyHandling.ReadAhead,
-            Converters =
-            {
-                new NullTolerantMigrationConverter(new HashBasedDataMigrator<JToken>(new VersionField())),
-                new UnitsNetIQuantityJsonConverter(),
-                new NationalAnnexConverter(), new ConcreteQualityConverter(), new ReinforcementQualityConverter(),
-                new LoadJsonConverter(), new CrossSectionJsonConverter()
-            }
-        };
 
-        var project = JsonConvert.DeserializeObject<ContinuousBeamProject>(json, settings)!;
+        var project = JsonConvert.DeserializeObject<ContinuousBeamProject>(json, Settings)!;
 
         var section = Assert.IsType<TSection>(project.CrossSection);
         Assert.Equal(200, section.FlangeThickness.Millimeters);
@@ -55,6 +44,40 @@ public class ProjectMigrationTests
         Assert.Same(loadCase, pair.LoadCase);
         Assert.Equal(1.5, pair.SuperiorFactor);
     }
+
+    // A version-3 material kept its exposure settings flat; Migrate_4 gathers them into the nested
+    // parameters, where the life class is read as LifeClass. XC3 with L100 takes a crack safety
+    // factor of 1.2 (1.0 for L20, the enum's first value).
+    [Fact]
+    public void Version_3_material_keeps_its_life_class()
+    {
+        var json = $$$"""
+        {"Version":3,"ConcreteQuality":{"Name":"C30/37"},"NationalAnnex":{"Name":"General"},"ReinforcementQuality":{"Name":"K500C-T"},
+         "Ue_Diameter":{{{{Mm}}}:16},"Le_Diameter":{{{{Mm}}}:16},"Shear_Diameter":{{{{Mm}}}:8},"AggregateSize":{{{{Mm}}}:16},
+         "CementClass":"Normal","T":"18250.00:00:00","T0":"28.00:00:00","Rh":0.8,
+         "CalculateCreepShrinkageAuto":false,"UserdefinedCreep":0,"UserdefinedShrinkage":0,
+         "IsExposureClassEnforced":true,"ExposureClass":"XC3","ConcreteLifeClass":"L100","MaxVctEkv":0.5,
+         "UserdefinedCrackSafetyFactor":1.0,"UserdefinedMaximumCrackWidth":{{{{Mm}}}:0.3},
+         "Ue_UserdefinedCover":{{{{Mm}}}:30},"Le_UserdefinedCover":{{{{Mm}}}:30},"Ue_UserdefinedAnchorageLength":50,"Le_UserdefinedAnchorageLength":50}
+        """;
+
+        var material = JsonConvert.DeserializeObject<ConcreteMaterial>(json, Settings)!;
+
+        Assert.Equal(1.2, material.ExposureClassOutputParameters_LowerEdge.CrackSafetyFactor);
+    }
+
+    private static JsonSerializerSettings Settings => new()
+    {
+        PreserveReferencesHandling = PreserveReferencesHandling.All,
+        MetadataPropertyHandling = MetadataPropertyHandling.ReadAhead,
+        Converters =
+        {
+            new NullTolerantMigrationConverter(new HashBasedDataMigrator<JToken>(new VersionField())),
+            new UnitsNetIQuantityJsonConverter(),
+            new NationalAnnexConverter(), new ConcreteQualityConverter(), new ReinforcementQualityConverter(),
+            new LoadJsonConverter(), new CrossSectionJsonConverter()
+        }
+    };
 
     // The stored "Version" field (0 when absent), as the program's version updater reads it.
     private sealed class VersionField : IVersionUpdater<JToken>

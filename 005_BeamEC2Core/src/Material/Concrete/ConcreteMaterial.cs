@@ -690,7 +690,7 @@ public class ConcreteMaterial
                 ["ExposureClass"] = exposureClass,
                 ["PCKlinker"] = pcKlinker,
                 ["Korrosionskanslig"] = korrosionskanslig,
-                ["ConcreteLifeClass"] = concreteLifeClass,
+                ["LifeClass"] = concreteLifeClass,
                 ["MaxVctEkv"] = maxVctEkv,
                 ["UserdefinedCrackSafetyFactor"] = userdefinedCrackSafetyFactor,
                 ["UserdefinedMaximumCrackWidth"] = userdefinedMaximumCrackWidth,
