@@ -132,6 +132,16 @@ public class ProjectTests(BeamEC2Fixture app)
     }
 
     [Fact]
+    public void Reinforcement_StirrupsAreAddedToANewProject()
+    {
+        // A new project has no stirrups; Add shear reinforcement lays the first group along the beam.
+        NewProject();
+        BeamEC2Fixture.Get<ShearReinforcementViewModel>().AddShearReinforcementGroupCommand.Execute().Subscribe();
+
+        Assert.NotEmpty(app.Model.BeamModel.ShearReinforcementOption!.ReinforcementGroups);
+    }
+
+    [Fact]
     public void Reinforcement_DesiredUtilizationOutsideHalfToOneIsRefused()
     {
         var design = BeamEC2Fixture.Get<DesignReinforcementViewModel>();

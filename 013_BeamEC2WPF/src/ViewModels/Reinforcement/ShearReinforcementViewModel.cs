@@ -122,10 +122,10 @@ public class ShearReinforcementViewModel : ViewModelBase
             nameof(AddShearOptionCommand),
             scheduler: null);
 
-        // Assumes an option is selected; with none selected this dereferences null.
+        // With no option selected (a new project has none) this adds a new option, as passing null does.
         AddShearReinforcementGroupCommand = CreateObservableCommand(
             () => ReinforcementOptionService.AddShearReinforcement(
-                _selectedShearOption!.ShearReinforcementOption),
+                _selectedShearOption?.ShearReinforcementOption),
             nameof(AddShearReinforcementGroupCommand),
             scheduler: null);
 
