@@ -1,5 +1,11 @@
 using System.Reactive;
 using ZalroNo.Desktop.Notifications;
+using ZalroNo.Section.Core.Models.Design;
+using ZalroNo.Section.Core.Services;
+using ZalroNo.Section.Core.Services.Design;
+using ZalroNo.Section.Core.State;
+using ZalroNo.Section.Core.Tests;
+using ZalroNo.Section.Core.ViewModels.Design;
 using ZalroNo.Section.Core.ViewModels.Materials;
 using ZalroNo.Section.Materials.Services;
 using ZalroNo.Telemetry;
@@ -37,5 +43,29 @@ public sealed class MaterialsTests
         // ...and is in the grade library the next session reads.
         var nextSession = new MaterialLibraryService(pages.Get<ITelemetryService>());
         Assert.Contains(nextSession.GetAllLibraries().SelectMany(l => l.Grades), g => g.Grade.Name == "Own C33");
+    }
+
+    [Fact]
+    public void AConcreteOfTheKSeriesTakesTheClimateFiguresOfItsEurocodeCounterpart()
+    {
+        using var pages = new Pages();
+        pages.Store.LoadState(SectionCore.RectangularReinforced(), new SessionOrigin.NewProject());
+        var concrete = new ConcreteViewModel(pages.Screen, pages.Store, pages.Get<MaterialLibraryService>(),
+            pages.Get<ConcreteGradeCatalog>(), pages.Get<ITelemetryService>(), pages.Get<IToastService>());
+        var design = new DesignViewModel(pages.Screen, pages.Store, pages.Get<IDesignProposalProvider>(),
+            pages.Get<IDesignCheckRunProvider>(), pages.Get<IDesignCriteriaDefaults>(), pages.Get<IToastService>(),
+            pages.Get<ITelemetryService>(), pages.Get<IChart3DSettingsService>(), pages.Get<IDesignCheckService>());
+        design.RankBy.Chosen = DesignObjective.MinimumCo2;
+        pages.Settle();
+        string?[] ConcreteCo2(string gradeId)
+        {
+            pages.Run(concrete.GradePicker.SelectGradeCommand, pages.Get<ConcreteGradeCatalog>().Find(gradeId)!);
+            return [.. design.RankBy.Editor.Groups.Single(g => !g.IsReinforcement).Options.Where(o => !o.IsOwn).Select(o => o.Figure)];
+        }
+
+        // The libraries' K 30 is C25/30's counterpart in the published climate figures.
+        var c25 = ConcreteCo2("ec2-c25-30");
+        Assert.DoesNotContain("n/a", c25);
+        Assert.Equal(c25, ConcreteCo2("bkr94-k30"));
     }
 }

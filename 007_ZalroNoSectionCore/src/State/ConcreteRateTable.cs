@@ -122,12 +122,12 @@ public sealed record ConcreteRateTable
     public static ConcreteStrengthClass? BoverketClassOf(string concreteGradeName)
     {
         // A name the parser accepts never reaches the K-class mapping, and only the K-class path
-        // trims surrounding whitespace.
+        // drops spaces: the grade libraries write "K 30", older project files "K30".
         if (ClassOf(concreteGradeName) is { } materialClass)
             return materialClass;
 
         // A Swedish K-class: its Eurocode counterpart.
-        return concreteGradeName.Trim() switch
+        return concreteGradeName.Replace(" ", "") switch
         {
             "K25" => ConcreteStrengthClass.C20_25,
             "K30" => ConcreteStrengthClass.C25_30,
