@@ -62,10 +62,18 @@ public sealed class ResultsTests
         Assert.Contains(values, value => value.Contains("= 112.2 "));
         Assert.Contains(values, value => value.Contains("= -3500.4 "));
         Assert.Contains(values, value => value.Contains("= 524.5 "));
-        // Torsion, t_ef = A/u = 93.75 mm and A_k = 206.25·406.25 mm²: T_Rd,c = 2·f_ctd·A_k·t_ef = 2·1.333·83 789·93.75 N·mm
-        // = 20.9 kNm, and T_Rd,max = 2·0.528·20·A_k·t_ef·2.5/7.25 = 57.2 kNm at cot θ = 2.5, each under its own symbol.
-        Assert.Contains(values, value => value.StartsWith(@"T_{\mathrm{Rd,c}} = 20.9 "));
-        Assert.Contains(values, value => value.StartsWith(@"T_{\mathrm{Rd,max}} = 57.2 "));
+        // Torsion, t_ef = max(A/u, 2·a_l) = max(93.75, 2·50) = 100 mm (the bars' centres 50 mm from the faces) and
+        // A_k = 200·400 mm²: T_Rd,c = 2·f_ctd·A_k·t_ef = 2·1.333·80 000·100 N·mm = 21.3 kNm, and
+        // T_Rd,max = 2·0.528·20·A_k·t_ef·2.5/7.25 = 58.3 kNm at cot θ = 2.5, each under its own symbol.
+        Assert.Contains(values, value => value.StartsWith(@"T_{\mathrm{Rd,c}} = 21.3 "));
+        Assert.Contains(values, value => value.StartsWith(@"T_{\mathrm{Rd,max}} = 58.3 "));
+
+        // Four-leg Ø10 links at 150 mm from the Links page carry V_Rd,s = 4·78.5/150·405·434.8·2.5 N = 922 kN in V_y, so the
+        // web crushes first: V_Rd,max = 300·405·0.528·20/(2.5 + 0.4) N = 442.4 kN.
+        var links = ShearLinkTests.LinksPage(pages);
+        pages.Run(links.EnableStirrupsCommand, Unit.Default);
+        (links.Diameter, links.Spacing, links.LegCount) = (10, 150, 4);
+        pages.Until(() => page.CapacityRows.OfType<ResistanceRowViewModel>().Any(row => row.Value.StartsWith(@"V_{\mathrm{Rd}} = 442.4 ")));
     }
 
     [Fact]

@@ -15,7 +15,7 @@ namespace ZalroNo.Section.Core.ViewModels.Tests;
 
 public sealed class ShearLinkTests
 {
-    private static ShearReinforcementViewModel LinksPage(Pages pages) =>
+    internal static ShearReinforcementViewModel LinksPage(Pages pages) =>
         new(pages.Screen, pages.Store,
             pages.Get<ICoverAdequacyService>(), pages.Get<SteelGradeService>(), pages.Get<ReinforcementGradeCatalog>(),
             pages.Get<IDesignCheckRunProvider>(), pages.Get<ICoordinateConventionSource>(),
@@ -112,10 +112,11 @@ public sealed class ShearLinkTests
         pages.Until(() => runs.Current.Ghost?.Results.Any(r => r.CheckType == DesignCheckType.UlsTorsion) == true);
         pages.Settle();
 
-        // The 300 × 500 mm C30/37 rectangle: t_ef = A/u = 93.75 mm, A_k = 206.25·406.25 = 83,789 mm², ν = 0.528,
-        // cot θ = 2.5; without the axial stress 2ν·f_cd·A_k·t_ef·sinθcosθ = 57.2 kNm. The torsion check reads
-        // σ_cp = 500 kN / 150,000 mm² = 3.33 MPa, α_cw = 1 + 3.33/20 = 1.167: T_Rd,max = 66.7 kNm.
-        Assert.Equal("66.7", page.TRdmax);
+        // The 300 × 500 mm C30/37 rectangle: t_ef = max(A/u, 2·a_l) = max(93.75, 2·50) = 100 mm (its bars' centres
+        // 50 mm from the faces), A_k = 200·400 = 80,000 mm², ν = 0.528, cot θ = 2.5; without the axial stress
+        // 2ν·f_cd·A_k·t_ef·sinθcosθ = 58.3 kNm. The torsion check reads σ_cp = 500 kN / 150,000 mm² = 3.33 MPa,
+        // α_cw = 1 + 3.33/20 = 1.167: T_Rd,max = 68.0 kNm.
+        Assert.Equal("68.0", page.TRdmax);
     }
 
     [Fact]

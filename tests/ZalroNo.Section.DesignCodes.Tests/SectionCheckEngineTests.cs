@@ -92,9 +92,9 @@ public class SectionCheckEngineTests
         var rows = Beam.Run([new Case("ULS", LimitState.ULS, Mx_kNm: 50, Vy_kN: 30, T_kNm: 10)],
             f => f with { MemberType = MemberType.HollowCoreSlab });
 
-        // §6.3.2: t_ef = A/u = 150000/1600 = 93.75 mm, A_k = (b − t_ef)(h − t_ef) = 83 789 mm², ν = 0.6(1 − fck/250) = 0.528,
-        // cot θ = 2.5: T_Rd,max = 2·ν·fcd·A_k·t_ef·sin θ cos θ = 57.2 kNm.
-        double tef = b * h / (2 * (b + h)), ak = (b - tef) * (h - tef), nu = 0.6 * (1 - fck / 250);
+        // §6.3.2: t_ef = max(A/u, 2·a_l) = max(150000/1600, 2·50) = 100 mm, the bars' centres 50 mm from the faces;
+        // A_k = (b − t_ef)(h − t_ef) = 80 000 mm², ν = 0.6(1 − fck/250) = 0.528, cot θ = 2.5: T_Rd,max = 2·ν·fcd·A_k·t_ef·sin θ cos θ = 58.3 kNm.
+        double tef = Max(b * h / (2 * (b + h)), 2 * 50), ak = (b - tef) * (h - tef), nu = 0.6 * (1 - fck / 250);
         double tRdMax = 2 * nu * fcd * ak * tef * (2.5 / (1 + 2.5 * 2.5)) / 1e6;
         Assert.Equal(10 / tRdMax, rows.Row(DesignCheckType.UlsTorsion).Ratio(), 1e-3);
 

@@ -266,9 +266,9 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         Cracked regime,
         Force n_Ed) {
         // Starts from the engine's shear options for this regime, then overrides only the provided
-        // stirrups, taken for the X axis, and the axial force.
+        // stirrups, taken for the options' V_y axis, and the axial force.
         var options = SectionCheckEngine.ShearOptionsFor(basis.Engine, regime) with {
-            ProvidedStirrups = BuildProvidedStirrupsForAxis(basis.State, ShearAxis.Vx),
+            ProvidedStirrups = BuildProvidedStirrupsForAxis(basis.State, ShearAxis.Vy),
             AppliedAxialForce = n_Ed
         };
         return basis.DesignCode.CalculateShearCapacity(section, options);

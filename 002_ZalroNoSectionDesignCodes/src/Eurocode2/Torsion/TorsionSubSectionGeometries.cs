@@ -44,7 +44,7 @@ public static class TorsionSubSectionGeometries
         // With no bar inside the rectangle, t_ef stays at A/u.
         if (EdgeDistance(rectangle, barCentroids) is { } coverTr)
         {
-            var ctr = Var(Suffix("a_l", index), coverTr, LengthUnit.Meter)
+            var ctr = Var(Suffix("a_l", index), coverTr, LengthUnit.Millimeter)
                 with { Label = "edge to longitudinal bar centre" };
 
             // When cover was removed, the bar distance is measured from the reduced face, so that
