@@ -1,10 +1,12 @@
 using System.Reactive;
+using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.ViewModels.LoadCases;
 using ZalroNo.Section.Core.ViewModels.Results;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Fire;
+using ZalroNo.Section.DomainObjects.Geometry;
 using ZalroNo.Section.DomainObjects.LoadCases;
 using static System.Math;
 
@@ -102,5 +104,28 @@ public sealed class FireTests
         var a_tab = 38 + (1250.0 / 2100 - 0.5) / 0.2 * (46.5 - 38);
         Assert.Equal(a_tab / 45, Assert.IsType<RowUtilization.Measured>(Row()!.Utilization).Ratio, 1e-3);
         Assert.All(Assert.IsType<FireAxisDistanceResult>(Row()!.Popup).AsLimitLines(), line => Assert.True(line.IsSatisfied, line.Description));
+    }
+
+    [Fact]
+    public void TheSlabStripThicknessRowReadsTable58AgainstTheSlabInMillimetres()
+    {
+        using var pages = new Pages();
+        // A slab strip, picked as the Geometry page picks it: 200 mm thick.
+        pages.Store.SwitchSectionType(SectionShapes.DisplayName(SectionShape.SlabStrip));
+        var forces = new ForcesViewModel(pages.Screen, pages.Store, pages.Clock, pages.Get<ICoordinateConventionSource>(),
+            pages.Get<IAppSettingsService>(), pages.Get<IDesignCodeEditService>(), pages.Get<ICombinationProvider>());
+        using var fire = new FireViewModel(pages.Screen, pages.Store, pages.Clock);
+        var results = ResultsTests.ResultsPage(pages);
+        pages.Settle();
+        pages.Run(forces.CharacteristicLoads.AddBasicLoadCommand, Unit.Default);
+        forces.CharacteristicLoads.BasicLoads[0].Mx_kNm = 10;
+        fire.IsFireOn = true;
+        fire.SelectedClass = new FireClass(FireFunction.REI, FireDuration.Minutes90);
+        DesignCheckRowViewModel? Row() => results.AllChecks.SingleOrDefault(r => r.CheckType == DesignCheckType.FireSolidSlabThickness);
+
+        // EN 1992-1-2 Table 5.8, REI 90: h_s = 100 mm against the strip's 200 mm.
+        pages.Until(() => Row()?.Status is DesignCheckStatus.Pass or DesignCheckStatus.Fail);
+        Assert.Equal(100.0 / 200, Assert.IsType<RowUtilization.Measured>(Row()!.Utilization).Ratio, 1e-6);
+        Assert.Equal(DesignCheckStatus.Pass, Row()!.Status);
     }
 }

@@ -50,7 +50,7 @@ public static class FireSlabTable
         UnitsNet.Length h) =>
         new(RatioCheck.For(
             H_s(duration),
-            Expr.Var("h", h, UnitsNet.Units.LengthUnit.Meter) with { Label = "slab thickness" }));
+            Expr.Var("h", h, UnitsNet.Units.LengthUnit.Millimeter) with { Label = "slab thickness" }));
 
     /// <summary>Minimum axis distance of tensile reinforcement in simply supported slabs (mm).</summary>
     public static double A_SimplySupported_mm(FireDuration duration)
