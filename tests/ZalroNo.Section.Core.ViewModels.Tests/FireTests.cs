@@ -27,8 +27,7 @@ public sealed class FireTests
                 Bars = [ReinforcementBarState.Create(50, 50, 20), ReinforcementBarState.Create(150, 50, 20), ReinforcementBarState.Create(250, 50, 20)],
             },
         }, new SessionOrigin.NewProject());
-        var forces = new ForcesViewModel(pages.Screen, pages.Store, pages.Clock, pages.Get<ICoordinateConventionSource>(),
-            pages.Get<IAppSettingsService>(), pages.Get<IDesignCodeEditService>(), pages.Get<ICombinationProvider>());
+        var forces = pages.Forces();
         using var fire = new FireViewModel(pages.Screen, pages.Store, pages.Clock);
         var results = ResultsTests.ResultsPage(pages);
         pages.Settle();
@@ -78,8 +77,7 @@ public sealed class FireTests
                 Bars = [.. lines.SelectMany(x => lines, (x, y) => (x, y)).Where(p => p != (200, 200)).Select(p => ReinforcementBarState.Create(p.x, p.y, 20))],
             },
         }, new SessionOrigin.NewProject());
-        var forces = new ForcesViewModel(pages.Screen, pages.Store, pages.Clock, pages.Get<ICoordinateConventionSource>(),
-            pages.Get<IAppSettingsService>(), pages.Get<IDesignCodeEditService>(), pages.Get<ICombinationProvider>());
+        var forces = pages.Forces();
         using var fire = new FireViewModel(pages.Screen, pages.Store, pages.Clock);
         var results = ResultsTests.ResultsPage(pages);
         pages.Settle();
@@ -112,8 +110,7 @@ public sealed class FireTests
         using var pages = new Pages();
         // A slab strip, picked as the Geometry page picks it: 200 mm thick.
         pages.Store.SwitchSectionType(SectionShapes.DisplayName(SectionShape.SlabStrip));
-        var forces = new ForcesViewModel(pages.Screen, pages.Store, pages.Clock, pages.Get<ICoordinateConventionSource>(),
-            pages.Get<IAppSettingsService>(), pages.Get<IDesignCodeEditService>(), pages.Get<ICombinationProvider>());
+        var forces = pages.Forces();
         using var fire = new FireViewModel(pages.Screen, pages.Store, pages.Clock);
         var results = ResultsTests.ResultsPage(pages);
         pages.Settle();

@@ -11,8 +11,7 @@ public sealed class LoadCombinationTests
     public void BasicLoadsGiveTheirEn1990Combinations()
     {
         using var pages = new Pages();
-        var page = new ForcesViewModel(pages.Screen, pages.Store, pages.Clock, pages.Get<ICoordinateConventionSource>(),
-            pages.Get<IAppSettingsService>(), pages.Get<IDesignCodeEditService>(), pages.Get<ICombinationProvider>());
+        var page = pages.Forces();
         pages.Settle();
         var loads = page.CharacteristicLoads;
         pages.Run(loads.AddBasicLoadCommand, Unit.Default);

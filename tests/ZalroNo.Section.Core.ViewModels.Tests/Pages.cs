@@ -5,6 +5,7 @@ using ZalroNo.Desktop.Notifications;
 using ZalroNo.Persistence;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
+using ZalroNo.Section.Core.ViewModels.LoadCases;
 using ZalroNo.Telemetry;
 using ZalroNo.Update;
 
@@ -45,6 +46,10 @@ internal sealed class Pages : IDisposable
     }
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
+
+    /// <summary>The Forces page as 022's page factory builds it, with this clock as its scheduler.</summary>
+    public ForcesViewModel Forces() => new(Screen, Store, Clock, Get<ICoordinateConventionSource>(),
+        Get<IAppSettingsService>(), Get<IDesignCodeEditService>(), Get<ICombinationProvider>());
 
     /// <summary>Runs the queued work and every throttle and delay of the next minute.</summary>
     public void Settle() => Clock.AdvanceBy(TimeSpan.FromMinutes(1).Ticks);

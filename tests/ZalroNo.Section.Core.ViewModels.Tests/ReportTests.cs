@@ -17,8 +17,7 @@ public sealed class ReportTests
         // A new project, as the program seeds one, with a design force added on the Forces page.
         pages.Store.LoadState(RememberedLayoutSeeder.SeedFreshProject(pages.Get<IDesignCodeDefaults>().Current),
             new SessionOrigin.NewProject());
-        var forces = new ForcesViewModel(pages.Screen, pages.Store, pages.Clock, pages.Get<ICoordinateConventionSource>(),
-            pages.Get<IAppSettingsService>(), pages.Get<IDesignCodeEditService>(), pages.Get<ICombinationProvider>());
+        var forces = pages.Forces();
         pages.Run(forces.DesignForces.AddDesignForceCommand, Unit.Default);
         forces.DesignForces.LoadCombinations[0].Mx_kNm = 40;
         var run = pages.Get<IDesignCheckRunProvider>();
