@@ -66,15 +66,20 @@ public class LoadTests(BeamEC2Fixture app)
         WaitFor(() => CacheDatabase.UserAccount.GetOrCreateObject("UserPreferences.DefaultNationalAnnex", () => "").Wait() == "General");
     }
 
-    [Fact]
-    public void LoadsOnTwoSpans_ReachTheCombinedCharts()
+    /// <summary>A new project's 6000 mm span and a 4000 mm one added on the Spans page, with a live load case.</summary>
+    private (SpansViewModel Spans, LoadService Loads, Func<LoadCase> Live) TwoSpansWithLiveLoad()
     {
         var live = NewProjectWithLiveLoad();
         var spans = BeamEC2Fixture.Get<SpansViewModel>();
         spans.MultipleSpansInput = "4000";
         spans.ConfirmAddMultipleSpansCommand.Execute().Subscribe();
-        var loads = BeamEC2Fixture.Get<LoadService>();
-        LoadCase Live() => app.Model.BeamModel.LoadCases.Single(c => c.Id == live.Id);
+        return (spans, BeamEC2Fixture.Get<LoadService>(), () => app.Model.BeamModel.LoadCases.Single(c => c.Id == live.Id));
+    }
+
+    [Fact]
+    public void LoadsOnTwoSpans_ReachTheCombinedCharts()
+    {
+        var (_, loads, Live) = TwoSpansWithLiveLoad();
         var (first, second) = (app.Model.BeamModel.Spans.First(), app.Model.BeamModel.Spans.Last());
         loads.RefreshLoadCase(Live().AddLoad(new UniformLoad(10.KilonewtonsPerMeter(), first.X0, first.X1, LoadCoordinates.LocalAbsolute)));
         loads.RefreshLoadCase(Live().AddLoad(new PointLoad(50.Kilonewtons(), second.X0 + second.Length / 2, LoadCoordinates.GlobalAbsolute)));
@@ -94,12 +99,7 @@ public class LoadTests(BeamEC2Fixture app)
     [Fact]
     public void LoadsOnTheSecondSpan_FollowItWhenTheSpansAreEdited()
     {
-        var live = NewProjectWithLiveLoad();
-        var spans = BeamEC2Fixture.Get<SpansViewModel>();
-        spans.MultipleSpansInput = "4000";
-        spans.ConfirmAddMultipleSpansCommand.Execute().Subscribe();
-        var loads = BeamEC2Fixture.Get<LoadService>();
-        LoadCase Live() => app.Model.BeamModel.LoadCases.Single(c => c.Id == live.Id);
+        var (spans, loads, Live) = TwoSpansWithLiveLoad();
         var second = app.Model.BeamModel.Spans.Last();
         loads.RefreshLoadCase(Live().AddLoad(new UniformLoad(10.KilonewtonsPerMeter(), second.X0, second.X1, LoadCoordinates.LocalAbsolute)));
         loads.RefreshLoadCase(Live().AddLoad(new PointLoad(50.Kilonewtons(), second.X0, LoadCoordinates.LocalAbsolute)));

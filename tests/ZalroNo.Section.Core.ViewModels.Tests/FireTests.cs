@@ -27,18 +27,10 @@ public sealed class FireTests
                 Bars = [ReinforcementBarState.Create(50, 50, 20), ReinforcementBarState.Create(150, 50, 20), ReinforcementBarState.Create(250, 50, 20)],
             },
         }, new SessionOrigin.NewProject());
-        var forces = pages.Forces();
-        using var fire = new FireViewModel(pages.Screen, pages.Store, pages.Clock);
-        var results = ResultsTests.ResultsPage(pages);
-        pages.Settle();
-        var loads = forces.CharacteristicLoads;
-        pages.Run(loads.AddBasicLoadCommand, Unit.Default);
-        pages.Run(loads.AddBasicLoadCommand, Unit.Default);
-        (loads.BasicLoads[0].Mx_kNm, loads.BasicLoads[0].Vy_kN) = (60, 40);
-        loads.BasicLoads[1].Kind = LoadActionKind.Imposed;
-        pages.Settle();
-        loads.BasicLoads[1].ImposedCategory = ImposedCategory.CategoryB;
-        (loads.BasicLoads[1].Mx_kNm, loads.BasicLoads[1].Vy_kN) = (40, 30);
+        var (g, q, fire, results) = FirePages(pages);
+        using var _ = fire;
+        (g.Mx_kNm, g.Vy_kN) = (60, 40);
+        (q.Mx_kNm, q.Vy_kN) = (40, 30);
         fire.IsFireOn = true;
         fire.SelectedClass = new FireClass(FireFunction.R, FireDuration.Minutes60);
         fire.Exposure = BeamFireExposure.ThreeSides;
@@ -77,18 +69,10 @@ public sealed class FireTests
                 Bars = [.. lines.SelectMany(x => lines, (x, y) => (x, y)).Where(p => p != (200, 200)).Select(p => ReinforcementBarState.Create(p.x, p.y, 20))],
             },
         }, new SessionOrigin.NewProject());
-        var forces = pages.Forces();
-        using var fire = new FireViewModel(pages.Screen, pages.Store, pages.Clock);
-        var results = ResultsTests.ResultsPage(pages);
-        pages.Settle();
-        var loads = forces.CharacteristicLoads;
-        pages.Run(loads.AddBasicLoadCommand, Unit.Default);
-        pages.Run(loads.AddBasicLoadCommand, Unit.Default);
-        (loads.BasicLoads[0].N_kN, loads.BasicLoads[0].Mx_kNm) = (-1000, 20);
-        loads.BasicLoads[1].Kind = LoadActionKind.Imposed;
-        pages.Settle();
-        loads.BasicLoads[1].ImposedCategory = ImposedCategory.CategoryB;
-        (loads.BasicLoads[1].N_kN, loads.BasicLoads[1].Mx_kNm) = (-500, 10);
+        var (g, q, fire, results) = FirePages(pages);
+        using var _ = fire;
+        (g.N_kN, g.Mx_kNm) = (-1000, 20);
+        (q.N_kN, q.Mx_kNm) = (-500, 10);
         fire.IsFireOn = true;
         fire.SelectedClass = new FireClass(FireFunction.R, FireDuration.Minutes90);
         fire.Member.BucklingLengthInFire = 3;
@@ -124,5 +108,24 @@ public sealed class FireTests
         pages.Until(() => Row()?.Status is DesignCheckStatus.Pass or DesignCheckStatus.Fail);
         Assert.Equal(100.0 / 200, Assert.IsType<RowUtilization.Measured>(Row()!.Utilization).Ratio, 1e-6);
         Assert.Equal(DesignCheckStatus.Pass, Row()!.Status);
+    }
+
+    /// <summary>
+    /// The Forces, Fire and Results pages over the section in force, with a permanent load and an imposed one
+    /// (category B) added on the Forces page.
+    /// </summary>
+    private static (BasicLoadRowViewModel G, BasicLoadRowViewModel Q, FireViewModel Fire, ResultsViewModel Results) FirePages(Pages pages)
+    {
+        var forces = pages.Forces();
+        var fire = new FireViewModel(pages.Screen, pages.Store, pages.Clock);
+        var results = ResultsTests.ResultsPage(pages);
+        pages.Settle();
+        var loads = forces.CharacteristicLoads;
+        pages.Run(loads.AddBasicLoadCommand, Unit.Default);
+        pages.Run(loads.AddBasicLoadCommand, Unit.Default);
+        loads.BasicLoads[1].Kind = LoadActionKind.Imposed;
+        pages.Settle();
+        loads.BasicLoads[1].ImposedCategory = ImposedCategory.CategoryB;
+        return (loads.BasicLoads[0], loads.BasicLoads[1], fire, results);
     }
 }
