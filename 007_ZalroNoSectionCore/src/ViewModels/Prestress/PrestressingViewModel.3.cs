@@ -379,16 +379,19 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
         // 123.75, 83.75 and 43.75. If minY exceeds maxY there are no rows.
         var minY = radius + environment.SurfaceClearance_mm;
         var maxY = state.Geometry.OverallHeight - radius - environment.SurfaceClearance_mm;
-        var rowPitch = Math.Ceiling((footprint + TendonSpacingEvaluator.SpacingDirection.Vertical.Limit_mm(rule, footprint, d_g)) / 5d) * 5d;
+        var rowPitch = CentreSpacing(TendonSpacingEvaluator.SpacingDirection.Vertical);
 
         // Vertical rows descend from the top.
         var ys = Enumerable.Range(0, int.MaxValue).TakeWhile(i => minY + i * rowPitch <= maxY)
             .Select(i => maxY - i * rowPitch);
-        // The tuple slot named Footprint carries this centre spacing (the footprint plus the minimum
-        // clear spacing, rounded up to the next 5 mm as the row pitch is), not the strand diameter;
-        // the caller passes it to StrandSeedColumns as such.
-        var sliceMinimum = Math.Ceiling((footprint + TendonSpacingEvaluator.SpacingDirection.Horizontal.Limit_mm(rule, footprint, d_g)) / 5d) * 5d;
+        // The tuple slot named Footprint carries this centre spacing, not the strand diameter; the
+        // caller passes it to StrandSeedColumns as such.
+        var sliceMinimum = CentreSpacing(TendonSpacingEvaluator.SpacingDirection.Horizontal);
         return (ys, sliceMinimum, IsClear);
+
+        // The footprint plus the minimum clear spacing in that direction, rounded up to the next 5 mm.
+        double CentreSpacing(TendonSpacingEvaluator.SpacingDirection direction)
+            => Math.Ceiling((footprint + direction.Limit_mm(rule, footprint, d_g)) / 5d) * 5d;
 
         bool IsClear(double x, double y)
         {
