@@ -88,7 +88,7 @@ public static class GoverningTableCopy
         // the verdict empty so its note can stand in its place.
         string verdict = foldedRun
             ? row.FailsItself ? "FAILS" : own is not null ? "" : "ok"
-            : row.Fails ? "FAILS" :
+            : row.Fails && !row.CouldNotBeChecked ? "FAILS" :
             row.DidNotRun ? "not run" :
             row.CouldNotBeChecked ? "not checked" :
             row.IsNotApplicable ? "n/a" :
