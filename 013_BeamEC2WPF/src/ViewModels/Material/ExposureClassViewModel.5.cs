@@ -14,8 +14,6 @@ namespace BeamEC2.WPF.ViewModels.Material;
 
 public partial class ExposureClassViewModel : ViewModelBase
 {
-    private readonly SettingsService _settingsService;
-
     /// <summary>
     /// Subtracts the upper-edge bar diameter from the given length, so a centre-to-centre spacing
     /// of 150 mm with 16 mm bars yields 134 mm of free space. The diameter is read from the model
