@@ -37,15 +37,25 @@ public static class CopyableValue
         if ((bool)e.NewValue)
         {
             button.Click += OnClick;
-            // Unloading removes both handlers. Because IsEnabled keeps its value, setting it to
-            // true again raises no change callback, so a reloaded button stays unsubscribed.
+            // Unloading removes both handlers; loading the button again subscribes them again.
             button.Unloaded += OnUnloaded;
+            button.Loaded += OnLoaded;
         }
         else
         {
             button.Click -= OnClick;
             button.Unloaded -= OnUnloaded;
+            button.Loaded -= OnLoaded;
         }
+    }
+
+    private static void OnLoaded(object sender, RoutedEventArgs e)
+    {
+        if (sender is not ButtonBase button || !GetIsEnabled(button)) return;
+        button.Click -= OnClick;
+        button.Click += OnClick;
+        button.Unloaded -= OnUnloaded;
+        button.Unloaded += OnUnloaded;
     }
 
     private static void OnClick(object sender, RoutedEventArgs e)
