@@ -56,14 +56,22 @@ public partial class SectionVisualizationView : ReactiveUserControl<SectionVisua
         _viewport = new SectionViewportController(this);
 
         // Track theme changes for background texture updates
-        _themeSubscription = Locator.Current.GetService<IChartThemeService>()!.ThemeChanged
+        IDisposable WatchTheme() => Locator.Current.GetService<IChartThemeService>()!.ThemeChanged
             .Subscribe(_ => UpdateGridTexture());
+        _themeSubscription = WatchTheme();
 
-        // Clean up subscription on unload
+        // Clean up subscription on unload; loading the view again subscribes again and redraws
+        // the texture for a theme changed meanwhile
         Unloaded += (s, e) =>
         {
             _themeSubscription?.Dispose();
             _themeSubscription = null;
+        };
+        Loaded += (s, e) =>
+        {
+            if (_themeSubscription is not null) return;
+            _themeSubscription = WatchTheme();
+            UpdateGridTexture();
         };
 
         // Initial texture creation
