@@ -82,12 +82,10 @@ namespace BeamEC2.Utilities
             
             // NumberFormat groups thousands with a space, and that space becomes a LaTeX thin
             // space: "12 345.6" becomes "12\,345.6".
-            var ret = new StringBuilder()
+            return new StringBuilder()
                         .Append(valueString.Replace(" ", @"\,"))
                         .AppendIf(includeUnit, $@" \, \mathrm{{{unitString}}}")
                         .AppendIf(includeUnit, $@" \, \text{{{Comment}}}").ToString();
-
-            return ret;
         }
         
         public string ToMathJax(bool includeUnit = true)
@@ -106,12 +104,10 @@ namespace BeamEC2.Utilities
 
             // Same layout as ToLaTeX, but the group space becomes " \ " and the unit is used
             // unconverted. The comment is only added when it is not blank.
-            var ret = new StringBuilder()
+            return new StringBuilder()
                 .Append(valueString.Replace(" ", @" \ "))
                 .AppendIf(includeUnit ,$@"\,\mathrm{{{Unit}}}")
                 .AppendIf(!string.IsNullOrWhiteSpace(Comment) ,$@"\,\text{{{Comment}}}").ToString();
-            
-            return ret;
         }
 
         /// <summary>
@@ -133,12 +129,10 @@ namespace BeamEC2.Utilities
             
             // Plain text keeps the group space, and unit and comment are separated by single
             // spaces.
-            var ret = new StringBuilder()
+            return new StringBuilder()
                         .Append(valueString)
                         .AppendIf(includeUnit, $" {Unit}")
                         .AppendIf(!string.IsNullOrWhiteSpace(Comment), $" {Comment}").ToString();
-
-            return ret;
         }
 
         /// <summary>

@@ -50,8 +50,7 @@ public class DeserializationService
         try
         {
             string text = File.ReadAllText(fileName);
-            var dto = JsonConvert.DeserializeObject<ContinuousBeamProject>(text, DeserializationSettings);
-            return dto;
+            return JsonConvert.DeserializeObject<ContinuousBeamProject>(text, DeserializationSettings);
         }
         catch (Exception ex)
         {

@@ -59,7 +59,7 @@ public class ProjectAdapter
             _modelService.BeamModel.CalculationSettings,
             _spanService.BaselineEdge);
 
-        var proj = new ContinuousBeamProject(
+        return new ContinuousBeamProject(
             _modelService.BeamModel.ConcreteMaterial,
             _modelService.BeamModel.InputCrossSection,
             _modelService.BeamModel.Spans,
@@ -73,8 +73,6 @@ public class ProjectAdapter
             _reinforcementService.ShearOptions.Items.ToList(),
             settings,
             _reportService.Settings);
-
-        return proj;
     }
 
     /// <summary>

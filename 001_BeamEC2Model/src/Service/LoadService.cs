@@ -356,12 +356,10 @@ public class LoadService : ReactiveObject
         // Throws if newLoadCombinations holds two combinations with the same Id.
         var newLoadCombDict = newLoadCombinations.ToDictionary(x => x.Id, x => x);
 
-        var updatedEnvelopeCombinations = _modelService.BeamModel.EnvelopeCombinations
+        return _modelService.BeamModel.EnvelopeCombinations
             .Select(ec => ec.UpdateWith(
                 loadCombinations: ec.LoadCombinations.Where(id => newLoadCombDict.ContainsKey(id)).Select(id => newLoadCombDict[id].Id).ToList()
             )).ToList();
-
-        return updatedEnvelopeCombinations;
     }   
 
     #endregion LoadCombination

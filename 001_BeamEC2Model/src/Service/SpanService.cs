@@ -465,11 +465,9 @@ namespace BeamEC2.Model.Service
 					// A load past the new end is always made inactive. A load that was past the
 					// old end but fits the new beam is made active again. Any other load keeps its
 					// current state.
-					var newLoad = load.UpdateWith(
+					return load.UpdateWith(
 						xGlobal: xGlobal,
 						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
-
-					return newLoad;
 				});
 
 				var newPointMoments = lc.PointMoments.Select(load =>
@@ -496,11 +494,9 @@ namespace BeamEC2.Model.Service
 
 					var isOutsideOldBeamLength = xGlobal > newBeamLength;
 
-					var newLoad = load.UpdateWith(
+					return load.UpdateWith(
 						xGlobal: xGlobal,
 						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
-
-					return newLoad;
 				});
 
 				var newUniformLoads = lc.UniformLoads.Select(load =>
@@ -551,12 +547,10 @@ namespace BeamEC2.Model.Service
 
 					var isOutsideOldBeamLength = xGlobal1 > newBeamLength;
 
-					var newLoad = load.UpdateWith(
+					return load.UpdateWith(
 						x0Global: xGlobal0,
 						x1Global: xGlobal1,
 						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
-
-					return newLoad;
 				});
 
 				var newTrapezoidalLoads = lc.TrapezoidalLoads.Select(load =>
@@ -600,11 +594,10 @@ namespace BeamEC2.Model.Service
 
 					var isOutsideOldBeamLength = xGlobal1 > newBeamLength;
 
-					var newLoad = load.UpdateWith(
+					return load.UpdateWith(
 						x0Global: xGlobal0,
 						x1Global: xGlobal1,
 						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
-					return newLoad;
 				});
 
 				// All load types are put back into one list per load case. The load case Guid

@@ -57,8 +57,7 @@ namespace BeamEC2.Utilities.Extensions
         {
             var mandatory = new string('0', mandatoryDecimals);
             var optional = new string('#', optionalDecimals);
-            var res = "#,##0." + mandatory + optional;
-            return res;
+            return "#,##0." + mandatory + optional;
         }
         public static string RoundToDisplayString(this double d, int mandatoryDecimals = 0, int optionalDecimals = 1)
         {

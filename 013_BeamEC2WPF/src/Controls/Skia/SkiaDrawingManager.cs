@@ -119,11 +119,10 @@ public class SkiaDrawingManager
     {
         path.Offset(x0, 0);
 
-        var y = _totalBounds
+        return _totalBounds
             .Where(shape => shape.IntersectsWithX(path.TightBounds))
             .DefaultIfEmpty()
             .Max(intersectingShape => intersectingShape.Bottom);
-        return y;
     }
 
     private static SKRect Translate(SKPath path, SKRect? customBounds, float translateX = 0f, float translateY = 0f)
@@ -135,9 +134,7 @@ public class SkiaDrawingManager
             return path.TightBounds;
 
         // Custom bounds are moved with the same matrix so they stay matched to the path.
-        var translatedBounds = matrix.MapRect(customBounds.Value);
-
-        return translatedBounds;
+        return matrix.MapRect(customBounds.Value);
     }
 
     internal void AddDrawingObject(SKRect bounds)

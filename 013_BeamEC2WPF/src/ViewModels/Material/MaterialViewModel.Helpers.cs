@@ -65,8 +65,7 @@ public partial class MaterialViewModel : ValidatableViewModelBase
                 ModelService.WhenAnyValue(x => x.BeamModel.ShearReinforcementOption),
                 (material, longReinf, shearReinf) =>
                 {
-                    var diameters = GetUniqueDiameters(material, longReinf, shearReinf);
-                    return diameters;
+                    return GetUniqueDiameters(material, longReinf, shearReinf);
                 })
             .Subscribe(diameters =>
             {

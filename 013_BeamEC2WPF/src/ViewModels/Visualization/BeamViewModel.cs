@@ -68,9 +68,7 @@ namespace BeamEC2.WPF.ViewModels.Visualization
                         return empty;
                     }
 
-                    var results = tpl.calculation.BeamCalculation.GetReactionResults(loadCase);
-
-                    return results;
+                    return tpl.calculation.BeamCalculation.GetReactionResults(loadCase);
                 })
                 .ToPropertyEx(this, x => x.ReactionResults);
 

@@ -116,9 +116,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
                 // negative strain, so it is compressed rather than tensioned.
                 var ε_s = (d.Millimeters - x) / x * 0.0035;
                 var fsd = UnitMath.Min(E_s * ε_s, fyd);
-                var fsd_As = (fsd * layer.Area).Kilonewtons;
-
-                return fsd_As;
+                return (fsd * layer.Area).Kilonewtons;
             }) - x * alpha * fcd.KilonewtonsPerSquareMillimeter * b.Millimeters,
             1e-6 * d.Result.Millimeters, d.Result.Millimeters, 0.01);
 

@@ -115,9 +115,7 @@ public class TSection : RectangularSection
         var numeric = $@"2 \cdot \frac{{ {Area.ToUnitValue().ToLaTeX(false)} }}{{ {u.ToUnitValue().ToLaTeX(false)} }}";
         // The LaTeX strings are kept with the value so the calculation can be displayed step by
         // step.
-        var calculation = Calculation<Length>.Success(2 * Area / u, target, formula, numeric, l => l.ToUnitValue());
-
-        return calculation;
+        return Calculation<Length>.Success(2 * Area / u, target, formula, numeric, l => l.ToUnitValue());
     }
 
     /// <summary>
