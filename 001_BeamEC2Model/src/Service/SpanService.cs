@@ -437,7 +437,7 @@ namespace BeamEC2.Model.Service
 					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X_Global), newSpans);
 
 					// The flag is true when the load was past the end of the old beam.
-					var isOutsideNewBeamLength = load.X_Global > oldBeamLength;
+					var isOutsideOldBeamLength = load.X_Global > oldBeamLength;
 
 					// Example for GlobalRelative with an old beam of 10000 mm and a new beam of 12000
 					// mm: a load at 2500 mm moves to 3000 mm. The LocalAbsolute mode keeps the offset
@@ -460,14 +460,14 @@ namespace BeamEC2.Model.Service
 					};
 					
 					// The flag is true when the moved position lies past the end of the new beam.
-					var isOutsideOldBeamLength = xGlobal > newBeamLength;
+					var isOutsideNewBeamLength = xGlobal > newBeamLength;
 
 					// A load past the new end is always made inactive. A load that was past the
 					// old end but fits the new beam is made active again. Any other load keeps its
 					// current state.
 					return load.UpdateWith(
 						xGlobal: xGlobal,
-						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
+						isInactivated: isOutsideNewBeamLength || !isOutsideOldBeamLength && load.IsInactivated);
 				});
 
 				var newPointMoments = lc.PointMoments.Select(load =>
@@ -475,7 +475,7 @@ namespace BeamEC2.Model.Service
 					var oldSpan = GetSpan(XKey.Right(load.X_Global), oldSpans) ?? oldSpans.FirstOrDefault();
 					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X_Global), newSpans);
 
-					var isOutsideNewBeamLength = load.X_Global > oldBeamLength;
+					var isOutsideOldBeamLength = load.X_Global > oldBeamLength;
 
 					var xGlobal = load.LoadCoordinates switch
 					{
@@ -492,11 +492,11 @@ namespace BeamEC2.Model.Service
 						_ => throw new ArgumentOutOfRangeException(nameof(load))
 					};
 
-					var isOutsideOldBeamLength = xGlobal > newBeamLength;
+					var isOutsideNewBeamLength = xGlobal > newBeamLength;
 
 					return load.UpdateWith(
 						xGlobal: xGlobal,
-						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
+						isInactivated: isOutsideNewBeamLength || !isOutsideOldBeamLength && load.IsInactivated);
 				});
 
 				var newUniformLoads = lc.UniformLoads.Select(load =>
@@ -512,7 +512,7 @@ namespace BeamEC2.Model.Service
 
 					// Whether a distributed load is in or out of the beam depends on its end point
 					// X1.
-					var isOutsideNewBeamLength = load.X1_Global > oldBeamLength;
+					var isOutsideOldBeamLength = load.X1_Global > oldBeamLength;
 
 					var xGlobal0 = load.LoadCoordinates switch
 					{
@@ -545,12 +545,12 @@ namespace BeamEC2.Model.Service
 					};
 
 
-					var isOutsideOldBeamLength = xGlobal1 > newBeamLength;
+					var isOutsideNewBeamLength = xGlobal1 > newBeamLength;
 
 					return load.UpdateWith(
 						x0Global: xGlobal0,
 						x1Global: xGlobal1,
-						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
+						isInactivated: isOutsideNewBeamLength || !isOutsideOldBeamLength && load.IsInactivated);
 				});
 
 				var newTrapezoidalLoads = lc.TrapezoidalLoads.Select(load =>
@@ -560,7 +560,7 @@ namespace BeamEC2.Model.Service
 
 					oldSpan ??= newSpan;
 
-					var isOutsideNewBeamLength = load.X1_Global > oldBeamLength;
+					var isOutsideOldBeamLength = load.X1_Global > oldBeamLength;
 
 					var xGlobal0 = load.LoadCoordinates switch
 					{
@@ -592,12 +592,12 @@ namespace BeamEC2.Model.Service
 						_ => throw new ArgumentOutOfRangeException(nameof(load))
 					};
 
-					var isOutsideOldBeamLength = xGlobal1 > newBeamLength;
+					var isOutsideNewBeamLength = xGlobal1 > newBeamLength;
 
 					return load.UpdateWith(
 						x0Global: xGlobal0,
 						x1Global: xGlobal1,
-						isInactivated: isOutsideOldBeamLength || !isOutsideNewBeamLength && load.IsInactivated);
+						isInactivated: isOutsideNewBeamLength || !isOutsideOldBeamLength && load.IsInactivated);
 				});
 
 				// All load types are put back into one list per load case. The load case Guid
