@@ -19,7 +19,7 @@ namespace BeamEC2.WPF.ViewModels.Material;
 /// </summary>
 public partial class ExposureClassViewModel : ViewModelBase
 {
-    private sealed partial class fs
+    private sealed partial class ManualEntryHandlers
     {
         /// <summary>
         /// Applies a manually entered minimum concrete cover to the lower edge.
@@ -28,12 +28,12 @@ public partial class ExposureClassViewModel : ViewModelBase
         internal void OnMinimumConcreteCoverLowerEdgeChanged(double value)
         {
             // Update the minimum concrete cover
-            latestManualMinimumConcreteCover_LowerEdge = Length.From(value, bnc._settingsService.LengthUnit);
+            latestManualMinimumConcreteCover_LowerEdge = Length.From(value, viewModel._settingsService.LengthUnit);
             // The `with` expression copies the lower edge's current user-defined parameters and
             // replaces only the minimum cover, so the crack safety factor and maximum crack width
             // already set on that edge are kept.
-            bnc.ModelService.RefreshModel(concreteMaterial:
-                bnc.ModelService.BeamModel.ConcreteMaterial.UpdateWith(exposureClassUserdefParams_LowerEdge: bnc.ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_LowerEdge with { MinimumCover = latestManualMinimumConcreteCover_LowerEdge }));
+            viewModel.ModelService.RefreshModel(concreteMaterial:
+                viewModel.ModelService.BeamModel.ConcreteMaterial.UpdateWith(exposureClassUserdefParams_LowerEdge: viewModel.ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_LowerEdge with { MinimumCover = latestManualMinimumConcreteCover_LowerEdge }));
         }
 
         /// <summary>
@@ -45,11 +45,11 @@ public partial class ExposureClassViewModel : ViewModelBase
             // The value is read in whatever length unit the settings hold at the time of the
             // change, so the same number means a different cover after the unit is switched; the
             // Length keeps its unit, so later conversions stay correct.
-            latestManualMinimumConcreteCoverSide = Length.From(value, bnc._settingsService.LengthUnit);
+            latestManualMinimumConcreteCoverSide = Length.From(value, viewModel._settingsService.LengthUnit);
             // Unlike the edge values, the side cover is passed to UpdateWith directly rather than
             // through an edge's user-defined parameters.
-            bnc.ModelService.RefreshModel(
-                concreteMaterial: bnc.ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+            viewModel.ModelService.RefreshModel(
+                concreteMaterial: viewModel.ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                     minimumConcreteCoverSide: latestManualMinimumConcreteCoverSide));
         }
 
@@ -62,8 +62,8 @@ public partial class ExposureClassViewModel : ViewModelBase
             // The factor is a plain number with no unit, so it is stored as given.
             latestManualCrackSafety_UpperEdge = value;
             // Only the upper edge parameters are replaced; the lower edge is left untouched.
-            bnc.ModelService.RefreshModel(concreteMaterial:
-                bnc.ModelService.BeamModel.ConcreteMaterial.UpdateWith(exposureClassUserdefParams_UpperEdge: bnc.ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_UpperEdge with { CrackSafetyFactor = latestManualCrackSafety_UpperEdge }));
+            viewModel.ModelService.RefreshModel(concreteMaterial:
+                viewModel.ModelService.BeamModel.ConcreteMaterial.UpdateWith(exposureClassUserdefParams_UpperEdge: viewModel.ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_UpperEdge with { CrackSafetyFactor = latestManualCrackSafety_UpperEdge }));
         }
 
         /// <summary>
@@ -73,8 +73,8 @@ public partial class ExposureClassViewModel : ViewModelBase
         internal void OnCrackSafetyLowerEdgeChanged(double value)
         {
             latestManualCrackSafety_LowerEdge = value;
-            bnc.ModelService.RefreshModel(concreteMaterial:
-                bnc.ModelService.BeamModel.ConcreteMaterial.UpdateWith(exposureClassUserdefParams_LowerEdge: bnc.ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_LowerEdge with { CrackSafetyFactor = latestManualCrackSafety_LowerEdge }));
+            viewModel.ModelService.RefreshModel(concreteMaterial:
+                viewModel.ModelService.BeamModel.ConcreteMaterial.UpdateWith(exposureClassUserdefParams_LowerEdge: viewModel.ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_LowerEdge with { CrackSafetyFactor = latestManualCrackSafety_LowerEdge }));
         }
 
         /// <summary>
@@ -85,14 +85,14 @@ public partial class ExposureClassViewModel : ViewModelBase
         {
             // The same entered value is converted twice so each edge keeps its own stored width;
             // both are built from the current length unit, so they always hold equal values.
-            latestManualMaximumCrackWidth_UpperEdge = Length.From(value, bnc._settingsService.LengthUnit);
-            latestManualMaximumCrackWidth_LowerEdge = Length.From(value, bnc._settingsService.LengthUnit);
+            latestManualMaximumCrackWidth_UpperEdge = Length.From(value, viewModel._settingsService.LengthUnit);
+            latestManualMaximumCrackWidth_LowerEdge = Length.From(value, viewModel._settingsService.LengthUnit);
             // Both edges are updated in one RefreshModel call, so the model is refreshed once
             // instead of once per edge.
-            bnc.ModelService.RefreshModel(concreteMaterial:
-                bnc.ModelService.BeamModel.ConcreteMaterial.UpdateWith(
-                    exposureClassUserdefParams_UpperEdge: bnc.ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_UpperEdge with { MaximumCrackWidth = latestManualMaximumCrackWidth_UpperEdge },
-                    exposureClassUserdefParams_LowerEdge: bnc.ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_LowerEdge with { MaximumCrackWidth = latestManualMaximumCrackWidth_LowerEdge }));
+            viewModel.ModelService.RefreshModel(concreteMaterial:
+                viewModel.ModelService.BeamModel.ConcreteMaterial.UpdateWith(
+                    exposureClassUserdefParams_UpperEdge: viewModel.ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_UpperEdge with { MaximumCrackWidth = latestManualMaximumCrackWidth_UpperEdge },
+                    exposureClassUserdefParams_LowerEdge: viewModel.ModelService.BeamModel.ConcreteMaterial.ExposureClassUserdefParams_LowerEdge with { MaximumCrackWidth = latestManualMaximumCrackWidth_LowerEdge }));
         }
     }
 }

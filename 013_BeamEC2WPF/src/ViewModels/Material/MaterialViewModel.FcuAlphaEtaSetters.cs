@@ -25,7 +25,7 @@ namespace BeamEC2.WPF.ViewModels.Material
         /// Each setter builds a new material with one changed field and hands it to RefreshModel
         /// rather than changing the model in place.
         /// </summary>
-        private void boq(
+        private void SetFcu(
             double value)
         {
             // The incoming value is read as gigapascals whatever unit the user has chosen, and the
@@ -36,21 +36,21 @@ namespace BeamEC2.WPF.ViewModels.Material
                     .UpdateWith(fcu: UnitsNet.Pressure.From(value, UnitsNet.Units.PressureUnit.Gigapascal))));
         }
 
-        private void bor(
+        private void SetApplicationFactorAlpha(
           double value)
         {
             ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 applicationFactorAlpha: value));
         }
 
-        private void bos(
+        private void SetEta(
             double value)
         {
             ModelService.RefreshModel(concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
                 eta: value));
         }
 
-        private double bot(
+        private double ToPressureUnit(
             Pressure x)
         {
             // Display value in the user's settings pressure unit, e.g. 0.03 GPa shows as 30 when
