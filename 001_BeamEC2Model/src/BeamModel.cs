@@ -118,8 +118,8 @@ public class BeamModel
         if (shearReinforcementOption is not null)
         {
             // Adjust shear reinforcement groups to ensure they definitely fit within the beam
-            var in1 = shearReinforcementOption.ClampTo(Length);
-            shearReinforcementOption = shearReinforcementOption.UpdateWith(reinforcementGroups: new Optional<IEnumerable<ShearReinforcementGroup>>(in1), steelWeight: GetSteelWeight(in1));
+            var clampedGroups = shearReinforcementOption.ClampTo(Length);
+            shearReinforcementOption = shearReinforcementOption.UpdateWith(reinforcementGroups: new Optional<IEnumerable<ShearReinforcementGroup>>(clampedGroups), steelWeight: GetSteelWeight(clampedGroups));
         }
 
         ShearReinforcementOption = shearReinforcementOption;

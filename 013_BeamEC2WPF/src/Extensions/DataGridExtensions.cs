@@ -84,9 +84,9 @@ public static class DataGridExtensions
         DependencyPropertyChangedEventArgs e
     )
     {
-        if (sender is DataGrid dvt)
+        if (sender is DataGrid dataGrid)
         {
-            dvt.Unloaded += DataGrid_Unloaded;
+            dataGrid.Unloaded += DataGrid_Unloaded;
         }
     }
 

@@ -103,12 +103,12 @@ public class LoadCaseManagerViewModel
             () =>
             {
                 string name;
-                var tmp = 1;
+                var number = 1;
                 // Picks the lowest free number: with "LoadCase 1" and "LoadCase 2" present, the
                 // name is "LoadCase 3".
                 do
                 {
-                    name = $"LoadCase {tmp++}";
+                    name = $"LoadCase {number++}";
                 } while (LoadCaseViewModels.Any(lcVM => lcVM.Name == name));
 
                 var (type, lcName) = _loadCaseTypes.Any() ?

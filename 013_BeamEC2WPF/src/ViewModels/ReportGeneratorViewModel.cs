@@ -750,10 +750,10 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
             markdownBuilder.AppendLine("| Variable | Value |");
             markdownBuilder.AppendLine("|---------:|---------:|");
 
-            var tmp = beamModel.ConcreteMaterial.ExposureClassInputParameters;
+            var exposureInput = beamModel.ConcreteMaterial.ExposureClassInputParameters;
             // With separate edges, both upper and lower values are listed. Otherwise only the
             // lower-edge values are shown as the common ones.
-            if (tmp.UseDifferentUpperAndLower)
+            if (exposureInput.UseDifferentUpperAndLower)
             {
                 markdownBuilder.AppendLine($"| Exposure Class (Upper) | {beamModel.ConcreteMaterial.ExposureClass_UpperEdge} |");
                 markdownBuilder.AppendLine($"| Exposure Class (Lower) | {beamModel.ConcreteMaterial.ExposureClass_LowerEdge} |");
