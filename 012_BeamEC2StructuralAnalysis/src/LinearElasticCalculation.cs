@@ -409,7 +409,7 @@ namespace BeamEC2.StructuralAnalysis
 
         private IEnumerable<ElementWithResults> SolveLocalJointForceVectorForEachElement(IEnumerable<ElementWithLoads> elementsWithLoads, Vector<double> globalJointDisplacementVector)
         {
-            if (globalJointDisplacementVector.Any(elem => !((double)elem).IsNumeric()))
+            if (globalJointDisplacementVector.Any(elem => !elem.IsNumeric()))
             {
                 throw new ArgumentException("Error in Global Joint Displacement Vector.");
             }

@@ -100,7 +100,7 @@ public class CrossSectionSkiaDrawing : SkiaDrawingBase
 		// The height scale uses maxHeight rather than this section's height, so sections drawn
 		// side by side with the same maxHeight share one scale.
 		var yScale = availableSize.Height / maxHeight;
-		var scale = (float)Math.Min(xScale, yScale);
+		var scale = Math.Min(xScale, yScale);
 		// A zero-width drawing or zero maxHeight gives an infinite, NaN or zero scale; fall back
 		// to 1 so the later passes still produce bounds.
 		if (scale <= 0 || !float.IsFinite(scale))

@@ -153,7 +153,7 @@ public abstract class SkiaDrawingBase
         // Divides by the trial to get the object size at scale 1.
         var scaleX = newAvailableSize.Width / (drawingObjectBounds.Width / trial);
         var scaleY = newAvailableSize.Height / (drawingObjectBounds.Height / trial);
-        var scale = (float)Math.Min(scaleX, scaleY);
+        var scale = Math.Min(scaleX, scaleY);
 
         // Empty bounds make the division 0/0 or x/0; any non-numeric or non-positive result falls
         // back to 1.
@@ -363,8 +363,8 @@ public abstract class SkiaDrawingBase
     /// </summary>
     protected static SKPath GetPointLoadPath(double loadHeight)
     {
-        var dx = Math.Min(loadHeight, 5);
-        var dy = Math.Min(loadHeight, 10);
+        var dx = Math.Min(loadHeight, ArrowDx);
+        var dy = Math.Min(loadHeight, ArrowDy);
 
         return SKPath.ParseSvgPathData(
              FormattableString.Invariant($"M0,0 v{loadHeight} m-{dx},-{dy} l{dx},{dy} l{dx},{-dy}")
