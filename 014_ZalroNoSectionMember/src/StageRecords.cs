@@ -39,7 +39,7 @@ public sealed record Support
 
 /// <summary>
 /// The two supports a stage's beam rests on — two, because a tributary width of a continuous strip is a supported beam
-/// spanning from support to support (Aims 1.2).
+/// spanning from support to support.
 /// </summary>
 public sealed record StageSupports
 {
@@ -55,7 +55,7 @@ public sealed record StageSupports
 
     /// <summary>
     /// The face of the left support along the member — beyond it the beam is unsupported, and the whole distributed load
-    /// reaches the face measured over the span rather than over the edge (Aims 2.3.3, step 1).
+    /// reaches the face measured over the span rather than over the edge.
     /// </summary>
     public double LeftInnerFace_m => Left.X_m + Left.BearingLength_m / 2d;
 
@@ -80,7 +80,7 @@ public sealed record StageSupports
 
 /// <summary>
 /// One stage as the caller sees it: where its beam rests, and when it starts
-/// (<see cref="StageExecutor.Run"/>, Aims DesignCodeApi.md "Temporary supports and the stages they separate").
+/// (<see cref="StageExecutor.Run"/>).
 /// </summary>
 public abstract record StageRecord
 {
@@ -106,7 +106,7 @@ public abstract record StageRecord
     public bool HeldAgainstRotation { get; init; }
 
     /// <summary>
-    /// A stage that puts a prestressed member's tendons in at a transfer (Aims 2.8.3): the tendons settle at the basis's own age.
+    /// A stage that puts a prestressed member's tendons in at a transfer: the tendons settle at the basis's own age.
     /// </summary>
     public sealed record AtTransfer : StageRecord
     {
@@ -120,7 +120,7 @@ public abstract record StageRecord
         /// <summary>
         /// What the creep counts under the transferred tendon stress, from the transfer or from full maturity — the note's
         /// conservative own-weight evaluation at 5.3.4.2 is the full-maturity one, and the build sequence's first stage is
-        /// where it is decided, so only a stage that carries the transfer can say otherwise (Aims 5.3.4.2).
+        /// where it is decided, so only a stage that carries the transfer can say otherwise.
         /// </summary>
         public CreepFromTransferAge CreepCountedFrom { get; init; } = CreepFromTransferAge.MaturedAge;
 

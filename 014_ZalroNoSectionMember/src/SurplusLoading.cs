@@ -10,11 +10,10 @@ namespace ZalroNo.Section.Member;
 /// the recovery integrators add on top of the external loads.
 /// </summary>
 /// <param name="Combination">Where the loading counts, which decides the load factors its surplus takes on — the rare one
-/// for compression, the frequent one for tension (Aims 1.5.3).</param>
-/// <param name="Kind">The single-length or the cantilever surplus — every kind except the surplus-free one (Aims 5.2
-/// step 1).</param>
+/// for compression, the frequent one for tension.</param>
+/// <param name="Kind">The single-length or the cantilever surplus — every kind except the surplus-free one.</param>
 /// <param name="Surplus_kNm">One value per stage node, the stage's surplus combination taken there — at the nodes the
-/// loads act at, where the moment that comes out of the lengthwise walk is exact (Aims 5.2 step 1); unbuilt when the
+/// loads act at, where the moment that comes out of the lengthwise walk is exact; unbuilt when the
 /// stage's supports are at its ends, where the surplus does not exist.</param>
 internal sealed record SurplusLoading(
     MemberCombination Combination,

@@ -43,7 +43,7 @@ public static class InsightHeadline
     /// string like every read site, so single-source unit conversion holds.</summary>
     public static string Formula(Expressions.Expr root) => $"{root.ToSymbol()} = {root.Result}";
 
-    /// <summary>The overview formula for <b>governing checks</b> (cu/bu #6 — the
+    /// <summary>The overview formula for <b>governing checks</b> (the
     /// governing-check embodiment of the turning-point-overview formula rule, superseding the prior
     /// <c>"&lt;Name&gt; governs ([ULS 1])"</c> action shape):
     /// <c>root.Symbol = root.Symbolic = root.Result</c> — symbol = definition = set result, verb-less,

@@ -31,20 +31,19 @@ public abstract record BeamLoad
 
     /// <summary>
     /// The load everywhere multiplied by the given factor — what applying a load factor to it means where the factor is
-    /// declared on the load itself (Aims 2.3.4).
+    /// declared on the load itself.
     /// </summary>
     public abstract BeamLoad Scaled(double factor);
 
     /// <summary>
     /// Whatever part of the load lies left of a running point along the member — the whole load where the point is right
-    /// of it — downward positive, and whether a point load acting at the point itself counts left of it (Aims 4.2.2;
-    /// step 2 of 2.3.3).
+    /// of it — downward positive, and whether a point load acting at the point itself counts left of it.
     /// </summary>
     internal abstract double ForceLeftOf_kN(double x_m, bool includeAtCut);
 
     /// <summary>
     /// The moment about a running point along the member of whatever part of the load lies left of it, downward load
-    /// positive (Aims 4.2.2; step 2 of 2.3.3).
+    /// positive.
     /// </summary>
     internal abstract double MomentLeftOfAbout_kNm(double x_m);
 
@@ -130,7 +129,7 @@ public abstract record BeamLoad
         }
 
         /// <summary>
-        /// The uniform load over a span, its own downward value everywhere (Aims 2.3.4).
+        /// The uniform load over a span, its own downward value everywhere.
         /// </summary>
         public static Linear Uniform(double start_m, double end_m, double downward_kNPerM) =>
             new Linear(start_m, end_m, downward_kNPerM, downward_kNPerM);
