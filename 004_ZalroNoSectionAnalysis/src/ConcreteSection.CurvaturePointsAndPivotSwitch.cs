@@ -718,7 +718,6 @@ public partial class ConcreteSection
         // Only the band list is sorted. standing and below keep the meridian's order, so the
         // figure descends in N only where the meridian did.
         inTheSwitch.Sort((one, other) => other.Forces.N.Newtons.CompareTo(one.Forces.N.Newtons));
-        List<SolvedEnvelopePoint> figure = [.. standing, .. inTheSwitch, .. below];
-        return figure;
+        return [.. standing, .. inTheSwitch, .. below];
     }
 }
