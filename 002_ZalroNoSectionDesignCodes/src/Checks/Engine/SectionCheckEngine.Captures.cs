@@ -30,7 +30,7 @@ public static partial class SectionCheckEngine
     }
 
     /// <summary>An end-restrained pour: its cement class coefficient, age and total steel area.</summary>
-    private struct uf
+    private struct RestrainedPour
     {
         public double sCement;
         public double t_days;

@@ -188,7 +188,7 @@ public static partial class SectionCheckEngine
 
         // These statics are reassigned on every call, so no value from an earlier section survives
         // into this ranking.
-        _minimumCase = new uh { section = section, basis = basis };
+        _minimumCase = new PrestressedMinimumScope { section = section, basis = basis };
         _nationalAnnex = basis.DesignCode.NationalAnnex;
         // Nullable .Value throws when the grade has no fctm.
         _fctEff = Pressure.FromMegapascals(basis.ConcreteGrade.Fctm_MPa!.Value);

@@ -135,20 +135,20 @@ public static partial class SectionCheckEngine
         double F_Rd_kN = F_Rd.Evaluate();
 
         // The ranking's state lives on the scope: the quick ratio ranks, the governing case is built in full.
-        var anchorage = new ub
+        var anchorage = new EndAnchorageScope
         {
             tensionAreaPerLayer = tensionAreaPerLayer, caps = caps, strandStrength = strandStrength,
             a_l_mm = a_l_mm, z_mm = z_mm, f_Rd_kN = F_Rd_kN, a_l = a_l, z = z, F_Rd = F_Rd,
         };
         (IDesignCase Case, double Demand)? governing = CheckRunner<SectionCheckInput, IDesignCase>.Rank(ctx, cracked,
-            anchorage.hto, GoverningPick.FirstEvaluated, ct);
+            anchorage.Ratio, GoverningPick.FirstEvaluated, ct);
         // cracked is non-empty at this point, so Rank is expected to return a case. A null result
         // is treated as a broken invariant and throws, rather than being reported as nothing to
         // check.
         if (governing is not { } best)
             throw new InvalidOperationException($"{ctx.Type} governing case unresolved despite an evaluated case being expected; invariant violated.");
 
-        EndAnchorageResult result = anchorage.htp(best.Case);
+        EndAnchorageResult result = anchorage.Derivation(best.Case);
         return ctx.Row(result.UtilizationRatio, best.Case.Name, best.Case.Id, result);
     }
 
@@ -329,25 +329,25 @@ public static partial class SectionCheckEngine
         // The padstone test runs before any ranking and stops at the first case that needs one.
         // That case is returned as unbounded with no result object, even if another case would
         // govern the bearing length.
-        var bearing = new uc
+        var bearing = new BearingLengthScope
         {
             span = span, b1_mm = b1_mm, fRd_MPa = fRd_MPa, fcd_MPa = fcd_MPa, reactions = reactions, support = support,
             a3_mm = a3_mm, da_mm = da_mm, provided_mm = provided_mm, b_1 = b_1, f_Rd = f_Rd, f_cd = f_cd, a_3 = a_3,
             Δa_2 = Δa_2, Δa_3 = Δa_3, provided = provided,
         };
-        IDesignCase? padstoneCase = cases.FirstOrDefault(bearing.htv);
+        IDesignCase? padstoneCase = cases.FirstOrDefault(bearing.LacksAllowance);
         if (padstoneCase is not null)
             return ctx.Row(new RowUtilization.Unbounded(new UnboundedCause.InItsDeficitShape()), padstoneCase.Name, padstoneCase.Id,
                 null, null, null, null, false, "Brickwork at this bearing stress needs a concrete padstone (EC2 Table 10.3).");
 
         (IDesignCase Case, double Demand)? governing = CheckRunner<SectionCheckInput, IDesignCase>.Rank(ctx, cases,
-            bearing.htt, GoverningPick.FirstEvaluated, ct);
+            bearing.Ratio, GoverningPick.FirstEvaluated, ct);
         // No case evaluates here when no case has a reaction at this support, so the row reports
         // noReaction rather than failing.
         if (governing is not { } best)
             return ctx.NothingToCheck(noReaction);
 
-        BearingLengthResult result = bearing.htu(best.Case);
+        BearingLengthResult result = bearing.Derivation(best.Case);
         return ctx.Row(result.UtilizationRatio, best.Case.Name, best.Case.Id, result, detailNote);
     }
 

@@ -191,7 +191,7 @@ public static partial class SectionCheckEngine
 		ProjectFacts facts = basis.Project;
 		Eurocode2DesignCode designCode = basis.DesignCode;
 		var ctx = CheckContext<SectionCheckInput, IDesignCase>.For(basis, rich, DesignCheckType.UlsLongitudinalChordAdequacy);
-		// The ranking's state lives on the scope, whose hth evaluates one case.
+		// The ranking's state lives on the scope, whose Evaluate evaluates one case.
 		var scope = new MemberShearScope
 		{
 			alongTheMember = alongTheMember,
@@ -287,7 +287,7 @@ public static partial class SectionCheckEngine
 		scope.offPeak = offPeak;
 		scope.onPlane = onPlane;
 		scope.torsionAlone = torsionAlone;
-		var governing = CheckRunner<SectionCheckInput, IDesignCase>.Rank<IPopupDesignResult>(ctx, corners, scope.hth, GoverningPick.FirstEvaluated, ct);
+		var governing = CheckRunner<SectionCheckInput, IDesignCase>.Rank<IPopupDesignResult>(ctx, corners, scope.Evaluate, GoverningPick.FirstEvaluated, ct);
 
 		if (scope.beyondCapacity is { } beyondCapacity)
 			return ctx.Row(new RowUtilization.Unbounded(new UnboundedCause.Stated("The design moment is beyond the bending resistance here, so the section has no lever arm and no chord force. Bending fails at this section.", null)), beyondCapacity.Name, beyondCapacity.Id, new Eurocode2.ShearStrength.ChordBeyondBendingCapacityResult(), tensionRemark, null, null, false, "The design moment is beyond the bending resistance here, so the section has no lever arm and no chord force. Bending fails at this section.");

@@ -23,7 +23,7 @@ public static partial class SectionCheckEngine
 {
     private sealed partial class MemberShearScope
     {
-        internal IPopupDesignResult hth(IDesignCase lc)
+        internal IPopupDesignResult Evaluate(IDesignCase lc)
         {
             global::ZalroNo.Section.DesignCodes.Loads.UlsDesignActions ulsDesignActions = UlsDemand(lc);
             // Torsion capacity is asked for only in cases listed in torqueCaseIds. Every other
@@ -188,7 +188,7 @@ public static partial class SectionCheckEngine
     /// This class holds the end-anchorage inputs twice: as plain numbers for quick ratios and as
     /// step expressions for the report.
     /// </summary>
-    private sealed class ub
+    private sealed class EndAnchorageScope
     {
         public ImmutableArray<Area> tensionAreaPerLayer;
 
@@ -208,17 +208,17 @@ public static partial class SectionCheckEngine
 
         public StepExpr F_Rd;
 
-        public ub()
+        public EndAnchorageScope()
         {
         }
 
-        internal bool htm(int i)
+        internal bool CarriesTension(int i)
         {
             // Only layers with a tension area above zero take part.
             return tensionAreaPerLayer[i] > Area.Zero;
         }
 
-        internal Expr htn(int i)
+        internal Expr LayerForce(int i)
         {
             // The layer subscript is added only when there is more than one layer. The stress is
             // the lower of the layer cap and the strand strength.
@@ -228,16 +228,16 @@ public static partial class SectionCheckEngine
             }) * Expr.Min(caps[i], strandStrength);
         }
 
-        internal double? hto(IDesignCase lc)
+        internal double? Ratio(IDesignCase lc)
         {
             // This is the quick ratio of |V_Ed|·a_l/z + N_Ed to F_Rd, in kN, and it must stay in
-            // step with htp. Only the shear is taken as absolute, so a negative N lowers the
+            // step with Derivation. Only the shear is taken as absolute, so a negative N lowers the
             // force. For example, V = 100 kN, a_l = 200 mm, z = 400 mm and N = 20 kN give 70 kN,
             // and against F_Rd = 140 kN the ratio is 0.5.
             return RatioCheck.RatioOf(System.Math.Abs(lc.Forces.Vy_kN) * a_l_mm / z_mm + lc.Forces.N_kN, f_Rd_kN);
         }
 
-        internal EndAnchorageResult htp(IDesignCase lc)
+        internal EndAnchorageResult Derivation(IDesignCase lc)
         {
             string symbol = "F_E";
             Expr shearPart = Expr.Abs((Expr)(Expr.Var("V_{\\mathrm{Ed}}", lc.Forces.Vy_kN, "kN") with
@@ -255,7 +255,7 @@ public static partial class SectionCheckEngine
         }
     }
 
-    private sealed class uc
+    private sealed class BearingLengthScope
     {
         public Var span;
 
@@ -289,11 +289,11 @@ public static partial class SectionCheckEngine
 
         public Expr provided;
 
-        public uc()
+        public BearingLengthScope()
         {
         }
 
-        internal Expr htq()
+        internal Expr SpanTolerance()
         {
             // This is span/1200 kept within 10–30 mm. A span of 6000 mm gives 5 and is raised to
             // 10 mm, while 24000 mm gives 20 mm.
@@ -306,7 +306,7 @@ public static partial class SectionCheckEngine
             }));
         }
 
-        internal Expr htr()
+        internal Expr SpanTolerancePlus5mm()
         {
             // This is span/1200 + 5 kept within 15–40 mm. A span of 24000 mm gives 25 mm, and 6000
             // mm gives 10 and is raised to 15 mm.
@@ -319,7 +319,7 @@ public static partial class SectionCheckEngine
             }));
         }
 
-        internal BearingBand hts(Force reaction)
+        internal BearingBand BandFor(Force reaction)
         {
             double reaction_N = reaction.Newtons;
             // The units are N/(mm·MPa) = mm. For example, 300000 N / (200 mm × 15 MPa) gives 100
@@ -341,7 +341,7 @@ public static partial class SectionCheckEngine
             return all[all.Length - 1];
         }
 
-        internal double? htt(IDesignCase lc)
+        internal double? Ratio(IDesignCase lc)
         {
             // A case without a recorded reaction has no bearing ratio.
             if (!reactions.TryGetValue(lc.Id, out var reaction))
@@ -349,9 +349,9 @@ public static partial class SectionCheckEngine
                 return null;
             }
 
-            BearingBand bearingBand = hts(reaction);
+            BearingBand bearingBand = BandFor(reaction);
             double allowance;
-            // This returns null when the band gives no allowance for the support material; htv
+            // This returns null when the band gives no allowance for the support material; LacksAllowance
             // reports exactly that case.
             if (bearingBand.LineSupportAllowance(support.Material) is double a2_mm)
             {
@@ -365,12 +365,12 @@ public static partial class SectionCheckEngine
             return RatioCheck.RatioOf(System.Math.Max(reaction.Kilonewtons / (b1_mm * fRd_MPa) * NibStrip_mm, bearingBand.Minimum_mm) + allowance + a3_mm + da_mm, provided_mm);
         }
 
-        internal BearingLengthResult htu(IDesignCase lc)
+        internal BearingLengthResult Derivation(IDesignCase lc)
         {
             // The indexer and .Value throw when the reaction or the allowance is missing. Call
-            // this only for cases where htt gives a ratio.
+            // this only for cases where Ratio gives a ratio.
             Force force = reactions[lc.Id];
-            BearingBand bearingBand = hts(force);
+            BearingBand bearingBand = BandFor(force);
             double a2_mm = bearingBand.LineSupportAllowance(support.Material).Value;
             Var fEd = Expr.Var("F_{\\mathrm{Ed}}", force, UnitsNet.Units.ForceUnit.Kilonewton) with
             {
@@ -407,35 +407,35 @@ public static partial class SectionCheckEngine
             }, provided, relativeStress);
         }
 
-        internal bool htv(IDesignCase lc)
+        internal bool LacksAllowance(IDesignCase lc)
         {
             if (reactions.TryGetValue(lc.Id, out var reaction))
             {
                 // This is true only when a reaction exists and its band has no allowance for the
                 // material. A case without a reaction gives false.
-                return !hts(reaction).LineSupportAllowance(support.Material).HasValue;
+                return !BandFor(reaction).LineSupportAllowance(support.Material).HasValue;
             }
 
             return false;
         }
     }
 
-    private sealed class ud
+    private sealed class LedgeSideScope
     {
         public LedgeSide side;
 
-        public ud()
+        public LedgeSideScope()
         {
         }
 
-        internal bool htw(LoadedTie tie)
+        internal bool OnThisSide(LoadedTie tie)
         {
             // This is true for ties whose ledge is on this side.
             return tie.Ledge.Side == side;
         }
     }
 
-    private sealed class ue
+    private sealed class MinReinforcementScope
     {
         public MemberType actionScope;
 
@@ -473,7 +473,7 @@ public static partial class SectionCheckEngine
 
         public DesignCheckResult row;
 
-        public ue()
+        public MinReinforcementScope()
         {
         }
 
@@ -481,7 +481,7 @@ public static partial class SectionCheckEngine
         /// This returns null when no minimum is owed or the case cannot be completed. Skipped cases
         /// are named in the two lists.
         /// </summary>
-        internal SlsMinReinforcementCrackControlResult? htx(IDesignCase lc)
+        internal SlsMinReinforcementCrackControlResult? Evaluate(IDesignCase lc)
         {
             global::ZalroNo.Section.DesignCodes.Loads.DesignActions designActions = ZalroNo.Section.DesignCodes.Loads.DesignActions.For(lc.Forces, actionScope);
             Force n = designActions.N;
@@ -540,24 +540,24 @@ public static partial class SectionCheckEngine
             return global::ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsMinReinforcementCrackControlCalculator.BuildBendingParts(nationalAnnex, partsInTension, Ac_mm2, fctEff_MPa, fyk_MPa, n.Newtons, sigmaSAllowedInputs, tensionArea_mm2, units);
         }
 
-        internal SlsMinReinforcementCrackControlResult hty(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inv, ref SectionCheckEngine.uf restraint)
+        internal SlsMinReinforcementCrackControlResult EarlyAge(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inv, ref SectionCheckEngine.RestrainedPour restraint)
         {
             return ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsMinReinforcementCrackControlCalculator.BuildRestraintEarlyAge(nationalAnnex, Ac_mm2, k, fctEff_MPa, restraint.sCement, restraint.t_days, fyk_MPa, inv, restraint.asTotal_mm2, units);
         }
 
-        internal SlsMinReinforcementCrackControlResult htz(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inv, ref SectionCheckEngine.uf restraint)
+        internal SlsMinReinforcementCrackControlResult LongTerm(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inv, ref SectionCheckEngine.RestrainedPour restraint)
         {
             return ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsMinReinforcementCrackControlCalculator.BuildRestraintLongTerm(nationalAnnex, Ac_mm2, k, fctEff_MPa, fyk_MPa, inv, restraint.asTotal_mm2, units);
         }
 
-        internal DesignCheckResult hua()
+        internal DesignCheckResult UnreachableRow()
         {
             // Row returns only Pass or Fail, so reaching this line means that rule was broken.
             throw new UnreachableException($"A §7.3.2 row resolved to {row.Status}: Row only ever returns Pass or Fail.");
         }
     }
 
-    private sealed partial class uh
+    private sealed partial class PrestressedMinimumScope
     {
         public PrestressedSection section;
 
@@ -609,11 +609,11 @@ public static partial class SectionCheckEngine
 
         public DesignCheckResult row;
 
-        public uh()
+        public PrestressedMinimumScope()
         {
         }
 
-        internal SlsMinReinforcementCrackControlResult? huc(IDesignCase lc, DesignActions actions)
+        internal SlsMinReinforcementCrackControlResult? Evaluate(IDesignCase lc, DesignActions actions)
         {
             // Only a stress strictly below sigmaCtP owes nothing; an equal stress owes the
             // minimum.
@@ -631,14 +631,14 @@ public static partial class SectionCheckEngine
                 global::ZalroNo.Section.Analysis.PrestressedCrackingState prestressedCrackingState = section.CrackingStateUnder(actions.N, actions.Mx, actions.My, fctEff, rInf);
                 if (prestressedCrackingState != null)
                 {
-                    return huh(lc, prestressedCrackingState, actions.N, actions.My, new SlsMinReinforcementCrackControlCalculator.CrackingReading.AtFirstCracking());
+                    return AtReading(lc, prestressedCrackingState, actions.N, actions.My, new SlsMinReinforcementCrackControlCalculator.CrackingReading.AtFirstCracking());
                 }
             }
 
             // With both moments set to zero, this tests whether N and prestress alone reach
             // fctEff. If they do, the reading says the prestress cracks the face.
             SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase reading = ((!(section.PeakUncrackedConcreteStress(actions.N, UnitsNet.Torque.Zero, UnitsNet.Torque.Zero, rInf) >= fctEff)) ? ((SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase)new SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase.NoFirstCrackingState()) : ((SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase)new SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase.ThePrestressCracksTheFace()));
-            return huh(lc, section.StateUnderTheCase(actions.N, actions.Mx, actions.My, rInf), actions.N, actions.My, reading);
+            return AtReading(lc, section.StateUnderTheCase(actions.N, actions.Mx, actions.My, rInf), actions.N, actions.My, reading);
         }
     }
 }

@@ -19,9 +19,9 @@ public static partial class SectionCheckEngine
 {
     // The §7.3.2 prestressed ranking's state: one per thread, replaced on every call of
     // CalculatePrestressedMinReinforcementCrackControl.
-    [ThreadStatic] private static uh? _minimumCase;
+    [ThreadStatic] private static PrestressedMinimumScope? _minimumCase;
 
-    private static uh MinimumCase => _minimumCase ??= new uh();
+    private static PrestressedMinimumScope MinimumCase => _minimumCase ??= new PrestressedMinimumScope();
 
     private static IEurocode2NationalAnnex _nationalAnnex { get => MinimumCase.nationalAnnex; set => MinimumCase.nationalAnnex = value; }
     private static Pressure _fctEff { get => MinimumCase.fctEff; set => MinimumCase.fctEff = value; }
@@ -49,16 +49,16 @@ public static partial class SectionCheckEngine
 
     // One quasi-permanent case under the ranking's state: null when it owes no minimum.
     private static SlsMinReinforcementCrackControlResult? EvaluateCase(IDesignCase lc)
-        => MinimumCase.huc(lc, DesignActions.For(lc.Forces, MinimumCase.basis.Project.MemberType));
+        => MinimumCase.Evaluate(lc, DesignActions.For(lc.Forces, MinimumCase.basis.Project.MemberType));
 
     // A failing case outranks a passing one; among either, the larger A_s,min governs.
     private static (bool Fails, double AsMin_mm2) OrderCrackControlFlag(SlsMinReinforcementCrackControlResult result)
         => (!result.IsPassing, result.As_min.Value.SquareMillimeters);
 
-    private sealed partial class uh
+    private sealed partial class PrestressedMinimumScope
     {
         // The minimum owed at the cracking state read: the tensile zone of that state, its bonded tendons and bars.
-        internal SlsMinReinforcementCrackControlResult? huh(IDesignCase lc, PrestressedCrackingState state, Force N, Torque My,
+        internal SlsMinReinforcementCrackControlResult? AtReading(IDesignCase lc, PrestressedCrackingState state, Force N, Torque My,
             SlsMinReinforcementCrackControlCalculator.CrackingReading reading)
         {
             var frame = TensileZoneFrame.Resolve(section, state.N, state.M_x, state.M_y, CrackSpacing(basis, RhoPEffRule.Floored));

@@ -298,7 +298,7 @@ public static partial class SectionCheckEngine
             double ut = utY >= utX ? utY : utX;
             // Results are memoized per action, so repeated calls during case selection cost
             // nothing.
-            return evaluations[a] = (ut, hxh(partY, partX));
+            return evaluations[a] = (ut, UncarriedShear(partY, partX));
 
             (Force Vd, bool Unit, bool HasStirrups)? ProbeCarries(ShearAxis axis, Force demand) =>
                 ShearDemands.Carries(demand) ? AxisCapacity(a, axis) : null;

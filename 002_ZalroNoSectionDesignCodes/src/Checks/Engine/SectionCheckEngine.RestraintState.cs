@@ -27,7 +27,7 @@ public static partial class SectionCheckEngine
     /// The clause and direction where the concrete alone carries no shear and no stirrup is counted; null where
     /// every carried direction stands on its concrete or its stirrups.
     /// </summary>
-    private static (string clause, string stream)? hxh((Force Vd, bool Unit, bool HasStirrups)? partY,
+    private static (string clause, string stream)? UncarriedShear((Force Vd, bool Unit, bool HasStirrups)? partY,
         (Force Vd, bool Unit, bool HasStirrups)? partX)
         => partY is { Unit: true, HasStirrups: false } ? ("EC2 6.2.1(4)", "Vy")
             : partX is { Unit: true, HasStirrups: false } ? ("EC2 6.2.1(4)", "Vx")

@@ -193,8 +193,8 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine
             // §7.3.3: the stress comes from the load causing the first crack, so a case
             // the section is never in tension under cannot drive crack control — a
             // reversing design load must not take the result from its opposite face.
-            // The ranking's state lives on the scope, whose htx evaluates one case.
-            var scope = new ue
+            // The ranking's state lives on the scope, whose Evaluate evaluates one case.
+            var scope = new MinReinforcementScope
             {
                 actionScope = actionScope, section = section, crackSpacing = crackSpacing,
                 shallowTensionCaseNames = shallowTensionCaseNames, effectiveWMax = effectiveWMax,
@@ -202,7 +202,7 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine
                 alphaE = alphaE, Es_MPa = Es_MPa, Ac_mm2 = Ac_mm2, nationalAnnex = nationalAnnex, k = k,
                 fyk_MPa = fyk_MPa, units = units, division = division, h_mm = h_mm,
             };
-            var strongest = CheckRunner<SectionCheckInput, IDesignCase>.Rank(context, cases, scope.htx, GoverningPick.StrictlyAboveZero);
+            var strongest = CheckRunner<SectionCheckInput, IDesignCase>.Rank(context, cases, scope.Evaluate, GoverningPick.StrictlyAboveZero);
 
             // With no ranked case, the default leaves the case and work null and the ratio zero.
             var worked = strongest is (var theCase, var theRatio, var theWork) ? (theCase, theRatio, theWork) : default;
@@ -215,9 +215,9 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine
                 var sCement = EC2Formulas.s_time_development(project.CementClass);
                 var asTotal_mm2 = CrackControlSteelArea_mm2(project);
                 var t_days = restrained.EarlyAgeCrackingAge_days;
-                var pour = new uf { sCement = sCement, t_days = t_days, asTotal_mm2 = asTotal_mm2 };
-                SlsMinReinforcementCrackControlResult HtMech(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inputs) => scope.hty(inputs, ref pour);
-                SlsMinReinforcementCrackControlResult HtzMech(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inputs) => scope.htz(inputs, ref pour);
+                var pour = new RestrainedPour { sCement = sCement, t_days = t_days, asTotal_mm2 = asTotal_mm2 };
+                SlsMinReinforcementCrackControlResult EarlyAgeMechanism(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inputs) => scope.EarlyAge(inputs, ref pour);
+                SlsMinReinforcementCrackControlResult LongTermMechanism(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inputs) => scope.LongTerm(inputs, ref pour);
                 var endsForce = restrained.IncludesEndMechanism;
                 var edgeForce = restrained is RestraintReading.EdgeMechanism;
                 var endInputs = (SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs?)null;
@@ -231,12 +231,12 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine
                 // Otherwise the two arms both take endInputs, which stays null unless an end
                 // mechanism has a crack width limit and a tension layout.
                 foreach (var (pseudoId, pseudoName, pseudoResult) in edgeForce && endsForce
-                    ? new[] { (RestraintPseudoCases.MechanismEarlyAgeId(true), RestraintPseudoCases.MechanismEarlyAgeName(true, t_days), HtMech(null)),
-                              (RestraintPseudoCases.MechanismLongTermId(true), RestraintPseudoCases.MechanismLongTermName(true), HtzMech(null)),
-                              (RestraintPseudoCases.MechanismEarlyAgeId(false), RestraintPseudoCases.MechanismEarlyAgeName(false, t_days), HtMech(endInputs)),
-                              (RestraintPseudoCases.MechanismLongTermId(false), RestraintPseudoCases.MechanismLongTermName(false), HtzMech(endInputs)) }
-                    : new[] { (RestraintPseudoCases.EarlyAgeId, RestraintPseudoCases.EarlyAgeName(t_days), HtMech(endInputs)),
-                              (RestraintPseudoCases.LongTermId, "Imposed deformation (long term)", HtzMech(endInputs)) })
+                    ? new[] { (RestraintPseudoCases.MechanismEarlyAgeId(true), RestraintPseudoCases.MechanismEarlyAgeName(true, t_days), EarlyAgeMechanism(null)),
+                              (RestraintPseudoCases.MechanismLongTermId(true), RestraintPseudoCases.MechanismLongTermName(true), LongTermMechanism(null)),
+                              (RestraintPseudoCases.MechanismEarlyAgeId(false), RestraintPseudoCases.MechanismEarlyAgeName(false, t_days), EarlyAgeMechanism(endInputs)),
+                              (RestraintPseudoCases.MechanismLongTermId(false), RestraintPseudoCases.MechanismLongTermName(false), LongTermMechanism(endInputs)) }
+                    : new[] { (RestraintPseudoCases.EarlyAgeId, RestraintPseudoCases.EarlyAgeName(t_days), EarlyAgeMechanism(endInputs)),
+                              (RestraintPseudoCases.LongTermId, "Imposed deformation (long term)", LongTermMechanism(endInputs)) })
                 {
                     rich.AddPseudoCase(DesignCheckType.SlsMinReinforcementCrackControl, pseudoId, pseudoName, pseudoResult);
                     // The first arm governs when no load case ranked, even at a ratio of zero or
