@@ -6,12 +6,12 @@ using ZalroNo.Section.DomainObjects.LoadCases;
 namespace ZalroNo.Section.DesignCodes.Checks;
 
 /// <summary>
-///     One live design check's outcome for the verification results grid (ADR-0049 vertical slice).
+///     One live design check's outcome for the verification results grid.
 /// </summary>
 /// <remarks>
 ///     <para>
 ///         <b><see cref="CodePrescribedLimitState" /> disagrees with what the check evaluated
-///         (ADR-0067) - that is by design, not a defect.</b> The row's prescribed limit
+///         - that is by design, not a defect.</b> The row's prescribed limit
 ///         state, by the combination mode in force, <em>is</em> its label: in Code
 ///         Prescribed mode the check evaluates exactly what its code prescribes and says
 ///         nothing about it - a missing label would hide which standard governed the
@@ -45,10 +45,10 @@ public sealed record DesignCheckResult : IGoverningCandidate
     private readonly LimitState? _codePrescribedLimitState;
     private readonly string? _unconservativeWarning;
     private readonly bool _codePrescribedHasCombinations;
-    // Same menu, two jobs (ADR-0075), each written by its own converter and read by no
+    // Same menu, two jobs, each written by its own converter and read by no
     // column - `EvaluatedLimitState` presents what ran, `SuggestedFallback` carries a
     // correction out of a run that already happened (the SLS reinforcement rows' in-grid
-    // re-run, ADR-0074). One field for both would make the assembler's bridge depend on
+    // re-run). One field for both would make the assembler's bridge depend on
     // which rows happened to opt in; two fields keep it keyed to rows that ran.
     private readonly LimitState? _suggestedFallback;
     private readonly string? _fallbackTransitionNote;
@@ -171,7 +171,7 @@ public sealed record DesignCheckResult : IGoverningCandidate
                 $"{(Popup is null ? " with no popup" : "")}: only a Warning carries a measured ratio " +
                 $"whose verdict a flag withholds, and it carries the derivation it came from (ADR-0111).");
         // A verdict that names a combination honesty has no reading for is the defect
-        // this setting exists to make impossible (ADR-0069): the popup's assumptions
+        // this setting exists to make impossible: the popup's assumptions
         // rail would show no segment selected while the verdict is decided - so a
         // row that keeps it opts out with `OverridableChecks.For(...) == null`, and
         // a verdict no combination decided (the check could not run) carries no
@@ -306,7 +306,7 @@ public sealed record DesignCheckResult : IGoverningCandidate
     /// <summary>
     /// A row that declines because it could not form a verdict - welds not
     /// assessed, a service combination absent, a compression-bar detail it cannot
-    /// see (ADR-0075). Its caller supplies the letter a verdict would have read:
+    /// see. Its caller supplies the letter a verdict would have read:
     /// <paramref name="evaluatedCombination" /> when the combinations were in fact
     /// screened before the decline.
     /// </summary>
@@ -410,7 +410,7 @@ public sealed record DesignCheckResult : IGoverningCandidate
     /// A row the load combinations rule exempt - the code itself admits its
     /// case without calculation, so the designer's disclosure of what it
     /// assumed of the rest is the whole of it. Distinct from every kind of
-    /// not-calculated (ADR-0056): a passed row nobody ran is the asymmetry the
+    /// not-calculated: a passed row nobody ran is the asymmetry the
     /// status vocabulary exists to prevent.
     /// </summary>
     public static DesignCheckResult NotRequired(

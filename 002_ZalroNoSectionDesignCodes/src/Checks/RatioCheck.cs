@@ -1,14 +1,14 @@
 using ZalroNo.Section.DomainObjects.Expressions;
 namespace ZalroNo.Section.DesignCodes.Checks;
 /// <summary>
-/// The single canonical ratio assertion (ADR-0046 D3): a partial-eq witness whose
+/// The single canonical ratio assertion: a partial-eq witness whose
 /// constructor is the ONLY place a ratio is born. The ONE sanctioned ratio maker is
 /// the private expression-built constructor below (<see cref="For"/> and
 /// <see cref="ForMeasuredFloor"/> only) — never an <c>init</c> setter and never
 /// `new RatioCheck(...)` outside this file, so a hand-typed <c>= 1.0</c> /
 /// <c>.Demand</c> / <c>.Capacity</c> is unconstructible. Safety is stated directly:
-/// <see cref="IsPassing"/> <c>≡ Ratio &lt;= 1</c> (<c>≤</c>), the fleet convention
-/// (ADR-0033 D3a). The ratio is fully derivable FROM the recorded numerator and
+/// <see cref="IsPassing"/> <c>≡ Ratio &lt;= 1</c> (<c>≤</c>), the fleet convention.
+/// The ratio is fully derivable FROM the recorded numerator and
 /// denominator operand expressions at the record site (<see cref="For"/>) — derived,
 /// not a recomputation; the two operands are recorded as the certificate's second and
 /// third nodes. <see cref="Underived"/> assembles a bare ratio node (<c>Utilization</c>)
@@ -61,28 +61,28 @@ public sealed record RatioCheck
     /// third node.</summary>
     public Expr Denominator => denominator;
 
-    /// <summary>Strict pass predicate (ADR-0046 D3): <see langword="true"/> exactly
+    /// <summary>Strict pass predicate: <see langword="true"/> exactly
     /// when the recorded <see cref="Ratio"/> is at most one — this class's ONE safety
     /// predicate every governing-check / ranking / certificate site dispatches through
-    /// (the calculator-drives-the-predicate seam, ADR-0046 D1); never a duplicated
+    /// (the calculator-drives-the-predicate seam); never a duplicated
     /// <c>&lt;=</c> beside a caller literal, never <c>.Capacity</c>. Equivalent to
     /// <c>Ratio == Ratio.Min(1)</c> by totality.</summary>
     public bool IsPassing => Ratio <= 1.0;
 
     /// <summary>
     /// The §6.2 comparison sign between the <see cref="Numerator"/> demand and the
-    /// <see cref="Denominator"/> capacity (default chain note mechanism #1, ADR-0049 D4):
+    /// <see cref="Denominator"/> capacity (default chain note mechanism #1):
     /// <c>"≤"</c> when <see cref="IsPassing"/> (ratio at most one — demand within
     /// capacity), else <c>">"</c> — the sign that keeps the engineering reading true when
     /// a ratio that the printed rounding would show as exactly <c>1.0000</c> is in truth
-    /// just above one (ADR-0036 D5/D7). The one home for the sign a default chain note
+    /// just above one. The one home for the sign a default chain note
     /// writes between the two operand symbols, so no recorder hand-types it.
     /// </summary>
     public string ComparisonSign => IsPassing ? "≤" : ">";
 
     /// <summary>
     /// The (demand, limit) figures the default chain note prints, starting at the given
-    /// <paramref name="decimals"/>, with the §6.2 rounding-noise guard (ADR-0049 D4): when
+    /// <paramref name="decimals"/>, with the §6.2 rounding-noise guard: when
     /// those printed figures would falsely read the comparison sign's own side — the
     /// printed demand at or below the printed limit against a <c>"&gt;"</c> (over-limit)
     /// read, or above it against an <c>"≤"</c> (within-limit) read — we widen the decimals
@@ -104,7 +104,7 @@ public sealed record RatioCheck
     /// The decimal places at which the §6.2 comparison sign between the
     /// <paramref name="demand"/> and <paramref name="limit"/> reads true after
     /// <c>ToString("F")</c> rounding — the rounding-noise guard the default chain note
-    /// applies through <see cref="NoteFigures"/> (ADR-0049 D4, ADR-0036 D5 display
+    /// applies through <see cref="NoteFigures"/> (its display
     /// contract): starting at <paramref name="decimals"/>, widen one place at a time (up
     /// to fifteen places) while the printed figures would read the sign FALSE. The sign
     /// is re-derived from the PRINTED figures at each width:
@@ -145,15 +145,15 @@ public sealed record RatioCheck
 
     /// <summary>
     /// The check's effective demand ÷ capacity ratio from a recorded operand pair,
-    /// built the generic way (ADR-0061): the derived
+    /// built the generic way: the derived
     /// <c>Utilization(Numerator, Denominator)</c> node over the two operand
     /// expressions, demand the numerator and capacity the denominator (the
-    /// operand-parity discipline, ADR-0025 D2). The ratio is fully derivable FROM
+    /// operand-parity discipline). The ratio is fully derivable FROM
     /// the two operand expressions at this site — derived, not recomputed
     /// independently — and the pair is recorded verbatim as the certificate's
-    /// second and third nodes (its operand-parity invariant, ADR-0025). When
+    /// second and third nodes (its operand-parity invariant). When
     /// either operand evaluates to <see cref="double.NaN"/> the call site is broken
-    /// (a NaN operand reaching Utilization is a calculator bug, ADR-0036 D1) and
+    /// (a NaN operand reaching Utilization is a calculator bug) and
     /// this method throws <see cref="InvalidOperationException"/>.
     /// </summary>
     public static RatioCheck For(Expr numerator, Expr denominator)
@@ -177,8 +177,8 @@ public sealed record RatioCheck
     }
 
     /// <summary>
-    /// The shared ratio arithmetic over already-evaluated demand/capacity values (ADR-0036
-    /// D1, the AUDIT-0006 species) — a demand at or below 1e-10 reads 0 (the <c>0/0 → 0</c>
+    /// The shared ratio arithmetic over already-evaluated demand/capacity values
+    /// — a demand at or below 1e-10 reads 0 (the <c>0/0 → 0</c>
     /// governance convention) so an unloaded/uncracked run can never dominate the ranking,
     /// and a zero or negative capacity reads as an infinite utilization (a nonzero demand
     /// against a nil capacity FAILS). A NaN operand throws
@@ -202,7 +202,7 @@ public sealed record RatioCheck
     }
 
     /// <summary>
-    /// A measured-floor check (ADR-0036 D1/D7): the ratio of the <paramref name="required"/>
+    /// A measured-floor check: the ratio of the <paramref name="required"/>
     /// demand to the <paramref name="measured"/> capacity, with one exception — when that
     /// ratio reads a finite overage above one while the measured value stays within
     /// <paramref name="readBackNoise"/> of the required one, the overage is read-back
@@ -238,7 +238,7 @@ public sealed record RatioCheck
     }
 
     /// <summary>
-    /// The governing check chain over multiple design arms (ADR-0064): the maximum
+    /// The governing check chain over multiple design arms: the maximum
     /// ratio over the arms on a CHAIN-valued view, the governing arm's identity
     /// read off the maximum's own recorded operand expressions (no grid
     /// enumeration, no index-recompute — the demand and referent props hold
@@ -259,7 +259,7 @@ public sealed record RatioCheck
     }
 
     /// <summary>
-    /// The worst-arm governing chain (ADR-0064 F2): the arm whose own ratio is
+    /// The worst-arm governing chain: the arm whose own ratio is
     /// maximal, its chain taken WHOLE. For a consumer whose tabled chain and
     /// governing ratio describe ONE arm (the SLS crack-width family — one
     /// arm's four-node chain, one arm's ratio), the combined-max would graft
@@ -276,7 +276,7 @@ public sealed record RatioCheck
     }
 
     /// <summary>
-    /// A bare ratio node over an arbitrary double-valued ratio (ADR-0046 D3 escape
+    /// A bare ratio node over an arbitrary double-valued ratio (an escape
     /// valve): <c>Const(<paramref name="ratio"/>).Utilization()</c> displayed as
     /// <see cref="RatioDisplay.None"/> (not <see cref="RatioDisplay.Derived"/>).
     /// Reserved for ratio checks whose operands are NOT a recorded demand/capacity

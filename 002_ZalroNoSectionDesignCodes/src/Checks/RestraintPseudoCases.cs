@@ -3,15 +3,15 @@ namespace ZalroNo.Section.DesignCodes.Checks;
 /// <summary>
 /// The derived case identities (and display names) that carry restraint-built arms through
 /// the load system — the v2 imposed-deformation demand of the ground-restrained slab
-/// decisions (ADR-0026 D1, ADR-0031 D1/D2; handover/restrained-slab-checks.md;
-/// red-team-2026-05-27.md). They enter the governing enumeration's <c>applicableCases</c>
+/// decisions.
+/// They enter the governing enumeration's <c>applicableCases</c>
 /// DIRECTLY — never via <c>LoadCaseKind</c>, which the solve paths exhaust against the
 /// PERSISTED set (adding a kind would itself raise <c>SolveDescription.Kind</c> and bump the
 /// certificate fingerprint of every persisted check — deliberately avoided). The plate plugs
 /// them into the derived well-known set next to the transport case and the imposed-deformation
 /// storage shadow (<c>ZalroNoPlugin.DerivedWellKnownCaseIds</c>): the answer key's
 /// mechanism nodes cite kind <c>"derived"</c> by id, and the live id set must CONTAIN every
-/// cited id (the materialization gate's verifier, ADR-0040 D6). The certificate fingerprint
+/// cited id (the materialization gate's verifier). The certificate fingerprint
 /// MUST NOT move — nothing here reaches a persisted certificate. The case identities are
 /// fixed, well-known constants, same rationale as the transport-case identity.
 /// </summary>
@@ -21,7 +21,7 @@ public static class RestraintPseudoCases
     public const string LongTermName = "Imposed deformation (long term)";
 
     /// <summary>
-    /// Display name of <see cref="InternalId"/> — the early-thermal claim (ADR-0031 D8):
+    /// Display name of <see cref="InternalId"/> — the early-thermal claim:
     /// the slab cannot shorten as a whole, one part cools or shrinks faster and hinders the
     /// rest. Distinct from "early age" by design: the same imposed-deformation demand (⅓
     /// factor, cracked-stiffness actions) with a genuine ROW-2 justification — the
@@ -75,21 +75,21 @@ public static class RestraintPseudoCases
     /// Mechanism-aware imposed-deformation EDGE-strip early-age demand — companion of
     /// <see cref="EarlyAgeId"/>. The demand's surface selector ONLY (rule 7: the name never
     /// becomes a branch condition). Retired ids are never reused (a consumer's stored
-    /// references stay meaningful). ADR-0026 D1/D9.
+    /// references stay meaningful).
     /// </summary>
     public static readonly Guid EdgeEarlyAgeId = new("7e57a1a1-ed6e-4c05-9b1a-1992e3a4bde3");
 
     /// <summary>Mechanism-aware imposed-deformation EDGE-strip long-term — companion of
-    /// <see cref="LongTermId"/>. ADR-0026 D1/D9.</summary>
+    /// <see cref="LongTermId"/>.</summary>
     public static readonly Guid EdgeLongTermId = new("7e57a1a1-ed6e-4c05-9b1a-1992e3a4bde4");
 
     /// <summary>Mechanism-aware imposed-deformation END-strip early-age demand — companion
     /// of <see cref="EarlyAgeId"/>. The surface selector only (same practice as
-    /// <see cref="EdgeEarlyAgeId"/>). ADR-0026 D1/D9.</summary>
+    /// <see cref="EdgeEarlyAgeId"/>).</summary>
     public static readonly Guid EndEarlyAgeId = new("7e57a1a1-e4d0-4c05-9b1a-1992e3a4bde5");
 
     /// <summary>Mechanism-aware imposed-deformation END-strip long-term — companion of
-    /// <see cref="LongTermId"/>. ADR-0026 D1/D9.</summary>
+    /// <see cref="LongTermId"/>.</summary>
     public static readonly Guid EndLongTermId = new("7e57a1a1-e4d0-4c05-9b1a-1992e3a4bde6");
 
     /// <summary>
@@ -97,7 +97,7 @@ public static class RestraintPseudoCases
     /// <see cref="EarlyAgeId"/> (⅓ factor, cracked-stiffness actions, differential mechanism,
     /// 28 days), distinct IDENTITY by design: the displayed cases split by claim, never a
     /// filter — the ROW-2 distinction lives in this class and the skeleton wiring, NOT in
-    /// <c>EngineeringRow.For</c> (red-team-2026-05-28.md F3; ADR-0031 D8).
+    /// <c>EngineeringRow.For</c>.
     /// </summary>
     public static readonly Guid InternalId = new("7e57a1a1-15ec-4c05-9b1a-1992e3a4bde7");
 }

@@ -6,17 +6,17 @@ using ZalroNo.Section.DesignCodes.Loads;
 namespace ZalroNo.Section.DesignCodes.Checks;
 /// <summary>
 /// The calculator-extended full §8.1 result: the bishop <see cref="CheckResult"/> TOGETHER
-/// WITH the per-heading check-classes' own <c>CheckResult</c> typings (ADR-0045 Decision D1)
-/// — the [from:ADR-0047] extensions and the [from:ADR-0050] rename, OVER the status quo's
-/// fingerprint (ADR-0053 Decision D6 — no converted ULS check emits a <c>RatioCheck</c> yet,
+/// WITH the per-heading check-classes' own <c>CheckResult</c> typings
+/// — the extensions and the rename, OVER the status quo's
+/// fingerprint (no converted ULS check emits a <c>RatioCheck</c> yet,
 /// so the certificate fingerprint is unchanged; architecture-blueprint.md §7).
 /// <para>
 /// Composition only: <c>CheckResult</c> is unchanged and unextended to cracking /
 /// steel-fatigue / buckling (§8.1 Forbidden; Property 4) — the base table stays the unified
-/// §8.2 table with the Four-box Cracking branch revoked ([from:ADR-0049]).
+/// §8.2 table with the Four-box Cracking branch revoked.
 /// <c>CrackWidthCases</c> is the single crack-width WitnessedCaseTable the calculator holds —
-/// contiguous <c>Bar</c>-tagged re-keys of the base governing rows (ADR-0047; ADR-0052 §1
-/// d14). Immutable (ADR-0047 §8.1): <c>with</c> rebuilds, never mutates; <c>Empty</c> is the
+/// contiguous <c>Bar</c>-tagged re-keys of the base governing rows.
+/// Immutable: <c>with</c> rebuilds, never mutates; <c>Empty</c> is the
 /// all-witness-absent bail value — its defaults (<c>PerCaseRankingUtilization</c> empty,
 /// <c>PseudoCases</c>/<c>CrackWidthCases</c> empty) make "nothing was computed" the
 /// scaffold discard in the callers.
@@ -37,7 +37,7 @@ public sealed record RichResults(
     /// <c>BiaxialShear</c> are null, the <c>GoverningShearAxis</c> is null, and
     /// <c>PerCaseRankingUtilization</c>, <c>PseudoCases</c>, <c>CrackWidthCases</c>,
     /// <c>CrackedAtTheAnchorage</c> and <c>BendingFloorSenses</c> are empty ("none
-    /// identified"); <c>BeyondMidDepthCrackingDecides</c> is false (ADR-0064: the
+    /// identified"); <c>BeyondMidDepthCrackingDecides</c> is false (the
     /// plate-written fields default to the "nothing moved" reading).</summary>
     public static RichResults Empty { get; } = new(
         Cracking: null!,
@@ -49,7 +49,7 @@ public sealed record RichResults(
         BiaxialShear: null!,
         CrackWidthCases: ImmutableList<CrackWidthCaseOutcome>.Empty);
 
-    /// <summary>The §7.3 CRACKING result (ADR-0047 Decision D3); null when not
+    /// <summary>The §7.3 CRACKING result; null when not
     /// computed.</summary>
     public CrackingCheckResult Cracking { get; init; } = Cracking;
 
@@ -57,12 +57,12 @@ public sealed record RichResults(
     /// null (its gate).</summary>
     public MinReinforcementCheckResult MinReinforcement { get; init; } = MinReinforcement;
 
-    /// <summary>Per (check type, case) ranking-utilization share (ADR-0031 D3 — the
+    /// <summary>Per (check type, case) ranking-utilization share (the
     /// calculator's general ranking basis: the share of the WHOLE per-arm maximum its
     /// check's governing ratio contributes; 1.0 on the maximising check). Keyed by
-    /// <see cref="DesignCheckType"/> with MinReinforcement absent (ADR-0033 D3a). The
+    /// <see cref="DesignCheckType"/> with MinReinforcement absent. The
     /// score-max convention (zero-utilisation cases presented, not excluded) is
-    /// non-negotiable — the ranking is a weakness SELECTOR (ADR-0031 D3).
+    /// non-negotiable — the ranking is a weakness SELECTOR.
     /// </summary>
     public ImmutableDictionary<(DesignCheckType CheckType, Guid CaseId), double> PerCaseRankingUtilization { get; init; } = PerCaseRankingUtilization;
 
@@ -73,13 +73,13 @@ public sealed record RichResults(
     /// <summary>The governing bend-and-shear LEVER over the computing cases — the heading's
     /// own CHAIN-valued output carried whole: the chain-mode <c>RawShear</c> → injection →
     /// <c>Required</c> chain when the §6.2.3 bending term governs, the action-form
-    /// <c>RawShear</c> head + pinned #11 → Asw/s chain when the truss governs (ADR-0034).
+    /// <c>RawShear</c> head + pinned #11 → Asw/s chain when the truss governs.
     /// Null when no case computed.
     /// </summary>
     public GoverningShearLever GoverningShearLever { get; init; } = GoverningShearLever;
 
     /// <summary>
-    /// The ADR-0054 trailing enumerated pseudo-case units (TYPED, never a second wire-hash
+    /// The trailing enumerated pseudo-case units (TYPED, never a second wire-hash
     /// layer and never bare tuples) — the cater-conditional bending code arms wire their
     /// wanter HERE and NOWHERE else. Read by the ranking loop with <c>kind:"derived"</c> and
     /// by the skeleton's pseudo-arm table as UTILIZATION UNITS
@@ -87,7 +87,7 @@ public sealed record RichResults(
     /// </summary>
     public ImmutableList<PseudoCaseUtilization> PseudoCases { get; init; } = PseudoCases;
 
-    /// <summary>The ADR-0033 cat-(b) post-governing biaxial shear interaction — the §7.7
+    /// <summary>The cat-(b) post-governing biaxial shear interaction — the §7.7
     /// interaction-bound certificate's witness content; null when the consumer recorded
     /// none.
     /// </summary>
@@ -108,7 +108,7 @@ public sealed record RichResults(
     /// <summary>The minimum bar clear-spacing result; null when not computed.</summary>
     public MinimumBarSpacingResult BarClearSpacing { get; init; }
 
-    /// <summary>ADR-0061 §D8/§9.7 tensile partition detail (partition #6): the
+    /// <summary>The tensile partition detail: the
     /// governing case's <see cref="ShearTensilePartition"/> behind the governing
     /// truss link, or null when the governing lever is not a truss lever / none
     /// computed. Derived from the governing LEVER — never host-remembered.</summary>

@@ -20,7 +20,7 @@ public sealed record DesignActions
 {
     /// <summary>
     ///     The design actions for a case’s forces on the given member: torque is carried only by the
-    ///     singly-reinforced hollow-core slab; otherwise torque is absent (held at zero) (§8.1 of the reformation plan).
+    ///     singly-reinforced hollow-core slab; otherwise torque is absent (held at zero).
     /// </summary>
     public static DesignActions For<TForces>(TForces f, MemberType m) where TForces : IForceComponents
     {
@@ -54,7 +54,7 @@ public sealed record DesignActions
 
     /// <summary>
     ///     The six action components in native units — for a torque-absent member, torque held at
-    ///     <see cref="UnitsNet.Torque.Zero" /> (§8.1 of the reformation plan).
+    ///     <see cref="UnitsNet.Torque.Zero" />.
     /// </summary>
     /// <param name="N">The axial demand N.</param>
     /// <param name="Mx">The bending moment Mx.</param>
@@ -174,7 +174,7 @@ public sealed record DesignActions
     public UnitsNet.Force Vy { get; }
 
     /// <summary>
-    ///     The torsional moment T - zero where the member does not carry torque (§8.1 of the reformation plan).
+    ///     The torsional moment T - zero where the member does not carry torque.
     /// </summary>
     public UnitsNet.Torque T { get; }
 

@@ -4,7 +4,7 @@ namespace ZalroNo.Section.DesignCodes.Loads;
 
 /// <summary>
 ///     The Annex-J case regime for one design case's axial force alone: tension, flexural (bending only) or
-///     compression (§8.1 of the reformation plan).
+///     compression.
 /// </summary>
 /// <remarks>
 ///     Made a value rather than closed over as delegates (§8.4).
@@ -55,7 +55,7 @@ public abstract record ForceRegime
     ///     Resolves this case's axial force into its Annex-J regime: <see cref="Tension" /> where NEd reaches the
     ///     demand tolerance; <see cref="Flexural" /> if the force is no more than a numeric zero (§6.1(1)'s "can be
     ///     treated as bending only") or a compression with ʋd ≤ <see cref="CompressionMemberNu_d" />; else
-    ///     <see cref="Compression" /> (§8.1 of the reformation plan).
+    ///     <see cref="Compression" />.
     /// </summary>
     /// <param name="n_kN">NEd in kN (positive tension).</param>
     /// <param name="acFcd_kN">Ac·fcd in kN.</param>
@@ -112,7 +112,7 @@ public abstract record ForceRegime
     public double N_kN { get; }
 
     /// <summary>Whether the axial demand is compression (NEd &lt; 0) — the formulation §3.3 provenance's derived
-    ///     <c>IsCompressed</c> (§6.3 of the reformation plan).</summary>
+    ///     <c>IsCompressed</c>.</summary>
     public bool IsCompressed => N_kN < 0d;
 
     /// <summary>

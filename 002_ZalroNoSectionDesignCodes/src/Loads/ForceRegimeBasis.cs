@@ -11,7 +11,7 @@ namespace ZalroNo.Section.DesignCodes.Loads;
 /// <summary>
 ///     The member's Annex-J regime basis: its acFcd_kN = Ac × fcd, the one number every case's
 ///     <see cref="ForceRegime" /> reads — so the rule uses fcd, not the flexural path's ηfcd
-///     capacity (§8.1 of the reformation plan).
+///     capacity.
 /// </summary>
 public sealed record ForceRegimeBasis
 {
@@ -24,7 +24,7 @@ public sealed record ForceRegimeBasis
 
     /// <summary>
     ///     The Ac·fcd in kN — the member's area times fcd (3.1.6(1)); the one denominator every case's regime
-    ///     classification reads (§8.1 of the reformation plan).
+    ///     classification reads.
     /// </summary>
     public double AcFcd_kN { get; }
 

@@ -86,7 +86,7 @@ public abstract record BandSymbols {
     /// uncracked line, or <em>this</em> band's own when there are two, its face written the <c>_t</c>
     /// fig. D.1 puts on <c>s_t</c> for the face with <c>x</c> as its depth — <c>φ_t,top</c> on the
     /// <see cref="AtFace"/> area for the top band, <c>φ_t,bot</c> for the bottom. Each band's symbol is
-    /// its own (ADR-0031): the D.1 ➍ certificate names the top set and stops, so the two ➍s feeding
+    /// its own: the D.1 ➍ certificate names the top set and stops, so the two ➍s feeding
     /// row ➎'s stress sum are separate symbols, the top's to be worked under a certificate of its own.
     /// </summary>
     internal SymbolDef PhiT => this switch {
