@@ -279,7 +279,7 @@ public static partial class SectionCheckEngine
 
             // Where the largest ULS compression acts at a smaller eccentricity than the fire
             // combination, the load level of Table 5.2a is not verified.
-            if (SmallerUlsEccentricity(u, uls, aboutY, (double)eccentricity.Evaluate()) is {} reason)
+            if (SmallerUlsEccentricity(u, uls, aboutY, eccentricity.Evaluate()) is {} reason)
             {
                 return ctx.NotImplemented(reason);
             }
@@ -288,8 +288,8 @@ public static partial class SectionCheckEngine
             var loadLevel = LoadLevelInFire(n_Ed_fi, Math.Abs(u.Forces.N_kN), units.ForceLabel);
 
             walked.Add(FireCheckCopy.ReadAsColumn(n_Ed_fi, units.ForceLabel, uls.Name,
-                (double)eccentricity.Evaluate(), (double)section.Lambda_fi.Evaluate(),
-                (double)loadLevel.Evaluate()));
+                eccentricity.Evaluate(), section.Lambda_fi.Evaluate(),
+                loadLevel.Evaluate()));
 
             // Method A's conditions (EN 1992-1-2 §5.3.2(2) and Table 5.2a).
             var method_A = new[]

@@ -282,7 +282,7 @@ public static partial class SectionCheckEngine
         // value.
         var bondedLine = stressReplaced ? null : result.Bond?.Line;
         // Carried values keep this order: T_Ed, N_Ed, each strand pull, then the cap products.
-        var carried = result with
+        return result with
         {
             Carried =
             [
@@ -299,6 +299,5 @@ public static partial class SectionCheckEngine
                     .SelectMany(s => s.Inner is Add a ? new[] { a.Left, a.Right }.OfType<Mul>().Select(m => new CarriedValue(m, s.Description)) : [])
             ],
         };
-        return carried;
     }
 }
