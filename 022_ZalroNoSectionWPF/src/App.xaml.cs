@@ -155,7 +155,7 @@ public partial class App : Application
 
         var args = Environment.GetCommandLineArgs();
 
-        // The OS update self-check (design/update-os-engine.md, UPD-1): runs before any window
+        // The OS update self-check (design/update-os-engine.md): runs before any window
         // is drawn, headless, and exits with one of the reserved contract codes. An ordinary
         // launch leaves this block untouched.
         var selfCheck = UpdateSelfCheck.Parse(args);
@@ -234,7 +234,7 @@ public partial class App : Application
         Splat.AppLocator.CurrentMutable.Register(() => new SilentPOCOObservableForProperty(), typeof(ICreatesObservableForProperty));
 
         // Pass the same chart theme instance to the locator so any ReactiveUI / Splat consumer
-        // that resolves extended services gets the same theme handle as DI consumers (OPT-6).
+        // that resolves extended services gets the same theme handle as DI consumers.
         var chartTheme = _host.Services.GetRequiredService<ISectionChartTheme>();
         // The same instance is registered under both types, so Splat consumers and DI consumers
         // share one theme object.

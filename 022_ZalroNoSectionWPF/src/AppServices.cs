@@ -91,7 +91,7 @@ internal static class AppServices
         _ = services.AddSingleton<ISectionChartTheme>(_ =>
             new SectionChartTheme(new ChartThemeService(() => ApplicationThemeManager.GetAppTheme() == ApplicationTheme.Dark)));
 
-        // CTB-5: source of truth for all charts — resolves to the same themed instance
+        // Source of truth for all charts — resolves to the same themed instance
         // as ISectionChartTheme. Pass IChartThemeService not concrete.
         _ = services.AddSingleton<IChartThemeService>(sp => sp.GetRequiredService<ISectionChartTheme>());
 
@@ -107,7 +107,7 @@ internal static class AppServices
         _ = services.AddSingleton<IErrorDialogService>(_ =>
             new Services.ErrorDialogService(() => (Application.Current.MainWindow as MainWindow)?.RootDialogHost));
 
-        // IDialogHostService — resolved optional via GetService<IDialogHostService>() (CTB-26).
+        // IDialogHostService — resolved optional via GetService<IDialogHostService>().
         _ = services.AddSingleton<IDialogHostService>(sp =>
             new DialogHostService(() => (Application.Current.MainWindow as MainWindow)?.RootDialogHost,
                 sp.GetRequiredService<ReleaseNotesService>(), sp.GetRequiredService<IApplicationLifecycleService>(),
@@ -150,7 +150,7 @@ internal static class AppServices
             // re-attempt of the same case does not prompt a crash-loop notice each time.
             shouldSuppressDialog: ex => ex is AnalysisError));
 
-        // Connection string (CTB-29-A). The value lives in the
+        // Connection string. The value lives in the
         // Windows-private appsettings.Production.json, baked in by the
         // build. Dev: appsettings.Development.json. Without one, or under
         // --smoke, telemetry is a no-op.

@@ -13,7 +13,7 @@ namespace ZalroNo.Section.WPF.Helpers;
 /// <c>CoreChart</c> is created, and the chart only re-reads the dynamic
 /// brushes on <c>LoadingTheme</c>/<c>InitializeCore</c> (or a forced
 /// <c>Update</c>). Without this, an existing section's charts keep the
-/// theme's stroke frozen while surfaces and text repaint correctly (#9782).
+/// theme's stroke frozen while surfaces and text repaint correctly.
 /// </summary>
 internal static class LiveChartsThemeRedraw
 {

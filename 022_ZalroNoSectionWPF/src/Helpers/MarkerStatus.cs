@@ -6,7 +6,7 @@ using SkiaSharp;
 namespace ZalroNo.Section.WPF.Helpers;
 
 /// <summary>
-/// Marker status presentation rules (#9383): the named
+/// Marker status presentation rules: the named
 /// utilization percent for tooltips and the marker's band fill for
 /// the bubble chart (colour-independent alongside the faint band
 /// backdrops).

@@ -4,7 +4,7 @@ namespace ZalroNo.Section.WPF.Helpers;
 
 /// <summary>
 /// One contour band, its geometry built upstream of the thread hop bearing
-/// frozen brushes (#9079).
+/// frozen brushes.
 /// </summary>
 /// <param name="Data">The band's merged area, clipped at the washout envelope.</param>
 /// <param name="Fill">The band's own action colour.</param>

@@ -6,7 +6,7 @@ using ReactiveUI;
 namespace ZalroNo.Section.WPF.Helpers;
 
 /// <summary>
-/// Binds the Mesh tab (#9786) to <see cref="SectionVisualizationViewModel"/>:
+/// Binds the Mesh tab to <see cref="SectionVisualizationViewModel"/>:
 /// the banded contour fill, the qualitative legend, the overflow toggles,
 /// ghosting and the non-structural message.
 /// </summary>

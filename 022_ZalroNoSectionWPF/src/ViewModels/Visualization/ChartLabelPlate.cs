@@ -7,7 +7,7 @@ namespace ZalroNo.Section.WPF.ViewModels.Visualization;
 /// halo plate the design dimension labels get (<see cref="DimensionCalloutPainter"/>),
 /// built from the SAME theme colors, so a demand/capacity/reading label and a dimension
 /// label read as one family (design/CORE_UX.md Part 8). Replaces the flat outline the
-/// section charts shipped with. (design/VISUAL_RELEASE_PLAN.md §10, Phase 3.)
+/// section charts shipped with.
 ///
 /// The plate fill is a chart surface (design/CHARTS.md), so it uses
 /// <see cref="ChartSurfacePalette.LabelPlate"/> rather than the canvas the design-geometry

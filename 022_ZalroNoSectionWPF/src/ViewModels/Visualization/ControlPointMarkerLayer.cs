@@ -24,7 +24,7 @@ namespace ZalroNo.Section.WPF.ViewModels.Visualization;
 ///
 /// One type shared by the strength (Missing K) and demand (Missing ρ) charts — both
 /// answer the same control-point question off an <see cref="InteractionCurves"/>
-/// result (design/VISUAL_RELEASE_PLAN.md §5, Phase 4). The strength view model keeps
+/// result. The strength view model keeps
 /// <see cref="Series"/> to splat into its collection; the demand view model instead
 /// <see cref="Append">appends</see> onto its own, which already owns the
 /// mini-graph — so neither re-implements the layering.

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 
 namespace ZalroNo.Section.WPF.Views.Design;
 
-/// <summary>Section - Design tab — DP-2.18 (proposal-list layout, DP-2.18r), in the DP-1.US-6 ReactiveUI shape (code-behind) — a one-way summary of the criteria and the LRFD ladder with a Phase B editor, a Run / Cancel control that drives the proposal exploration (disabled with a reason while the inputs are incomplete; run locked while a proposal is open — a banner names the open proposal), and the bounded proposal list (DP-2.18r — up to three proposals, narrowest-feasible first, each expanding the same per-check trace — plus a pinned, clearly labelled current-section card). The cost seed is a planning AUTO-QTO reference that travels with the design to quantities; a one-shot banner (shown once per design, dismissible) carries its indicative-market-default note (DP-2.18g — not a project rate card); the seed rates sit on the Quantities tab.</summary>
+/// <summary>Section - Design tab — proposal-list layout, in the ReactiveUI shape (code-behind) — a one-way summary of the criteria and the LRFD ladder with an editor, a Run / Cancel control that drives the proposal exploration (disabled with a reason while the inputs are incomplete; run locked while a proposal is open — a banner names the open proposal), and the bounded proposal list (up to three proposals, narrowest-feasible first, each expanding the same per-check trace — plus a pinned, clearly labelled current-section card). The cost seed is a planning AUTO-QTO reference that travels with the design to quantities; a one-shot banner (shown once per design, dismissible) carries its indicative-market-default note (not a project rate card); the seed rates sit on the Quantities tab.</summary>
 public partial class DesignView : ReactiveUserControl<DesignViewModel>
 {
     public DesignView()
@@ -24,19 +24,19 @@ public partial class DesignView : ReactiveUserControl<DesignViewModel>
             this.WhenAnyValue(x => x.ViewModel).BindTo(this, v => v.DataContext).DisposeWith(d);
 
             // Re-prime the host ranking editor when the design is adopted; the host re-primes the current
-            // order on its own. The proposal list (DP-2.18r) rehomes too — list, completeness, input keys.
+            // order on its own. The proposal list rehomes too — list, completeness, input keys.
             this.WhenAnyValue(x => x.ViewModel)
                 .Subscribe(vm =>
                 {
                     // A null view model clears both hosts, so they drop their old design rather
                     // than keep showing it. The ranking editor gets only the RankBy slice, while
                     // the proposal list gets the whole design view model.
-                    RankByHost.ViewModel = vm?.RankBy;      // DP-2.30 - criterion editing moved here from Results
+                    RankByHost.ViewModel = vm?.RankBy;      // Criterion editing moved here from Results
                     ProposalsHost.ViewModel = vm;
                 })
                 .DisposeWith(d);
 
-            // DP-2.18r — the current-design card renders from the VM's projection (null = hidden).
+            // The current-design card renders from the VM's projection (null = hidden).
             this.WhenAnyValue(x => x.ViewModel.CurrentDesign)
                 .Subscribe(card =>
                 {
@@ -55,11 +55,11 @@ public partial class DesignView : ReactiveUserControl<DesignViewModel>
                 .DisposeWith(d);
 
             // The current design's checks — the stored section re-evaluated, stepped like a proposal, scaled and
-            // verdicted by its own governing ratio, each row meetings a target (DP-2.18r).
+            // verdicted by its own governing ratio, each row meetings a target.
             this.OneWayBind(ViewModel, vm => vm.CurrentDesignChecks, v => v.CurrentDesignChecks.ItemsSource)
                 .DisposeWith(d);
 
-            // The vary-count toggles (DP-2.7b, DP-2.8) — reinforcement varies on a toggle, each geometry
+            // The vary-count toggles — reinforcement varies on a toggle, each geometry
             // dimension varies when its bound ladder has two or more steps (groups act only when their axis
             // is free, and a group with no free toggle is hidden). Section width heads the dimensions.
             this.Bind(ViewModel, vm => vm.VaryLongitudinalBars, v => v.VaryBarsToggle.IsChecked,
@@ -121,8 +121,8 @@ public partial class DesignView : ReactiveUserControl<DesignViewModel>
                 .Subscribe(text => StirrupsLadderText.Visibility = (text != null).ToVisibility())
                 .DisposeWith(d);
 
-            // DP-2.18g — the cost seed's indicative-market-default note is carried once (a one-shot banner
-            // shown while its revision waits dismissal — BIM-as-project-delivery Phase A-Core).
+            // The cost seed's indicative-market-default note is carried once (a one-shot banner
+            // shown while its revision waits dismissal).
             CostSeedNoteBanner.Message = "Indicative market defaults - review the rates for your project and region.";
             // The banner's action is the dismissal. Once dismissed, ShowCostSeedNote drives the
             // banner hidden below.
@@ -134,8 +134,8 @@ public partial class DesignView : ReactiveUserControl<DesignViewModel>
 
             // Run toggles in place with Cancel over the same fixed-width dock; the gated-reason surface names
             // the run gate only when the design alone isn't the blocker — while designing with a proposal
-            // open, that message owns the slot (the open proposal is the fix; DP-2.18g — both lines held).
-            // A gate may publish multi-line sentences (DP-2.18g), one paragraph per line.
+            // open, that message owns the slot (the open proposal is the fix; both lines held).
+            // A gate may publish multi-line sentences, one paragraph per line.
             this.BindCommand(ViewModel, vm => vm.RunCommand, v => v.RunButton).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.CancelCommand, v => v.CancelButton).DisposeWith(d);
             // Run and Cancel share one grid cell in the fixed-width dock, and exactly one of them
@@ -144,7 +144,7 @@ public partial class DesignView : ReactiveUserControl<DesignViewModel>
             this.WhenAnyValue(x => x.ViewModel.IsInFlight)
                 .Subscribe(busy => { RunButton.Visibility = (!busy).ToVisibility(); CancelButton.Visibility = busy.ToVisibility(); })
                 .DisposeWith(d);
-            // DP-2.18r — while a proposal is open, Run (Suggest again) steps back to secondary beside Apply; on
+            // While a proposal is open, Run (Suggest again) steps back to secondary beside Apply; on
             // close it reads as the lead again — the style follows design state, not only presence.
             this.WhenAnyValue(x => x.ViewModel.IsAProposalOpen)
                 .Subscribe(open => RunButton.SetResourceReference(Button.StyleProperty,
@@ -167,7 +167,7 @@ public partial class DesignView : ReactiveUserControl<DesignViewModel>
                 .DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.SectionRefusal, v => v.SectionRefusalMessage.Text).DisposeWith(d);
             // A group whose axis is offered but whose toggle is suppressed (a single-candidate ladder) collapses
-            // together with its toggle (DP-2.8). Offer only (DP-2.18r) — a refusal empties the ladders too, and
+            // together with its toggle. Offer only — a refusal empties the ladders too, and
             // collapsing on them would flip the row's height in the middle of the navigation's own exit
             // animation; the lifetime story wears the groups here (editable only post-navigation, dimmed while
             // in flight — the clearance stays reachable).

@@ -31,7 +31,7 @@ public partial class RankByView : ReactiveUserControl<RankByViewModel>
                 if (ViewModel is { } vm)
                     vm.Chosen = vm.Choices.Single(c => c.Key == key).Objective;
             }).DisposeWith(d);
-            // IDD-047: the whole block shows only while the choice is offered; the plain
+            // The whole block shows only while the choice is offered; the plain
             // designation line takes its place otherwise.
             this.WhenAnyValue(x => x.ViewModel.IsOffered).Subscribe(offered =>
             {
@@ -52,14 +52,14 @@ public partial class RankByView : ReactiveUserControl<RankByViewModel>
             // the whole foot, editor button included, is hidden.
             this.WhenAnyValue(x => x.ViewModel.Rates).Subscribe(rates =>
                 RatesFoot.Visibility = (!rates.IsDefaultOrEmpty).ToVisibility()).DisposeWith(d);
-            // IDD-025 / IDD-028: the form's echo beside the control.
+            // The form's echo beside the control.
             this.OneWayBind(ViewModel, vm => vm.Sentence, v => v.SentenceText.Text).DisposeWith(d);
             this.WhenAnyValue(x => x.ViewModel.Sentence).Subscribe(line =>
                 SentenceText.Visibility = (line is not null).ToVisibility()).DisposeWith(d);
-            // IDD-029: the activator names the field it belongs to.
+            // The activator names the field it belongs to.
             this.WhenAnyValue(x => x.ViewModel.ChangeAccessibleName).Subscribe(name =>
                 AutomationProperties.SetName(ChangeRatesButton, name ?? string.Empty)).DisposeWith(d);
-            // IDD-024: the Option B editor's own pieces.
+            // The editor's own pieces.
             this.WhenAnyValue(x => x.ViewModel.Editor).Subscribe(editor =>
                 RatesEditor.ViewModel = editor).DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.Editor.Title, v => v.RatesPopup.Title).DisposeWith(d);
@@ -75,7 +75,7 @@ public partial class RankByView : ReactiveUserControl<RankByViewModel>
 }
 
 /// <summary>
-/// IDD-024 (Option B): a ranking's reference data, edited in place — the source groups,
+/// A ranking's reference data, edited in place — the source groups,
 /// with a reset and the note beneath.
 /// </summary>
 public partial class RankingRatesView : ReactiveUserControl<RankingRatesViewModel>
@@ -87,7 +87,7 @@ public partial class RankingRatesView : ReactiveUserControl<RankingRatesViewMode
         this.WhenActivated(d =>
         {
             this.OneWayBind(ViewModel, vm => vm.Groups, v => v.GroupsHost.ItemsSource).DisposeWith(d);
-            // IDD-035 / IDD-036: the table's one note line.
+            // The table's one note line.
             this.OneWayBind(ViewModel, vm => vm.Note, v => v.NoteText.Text).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.ResetCommand, v => v.ResetButton).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.CloseCommand, v => v.DoneButton).DisposeWith(d);

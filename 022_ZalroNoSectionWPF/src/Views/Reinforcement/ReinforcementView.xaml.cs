@@ -68,7 +68,7 @@ public partial class ReinforcementView : ReactiveUserControl<ReinforcementViewMo
                 text => (text.Length > 0).ToVisibility())
                 .DisposeWith(disposables);
             
-            // Bind the panel's pre-formatted content to the popup (IDS-258).
+            // Bind the panel's pre-formatted content to the popup.
             this.OneWayBind(
                     ViewModel,
                     vm => vm!.Summary.ReinforcementRatioPopupContent,
@@ -102,7 +102,7 @@ public partial class ReinforcementView : ReactiveUserControl<ReinforcementViewMo
                 v => v.DetailingChecksControl.ItemsSource)
                 .DisposeWith(disposables);
 
-            // Binding values based on computing state - IDS-409
+            // Binding values based on computing state
             this.WhenAnyValue(x => x.ViewModel.Detailing.IsInFlight)
                 .ObserveOn(RxSchedulers.MainThreadScheduler) 
                 .Subscribe(inFlight =>

@@ -155,8 +155,8 @@ internal static class CompressionTabBinder
         ZoomPanelChromeBinder.Bind(d, view, view.CompressionZoomPanel, view.CompressionVisualizationBorder, "Compression Zone");
 
         // ── Union 2: the two states the canvas cannot draw ───────────────────────────────────
-        // [RD-REQ-585] surface 1 — No-load-case empty state (full canvas overlay).
-        // [RD-REQ-586] surface 2 — Grade-withheld state (banner over a visible section).
+        // Surface 1 — No-load-case empty state (full canvas overlay).
+        // Surface 2 — Grade-withheld state (banner over a visible section).
         view.WhenAnyValue(
                 x => x.ViewModel.NoLoadCaseSelected,
                 x => x.ViewModel.CompressionWithheldExplanation,
