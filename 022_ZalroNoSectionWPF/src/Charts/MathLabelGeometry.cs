@@ -58,7 +58,7 @@ public class MathLabelGeometry : LabelGeometry
         {
             // Background alpha is scaled by both the geometry's and the context's opacity. For
             // example, 255 × 0.5 × 1 gives 127.
-            byte alpha = (byte)(Background.A * (Opacity * ((DrawingContext)context).ActiveOpacity));
+            byte alpha = (byte)(Background.A * (Opacity * context.ActiveOpacity));
             using var backgroundPaint = new SKPaint
             {
                 Color = new SKColor(Background.R, Background.G, Background.B, alpha),

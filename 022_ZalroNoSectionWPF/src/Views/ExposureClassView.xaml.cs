@@ -94,7 +94,7 @@ public partial class ExposureClassView : ReactiveUserControl<ExposureClassViewMo
                 {
                     // A cleared box emits null, and the view model keeps its last value.
                     if (e.NewValue is { } v)
-                        ViewModel!.MaxVctEkv = (double)v;
+                        ViewModel!.MaxVctEkv = v;
                 })
                 .DisposeWith(disposables);
 
@@ -251,12 +251,12 @@ public partial class ExposureClassView : ReactiveUserControl<ExposureClassViewMo
             // ManualNominalCover is a non-nullable double.
             CNomNumberBox.Events().ValueChanged
                 .Where(_ => !ViewModel!.IsAutomatic)
-                .Subscribe(e => { if (e.NewValue is { } v) ViewModel!.ManualNominalCover = Math.Round((double)v, 1); })
+                .Subscribe(e => { if (e.NewValue is { } v) ViewModel!.ManualNominalCover = Math.Round(v, 1); })
                 .DisposeWith(disposables);
 
             ZetaNumberBox.Events().ValueChanged
                 .Where(_ => !ViewModel!.IsAutomatic)
-                .Subscribe(e => { if (e.NewValue is { } v) ViewModel!.ManualZetaFactor = Math.Round((double)v, 1); })
+                .Subscribe(e => { if (e.NewValue is { } v) ViewModel!.ManualZetaFactor = Math.Round(v, 1); })
                 .DisposeWith(disposables);
 
             // Popup-bindings

@@ -423,10 +423,10 @@ public partial class AnalysisChartsViewModel : ReactiveObject, IDisposable, INot
             .Select(i => i == 3)
             .DistinctUntilChanged();
 
-        ((IDemandGated)_surfaceProvider).RequestDemandWhile(isViewerTab, "AnalysisCharts")
+        _surfaceProvider.RequestDemandWhile(isViewerTab, "AnalysisCharts")
             .DisposeWith(_subscriptions);
 
-        ((IDemandGated)_surfaceProvider).RequestDemandWhile(
+        _surfaceProvider.RequestDemandWhile(
                 this.WhenAnyValue(x => x.SelectedLoadCase)
                     .CombineLatest(capacityCombos, (selected, capacity) => selected is null && capacity.Count > 0)
                     .DistinctUntilChanged(),
@@ -557,7 +557,7 @@ public partial class AnalysisChartsViewModel : ReactiveObject, IDisposable, INot
             .Subscribe(ApplySlicedResult)
             .DisposeWith(_subscriptions);
 
-        ((IDemandGated)_loadCaseSliceProvider).RequestDemandWhile(
+        _loadCaseSliceProvider.RequestDemandWhile(
                 this.WhenAnyValue(x => x.SelectedLoadCase).Select(lc => lc is not null).DistinctUntilChanged(),
                 "AnalysisCharts.Sliced")
             .DisposeWith(_subscriptions);
@@ -578,7 +578,7 @@ public partial class AnalysisChartsViewModel : ReactiveObject, IDisposable, INot
 
         var points = nmmPoints.Points;
 
-        ((IDemandGated)_zeroSliceProvider).RequestDemandWhile(
+        _zeroSliceProvider.RequestDemandWhile(
                 this.WhenAnyValue(x => x.SelectedLoadCase).Select(lc => lc is null).DistinctUntilChanged(),
                 "AnalysisCharts.ZeroSlice")
             .DisposeWith(_subscriptions);

@@ -491,14 +491,14 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
 					// Slabs never get a projection, and their flag is true.
 					if (x.isSlab)
 					{
-						return Observable.Return<(CompressionZoneProjection?, bool, string)>(((CompressionZoneProjection?)null, true, (string)null));
+						return Observable.Return<(CompressionZoneProjection?, bool, string)>((null, true, null));
 					}
 
 					// If an input is missing or the case has no axial or moment demand, there is
 					// nothing to analyse, so no projection is returned and the flag is false.
 					if (x.loadCase == null || x.section == null || x.geometry == null || x.loadCase.HasNoAxialOrMomentDemand)
 					{
-						return Observable.Return<(CompressionZoneProjection?, bool, string)>(((CompressionZoneProjection?)null, false, (string)null));
+						return Observable.Return<(CompressionZoneProjection?, bool, string)>((null, false, null));
 					}
 
 					LoadCombinationState loadCombinationState = x.loadCase;
@@ -511,14 +511,14 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
 						// flag stays false. A null stress result counts as not withheld.
 						if (x.slsStresses?.IsWithheld(loadCombinationState.Id) ?? false)
 						{
-							return Observable.Return<(CompressionZoneProjection?, bool, string)>(((CompressionZoneProjection?)null, false, (string)null));
+							return Observable.Return<(CompressionZoneProjection?, bool, string)>((null, false, null));
 						}
 
 						// An SLS case with no stress analysis entry returns no projection and sets
 						// the flag to true.
 						if (x.slsStressAnalysis == null || !x.slsStressAnalysis.TryGetValue(loadCombinationState.Id, out sls))
 						{
-							return Observable.Return<(CompressionZoneProjection?, bool, string)>(((CompressionZoneProjection?)null, true, (string)null));
+							return Observable.Return<(CompressionZoneProjection?, bool, string)>((null, true, null));
 						}
 					}
 
@@ -547,7 +547,7 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
 						// The failure is only logged. The empty result has the flag false and no
 						// reason, the same as having no inputs.
 						Log.Warning(ex, "Compression zone analysis failed");
-						return Observable.Return<(CompressionZoneProjection?, bool, string)>(((CompressionZoneProjection?)null, false, (string)null));
+						return Observable.Return<(CompressionZoneProjection?, bool, string)>((null, false, null));
 					});
 				})
 				select (t.Item1, t.Item2, t.Item3, x.ticket);

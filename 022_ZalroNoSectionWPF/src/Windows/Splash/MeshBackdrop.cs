@@ -194,7 +194,7 @@ public sealed class MeshBackdrop : FrameworkElement
             }
             if (n.Bright) brush = new SolidColorBrush(Color.FromArgb((byte)Math.Round(Math.Clamp((0.22 + 0.55 * n.Pulse) * n.MeshR, 0, 1) * 255), 220, 212, 228));
             else brush = new SolidColorBrush(Color.FromArgb((byte)Math.Round(Math.Clamp(0.22 * n.MeshR, 0, 1) * 255), (byte)Math.Round(Lerp(208, 184, n.T)), (byte)Math.Round(Lerp(208, 172, n.T)), (byte)Math.Round(Lerp(212, 198, n.T))));
-            ((Freezable)brush).Freeze();
+            brush.Freeze();
             dc.DrawEllipse(brush, null, new Point(n.X, n.Y), n.R, n.R);
         }
     }
