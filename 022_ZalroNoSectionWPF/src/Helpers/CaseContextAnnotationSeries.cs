@@ -200,7 +200,7 @@ internal static class CaseContextAnnotationSeries
         int labelIndex,
         string label)
     {
-        var series = new LineSeries<ObservablePoint>
+        return new LineSeries<ObservablePoint>
         {
             Name = name,
             Values = new ObservableCollection<ObservablePoint>(),
@@ -223,6 +223,5 @@ internal static class CaseContextAnnotationSeries
             DataLabelsFormatter = point =>
                 point.Index == labelIndex ? label : ""
         };
-        return series;
     }
 }

@@ -72,7 +72,7 @@ internal static class InteractionMarkerSeries
     /// </summary>
     internal static ScatterSeries<SlsContextPoint> SlsContext()
     {
-        ScatterSeries<SlsContextPoint> series = new()
+        return new ScatterSeries<SlsContextPoint>
         {
             Name = "SLS",
             Values = new ObservableCollection<SlsContextPoint>(),
@@ -85,7 +85,6 @@ internal static class InteractionMarkerSeries
                 p.Model!.Name, p.Model.N_kN, p.Model.Mx_kNm, p.Model.My_kNm,
                 p.Model.LimitState.DisplayName()),
         };
-        return series;
     }
 
     /// <summary>
@@ -94,7 +93,7 @@ internal static class InteractionMarkerSeries
     /// </summary>
     private static ScatterSeries<LoadCasePoint> Governing()
     {
-        ScatterSeries<LoadCasePoint> series = new()
+        return new ScatterSeries<LoadCasePoint>
         {
             Name = "Governing",
             Values = new ObservableCollection<LoadCasePoint>(),
@@ -108,7 +107,6 @@ internal static class InteractionMarkerSeries
                 point.Model!.Name, point.Model.N_kN, point.Model.Mx_kNm, point.Model.My_kNm,
                 point.Model.UtilizationPercent),
         };
-        return series;
     }
 
     /// <summary>

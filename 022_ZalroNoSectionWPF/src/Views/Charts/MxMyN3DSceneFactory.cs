@@ -318,13 +318,12 @@ internal static class MxMyN3DSceneFactory
 
 	public static LinesVisual3D BuildSolidRaySegment(Point3D from, Point3D to, Color color)
 	{
-		LinesVisual3D lines = new()
+		return new LinesVisual3D
 		{
 			Color = color,
 			Thickness = RaySolidThickness,
 			Points = new Point3DCollection { from, to }
 		};
-		return lines;
 	}
 
 	public static LinesVisual3D BuildDashedRaySegment(Point3D from, Point3D to, Color color)
