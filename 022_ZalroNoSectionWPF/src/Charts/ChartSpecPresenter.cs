@@ -172,11 +172,10 @@ public static class ChartSpecPresenter
                     DataLabelsPosition.Right,
                     ReadingClearance);
                 cursorPaint = SectionChartTheme.CursorReadingPaint(AccentRamp.Current.Stroke.AsSkColor());
-                // 9 and 2 equal CursorDotSize and CursorDotRing. PlaceReading pulls the label in
-                // by CursorDotSize / 2, so change them together.
-                cursor.GeometrySize = 9;
+                // PlaceReading pulls the label in by CursorDotSize / 2.
+                cursor.GeometrySize = CursorDotSize;
                 cursor.GeometryFill = new SolidColorPaint(AccentRamp.Current.Stroke.AsSkColor());
-                cursor.GeometryStroke = new SolidColorPaint(SectionChartTheme.ReadingPlate(theme.IsDarkTheme), 2);
+                cursor.GeometryStroke = new SolidColorPaint(SectionChartTheme.ReadingPlate(theme.IsDarkTheme), CursorDotRing);
                 // No animation, so the dot jumps to each new reading instead of trailing behind
                 // it.
                 cursor.AnimationsSpeed = TimeSpan.Zero;
@@ -1159,7 +1158,7 @@ public static class ChartSpecPresenter
                 SeriesFactory.Line(theme, points, curve.Label, curve.StrokeThickness ?? 1.5f, false, dash)),
             CurveRole.ResistanceArea => Area(theme, SeriesFactory.Line(theme, points, null, PeakRingThickness, true, null)),
             CurveRole.Envelope or CurveRole.Reference => Guide(theme,
-                SeriesFactory.ReferenceLine(theme, points, curve.Label, curve.StrokeThickness ?? 1f, dash)),
+                SeriesFactory.ReferenceLine(theme, points, curve.Label, curve.StrokeThickness ?? GuideThickness, dash)),
             _ => Graded(theme, curve, yAxis,
                 SeriesFactory.Line(theme, points, curve.Label, curve.StrokeThickness ?? PeakRingThickness,
                     curve.Filled, dash)),
@@ -1325,7 +1324,7 @@ public static class ChartSpecPresenter
     private static DataLabelsPosition Beside(CurvePoint point, AxisSpec? xAxis)
     {
         if (xAxis is { MinLimit: { } left, MaxLimit: { } right } && right > left &&
-            (point.X - left) / (right - left) > 0.6)
+            (point.X - left) / (right - left) > RightHalf)
         {
             return DataLabelsPosition.Left;
         }
@@ -1440,19 +1439,19 @@ public static class ChartSpecPresenter
             Values = points,
             Stroke = null,
             Fill = null,
-            GeometrySize = 10,
+            GeometrySize = DotSize,
             GeometryFill = ring is null ? null : new SolidColorPaint(SectionChartTheme.Plate(theme.IsDarkTheme)),
-            GeometryStroke = ring is { } color ? new SolidColorPaint(color, 1.8f) : null,
+            GeometryStroke = ring is { } color ? new SolidColorPaint(color, PeakRingThickness) : null,
             DataLabelsPaint = string.IsNullOrEmpty(label) ? null : theme.CreateReadingLabelPaint(),
-            DataLabelsSize = typeof(TLabel) == typeof(ReadingLabelGeometry) ? 12 : 10.5,
+            DataLabelsSize = typeof(TLabel) == typeof(ReadingLabelGeometry) ? ReadingSize : PeakSize,
             DataLabelsPadding = LabelPadding,
             DataLabelsPosition = side,
             DataLabelsTranslate = new LvcPoint(side == DataLabelsPosition.Left ? -shift : shift, drop),
-            DataLabelsMaxWidth = 480,
+            DataLabelsMaxWidth = ReadingMaxWidth,
             DataLabelsFormatter = _ => label ?? string.Empty,
             IsHoverable = false,
             ClippingMode = ClipMode.None,
-            ZIndex = 10,
+            ZIndex = ReadingLayer,
         };
     }
 

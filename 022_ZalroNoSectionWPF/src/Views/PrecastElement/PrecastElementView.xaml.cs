@@ -246,7 +246,7 @@ public partial class PrecastElementView : ReactiveUserControl<PrecastElementWind
         // while the inputs are closed.
         if (!tab.ShowsStageInputs) tab.ChooseHumiditySourceCommand.Execute(chosen).Subscribe();
         // The own humidity is typed into the 28-day stage's cell.
-        TypeOwnHumidity(tab.Grid.HumidityIn(Member.Stage.Erection), attempts: 4);
+        TypeOwnHumidity(tab.Grid.HumidityIn(Member.Stage.Erection), attempts: OwnHumidityAttempts);
     }
 
     /// <summary>

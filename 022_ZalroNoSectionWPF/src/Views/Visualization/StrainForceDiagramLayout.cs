@@ -295,15 +295,15 @@ internal static class StrainForceDiagramLayout
             // The Math.Max keeps the clamp's upper bound at 4 or more when the header is taller
             // than the frame, which stops Math.Clamp from throwing.
             top = Math.Clamp(
-                origin.Y - panel.Margin.Top + 4,
-                4,
-                Math.Max(4, frameHeight - header.ActualHeight - 4));
+                origin.Y - panel.Margin.Top + HeaderFrameMargin,
+                HeaderFrameMargin,
+                Math.Max(HeaderFrameMargin, frameHeight - header.ActualHeight - HeaderFrameMargin));
         }
         else
         {
             double canvasTop = origin.Y + visuals.FigureTop;
-            double maximum = Math.Max(4, frameHeight - header.ActualHeight - 4);
-            top = Math.Clamp(canvasTop - HeaderGap - header.ActualHeight - lift, 4, maximum);
+            double maximum = Math.Max(HeaderFrameMargin, frameHeight - header.ActualHeight - HeaderFrameMargin);
+            top = Math.Clamp(canvasTop - HeaderGap - header.ActualHeight - lift, HeaderFrameMargin, maximum);
         }
 
         Canvas.SetTop(header, top);
