@@ -116,10 +116,10 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
 
         // The viewport refits on each emission of this subject. It must exist before the viewport
         // is built, and is fed by the merged triggers below.
-        var geometryChanges = new Subject<Unit>();
+        var refitTriggers = new Subject<Unit>();
 
         Viewport = new SectionViewportViewModel(
-            refitTriggers: geometryChanges,
+            refitTriggers: refitTriggers,
             contributeAnnotations: ContributeActiveTabFitItems,
             frameClock: CompositionTargetFrameClock.Instance);
 
@@ -161,7 +161,7 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
                     this.WhenAnyValue(x => x.ShowForceArrows)
                         .Skip(1)  // initial emission, not a change
                         .Select(_ => Unit.Default))
-                .Subscribe(geometryChanges));
+                .Subscribe(refitTriggers));
 
         // Skip(1) leaves out the initial tab, so only tab changes are tracked.
         _subscriptions.Add(

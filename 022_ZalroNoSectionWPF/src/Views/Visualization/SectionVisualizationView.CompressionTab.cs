@@ -37,14 +37,14 @@ internal static class DiagramFills
             return;
         }
 
-        var zd = data.Bounds;
-        var gs = section.Bounds;
+        var zoneBounds = data.Bounds;
+        var sectionBounds = section.Bounds;
         // Gaps between each zone edge and the matching section edge; the smaller gap of a pair
         // marks the fibre side on that axis.
-        var dTop = zd.Top - gs.Top;
-        var dBottom = gs.Bottom - zd.Bottom;
-        var dLeft = zd.Left - gs.Left;
-        var dRight = gs.Right - zd.Right;
+        var dTop = zoneBounds.Top - sectionBounds.Top;
+        var dBottom = sectionBounds.Bottom - zoneBounds.Bottom;
+        var dLeft = zoneBounds.Left - sectionBounds.Left;
+        var dRight = sectionBounds.Right - zoneBounds.Right;
         (System.Windows.Point Start, System.Windows.Point End) span;
         // A tie goes to the vertical branch. Example: a 0–100 tall section with the zone at 0–30
         // flush on both sides gives dTop 0, dBottom 70, dLeft = dRight = 0. So 70 < 0 is false,
