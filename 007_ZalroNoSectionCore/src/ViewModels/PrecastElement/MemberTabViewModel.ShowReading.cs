@@ -18,7 +18,7 @@ namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
 /// </summary>
 public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposable, IStrandRowEdits, IStrandPatternHost, IBuildsAhead
 {
-    // The chips and flags ShowReading sets are declared in MemberTabViewModel.cs and MemberTabViewModel.4.cs.
+    // The chips and flags ShowReading sets are declared in MemberTabViewModel.cs and MemberTabViewModel.Constructor.cs.
 
     private void ShowReading(MemberRunState run, PrecastBasis basis, MemberVerdict verdict)
     {

@@ -33,7 +33,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
         ];
 
     // The card, cement, concrete, fire, exposure, transfer and refusal properties are declared as [Reactive] fields
-    // in MemberTabViewModel.cs and MemberTabViewModel.4.cs.
+    // in MemberTabViewModel.cs and MemberTabViewModel.Constructor.cs.
 
     /// <summary>Whether two strand positions are the same.</summary>
     internal static bool SamePosition((double X, double Y) one, (double X, double Y) other) =>
