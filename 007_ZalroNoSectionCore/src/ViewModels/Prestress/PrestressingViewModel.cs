@@ -99,7 +99,7 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
     [ObservableAsProperty] private StrandPatternBand _strandPatterns;
 
     // ── Flexural rung picker ─────────────────
-    // _strandRung and _strandAlternative are declared in PrestressingViewModel.5.cs.
+    // _strandRung and _strandAlternative are declared in PrestressingViewModel.ShadowsAndHandlers.cs.
 
     /// <summary>
     /// The warning shown next to the strand grade.
