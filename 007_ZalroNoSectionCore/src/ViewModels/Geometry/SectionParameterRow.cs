@@ -6,7 +6,7 @@ namespace ZalroNo.Section.Core.ViewModels.Geometry;
 
 /// <summary>
 /// A picker parameter row could not be released from <c>SectionPickerViewModel.Rows</c>:
-/// ReactiveUI's deferred subscription would re-create <c>ParametricDraft</c> (#451).
+/// ReactiveUI's deferred subscription would re-create <c>ParametricDraft</c>.
 /// </summary>
 public sealed class SectionParameterRow : ReactiveObject
 {

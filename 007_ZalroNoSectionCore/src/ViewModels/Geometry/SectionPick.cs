@@ -10,13 +10,13 @@ namespace ZalroNo.Section.Core.ViewModels.Geometry;
 /// </summary>
 /// <remarks>
 /// The pick and the outline are one answer: a profile card carries the plate geometry
-/// it was drawn from (#219), and the calculation re-derives the very same card from the
-/// pick's ID (#206). The outline therefore travels with <see cref="Choice"/> rather than
+/// it was drawn from, and the calculation re-derives the very same card from the
+/// pick's ID. The outline therefore travels with <see cref="Choice"/> rather than
 /// through the session, which the pick sheet never writes; two independently-set fields
 /// could only drift apart.
 /// <see cref="StatedOutline"/> is that shipment on the catalogue tab: null when the
-/// picked card carries geometry its outline would misread, which renders as <c>None</c>
-/// (#228). <see cref="ParametricGeometry"/> is the parametric tab's whole answer, None
+/// picked card carries geometry its outline would misread, which renders as <c>None</c>.
+/// <see cref="ParametricGeometry"/> is the parametric tab's whole answer, None
 /// (null) the same way; the outline carries no default, so its dimensions must be
 /// written out for every construction.
 /// </remarks>
@@ -35,7 +35,7 @@ public sealed record SectionPick(
 }
 
 /// <summary>
-/// The outline a catalogue pick ships with it (#252). <see cref="Typed"/> is an
+/// The outline a catalogue pick ships with it. <see cref="Typed"/> is an
 /// outline the user drew; <see cref="Seeded"/> is both outline tabs drawing the same
 /// plate, the rung's catalogue card included.
 /// </summary>
@@ -60,7 +60,7 @@ public abstract record StatedOutlineCommit
 
 /// <summary>
 /// The parametric tab's whole answer: its template choice, the geometry tuned on it, and
-/// the setbacks that go with that geometry (#252).
+/// the setbacks that go with that geometry.
 /// </summary>
 public sealed record ParametricSectionDraft(
     ParametricSectionChoice Choice,

@@ -8,7 +8,7 @@ namespace ZalroNo.Section.Core.ViewModels.Geometry;
 
 /// <summary>
 /// The picker panel's copy: the controls say what a production section's dimensions
-/// mean (#92). Voice in Design Codes/CONVENTIONS.md: British spelling, sentence
+/// mean. Voice in Design Codes/CONVENTIONS.md: British spelling, sentence
 /// case, Australian.
 /// </summary>
 /// <remarks>
@@ -21,19 +21,19 @@ public static class SectionSizeCopy
 	/// <summary>
 	/// No production section is this large: far bigger than the deepest
 	/// asymmetric I rung (430mm), so any such value is a unit slip, not a design.
-	/// The wide magnitude's sizes reach 450mm (#442), well inside the limit.
+	/// The wide magnitude's sizes reach 450mm, well inside the limit.
 	/// </summary>
 	public const double PlausibleLimit_mm = 5000;
 
 	/// <summary>
 	/// The names of the supplied section's dimensions standing at least
 	/// <see cref="PlausibleLimit_mm"/>, in editing order, as one sentence when read
-	/// aloud or displayed; null when nothing looks wrong (#441).
+	/// aloud or displayed; null when nothing looks wrong.
 	/// </summary>
 	/// <remarks>
 	/// Joins with ", " and "and", never "." or ";", the picker's sentence
 	/// separators (<c>PickerStatus</c>). Holds for any supplied geometry,
-	/// including one loaded from a file no sheet would pick. Still only warns (#92).
+	/// including one loaded from a file no sheet would pick. Still only warns.
 	/// </remarks>
 	public static string? For(GeometryState geometry)
 	{

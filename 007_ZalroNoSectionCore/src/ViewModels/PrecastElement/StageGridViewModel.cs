@@ -1680,7 +1680,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     }
 
     // settable so an OnPopoverClosed rebinding never throws where there is
-    // no load editor to close (#573): set true does nothing
+    // no load editor to close: set true does nothing
     public bool IsLoadEditorOpen
     {
         get => LoadEditor is not null;
@@ -1705,7 +1705,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     public static StageBar SelfWeightBar { get; } = StageBar.StartingIn(Stage.Transfer);
 
     /// The joint-grout bar runs from final short to the end of the working
-    /// life (§17.6.09, #540).
+    /// life (§17.6.09).
     public static StageBar JointGroutBar { get; } = StageBar.StartingIn(Stage.FinalShort);
 
     /// The structural topping's bar runs from erection to the end of the
