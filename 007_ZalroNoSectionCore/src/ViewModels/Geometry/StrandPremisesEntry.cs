@@ -13,7 +13,7 @@ namespace ZalroNo.Section.Core.ViewModels.Geometry;
 /// They are the user's to state nowhere else. <see cref="SectionGeometryPageViewModel"/>'s
 /// apply had stated the stress on its own, and nothing owned the transfer strength; the
 /// picker already owned both. One holder and reading both from it is what makes the section
-/// in the shared state and its ≥ shown to the picker one section (UI-ADOPT-010).
+/// in the shared state and its ≥ shown to the picker one section.
 /// </summary>
 public sealed partial class StrandPremisesEntry : ReactiveObject {
     /// <summary>The highest <see cref="StrengthAtTransfer_MPa"/> that <see cref="Of"/> reads as a number. See <see cref="RungPremises"/>.</summary>

@@ -6,7 +6,7 @@ namespace ZalroNo.Section.Core.ViewModels.LoadCases;
 
 /// <summary>
 /// Whether the duplicate-combination suggestion banner is shown: a set of duplicates is reported and the
-/// user hasn't already dismissed the banner for exactly this set (AS-495). Display-only — it never
+/// user hasn't already dismissed the banner for exactly this set. Display-only — it never
 /// renames or touches combinations. The dismissal is recorded on the <see cref="UiState"/>.
 /// </summary>
 public sealed class DuplicateSuggestionBanner : IDisposable

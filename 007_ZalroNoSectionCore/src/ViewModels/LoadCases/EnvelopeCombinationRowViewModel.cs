@@ -13,10 +13,10 @@ using ZalroNo.UI.Controls;
 namespace ZalroNo.Section.Core.ViewModels.LoadCases;
 
 /// <summary>
-/// A generated combination row in the LoadCases grid (AS-104). Read-only (AC-5): calculated in the
+/// A generated combination row in the LoadCases grid. Read-only: calculated in the
 /// Sections app, it carries no drift and is never stored. Its quartet columns are derived from the
-/// generator's per-load factor pairs (AC-4); the extreme force cells come from the per-section
-/// calculation run (AC-6) and stay blank until one has run.
+/// generator's per-load factor pairs; the extreme force cells come from the per-section
+/// calculation run and stay blank until one has run.
 /// </summary>
 public partial class EnvelopeCombinationRowViewModel : ReactiveObject, IDesignForceRow, IConditionallyReadOnlyRow, IDisposable
 {
@@ -26,19 +26,19 @@ public partial class EnvelopeCombinationRowViewModel : ReactiveObject, IDesignFo
     [Reactive] private bool _isMerged;
     [Reactive] private ImmutableHashSet<string> _columnMaxKeys = ImmutableHashSet<string>.Empty;
 
-    // AS-390: the sub-rows actually rendered.
+    // The sub-rows actually rendered.
     [Reactive] private ImmutableList<IDesignForceRow> _subRows = ImmutableList<IDesignForceRow>.Empty;
 
-    // AS-390: consolidated-only settings. Independent of IsMerged (an envelope has no entered and
-    // generated loads to separate) and of whether a sub-combination is expanded (AS-391).
+    // Consolidated-only settings. Independent of IsMerged (an envelope has no entered and
+    // generated loads to separate) and of whether a sub-combination is expanded.
     [Reactive] private bool _separatesGeneratedFromEntered;
 
-    // AS-391: user-driven expansion of the decomposition rows. Off by default — building the
+    // User-driven expansion of the decomposition rows. Off by default — building the
     // decomposition token lists for every generated combination is the cost the old checkbox
     // guarded against, and an envelope is wide. Local view state, deliberately not persisted.
     [Reactive] private bool _isExpanded;
 
-    // AS-401: the support/capacity bucket beneath the positive and negative subs.
+    // The support/capacity bucket beneath the positive and negative subs.
     private OtherSubCombinationsRowViewModel? _otherSubs;
 
     /// <summary>
@@ -48,26 +48,26 @@ public partial class EnvelopeCombinationRowViewModel : ReactiveObject, IDesignFo
 
     public GeneratedCombinationIdentity Identity => _source.Value.Identity;
 
-    /// <summary>A generated combination is read-only — it carries no drift and is never edited (AS-103).</summary>
+    /// <summary>A generated combination is read-only — it carries no drift and is never edited.</summary>
     public bool IsRowReadOnly => true;
 
-    /// <summary>AS-385: the depth band this row paints — envelopes sit one below the rows above.</summary>
+    /// <summary>The depth band this row paints — envelopes sit one below the rows above.</summary>
     public DesignForceRowKind Kind => DesignForceRowKind.Envelope;
 
     public int Depth => 1;
 
     /// <summary>
-    /// AS-385: depth of the sub-rows beneath this row — one when merged, two otherwise.
+    /// Depth of the sub-rows beneath this row — one when merged, two otherwise.
     /// </summary>
     internal int SubRowDepth => IsMerged ? 1 : 2;
 
     public CombinationEquationKey? ParentEquationKey => _source.Value.Identity.EquationKey;
-    /// <summary>AS-374: envelopes are already one per equation, so order by the equation's position.</summary>
+    /// <summary>Envelopes are already one per equation, so order by the equation's position.</summary>
     public int EquationOrder => CombinationEquations.All.IndexOf(_source.Value.Identity.EquationKey);
     public int CombinationOrder => _source.Value.GeneratorOrder;
     /// <summary>An envelope has no parent sub-combination.</summary>
     public int SubCombinationOrder => -1;
-    /// <summary>AS-391: true iff the generator decomposed this combination into sub-combinations.</summary>
+    /// <summary>True iff the generator decomposed this combination into sub-combinations.</summary>
     public bool HasChildren => SubCombinationCount > 0;
     public bool IsSwitchedOff => false;
     public bool HasSingleForceValues => false;
@@ -80,38 +80,38 @@ public partial class EnvelopeCombinationRowViewModel : ReactiveObject, IDesignFo
     /// </summary>
     public string? NotExpandedMessage => Expansion is CombinationExpansion.NotExpanded n ? DesignForceRowCopy.TooManyLoadsToExpand(n.Limit) : null;
 
-    /// <summary>AS-403: the shortened wording narrow columns show alongside the full message.</summary>
+    /// <summary>The shortened wording narrow columns show alongside the full message.</summary>
     public string? NotExpandedMessageShort => NotExpandedMessage is null ? null : DesignForceRowCopy.TooManyLoadsToExpandShort;
 
-    /// <summary>AS-403: an envelope's consolidated aggregates carry a full range on every force column.</summary>
+    /// <summary>An envelope's consolidated aggregates carry a full range on every force column.</summary>
     public ImmutableHashSet<string> RangeSettingKeys => ImmutableHashSet<string>.Empty;
 
     public string Name => _source.Value.Name;
 
-    /// <summary>AS-405: the row's Name. Envelopes are never edited in place, so no parseable round-trip is owed.</summary>
+    /// <summary>The row's Name. Envelopes are never edited in place, so no parseable round-trip is owed.</summary>
     public override string ToString() => Name;
 
-    // AS-493: the envelope's limit state, surfaced so the list filter and share command can scope
+    // The envelope's limit state, surfaced so the list filter and share command can scope
     // to it — envelopes are always generated, so the band carries it on the identity.
     public LimitState LimitState => _source.Value.LimitState;
 
-    /// <summary>The per-load factor pairs: sign-coded positive/negative strings per generated column (AC-4).</summary>
+    /// <summary>The per-load factor pairs: sign-coded positive/negative strings per generated column.</summary>
     public ImmutableDictionary<Guid, LoadFactorPair> FactorPairs => _source.Value.FactorPairs;
 
-    /// <summary>AS-388: the enveloped sub-combinations, regardless of the merge setting.</summary>
+    /// <summary>The enveloped sub-combinations, regardless of the merge setting.</summary>
     public IReadOnlyList<GeneratedSubCombination> SubCombinations => _source.Value.SubCombinations;
 
-    /// <summary>AS-488: every load's entered factor pair, then the generated pairs — see
+    /// <summary>Every load's entered factor pair, then the generated pairs — see
     /// <see cref="CombinationLoadEntry"/>.</summary>
     public IReadOnlyList<CombinationLoadEntry> LoadEntries => _source.Value.LoadEntries;
 
     /// <summary>The number of sub-combinations the generator produced.</summary>
     public int SubCombinationCount => _source.Value.SubCombinationCount;
 
-    /// <summary>AS-388: join each sub-combination to its loads's decomposition and refresh.</summary>
+    /// <summary>Join each sub-combination to its loads's decomposition and refresh.</summary>
     internal void RefreshSubRows()
     {
-        // AS-392, measured at scale: re-listing every unchanged sub row is O(decomposition) object
+        // Measured at scale: re-listing every unchanged sub row is O(decomposition) object
         // OnNext traffic, repeated for every load of every method — and the fan-out costs more than
         // the diff below. Instead, recompute the max set, then list only the sub rows whose value or
         // mark changed; an add / remove / reorder changes the key set, so the rebuild falls out.
@@ -126,7 +126,7 @@ public partial class EnvelopeCombinationRowViewModel : ReactiveObject, IDesignFo
         // Running position across the marked rows, the bucket, and any bucketed rows listed after
         // it.
         var order = 0;
-        // AS-409: with no valid range anywhere, relax the gate so the rows it returns are complete.
+        // With no valid range anywhere, relax the gate so the rows it returns are complete.
         var anyMax = marks.All(m => m.IsEmpty);
         for (var i = 0; i < subs.Count; i++)
         {
@@ -135,7 +135,7 @@ public partial class EnvelopeCombinationRowViewModel : ReactiveObject, IDesignFo
             if (!marks[i].IsEmpty || anyMax)
                 rendered.Add(SubRow(existing, subs[i], order++, marks[i]));
         }
-        // AS-401: every sub with no marked extreme is grouped into the bucket, which carries their count
+        // Every sub with no marked extreme is grouped into the bucket, which carries their count
         // and lists them after the marked ones when expanded.
         if (subs.Count > rendered.Count)
         {
@@ -210,7 +210,7 @@ public partial class EnvelopeCombinationRowViewModel : ReactiveObject, IDesignFo
         _source.Select(r => r.Name).DistinctUntilChanged().Skip(1)
             .Subscribe(_ => this.RaisePropertyChanged(nameof(Name)))
             .DisposeWith(_subscriptions);
-        // AS-493: onto the carried identity — enveloped combinations change limit state.
+        // Onto the carried identity — enveloped combinations change limit state.
         _source.Select(r => r.LimitState).DistinctUntilChanged().Skip(1)
             .Subscribe(_ => this.RaisePropertyChanged(nameof(LimitState)))
             .DisposeWith(_subscriptions);
@@ -225,18 +225,18 @@ public partial class EnvelopeCombinationRowViewModel : ReactiveObject, IDesignFo
             })
             .DisposeWith(_subscriptions);
 
-        // AS-391: expanding fills the rows.
+        // Expanding fills the rows.
         this.WhenAnyValue(x => x.IsExpanded)
             .Where(expanded => expanded)
             .Subscribe(_ => RefreshSubRows())
             .DisposeWith(_subscriptions);
 
-        // AS-390: the mode toggles which token list each sub row shows — existing rows, new cells.
+        // The mode toggles which token list each sub row shows — existing rows, new cells.
         this.WhenAnyValue(x => x.IsMerged).Skip(1)
             .Subscribe(_ => { foreach (var s in SubRows.OfType<ISubCombinationDepthRow>()) s.RaiseDepthChanged(); })
             .DisposeWith(_subscriptions);
 
-        // AS-388: an expansion change re-derives the force range and the sub-rows together; the
+        // An expansion change re-derives the force range and the sub-rows together; the
         // sub-row refresh is skipped until any rows exist, so a fresh calculation stays cheap.
         _source.Select(r => r.Expansion).DistinctUntilChanged().Skip(1)
             .Subscribe(_ =>
@@ -274,7 +274,7 @@ public partial class EnvelopeCombinationRowViewModel : ReactiveObject, IDesignFo
     /// </summary>
     public void UpdateFrom(EnvelopeCombinationRow row) => _source.Emit(row);
 
-    /// <summary>Snapshot the row's current state (e.g. a copy row, AC-20 / AS-120).</summary>
+    /// <summary>Snapshot the row's current state (e.g. a copy row).</summary>
     public EnvelopeCombinationRow ToRow() => _source.Value;
 
     public void Dispose()

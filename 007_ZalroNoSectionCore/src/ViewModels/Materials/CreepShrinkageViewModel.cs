@@ -288,7 +288,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
         _subscriptions.Add(_binder);
 
         // Changing a panel toggle or a manual value also drops the state's stale-default flag: a
-        // value the engineer has now seen is no longer a left-over default (DEC-3647).
+        // value the engineer has now seen is no longer a left-over default.
         _isCreepAutoCalculation = _binder.Value(
             "IsCreepAutoCalculation", (_, to) => EditDescriptors.SetCreepAutoCalculation(to),
             DispatchMode.Immediate, s => s.IsCreepAutoCalculation,
@@ -378,7 +378,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
             .DisposeWith(_subscriptions);
 
         // Default notice: shown while the engineer's stored creep state is left at an earlier
-        // edition's default (DEC-3647), keyed to the stored state's flag (§4.20).
+        // edition's default, keyed to the stored state's flag (§4.20).
         _oldDefaultNotice = NoticeFor(stateStore.CurrentState.CreepShrinkage);
         // The constructor sets the backing field directly, so the notice shows before this stream
         // first reaches the main scheduler.
@@ -637,8 +637,8 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
     }
 
     /// <summary>
-    /// Note for engineers visiting a project whose creep was left at an earlier edition's default
-    /// (DEC-3647). Null when the flag is not set: the notice collapses away.
+    /// Note for engineers visiting a project whose creep was left at an earlier edition's default.
+    /// Null when the flag is not set: the notice collapses away.
     /// </summary>
     private static string? NoticeFor(CreepShrinkageState creep) =>
         creep.CreepLeftAtOldDefault
@@ -662,7 +662,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
     }
 
     /// <summary>
-    /// Direct computation over the current inputs, the saved geometry (DEC-5012) and the state's
+    /// Direct computation over the current inputs, the saved geometry and the state's
     /// evaluation age (§4.16).
     /// </summary>
     private (CreepPanelResult<CalcExpr> Creep, CreepPanelResult<CalcExpr> Shrinkage, CreepPanelResult<CalcExpr> Drying, CreepPanelResult<CalcExpr> Autogenous)

@@ -108,7 +108,7 @@ public sealed record LimitStateStrip(
             && group.FirstOrDefault(DesignRunVerificationProjection.CouldNotBeChecked) is { } unverified)
         {
             // The check that could not be checked is what the strip reports, not a
-            // neighbour that happened to run (E-7.5).
+            // neighbour that happened to run.
             return new LimitStateCell(
                 Category: category,
                 Title: title,

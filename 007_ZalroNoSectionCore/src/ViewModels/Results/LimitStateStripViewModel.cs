@@ -18,7 +18,7 @@ public sealed partial class LimitStateStripViewModel : ReactiveObject, IDisposab
     private readonly Action<DesignCheckRowViewModel> _open;
 
     /// <summary>
-    /// Where an unmeasured state's reason is (E-7.5): the state's own tab. The owning
+    /// Where an unmeasured state's reason is: the state's own tab. The owning
     /// results view decides what it opens for the category.
     /// </summary>
     private readonly Action<DesignCheckCategory> _show;
@@ -63,7 +63,7 @@ public sealed partial class LimitStateStripViewModel : ReactiveObject, IDisposab
         }
 
         // A limit state's reason is about that state; the reasons are the state's own,
-        // never a breadcrumb home (E-7.5: "those reads carry no breadcrumb home").
+        // never a breadcrumb home.
         _show(cell.Category);
     }
 

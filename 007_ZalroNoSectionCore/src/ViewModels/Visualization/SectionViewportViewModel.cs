@@ -43,7 +43,7 @@ public partial class SectionViewportViewModel : ReactiveObject, IDisposable
     private const int AnimationDurationMs = 250;
 
     /// <summary>
-    /// WF-3 refit debounce delay. ~300ms — wide enough to outlast modal close
+    /// Refit debounce delay. ~300ms — wide enough to outlast modal close
     /// + snapshot swap, but well under human perception thresholds for the
     /// initial fit. ZoomExtents() (toolbar button) remains immediate.
     /// </summary>
