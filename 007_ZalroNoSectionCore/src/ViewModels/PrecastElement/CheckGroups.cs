@@ -54,19 +54,19 @@ internal static class CheckGroups
             .GroupBy(item => Of(row(item)))
             .SelectMany(group =>
             {
-                var group_ = group.ToList();
-                int wanted = group_.FindIndex(item => CrackingPlace(row(item).Check) != null);
+                var members = group.ToList();
+                int wanted = members.FindIndex(item => CrackingPlace(row(item).Check) != null);
 
-                if (wanted < 0) return group_;
+                if (wanted < 0) return members;
 
-                var justified = group_
+                var justified = members
                     .Where(item => CrackingPlace(row(item).Check) is null)
                     .ToList();
                 // Every item before the first cracking check is not a cracking check, so wanted is
                 // still the right index once they are removed. For example, [A, C2, B, C0] gives
                 // wanted 1, then [A, B], then [A, C0, C2, B].
                 justified.InsertRange(wanted,
-                    group_.Where(item => CrackingPlace(row(item).Check) is not null)
+                    members.Where(item => CrackingPlace(row(item).Check) is not null)
                         .OrderBy(item => CrackingPlace(row(item).Check)));
                 return justified;
             });

@@ -220,8 +220,8 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
         // unchanged count dispatches nothing.
         var clamped = Math.Max(1, value);
         var strands = DiscreteStrandsOf(_stateStore.CurrentState.Prestressing);
-        var serie = strands.FindIndex(s => s.Id == id);
-        if (serie < 0 || strands[serie].StrandCount == clamped)
+        var index = strands.FindIndex(s => s.Id == id);
+        if (index < 0 || strands[index].StrandCount == clamped)
             return;
 
         _strandsBinder.UpdateRow(
@@ -260,11 +260,11 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
     {
         var state = _stateStore.CurrentState;
         var strands = DiscreteStrandsOf(state.Prestressing);
-        var serie = strands.FindIndex(s => s.Id == id);
-        if (serie < 0)
+        var index = strands.FindIndex(s => s.Id == id);
+        if (index < 0)
             return;
 
-        var current = strands[serie];
+        var current = strands[index];
         var candidate = transform(current);
         // This is record equality, so an unchanged candidate causes no dispatch and no rejection.
         if (candidate == current)

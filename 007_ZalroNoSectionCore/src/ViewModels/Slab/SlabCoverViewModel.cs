@@ -235,7 +235,7 @@ public partial class SlabCoverViewModel : ReactiveObject, IDisposable
         // Largest shortfall first, so the worst layers claim room before the others; a shortfall
         // of 35 - 20 = 15 mm is handled ahead of one of 5 mm. The ordering uses Minimum_mm, while
         // the move itself aims for Specified_mm.
-        var short_ = strandLayers.Values
+        var shortStrands = strandLayers.Values
             .Select(l => (Layer: l, Context: ContextFor(l)))
             .Where(t => t.Context.IsShort)
             .OrderByDescending(t => t.Context.Minimum_mm - t.Context.Provided_mm)
@@ -247,7 +247,7 @@ public partial class SlabCoverViewModel : ReactiveObject, IDisposable
             .OrderByDescending(t => t.Context.Minimum_mm - t.Context.Provided_mm)
             .ToList();
 
-        var total = short_.Count + shortBars.Count;
+        var total = shortStrands.Count + shortBars.Count;
 
         if (total == 0)
         {
@@ -259,7 +259,7 @@ public partial class SlabCoverViewModel : ReactiveObject, IDisposable
         // Each move receives the dictionaries with every earlier move already written back, so
         // obstacles are checked against settled depths. The context was computed before any move
         // and supplies only the target cover and footprint.
-        foreach (var (layer, context) in short_)
+        foreach (var (layer, context) in shortStrands)
         {
             var current = strandLayers[layer.Id];
             var outcome = MoveOf(SlabLayerCover.PieceOf(current, system), context, state, outline,

@@ -41,15 +41,15 @@ public sealed class StrandPatternLibraryViewModel : IDisposable
         ArgumentNullException.ThrowIfNull(toasts);
         ArgumentNullException.ThrowIfNull(mainScheduler);
         _usage = usage;
-        StrandConfigurationToasts stoast = new StrandConfigurationToasts(toasts);
+        StrandConfigurationToasts configurationToasts = new StrandConfigurationToasts(toasts);
         // Delete and Restore report through the same StrandConfigurationToasts wrapper the editors
         // use.
-        _toasts = stoast;
-        var save = new SaveStrandPatternViewModel(library, stoast, null);
-        var rename = new RenameStrandPatternViewModel(library, stoast);
+        _toasts = configurationToasts;
+        var save = new SaveStrandPatternViewModel(library, configurationToasts, null);
+        var rename = new RenameStrandPatternViewModel(library, configurationToasts);
 
         Configurations = new StrandConfigurationsViewModel(host, library, save, rename, fileDialogs, new SectionDrawingReader(),
-            stoast, Delete, mainScheduler);
+            configurationToasts, Delete, mainScheduler);
 
         // Both the host update and the usage count run on mainScheduler, whatever thread Imported
         // fires on.
