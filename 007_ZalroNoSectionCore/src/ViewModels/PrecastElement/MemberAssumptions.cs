@@ -82,14 +82,13 @@ public sealed class MemberAssumptions : IDisposable
         {
             // A null Stirrups keeps the section as it is; otherwise only its stirrups are
             // replaced.
-            var tuned = member with
+            return member with
             {
                 CotTheta = taken.CotTheta,
                 CotThetaF = taken.CotThetaF,
                 HollowCoreWebShearMethod = taken.HollowCoreWebShearMethod,
                 Section = taken.Stirrups is null ? member.Section : member.Section with { Stirrups = taken.Stirrups },
             };
-            return tuned;
         }
     }
 

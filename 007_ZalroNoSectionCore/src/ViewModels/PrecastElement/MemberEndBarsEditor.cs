@@ -106,8 +106,7 @@ public sealed class MemberEndBarsEditor : ReactiveObject, IDisposable
     {
         // The anchorage is not part of the page state, so it comes from this editor rather than
         // from the state.
-        PrecastEndBars bars = new(reinforcement, steel) { Anchorage = _anchorage };
-        return bars;
+        return new PrecastEndBars(reinforcement, steel) { Anchorage = _anchorage };
     }
 
     /// <summary>

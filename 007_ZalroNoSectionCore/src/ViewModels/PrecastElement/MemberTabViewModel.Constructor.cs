@@ -63,7 +63,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
 
     private string _nameValue = "";
     private string _producerName = "";
-    private double _statedStrengthShadow_MPa = 30d;
+    private double _statedStrengthShadow_MPa = StatedStrengthBeforeAnyIsTyped_MPa;
     [Reactive]
     private ImmutableArray<HumiditySourceOption> _humiditySources = ImmutableArray<HumiditySourceOption>.Empty;
 

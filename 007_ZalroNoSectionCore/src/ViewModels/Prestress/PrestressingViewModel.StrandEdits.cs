@@ -475,13 +475,12 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
     {
         // The with expression copies what Create returned, so the two property writes below change
         // only this template.
-        var template = StrandState.Create(x_mm, y_mm, 1) with
+        return StrandState.Create(x_mm, y_mm, 1) with
         {
             A_p_strand_mm2 = DiscreteDefaultAreaOf(ps)
                 ?? throw new UnreachableException($"{nameof(DiscreteDefaultAreaOf)} is null where RememberedLayout guarantees {nameof(DiscreteStrands)}."),
             InitialStress_MPa = ps.DefaultInitialStress_MPa,
         };
-        return template;
     }
 
     /// <summary>Discrete-only strand mutation: a non-discrete system is a wiring invariant
