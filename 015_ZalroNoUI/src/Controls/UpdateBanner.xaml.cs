@@ -227,9 +227,9 @@ namespace ZalroNo.UI.Controls
             // to that resource. ClearValue hands the foreground back to the template and
             // inheritance.
             if (brand)
-                (_glyph as WpfControl)?.SetResourceReference(WpfControl.ForegroundProperty, "BrandPrimaryTextBrush");
+                _glyph?.SetResourceReference(WpfControl.ForegroundProperty, "BrandPrimaryTextBrush");
             else
-                (_glyph as WpfControl)?.ClearValue(WpfControl.ForegroundProperty);
+                _glyph?.ClearValue(WpfControl.ForegroundProperty);
         }
 
         /// <summary>
