@@ -518,7 +518,7 @@ public sealed class Catalog
                            && Items is Selector { SelectedValuePath.Length: > 0 } selector
                     ? matches[0]?.GetType().GetProperty(selector.SelectedValuePath)?.GetValue(matches[0])
                     : Property.Name == "SelectedIndex"
-                    ? ((CollectionView)Items.Items).IndexOf(matches[0])
+                    ? Items.Items.IndexOf(matches[0])
                     : matches[0];
             }
             else if (Choices.Count > 0 && Property.PropertyType == typeof(object)

@@ -191,7 +191,7 @@ public static class Labels
         converted = null;
         // An empty word is "no value" for the types that have one - a nullable number box is
         // cleared with "empty". Anywhere else it falls through to the parse below.
-        if (Nullable.GetUnderlyingType(type) is { } inner && (value.Length == 0 || value.Equals("empty", StringComparison.OrdinalIgnoreCase))) return true;
+        if (Nullable.GetUnderlyingType(type) is { } && (value.Length == 0 || value.Equals("empty", StringComparison.OrdinalIgnoreCase))) return true;
         var target = Nullable.GetUnderlyingType(type) ?? type;
         try
         {

@@ -87,7 +87,7 @@ public sealed class ObjectPaths
         // An enumerable that also raises property changes is walked as an object unless it is an
         // IList. An IList gives its items only; other enumerables give their items and then their
         // properties.
-        if (node is IEnumerable items and not string and not INotifyPropertyChanged || node is IList)
+        if (node is IEnumerable and not string and not INotifyPropertyChanged || node is IList)
         {
             var index = 0;
             foreach (var item in Items(node))
