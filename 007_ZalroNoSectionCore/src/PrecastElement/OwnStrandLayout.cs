@@ -9,19 +9,19 @@ using ZalroNo.Section.Member;
 namespace ZalroNo.Section.Core.PrecastElement;
 
 /// <summary>
-/// A precast element's own strand layout (#1458): rows at heights above the soffit, each row
+/// A precast element's own strand layout: rows at heights above the soffit, each row
 /// holding the strand positions along it.
 /// </summary>
 /// <remarks>
 /// <para>
-/// Unlike a distributed pattern (#1460), these are positions <em>on the section</em>. They are
-/// part of the saved element (format 1.35, #1465) rather than an editor diagnostic, which is
+/// Unlike a distributed pattern, these are positions <em>on the section</em>. They are
+/// part of the saved element (format 1.35) rather than an editor diagnostic, which is
 /// why the shape is the immutable record every other persisted state uses.
 /// </para>
 /// <para>
-/// Every position is a strand seated in the outline. The envelope rule (#1456) holds: a
+/// Every position is a strand seated in the outline. The envelope rule holds: a
 /// cleared strand plane is meaningless, so a section with no strands states none rather than a
-/// grid of cleared positions. A position's debonded lengths travel with it (#1460), so editing
+/// grid of cleared positions. A position's debonded lengths travel with it, so editing
 /// one strand cannot shift another.
 /// </para>
 /// </remarks>
@@ -68,7 +68,7 @@ public sealed record OwnStrandLayout {
 
     /// <summary>
     /// A layout of the one size the product packages, dropping empty rows. A row that lost
-    /// all its strands to re-spacing is gone rather than left on the section (#1461).
+    /// all its strands to re-spacing is gone rather than left on the section.
     /// </summary>
     public static OwnStrandLayout Of(double diameter_mm,
         IEnumerable<(double across_mm, double height_mm)> strands) =>
@@ -107,8 +107,8 @@ public sealed record OwnStrandLayout {
     /// extreme-bottom-left fibre, y measured from the soffit.
     /// </summary>
     public static (double left_mm, double soffit_mm, double right_mm)? FrameOf(GeometryState geometry) {
-        // A void breaks the scalar width: voided outlines spell their ducts in the ring
-        // (#1446), so the frame reads the resolved outline rather than the width pair.
+        // A void breaks the scalar width: voided outlines spell their ducts in the ring,
+        // so the frame reads the resolved outline rather than the width pair.
         if (geometry is VoidedOutlineGeometryState voided) {
             BoundaryBox bounds = voided.Outline.ResolveRing().Bounds;
             return (bounds.MinX.Millimeters, bounds.MinY.Millimeters, bounds.MaxX.Millimeters);
@@ -194,7 +194,7 @@ public sealed record OwnStrandLayout {
 
 /// <summary>
 /// One row of strands: a height above the soffit and the position along it of each strand.
-/// Each position carries its strand's debonded lengths (#1460): a strand moved along a row
+/// Each position carries its strand's debonded lengths: a strand moved along a row
 /// must keep its own lengths, not take the whole row's.
 /// </summary>
 public sealed record OwnStrandRow {
@@ -250,6 +250,6 @@ public sealed record OwnStrandRow {
 /// <summary>
 /// One strand seated at a row: its position along the row and its own debonded lengths.
 /// Debonding belongs to the strand, not the row, so a strand moved along its row keeps
-/// its lengths (#1460).
+/// its lengths.
 /// </summary>
 public readonly record struct OwnStrandPosition(double Across_mm, DebondedLengths Debonded = default);

@@ -54,13 +54,13 @@ public static class DesignCheckRowNotes
 
         // Method D's own standing — the producer's evidence that the tendons
         // are reliable, filed against the check's verdict rather than beside
-        // the bar, where a reader read it as failure (#1294).
+        // the bar, where a reader read it as failure.
         var meetsBrittleFailureByMethodB = MeetsBrittleFailureByMethodB(result);
 
         // The assumption, where a producer assumed one — the producer's own
         // wording and the link where the remedy is one, filed against a
         // caveat like any other producer note; for a lumped source, worded
-        // as arithmetic rather than as a shortcut (#1475).
+        // as arithmetic rather than as a shortcut.
         if (AssumptionNote(result) is { } note)
         {
             // The remedy is appended after a full stop, so "Assumed X" with link "Change X" reads
@@ -96,7 +96,7 @@ public static class DesignCheckRowNotes
 
         // The chain's producer-worded transition reference, the way the
         // assumption names the next adequate method — offered only for
-        // dismissal (#1494).
+        // dismissal.
         if (result.FallbackTransitionNote is { } transition)
             notes.Add(new RowNote(
                 transition,
@@ -128,7 +128,7 @@ public static class DesignCheckRowNotes
         // Where the check could not even be run — the sections refused, or
         // the materials an allowable stress read can never exist — the
         // caveat states why, and the row reports it as a failing check
-        // rather than as a caveat a passing verdict filed (#1382).
+        // rather than as a caveat a passing verdict filed.
         DesignRunVerificationProjection.CouldNotBeChecked(result)
             ? RowNoteSeverity.Fails
         // A Pass resting on cases the run never produced — or on another
@@ -160,7 +160,7 @@ public static class DesignCheckRowNotes
 
     private static RowNote? StatedCaveat(DesignCheckResult result, bool caveatStatedByCard)
     {
-        // The page's one caveat disclosure selector (#1436) — the caveat the
+        // The page's one caveat disclosure selector — the caveat the
         // producer wrote to qualify the figure.
         bool qualifying = PassQualifiedByItsCaveat(result);
         // A Pass judged by test gets its caveat line even when the row would not otherwise stand
@@ -168,7 +168,7 @@ public static class DesignCheckRowNotes
         bool passesByTest = PassesByTest(result);
 
         // The verdict's own caveat is rendered once, inside the expansion,
-        // as a note belonging to this verdict (#1482): it qualifies exactly
+        // as a note belonging to this verdict: it qualifies exactly
         // the label beside it. Where the card already states it, the
         // expansion carries the resolved caveat instead; a qualifying or
         // tested Pass always carries the disclosed one here. A qualifying
@@ -194,7 +194,7 @@ public static class DesignCheckRowNotes
         // A row that failed is not qualified by an unverified lead the
         // caveat names: the band shows such a caveat without it, with the
         // cases' absence named only on a row that otherwise earned its
-        // verdict (#1433).
+        // verdict.
         var label = severity == RowNoteSeverity.Fails
             ? ResultText.WithoutUnverifiedLead(caveat)
             : caveat;
@@ -234,7 +234,7 @@ public static class DesignCheckRowNotes
         result.Standing is RowStanding.Judged { ByTest: not null };
 
     // A check passing only under its producer's caveat — its own words, the
-    // band's stated condition (#1431): the standing names another capacity
+    // band's stated condition: the standing names another capacity
     // the producer assumed real, and the verdict no longer stands on the
     // check's own margin (DZ-064).
     private static bool PassQualifiedByItsCaveat(DesignCheckResult result) =>

@@ -6,7 +6,7 @@ using ZalroNo.Section.DesignCodes.Checks;
 namespace ZalroNo.Section.Core.Projections;
 
 /// <summary>
-/// #424 mapping of the ČSN design-check hand-off's breakdown rows. The orchestrator hands over
+/// Mapping of the ČSN design-check hand-off's breakdown rows. The orchestrator hands over
 /// leaf single-case ratios (<see cref="LoadCaseUtilization.UtilizationRatio"/>); this groups the
 /// governing envelope's children by their <see cref="LoadCaseState.ParentEnvelopeId"/> under the
 /// envelope name, pre-picks each group's worst child envelope-locally by its

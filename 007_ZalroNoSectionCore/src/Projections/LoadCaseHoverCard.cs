@@ -3,7 +3,7 @@ using ZalroNo.Section.Core.Visualization.StrainThumbnail;
 namespace ZalroNo.Section.Core.Projections;
 
 /// <summary>
-/// #424 row-hover card projection — the drawn card (badge + all-section chips + σ/ε thumbnail)
+/// Row-hover card projection — the drawn card (badge + all-section chips + σ/ε thumbnail)
 /// once the governing winner's rebuilt envelope is settled, or the withheld panel carrying a
 /// fixed reason sentence on any non-drawn path.
 /// </summary>

@@ -220,7 +220,7 @@ public static class TracedSectionResolver
 
     /// <summary>
     /// The strand a drawing with no ring of its own to carry one is dimensioned by — the largest
-    /// any declaration names, because a mixed declaration is refused (issue-0020-D3).
+    /// any declaration names, because a mixed declaration is refused.
     /// </summary>
     private static RingDeclaration.Strands? Governing(
         IReadOnlyList<DeclaredRing> rings, IReadOnlyList<DeclaredMark> marks) =>
@@ -249,7 +249,7 @@ public static class TracedSectionResolver
             {
                 // A duplicate in the drawing is a fault in it, never twice the reinforcement. A
                 // circle at the same place and the same size cannot be told apart from its copy,
-                // so a duplicate is simply refused (issue-0020-D2).
+                // so a duplicate is simply refused.
                 throw new ArgumentException(matches.Count == 0
                     ? "A ring the reader did not offer cannot be declared into the section."
                     : "Two offered rings are drawn in the same place at the same size, so which one a declaration means cannot be told. Delete the duplicate circle and import again.", nameof(rings));

@@ -5,7 +5,7 @@ namespace ZalroNo.Section.PrefabCatalog;
 
 /// <summary>
 /// One change to the geometry of a catalog card, kept so that a file saved at an earlier
-/// revision can still be read as what the card measured then (¬Pf#9).
+/// revision can still be read as what the card measured then.
 /// <see cref="ProfileGeometryHistory.PublishedAt(HollowCoreProfile,int)"/> reads the boundary
 /// each change superseded.
 /// </summary>
@@ -22,7 +22,7 @@ public sealed record ProfileGeometryChange
 }
 
 /// <summary>
-/// Keeps an edition intelligible after the source it read from changed underneath it (¬Pf#9).
+/// Keeps an edition intelligible after the source it read from changed underneath it.
 /// </summary>
 public static class ProfileGeometryHistory
 {
@@ -49,7 +49,7 @@ public static class ProfileGeometryHistory
 
     /// <summary>
     /// What the card described when it was saved at <paramref name="savedRevision"/>, or
-    /// <see langword="null"/> if it had not been moved away from then (¬Pf#9).
+    /// <see langword="null"/> if it had not been moved away from then.
     /// </summary>
     /// <remarks>
     /// A savedRevision at or past the card's own yields <see langword="null"/> — there is

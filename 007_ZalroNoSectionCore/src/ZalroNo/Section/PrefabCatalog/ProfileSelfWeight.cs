@@ -5,7 +5,7 @@ using UnitsNet.Units;
 namespace ZalroNo.Section.PrefabCatalog;
 
 /// <summary>
-/// The self weight of a hollow-core card and how that figure stands up against its own publication (¬Pf#1).
+/// The self weight of a hollow-core card and how that figure stands up against its own publication.
 /// </summary>
 public sealed record ProfileSelfWeight
 {
@@ -119,7 +119,7 @@ public sealed record ProfileSelfWeight
 
     /// <summary>
     /// This card's self weight per metre run re-expressed per square metre in the unit of
-    /// <paramref name="published"/>'s figure (¬Pf#7): divided by the recorded
+    /// <paramref name="published"/>'s figure: divided by the recorded
     /// <see cref="PublishedSelfWeight.NormalisedOverModuleWidth_mm"/> where one is recorded,
     /// and by the card's own module width otherwise.
     /// </summary>
@@ -141,7 +141,7 @@ public sealed record ProfileSelfWeight
 
     /// <summary>
     /// Whether the card's own placement answer agrees with the publisher's to within the
-    /// precision the figure was printed to (¬Pf#17 — never rounded to "agrees" beyond it).
+    /// precision the figure was printed to (never rounded to "agrees" beyond it).
     /// </summary>
     /// <remarks>
     /// Sign-blind: a gap on the high side counts the same as one on the low side.

@@ -51,8 +51,7 @@ public sealed record StrandAlternative
     /// 1371 × 111.506 = 152886 N = 152.9 kN, 2.6 kN (1.7%) above the printed
     /// 150.3, on every camouflaging sheet. The deficit is all strand - the
     /// other five reinforcements close to the last newton - so the stress is
-    /// almost certainly not «1371» and the table carries none (issue in
-    /// <c>EvveraCamouflaging</c>).
+    /// almost certainly not «1371» and the table carries none.
     /// </summary>
     public required string PublishedGrade { get; init; }
 
