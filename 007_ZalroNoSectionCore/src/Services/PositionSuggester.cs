@@ -174,7 +174,7 @@ public static class SmartBarPositionSuggester
             // Going 0.001 mm under the bar's own clearance keeps the mirror of a bar set at
             // exactly that clearance inside the region despite rounding.
             var clearHere = clearance < cover
-                ? BarCentreRegion.Inside(outline, diameter, clearance - 0.001)
+                ? BarCentreRegion.Inside(outline, diameter, clearance - BarCentreRegion.Slack_mm)
                 : configuredRegion.Value;
             if (clearHere is null)
                 continue;

@@ -264,8 +264,7 @@ public static class PrestressedSectionAssembler
             ? stagesAlongTheMember.AtDistance(Length.FromMillimeters(distance), ct)
             : BondReading.FullyBonded;
 
-        PrestressArtifacts artifacts = new(finalSection, transferSection, governingLosses, tendonLosses, prestress.TransferBasis, transferLoading, strandLayers, reading.Bond, reading.Anchorage, topping, stagesAlongTheMember);
-        return artifacts;
+        return new PrestressArtifacts(finalSection, transferSection, governingLosses, tendonLosses, prestress.TransferBasis, transferLoading, strandLayers, reading.Bond, reading.Anchorage, topping, stagesAlongTheMember);
     }
 
     /// <summary>

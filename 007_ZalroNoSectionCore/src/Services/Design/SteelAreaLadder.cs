@@ -51,12 +51,12 @@ public static class SteelAreaLadder
     public static double Area(int rung)
     {
         // Valid rungs run from NoSteel to HighestRung, inclusive at both ends.
-        if (rung < (int)NoSteel || rung > HighestRung)
+        if (rung < NoSteel || rung > HighestRung)
             throw new ArgumentOutOfRangeException(
-                nameof(rung), rung, $"The ladder runs {(int)NoSteel}..{HighestRung}.");
+                nameof(rung), rung, $"The ladder runs {NoSteel}..{HighestRung}.");
         // For example, rung 1 gives FloorArea_mm2 · Step⁰ = FloorArea_mm2, and HighestRung gives
         // FloorArea_mm2 · (Ceiling/Floor) = 20 000 mm².
-        return rung == (int)NoSteel ? 0d : FloorArea_mm2 * Math.Pow(Step, rung - LowestSteelRung);
+        return rung == NoSteel ? 0d : FloorArea_mm2 * Math.Pow(Step, rung - LowestSteelRung);
     }
 
     /// <summary>The label-matching floor for a rung: <c>Area(rung) · (1 − MatchTolerance)</c>.</summary>
@@ -70,7 +70,7 @@ public static class SteelAreaLadder
         // NaN fails every comparison, so it needs its own check. Zero and negative areas also
         // return NoSteel here.
         if (double.IsNaN(area_mm2) || area_mm2 < MatchFloor_mm2(LowestSteelRung))
-            return (int)NoSteel;
+            return NoSteel;
         // This inverts MatchFloor_mm2: area ≥ Area(r)·(1 − MatchTolerance) holds exactly when area
         // / (1 − MatchTolerance) / Floor ≥ Step^(r−1). For example, an area equal to
         // MatchFloor_mm2(3) gives k ≈ 2, so rung 3.

@@ -43,8 +43,7 @@ internal sealed record BarLayer(LayerFace Face, ImmutableArray<ReinforcementBarS
         }
 
         // Bottom row first, then top.
-        ImmutableArray<BarLayer> rows = [.. Usable(RowAt(bars, bottom, LayerFace.Bottom.Instance)), .. Usable(RowAt(bars, top, LayerFace.Top.Instance))];
-        return rows;
+        return [.. Usable(RowAt(bars, bottom, LayerFace.Bottom.Instance)), .. Usable(RowAt(bars, top, LayerFace.Top.Instance))];
     }
 
     private static BarLayer RowAt(IEnumerable<ReinforcementBarState> bars, double y, LayerFace face) =>
