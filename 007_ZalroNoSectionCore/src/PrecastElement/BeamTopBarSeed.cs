@@ -513,14 +513,14 @@ internal static class BeamTopBarSeed
                 seedlink,
                 ImmutableList.Create<LinkZone>());
 
-        var starter2 = starter.Enable();
+        var enabledStarter = starter.Enable();
 
         var sizingOracle =
             OpenOracle(
                 WithSteel(
                     member,
                     zonedSteel,
-                    starter2,
+                    enabledStarter,
                     ImmutableList.Create<LinkZone>()),
                 basis,
                 ct)
@@ -535,18 +535,18 @@ internal static class BeamTopBarSeed
             PickMiddleCage(
                 sizingOracle,
                 member.Length_m,
-                starter2,
+                enabledStarter,
                 widthHere);
 
-        var middle = ((StirrupState.ClosedLink)starter2.WithDiameterTrackingTheMinimumMandrel(middleDiameter)) with
+        var middle = ((StirrupState.ClosedLink)enabledStarter.WithDiameterTrackingTheMinimumMandrel(middleDiameter)) with
         {
             LegCount = middleLegs,
             Spacing = middleSpacing
         };
 
         var whole = new LinkZone(0d, member.Length_m, middleDiameter, middleLegs, middleSpacing);
-        var whole2 = new MemberLinks.Zoned([whole]);
-        var wholeOutcome = sizingOracle.EvaluateWith(whole2);
+        var wholeLinks = new MemberLinks.Zoned([whole]);
+        var wholeOutcome = sizingOracle.EvaluateWith(wholeLinks);
 
         // A single uniform link that passes both checks returns no zones, so the middle link alone
         // governs.

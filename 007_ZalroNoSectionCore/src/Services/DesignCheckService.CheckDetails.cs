@@ -141,7 +141,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         // case steps, gateFold is -1 and the line goes on the last step of all.
         caseSteps.AddRange(bondSteps);
 
-        if (result.Bond?.Line is { } gateLine2)
+        if (result.Bond?.Line is { } bondLine)
         {
             int target = gateFold >= 0 ? gateFold : caseSteps.Count - 1;
             // The line is folded in only when the bond added steps of its own. With no walk and no
@@ -150,7 +150,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
             {
                 caseSteps[target] = caseSteps[target] with
                 {
-                    Annotation = caseSteps[target].Annotation is { } s ? $"{s} {gateLine2}" : gateLine2,
+                    Annotation = caseSteps[target].Annotation is { } s ? $"{s} {bondLine}" : bondLine,
                 };
             }
         }
