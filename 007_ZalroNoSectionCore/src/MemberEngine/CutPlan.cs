@@ -260,9 +260,9 @@ internal sealed record CutPlan(
         // Each block's span across the slab, held within the slab's faces.
         var cuts = inside.Select(block => (
                 from_mm: Math.Max(minX_mm,
-                    Math.Round(ProfileCentre_mm + slab.ShiftX_mm + block.FromY_m * 1000, 3)),
+                    Math.Round(ProfileCentre_mm + slab.ShiftX_mm + block.FromY_m * 1000, Micrometres)),
                 to_mm: Math.Min(maxX_mm,
-                    Math.Round(ProfileCentre_mm + slab.ShiftX_mm + block.ToY_m * 1000, 3))))
+                    Math.Round(ProfileCentre_mm + slab.ShiftX_mm + block.ToY_m * 1000, Micrometres))))
             .Where(span => span.to_mm > span.from_mm)
             .OrderBy(span => span.from_mm).ToList();
         // No partial cut reaches the slab, so the covering runs as the slab itself.

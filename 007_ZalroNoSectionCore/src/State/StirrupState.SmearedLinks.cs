@@ -48,7 +48,7 @@ public abstract partial record StirrupState
                     throw new ArgumentOutOfRangeException(nameof(TransverseSpacing), value, "A link spacing is positive.");
                 field = value;
             }
-        } = 200;
+        } = DefaultTransverseSpacing;
 
         /// <summary>
         /// Resets to the 200 mm constant. No per-record DefaultTransverseSpacing exists, so unlike

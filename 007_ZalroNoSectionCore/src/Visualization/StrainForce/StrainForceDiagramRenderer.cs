@@ -487,8 +487,8 @@ public static class StrainForceDiagramRenderer
         var topValue = measure(topLabel);
         var bottomValue = measure(bottomLabel);
         // Positive values go right of the line's end and negative ones left, with a 4 gap.
-        var topX = strainTop >= 0 ? xTop + 4 : xTop - 4 - topValue.Width;
-        var bottomX = strainBottom >= 0 ? xBottom + 4 : xBottom - 4 - bottomValue.Width;
+        var topX = strainTop >= 0 ? xTop + LabelGap : xTop - LabelGap - topValue.Width;
+        var bottomX = strainBottom >= 0 ? xBottom + LabelGap : xBottom - LabelGap - bottomValue.Width;
         topX = System.Math.Clamp(topX, EdgeMargin, System.Math.Max(EdgeMargin, panelWidth - EdgeMargin - topValue.Width));
         bottomX = System.Math.Clamp(bottomX, EdgeMargin, System.Math.Max(EdgeMargin, panelWidth - EdgeMargin - bottomValue.Width));
 
@@ -675,7 +675,7 @@ public static class StrainForceDiagramRenderer
     {
         // ArrowHeadWidth (3) times the zoom plus 2: at zoom 1 the box reaches 5 above and below
         // the shaft, 10 high.
-        var reach = 3 * zoom + 2;
+        var reach = ArrowHeadWidth * zoom + 2;
         var left = System.Math.Min(spec.Start.X, spec.End.X);
         return (left, spec.Start.Y - reach, System.Math.Abs(spec.End.X - spec.Start.X), 2 * reach);
     }
