@@ -17,15 +17,15 @@ public readonly record struct CoverDemand
     /// </summary>
     private const double Tolerance = 1e-9;
 
-    private readonly CoverMinimum gsl;
+    private readonly CoverMinimum _minimum;
 
-    private readonly double gsm;
+    private readonly double _placementMm;
 
-    public CoverMinimum Minimum => gsl;
+    public CoverMinimum Minimum => _minimum;
 
     public double MinimumMm => Minimum.Mm;
 
-    public double PlacementMm => gsm;
+    public double PlacementMm => _placementMm;
 
     /// <summary>
     /// A placement equal to the minimum is accepted; anything lower by more than the tolerance
@@ -43,7 +43,7 @@ public readonly record struct CoverDemand
 
         // The fields are assigned only after the check, so every constructed demand holds a
         // placement of at least the minimum less 1e-9.
-        gsl = minimum;
-        gsm = placementMm;
+        _minimum = minimum;
+        _placementMm = placementMm;
     }
 }
