@@ -8,7 +8,7 @@ namespace ZalroNo.Section.Core.Projections;
 /// <summary>The three envelope axes that will be drawn, in the orientation they will be plotted in (a contract
 /// between this projection and the view that renders it). The constant one is a bending moment in both
 /// curves: Mxn keeps Mx, and the My shape views M1 as M2 (MyNAnalysis copies M1 into M2), so the shape
-/// engine and the bending test see the same number. See ADR-0076.</summary>
+/// engine and the bending test see the same number.</summary>
 /// <remarks>The bending axes carry just the unit, never a label: the axis itself already names the plane
 /// ("Mx"/"My") and which moment is drawn on it, so a second caption in the logbook's words ("Bending (with
 /// compression)") would state the same thing a third time. What the verdict reasons add is the figure passing
@@ -36,7 +36,7 @@ public static class ControlPointMarkerProjection {
     public static IReadOnlyList<ControlPointMarker> ForMxN(InteractionCurves curves, InteractionChartAxes axes) =>
         ForMomentAxial(curves, curves.MxN, tip => tip.Mx_kNm, axes.MomentH, axes);
 
-    /// <summary>The Mxn chart's markers on the Myn shape's axes: M2 as a moment (ADR-0076).</summary>
+    /// <summary>The Mxn chart's markers on the Myn shape's axes: M2 as a moment.</summary>
     public static IReadOnlyList<ControlPointMarker> ForMyN(InteractionCurves curves, InteractionChartAxes axes) =>
         ForMomentAxial(curves, curves.MyN, tip => tip.My_kNm, axes.MomentV, axes);
 
@@ -49,7 +49,7 @@ public static class ControlPointMarkerProjection {
     /// own depth. That moment is the only moment the slice holds, so the verdict-state reasons here are its
     /// own thresholds (axial tip and balanced at My = 0) rather than the full surface's — the two markers
     /// naming "the axial tip" are two different points on two applied-load lines, and the chart stubs the
-    /// surface's own on purpose because the slice has no Mx there to plot (ADR-0076).
+    /// surface's own on purpose because the slice has no Mx there to plot.
     /// </summary>
     public static IReadOnlyList<ControlPointMarker> ForMxN(LoadCaseSlice slice, InteractionChartAxes axes) =>
         ForSlice(slice.MxNControlPoints, p => p.M_kNm, p => p.N_kN, p => p.State, (p, state) =>
@@ -64,7 +64,7 @@ public static class ControlPointMarkerProjection {
 
     /// <summary>The Mxmy slice's marker over its single CDC. The held value is the slice's axial load (Mx over
     /// My at a held N), and the tips and the balanced state carry N-specific reasons the panel's classifier
-    /// would contradict, hence the plane's own (ADR-0076).</summary>
+    /// would contradict, hence the plane's own.</summary>
     public static IReadOnlyList<ControlPointMarker> ForMxMy(LoadCaseSlice slice, InteractionChartAxes axes) =>
         ForSlice(slice.MxMyControlPoints, p => p.Mx_kNm, p => p.My_kNm, p => p.State, (p, state) =>
             EnvelopeHoverCardProjection.Rows(axes.MomentH, p.Mx_kNm, axes.MomentV, p.My_kNm, state),
@@ -146,7 +146,7 @@ public static class ControlPointMarkerProjection {
     }
 
     /// <summary>The marker kind a curve point's verdict state names, or null for an interior point with nothing
-    /// to annotate (ADR-0076).</summary>
+    /// to annotate.</summary>
     private static EnvelopeControlPointKind? MarkerKindOf(EnvelopeControlPoint state) => state switch
     {
         EnvelopeControlPoint.Balanced               => EnvelopeControlPointKind.Balanced,
@@ -158,7 +158,7 @@ public static class ControlPointMarkerProjection {
     };
 
     /// <summary>A tip is a point the saw pass stopped on, not a section: its state names no combination, so the
-    /// markers the sections are hovered at do not contain it and the card names it by what it is (ADR-0076).</summary>
+    /// markers the sections are hovered at do not contain it and the card names it by what it is.</summary>
     private static ControlPointMarker TipMarker(
         EnvelopeControlPointKind kind,
         PureAxialTip tip,

@@ -133,7 +133,7 @@ public static class DesignCheckRowNotes
             ? RowNoteSeverity.Fails
         // A Pass resting on cases the run never produced — or on another
         // check's assumed capacity — is conditional on evidence not yet in
-        // the room, so its caveat speaks the warning register (DZ-064).
+        // the room, so its caveat speaks the warning register.
         : namesUnansweredCases ||
           result.Status is DesignCheckStatus.Unconservative or DesignCheckStatus.Incomplete ||
           PassQualifiedByItsCaveat(result)
@@ -227,7 +227,7 @@ public static class DesignCheckRowNotes
         result.Standing.WithholdsFigure;
 
     // A Pass judged by test: the expansion speaks for that verdict exactly
-    // as it speaks for a qualified Pass (DZ-079).
+    // as it speaks for a qualified Pass.
     private static bool PassesByTest(DesignCheckResult result) =>
         result is not null &&
         result.Status == DesignCheckStatus.Pass &&
@@ -236,7 +236,7 @@ public static class DesignCheckRowNotes
     // A check passing only under its producer's caveat — its own words, the
     // band's stated condition: the standing names another capacity
     // the producer assumed real, and the verdict no longer stands on the
-    // check's own margin (DZ-064).
+    // check's own margin.
     private static bool PassQualifiedByItsCaveat(DesignCheckResult result) =>
         result is not null &&
         result.Status == DesignCheckStatus.Pass &&
@@ -249,7 +249,7 @@ public static class DesignCheckRowNotes
         {
             RowStanding.Information information => information.RowNote,
             // A Judged verdict keeps the producer's declaration note, the
-            // way a clean Pass does (DZ-079): the declaration stands on any
+            // way a clean Pass does: the declaration stands on any
             // verdict.
             RowStanding.Judged => result.AssumptionNote,
         };

@@ -7,11 +7,10 @@ namespace ZalroNo.Section.Core.Projections;
 /// The solver's claim once more, under the page's table: the same
 /// <see cref="DesignRunClaim"/> sentence the header headline reads, its
 /// provenance closing it (every sentence ends as the page means it), its
-/// not-assessed lines beneath — the blind spots exist once, on the claim
-/// (DX-095).
+/// not-assessed lines beneath — the blind spots exist once, on the claim.
 /// </summary>
 /// <remarks>
-/// The local status is never this line's lead (DZ-024): it qualifies only
+/// The local status is never this line's lead: it qualifies only
 /// its own surface's sentence, and a claim here also ships where no local
 /// results exist at all.
 /// </remarks>

@@ -37,7 +37,7 @@ public static class ProposalRowCopy
     public const string AppliedTag = "APPLIED";
 
     /// <summary>
-    /// The column headers in the committed record's CONTEXT column (<c>SCR-01</c>).
+    /// The column headers in the committed record's CONTEXT column.
     /// Proposals owns only the current/proposed labels and the CHANGE header.
     /// </summary>
     public const string CurrentColumn = "CURRENT";
@@ -131,7 +131,7 @@ public static class ProposalRowCopy
         };
 
     /// <summary>
-    /// The committed runtime's own informational ribbon (<c>f453cbd</c>). One strip,
+    /// The committed runtime's own informational ribbon. One strip,
     /// first in the bar, and every row says it.
     /// </summary>
     public const string SectionLine = "Section, mm";

@@ -5,7 +5,7 @@ namespace ZalroNo.Section.Core.SectionPicker;
 /// <summary>
 /// Where a section sits on the design-code appraisal ladder. Each rung states what is known
 /// about the section, so the uncheckable tail (Eurocode 5 / 9 elements with no destructive
-/// test) is represented rather than an empty compliance column (REQ-17.3).
+/// test) is represented rather than an empty compliance column.
 /// </summary>
 public abstract record RungStanding
 {
@@ -38,7 +38,7 @@ public abstract record RungStanding
     public sealed record NotMeasured : RungStanding;
 
     /// <summary>
-    /// Deliberately not computed, with the reason (REQ-17.3: uncheckable EC5 / EC9 elements
+    /// Deliberately not computed, with the reason (uncheckable EC5 / EC9 elements
     /// awaiting a destructive test). A germane standing, not an error and not a failure.
     /// </summary>
     /// <param name="Standing">Short label the badge shows (e.g. "not assessed").</param>

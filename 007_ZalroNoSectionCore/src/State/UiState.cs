@@ -126,7 +126,7 @@ public sealed record UiState
         HighlightMaxMinInForcesGrid { get; init; } = true;
 
     /// <summary>
-    ///     Forces checkbox: "Hide deactivated checks in Output" (dwg.pdf p.44) — ADR-0036.
+    ///     Forces checkbox: "Hide deactivated checks in Output" (dwg.pdf p.44).
     /// </summary>
     public bool
         HideDeactivatedChecks { get; init; }

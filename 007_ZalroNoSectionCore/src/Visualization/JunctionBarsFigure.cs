@@ -10,7 +10,7 @@ namespace ZalroNo.Section.Core.Visualization;
 
 /// <summary>
 /// The reinforcement at the web / projected-flange joint of a T, Double-T
-/// or Inverted-T (<b>JUNC-01</b>).
+/// or Inverted-T.
 /// <para>
 /// The picture holds the section outline, one bar across each flange, the region the
 /// picture is cut to with its partial lines, and the longitudinal plan of transverse

@@ -167,7 +167,7 @@ public static class ExprExtensions
         where T : UnitsNet.IQuantity => new(expr, unit);
 
     /// <summary>As <see cref="AsCalcValue{T}(NamedExpr,Enum)"/>, reading the target unit off the
-    /// node's own <see cref="NamedExpr.Conversion"/> (ADR-0032).</summary>
+    /// node's own <see cref="NamedExpr.Conversion"/>.</summary>
     public static CalcValue<T> AsCalcValue<T>(this NamedExpr expr)
         where T : UnitsNet.IQuantity
     {
@@ -197,7 +197,7 @@ public static class ExprExtensions
     }
 
     /// <summary>Utilization of this quantity against its resistance. The inline value is the
-    /// bare ratio; the step value is the same ratio rendered as a percentage (ADR-0044).</summary>
+    /// bare ratio; the step value is the same ratio rendered as a percentage.</summary>
     public static NamedExpr Utilization(this Expr numerator, Expr denominator) =>
         Expr.Named("η", numerator / denominator) with { Display = RatioDisplay.Percent };
 

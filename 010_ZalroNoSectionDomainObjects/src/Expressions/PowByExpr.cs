@@ -1,7 +1,7 @@
 namespace ZalroNo.Section.DomainObjects.Expressions;
 
 /// <summary>Power with an expression exponent: Base^Exponent, both operands
-/// expressions of their own (ADR-0056). <see cref="PowExpr"/>'s sibling: it shares
+/// expressions of their own. <see cref="PowExpr"/>'s sibling: it shares
 /// <see cref="PowExpr"/>'s bracket rules but prints no radical special cases, since
 /// its exponent is not a constant.</summary>
 public record PowByExpr(Expr Base, Expr Exponent) : Expr

@@ -16,7 +16,7 @@ public record PowExpr(Expr Base, double Exponent) : Expr
     internal static bool NeedsParens(Expr @base) => @base is Div or Add or Sub or Mul or Neg;
 
     /// <summary>As <see cref="NeedsParens"/>, for the numeric rendering: a substituted operand
-    /// that prints a leading minus sign needs brackets as well (ADR-0019).</summary>
+    /// that prints a leading minus sign needs brackets as well.</summary>
     internal static bool NeedsNumericParens(Expr @base, string substitutedBase) =>
         NeedsParens(@base) || substitutedBase.StartsWith('-');
 

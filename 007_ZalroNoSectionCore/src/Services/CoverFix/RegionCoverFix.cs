@@ -157,7 +157,7 @@ internal static class RegionCoverFix
     ///
     /// For a piece whose cover was within tolerance of the previous minimum the
     /// faithful translation of one minimum into another is moving it by the change
-    /// in the minimum (previous - new), not by the previous minimum itself (ADR-111).
+    /// in the minimum (previous - new), not by the previous minimum itself.
     ///
     /// A piece not seated at the previous minimum — a designed larger cover — stays
     /// where it is.

@@ -8,31 +8,30 @@ namespace ZalroNo.Section.Core.Services.CoverFix;
 /// <summary>
 /// One slab layer seen as an occupancy disk: its identity, its depth (the explicit value on
 /// <see cref="SlabPrestressLayer"/> / <see cref="SlabReinforcementLayer"/>), and the diameter
-/// it occupies. For a prestress layer that diameter is the strand footprint (ADR-120); for
+/// it occupies. For a prestress layer that diameter is the strand footprint; for
 /// reinforcement it is the bar.
 /// </summary>
 public readonly record struct SlabLayerPiece(Guid Id, double Depth_Y_mm, double Footprint_mm);
 
 /// <summary>
-/// The slab's layers and the cover fix. A layer holds a depth, never a cover (ADR-119);
-/// so cover is <i>projected</i> through <see cref="SlabReinforcementLayerProjection"/>
-/// (ADR-120).
+/// The slab's layers and the cover fix. A layer holds a depth, never a cover;
+/// so cover is <i>projected</i> through <see cref="SlabReinforcementLayerProjection"/>.
 /// </summary>
 public static class SlabLayerCover
 {
-    /// <summary>A layer's extent across the slab and what made it (ADR-120, ADR-105).</summary>
+    /// <summary>A layer's extent across the slab and what made it.</summary>
     public static (double Footprint_mm, ElementKind Kind) Footprint(
         TendonSystem system, SlabPrestressLayer layer)
         => ReinforcementOccupancy.StrandFootprint(system, layer.Diameter_mm);
 
     /// <summary>
     /// A prestress layer as a cover-term piece: its identity, its depth, and the strand
-    /// footprint (ADR-120) — not the bare strand (ADR-119).
+    /// footprint — not the bare strand.
     /// </summary>
     public static SlabLayerPiece PieceOf(SlabPrestressLayer layer, TendonSystem system)
         => new(layer.Id, layer.Depth_Y_mm, Footprint(system, layer).Footprint_mm);
 
-    /// <summary>A reinforcement layer as a cover-term piece (ADR-120).</summary>
+    /// <summary>A reinforcement layer as a cover-term piece.</summary>
     public static SlabLayerPiece PieceOf(SlabReinforcementLayer layer)
         => new(layer.Id, layer.Depth_Y_mm, layer.Diameter_mm);
 
@@ -42,7 +41,7 @@ public static class SlabLayerCover
     public static double ProvidedCover_mm(SlabLayerPiece piece, double sectionHeight_mm)
         => SlabReinforcementLayerProjection.CoverFromDepth(piece.Depth_Y_mm, piece.Footprint_mm, sectionHeight_mm);
 
-    /// <summary>Choose a layer's cover: its depth follows (EN 1992-1-1 §8.2, ADR-120).</summary>
+    /// <summary>Choose a layer's cover: its depth follows (EN 1992-1-1 §8.2).</summary>
     public static SlabPrestressLayer WithCover(
         this SlabPrestressLayer layer, double cover_mm, double footprint_mm, double sectionHeight_mm)
         => layer with
@@ -52,11 +51,11 @@ public static class SlabLayerCover
             Anchor = SlabLayerAnchor.Cover
         };
 
-    /// <summary>Choose a layer's <b>depth</b> — nothing is projected (ADR-119).</summary>
+    /// <summary>Choose a layer's <b>depth</b> — nothing is projected.</summary>
     public static SlabPrestressLayer WithDepth(this SlabPrestressLayer layer, double depthY_mm)
         => layer with { Depth_Y_mm = depthY_mm, Anchor = SlabLayerAnchor.Depth };
 
-    /// <summary>The anchor a sweep move leaves the layer behind (ADR-125).</summary>
+    /// <summary>The anchor a sweep move leaves the layer behind.</summary>
     public static SlabPrestressLayer AtMovedDepth(this SlabPrestressLayer layer, double depthY_mm)
         => layer with { Depth_Y_mm = depthY_mm, Anchor = SlabLayerAnchor.Cover };
 
@@ -65,8 +64,7 @@ public static class SlabLayerCover
         => layer with { Depth_Y_mm = depthY_mm, Anchor = SlabLayerAnchor.Cover };
 
     /// <summary>A layer's depth once it takes another diameter. A depth-anchored layer keeps its
-    /// depth, so its cover may follow; a cover-anchored one keeps its cover, so its depth must
-    /// (ADR-119).</summary>
+    /// depth, so its cover may follow; a cover-anchored one keeps its cover, so its depth must.</summary>
     public static SlabPrestressLayer WithDiameter(
         this SlabPrestressLayer layer, double diameter_mm, TendonSystem system, double sectionHeight_mm)
     {
@@ -88,7 +86,7 @@ public static class SlabLayerCover
         };
     }
 
-    /// <summary>The other layers' footprints as occupancy disks (ADR-120).</summary>
+    /// <summary>The other layers' footprints as occupancy disks.</summary>
     public static IReadOnlyList<OccupancyDisk> Obstacles(
         SlabLayerPiece mover,
         IReadOnlyList<SlabPrestressLayer> prestressLayers,
@@ -120,7 +118,7 @@ public static class SlabLayerCover
 
     /// <summary>
     /// Move a layer to the cover that is <i>chosen</i>, refusing cut concrete and
-    /// clear-spacing conflicts (ADR-119, ADR-120). The new depth is projected from the
+    /// clear-spacing conflicts. The new depth is projected from the
     /// chosen cover with the layer's current depth passed along (EN 1992-1-1 §8.2).
     /// </summary>
     public static SlabLayerCoverMove MoveToCover(

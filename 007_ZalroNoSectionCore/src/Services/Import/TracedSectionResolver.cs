@@ -6,7 +6,7 @@ using ZalroNo.Section.DomainObjects.Geometry;
 
 namespace ZalroNo.Section.Core.Services.Import;
 
-/// <summary>Shapes what the reading offered into the state every other decision reads (ADR-0005).</summary>
+/// <summary>Shapes what the reading offered into the state every other decision reads.</summary>
 public static class TracedSectionResolver
 {
     public static TracedSection Resolve(
@@ -95,7 +95,7 @@ public static class TracedSectionResolver
     /// </summary>
     /// <remarks>
     /// A traced section may hold bars and no strands: the drawing pattern is separate from the
-    /// prestressing condition, and a drawing nobody declared still certifies (ADR-0005). Only
+    /// prestressing condition, and a drawing nobody declared still certifies. Only
     /// strands need a layout, so a drawing with none is a layout nobody took.
     /// </remarks>
     private static PrestressLayout LayoutOf(List<StrandState> strands, RingDeclaration.Strands? governing)
@@ -135,7 +135,7 @@ public static class TracedSectionResolver
     /// <remarks>
     /// A block mark has nothing of its own — no layers, no ring to measure — so it rides in on its
     /// insert, and the position is the insert's, never the block's base point (the block's own
-    /// drawn entities are not data; ADR-0015). A mark draws no ring, so one declared a void is
+    /// drawn entities are not data). A mark draws no ring, so one declared a void is
     /// refused here.
     /// </remarks>
     private static List<(Point Position, RingDeclaration Declaration)> PlacedMarks(CadRegion region, IReadOnlyList<DeclaredMark> marks)
@@ -186,8 +186,7 @@ public static class TracedSectionResolver
             ignored: _ => [],
 
             // A block mark measures nothing, so the diameter is the declaration's, never a block
-            // attribute read (the block's own drawn entities and attributes are not data;
-            // ADR-0015).
+            // attribute read (the block's own drawn entities and attributes are not data).
             bars: b =>
             {
                 double diameter;
@@ -209,7 +208,7 @@ public static class TracedSectionResolver
 
     /// <summary>
     /// A traced strand, as the drawing placed it and as the declaration carried its certified
-    /// size (ADR-0013) — not the drafting defaults a bar in the same place takes.
+    /// size — not the drafting defaults a bar in the same place takes.
     /// </summary>
     private static StrandState StrandAt(Point centre, RingDeclaration.Strands strands) =>
         StrandState.Create(centre.X.Millimeters, centre.Y.Millimeters, 1) with
@@ -233,7 +232,7 @@ public static class TracedSectionResolver
     /// <summary>
     /// Each declared ring, on its centre in the drawing's own frame — the frame the rings are
     /// declared and the blockouts drawn in, which is why the outline alone is taken to the
-    /// bottom-left origin and these are not (ADR-0009).
+    /// bottom-left origin and these are not.
     /// </summary>
     private static List<(CadBar Bar, RingDeclaration Declaration)> Placed(CadRegion region, IReadOnlyList<DeclaredRing> rings)
     {
