@@ -4,181 +4,266 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
+using System.Windows.Media;
+using ZalroNo.Section.WPF.Controls;
 using ZalroNo.Section.WPF.Helpers;
+using ZalroNo.Section.WPF.ViewModels.Visualization;
+using ZalroNo.Section.Core.Visualization;
+using ZalroNo.UI.Charts.Theming;
+using ReactiveUI;
 using ReactiveMarbles.ObservableEvents;
+using Splat;
 
 namespace ZalroNo.Section.WPF.Views.Visualization;
 
-/// <summary>
-/// Drag interaction for the force-arrow label chips. Press captures the chip's current
-/// label position; the pointer movement maps directly to section units:
-/// <c>label = start + pointer − pointer₀</c>. Escape restores the pre-drag state;
-/// the chip's context menu resets it to its default placement.
-/// </summary>
-/// <remarks>
-/// The canvas captures the mouse on press, so the drag's mouse events go to the canvas
-/// for the whole drag.
-/// </remarks>
-internal sealed class ForceArrowLabelDrag(SectionTabView view)
+public partial class SectionVisualizationView : ReactiveUserControl<SectionVisualizationViewModel>
 {
-
-    /// <summary>Id of the arrow label chip under drag; <see langword="null"/> when not dragging.</summary>
-    private string? _draggingLabelId;
-
-    /// <summary>Press point in canvas space; drag deltas add to the chip's start position.</summary>
-    private System.Windows.Point _dragStartSectionPos;
-
-    /// <summary>The chip's effective label position at press — Escape restores it.</summary>
-    private ZalroNo.Section.Core.Models.Point2D _dragStartLabelPos;
-
-    /// <summary>Whether an override existed at press; <see langword="false"/> means Escape just drops the override.</summary>
-    private bool _dragStartHadOverride;
-
-    /// <summary>Subscriptions live as long as the view is bound.</summary>
-    public void Bind(CompositeDisposable d)
-    {
-        view.SectionCanvas.Events().MouseMove
-            .Where(_ => _draggingLabelId is not null)
-            .Subscribe(OnDragMove)
-            .DisposeWith(d);
-        view.SectionCanvas.Events().MouseLeftButtonUp
-            .Where(_ => _draggingLabelId is not null)
-            .Subscribe(_ => End())
-            .DisposeWith(d);
-        // Losing capture without MouseUp (focus loss, window deactivation)
-        // would strand the chip and an OverrideCursor — end the drag as a plain drop.
-        view.SectionCanvas.Events().LostMouseCapture
-            .Where(_ => _draggingLabelId is not null)
-            .Subscribe(_ => End())
-            .DisposeWith(d);
-
-        // Escape cancels only while a drag is in progress.
-        if (Window.GetWindow(view) is { } window)
+    /// <summary>
+    /// WPF raises this callback only when the value actually changes, so the default false is never
+    /// pushed to the Section tab.
+    /// </summary>
+    public static readonly DependencyProperty ReserveSectionToolbarRowProperty = DependencyProperty.Register(
+        nameof(ReserveSectionToolbarRow),
+        typeof(bool),
+        typeof(SectionVisualizationView),
+        new PropertyMetadata(false, (view, change) =>
         {
-            // This is hooked on the window so that Escape is seen whatever element has keyboard
-            // focus.
-            window.Events().PreviewKeyDown
-                .Where(e => _draggingLabelId is not null && e.Key == Key.Escape)
-                .Subscribe(e =>
+            ((SectionVisualizationView)view).SectionTab.ReserveToolbarRow((bool)change.NewValue!);
+        }));
+
+    /// <summary>
+    /// When <c>true</c>, the Section tab's toolbar row is kept at its reserved
+    /// height. Default <c>false</c>.
+    /// </summary>
+    public bool ReserveSectionToolbarRow
+    {
+        get => (bool)GetValue(ReserveSectionToolbarRowProperty);
+        set => SetValue(ReserveSectionToolbarRowProperty, value);
+    }
+
+    private readonly SectionViewportController _viewport;
+    private IDisposable? _themeSubscription;
+
+    public SectionVisualizationView()
+    {
+        // Clear any data context explicitly set in XAML
+        DataContext = null;
+
+        InitializeComponent();
+
+        // The controller is created after InitializeComponent because it needs the named elements
+        // that the XAML creates.
+        _viewport = new SectionViewportController(this);
+
+        // Track theme changes for background texture updates
+        IDisposable WatchTheme() => Locator.Current.GetService<IChartThemeService>()!.ThemeChanged
+            .Subscribe(_ => UpdateGridTexture());
+        _themeSubscription = WatchTheme();
+
+        // Clean up subscription on unload; loading the view again subscribes again and redraws
+        // the texture for a theme changed meanwhile
+        Unloaded += (s, e) =>
+        {
+            _themeSubscription?.Dispose();
+            _themeSubscription = null;
+        };
+        Loaded += (s, e) =>
+        {
+            if (_themeSubscription is not null) return;
+            _themeSubscription = WatchTheme();
+            UpdateGridTexture();
+        };
+
+        // Initial texture creation
+        UpdateGridTexture();
+
+        this.WhenActivated(d =>
+        {
+            // Propagate ViewModel to tab sub-views
+            this.WhenAnyValue(x => x.ViewModel).Subscribe(vm =>
+            {
+                // Setting DataContext here, and clearing it in the constructor, means XAML
+                // bindings only ever see the current ViewModel.
+                DataContext = vm;
+                SectionTab.ViewModel = vm;
+                MeshTab.ViewModel = vm;
+                CompressionTab.ViewModel = vm;
+                // The Strain-Force tab takes the nested diagram view model rather than the whole
+                // view model. It receives null when the ViewModel is null.
+                StrainForceTab.ViewModel = vm?.StrainForceDiagram;
+            }).DisposeWith(d);
+
+            // Set up subscriptions once the ViewModel is available
+            this.WhenAnyValue(x => x.ViewModel)
+                .Where(vm => vm != null)
+                .Take(1)
+                .Subscribe(_ =>
                 {
-                    Cancel();
-                    // Handling the preview stops Escape from reaching any other key handler in the
-                    // window.
-                    e.Handled = true;
+                    BindSharedControls(d);
+                    SectionTab.Bind(d, _viewport);
+                    MeshTab.Bind(d);
+                    CompressionTab.Bind(d);
+                    StrainForceTab.Bind(d);
+                    _viewport.Bind(d);
+                    // This runs after the tab and viewport Bind calls, so it subscribes to tab
+                    // events only once those tabs are bound.
+                    SetupViewModelSubscriptions(d);
                 })
                 .DisposeWith(d);
-        }
+        });
     }
 
-    /// <summary>Press on a label chip: capture the pointer and remember the start position.</summary>
-    public void Begin(object sender, MouseButtonEventArgs e)
+    #region Grid Background
+
+    public static readonly DependencyProperty GridBrushProperty =
+        DependencyProperty.Register(nameof(GridBrush), typeof(Brush), typeof(SectionVisualizationView));
+
+    public Brush? GridBrush
     {
-        // Presses without an ArrowVisual that has a non-empty Id are left unhandled, so other
-        // handlers still see them.
-        if (sender is not FrameworkElement { DataContext: ZalroNo.Section.Core.Visualization.ArrowVisual arrow } ||
-            string.IsNullOrEmpty(arrow.Id) ||
-            view.ViewModel is not { } vm)
-        {
-            return;
-        }
-
-        // The id is set first because every drag subscription filters on it being non-null.
-        _draggingLabelId = arrow.Id;
-        _dragStartSectionPos = e.GetPosition(view.SectionCanvas);
-        _dragStartLabelPos = arrow.LabelPosition;
-        _dragStartHadOverride = vm.HasForceArrowLabelOverride(arrow.Id);
-        // With the canvas capturing, moves and the release still arrive when the pointer leaves
-        // the chip.
-        view.SectionCanvas.CaptureMouse();
-        Mouse.OverrideCursor = Cursors.SizeAll;
-        // Marking the press handled keeps it from travelling on to other handlers.
-        e.Handled = true;
+        get => (Brush?)GetValue(GridBrushProperty);
+        set => SetValue(GridBrushProperty, value);
     }
 
-    private void OnDragMove(MouseEventArgs e)
+    private void UpdateGridTexture()
     {
-        if (_draggingLabelId is null || view.ViewModel is not { } vm)
-        {
-            return;
-        }
-
-        // Button released without a MouseUp reaching us: end, don't stick.
-        if (e.LeftButton != MouseButtonState.Pressed)
-        {
-            End();
-            return;
-        }
-
-        // The delta is always measured from the press point, not the previous move, so no rounding
-        // drift builds up. Example: press (100, 50), pointer (112, 47), label start (20, 30) gives
-        // label (32, 27).
-        var pos = e.GetPosition(view.SectionCanvas);
-        var deltaX = pos.X - _dragStartSectionPos.X;
-        var deltaY = pos.Y - _dragStartSectionPos.Y;
-        vm.SetForceArrowLabelOverride(
-            _draggingLabelId,
-            new ZalroNo.Section.Core.Models.Point2D(
-                _dragStartLabelPos.X + deltaX,
-                _dragStartLabelPos.Y + deltaY));
+        // TryCreateBrush may return null. In that case the previous brush is kept instead of being
+        // cleared.
+        var brush = PreviewGridTexture.TryCreateBrush();
+        if (brush != null)
+            GridBrush = brush;
     }
+
+    #endregion
+
+    #region Strip Trailing Content
+
+    public static readonly DependencyProperty StripTrailingContentProperty =
+        DependencyProperty.Register(nameof(StripTrailingContent), typeof(object), typeof(SectionVisualizationView));
+
+    public object? StripTrailingContent
+    {
+        get => GetValue(StripTrailingContentProperty);
+        set => SetValue(StripTrailingContentProperty, value);
+    }
+
+    #endregion
+
+    #region Shared Control Bindings
 
     /// <summary>
-    /// This can run from mouse-up, lost capture, a released button or Cancel. The capture check and
-    /// plain resets keep a repeated call without effect.
+    /// Binds controls that span the tabs and live outside their containers:
+    /// the tab selector, the load case picker, and the strip's trailing cluster.
     /// </summary>
-    private void End()
+    private void BindSharedControls(CompositeDisposable d)
     {
-        if (Mouse.Captured == view.SectionCanvas)
-        {
-            view.SectionCanvas.ReleaseMouseCapture();
-        }
+        this.Bind(ViewModel, x => x.SelectedTabIndex, x => x.VisualizationTabControl.SelectedIndex).DisposeWith(d);
 
-        Mouse.OverrideCursor = null;
-        _draggingLabelId = null;
+        // Optional tabs follow the view model's visibility predicates
+        this.WhenAnyValue(x => x.ViewModel.HasLoadCases)
+            .Subscribe(has => CompressionTabItem.Visibility = has.ToVisibility()).DisposeWith(d);
+        this.WhenAnyValue(x => x.ViewModel.IsStrainForceTabVisible)
+            .Subscribe(visible => StrainForceTabItem.Visibility = visible.ToVisibility()).DisposeWith(d);
+
+        this.OneWayBind(ViewModel, vm => vm.Picker, v => v.Picker.ViewModel).DisposeWith(d);
+
+        // The picker cluster is shown only while ShowPicker is true and IsInspecting is false.
+        StripClusterBinder.Bind(
+            Picker,
+            StripTrailing,
+            VisualizationTabControl,
+            this.WhenAnyValue(
+                x => x.ViewModel.Picker.ShowPicker,
+                x => x.ViewModel.Picker.IsInspecting,
+                (show, inspecting) => show && !inspecting),
+            d);
     }
 
-    /// <summary>Escape during drag: restore the press-time state, then end.</summary>
-    private void Cancel()
+    #endregion
+
+    #region ViewModel Subscriptions
+
+    private void SetupViewModelSubscriptions(CompositeDisposable d)
     {
-        if (_draggingLabelId is null || view.ViewModel is not { } vm)
-        {
-            return;
-        }
+        var chrome = SectionPreviewChrome.For(this);
 
-        // Restoring the press-time position keeps an override that existed before the drag.
-        if (_dragStartHadOverride)
+        // Provide the glyph halo probe to the ViewModel; on dispose it is unset
+        // unless another provider has replaced it in the meantime.
+        this.WhenAnyValue(x => x.ViewModel).WhereNotNull().Subscribe(vm =>
         {
-            vm.SetForceArrowLabelOverride(_draggingLabelId, _dragStartLabelPos);
-        }
-        else
-        {
-            // There was no override at press, so dropping it returns the chip to its default
-            // placement.
-            vm.ClearForceArrowLabelOverride(_draggingLabelId);
-        }
+            Func<SectionGlyph, GlyphHalo?> haloProvider =
+                glyph => GlyphHaloProbe.Measure(SectionTab, glyph);
+            // Each ViewModel that arrives gets its own provider. Its reset is tied to the
+            // activation, so it runs on deactivation rather than on a ViewModel swap.
+            vm.GlyphHaloProvider = haloProvider;
+            Disposable.Create(() =>
+            {
+                if (vm.GlyphHaloProvider == haloProvider)
+                    vm.GlyphHaloProvider = null;
+            }).DisposeWith(d);
 
-        End();
+            // Handle zoom extents request
+            vm.Viewport.ZoomExtentsRequested
+                .Subscribe(_viewport.RequestFit).DisposeWith(d);
+
+            // Center canvases when dimensions change
+            vm.WhenAnyValue(x => x.SectionWidth, x => x.SectionHeight)
+                .Subscribe(_ => _viewport.CenterCanvases()).DisposeWith(d);
+        }).DisposeWith(d);
+
+        // Re-center canvases when a section preview border changes size
+        Observable.Merge(chrome.All.Select(tab => tab.Border.Events().SizeChanged))
+            .Subscribe(_ =>
+            {
+                // Centring runs on every size change. Zoom is reapplied only when auto zoom is on.
+                _viewport.CenterCanvases();
+
+                // Re-apply auto zoom if enabled (drawing size changed)
+                if (ViewModel?.Viewport.IsAutoZoomEnabled == true)
+                {
+                    // ReactiveCommand.Execute is cold. Without Subscribe the zoom extents would
+                    // never run.
+                    ViewModel.Viewport.ZoomExtentsCommand.Execute().Subscribe();
+                }
+            })
+            .DisposeWith(d);
+
+        // Re-apply auto zoom when fit input changes
+        Observable.Merge(SectionTab.FitInputChanged, MeshTab.FitInputChanged, CompressionTab.FitInputChanged)
+            .Subscribe(_ =>
+            {
+                // Re-apply auto zoom if enabled
+                if (ViewModel?.Viewport.IsAutoZoomEnabled == true)
+                {
+                    // Fit inputs come only from the Section, Mesh and Compression tabs.
+                    // Strain-Force changes never trigger auto zoom.
+                    ViewModel.Viewport.ZoomExtentsCommand.Execute().Subscribe();
+                }
+            })
+            .DisposeWith(d);
+
+        // Center canvases on first layout (canvases have final size after Loaded)
+        this.Events().Loaded.Subscribe(_ => _viewport.CenterCanvases()).DisposeWith(d);
+
+        // Center canvases once viewport has valid content bounds
+        this.WhenAnyValue(x => x.ViewModel)
+            .Where(vm => vm != null)
+            .Take(1)
+            .SelectMany(vm => vm.WhenAnyValue(x => x.Viewport.ContentBounds)
+                .Where(b => !b.IsEmpty && b.Width > 0 && b.Height > 0)
+                .Take(1)
+                .Select(_ => vm))
+            .Subscribe(vm =>
+            {
+                // Centring comes first so that the initial zoom extents works on canvases that are
+                // already centred.
+                _viewport.CenterCanvases();
+
+                // Apply auto zoom if enabled (initial zoom extents on load)
+                if (vm.Viewport.IsAutoZoomEnabled)
+                    vm.Viewport.ZoomExtentsCommand.Execute().Subscribe();
+            })
+            .DisposeWith(d);
     }
 
-    /// <summary>Chip context-menu "Reset position": clear the chip's override, back to default.</summary>
-    public void Reset(object sender, RoutedEventArgs e)
-    {
-        if (sender is not MenuItem { DataContext: ZalroNo.Section.Core.Visualization.ArrowVisual { Id: { Length: > 0 } arrowId } } ||
-            view.ViewModel is not { } vm)
-        {
-            return;
-        }
-
-        vm.ClearForceArrowLabelOverride(arrowId);
-        e.Handled = true;
-    }
-
-    /// <summary>
-    /// Whether a press originated on a force-arrow label chip: checks the source and its
-    /// ancestors for an element tagged <c>ForceArrowLabelChip</c>.
-    /// </summary>
-    public static bool IsLabelChipClick(object? source) =>
-        ElementTree.SelfAndAncestors(source as DependencyObject)
-            .Any(static el => el is FrameworkElement { Tag: "ForceArrowLabelChip" });
+    #endregion
 }
