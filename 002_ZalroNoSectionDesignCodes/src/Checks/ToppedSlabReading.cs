@@ -39,7 +39,7 @@ public abstract record ToppedSlabReading
 
     /// <summary>
     /// The reading for a check, keyed on its type alone: each check type selects exactly one check
-    /// path with no per-element or per-combination fork (TSP-SEL-001), so the path - and the
+    /// path with no per-element or per-combination fork, so the path - and the
     /// reading it carries - is fixed by the type.
     /// </summary>
     public static ToppedSlabReading Of(DesignCheckType type)

@@ -68,7 +68,7 @@ public static class ButtonChrome
     /// <summary>
     /// The focus ring's own corner radii — the content corner grown by
     /// <see cref="RingReach"/> per side, so a border's outer edge mirrors
-    /// its inner corners (NFR-UX-9 concentric nesting). Read-only.
+    /// its inner corners (concentric nesting). Read-only.
     /// </summary>
     public static readonly DependencyProperty RingCornerRadiusProperty =
         RingCornerRadiusKey.DependencyProperty;

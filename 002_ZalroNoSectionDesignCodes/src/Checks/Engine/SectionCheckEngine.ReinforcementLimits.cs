@@ -422,7 +422,7 @@ public static partial class SectionCheckEngine
         => memberType == MemberType.Slab && (clause == "9.2.1.1(1)" || clause == "9.2.1.1(3)") ? "9.3.1.1(1)" : clause;
 
     /// <summary>
-    /// Slab member detailing checks (PTR-161): § 13(7) minimum and maximum reinforcement,
+    /// Slab member detailing checks: § 13(7) minimum and maximum reinforcement,
     /// § 8.2(2) bar spacing, tendon spacing, § 9.3.1.1 maximum spacing and cover.
     /// </summary>
     private static List<DesignCheckResult> CalculateSlabDetailingChecks(SectionCheckInput basis, RichResultsBuilder rich)

@@ -5,7 +5,7 @@ using UnitsNet;
 namespace ZalroNo.Section.DesignCodes.Eurocode2.Materials;
 
 /// <summary>
-/// EC2 secant modulus of elasticity from resolved grade - mean modulus from each edition (DES-12).
+/// EC2 secant modulus of elasticity from resolved grade - mean modulus from each edition.
 /// </summary>
 public sealed record SecantModulus
 {
@@ -56,7 +56,7 @@ public sealed record SecantModulus
 
 	/// <summary>
 	/// EC2 2023 - §5.1.4(2) Formula 5.1, E<sub>cm</sub> = 22·[(f<sub>cm</sub>+8)/10]<sup>0.3</sup>·k<sub>E</sub>.
-	/// A manufacturer's stated modulus (3c (1)P) outranks the formula (DES-12). Otherwise the formula
+	/// A manufacturer's stated modulus (3c (1)P) outranks the formula. Otherwise the formula
 	/// is the computed expression, substituted at <paramref name="kE"/>.
 	/// </summary>
 	public static SecantModulus Ec2023(ConcreteGrade grade, double kE)
