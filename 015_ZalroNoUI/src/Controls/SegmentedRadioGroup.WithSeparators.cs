@@ -402,7 +402,7 @@ public class SegmentedRadioGroup : Control
             {
                 // Matches by string form, so a non-string Tag bound through SelectedValuePath is
                 // compared by its ToString(); a null SelectedValue checks no radio.
-                radio.IsChecked = radio.Tag?.ToString() == SelectedValue;
+                radio.IsChecked = SelectedValue != null && radio.Tag?.ToString() == SelectedValue;
             }
         }
 
