@@ -1254,8 +1254,9 @@ public class SegmentedRadioGroup : Control
             return;
         }
 
-        if (sender is RadioButton { Tag: string tag })
+        if (sender is RadioButton { Tag: { } tagValue })
         {
+            var tag = tagValue.ToString();
             // The flag is read before SelectedValue is set. Setting it re-enters
             // UpdateRadioStates, which raises the flag while re-checking buttons. A check caused
             // by that sync therefore raises no event, and a click raises exactly one.
