@@ -198,7 +198,7 @@ public static class Labels
             // A comma is read as a decimal point, so "2,5" converts to 2.5 under the invariant
             // culture. String and object targets take the word unchanged.
             converted = target == typeof(string) || target == typeof(object) ? value :
-                target.IsEnum ? Enum.Parse(target, value, ignoreCase: true) :
+                target.IsEnum ? ParseEnum(target, value) :
                 target == typeof(bool) ? bool.Parse(value) :
                 Convert.ChangeType(value.Replace(',', '.'), target, CultureInfo.InvariantCulture);
             return true;
@@ -210,5 +210,16 @@ public static class Labels
             refusal = $"'{value}' is not a {target.Name}";
             return false;
         }
+    }
+
+    /// <summary>Parses an enum word, refusing a number that is neither a named value nor made of named flags.</summary>
+    private static object ParseEnum(Type target, string value)
+    {
+        var parsed = Enum.Parse(target, value, ignoreCase: true);
+        // A value with no name prints as a bare number.
+        var name = parsed.ToString() ?? "";
+        if (name.Length == 0 || char.IsDigit(name[0]) || name[0] == '-')
+            throw new ArgumentException($"'{value}' is not a {target.Name}");
+        return parsed;
     }
 }
