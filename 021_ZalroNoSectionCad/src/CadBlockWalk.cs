@@ -393,12 +393,14 @@ internal static class CadBlockWalk
             var offset = Math.Sign(sweep) * radius * Math.Cos(sweep / 2);
             var centreX = (startX + endX) / 2 + offset * normalX;
             var centreY = (startY + endY) / 2 + offset * normalY;
-            // The end angle is the start plus the signed sweep, so a negative bulge runs
-            // clockwise.
+            // The far end is the start plus the signed sweep. A negative bulge runs clockwise, so
+            // its two ends are swapped to draw the same arc counter-clockwise.
             var startAngle = Math.Atan2(startY - centreY, startX - centreX);
 
             var arc = BuildEllipse(
-                transform, cos, sin, xScale, yScale, centreX, centreY, radius, startAngle, startAngle + sweep);
+                transform, cos, sin, xScale, yScale, centreX, centreY, radius,
+                sweep < 0 ? startAngle + sweep : startAngle,
+                sweep < 0 ? startAngle : startAngle + sweep);
             arc.MatchProperties(source);
             yield return arc;
         }
