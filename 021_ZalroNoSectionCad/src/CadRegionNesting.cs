@@ -47,7 +47,7 @@ internal static class CadRegionNesting
             // Only direct children join a region. A ring inside a void has the void as its parent
             // and forms its own region.
             var everything = Enumerable.Range(0, kept.Count)
-                                       .Where(j => j == i || parents[j] == i)
+                                       .Where(j => j == i || (parents[j] == i && !outline[j]))
                                        .Select(j => kept[j])
                                        .ToList();
 
