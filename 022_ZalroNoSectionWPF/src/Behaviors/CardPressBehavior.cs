@@ -106,7 +106,7 @@ public static class CardPressBehavior
         if (sender is not FrameworkElement element)
             return;
 
-        var animation = new DoubleAnimation(0.97, 1.0, new Duration(AnimationHelper.Fast))
+        var animation = new DoubleAnimation(1.0, new Duration(AnimationHelper.Fast))
         {
             EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut }
         };
