@@ -9,7 +9,7 @@ namespace ZalroNo.Section.WPF.Controls;
 ///
 /// It measures its child at the offered size (the result it returns), again at a wide preference probe,
 /// and again unbounded, and reports the probe width as <see cref="PreferredWidth"/> and the unbounded width
-/// as <see cref="MinimumWidth"/>. When the unbounded width fits inside the offer, the first measure is
+/// as <see cref="MinimumWidth"/>. When the unbounded width does not fit inside the offer, the first measure is
 /// re-run so the arrange that follows seats the child at the offered width.
 /// </summary>
 public class ContentWidthReporter : Decorator {
@@ -114,9 +114,9 @@ public class ContentWidthReporter : Decorator {
 		if (!double.IsNaN(desired) && !double.IsInfinity(desired)) {
 			MinimumWidth = desired;
 		}
-		// Otherwise the child keeps its unbounded measure; with an offer of 400 and an unbounded
-		// width of 520, no re-measure happens.
-		if (desired < constraint.Width) {
+		// A child that fits keeps its unbounded measure; with an offer of 400 and an unbounded
+		// width of 520, the child is re-measured at the offer.
+		if (!(desired < constraint.Width)) {
 			// Restore the measure at the offered size so the arrange that follows seats the child at the
 			// offered width.
 			child.Measure(constraint);
