@@ -459,8 +459,8 @@ public class OverflowToolbarPanel : Panel
 
         // The group the overflow button stands for is not listed as withheld.
         var stripOverflow = overflowButton is null ? null : GetStandsFor(overflowButton);
-        var withheld = overflowed.Where(group => overflowButton is null || stripOverflow is not null
-            && stripOverflow != group).ToList();
+        var withheld = overflowed.Where(group => stripOverflow is null
+            || stripOverflow != group).ToList();
         // Each value is replaced only when its contents differ, so bindings do not receive a fresh
         // list on every measure.
         if (!WithheldGroups.SequenceEqual(withheld)) SetValue(WithheldGroupsPropertyKey, withheld);
