@@ -109,7 +109,7 @@ public class PageColumnsPanel : Panel
             // above and is not measured again.
             if (!SizesNumbersToContent) numbers.Measure(new Size(NumbersWidth(availableSize.Width), availableSize.Height));
             drawing.Measure(new Size(DrawingWidth(availableSize.Width), availableSize.Height));
-            return new Size(Math.Max(numbers.DesiredSize.Width, drawing.DesiredSize.Width),
+            return new Size(numbers.DesiredSize.Width + ColumnGap + drawing.DesiredSize.Width,
                 Math.Max(numbers.DesiredSize.Height, drawing.DesiredSize.Height));
         }
 
