@@ -109,11 +109,11 @@ public partial class LinksInput : ReactiveUserControl<ShearReinforcementViewMode
                 })
                 .DisposeWith(disposables);
 
-            // Take(1) attaches the pickers from the first non-null view model only. A later view
-            // model leaves both pickers as they are.
+            // The pickers follow the current non-null view model, so a later view model
+            // re-attaches both pickers.
             this.WhenAnyValue(x => x.ViewModel)
                 .WhereNotNull()
-                .Take(1)
+                .DistinctUntilChanged()
                 .Subscribe(vm =>
                 {
                     GradePicker.ViewModel = vm.GradePicker;
