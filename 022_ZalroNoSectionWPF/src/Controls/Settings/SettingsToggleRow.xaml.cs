@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 
 namespace ZalroNo.Section.WPF.Controls.Settings;
 
@@ -35,8 +36,10 @@ public partial class SettingsToggleRow : UserControl
         typeof(SettingsToggleRow),
         new PropertyMetadata("", new PropertyChangedCallback((row, changed) =>
         {
-            // The row itself carries the name, so it does not read nameless.
-            AutomationProperties.SetName((UIElement)row, (string)changed.NewValue);
+            // The inner switch carries the name, since it is what takes focus.
+            var toggle = FindToggle(row);
+            if (toggle != null)
+                AutomationProperties.SetName(toggle, (string)changed.NewValue);
         })));
 
     /// <summary>
@@ -69,7 +72,7 @@ public partial class SettingsToggleRow : UserControl
     }
 
     /// <summary>
-    /// The name goes on the row, not on the ToggleButton. The callback runs only on a change, so
+    /// The name goes on the inner ToggleButton, not on the row. The callback runs only on a change, so
     /// leaving the default "" never sets an automation name.
     /// </summary>
     public string SwitchName
@@ -82,5 +85,17 @@ public partial class SettingsToggleRow : UserControl
     {
         get => (bool)GetValue(IsCheckedProperty);
         set => SetValue(IsCheckedProperty, value);
+    }
+
+    private static ToggleButton FindToggle(DependencyObject parent)
+    {
+        foreach (var child in LogicalTreeHelper.GetChildren(parent))
+        {
+            if (child is ToggleButton toggle)
+                return toggle;
+            if (child is DependencyObject node && FindToggle(node) is ToggleButton found)
+                return found;
+        }
+        return null;
     }
 }
