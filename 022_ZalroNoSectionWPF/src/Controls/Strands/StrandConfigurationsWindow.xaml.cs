@@ -1,3 +1,4 @@
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -16,7 +17,7 @@ namespace ZalroNo.Section.WPF.Controls.Strands;
 public partial class StrandConfigurationsWindow
 {
     private readonly StrandConfigurationsViewModel _viewModel;
-    private readonly IDisposable _closeSubscription;
+    private readonly SingleAssignmentDisposable _closeSubscription = new();
 
     /// <summary>
     /// Builds the window over its model.
@@ -43,8 +44,9 @@ public partial class StrandConfigurationsWindow
             new KeyBinding(viewModel.CloseCommand, Key.Escape, ModifierKeys.None));
 
         // WhenAnyValue emits the current value first, so a model that is already not open closes
-        // the window at once.
-        _closeSubscription = viewModel.WhenAnyValue(x => x.IsOpen)
+        // the window at once; OnClosed has then disposed the holder, which disposes the
+        // subscription as it is assigned.
+        _closeSubscription.Disposable = viewModel.WhenAnyValue(x => x.IsOpen)
             .Where(isOpen => !isOpen)
             .Subscribe(_ => Close());
     }
@@ -67,7 +69,10 @@ public partial class StrandConfigurationsWindow
                 OutsidePressClosesPopupBehavior.ADialogOpensOver(owner);
             }
 
-            new StrandConfigurationsWindow(viewModel) { Owner = owner }.ShowDialog();
+            var window = new StrandConfigurationsWindow(viewModel) { Owner = owner };
+            // A model that is not open has closed the window already, and a closed window cannot
+            // be shown.
+            if (viewModel.IsOpen) window.ShowDialog();
         }
         catch
         {
