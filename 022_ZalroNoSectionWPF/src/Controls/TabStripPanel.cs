@@ -279,6 +279,9 @@ namespace ZalroNo.Section.WPF.Controls
             for (var i = 0; i < InternalChildren.Count; i++)
             {
                 var child = InternalChildren[i];
+                // A collapsed child measures to zero, so it is shown before measuring; the
+                // overflow pass collapses again whatever does not fit.
+                Show(child, true);
                 Withhold(child, withheld);
                 child.Measure(new Size(double.PositiveInfinity, height));
                 naturalWidths[i] = child.DesiredSize.Width;
