@@ -273,8 +273,8 @@ public sealed class WholeRowsViewport : Decorator
 		foreach (var figure in Marked(content, MayCutProperty).Where(figure => Spans(figure, content, available)))
 			cut = Math.Max(cut, BetweenLines(figure, content, available));
 
-		// no rows found — nothing to end on
-		return foundARow
+		// no rows found, or none ending within the room — nothing to end on
+		return foundARow && cut > 0
 			? Math.Ceiling(cut)
 			: double.NaN;
 	}
