@@ -1083,7 +1083,7 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
             // Paths are compared in full form and without case, so "C:\a\B.asproj" and
             // "c:\A\b.asproj" count as the same file. Only a different file forgets the schema
             // version read from disk.
-            if (!string.Equals(CurrentFilePath is null ? null : Path.GetFullPath(CurrentFilePath), Path.GetFullPath(filePath), StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(string.IsNullOrEmpty(CurrentFilePath) ? null : Path.GetFullPath(CurrentFilePath), Path.GetFullPath(filePath), StringComparison.OrdinalIgnoreCase))
                 _diskSchemaVersion = null;
             CurrentFilePath = filePath;
             TrackProjectSaved(filePath);
