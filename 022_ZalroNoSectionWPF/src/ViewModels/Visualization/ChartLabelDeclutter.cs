@@ -176,7 +176,7 @@ internal static class ChartLabelDeclutter
 				? new Rect(ha.X, ha.Y, ha.Width, ha.Height)
 				: Rect.Empty;
 			collector.Sites.Add(new ChartLabelSite(
-				$"{series.Name}#{point.Index}", desired, marker, mobility, priority, MaxDriftPx, role));
+				$"{series.Name}#{point.Index}#{collector.Sites.Count}", desired, marker, mobility, priority, MaxDriftPx, role));
 			collector.Labels.Add(label);
 		};
 
