@@ -180,7 +180,7 @@ public partial class MxMyN3DViewModel : ReactiveObject, IDisposable, INotifyDisp
         _surfaceProvider.Surface
             .Select(c => c.Ghost)
             .GateLatestWhen(viewerVisible)
-            .Select(surface => Observable.Defer(() =>
+            .Select(surface => surface is null ? Observable.Empty<SurfaceComputeResult>() : Observable.Defer(() =>
                 Observable.FromAsync(ct => BuildMeshesAsync(surface!, ct))
                     .Catch<SurfaceComputeResult, OperationCanceledException>(_ => Observable.Empty<SurfaceComputeResult>())
                     .Catch<SurfaceComputeResult, Exception>(ex =>
