@@ -33,9 +33,14 @@ namespace ZalroNo.Section.WPF.Views.Charts
         }
 
         /// <summary>
-        /// Subscriptions owned by this view. Disposed on <see cref="FrameworkElement.Unloaded"/>.
+        /// Subscriptions owned by this view. Cleared on <see cref="FrameworkElement.Unloaded"/>.
         /// </summary>
         private readonly System.Reactive.Disposables.CompositeDisposable _labelSubscriptions = [];
+
+        /// <summary>
+        /// Subscriptions that live as long as this view, for the hover and the axis label declutter.
+        /// </summary>
+        private readonly System.Reactive.Disposables.CompositeDisposable _viewSubscriptions = [];
 
         /// <summary>
         /// Owns this view's chart hover tooltip lifecycle.
@@ -55,15 +60,18 @@ namespace ZalroNo.Section.WPF.Views.Charts
                 EnvelopeThumbnail.Show,
                 () => DataContext as AnalysisChartsViewModel,
                 () => ChartType,
-                _labelSubscriptions);
+                _viewSubscriptions);
 
             // Declutter the axis tick labels.
-            ChartLabelDeclutter.Attach(Chart).DisposeWith(_labelSubscriptions);
+            ChartLabelDeclutter.Attach(Chart).DisposeWith(_viewSubscriptions);
 
-            // Once disposed, the composite disposes anything added to it later at once, and the
-            // wired flags stay set, so a view that loads again after unloading gets no new
-            // subscriptions.
-            Unloaded += (_, _) => _labelSubscriptions.Dispose();
+            // Clearing disposes the current subscriptions but keeps the composite usable, and the
+            // wired flags are reset, so a view that loads again after unloading wires them anew.
+            Unloaded += (_, _) =>
+            {
+                _labelSubscriptions.Clear();
+                _themeRedrawWired = _annotationsToggleWired = _recomputeCueWired = false;
+            };
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)
