@@ -221,6 +221,10 @@ public partial class FeedbackContent : ReactiveUserControl<FeedbackDialogViewMod
         {
             // Skip unreadable files silently
         }
+        catch (UnauthorizedAccessException)
+        {
+            // Skip files the current account cannot read
+        }
     }
 
     private ComboBoxItem? FindItemByTag(string tag)
