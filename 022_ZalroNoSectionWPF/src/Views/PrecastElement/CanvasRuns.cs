@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -51,8 +52,8 @@ public static class CanvasRuns
 
         block.SetValue(FollowsProperty, true);
 
-        DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock))
-                                    .AddValueChanged(block, (_, _) =>
+        var descriptor = DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock));
+        EventHandler handler = (_, _) =>
                                     {
                                         // Setting Text leaves one run with no local font, so it
                                         // gets refilled. A single run from Fill carries a font
@@ -62,7 +63,17 @@ public static class CanvasRuns
                                          && (block.Inlines.FirstInline is not Run { } run
                                           || run.ReadLocalValue(TextElement.FontFamilyProperty) == DependencyProperty.UnsetValue))
                                             Fill(block, block.Text);
-                                    });
+                                    };
+        descriptor.AddValueChanged(block, handler);
+
+        // The descriptor holds the block strongly, so the handler is attached only while the block is loaded.
+        block.Unloaded += (_, _) => descriptor.RemoveValueChanged(block, handler);
+        block.Loaded += (_, _) =>
+        {
+            descriptor.RemoveValueChanged(block, handler);
+            descriptor.AddValueChanged(block, handler);
+            handler(block, EventArgs.Empty);
+        };
 
         // Fills once now for text that was set before Follow was called.
         Fill(block, block.Text);
