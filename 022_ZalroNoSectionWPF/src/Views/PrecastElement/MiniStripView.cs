@@ -82,7 +82,10 @@ public sealed class MiniStripView : FrameworkElement
         base.OnMouseMove( e );
         var at = e.GetPosition( this );
         _reading.Content = ReadingAt( at.X );
-        _reading.HorizontalOffset = at.X + 12;
+        // Mouse placement puts the tooltip at the pointer. The offset is nudged and set back, so
+        // an open tooltip is placed again at the pointer as it moves.
+        _reading.HorizontalOffset = 13;
+        _reading.HorizontalOffset = 12;
         _reading.VerticalOffset = 22;
         // Closes an open tooltip once the mouse moves past the cells.
         if( _reading.Content is null ) _reading.IsOpen = false;
@@ -150,7 +153,7 @@ public sealed class MiniStripView : FrameworkElement
                 {
                     // Centres the minimum width on the cell's middle: a cell from 10 to 12 px
                     // becomes 8 to 14 px, kept inside the strip.
-                    var half = Math.Clamp( ( area.Left + area.Right - ShortestFail ) / 2, strip.Left, strip.Right - ShortestFail );
+                    var half = Math.Clamp( ( area.Left + area.Right - ShortestFail ) / 2, strip.Left, Math.Max( strip.Left, strip.Right - ShortestFail ) );
                     area = new Rect( half, area.Top, ShortestFail, area.Height );
                 }
                 context.DrawRectangle( failFill, null, area );
