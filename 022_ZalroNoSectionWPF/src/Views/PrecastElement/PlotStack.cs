@@ -6,7 +6,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 /// <summary>
 /// Stacks its children at the width it is given and scrolls by rows rather than by pixels:
-/// a child that is not wholly in view is moved out of the panel, which clips it.</summary>
+/// a child that is not wholly in view, unless its top is at the viewport's top, is moved out of
+/// the panel, which clips it.</summary>
 /// <remarks>
 /// <para>
 /// The children's heights are asked of them at the width given, then each is measured again
@@ -145,9 +146,9 @@ public sealed partial class PlotStack : Panel, IScrollInfo
             var height = heights[index];
             var region = _tops[index] - _offset;
 
-            // A child wholly in the viewport is placed at its row; any other is parked past
-            // the panel's end.
-            var crowded = region < -0.5 || region + height > finalSize.Height + 0.5;
+            // A child wholly in the viewport, or one whose top is at the viewport's top, is placed
+            // at its row; any other is parked past the panel's end.
+            var crowded = region < -0.5 || region > 0.5 && region + height > finalSize.Height + 0.5;
             child.Arrange(new(0d, crowded ? finalSize.Height + Hidden : region,
                 finalSize.Width, height));
         }
