@@ -157,6 +157,11 @@ public partial class StageGridView : UserControl
             HumidityBand.Visibility = Visibility.Collapsed;
             HeldAgainstRotationBand.Visibility = Visibility.Collapsed;
         }
+        else
+        {
+            HumidityBand.Visibility = Visibility.Visible;
+            HeldAgainstRotationBand.Visibility = Visibility.Visible;
+        }
         HeaderBand.Visibility = ShowsHeader ? Visibility.Visible : Visibility.Collapsed;
         ValuesFold.Visibility = FoldsValues ? Visibility.Visible : Visibility.Collapsed;
         // Collapsed headings are also skipped by PinGroupHead, since it keeps only visible ones.
@@ -164,6 +169,11 @@ public partial class StageGridView : UserControl
         {
             ComputedAgeingHeading.Visibility = Visibility.Collapsed;
             ComputedHeading.Visibility = Visibility.Collapsed;
+        }
+        else
+        {
+            ComputedAgeingHeading.Visibility = Visibility.Visible;
+            ComputedHeading.Visibility = Visibility.Visible;
         }
     }
 
