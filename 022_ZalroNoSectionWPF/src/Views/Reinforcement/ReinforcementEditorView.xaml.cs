@@ -131,6 +131,8 @@ public partial class ReinforcementEditorView : ReactiveUserControl<Reinforcement
 
         var availableWidth = canvasW - 2 * padding;
         var availableHeight = canvasH - 2 * padding;
+        if (availableWidth <= 0 || availableHeight <= 0)
+            return;
 
         var scaleX = availableWidth / ViewModel.SectionWidth;
         var scaleY = availableHeight / ViewModel.SectionHeight;
