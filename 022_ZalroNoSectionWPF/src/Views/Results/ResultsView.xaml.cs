@@ -146,17 +146,21 @@ public partial class ResultsView : ReactiveUserControl<ResultsViewModel>
                 .DisposeWith(disposables);
 
             // Collapse the Insights section while it has no rows.
-            var insightsShown = Observable
-                .FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
-                    h => this.ViewModel.Insights.CollectionChanged += h,
-                    h => this.ViewModel.Insights.CollectionChanged -= h)
-                .Select(_ => System.Reactive.Unit.Default)
-                .StartWith(System.Reactive.Unit.Default)
-                .ObserveOn(RxSchedulers.MainThreadScheduler)
-                .Select(_ => (this.ViewModel?.Insights.Count ?? 0) > 0);
-            // The insights handler attaches to the Insights collection of the view model present
-            // at subscription. This subscription and the combination below each attach a handler
-            // of their own.
+            var insightsShown = this.WhenAnyValue(v => v.ViewModel)
+                .Select(vm => vm is null
+                    ? Observable.Return(false)
+                    : Observable
+                        .FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                            h => vm.Insights.CollectionChanged += h,
+                            h => vm.Insights.CollectionChanged -= h)
+                        .Select(_ => System.Reactive.Unit.Default)
+                        .StartWith(System.Reactive.Unit.Default)
+                        .ObserveOn(RxSchedulers.MainThreadScheduler)
+                        .Select(_ => vm.Insights.Count > 0))
+                .Switch();
+            // The insights handler attaches to the Insights collection of the current view model
+            // and moves to the new one when the view model changes. This subscription and the
+            // combination below each attach a handler of their own.
             insightsShown
                 .Subscribe(shown =>
                     this.InsightsSection.Visibility = shown.ToVisibility())
@@ -243,11 +247,23 @@ public partial class ResultsView : ReactiveUserControl<ResultsViewModel>
         FrameworkElement? target = (card is null || card.IsShown == false)
             ? (this.NotCheckedCard.Visibility == Visibility.Visible ? this.NotCheckedCard : null)
             : this.CheckCardsItemsControl.ItemContainerGenerator.ContainerFromItem(card) as FrameworkElement;
-        // The requested rect is at least one screen tall, so the scroller shows the card together
-        // with what lies below it. For example, a 120 px card on a 1080 px screen requests a rect
-        // 1080 px tall.
+        // The requested rect is at least one viewport tall (and no taller than one screen), so the
+        // scroller shows the card together with what lies below it. For example, a 120 px card in
+        // an 800 px viewport on a 1080 px screen requests a rect 800 px tall.
+        var viewport = target is null ? 0 : (ScrollHost(target)?.ViewportHeight ?? SystemParameters.PrimaryScreenHeight);
         target?.BringIntoView(new Rect(0, 0, target.ActualWidth,
-            Math.Max(target.ActualHeight, SystemParameters.PrimaryScreenHeight)));
+            Math.Max(target.ActualHeight, Math.Min(viewport, SystemParameters.PrimaryScreenHeight))));
+    }
+
+    private static ScrollViewer? ScrollHost(DependencyObject element)
+    {
+        var parent = VisualTreeHelper.GetParent(element);
+        while (parent is not null && parent is not ScrollViewer)
+        {
+            parent = VisualTreeHelper.GetParent(parent);
+        }
+
+        return parent as ScrollViewer;
     }
 
     private void OnCardHeadingLoaded(object? sender, RoutedEventArgs e)
