@@ -164,6 +164,7 @@ internal partial class StrainForceTabView : ReactiveUI.ReactiveUserControl<Strai
 
             DiagramHorizontalSeparator.Visibility = Visibility.Collapsed;
             DiagramSeparator1.Visibility = Visibility.Visible;
+            DiagramSectionHeader.Visibility = Visibility.Visible;
 
             Grid.SetRow(DiagramStrainCanvas, 0);
             Grid.SetColumn(DiagramStrainCanvas, 2);
