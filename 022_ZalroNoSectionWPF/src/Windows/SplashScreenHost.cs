@@ -34,6 +34,9 @@ public static class SplashScreenHost
     /// through.
     /// </summary>
     private static int _closed;
+    private static readonly object Gate = new();
+    /// <summary>Set when Close was called before any window was adopted.</summary>
+    private static bool _closePending;
 
     public static void Show()
     {
@@ -86,26 +89,44 @@ public static class SplashScreenHost
     /// </remarks>
     internal static void Adopt(SplashWindow window, Dispatcher dispatcher)
     {
-        _window = window;
-        _dispatcher = dispatcher;
-        ShownFor.Restart();
-        // Re-arms Close for the newly adopted window.
-        Interlocked.Exchange(ref _closed, 0);
+        bool closeNow;
+        lock (Gate)
+        {
+            _window = window;
+            _dispatcher = dispatcher;
+            ShownFor.Restart();
+            // Re-arms Close for the newly adopted window.
+            Interlocked.Exchange(ref _closed, 0);
+            closeNow = _closePending;
+            _closePending = false;
+        }
+
+        if (closeNow)
+        {
+            Close();
+        }
     }
 
     /// <summary>Idempotent. Safe from the UI thread or a background one; a second call is a no-op.</summary>
     public static void Close()
     {
-        if (Interlocked.Exchange(ref _closed, 1) == 1)
+        Dispatcher? dispatcher;
+        SplashWindow? window;
+        lock (Gate)
         {
-            return;
-        }
+            if (Interlocked.Exchange(ref _closed, 1) == 1)
+            {
+                return;
+            }
 
-        var dispatcher = _dispatcher;
-        var window = _window;
-        if (dispatcher is null || window is null)
-        {
-            return;
+            dispatcher = _dispatcher;
+            window = _window;
+            if (dispatcher is null || window is null)
+            {
+                // No window adopted yet; Adopt carries out this close once it is.
+                _closePending = true;
+                return;
+            }
         }
 
         Mark("splash close requested");
