@@ -86,12 +86,12 @@ namespace BeamEC2.Utilities.Extensions
             // becomes "1.23e+005", and dropping the plus sign and leading zeros gives
             // 10<sup>5</sup>.
             var arr = @this.ToString("e2", NumberFormat).Split('e');
-            return arr[0] + " · 10<sup>" + arr[1].TrimStart('+').TrimStart('0') + "</sup>";
+            return arr[0] + " · 10<sup>" + int.Parse(arr[1], NumberStyles.Integer, NumberFormat) + "</sup>";
         }
         public static string ToLatexEngineeringNotation(this double @this)
         {
             var arr = @this.ToString("e2", NumberFormat).Split('e');
-            return arr[0] + @" \cdot 10^{ " + arr[1].TrimStart('+').TrimStart('0') + " }";
+            return arr[0] + @" \cdot 10^{ " + int.Parse(arr[1], NumberStyles.Integer, NumberFormat) + " }";
         }
         
         /// <summary>
