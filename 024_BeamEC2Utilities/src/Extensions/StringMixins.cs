@@ -11,6 +11,7 @@ public static class StringMixins {
     /// </summary>
     public static string ToLatexEngineeringNotation(this string @this) {
         var parts = @this.Split('e');
-        return parts[0] + " \\cdot 10^{ " + parts[1].TrimStart('+').TrimStart('0') + " }";
+        var exponent = parts[1].TrimStart('+').TrimStart('0');
+        return parts[0] + " \\cdot 10^{ " + (exponent.Length == 0 ? "0" : exponent) + " }";
     }
 }
