@@ -117,10 +117,10 @@ namespace BeamEC2.Utilities
         /// &gt;, only &lt;= and &gt;=.
         /// </summary>
         public static bool operator < (XKey a, Length b)
-            => a.X < b || (a.X.Millimeters.AlmostEqual(b.Millimeters, 0.01) && a.SectionSide == SectionSide.Left);
+            => a.X.Millimeters.AlmostEqual(b.Millimeters, 0.01) ? a.SectionSide == SectionSide.Left : a.X < b;
         
         public static bool operator > (XKey a, Length b)
-            => a.X > b || (a.X.Millimeters.AlmostEqual(b.Millimeters, 0.01) && a.SectionSide == SectionSide.Right);
+            => a.X.Millimeters.AlmostEqual(b.Millimeters, 0.01) ? a.SectionSide == SectionSide.Right : a.X > b;
 
         public static bool operator <=(XKey a, Length b)
             => a < b || a.CompareTo(new XKey(b, SectionSide.Middle)) == 0;
