@@ -24,6 +24,7 @@ public class LabelsTests
     [InlineData("abc", typeof(double?), "'abc' is not a Double")]
     [InlineData("", typeof(int), "'' is not a Int32")] // only a nullable can be cleared
     [InlineData("Left", typeof(Side), "'Left' is not a Side")]
+    [InlineData("7", typeof(Side), "'7' is not a Side")]      // a number with no name of its own
     [InlineData("yes", typeof(bool), "'yes' is not a Boolean")]
     public void TryConvert_refuses_a_word_that_is_no_such_value(string word, Type type, string expected)
     {
