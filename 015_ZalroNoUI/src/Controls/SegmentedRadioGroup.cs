@@ -862,7 +862,7 @@ public class SegmentedRadioGroup : Control
                 if (child is RadioButton rb)
                     // 不可用的项目永远不选中
                     rb.IsChecked = GetIsItemAvailable(rb)
-                                && (rb.Tag?.ToString() == SelectedValue);
+                                && SelectedValue != null && (rb.Tag?.ToString() == SelectedValue);
             }
         }
         finally
