@@ -98,6 +98,30 @@ public class CadDrawingReaderTests : IDisposable
         Assert.Equal(snap, drawing.Regions.Any(r => r.Closure.RingsClosed == 1 && Math.Abs(r.Closure.LargestGap_mm - 0.5) < 1e-9 && r.Bars.Length == 4));
     }
 
+    [Fact]
+    public void AClockwiseBulgeInABlockStretchedAlongXKeepsItsOwnArc()
+    {
+        // A chord of 10 along x with bulge -0.5 runs clockwise over an arc of radius 6.25 that rises 2.5 above it;
+        // the block is placed twice as wide as it is high.
+        var dxf = new StringBuilder();
+        void Group(int code, object value) => dxf.Append(code).Append('\n').Append(Convert.ToString(value, CultureInfo.InvariantCulture)).Append('\n');
+        Group(0, "SECTION"); Group(2, "HEADER"); Group(9, "$INSUNITS"); Group(70, 4); Group(0, "ENDSEC");
+        Group(0, "SECTION"); Group(2, "BLOCKS"); Group(0, "BLOCK"); Group(2, "SEG"); Group(10, 0); Group(20, 0); Group(30, 0);
+        Group(0, "LWPOLYLINE"); Group(5, "A1"); Group(8, "CONCRETE"); Group(90, 2); Group(70, 1);
+        Group(10, 0); Group(20, 0); Group(42, -0.5); Group(10, 10); Group(20, 0);
+        Group(0, "ENDBLK"); Group(0, "ENDSEC");
+        Group(0, "SECTION"); Group(2, "ENTITIES");
+        Group(0, "INSERT"); Group(5, "C1"); Group(8, "CONCRETE"); Group(2, "SEG"); Group(10, 0); Group(20, 0); Group(30, 0); Group(41, 2); Group(42, 1);
+        Group(0, "ENDSEC"); Group(0, "EOF");
+        var path = Path.Combine(_dir, "block.dxf");
+        File.WriteAllText(path, dxf.ToString());
+
+        var bounds = Assert.Single(CadDrawingReader.Read(path, Options()).Regions).Outline.Bounds;
+
+        Assert.Equal((0.0, 20.0, 0.0, 2.5), (Math.Round(bounds.MinX.Millimeters, 1), Math.Round(bounds.MaxX.Millimeters, 1),
+            Math.Round(bounds.MinY.Millimeters, 1), Math.Round(bounds.MaxY.Millimeters, 1)));
+    }
+
     [Theory]
     [InlineData(6, null, 40_000.0)]
     [InlineData(0, "metres", 40_000.0)]
