@@ -563,11 +563,11 @@ public class SegmentedRadioGroup : Control
             UpdateRadioStates();
             return;
         }
-        // Only string Tags are written back; a bound non-string Tag checks the radio but leaves
-        // SelectedValue unchanged.
-        if (sender is RadioButton radio && radio.Tag is string value)
+        // A bound non-string Tag is written back by its ToString(), the form UpdateRadioStates
+        // compares.
+        if (sender is RadioButton radio && radio.Tag is { } value)
         {
-            SelectedValue = value;
+            SelectedValue = value.ToString();
         }
     }
 
