@@ -7,7 +7,7 @@ public sealed class StrandDetailingSettingRow : SettingsToggleRow
 {
     /// <summary>
     /// These are local values set after the base constructor, so attributes a host sets in XAML
-    /// still replace them. Setting SwitchName here also names the row.
+    /// still replace them. Setting SwitchName here also names the switch.
     /// </summary>
     public StrandDetailingSettingRow()
     {
