@@ -39,6 +39,16 @@ public class LinearElasticCalculationTests
     }
 
     [Fact]
+    public void ARightKeyJustShortOfASupportReadsTheShearRightOfIt()
+    {
+        // 1 µm short of B lies within the 0.01 mm tolerance, so a right key there still reads the span BC.
+        var load = new UniformLoad(Length.Zero, Length.FromMeters(12), ForcePerLength.FromKilonewtonsPerMeter(10));
+        var result = TwoEqualSpans(6).Solve(new LoadSet([load], Guid.NewGuid()));
+        var nearB = XKey.Right(Length.FromMeters(6) - Length.FromMillimeters(0.001));
+        Assert.Equal(result.GetShearForce(XKey.Right(Length.FromMeters(6))).Kilonewtons, result.GetShearForce(nearB).Kilonewtons, 1);
+    }
+
+    [Fact]
     public void AFixedEndedBeamAwayFromTheOriginGivesWL2Over24AtMidspan()
     {
         // Both ends clamped, 8 m to 14 m, w = 10 kN/m: M = wL²/12 = 30 kNm at the ends, wL²/24 = 15 kNm at
