@@ -11,7 +11,7 @@ public static class StringMixins {
     /// </summary>
     public static string ToLatexEngineeringNotation(this string @this) {
         var parts = @this.Split('e');
-        var exponent = parts[1].TrimStart('+').TrimStart('0');
-        return parts[0] + " \\cdot 10^{ " + (exponent.Length == 0 ? "0" : exponent) + " }";
+        var exponent = int.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
+        return parts[0] + " \\cdot 10^{ " + exponent + " }";
     }
 }
