@@ -1441,8 +1441,8 @@ public partial class MainWindowViewModel : ReactiveObject, IScreen, IDisposable
 
         if (!await ConfirmSafeToInterruptAsync().ConfigureAwait(true)) return null;
 
-        return CurrentFilePath is { } path
-            ? new ResumedProject.SavedFile(path)
+        return !string.IsNullOrEmpty(CurrentFilePath)
+            ? new ResumedProject.SavedFile(CurrentFilePath)
             : new ResumedProject.Untitled();
     }
 
