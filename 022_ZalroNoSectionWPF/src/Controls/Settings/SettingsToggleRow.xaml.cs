@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 
 namespace ZalroNo.Section.WPF.Controls.Settings;
 
@@ -37,8 +36,7 @@ public partial class SettingsToggleRow : UserControl
         new PropertyMetadata("", new PropertyChangedCallback((row, changed) =>
         {
             // The inner switch carries the name, since it is what takes focus.
-            var toggle = FindToggle(row);
-            if (toggle != null)
+            if (((SettingsToggleRow)row).Switch is { } toggle)
                 AutomationProperties.SetName(toggle, (string)changed.NewValue);
         })));
 
@@ -85,17 +83,5 @@ public partial class SettingsToggleRow : UserControl
     {
         get => (bool)GetValue(IsCheckedProperty);
         set => SetValue(IsCheckedProperty, value);
-    }
-
-    private static ToggleButton FindToggle(DependencyObject parent)
-    {
-        foreach (var child in LogicalTreeHelper.GetChildren(parent))
-        {
-            if (child is ToggleButton toggle)
-                return toggle;
-            if (child is DependencyObject node && FindToggle(node) is ToggleButton found)
-                return found;
-        }
-        return null;
     }
 }

@@ -250,20 +250,9 @@ public partial class ResultsView : ReactiveUserControl<ResultsViewModel>
         // The requested rect is at least one viewport tall (and no taller than one screen), so the
         // scroller shows the card together with what lies below it. For example, a 120 px card in
         // an 800 px viewport on a 1080 px screen requests a rect 800 px tall.
-        var viewport = target is null ? 0 : (ScrollHost(target)?.ViewportHeight ?? SystemParameters.PrimaryScreenHeight);
+        var viewport = target is null ? 0 : (target.ParentOf().SelfAndAncestors().OfType<ScrollViewer>().FirstOrDefault()?.ViewportHeight ?? SystemParameters.PrimaryScreenHeight);
         target?.BringIntoView(new Rect(0, 0, target.ActualWidth,
             Math.Max(target.ActualHeight, Math.Min(viewport, SystemParameters.PrimaryScreenHeight))));
-    }
-
-    private static ScrollViewer? ScrollHost(DependencyObject element)
-    {
-        var parent = VisualTreeHelper.GetParent(element);
-        while (parent is not null && parent is not ScrollViewer)
-        {
-            parent = VisualTreeHelper.GetParent(parent);
-        }
-
-        return parent as ScrollViewer;
     }
 
     private void OnCardHeadingLoaded(object? sender, RoutedEventArgs e)
