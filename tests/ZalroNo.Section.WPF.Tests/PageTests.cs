@@ -44,10 +44,14 @@ public class PageTests
 
         // The page is built on the thread its main-thread work comes back to, as under the dispatcher: a throttle that
         // fires while it is built waits for it (run inline on the timer's thread, the two raised on the page at once and
-        // could lock each other). The next app sets the schedulers back.
+        // could lock each other). Under a test runner ReactiveUI keeps the main-thread scheduler per thread, so it is set on
+        // the thread the page is built on. The next app sets the schedulers back.
         var ui = new System.Reactive.Concurrency.EventLoopScheduler();
-        RxApp.MainThreadScheduler = RxSchedulers.MainThreadScheduler = ui;
-        var built = (IRoutableViewModel)System.Reactive.Linq.Observable.Wait(System.Reactive.Linq.Observable.Start(() => factory.DynamicInvoke(screen)!, ui));
+        var built = (IRoutableViewModel)System.Reactive.Linq.Observable.Wait(System.Reactive.Linq.Observable.Start(() =>
+        {
+            RxSchedulers.MainThreadScheduler = ui;
+            return factory.DynamicInvoke(screen)!;
+        }, ui));
 
         Assert.IsType(page, built);
         Assert.Same(screen, built.HostScreen);
