@@ -16,7 +16,7 @@ public class ViewTests
     [Fact]
     public void EveryViewBindingNamesAPropertyOfItsDataContext()
     {
-        var src = Path.GetFullPath(Path.Combine(HereDirectory(), "..", "..", "013_BeamEC2WPF", "src"));
+        var src = Path.GetFullPath(Path.Combine(HereDirectory(), "..", "..", "BeamEC2.WPF", "src"));
         var program = typeof(AppBootstrapper).Assembly;
         var views = Directory.EnumerateFiles(src, "*.xaml", SearchOption.AllDirectories).Select(file => (File: file, Root: XDocument.Load(file).Root!))
             .Where(view => view.Root.Attribute(X + "Class") is not null)

@@ -27,7 +27,7 @@ public class ResourceTests
     {
         var root = Root();
         var defined = Defined(root);
-        var missing = new[] { "022_ZalroNoSectionWPF", "015_ZalroNoUI" }.SelectMany(part => Sources(root, part, "*.xaml")
+        var missing = new[] { "ZalroNo.Section.WPF", "ZalroNo.UI" }.SelectMany(part => Sources(root, part, "*.xaml")
             .SelectMany(file =>
             {
                 var text = File.ReadAllText(file);
@@ -48,7 +48,7 @@ public class ResourceTests
     {
         var root = Root();
         var defined = Defined(root);
-        var missing = new[] { "022_ZalroNoSectionWPF", "015_ZalroNoUI", "011_ZalroNoDesktop", "007_ZalroNoSectionCore" }
+        var missing = new[] { "ZalroNo.Section.WPF", "ZalroNo.UI", "ZalroNo.Desktop", "ZalroNo.Section.Core" }
             .SelectMany(part => Sources(root, part, "*.cs"))
             .SelectMany(file =>
             {
@@ -65,10 +65,10 @@ public class ResourceTests
     /// <summary>The keys the dictionaries App.xaml merges define and those the theme code writes.</summary>
     private static HashSet<string> Defined(string root)
     {
-        var app = Path.Combine(root, "022_ZalroNoSectionWPF", "src", "App.xaml");
+        var app = Path.Combine(root, "ZalroNo.Section.WPF", "src", "App.xaml");
         return Merged.Matches(File.ReadAllText(app))
             .SelectMany(source => Keyed.Matches(File.ReadAllText(Path.Combine(Path.GetDirectoryName(app)!, source.Groups[1].Value))))
-            .Concat(new[] { Path.Combine("015_ZalroNoUI", "src", "ZalroNoTheme.cs"), Path.Combine("022_ZalroNoSectionWPF", "src", "Themes", "DomainColors.cs") }
+            .Concat(new[] { Path.Combine("ZalroNo.UI", "src", "ZalroNoTheme.cs"), Path.Combine("ZalroNo.Section.WPF", "src", "Themes", "DomainColors.cs") }
                 .SelectMany(file => WrittenByTheme.Matches(File.ReadAllText(Path.Combine(root, file)))))
             .Select(match => match.Groups[1].Value)
             .ToHashSet();
@@ -130,11 +130,11 @@ public class ResourceTests
     public void EverySegmentedGroupBoundToAnEnumDeclaresSegmentsNamingItsMembers()
     {
         var root = Root();
-        var xamls = Sources(root, "022_ZalroNoSectionWPF", "*.xaml").ToDictionary(file => file, XDocument.Load);
+        var xamls = Sources(root, "ZalroNo.Section.WPF", "*.xaml").ToDictionary(file => file, XDocument.Load);
         var program = Assembly.Load("ZalroNo.Section.WPF");
         var types = program.GetReferencedAssemblies().Where(name => name.Name!.StartsWith("ZalroNo.")).Select(Assembly.Load).Prepend(program)
             .SelectMany(BindingWalker.Loadable).ToList();
-        var calls = Sources(root, "022_ZalroNoSectionWPF", "*.xaml.cs").SelectMany(file => EnumBound.Matches(File.ReadAllText(file))
+        var calls = Sources(root, "ZalroNo.Section.WPF", "*.xaml.cs").SelectMany(file => EnumBound.Matches(File.ReadAllText(file))
             .Select(call => (File: file, Group: call.Groups["group"].Value, Type: call.Groups["type"].Value, None: call.Groups["none"].Value, Path: call.Groups["path"].Value)))
             .ToList();
         var faults = calls.SelectMany(call =>
@@ -208,7 +208,7 @@ public class ResourceTests
     public void EveryViewBindingNamesAPropertyOfItsDataContext()
     {
         var root = Root();
-        var views = Sources(root, "022_ZalroNoSectionWPF", "*.xaml").ToDictionary(file => file, file => XDocument.Load(file).Root!);
+        var views = Sources(root, "ZalroNo.Section.WPF", "*.xaml").ToDictionary(file => file, file => XDocument.Load(file).Root!);
         var walker = new BindingWalker(Assembly.Load("ZalroNo.Section.WPF"), views);
         var roots = views.ToDictionary(view => view.Key, view => (string?)view.Value.Attribute(D + "DataContext") is { } design
             ? walker.TypeOf(view.Value, Regex.Match(design, @"DesignInstance\s+(?:Type=)?([\w:]+)").Groups[1].Value)
@@ -256,7 +256,7 @@ public class ResourceTests
     /// <summary>The XAML of the program (022) and its controls (015), and their code-behinds with comments left out.</summary>
     private static (Dictionary<string, XDocument> Xamls, Dictionary<string, string> Codes) XamlAndCode(string root)
     {
-        var parts = new[] { "022_ZalroNoSectionWPF", "015_ZalroNoUI" };
+        var parts = new[] { "ZalroNo.Section.WPF", "ZalroNo.UI" };
         return (parts.SelectMany(part => Sources(root, part, "*.xaml")).ToDictionary(file => file, XDocument.Load),
             parts.SelectMany(part => Sources(root, part, "*.xaml.cs")).ToDictionary(file => file, file => Comment.Replace(File.ReadAllText(file), "")));
     }
