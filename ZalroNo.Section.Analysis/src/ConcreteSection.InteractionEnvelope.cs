@@ -256,10 +256,9 @@ public partial class ConcreteSection
             if (!_interactionEnvelopes.TryGetValue(key, out var claim))
             {
                 // Bounded cache: once the cap is reached new (θ, nPoints) keys are sent straight to a fresh, uncached sweep rather than retained, so a sweep over many distinct key combinations cannot grow the envelope cache without limit. Every key already cached stays served from it.
-                const int maxCachedInteractionEnvelopes = 64;
                 // Past the cap no claim is made, so concurrent callers of the same uncached key
                 // each sweep it themselves.
-                if (_interactionEnvelopes.Count >= maxCachedInteractionEnvelopes)
+                if (_interactionEnvelopes.Count >= MaxInteractionEnvelopeCacheSize)
                 {
                     return SweepInteractionEnvelope(theta, nPoints, ct);
                 }
