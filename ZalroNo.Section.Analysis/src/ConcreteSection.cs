@@ -318,9 +318,9 @@ namespace ZalroNo.Section.Analysis
                 M_y0,
                 (Force)ElasticProps.EA,
                 centroid,
-                (double)ElasticProps.EI_xx,
-                (double)ElasticProps.EI_yy,
-                (double)ElasticProps.EI_xy);
+                ElasticProps.EI_xx,
+                ElasticProps.EI_yy,
+                ElasticProps.EI_xy);
 
             return ConcreteGeometries
                 .Select(concGeom =>
