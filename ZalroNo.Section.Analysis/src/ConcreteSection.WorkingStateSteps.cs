@@ -235,9 +235,7 @@ public partial class ConcreteSection
         var l20 = k.K02 / (sqrt00 * sqrt22);
         var l21 = k.K12 / (sqrt11 * sqrt22);
 
-        var c10 = l10;
-        var c20 = l20;
-        var s11 = 1d - c10 * c10;
+        var s11 = 1d - l10 * l10;
         // s11 and s22 are the squared pivots of the unit-diagonal matrix. At or below the floor,
         // the matrix is treated as singular.
         if (s11 <= TurningPlaneStrainFloor)
@@ -246,8 +244,8 @@ public partial class ConcreteSection
         }
 
         var d11 = Math.Sqrt(s11);
-        var m21 = (l21 - c20 * c10) / d11;
-        var s22 = 1d - c20 * c20 - m21 * m21;
+        var m21 = (l21 - l20 * l10) / d11;
+        var s22 = 1d - l20 * l20 - m21 * m21;
         if (s22 <= TurningPlaneStrainFloor)
         {
             return false;
@@ -256,12 +254,12 @@ public partial class ConcreteSection
         var d22 = Math.Sqrt(s22);
 
         var w0 = r[0] / sqrt00;
-        var w1 = (r[1] / sqrt11 - c10 * w0) / d11;
+        var w1 = (r[1] / sqrt11 - l10 * w0) / d11;
         // w2 is divided by d22 twice, once for the forward step and once for back substitution, so
         // it is already the last scaled unknown.
-        var w2 = (r[2] / sqrt22 - c20 * w0 - m21 * w1) / d22 / d22;
+        var w2 = (r[2] / sqrt22 - l20 * w0 - m21 * w1) / d22 / d22;
         var t1 = (w1 - m21 * w2) / d11;
-        var t0 = w0 - c10 * t1 - c20 * w2;
+        var t0 = w0 - l10 * t1 - l20 * w2;
         du[0] = t0 / sqrt00;
         du[1] = t1 / sqrt11;
         du[2] = w2 / sqrt22;
