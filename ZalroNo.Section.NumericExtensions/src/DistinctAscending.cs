@@ -30,8 +30,8 @@ public static class DistinctAscending
         {
             double zeroRepresentative = double.NaN;
             double nanRepresentative = double.NaN;
-            bool hasZeroCurrentlyChosenForSingleChosenByValue = false;
-            bool hasNanCurrentlyChosenForSingleChosenByValue = false;
+            bool hasZeroRepresentative = false;
+            bool hasNanRepresentative = false;
 
             // Sort/dedupe preserves one value for comparer-equal groups, but does
             // not guarantee whether a chosen +0 value will be +0 or -0. Capture the
@@ -40,18 +40,18 @@ public static class DistinctAscending
             {
                 // == matches both +0 and -0, so the first zero of either sign is captured. NaN
                 // never matches it, so NaN falls through to the next branch.
-                if (!hasZeroCurrentlyChosenForSingleChosenByValue &&
+                if (!hasZeroRepresentative &&
                     value == 0d)
                 {
                     double representative = value;
-                    hasZeroCurrentlyChosenForSingleChosenByValue = true;
+                    hasZeroRepresentative = true;
                     zeroRepresentative = representative;
                 }
-                else if (!hasNanCurrentlyChosenForSingleChosenByValue &&
+                else if (!hasNanRepresentative &&
                          double.IsNaN(value))
                 {
                     double representative = value;
-                    hasNanCurrentlyChosenForSingleChosenByValue = true;
+                    hasNanRepresentative = true;
                     nanRepresentative = representative;
                 }
             }
@@ -80,12 +80,12 @@ public static class DistinctAscending
             {
                 // For example, {-0, 1, +0} compacts to two values, and the kept zero is set back
                 // to -0 because -0 was seen first.
-                if (hasZeroCurrentlyChosenForSingleChosenByValue &&
+                if (hasZeroRepresentative &&
                     values[i] == 0d)
                 {
                     values[i] = zeroRepresentative;
                 }
-                else if (hasNanCurrentlyChosenForSingleChosenByValue &&
+                else if (hasNanRepresentative &&
                          double.IsNaN(values[i]))
                 {
                     values[i] = nanRepresentative;
