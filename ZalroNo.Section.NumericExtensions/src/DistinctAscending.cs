@@ -43,16 +43,14 @@ public static class DistinctAscending
                 if (!hasZeroRepresentative &&
                     value == 0d)
                 {
-                    double representative = value;
                     hasZeroRepresentative = true;
-                    zeroRepresentative = representative;
+                    zeroRepresentative = value;
                 }
                 else if (!hasNanRepresentative &&
                          double.IsNaN(value))
                 {
-                    double representative = value;
                     hasNanRepresentative = true;
-                    nanRepresentative = representative;
+                    nanRepresentative = value;
                 }
             }
 
