@@ -919,16 +919,13 @@ namespace ZalroNo.Section.Analysis
             var N_applied = N + held_Pd;
             var M_x_applied = M_x + held_M_x;
             var M_y_applied = M_y + held_M_y;
-            var crN = N_applied;
-            var crMx = M_x_applied;
-            var crMy = M_y_applied;
 
             var uncrackedRule = UncrackedRuleUnder(N, M_x, M_y, prestressShare);
 
             // The cracked strand stresses are solved only when a caller asks for them.
-            var inTheCrack = new Lazy<ReinforcementStresses>(() => SelfConsistentCrackedSolver.Solve(this, crN, crMx, crMy).Field.StrandStresses);
+            var inTheCrack = new Lazy<ReinforcementStresses>(() => SelfConsistentCrackedSolver.Solve(this, N_applied, M_x_applied, M_y_applied).Field.StrandStresses);
 
-            return new PrestressedCrackingState(crN, crMx, crMy,
+            return new PrestressedCrackingState(N_applied, M_x_applied, M_y_applied,
                 [.. BondedStrandGeometries.Select(strand => new StrandStress(strand, uncrackedRule(strand.Centroid, strand.Material), BondedStrandStressAtZeroConcreteStrain(strand)))],
                 strand => inTheCrack.Value.GetStress(strand.Geom));
         }
