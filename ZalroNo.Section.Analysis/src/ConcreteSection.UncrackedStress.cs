@@ -370,8 +370,7 @@ namespace ZalroNo.Section.Analysis
             if (nullableLine is not NeutralAxisLine line) return null;
 
             ElasticStrainPlane plane = tensor.BuildPlane(solved.SolvedN, solved.SolvedMx, solved.SolvedMy);
-            (Length nullableDepth, TensionFace tensionFace) = NeutralAxisGeometry.DepthFromCompressionFace(this, line, plane);
-            Length depth = nullableDepth;
+            (Length depth, TensionFace tensionFace) = NeutralAxisGeometry.DepthFromCompressionFace(this, line, plane);
             // The tension extreme fibre at the same angle as the neutral axis.
             Length extreme = GetCachedExtremeFibre(line.Theta).Item2;
             var frame = new CompressionFrame(line.Theta, depth, extreme, tensionFace);
