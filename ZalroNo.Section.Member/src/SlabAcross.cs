@@ -55,11 +55,8 @@ internal sealed record SlabAcross(
         // Throws if a strip's centre is off the slab. The centre is measured from the slab's
         // centre.
         var (center, width) = across.On(this);
-        var left = center - width / 2;
-        var right = center + width / 2;
-
-        var from_m = left;
-        var to_m = right;
+        var from_m = center - width / 2;
+        var to_m = center + width / 2;
         // This is the slab's joint allowance for a full-width footprint and zero for a strip.
         var joint_m = across.JointOn(this);
 
