@@ -316,7 +316,7 @@ namespace ZalroNo.Section.Analysis
                 Force.Zero,
                 M_x0,
                 M_y0,
-                (Force)ElasticProps.EA,
+                ElasticProps.EA,
                 centroid,
                 ElasticProps.EI_xx,
                 ElasticProps.EI_yy,

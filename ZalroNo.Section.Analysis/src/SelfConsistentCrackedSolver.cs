@@ -121,7 +121,7 @@ public static class SelfConsistentCrackedSolver
     {
         var grossProps = section.ElasticProps;
         var gross = new StiffnessTensor(
-            (Force)grossProps.EA,
+            grossProps.EA,
             grossProps.ReferencePoint,
             grossProps.EI_xx.Value,
             grossProps.EI_yy.Value,
@@ -347,7 +347,7 @@ public static class SelfConsistentCrackedSolver
                 continue;
             }
 
-            double modulus = ((Material)concrete).ElasticModulus.Pascals;
+            double modulus = concrete.ElasticModulus.Pascals;
             CoordinateSequence ring = geometry.Polygon.ExteriorRing.CoordinateSequence;
             // A closed ring repeats its first vertex at the end, so that copy is skipped. Max
             // guards against an empty ring.
