@@ -131,7 +131,7 @@ public partial class ConcreteSection
         state = state with { StrainLimit = null };
 
         // With a capped profile the curve ends at the cap, offset by the effective prestrain at the tendon's position.
-        state = state with { AnchorageCapStrain = (((Steel)strand.Material).StressStrainProfile as AnchorageCappedStrandProfile) is { } capped
+        state = state with { AnchorageCapStrain = (strand.Material.StressStrainProfile as AnchorageCappedStrandProfile) is { } capped
             ? -capped.CapStrain + LumpedForceIntegrator.EffectivePrestressStrainOffset(
                 strand.Material,
                 DecompressionStrainAt(strand.Centroid.X.Meters, strand.Centroid.Y.Meters))

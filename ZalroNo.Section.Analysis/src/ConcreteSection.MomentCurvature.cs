@@ -17,7 +17,7 @@ public partial class ConcreteSection
             strand.Centroid.X.Meters, strand.Centroid.Y.Meters,
             LumpedForceIntegrator.EffectivePrestressStrainOffset(strand.Material,
                 DecompressionStrainAt(strand.Centroid.X.Meters, strand.Centroid.Y.Meters)),
-            ReinforcementElement.Strand, ((Steel)strand.Material).StressStrainProfile)),
+            ReinforcementElement.Strand, strand.Material.StressStrainProfile)),
     ];
 
     /// <summary>The cracking moment the curvature schedule is laid out on, about <paramref name="theta"/> under the external axial force (tension positive).</summary>

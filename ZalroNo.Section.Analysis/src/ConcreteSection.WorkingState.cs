@@ -91,7 +91,7 @@ public partial class ConcreteSection
                     .Select(s => new LumpedPart(
                         s.Centroid,
                         s.Area.SquareMeters,
-                        ((Steel)s.Material).StressStrainProfile,
+                        s.Material.StressStrainProfile,
                         LumpedForceIntegrator.EffectivePrestressStrainOffset(s.Material, section.DecompressionStrainAt(s.Centroid.X.Meters, s.Centroid.Y.Meters)))))];
             _ductGrout = section.Grout;
             _grout = [.. _ductGrout.Triangles.Select((t, i) => new GroutPart(
