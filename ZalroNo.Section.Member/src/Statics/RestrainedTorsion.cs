@@ -70,11 +70,10 @@ public sealed class RestrainedTorsion
         var torques = new List<BeamLoad>();
         // Torque per length is the load times its eccentricity. 20 kN/m at 0.15 m gives 3 kNm/m.
         torques.AddRange(loads.Select(load => load.Load.Scaled(load.Eccentricity_m)));
-        var torque = (IReadOnlyList<BeamLoad>)torques;
 
         double left_kNm = 0;
         double right_kNm = 0;
-        foreach (var load in torque)
+        foreach (var load in torques)
         {
             // Torque beyond a support can reach only that support, so it goes to it whole.
             if (load.Within(double.NegativeInfinity, supports.Left_m) is { } beforeLeft)
@@ -97,7 +96,7 @@ public sealed class RestrainedTorsion
         }
 
         // Keeps the original loads for their arms and the scaled torques for the diagram.
-        return new(supports, loads, torque, left_kNm, right_kNm);
+        return new(supports, loads, torques, left_kNm, right_kNm);
     }
 
     /// <summary>
