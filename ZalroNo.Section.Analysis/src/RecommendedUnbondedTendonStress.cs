@@ -36,7 +36,7 @@ public sealed class RecommendedUnbondedTendonStress : IUnbondedTendonStressCalcu
 
         var fpic = initialPrestress;
         // For example, an initial prestress of 1000 MPa gives a candidate of 1100 MPa.
-        var stress1 = fpic + 100.Megapascals();
+        var candidateStress = fpic + 100.Megapascals();
 
         var steel = (Steel)steelMaterial;
         var profile = steel.StressStrainProfile;
@@ -46,13 +46,13 @@ public sealed class RecommendedUnbondedTendonStress : IUnbondedTendonStressCalcu
         // is negative on the profile.
         var breakingStress = profile switch
         {
-            BilinearHardeningProfile bipd => bipd.BreakingStrength / 1.15,
+            BilinearHardeningProfile bilinear => bilinear.BreakingStrength / 1.15,
             _ => -profile.GetStress(profile.UltimateTensileStrain)
         };
 
         // For example, 1100 MPa against a breaking strength of 1860/1.15 ≈ 1617 MPa returns 1100
         // MPa.
-        var ultimateStress = Math.Min(stress1.Pascals, breakingStress.Pascals);
+        var ultimateStress = Math.Min(candidateStress.Pascals, breakingStress.Pascals);
 
         return ultimateStress.Pascals();
     }
