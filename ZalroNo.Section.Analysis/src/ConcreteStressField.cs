@@ -645,14 +645,14 @@ public class ConcreteStressField
             // Add each triangle to all grid cells its bounding box overlaps
             foreach (var triangle in _mesh.Triangles)
             {
-                var point1 = triangle.GetVertex(0);
-                var vertex2 = triangle.GetVertex(1);
-                var vertex3 = triangle.GetVertex(2);
+                var vertex0 = triangle.GetVertex(0);
+                var vertex1 = triangle.GetVertex(1);
+                var vertex2 = triangle.GetVertex(2);
 
-                var minXT = Math.Min(Math.Min(point1.X, vertex2.X), vertex3.X);
-                var maxXT = Math.Max(Math.Max(point1.X, vertex2.X), vertex3.X);
-                var minYT = Math.Min(Math.Min(point1.Y, vertex2.Y), vertex3.Y);
-                var maxYT = Math.Max(Math.Max(point1.Y, vertex2.Y), vertex3.Y);
+                var minXT = Math.Min(Math.Min(vertex0.X, vertex1.X), vertex2.X);
+                var maxXT = Math.Max(Math.Max(vertex0.X, vertex1.X), vertex2.X);
+                var minYT = Math.Min(Math.Min(vertex0.Y, vertex1.Y), vertex2.Y);
+                var maxYT = Math.Max(Math.Max(vertex0.Y, vertex1.Y), vertex2.Y);
 
                 // Calculate grid cells this triangle overlaps
                 var minCellX = Math.Max(0, (int)Math.Floor((minXT - minX) / cellSizeX));
