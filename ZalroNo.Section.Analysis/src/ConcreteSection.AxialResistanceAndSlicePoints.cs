@@ -494,9 +494,9 @@ public partial class ConcreteSection
 
         // The state is solved again at the wrapped root, because the objective's evaluations are
         // not kept.
-        var angle2 = WrappedDirection(root);
-        var actions = state.StateOn(this, angle2, ct);
-        return actions is null ? null : SolvedSlicePointAt(actions, angle2, state);
+        var rootDirection = WrappedDirection(root);
+        var actions = state.StateOn(this, rootDirection, ct);
+        return actions is null ? null : SolvedSlicePointAt(actions, rootDirection, state);
     }
 
     /// <summary>
