@@ -115,9 +115,8 @@ public sealed class ReinforcementGradeCatalog : IGradeCatalog
 
         // Built-in grades always come first and custom grades after, which fixes the order of
         // AllGrades and of ties in Find.
-        foreach (var c in _grades.GetBuiltInGrades())
+        foreach (SteelLibraryGrade grade in _grades.GetBuiltInGrades())
         {
-            SteelLibraryGrade grade = c;
             // A built-in grade must name its standard. The throw happens during enumeration, so it
             // surfaces from whichever public query is iterating.
             MaterialLibrary library = grade.Library ?? throw new InvalidOperationException(
