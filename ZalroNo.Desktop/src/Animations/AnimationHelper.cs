@@ -64,11 +64,10 @@ public static class AnimationHelper
     public static DoubleAnimation ScaleIn(double from = 0, TimeSpan? duration = null, IEasingFunction? easing = null)
     {
         var length = IsReducedMotion ? TimeSpan.Zero : duration ?? Normal;
-        var animation = new DoubleAnimation(from, 1, new Duration(length))
+        return new DoubleAnimation(from, 1, new Duration(length))
         {
             EasingFunction = easing ?? EaseOut,
         };
-        return animation;
     }
 
     /// <summary>Animates width from 0 to <paramref name="toWidth"/>. Applied to FrameworkElement.WidthProperty.</summary>
