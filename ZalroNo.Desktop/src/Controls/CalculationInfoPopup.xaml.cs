@@ -283,9 +283,9 @@ public partial class CalculationInfoPopup : UserControl
         // treat transparent regions inconsistently.
         using (var drawing = underlay.RenderOpen())
         {
-            var app = Application.Current.TryFindResource("ApplicationBackgroundBrush") as Brush
+            var background = Application.Current.TryFindResource("ApplicationBackgroundBrush") as Brush
                       ?? Brushes.White;
-            drawing.DrawRectangle(app, null, new Rect(0, 0, element.ActualWidth, element.ActualHeight));
+            drawing.DrawRectangle(background, null, new Rect(0, 0, element.ActualWidth, element.ActualHeight));
         }
         // The underlay is rendered first so the element draws on top of it.
         bitmap.Render(underlay);
