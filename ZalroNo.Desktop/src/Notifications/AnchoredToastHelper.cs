@@ -9,8 +9,6 @@ using ZalroNo.Desktop.Animations;
 using ZalroNo.Desktop.Controls;
 using ZalroNo.UI.Controls;
 using JetBrains.Annotations;
-using Media_DropShadowEffect = System.Windows.Media.Effects.DropShadowEffect;
-using Primitives_Popup = System.Windows.Controls.Primitives.Popup;
 
 namespace ZalroNo.Desktop.Notifications;
 
@@ -25,7 +23,7 @@ public static class AnchoredToastHelper
     /// Shared by every caller, so at most one anchored toast is tracked at a time. DispatcherTimer
     /// ticks on the dispatcher that created it, so Show is meant to run on the UI thread.
     /// </summary>
-    private static Primitives_Popup? _currentPopup;
+    private static Popup? _currentPopup;
     private static DispatcherTimer? _hideTimer;
 
     /// <summary>
@@ -68,7 +66,7 @@ public static class AnchoredToastHelper
             BorderBrush = (Brush)Application.Current.FindResource("ControlStrokeColorDefaultBrush"),
             BorderThickness = new Thickness(1),
             CornerRadius = new CornerRadius(6),
-            Effect = new Media_DropShadowEffect
+            Effect = new System.Windows.Media.Effects.DropShadowEffect
             {
                 BlurRadius = 12,
                 ShadowDepth = 4,
@@ -119,7 +117,7 @@ public static class AnchoredToastHelper
 
         // StaysOpen keeps clicks elsewhere from closing the toast. Only the timer or the next Show
         // dismisses it.
-        _currentPopup = new Primitives_Popup
+        _currentPopup = new Popup
         {
             Child = wrapper,
             AllowsTransparency = true,
