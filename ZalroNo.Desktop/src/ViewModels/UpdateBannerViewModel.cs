@@ -300,9 +300,9 @@ namespace ZalroNo.Desktop.ViewModels
 					_updateService.Status.CombineLatest(_updateService.AvailableUpdate, _updateService.DownloadProgress, (status, updateInfo, progress) => (status, updateInfo, progress)),
 					policyEvents,
 					_failureLatched,
-					_dismissed.CombineLatest(_downloadDismissed, (d, dd) => (d, dd)),
+					_dismissed.CombineLatest(_downloadDismissed, (dismissed, downloadDismissed) => (dismissed, downloadDismissed)),
 					_userUpdateInFlight,
-					(sup, policy, failureLatched, dismiss, inFlight) => new BannerInputs(sup.status, sup.updateInfo, sup.progress, policy, failureLatched, dismiss.d, dismiss.dd, inFlight))
+					(service, policy, failureLatched, dismiss, inFlight) => new BannerInputs(service.status, service.updateInfo, service.progress, policy, failureLatched, dismiss.dismissed, dismiss.downloadDismissed, inFlight))
 				.Select(ComputeBannerState)
 				.DistinctUntilChanged()
 				.ObserveOn(RxSchedulers.MainThreadScheduler)
@@ -310,10 +310,10 @@ namespace ZalroNo.Desktop.ViewModels
 				.DisposeWith(_disposables);
 		}
 
-		internal BannerState ComputeBannerState(BannerInputs i)
+		internal BannerState ComputeBannerState(BannerInputs inputs)
 		{
 			// Checked first: a hard block hides the banner whatever else is going on.
-			if (i.Policy.EnforcementLevel == EnforcementLevel.HardMinimum && !i.Policy.IsAllowed)
+			if (inputs.Policy.EnforcementLevel == EnforcementLevel.HardMinimum && !inputs.Policy.IsAllowed)
 			{
 				// A hard block has its own blocking screen (HardBlockDetected); the banner stays out of the way.
 				return Hidden;
@@ -321,12 +321,12 @@ namespace ZalroNo.Desktop.ViewModels
 
 			// Offered is stamped on every branch, including Hidden, so _offered and telemetry see
 			// the current offer even when nothing shows.
-			var banner = ComputeBanner(i) with { Offered = i.UpdateInfo };
+			var banner = ComputeBanner(inputs) with { Offered = inputs.UpdateInfo };
 
 			// The staged update gets its waiting text whenever it isn't what the banner asks for right now.
-			var readyToApply = i.Status == UpdateStatus.ReadyToInstall && (banner is not { IsVisible: true, Action: UpdateBannerAction.Restart });
+			var readyToApply = inputs.Status == UpdateStatus.ReadyToInstall && (banner is not { IsVisible: true, Action: UpdateBannerAction.Restart });
 			return readyToApply
-				? banner with { WaitingUpdateText = i.UpdateInfo == null ? "Restart to update" : $"Restart to update to {i.UpdateInfo.Version}" }
+				? banner with { WaitingUpdateText = inputs.UpdateInfo == null ? "Restart to update" : $"Restart to update to {inputs.UpdateInfo.Version}" }
 				: banner;
 		}
 
