@@ -25,7 +25,7 @@ public static class ComboBoxScrollBehavior
     {
         if (comboBox.IsKeyboardFocusWithin) return true;
         if (!_mouseEnterTicks.TryGetValue(comboBox, out var box)) return false;
-        return Environment.TickCount64 - box.Value >= 300;
+        return Environment.TickCount64 - box.Value >= ScrollWheelSettings.HoverThresholdMs;
     }
 
     /// <summary>
@@ -57,7 +57,7 @@ public static class ComboBoxScrollBehavior
         if (!comboBox.IsKeyboardFocusWithin)
         {
             if (!_mouseEnterTicks.TryGetValue(comboBox, out var box) ||
-                Environment.TickCount64 - box.Value < 300)
+                Environment.TickCount64 - box.Value < ScrollWheelSettings.HoverThresholdMs)
                 return;
         }
 

@@ -1204,7 +1204,7 @@ public class SegmentedRadioGroup : Control
 
         // 无键盘焦点且指针刚进入不足 300 毫秒时忽略滚轮
         if (!IsKeyboardFocusWithin &&
-            Environment.TickCount64 - _mouseEnterTicks < 300) return;
+            Environment.TickCount64 - _mouseEnterTicks < ScrollWheelSettings.HoverThresholdMs) return;
         
         var radios = _itemsPanel.Children
             .OfType<RadioButton>()
