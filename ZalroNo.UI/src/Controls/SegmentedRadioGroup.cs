@@ -942,14 +942,13 @@ public class SegmentedRadioGroup : Control
         
         // 首尾项目的滑块向外延伸 1 像素，覆盖轨道边缘
         double panelSize = IsVertical ? _itemsPanel.ActualHeight : _itemsPanel.ActualWidth;
-        int total = totalRadios;
         // Worked example with a 300-wide panel and three items 100 wide. The middle item gives
         // source 100 and past 200, so the offset is 101 and the extent is 100. The first item
         // gives source -1 and past 100, so the offset is 0 and the extent is 101. The last item
         // gives source 200 and past 301, so the offset is 201 and the extent is 101. Every offset
         // is one more than its source edge.
         double sourceExtent = checkedIndex == 0 ? -1 : totalOffset;
-        double pastExtent = checkedIndex == total - 1 ? panelSize + 1 : totalOffset + totalMeasure;
+        double pastExtent = checkedIndex == totalRadios - 1 ? panelSize + 1 : totalOffset + totalMeasure;
         
         totalOffset = sourceExtent + 1;
         totalMeasure = pastExtent - sourceExtent;
