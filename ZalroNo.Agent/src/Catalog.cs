@@ -185,11 +185,11 @@ public sealed class Catalog
         Type type = Nullable.GetUnderlyingType(info.PropertyType) ?? info.PropertyType;
         InputKind kind = Kind(type);
         // Enum names, or the items the control's ItemsSource offers, turn any kind into Choice.
-        IReadOnlyList<string> choices2 = type.IsEnum ? Enum.GetNames(type) : OfferedBy(control);
-        if (choices2.Count > 0) kind = InputKind.Choice;
+        IReadOnlyList<string> offered = type.IsEnum ? Enum.GetNames(type) : OfferedBy(control);
+        if (offered.Count > 0) kind = InputKind.Choice;
 
         return new DependencyInput(full, label, kind, Labels.Format(info.GetValue(source)), unit,
-            choices2, control.IsEnabled, menu, control, property, expression, null);
+            offered, control.IsEnabled, menu, control, property, expression, null);
     }
 
     private static Input? Reactive(DependencyObject control, ReactiveBinding binding, ObjectPaths paths, string menu)

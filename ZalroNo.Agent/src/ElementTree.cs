@@ -86,7 +86,7 @@ public static class ElementTree
     /// <summary>
     /// Nodes that are not UIElements count as shown, so their state comes from the parent alone.
     /// </summary>
-    static bool Shown(DependencyObject element) => element is not UIElement element3d || element3d.IsVisible;
+    static bool Shown(DependencyObject element) => element is not UIElement uiElement || uiElement.IsVisible;
 
     static bool Anchored(Popup popup) => popup.PlacementTarget is not { } target || target.IsVisible;
 

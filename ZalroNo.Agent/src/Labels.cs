@@ -170,7 +170,7 @@ public static class Labels
             // Indexers are skipped because reading one needs arguments.
             if (property.GetIndexParameters().Length != 0) continue;
             if (property.PropertyType != typeof(string) && !property.PropertyType.IsEnum) continue;
-            if (property.GetValue(item) is { } value2 && value2.ToString() is { Length: > 0 } name)
+            if (property.GetValue(item) is { } propertyValue && propertyValue.ToString() is { Length: > 0 } name)
                 yield return name;
         }
     }
