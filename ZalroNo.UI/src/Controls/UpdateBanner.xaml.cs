@@ -6,9 +6,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Navigation;
 
-using WpfControl = System.Windows.Controls.Control;
-using WpfButton = System.Windows.Controls.Button;
-
 namespace ZalroNo.UI.Controls
 {
     /// <summary>
@@ -24,7 +21,7 @@ namespace ZalroNo.UI.Controls
         /// if the template has no Control named "Glyph". It is looked up again on every template
         /// application.
         /// </summary>
-        private WpfControl? _glyph;
+        private Control? _glyph;
 
         /// <summary>The message text shown in the banner.</summary>
         public static readonly DependencyProperty MessageProperty = DependencyProperty.Register(
@@ -198,8 +195,8 @@ namespace ZalroNo.UI.Controls
         {
             // A new template brings a new glyph, so the mode styling below has to be reapplied to
             // it.
-            _glyph = Banner.Template.FindName("Glyph", Banner) as WpfControl;
-            (Banner.Template.FindName("Action", Banner) as WpfButton)
+            _glyph = Banner.Template.FindName("Glyph", Banner) as Control;
+            (Banner.Template.FindName("Action", Banner) as Button)
                 ?.SetResourceReference(StyleProperty, "PrimaryButtonStyle");
             // The default BannerMode never raises OnBannerModeChanged, so this is also where the
             // default mode's chrome is first applied.
@@ -227,9 +224,9 @@ namespace ZalroNo.UI.Controls
             // to that resource. ClearValue hands the foreground back to the template and
             // inheritance.
             if (brand)
-                _glyph?.SetResourceReference(WpfControl.ForegroundProperty, "BrandPrimaryTextBrush");
+                _glyph?.SetResourceReference(Control.ForegroundProperty, "BrandPrimaryTextBrush");
             else
-                _glyph?.ClearValue(WpfControl.ForegroundProperty);
+                _glyph?.ClearValue(Control.ForegroundProperty);
         }
 
         /// <summary>
