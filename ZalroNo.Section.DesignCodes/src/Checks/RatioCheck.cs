@@ -14,7 +14,7 @@ namespace ZalroNo.Section.DesignCodes.Checks;
 /// third nodes. <see cref="Underived"/> assembles a bare ratio node (<c>Utilization</c>)
 /// whose operands are NOT a recorded demand/capacity pair: it is NOT a
 /// <see cref="Checks.RatioDisplay.Derived"/> node, so <c>ExprCertificate</c> withholds
-/// the third chain node (the D5 pre-ADR withheld third node).
+/// the third chain node.
 /// </summary>
 public sealed record RatioCheck
 {

@@ -9,7 +9,7 @@ namespace ZalroNo.Section.DesignCodes.Checks;
 /// WITH the per-heading check-classes' own <c>CheckResult</c> typings
 /// — the extensions and the rename, OVER the status quo's
 /// fingerprint (no converted ULS check emits a <c>RatioCheck</c> yet,
-/// so the certificate fingerprint is unchanged; architecture-blueprint.md §7).
+/// so the certificate fingerprint is unchanged).
 /// <para>
 /// Composition only: <c>CheckResult</c> is unchanged and unextended to cracking /
 /// steel-fatigue / buckling (§8.1 Forbidden; Property 4) — the base table stays the unified

@@ -21,8 +21,7 @@ namespace ZalroNo.Section.DesignCodes.Loads;
 ///     <para>
 ///         The value (provenance) stays disjoint from detail (arm-expression maths): the panel
 ///         supplies this through <c>CheckEvaluation.WithAlternateArm(...)</c>- it is a property the
-///         detail design code exposes, never a value the provenance name computes (Implementation.md
-///         §3).
+///         detail design code exposes, never a value the provenance name computes.
 ///     </para>
 /// </remarks>
 public sealed class AlternateArms : IReadOnlyList<UlsDesignActions>, IEquatable<AlternateArms>

@@ -4,8 +4,8 @@ namespace ZalroNo.Section.DesignCodes.StageSteps;
 
 /// <summary>What was accumulated up to the checked age — the sudden plain's only band, the creep and
 /// shrinkage plains' one banding each — the wrapped stress and its folded-E totals are made up exactly
-/// as mapped.md §3.4 says. Null where nothing of that kind is acted; <c>Sudden</c> is null for a
-/// quasi-permanent. The totals persist past the opening too (mapped.md §5.4).</summary>
+/// thus. Null where nothing of that kind is acted; <c>Sudden</c> is null for a
+/// quasi-permanent. The totals persist past the opening too.</summary>
 internal sealed record DifferentialCurvatures(
     CalcValue<UnitsNet.ReciprocalLength>? Sudden,
     CalcValue<UnitsNet.ReciprocalLength>? Creep,

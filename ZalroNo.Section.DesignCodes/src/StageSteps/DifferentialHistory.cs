@@ -2,9 +2,9 @@ namespace ZalroNo.Section.DesignCodes.StageSteps;
 
 /// <summary>What rode in: the opening stress of each innermost fibre and its slope over it — one plane
 /// for an unopened badge, the meeting fibres' own values where a banding or an opening reached them
-/// (mapped.md §5.2) — and the curvatures accumulated to this age, the continuous plains plus the
-/// opening step the running stage adds (mapped.md §3.4(iii), §5.3(1)). A value, not a length: the
-/// opening resets it (mapped.md §6.4(b)); the flat wire stays single for the checked age.</summary>
+/// — and the curvatures accumulated to this age, the continuous plains plus the
+/// opening step the running stage adds. A value, not a length: the
+/// opening resets it; the flat wire stays single for the checked age.</summary>
 internal sealed record DifferentialHistory(double[] OpeningValues, double[] OpeningSlopes, DifferentialCurvatures Curvatures)
 {
     /// <summary>

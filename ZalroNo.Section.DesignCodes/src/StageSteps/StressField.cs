@@ -29,7 +29,7 @@ public abstract record StressField
 
         // A plane field rings the new portion only: the silent tail beyond it is 0 — a fresh
         // opening drags the completed rings anyway (§4.2(c)) — and its slope there, past the
-        // ring checked, is 0 as well (mapped.md §5.3(6)).
+        // ring checked, is 0 as well.
         public override double LaterStressAt_MPa(int later, double y_m) => 0d;
 
         /// <summary>
@@ -97,7 +97,7 @@ public abstract record StressField
     public abstract double StressAt_MPa(double y_m);
 
     /// <summary>σ at <c>y_m</c> within later curvature <c>later</c>'s region — its own increment's
-    /// field there, nothing-later-acted (mapped.md §4.1(a), §5.4(b)).</summary>
+    /// field there, nothing-later-acted.</summary>
     public abstract double LaterStressAt_MPa(int later, double y_m);
 
     /// <summary>How many of the innermost fibres this field rings — a plane's new portion, a zig-zag's length.</summary>
@@ -106,12 +106,12 @@ public abstract record StressField
     /// <summary>The field's value at one innermost fibre's middle — what the tail fibres past the field inherit (§4.2(c)).</summary>
     internal abstract double ValueAt(FibreLayout layout, int fibre);
 
-    /// <summary>The field's slope over one innermost fibre — the last fibre's serves the silent tail (mapped.md §5.3(6)).</summary>
+    /// <summary>The field's slope over one innermost fibre — the last fibre's serves the silent tail.</summary>
     internal abstract double SlopeAt(FibreLayout layout, int fibre);
 }
 
 /// <summary>
-/// One application increment (mapped.md §2.1, <c>procedure.md</c> load classification): its date, its
+/// One application increment: its date, its
 /// kind, its modulus, its two expressions — <c>CreepReached − Age</c> (stage 1's <c>CREEP_COEFF</c>
 /// minus its <c>STRESSED_AGE</c>) and <c>NonLinearCreepFactor</c> (stage 1) — the modulus its stress
 /// follows, and its field. The increments are one plain's whole made-up (the fix smeared across it);
@@ -123,6 +123,6 @@ public sealed record ConcreteStressIncrement(
     ImmutableArray<CalcExpr> LaterCreepReached)
 {
     /// <summary>The differential-curvature stress wrapped in this increment's sudden stress — read where a later fibre's
-    /// opening-stress expression is built (mapped.md §5.4). <c>null</c> for a quasi-permanent: nothing happens later.</summary>
+    /// opening-stress expression is built. <c>null</c> for a quasi-permanent: nothing happens later.</summary>
     internal StressField? DifferentialField { get; init; }
 }

@@ -433,7 +433,7 @@ public static partial class SectionCheckEngine
         var slabLayers = project.SlabLayers;
         IEurocode2NationalAnnex na = basis.DesignCode.NationalAnnex;
 
-        // § 13(7) applies to a slab exactly as to a beam (design.md D7). Projected
+        // § 13(7) applies to a slab exactly as to a beam. Projected
         // unconditionally for a slab basis, before the layer checks' early return.
         CheckContext<SectionCheckInput, IDesignCase> CtxFor(DesignCheckType type) =>
             CheckContext<SectionCheckInput, IDesignCase>.For(basis, rich, type);
@@ -444,7 +444,7 @@ public static partial class SectionCheckEngine
         // the no-layers reason only when there are no layers.
         AppendReinforcementLimitsRow(results, basis, rich, reading.SectionWidth_mm, slabCover_mm, 0, slabLayers.Count == 0 ? NoSlabLayersReason : null);
 
-        // No measured layers (integration.md "Guard failure modes"): every
+        // No measured layers: every
         // slab row placeholders with MissingInput rather than disappearing.
         if (slabLayers.Count == 0)
         {

@@ -180,8 +180,7 @@ internal abstract record TorsionLinkCage
     /// <summary>
     /// The cage holds the two vertical legs of SEVERAL rectangles, in equal measure:
     /// it projects no further over one of them than over another, so neither is the
-    /// one it is taken on, and there is no <i>larger</i> coverage to take it on
-    /// (Expert-Finding-254 direction, 2026-07-21).
+    /// one it is taken on, and there is no <i>larger</i> coverage to take it on.
     /// </summary>
     /// <remarks>
     /// See <see cref="CageRefusal.EnclosesSeveralRectanglesEqually" />.

@@ -5,8 +5,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 /// <summary>
 /// The bond condition of a reinforcing bar, given as its surface configuration and, where the bar is
 /// indented rather than smooth, whether the profile was taken from a declared design table or read off
-/// the surface as measured. The factor the design code cannot see is recorded where the value is taken
-/// (architecture/coding-standards.md §1.1).
+/// the surface as measured. The factor the design code cannot see is recorded where the value is taken.
 /// </summary>
 /// <param name="Surface">The four surface configurations EN 1992-1-1 §7.3.4 distinguishes.</param>
 /// <param name="ProfiledSource">

@@ -1,7 +1,7 @@
 namespace ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 
 /// <summary>
-/// Which code's <c>T_Ed</c> neglect gate (PRD §6.8.12.1; EC2 §6.3.2(4), the <c>0.3 V_Rd,c</c>
+/// Which code's <c>T_Ed</c> neglect gate (EC2 §6.3.2(4), the <c>0.3 V_Rd,c</c>
 /// screen) the §8.1.3 torsion compound is judged by. Each variant applies the gateway's exemption
 /// its own code states; <see cref="For"/> holds the applicability rule where declaring a code's
 /// stance requires it.
@@ -11,7 +11,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 /// EC2 2004 (§6.3.2(5)) exempts the gate on a torsion stair <i>and on an open section</i>;
 /// EC2 2023 §8.3.1(2) exempts <i>only</i> the bridge of a ladder, leaving an equal-thickness
 /// open section under the <c>0.3 V_Rd,c</c> comparison. The two are therefore not
-/// interchangeable, and the Euro Code 2 (2023) variant ships the undeclared default (PRD §7.2)
+/// interchangeable, and the Euro Code 2 (2023) variant ships the undeclared default
 /// — fail-closed, because an unstated code corrupts the screen in either direction, reinforcing
 /// a section neither code exempts or leaving unreinforced a torsion-critical member EC2 §6.3.2(5)
 /// relieves.
@@ -40,8 +40,8 @@ public abstract record TorsionNeglectGate
     /// <summary>
     /// The gate's exemption <i>as applied to one section</i>: a section the code offers relief to
     /// wears a declaration the rule is allowed to read, and one outside its applicability wears the
-    /// withholding that names the limitation (PRD §8.1.4). The two gates offer relief on different
-    /// grounds (PRD §6.8.12.1), so each variant judges the rectangle count by its own code.
+    /// withholding that names the limitation. The two gates offer relief on different
+    /// grounds, so each variant judges the rectangle count by its own code.
     /// </summary>
     public abstract TorsionNeglectGateApplicability For(int subSectionCount);
 

@@ -3,8 +3,8 @@ using System.Diagnostics.CodeAnalysis;
 namespace ZalroNo.Section.DesignCodes.Eurocode2.Torsion;
 
 /// <summary>
-/// Whether a <see cref="TorsionNeglectGate"/> offers its exemption to <i>one</i> section (PRD §8.1.4,
-/// PRD §6.8.12.1). Produced by <see cref="TorsionNeglectGate.For(int)"/>: a section is approximately
+/// Whether a <see cref="TorsionNeglectGate"/> offers its exemption to <i>one</i> section.
+/// Produced by <see cref="TorsionNeglectGate.For(int)"/>: a section is approximately
 /// rectangular for §6.3.2(5) only while it divides into a <b>single</b> §6.3.1(3) rectangle, and any
 /// outline that does not wears the withholding rather than being handed the declared default.
 /// </summary>
@@ -49,10 +49,10 @@ public abstract record TorsionNeglectGateApplicability : IEquatable<TorsionNegle
             _ => throw new ArgumentOutOfRangeException(nameof(subSectionCount), subSectionCount, "A section with no §6.3.1(3) rectangle has no torsion check to qualify."),
         };
 
-    /// <summary>The section divides into one §6.3.1(3) rectangle — the shape EC2 §6.3.2(5) offers its relief to — so the declared neglect applies (PRD §8.1.4).</summary>
+    /// <summary>The section divides into one §6.3.1(3) rectangle — the shape EC2 §6.3.2(5) offers its relief to — so the declared neglect applies.</summary>
     public sealed record Offered : TorsionNeglectGateApplicability;
 
-    /// <summary>The section divides into more than one §6.3.1(3) rectangle: EC2 §6.3.2(5)'s relief is for <i>one</i> (PRD §6.8.12.1).</summary>
+    /// <summary>The section divides into more than one §6.3.1(3) rectangle: EC2 §6.3.2(5)'s relief is for <i>one</i>.</summary>
     /// <param name="SubSectionCount">The §6.3.1(3) rectangle count of the offending outline.</param>
     public sealed record Withheld(int SubSectionCount) : TorsionNeglectGateApplicability
     {
@@ -69,7 +69,7 @@ public abstract record TorsionNeglectGateApplicability : IEquatable<TorsionNegle
     /// EC2 2004 happens to give.
     /// </summary>
     /// <remarks>
-    /// PRD §7.2 makes this a legal answer rather than a refused request — "no code speaks" is something
+    /// This is a legal answer rather than a refused request — "no code speaks" is something
     /// a rule reads, not a contradiction — so it is a member of the gate's vocabulary.
     /// </remarks>
     public sealed record NotStated : TorsionNeglectGateApplicability;
