@@ -440,8 +440,7 @@ public class AemmPrestressLossCalculator
         var concreteStressField = CalculateConcreteStressesAemm(section, ε_r_k, κ_k, E_c_eff, referencePoint, ε_cs_k,
             Fe_0, initialStresses.ConcreteStressField, isCracked);
         var rebarStresses = CalculateRebarStressesAemm(section, ε_r_k, κ_k, rebarMaterial, referencePoint);
-        var _strandStresses = new StressAnalysisResult(concreteStressField, rebarStresses, strandStresses);
-        return _strandStresses;
+        return new StressAnalysisResult(concreteStressField, rebarStresses, strandStresses);
     }
 
     private static ConcreteStressField CalculateConcreteStressesAemm(

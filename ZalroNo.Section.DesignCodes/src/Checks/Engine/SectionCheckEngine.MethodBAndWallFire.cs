@@ -84,8 +84,8 @@ public static partial class SectionCheckEngine
         if (band is not { } gotBand) return new SectionCheckEngine.ColumnFireRead.NotVerified(
             FireCheckCopy.EccentricityBeyondAnnexC(e1, lc.Name));
         // The band's own cap is the limit reported for e1. The upper band reports against e_max.
-        var (band2, eCap) = (gotBand, band is ColumnEccentricity.Low ? eLow : band is ColumnEccentricity.High ? eHigh : eMax);
-        FireColumnTableRead read = FireColumnTable.MethodB(fireClass.Duration, band2, omega,
+        var eCap = band is ColumnEccentricity.Low ? eLow : band is ColumnEccentricity.High ? eHigh : eMax;
+        FireColumnTableRead read = FireColumnTable.MethodB(fireClass.Duration, gotBand, omega,
             xi, s.Lambda_fi, b);
         // A null read means the table asks for a width above 600 mm.
         if (read is null)
@@ -121,12 +121,11 @@ public static partial class SectionCheckEngine
             LimitOperator.LessOrEqual, new Const(FireColumnTable.Omegas[^1]), annexC));
         ruled.Add(new LimitCheck("Width", b, LimitOperator.LessOrEqual,
             new Const(600, "mm"), "EN 1992-1-2 Annex C(1)"));
-        List<LimitCheck> elementChecks = ruled;
         // The axis distance check waits for a_tab from the table and applies no adjustment.
         Func<StepExpr, FireAxisDistanceResult> read2 = a_tab => FireAxisDistance.Check(a_tab,
                 new FireAxisAdjustment.None(), s.Bars, s.BarNotation);
         return new SectionCheckEngine.ColumnFireRead.Read(
-            ColumnVerdict(read, b, read2, elementChecks), read.A_tab?.Evaluate());
+            ColumnVerdict(read, b, read2, ruled), read.A_tab?.Evaluate());
     }
 
     /// <summary>

@@ -279,8 +279,7 @@ public static partial class SectionCheckEngine
             if (!byAxial.TryGetValue(axialKey, out (Force, bool) conc))
                 byAxial[axialKey] = conc = designCode.CalculateConcreteOnlyShearCapacityScalar(section, geom,
                     OptionsFor(axis == ShearAxis.Vy ? baseShearOptsY : baseShearOptsX, a));
-            (Force Vd, bool Unit, bool HasStirrups) ret = (conc.Item1, conc.Item2, false);
-            return ret;
+            return (conc.Item1, conc.Item2, false);
         }
 
         internal (double utilization, (string clause, string stream)? unanchored) Evaluate(Loads.UlsDesignActions a)

@@ -512,8 +512,7 @@ public static class EC2DetailingChecker
             Explanation = "About the load axis, from the ULS bending solve.",
         };
         // This ratio is the utilization itself, not an area.
-        Expr brittleArm = mcr / mrdArm;
-        return brittleArm;
+        return mcr / mrdArm;
     }
 
     /// <summary>The <c>η_min</c> arm for a combination with no moment resistance — infinite, with its cause.</summary>

@@ -101,8 +101,7 @@ public static class EC2_2023_CrackWidthCalculator
         // Eq 7.10: ≥ 0.6·σs/Es
         double floor = 0.6 * Math.Abs(sigma_s_MPa) / Es_MPa;
         // Example: σ_s = 250 MPa, E_s = 200000 MPa sets the floor at 0.00075.
-        double eps = Math.Max(raw, floor);
-        return eps;
+        return Math.Max(raw, floor);
     }
 
     public static double kfl(double h_mm,double xg_mm, double hceff_mm)
@@ -137,8 +136,7 @@ public static class EC2_2023_CrackWidthCalculator
     public static double delta_simpl(
         double M_Nmm, double EI_Nmm2, double L_mm)
     {
-        double delta_=M_Nmm * L_mm * L_mm / (EI_Nmm2 * 8.0);
-        return delta_;
+        return M_Nmm * L_mm * L_mm / (EI_Nmm2 * 8.0);
     }
 
     public static double hc_eff(double h_mm,double d_mm, double x_mm)

@@ -26,8 +26,7 @@ public static class EC2StirrupPanelDerivations
         var raw = n * pi * new PowExpr(phi, 2) / (new Const(4) * s);
         // The web and slab panels assign the same symbol and display unit, so both steps read as
         // the same quantity.
-        var expr = Expr.Step(StirrupSymbols.AswPerS, raw, "Stirrup area per unit length", UnitConversion.SquareMillimetersPerMillimetre, 3);
-        return expr;
+        return Expr.Step(StirrupSymbols.AswPerS, raw, "Stirrup area per unit length", UnitConversion.SquareMillimetersPerMillimetre, 3);
     }
 
     // The slab panel smears its links over the strip width and takes the same form,
@@ -38,8 +37,7 @@ public static class EC2StirrupPanelDerivations
         // spacing along the beam. Swapping the two arguments changes the result.
         var asw = SmearedSlabLinks.Asw(stripWidth_mm, diameter_mm, transverseSpacing_mm);
         var s = Expr.Var("s", spacing_mm, "mm") with { Label = "link spacing" };
-        var expr = Expr.Step(StirrupSymbols.AswPerS, asw / s, "Stirrup area per unit length", UnitConversion.SquareMillimetersPerMillimetre, 3);
-        return expr;
+        return Expr.Step(StirrupSymbols.AswPerS, asw / s, "Stirrup area per unit length", UnitConversion.SquareMillimetersPerMillimetre, 3);
     }
 
     // The minimum stirrup area per unit length,
