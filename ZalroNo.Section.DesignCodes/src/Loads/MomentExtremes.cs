@@ -227,7 +227,7 @@ public sealed record UlsDesignActions
         // either way: Mx −120 kN·m with Added 15 kN·m gives −135 kN·m. The shift itself is kept so
         // WithoutTensileShift can restore its Bare moment.
         return new UlsDesignActions(
-            N, Mx + (double)Math.Sign(Mx.NewtonMeters) * shift.Added, My, Vx, Vy, T, ShiftSource,
+            N, Mx + Math.Sign(Mx.NewtonMeters) * shift.Added, My, Vx, Vy, T, ShiftSource,
             EccentricityFloor, Alternates.Select(arm => arm.WithTensileShift(shiftLengthOf)), shift);
     }
 

@@ -350,8 +350,8 @@ public static class EC2CrackWidthCalculator
     {
         // A group with zero count drops out. Example: 4φ16 + 2φ12 gives s1 = 1024 + 288 = 1312 and
         // s2 = 64 + 24 = 88, so φeq ≈ 14.9 mm.
-        double s1 = ((double)n1 * phi1_mm * phi1_mm) + ((double)n2 * phi2_mm * phi2_mm);
-        double s2 = ((double)n1 * phi1_mm) + ((double)n2 * phi2_mm);
+        double s1 = (n1 * phi1_mm * phi1_mm) + (n2 * phi2_mm * phi2_mm);
+        double s2 = (n1 * phi1_mm) + (n2 * phi2_mm);
         // No bars returns 0 instead of 0/0.
         return s2 > 0 ? s1 / s2 : 0;
     }
