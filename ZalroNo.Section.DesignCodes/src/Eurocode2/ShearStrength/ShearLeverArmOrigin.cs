@@ -334,7 +334,7 @@ public abstract record ShearLeverArmOrigin
     /// Used by the shortcut origins, which do not override it. It gives the same value as
     /// ShortcutFactor · d.
     /// </summary>
-    internal virtual double LeverMm(Length d) => 0.9 * d.Millimeters;
+    internal virtual double LeverMm(Length d) => ShortcutFactor * d.Millimeters;
 
     private static Expr BuildSeparation(ref Expr slot, (Length, Length) depths)
     {
