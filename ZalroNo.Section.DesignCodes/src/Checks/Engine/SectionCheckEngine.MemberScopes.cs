@@ -25,19 +25,19 @@ public static partial class SectionCheckEngine
     {
         internal IPopupDesignResult Evaluate(IDesignCase lc)
         {
-            global::ZalroNo.Section.DesignCodes.Loads.UlsDesignActions ulsDesignActions = UlsDemand(lc);
+            UlsDesignActions ulsDesignActions = UlsDemand(lc);
             // Torsion capacity is asked for only in cases listed in torqueCaseIds. Every other
             // case carries a null outcome, so torque stays null below and the Stated branches
             // never run.
-            global::ZalroNo.Section.DesignCodes.Eurocode2.Torsion.TorsionCapacityOutcome torsionCapacityOutcome = torqueCaseIds.Contains(lc.Id) ? gates.TorsionOutcome(ulsDesignActions) : null;
-            global::ZalroNo.Section.DesignCodes.Eurocode2.Torsion.TorsionCapacityOutcome.AxialStressNotBelowFcd axialStressNotBelowFcd;
-            if ((axialStressNotBelowFcd = torsionCapacityOutcome as global::ZalroNo.Section.DesignCodes.Eurocode2.Torsion.TorsionCapacityOutcome.AxialStressNotBelowFcd) != null)
+            TorsionCapacityOutcome torsionCapacityOutcome = torqueCaseIds.Contains(lc.Id) ? gates.TorsionOutcome(ulsDesignActions) : null;
+            TorsionCapacityOutcome.AxialStressNotBelowFcd axialStressNotBelowFcd;
+            if ((axialStressNotBelowFcd = torsionCapacityOutcome as TorsionCapacityOutcome.AxialStressNotBelowFcd) != null)
             {
-                levers.Withhold(lc, ZalroNo.Section.DesignCodes.Checks.Copy.TorsionCheckCopy.AxialStressNotBelowFcd(axialStressNotBelowFcd));
+                levers.Withhold(lc, TorsionCheckCopy.AxialStressNotBelowFcd(axialStressNotBelowFcd));
                 return null;
             }
 
-            global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearLeverArm arm = gates.LeverArm(ulsDesignActions, ct);
+            ShearLeverArm arm = gates.LeverArm(ulsDesignActions, ct);
             if (levers.Withholds(lc, arm))
             {
                 return null;
@@ -47,7 +47,7 @@ public static partial class SectionCheckEngine
             // The origin function is built only when the case lies along the member, is on the
             // capped path and has a Stated torsion outcome, and LeverArmOrigin runs only then. In every other
             // case it stays null.
-            global::System.Func<UnitsNet.Length, ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearLeverArmOrigin> chordPartitionOrigin = (alongTheMember & isChordCappedPath && torsionCapacityOutcome is ZalroNo.Section.DesignCodes.Eurocode2.Torsion.TorsionCapacityOutcome.Stated) ? LeverArmOrigin(ulsDesignActions, arm) : null;
+            Func<Length, ShearLeverArmOrigin> chordPartitionOrigin = (alongTheMember & isChordCappedPath && torsionCapacityOutcome is TorsionCapacityOutcome.Stated) ? LeverArmOrigin(ulsDesignActions, arm) : null;
             // On the capped path along the member, a case without an origin is dropped here with
             // nothing recorded. Because this test runs before the NoEquilibrium test, such a case
             // never sets beyondCapacity either.
@@ -56,7 +56,7 @@ public static partial class SectionCheckEngine
                 return null;
             }
 
-            if (arm is global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearLeverArm.NoEquilibrium)
+            if (arm is ShearLeverArm.NoEquilibrium)
             {
                 // ??= keeps the first case that found no equilibrium, and later cases do not
                 // overwrite it.
@@ -66,54 +66,54 @@ public static partial class SectionCheckEngine
 
             // With no tension chord off the capped path, only torsion can load the chord, so cases
             // without torsion are skipped without a record.
-            bool chordPathWithNoCappedPath = arm is global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearLeverArm.NoTensionChord && !isChordCappedPath;
+            bool chordPathWithNoCappedPath = arm is ShearLeverArm.NoTensionChord && !isChordCappedPath;
             if (chordPathWithNoCappedPath && !torqueCaseIds.Contains(lc.Id))
             {
                 return null;
             }
 
-            global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ChordTorsion torque;
-            global::ZalroNo.Section.DesignCodes.Eurocode2.Torsion.TorsionCapacityOutcome.Stated stated;
-            if ((stated = torsionCapacityOutcome as global::ZalroNo.Section.DesignCodes.Eurocode2.Torsion.TorsionCapacityOutcome.Stated) != null)
+            ChordTorsion torque;
+            TorsionCapacityOutcome.Stated stated;
+            if ((stated = torsionCapacityOutcome as TorsionCapacityOutcome.Stated) != null)
             {
-                torque = new global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ChordTorsion(ulsDesignActions.T, stated.Capacity);
+                torque = new ChordTorsion(ulsDesignActions.T, stated.Capacity);
             }
             else
             {
                 torque = null;
             }
 
-            global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearTensilePartition chordPartition = gates.ChordPartition(ulsDesignActions, global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.Vy);
+            ShearTensilePartition chordPartition = gates.ChordPartition(ulsDesignActions, ShearAxis.Vy);
             // Vy shear with no longitudinal steel at the tension face leaves nothing to carry
             // ΔF_td. The case is therefore withheld with advice instead of being given a ratio.
-            if (chordPartition.UnreinforcedTensionFace && ulsDesignActions.CarriesShear(global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.Vy))
+            if (chordPartition.UnreinforcedTensionFace && ulsDesignActions.CarriesShear(ShearAxis.Vy))
             {
                 levers.Withhold(lc, "The tension face carries no longitudinal steel, so no tension chord carries $\\Delta F_{td}$.", "Add longitudinal steel near the tension face.");
                 return null;
             }
 
-            global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.SectionShearGeometry shearGeometry = gates.ShearGeometry(global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.Vy, chordPartition);
+            SectionShearGeometry shearGeometry = gates.ShearGeometry(ShearAxis.Vy, chordPartition);
             // The chord partition is forced into the shear design so that the shear result and the
             // later chord check read the same tension face.
-            global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearDesignResult shearDesignResult = designCode.CheckShearDesign(section, gates.Demands(ulsDesignActions), shearGeometry, ZalroNo.Section.DesignCodes.Loads.ShearOptionsForActions.For(baseShearOpts, ulsDesignActions) with
+            ShearDesignResult shearDesignResult = designCode.CheckShearDesign(section, gates.Demands(ulsDesignActions), shearGeometry, ShearOptionsForActions.For(baseShearOpts, ulsDesignActions) with
             {
                 ProvidedStirrups = stirrups,
                 TensilePartitionOverride = chordPartition
             });
-            global::System.Func<UnitsNet.Length, ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearLeverArmOrigin> partitionOrigin = chordPartitionOrigin;
+            Func<Length, ShearLeverArmOrigin> partitionOrigin = chordPartitionOrigin;
             if (partitionOrigin != null)
             {
-                global::System.Func<UnitsNet.Length, ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearLeverArmOrigin> dFzOrigin = partitionOrigin;
+                Func<Length, ShearLeverArmOrigin> dFzOrigin = partitionOrigin;
                 // The gross geometry is re-partitioned at the origin the function gives for the
                 // partition's depth D, so this check does not use shearGeometry.
-                global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.LongitudinalChordAdequacyResult longitudinalChordAdequacyResult = designCode.CheckLongitudinalChordAdequacy(section, new global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ChordAddends.OppositeTheStrands(shearDesignResult, torque), SectionCheckEngine.ApplyPartition(section, grossGeom, chordPartition.WithOrigin(dFzOrigin(chordPartition.D))), ulsDesignActions.Mx, ulsDesignActions.N, units);
+                LongitudinalChordAdequacyResult longitudinalChordAdequacyResult = designCode.CheckLongitudinalChordAdequacy(section, new ChordAddends.OppositeTheStrands(shearDesignResult, torque), SectionCheckEngine.ApplyPartition(section, grossGeom, chordPartition.WithOrigin(dFzOrigin(chordPartition.D))), ulsDesignActions.Mx, ulsDesignActions.N, units);
                 oppositeTheStrands.Add(lc.Id);
                 // No chord flag is passed on this path; only the ratio is recorded.
                 levers.Record(lc, null, longitudinalChordAdequacyResult.UtilizationRatio);
                 return longitudinalChordAdequacyResult;
             }
 
-            global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ChordAddends chordAddends;
+            ChordAddends chordAddends;
             if (!chordPathWithNoCappedPath)
             {
                 // Along the member and off peak, the capped addends are used when a member peak is
@@ -121,49 +121,49 @@ public static partial class SectionCheckEngine
                 // peak elsewhere OffPeak is used.
                 if (alongTheMember && offPeak)
                 {
-                    global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ChordPeak chordPeak = gates.MemberPeak(ulsDesignActions, ct);
+                    ChordPeak chordPeak = gates.MemberPeak(ulsDesignActions, ct);
                     if (chordPeak != null)
                     {
-                        chordAddends = new global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ChordAddends.CappedAlongTheMember(shearDesignResult, torque, chordPeak);
+                        chordAddends = new ChordAddends.CappedAlongTheMember(shearDesignResult, torque, chordPeak);
                     }
                     else
                     {
-                        chordAddends = new global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ChordAddends.OffPeak(shearDesignResult, torque);
+                        chordAddends = new ChordAddends.OffPeak(shearDesignResult, torque);
                     }
                 }
                 else if (!offPeak)
                 {
-                    chordAddends = new global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ChordAddends.AtPeakMoment(shearDesignResult, torque);
+                    chordAddends = new ChordAddends.AtPeakMoment(shearDesignResult, torque);
                 }
                 else
                 {
-                    chordAddends = new global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ChordAddends.OffPeak(shearDesignResult, torque);
+                    chordAddends = new ChordAddends.OffPeak(shearDesignResult, torque);
                 }
             }
             else
             {
-                chordAddends = new global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ChordAddends.TorsionAlone(shearDesignResult, torque);
+                chordAddends = new ChordAddends.TorsionAlone(shearDesignResult, torque);
             }
 
-            global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ChordAddends addends = chordAddends;
+            ChordAddends addends = chordAddends;
             if (isChordCappedPath)
             {
                 // The strain-plane check runs on the section read for anchorage from the bonded
                 // ULS section, not on the section used for shear.
-                global::ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength.StrainPlaneChordOutcome strainPlaneChordOutcome = EC2BendingStrengthCalculator.CheckChordOnStrainPlane(SectionCheckEngine.ReadAnchorage(basis, basis.UlsBondedSection, ulsDesignActions).Section, ulsDesignActions, addends, shearGeometry, units, basis.AxisLetters, ct);
-                global::ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength.StrainPlaneChordOutcome.Checked checked_;
-                if ((checked_ = strainPlaneChordOutcome as global::ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength.StrainPlaneChordOutcome.Checked) != null)
+                StrainPlaneChordOutcome strainPlaneChordOutcome = EC2BendingStrengthCalculator.CheckChordOnStrainPlane(SectionCheckEngine.ReadAnchorage(basis, basis.UlsBondedSection, ulsDesignActions).Section, ulsDesignActions, addends, shearGeometry, units, basis.AxisLetters, ct);
+                StrainPlaneChordOutcome.Checked checked_;
+                if ((checked_ = strainPlaneChordOutcome as StrainPlaneChordOutcome.Checked) != null)
                 {
                     onPlane.Add(lc.Id);
                     // The chord flag is attached only when the case carries Vy shear or a torque.
                     // Otherwise the ratio is recorded bare.
-                    bool carriesChordActions = ulsDesignActions.CarriesShear(global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.ShearAxis.Vy) || torque != null;
+                    bool carriesChordActions = ulsDesignActions.CarriesShear(ShearAxis.Vy) || torque != null;
                     levers.Record(lc, carriesChordActions ? gates.ChordFlag(ulsDesignActions) : null, checked_.Result.UtilizationRatio);
                     return checked_.Result;
                 }
 
-                global::ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength.StrainPlaneChordOutcome.Unresolved unresolved;
-                if ((unresolved = strainPlaneChordOutcome as global::ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength.StrainPlaneChordOutcome.Unresolved) != null)
+                StrainPlaneChordOutcome.Unresolved unresolved;
+                if ((unresolved = strainPlaneChordOutcome as StrainPlaneChordOutcome.Unresolved) != null)
                 {
                     levers.Withhold(lc, unresolved.Reason);
                     return null;
@@ -172,7 +172,7 @@ public static partial class SectionCheckEngine
 
             // This line is reached off the capped path, or when the strain-plane outcome was
             // neither Checked nor Unresolved. Both cases take the sectional chord check.
-            global::ZalroNo.Section.DesignCodes.Eurocode2.ShearStrength.LongitudinalChordAdequacyResult longitudinalChordAdequacyResult2 = designCode.CheckLongitudinalChordAdequacy(section, addends, shearGeometry, ulsDesignActions.Mx, ulsDesignActions.N, units);
+            LongitudinalChordAdequacyResult longitudinalChordAdequacyResult2 = designCode.CheckLongitudinalChordAdequacy(section, addends, shearGeometry, ulsDesignActions.Mx, ulsDesignActions.N, units);
             if (chordPathWithNoCappedPath)
             {
                 // This records which cases went through the torsion-only addends.

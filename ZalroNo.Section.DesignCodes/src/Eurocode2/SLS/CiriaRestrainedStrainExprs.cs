@@ -276,7 +276,7 @@ public static class CiriaRestrainedStrainExprs
         var fctr = Expr
             .Step(
                 "f_ct,r",
-                new Const(0.7) * global::ZalroNo.Section.DesignCodes.Eurocode2.Materials.MaterialExprs.FctmLeaf(fctm_MPa),
+                new Const(0.7) * MaterialExprs.FctmLeaf(fctm_MPa),
                 description: "Cracking tensile strength " + "$f_{ct,r} = 0.7 f_{ctm}$ " + "($f_{ctk,0.05}$, EC2 Table 3.1)",
                 conversion: UnitConversion.Megapascals) with
         { EurocodeRef = "C766 Eq. 3.12" };
