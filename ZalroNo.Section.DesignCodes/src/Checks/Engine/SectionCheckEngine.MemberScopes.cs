@@ -30,8 +30,7 @@ public static partial class SectionCheckEngine
             // case carries a null outcome, so torque stays null below and the Stated branches
             // never run.
             TorsionCapacityOutcome torsionCapacityOutcome = torqueCaseIds.Contains(lc.Id) ? gates.TorsionOutcome(ulsDesignActions) : null;
-            TorsionCapacityOutcome.AxialStressNotBelowFcd axialStressNotBelowFcd;
-            if ((axialStressNotBelowFcd = torsionCapacityOutcome as TorsionCapacityOutcome.AxialStressNotBelowFcd) != null)
+            if (torsionCapacityOutcome is TorsionCapacityOutcome.AxialStressNotBelowFcd axialStressNotBelowFcd)
             {
                 levers.Withhold(lc, TorsionCheckCopy.AxialStressNotBelowFcd(axialStressNotBelowFcd));
                 return null;
@@ -73,8 +72,7 @@ public static partial class SectionCheckEngine
             }
 
             ChordTorsion torque;
-            TorsionCapacityOutcome.Stated stated;
-            if ((stated = torsionCapacityOutcome as TorsionCapacityOutcome.Stated) != null)
+            if (torsionCapacityOutcome is TorsionCapacityOutcome.Stated stated)
             {
                 torque = new ChordTorsion(ulsDesignActions.T, stated.Capacity);
             }
@@ -100,13 +98,11 @@ public static partial class SectionCheckEngine
                 ProvidedStirrups = stirrups,
                 TensilePartitionOverride = chordPartition
             });
-            Func<Length, ShearLeverArmOrigin> partitionOrigin = chordPartitionOrigin;
-            if (partitionOrigin != null)
+            if (chordPartitionOrigin != null)
             {
-                Func<Length, ShearLeverArmOrigin> dFzOrigin = partitionOrigin;
                 // The gross geometry is re-partitioned at the origin the function gives for the
                 // partition's depth D, so this check does not use shearGeometry.
-                LongitudinalChordAdequacyResult longitudinalChordAdequacyResult = designCode.CheckLongitudinalChordAdequacy(section, new ChordAddends.OppositeTheStrands(shearDesignResult, torque), SectionCheckEngine.ApplyPartition(section, grossGeom, chordPartition.WithOrigin(dFzOrigin(chordPartition.D))), ulsDesignActions.Mx, ulsDesignActions.N, units);
+                LongitudinalChordAdequacyResult longitudinalChordAdequacyResult = designCode.CheckLongitudinalChordAdequacy(section, new ChordAddends.OppositeTheStrands(shearDesignResult, torque), SectionCheckEngine.ApplyPartition(section, grossGeom, chordPartition.WithOrigin(chordPartitionOrigin(chordPartition.D))), ulsDesignActions.Mx, ulsDesignActions.N, units);
                 oppositeTheStrands.Add(lc.Id);
                 // No chord flag is passed on this path; only the ratio is recorded.
                 levers.Record(lc, null, longitudinalChordAdequacyResult.UtilizationRatio);
@@ -145,14 +141,12 @@ public static partial class SectionCheckEngine
                 chordAddends = new ChordAddends.TorsionAlone(shearDesignResult, torque);
             }
 
-            ChordAddends addends = chordAddends;
             if (isChordCappedPath)
             {
                 // The strain-plane check runs on the section read for anchorage from the bonded
                 // ULS section, not on the section used for shear.
-                StrainPlaneChordOutcome strainPlaneChordOutcome = EC2BendingStrengthCalculator.CheckChordOnStrainPlane(SectionCheckEngine.ReadAnchorage(basis, basis.UlsBondedSection, ulsDesignActions).Section, ulsDesignActions, addends, shearGeometry, units, basis.AxisLetters, ct);
-                StrainPlaneChordOutcome.Checked checked_;
-                if ((checked_ = strainPlaneChordOutcome as StrainPlaneChordOutcome.Checked) != null)
+                StrainPlaneChordOutcome strainPlaneChordOutcome = EC2BendingStrengthCalculator.CheckChordOnStrainPlane(SectionCheckEngine.ReadAnchorage(basis, basis.UlsBondedSection, ulsDesignActions).Section, ulsDesignActions, chordAddends, shearGeometry, units, basis.AxisLetters, ct);
+                if (strainPlaneChordOutcome is StrainPlaneChordOutcome.Checked checked_)
                 {
                     onPlane.Add(lc.Id);
                     // The chord flag is attached only when the case carries Vy shear or a torque.
@@ -162,8 +156,7 @@ public static partial class SectionCheckEngine
                     return checked_.Result;
                 }
 
-                StrainPlaneChordOutcome.Unresolved unresolved;
-                if ((unresolved = strainPlaneChordOutcome as StrainPlaneChordOutcome.Unresolved) != null)
+                if (strainPlaneChordOutcome is StrainPlaneChordOutcome.Unresolved unresolved)
                 {
                     levers.Withhold(lc, unresolved.Reason);
                     return null;
@@ -172,15 +165,15 @@ public static partial class SectionCheckEngine
 
             // This line is reached off the capped path, or when the strain-plane outcome was
             // neither Checked nor Unresolved. Both cases take the sectional chord check.
-            LongitudinalChordAdequacyResult longitudinalChordAdequacyResult2 = designCode.CheckLongitudinalChordAdequacy(section, addends, shearGeometry, ulsDesignActions.Mx, ulsDesignActions.N, units);
+            LongitudinalChordAdequacyResult sectionalChordAdequacy = designCode.CheckLongitudinalChordAdequacy(section, chordAddends, shearGeometry, ulsDesignActions.Mx, ulsDesignActions.N, units);
             if (chordPathWithNoCappedPath)
             {
                 // This records which cases went through the torsion-only addends.
                 torsionAlone.Add(lc.Id);
             }
 
-            levers.Record(lc, gates.ChordFlagWhereRead(ulsDesignActions, chordPartition, longitudinalChordAdequacyResult2), longitudinalChordAdequacyResult2.UtilizationRatio);
-            return longitudinalChordAdequacyResult2;
+            levers.Record(lc, gates.ChordFlagWhereRead(ulsDesignActions, chordPartition, sectionalChordAdequacy), sectionalChordAdequacy.UtilizationRatio);
+            return sectionalChordAdequacy;
         }
     }
 
