@@ -22,7 +22,7 @@ internal static class BarAnchorageStressGate
 		BarAnchorageStressResult loadCaseResult(TCase loadCase)
 		{
 			// A case missing from stresses yields null and never counts as exceeded.
-			return stresses.TryGetValue(loadCase.Id, out StressAnalysisResult value2) ? Worst(value2) : null;
+			return stresses.TryGetValue(loadCase.Id, out StressAnalysisResult stressAnalysis) ? Worst(stressAnalysis) : null;
 		}
 	}
 

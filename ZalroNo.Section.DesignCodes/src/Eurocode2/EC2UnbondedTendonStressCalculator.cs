@@ -84,7 +84,7 @@ public class EC2UnbondedTendonStressCalculator : IUnbondedTendonStressCalculator
         // branch as f_pk / γ_s, the other branch as the law-evaluated strand design strength.
         if (penaltySteel.StressStrainProfile is BilinearHardeningProfile bilin)
         {
-            var fpktpena = Expr.Var("f_pk", bilin.BreakingStrength, PressureUnit.Megapascal) with { Label = "tendon tensile strength" };
+            var fpkExpr = Expr.Var("f_pk", bilin.BreakingStrength, PressureUnit.Megapascal) with { Label = "tendon tensile strength" };
             // This γ_s comes from the national annex, not from the factor the strand's curve was
             // built with, so the two can differ.
             var gammaSExpr = Expr.Var("γ_s", _nationalAnnex.GetPrestressingSteelSafetyFactor(), null) with
@@ -92,7 +92,7 @@ public class EC2UnbondedTendonStressCalculator : IUnbondedTendonStressCalculator
                 Label = "partial factor for prestressing steel"
             };
 
-            fpdExpr = fpktpena / gammaSExpr;
+            fpdExpr = fpkExpr / gammaSExpr;
         }
         else
         {

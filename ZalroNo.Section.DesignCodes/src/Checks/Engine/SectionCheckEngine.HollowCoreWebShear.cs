@@ -316,21 +316,21 @@ public static partial class SectionCheckEngine
 
         // Under a bounded reach, without torque or a crack test, only the combinations whose
         // shear can govern at their axial force are checked.
-        var cases2 = basis.Reach is SectionCheckInput.UltimateReach.Bounded
+        var checkedCases = basis.Reach is SectionCheckInput.UltimateReach.Bounded
                    && !carriesTorque
                    && crackedInBending is null
             ? WebShearCasesThatCanGovern(cases, ulsActions)
             : cases;
         if (crackedInBending is { } cracked)
         {
-            cases2 = [.. cases2.Where(scope.CarriesShearUncracked)];
+            checkedCases = [.. checkedCases.Where(scope.CarriesShearUncracked)];
             // When the crack test leaves no combination, the row points to the Shear check instead
             // of ranking nothing.
-            if (cases2.Count == 0)
+            if (checkedCases.Count == 0)
                 return ctx.NothingToCheck("Cracked in bending. See the Shear check.");
         }
 
-        return CheckRunner<SectionCheckInput, IDesignCase>.RankToRowRequired(ctx, cases2, scope.WebShear, detailNote, ct);
+        return CheckRunner<SectionCheckInput, IDesignCase>.RankToRowRequired(ctx, checkedCases, scope.WebShear, detailNote, ct);
     }
 
     /// <summary>

@@ -122,10 +122,10 @@ public static partial class SectionCheckEngine
         ruled.Add(new LimitCheck("Width", b, LimitOperator.LessOrEqual,
             new Const(600, "mm"), "EN 1992-1-2 Annex C(1)"));
         // The axis distance check waits for a_tab from the table and applies no adjustment.
-        Func<StepExpr, FireAxisDistanceResult> read2 = a_tab => FireAxisDistance.Check(a_tab,
+        Func<StepExpr, FireAxisDistanceResult> axisCheck = a_tab => FireAxisDistance.Check(a_tab,
                 new FireAxisAdjustment.None(), s.Bars, s.BarNotation);
         return new SectionCheckEngine.ColumnFireRead.Read(
-            ColumnVerdict(read, b, read2, ruled), read.A_tab?.Evaluate());
+            ColumnVerdict(read, b, axisCheck, ruled), read.A_tab?.Evaluate());
     }
 
     /// <summary>

@@ -95,8 +95,8 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine
             if (strongest is not { } found) return context.CouldNotEvaluateGeometryRow("The flange force could not be determined at a section in the interval.", true);
 
             var note = DetailNoteFor(found.Outcome, FlangeJunctionsOf(basis).Count, cotThetaF, "The shear comes from the change in longitudinal force in one flange outstand.", found.AnchorageVerified ? "The ledge tie's bar area is combined with this shear. Anchorage of the transverse bars beyond the outstand is not verified." : "Transverse bending of the flange is not combined with this shear, and anchorage of the transverse bars beyond the outstand is not verified.");
-            var side2 = found.LeftGoverns ? "The left outstand governs." : "The right outstand governs.";
-            return context.Row(found.Outcome.Result.UtilizationRatio, found.Case.Name, found.Case.Id, found.Outcome.Result, $"{side2} {note}");
+            var governingSide = found.LeftGoverns ? "The left outstand governs." : "The right outstand governs.";
+            return context.Row(found.Outcome.Result.UtilizationRatio, found.Case.Name, found.Case.Id, found.Outcome.Result, $"{governingSide} {note}");
         }
 
         /// <summary>
