@@ -476,11 +476,11 @@ public static partial class SectionCheckEngine
         /// </summary>
         internal SlsMinReinforcementCrackControlResult? Evaluate(IDesignCase lc)
         {
-            global::ZalroNo.Section.DesignCodes.Loads.DesignActions designActions = ZalroNo.Section.DesignCodes.Loads.DesignActions.For(lc.Forces, actionScope);
+            DesignActions designActions = DesignActions.For(lc.Forces, actionScope);
             Force n = designActions.N;
             UnitsNet.Torque mx = designActions.Mx;
             UnitsNet.Torque my = designActions.My;
-            global::ZalroNo.Section.DesignCodes.Eurocode2.TensileZoneFrame tensileZoneFrame = global::ZalroNo.Section.DesignCodes.Eurocode2.TensileZoneFrame.Resolve(section, n, mx, my, crackSpacing);
+            TensileZoneFrame tensileZoneFrame = TensileZoneFrame.Resolve(section, n, mx, my, crackSpacing);
             TensionPartition partition = tensileZoneFrame.Partition;
             // With no concrete in tension, nothing is owed and nothing is recorded.
             if (!partition.HasConcreteTension)
@@ -497,13 +497,13 @@ public static partial class SectionCheckEngine
             }
 
             double tensionArea_mm2 = partition.TensionArea.SquareMillimeters;
-            bool pureTension = ZalroNo.Section.DesignCodes.Checks.Engine.SectionCheckEngine.IsPureTension(n, mx, my);
-            global::ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsMinReinforcementCrackControlCalculator.SigmaSAllowedInputs sigmaSAllowedInputs = null;
+            bool pureTension = SectionCheckEngine.IsPureTension(n, mx, my);
+            SlsMinReinforcementCrackControlCalculator.SigmaSAllowedInputs sigmaSAllowedInputs = null;
             // The allowed steel stress is inverted only when a crack width limit exists and the
             // tension area is above zero. Otherwise the builders receive null.
             if (effectiveWMax is AllowableCrackWidth wMax && tensionArea_mm2 > 0.0)
             {
-                ZalroNo.Section.DesignCodes.Checks.Engine.SectionCheckEngine.CrackedDepths? crackedDepths = ZalroNo.Section.DesignCodes.Checks.Engine.SectionCheckEngine.CrackedSpacingDepths(section, n, mx, my, crackSpacing);
+                SectionCheckEngine.CrackedDepths? crackedDepths = SectionCheckEngine.CrackedSpacingDepths(section, n, mx, my, crackSpacing);
                 if (!crackedDepths.HasValue)
                 {
                     // Without cracked depths the case is named as not completed rather than
@@ -512,35 +512,35 @@ public static partial class SectionCheckEngine
                     return null;
                 }
 
-                sigmaSAllowedInputs = ZalroNo.Section.DesignCodes.Checks.Engine.SectionCheckEngine.SigmaSInversion(project, tensileZoneFrame, wMax, crackedDepths.Value, fctEff_MPa, alphaE, Es_MPa);
+                sigmaSAllowedInputs = SectionCheckEngine.SigmaSInversion(project, tensileZoneFrame, wMax, crackedDepths.Value, fctEff_MPa, alphaE, Es_MPa);
             }
 
-            double aReal_mm = global::ZalroNo.Section.DesignCodes.Eurocode2.TensileZoneGeometry.Act(section, tensileZoneFrame.Extent(Area.FromSquareMillimeters(Ac_mm2))).SquareMillimeters;
+            double aReal_mm = TensileZoneGeometry.Act(section, tensileZoneFrame.Extent(Area.FromSquareMillimeters(Ac_mm2))).SquareMillimeters;
             if (pureTension)
             {
-                return global::ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsMinReinforcementCrackControlCalculator.BuildPureTension(nationalAnnex, Ac_mm2, k, fctEff_MPa, fyk_MPa, sigmaSAllowedInputs, tensionArea_mm2, units);
+                return SlsMinReinforcementCrackControlCalculator.BuildPureTension(nationalAnnex, Ac_mm2, k, fctEff_MPa, fyk_MPa, sigmaSAllowedInputs, tensionArea_mm2, units);
             }
 
             // A null division gives no parts, which falls through to the plain bending build.
             ImmutableArray<CrackControlPart> partsInTension = division?.PartsInTension(tensileZoneFrame) ?? ImmutableArray<CrackControlPart>.Empty;
             // Flange parts in tension need the per-part build; otherwise the whole section is
             // built in bending.
-            if (!global::System.Linq.ImmutableArrayExtensions.Any(partsInTension, (CrackControlPart part) => part.Form is CrackControlKcForm.Flange))
+            if (!partsInTension.Any((CrackControlPart part) => part.Form is CrackControlKcForm.Flange))
             {
-                return global::ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsMinReinforcementCrackControlCalculator.BuildBending(nationalAnnex, aReal_mm, Ac_mm2, k, fctEff_MPa, fyk_MPa, h_mm, n.Newtons, sigmaSAllowedInputs, tensionArea_mm2, units);
+                return SlsMinReinforcementCrackControlCalculator.BuildBending(nationalAnnex, aReal_mm, Ac_mm2, k, fctEff_MPa, fyk_MPa, h_mm, n.Newtons, sigmaSAllowedInputs, tensionArea_mm2, units);
             }
 
-            return global::ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsMinReinforcementCrackControlCalculator.BuildBendingParts(nationalAnnex, partsInTension, Ac_mm2, fctEff_MPa, fyk_MPa, n.Newtons, sigmaSAllowedInputs, tensionArea_mm2, units);
+            return SlsMinReinforcementCrackControlCalculator.BuildBendingParts(nationalAnnex, partsInTension, Ac_mm2, fctEff_MPa, fyk_MPa, n.Newtons, sigmaSAllowedInputs, tensionArea_mm2, units);
         }
 
         internal SlsMinReinforcementCrackControlResult EarlyAge(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inv, ref SectionCheckEngine.RestrainedPour restraint)
         {
-            return ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsMinReinforcementCrackControlCalculator.BuildRestraintEarlyAge(nationalAnnex, Ac_mm2, k, fctEff_MPa, restraint.sCement, restraint.t_days, fyk_MPa, inv, restraint.asTotal_mm2, units);
+            return SlsMinReinforcementCrackControlCalculator.BuildRestraintEarlyAge(nationalAnnex, Ac_mm2, k, fctEff_MPa, restraint.sCement, restraint.t_days, fyk_MPa, inv, restraint.asTotal_mm2, units);
         }
 
         internal SlsMinReinforcementCrackControlResult LongTerm(SlsMinReinforcementCrackControlCalculator.EndRestraintSigmaSInputs? inv, ref SectionCheckEngine.RestrainedPour restraint)
         {
-            return ZalroNo.Section.DesignCodes.Eurocode2.SLS.SlsMinReinforcementCrackControlCalculator.BuildRestraintLongTerm(nationalAnnex, Ac_mm2, k, fctEff_MPa, fyk_MPa, inv, restraint.asTotal_mm2, units);
+            return SlsMinReinforcementCrackControlCalculator.BuildRestraintLongTerm(nationalAnnex, Ac_mm2, k, fctEff_MPa, fyk_MPa, inv, restraint.asTotal_mm2, units);
         }
 
         internal DesignCheckResult UnreachableRow()
@@ -619,9 +619,9 @@ public static partial class SectionCheckEngine
             anyCaseOwesTheMinimum = true;
             // The first-cracking state is read only when the moment does not relieve the tensioned
             // face and that state exists. Every other case falls to the state under the case.
-            if (!ZalroNo.Section.DesignCodes.Checks.Engine.SectionCheckEngine.TheMomentRelievesTheTensionedFace(section, actions, rInf))
+            if (!SectionCheckEngine.TheMomentRelievesTheTensionedFace(section, actions, rInf))
             {
-                global::ZalroNo.Section.Analysis.PrestressedCrackingState prestressedCrackingState = section.CrackingStateUnder(actions.N, actions.Mx, actions.My, fctEff, rInf);
+                PrestressedCrackingState prestressedCrackingState = section.CrackingStateUnder(actions.N, actions.Mx, actions.My, fctEff, rInf);
                 if (prestressedCrackingState != null)
                 {
                     return AtReading(lc, prestressedCrackingState, actions.N, actions.My, new SlsMinReinforcementCrackControlCalculator.CrackingReading.AtFirstCracking());
