@@ -67,7 +67,7 @@ public class ResultCoordinates
                     {
                         // Seven points from -Width/2 to +Width/2 in six equal steps. For a 300 mm
                         // support the offsets are -150, -100, -50, 0, 50, 100 and 150 mm.
-                        Length deltaX = -sup.Width / 2 + (double)i * sup.Width / (NumberOfSupportWidthExtraPoints - 1);
+                        Length deltaX = -sup.Width / 2 + i * sup.Width / (NumberOfSupportWidthExtraPoints - 1);
                         return new XKey(sup.X + deltaX, SectionSide.Middle);
                     }));
             }).OrderBy(x => x)

@@ -26,7 +26,7 @@ public static class EffectiveFlange
     // keeps the first of equal lengths, so spans win ties over supports.
     var candidates =
       Enumerable.Range(0, spans.Count)
-                .Select(i => (FlangeSpanRegion?)SpanLength(spans, i))
+                .Select(i => SpanLength(spans, i))
                 .Concat(spans.Select(s => SupportLength(spans, s.LeftSupport)))
                 .Append(SupportLength(spans, spans[^1].RightSupport))
                 .Where(r => r is not null)

@@ -122,7 +122,7 @@ public static class CoverPlacement
             // rounding noise never moves it; the target is then rounded up to 0.1 mm, e.g. 31.23
             // mm becomes 31.3 mm and 31.2 mm stays 31.2 mm.
             var clearOfCover = group.DistanceToEdge < required - 1e-6.Millimeters()
-                ? (Length)(Math.Ceiling(required.Millimeters * 10 - 1e-6) / 10).Millimeters()
+                ? (Math.Ceiling(required.Millimeters * 10 - 1e-6) / 10).Millimeters()
                 : group.DistanceToEdge;
 
             // Groups further in keep their spacing to overlapping groups that were placed before them.

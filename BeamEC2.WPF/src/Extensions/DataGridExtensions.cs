@@ -106,7 +106,7 @@ public static class DataGridExtensions
         // locator.
         var telemetry =
             Locator.Current.GetService<ITelemetryService>()
-            ?? (ITelemetryService)new NullTelemetryService();
+            ?? new NullTelemetryService();
         // viewModel is the data context's type name, or empty when there is none. grid is the
         // element's Name, which is empty if unset.
         telemetry.TrackEvent(

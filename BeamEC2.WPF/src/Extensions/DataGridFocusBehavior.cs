@@ -94,8 +94,8 @@ public static class DataGridFocusBehavior
 		var dataGrid = (DataGrid)sender!;
 
 		// Stop observing the previous collection
-		(((DependencyObject)dataGrid).GetValue(DetachCollectionHandlerProperty) as Action)?.Invoke();
-		((DependencyObject)dataGrid).ClearValue(DetachCollectionHandlerProperty);
+		(dataGrid.GetValue(DetachCollectionHandlerProperty) as Action)?.Invoke();
+		dataGrid.ClearValue(DetachCollectionHandlerProperty);
 
 		if (dataGrid.ItemsSource != null)
 		{
@@ -129,8 +129,8 @@ public static class DataGridFocusBehavior
 			.FromProperty(ItemsControl.ItemsSourceProperty, typeof(DataGrid))
 			.RemoveValueChanged(dataGrid, ItemsSourceChanged);
 
-		(((DependencyObject)dataGrid).GetValue(DetachCollectionHandlerProperty) as Action)?.Invoke();
-		((DependencyObject)dataGrid).ClearValue(DetachCollectionHandlerProperty);
+		(dataGrid.GetValue(DetachCollectionHandlerProperty) as Action)?.Invoke();
+		dataGrid.ClearValue(DetachCollectionHandlerProperty);
 	}
 
 	private static void DataGrid_CollectionChanged(DataGrid dataGrid, object? sender, NotifyCollectionChangedEventArgs e)

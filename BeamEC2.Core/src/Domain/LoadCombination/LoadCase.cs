@@ -100,7 +100,7 @@ public class LoadCase : LoadCaseCombinationBase
         // or three sets. No active loads gives an empty list for non-permanent cases.
         LoadSets = Duration == LoadCaseDuration.Permanent
             ? new List<LoadSet>() { new LoadSet(ActiveLoads, Id) }.AsReadOnly()
-            : (ActiveLoads.Select(load => new LoadSet((IReadOnlyCollection<ILoad>)[load], Id))).ToList().AsReadOnly();
+            : (ActiveLoads.Select(load => new LoadSet([load], Id))).ToList().AsReadOnly();
     }
 
 

@@ -84,7 +84,7 @@ public class BeamCalculation
 
                      var reductionFactor = getPointLoadReductionFactor(pointLoad);
 
-                     return (LoadBase)pointLoad.UpdateWith(amplitude: reductionFactor * pointLoad.Amplitude);
+                     return pointLoad.UpdateWith(amplitude: reductionFactor * pointLoad.Amplitude);
                   }).ToList();
 
                   return lc.UpdateWith(loads: reducedPointLoads);

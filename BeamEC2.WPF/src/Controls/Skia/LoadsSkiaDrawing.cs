@@ -57,7 +57,7 @@ public class LoadsSkiaDrawing : SkiaDrawingBase
         var pointLoadAmplitudes = loadCases
             .SelectMany(lc => lc.PointLoads)
             .Where(x => !x.IsInactivated)
-            .Select(x => Math.Abs((double?)x?.Amplitude.Kilonewtons ?? 0)).DefaultIfEmpty().ToList();
+            .Select(x => Math.Abs(x?.Amplitude.Kilonewtons ?? 0)).DefaultIfEmpty().ToList();
         _minPointLoad = pointLoadAmplitudes.Min();
         _maxPointLoad = pointLoadAmplitudes.Max();
 
@@ -66,7 +66,7 @@ public class LoadsSkiaDrawing : SkiaDrawingBase
         var pointMomentAmplitudes = loadCases
             .SelectMany(lc => lc.PointMoments)
             .Where(x => !x.IsInactivated)
-            .Select(x => Math.Abs((double?)x?.Amplitude.KilonewtonMeters ?? 0)).DefaultIfEmpty().ToList();
+            .Select(x => Math.Abs(x?.Amplitude.KilonewtonMeters ?? 0)).DefaultIfEmpty().ToList();
         _minPointMoment = pointMomentAmplitudes.Min();
         _maxPointMoment = pointMomentAmplitudes.Max();
 

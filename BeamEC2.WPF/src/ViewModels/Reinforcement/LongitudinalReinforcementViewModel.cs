@@ -177,7 +177,7 @@ public class LongitudinalReinforcementViewModel : ViewModelBase
                                         .Where(beam => beam?.LongitudinalReinforcementOption != null)
                                         .CombineLatest(isFreeCover, ReinforcementOptionService.WhenAnyValue(x => x.IsCoverFixDismissed),
                                                        (beam, isFreeCover, dismissed) => dismissed
-                                                           ? (Upper: (string)null, Lower: (string)null)
+                                                           ? (Upper: null, Lower: null)
                                                            : (Upper: CoverFixText.Warnings(beam, beam.LongitudinalReinforcementOption.UpperEdgeReinforcementGroups, isFreeCover),
                                                               Lower: CoverFixText.Warnings(beam, beam.LongitudinalReinforcementOption.LowerEdgeReinforcementGroups, isFreeCover)))
                                         .Catch<(string Upper, string Lower), Exception>(ex =>
@@ -194,7 +194,7 @@ public class LongitudinalReinforcementViewModel : ViewModelBase
         var coverMove = ReinforcementOptionService.WhenAnyValue(x => x.LastCoverMove)
                                                   .CombineLatest(isFreeCover,
                                                                  (move, isFreeCover) => move == null
-                                                                     ? (Upper: (string)null, Lower: (string)null)
+                                                                     ? (Upper: null, Lower: null)
                                                                      : (Upper: CoverFixText.Moved(ModelService.BeamModel, move.UpperEdge, isFreeCover),
                                                                         Lower: CoverFixText.Moved(ModelService.BeamModel, move.LowerEdge, isFreeCover)));
 

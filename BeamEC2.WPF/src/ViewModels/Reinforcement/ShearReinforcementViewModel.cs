@@ -111,7 +111,7 @@ public class ShearReinforcementViewModel : ViewModelBase
                 ObservableCacheEx.WatchValue(shearGroups, id),
                 ReinforcementOptionService,
                 _modelService))
-            .SortBy(vm=>(IComparable)vm.X0.Millimeters, SortDirection.Ascending, SortOptimisations.None,100)
+            .SortBy(vm=>vm.X0.Millimeters, SortDirection.Ascending, SortOptimisations.None,100)
             .Bind(out _shearReinforcementGroups)
             .DisposeMany()
             .Subscribe(_ => { }, ex => Log.Error(ex.Message));

@@ -188,8 +188,8 @@ public class TSectionViewModel
 
     private void UpdateViewFromCrossSection(TSection crossSection)
     {
-        _webWidth = ((RectangularSection)crossSection).WebWidth;
-        _height = ((RectangularSection)crossSection).Height;
+        _webWidth = crossSection.WebWidth;
+        _height = crossSection.Height;
         _flangeThickness = crossSection.FlangeThickness;
         _flangeWidth = crossSection.FlangeWidth;
         _limitFlangeToEffectiveWidth = crossSection.LimitFlangeToEffectiveWidth;
@@ -210,8 +210,8 @@ public class TSectionViewModel
         _effectiveFlangeWidth = effectiveFlangeWidth ?? crossSection.FlangeWidth;
         var flangeWidth = (float)crossSection.FlangeWidth.Millimeters;
         var flangeThickness = (float)crossSection.FlangeThickness.Millimeters;
-        var webWidth = (float)((RectangularSection)crossSection).WebWidth.Millimeters;
-        var height = (float)((RectangularSection)crossSection).Height.Millimeters;
+        var webWidth = (float)crossSection.WebWidth.Millimeters;
+        var height = (float)crossSection.Height.Millimeters;
         // The offset is half the overhang on each side. It is negative when the web is wider than
         // the flange, and then the outline crosses over itself.
         var offset = r * (flangeWidth - webWidth);
