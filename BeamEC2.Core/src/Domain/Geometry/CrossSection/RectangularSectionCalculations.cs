@@ -50,7 +50,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
 
         var nomLHSStr = $@"{reinforcementArea.Symbol} \cdot f{"yd".Sub()}";
         var nomLHSStrWithRes = $@"{reinforcementArea.ResStr} \cdot {fyd.ToUnitValue().ToLaTeX()}";
-        var (alpha, beta, _2, _3) = new StressBlockFactors(fck);
+        var (alpha, beta, _, _) = new StressBlockFactors(fck);
 
         // Force balance As·fyd = alpha·fcd·b·x. The SI units cancel to a length.
         var x_ULS = reinforcementArea.Result * fyd.NewtonsPerSquareMeter / (alpha * fcd.NewtonsPerSquareMeter * b);
@@ -259,11 +259,11 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
 
         var A_II = b * x_II + sumA_s;
 
-        var _1 = $@"A{"II".Sub()}";
-        var _2 = $@"{_b.Symbol} \cdot {x_II.Symbol} + \sum \left( {alpha.Symbol} \cdot A{"s,i".Sub()} \right)";
-        var _3 = $@"{_b.ResStr} \cdot {x_II.ResStr} + {sumA_s.SquareMillimeters.ToUnitValue(6, 0).ToLaTeX()}";
+        var symbol = $@"A{"II".Sub()}";
+        var symbolicExpression = $@"{_b.Symbol} \cdot {x_II.Symbol} + \sum \left( {alpha.Symbol} \cdot A{"s,i".Sub()} \right)";
+        var numericExpression = $@"{_b.ResStr} \cdot {x_II.ResStr} + {sumA_s.SquareMillimeters.ToUnitValue(6, 0).ToLaTeX()}";
 
-        return Calculation<Area>.Success(A_II, _1, _2, _3, x => x.ToUnitValue(), reinforcement.Area.LatexEquationLines);
+        return Calculation<Area>.Success(A_II, symbol, symbolicExpression, numericExpression, x => x.ToUnitValue(), reinforcement.Area.LatexEquationLines);
     }
 
     public override Calculation<Length> Get_xtp_I(
@@ -295,8 +295,8 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
         // each bar, divided by the transformed area.
         var xtp_I = (((b * h * h) / 2) + geometricOrQuadraticMomentSum) / A_I.Result;
 
-        var _1 = $"x{"I".Sub()}";
-        var _2 = !reinforcement.HasMoreThanOneLayer
+        var symbol = $"x{"I".Sub()}";
+        var symbolicExpression = !reinforcement.HasMoreThanOneLayer
             ? $@"\frac
                     {{
                         \frac{{ {_b.Symbol} \cdot {_h.Symbol}^2 }}{{ 2 }}
@@ -308,7 +308,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
                         \frac{{ {_b.Symbol} \cdot {_h.Symbol}^2 }}{{ 2 }}
                         + \sum \left( \left({alpha.Symbol}-1\right) \cdot A{"s,i".Sub()} \cdot d{"i".Sub()} \right)
                     }}{{ {A_I.Symbol} }}";
-        var _3 = !reinforcement.HasMoreThanOneLayer
+        var numericExpression = !reinforcement.HasMoreThanOneLayer
             ? $@"\frac
                     {{
                         \frac{{ {_b.ResStr} \cdot {_h.ResStr}^2 }}{{ 2 }}
@@ -321,7 +321,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
                         + {geometricOrQuadraticMomentSum.CubicMillimeters.ToUnitValue(1, 0).ToLaTeX()}
                     }}{{ {A_I.ResStr} }}";
 
-        return Calculation<Length>.Success(xtp_I, _1, _2, _3, x => x.ToUnitValue(),
+        return Calculation<Length>.Success(xtp_I, symbol, symbolicExpression, numericExpression, x => x.ToUnitValue(),
             alpha.LatexEquationLines.Concat(A_I.LatexEquationLines).ToList());
     }
 
@@ -354,8 +354,8 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
         // Only the b·x_II compression block of concrete contributes. Its centroid lies at x_II/2.
         var xtp_II = ((b * x_II * x_II.Result / 2) + geometricOrQuadraticMomentSum) / A_II.Result;
 
-        var _1 = $"x{"CoG,II".Sub()}";
-        var _2 = !reinforcement.HasMoreThanOneLayer
+        var symbol = $"x{"CoG,II".Sub()}";
+        var symbolicExpression = !reinforcement.HasMoreThanOneLayer
             ? reinforcement.EffectiveHeight.Result > x_II // Bemessungsdicke größer als ideelle Druckzonenhöhe
                        ? $@"\frac
                         {{
@@ -374,7 +374,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
                         \frac{{ {_b.Symbol} \cdot {x_II.Symbol}^2 }}{{ 2 }}
                         + \sum \left( \left({alpha.Symbol}\right) \cdot A{"s,i".Sub()} \cdot d{"i".Sub()} \right)
                     }}{{ {A_II.Symbol} }}";
-        var _3 = !reinforcement.HasMoreThanOneLayer
+        var numericExpression = !reinforcement.HasMoreThanOneLayer
             ? reinforcement.EffectiveHeight.Result > x_II
                        ? $@"\frac
                         {{
@@ -394,7 +394,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
                         + {geometricOrQuadraticMomentSum.CubicMillimeters.ToUnitValue(1, 0).ToLaTeX()}
                     }}{{ {A_II.ResStr} }}";
 
-        return Calculation<Length>.Success(xtp_II, _1, _2, _3, x => x.ToUnitValue(),
+        return Calculation<Length>.Success(xtp_II, symbol, symbolicExpression, numericExpression, x => x.ToUnitValue(),
             alpha.LatexEquationLines.Concat(A_II.LatexEquationLines).ToList());
     }
 
@@ -450,8 +450,8 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
              + (b.Meters * h.Meters * (h.Meters / 2 - x_tp_I.Result.Meters).Sqr())
              + geometricOrQuadraticMomentSum).MetersToTheFourth();
 
-        var _1 = $@"I{"I".Sub()}";
-        var _2 = !reinforcement.HasMoreThanOneLayer
+        var symbol = $@"I{"I".Sub()}";
+        var symbolicExpression = !reinforcement.HasMoreThanOneLayer
             ? $@"\frac{{ {_b.Symbol} \cdot {_h.Symbol}^3 }}{{ 12 }}
                     + {_b.Symbol} \cdot {_h.Symbol} \left(\frac{{ {_h.Symbol} }}{{ 2 }}-{x_tp_I.Symbol}\right)^2
                     + \left({alpha.Symbol}-1\right) {reinforcement.Area.Symbol} \left({reinforcement.EffectiveHeight.Symbol}-{x_tp_I.Symbol}\right)^2
@@ -459,7 +459,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
             : $@"\frac{{ {_b.Symbol} \cdot {_h.Symbol}^3 }}{{ 12 }}
                     + {_b.Symbol} \cdot {_h.Symbol} \left(\frac{{ {_h.Symbol} }}{{ 2 }}-{x_tp_I.Symbol}\right)^2
                     + \sum \left( \left({alpha.Symbol}-1\right) A{"s,i".Sub()} (d{"i".Sub()}-{x_tp_I.Symbol})^2 \right)";
-        var _3 = !reinforcement.HasMoreThanOneLayer
+        var numericExpression = !reinforcement.HasMoreThanOneLayer
             ? $@"\frac{{ {_b.ResStr} \cdot {_h.ResStr}^3 }}{{ 12 }}
                     + {_b.ResStr} \cdot {_h.ResStr} \left(\frac{{ {_h.ResStr} }}{{ 2 }}-{x_tp_I.ResStr}\right)^2
                     + \left({alpha.ResStr}-1\right) {reinforcement.Area.ResStr} \left({reinforcement.EffectiveHeight.ResStr}-{x_tp_I.ResStr}\right)^2
@@ -468,7 +468,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
                     + {_b.ResStr} \cdot {_h.ResStr} \left(\frac{{ {_h.ResStr} }}{{ 2 }}-{x_tp_I.ResStr}\right)^2
                     + {(geometricOrQuadraticMomentSum * 1e12).ToUnitValue(1, 0).ToLaTeX()}";
 
-        return Calculation<AreaMomentOfInertia>.Success(I_I, _1, _2, _3, x => x.ToUnitValue(),
+        return Calculation<AreaMomentOfInertia>.Success(I_I, symbol, symbolicExpression, numericExpression, x => x.ToUnitValue(),
             x_tp_I.LatexEquationLines);
     }
 
@@ -504,8 +504,8 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
              + (b.Meters * x_II.Result.Meters * (x_II.Result.Meters / 2 - x_tp_II.Result.Meters).Sqr())
              + geometricOrQuadraticMomentSum).MetersToTheFourth();
 
-        var _1 = $@"I{"II".Sub()}";
-        var _2 = !reinforcement.HasMoreThanOneLayer
+        var symbol = $@"I{"II".Sub()}";
+        var symbolicExpression = !reinforcement.HasMoreThanOneLayer
             ? reinforcement.EffectiveHeight.Result > x_II
                        ? $@"\frac{{ {_b.Symbol} \cdot {x_II.Symbol}^3 }}{{ 12 }}
                         + {_b.Symbol} \cdot {x_II.Symbol} \left(\frac{{ {x_II.Symbol} }}{{ 2 }}-{x_tp_II.Symbol}\right)^2
@@ -518,7 +518,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
             : $@"\frac{{ {_b.Symbol} \cdot {x_II.Symbol}^3 }}{{ 12 }}
                     + {_b.Symbol} \cdot {x_II.Symbol} \left(\frac{{ {x_II.Symbol} }}{{ 2 }}-{x_tp_II.Symbol}\right)^2
                     + \sum \left( \left({alpha.Symbol}\right) A{"s,i".Sub()} (d{"i".Sub()}-{x_tp_II.Symbol})^2 \right)";
-        var _3 = !reinforcement.HasMoreThanOneLayer
+        var numericExpression = !reinforcement.HasMoreThanOneLayer
             ? reinforcement.EffectiveHeight.Result > x_II
                        ? $@"\frac{{ {_b.ResStr} \cdot {x_II.ResStr}^3 }}{{ 12 }}
                         + {_b.ResStr} \cdot {x_II.ResStr} \left(\frac{{ {x_II.ResStr} }}{{ 2 }}-{x_tp_II.ResStr}\right)^2
@@ -532,7 +532,7 @@ public class RectangularSectionCalculations : ConcreteSectionCalculationsBase
                     + {_b.ResStr} \cdot {x_II.ResStr} \left(\frac{{ {x_II.ResStr} }}{{ 2 }}-{x_tp_II.ResStr}\right)^2
                     + {(geometricOrQuadraticMomentSum * 1e12).ToUnitValue(1, 0).ToLaTeX()}";
 
-        return Calculation<AreaMomentOfInertia>.Success(I_II, _1, _2, _3, x => x.ToUnitValue(),
+        return Calculation<AreaMomentOfInertia>.Success(I_II, symbol, symbolicExpression, numericExpression, x => x.ToUnitValue(),
             x_II.LatexEquationLines);
     }
 
