@@ -100,8 +100,8 @@ public class ContinuousBeamProject
     /// </summary>
     private static JObject Migrate_1(JObject data, Newtonsoft.Json.JsonSerializer serializer)
     {
-        var tmp = JArray.Parse(data["CrossSections"].ToString());
-        data["CrossSection"] = tmp.First;
+        var crossSections = JArray.Parse(data["CrossSections"].ToString());
+        data["CrossSection"] = crossSections.First;
         return data;
     }
 
@@ -124,13 +124,13 @@ public class ContinuousBeamProject
         {
             foreach (var item in data["ManualLoadCombinations"])
             {
-                foreach (var item1 in item["LoadFactorPairs"])
+                foreach (var loadFactorPair in item["LoadFactorPairs"])
                 {
-                    Guid LoadCaseId = item1["LoadCaseId"].ToObject<Guid>();
+                    Guid LoadCaseId = loadFactorPair["LoadCaseId"].ToObject<Guid>();
                     // Pairs whose LoadCaseId matches no load case are left unchanged.
                     if (dict.TryGetValue(LoadCaseId, out string Id))
                     {
-                        item1["LoadCase"] = new JObject { ["$ref"] = Id };
+                        loadFactorPair["LoadCase"] = new JObject { ["$ref"] = Id };
                     }
                 }
             }
