@@ -607,14 +607,14 @@ public class BeamSkiaDrawing : SkiaDrawingBase
     /// </summary>
     private StackPanel GetBeamReinforcementText(LongitudinalReinforcementGroupViewModel rgVM)
     {
-        var textBox1 = GetTextBox(rgVM, nameof(LongitudinalReinforcementGroupViewModel.NumberOfBars), "", false, "");
-        var textBox2 = new TextBlock
+        var barCountTextBox = GetTextBox(rgVM, nameof(LongitudinalReinforcementGroupViewModel.NumberOfBars), "", false, "");
+        var phiTextBlock = new TextBlock
         {
             Text = "ϕ", Margin = new Thickness(-1, 0, -2, 0)
         };
-        var textBox3 = GetTextBox(rgVM, nameof(LongitudinalReinforcementGroupViewModel.Diameter),
+        var diameterTextBox = GetTextBox(rgVM, nameof(LongitudinalReinforcementGroupViewModel.Diameter),
             nameof(LengthToDoubleConverter), false, "");
-        var textBox4 = new TextBlock
+        var tagTextBlock = new TextBlock
         {
             Text = $"-{rgVM.ReinforcementType}{rgVM.LongitudinalReinforcementGroup.TagNumber}",
             Margin = new Thickness(-2, 0, -1, 0)
@@ -625,10 +625,10 @@ public class BeamSkiaDrawing : SkiaDrawingBase
             HorizontalAlignment = HorizontalAlignment.Center,
             Margin = new Thickness(0),
         };
-        stackPanel.Children.Add(textBox1);
-        stackPanel.Children.Add(textBox2);
-        stackPanel.Children.Add(textBox3);
-        stackPanel.Children.Add(textBox4);
+        stackPanel.Children.Add(barCountTextBox);
+        stackPanel.Children.Add(phiTextBlock);
+        stackPanel.Children.Add(diameterTextBox);
+        stackPanel.Children.Add(tagTextBlock);
         return stackPanel;
     }
 
@@ -638,17 +638,17 @@ public class BeamSkiaDrawing : SkiaDrawingBase
     /// </summary>
     private StackPanel GetSlabReinforcementText(IViewModelBase rgVM, string tagText, SolidColorBrush? background = null)
     {
-        var textBox2 = new TextBlock
+        var phiTextBlock = new TextBlock
         {
             Text = "ϕ", Margin = new Thickness(-1, 0, -2, 0)
         };
-        var textBox3 = GetTextBox(rgVM, "Diameter", nameof(LengthToDoubleConverter), false, "", background ?? Brushes.White);
-        var textBox4 = new TextBlock
+        var diameterTextBox = GetTextBox(rgVM, "Diameter", nameof(LengthToDoubleConverter), false, "", background ?? Brushes.White);
+        var spacingSymbolTextBlock = new TextBlock
         {
             Text = "s", Margin = new Thickness(-2, 0, -2, 0)
         };
-        var textBox5 = GetTextBox(rgVM, "Spacing", nameof(LengthToDoubleConverter), false, "", background ?? Brushes.White);
-        var textBox6 = new TextBlock
+        var spacingTextBox = GetTextBox(rgVM, "Spacing", nameof(LengthToDoubleConverter), false, "", background ?? Brushes.White);
+        var tagTextBlock = new TextBlock
         {
             Text = tagText, Margin = new Thickness(-2, 0, -1, 0)
         };
@@ -658,11 +658,11 @@ public class BeamSkiaDrawing : SkiaDrawingBase
             HorizontalAlignment = HorizontalAlignment.Center,
             Margin = new Thickness(0),
         };
-        stackPanel.Children.Add(textBox2);
-        stackPanel.Children.Add(textBox3);
-        stackPanel.Children.Add(textBox4);
-        stackPanel.Children.Add(textBox5);
-        stackPanel.Children.Add(textBox6);
+        stackPanel.Children.Add(phiTextBlock);
+        stackPanel.Children.Add(diameterTextBox);
+        stackPanel.Children.Add(spacingSymbolTextBlock);
+        stackPanel.Children.Add(spacingTextBox);
+        stackPanel.Children.Add(tagTextBlock);
         return stackPanel;
     }
 
@@ -807,48 +807,48 @@ public class BeamSkiaDrawing : SkiaDrawingBase
                 : null;
             var textBox =
                 Beam.CrossSection is SlabStripSection ? GetSlabReinforcementText(reinfVM, slabText) : GetBeamReinforcementText(reinfVM);
-            var textBox1 =
+            var x0TextBox =
                 GetTextBox(reinfVM, nameof(LongitudinalReinforcementGroupViewModel.X0), nameof(LengthToDoubleConverter), false, "{0:# ##0.# mm}", Brushes.White);
-            var textBox2 =
+            var x1TextBox =
                 GetTextBox(reinfVM, nameof(LongitudinalReinforcementGroupViewModel.X1), nameof(LengthToDoubleConverter), false, "{0:# ##0.# mm}", Brushes.White);
             this._annotationCanvas.Children.Add(textBox);
-            this._annotationCanvas.Children.Add(textBox1);
-            this._annotationCanvas.Children.Add(textBox2);
+            this._annotationCanvas.Children.Add(x0TextBox);
+            this._annotationCanvas.Children.Add(x1TextBox);
             textBox.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-            textBox1.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-            textBox2.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            x0TextBox.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            x1TextBox.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
             var totalMatrix = _canvas?.TotalMatrix ?? SKMatrix.Empty;
             var xOffsetInPixels = totalMatrix.TransX / totalMatrix.ScaleX;
             var yOffsetInPixels = totalMatrix.TransY / totalMatrix.ScaleY;
             // The middle box is kept far enough right to leave room for the X0 box at its left,
             // and far enough left to leave room for the X1 box at the right edge of the canvas.
-            var left = Math.Max(xOffsetInPixels + textX - 0.5 * textBox.DesiredSize.Width - 2, textBox1.DesiredSize.Width + 5);
+            var left = Math.Max(xOffsetInPixels + textX - 0.5 * textBox.DesiredSize.Width - 2, x0TextBox.DesiredSize.Width + 5);
             if (_canvas is not null)
-                left = Math.Min(_canvas.DeviceClipBounds.Width - 2 - textBox2.DesiredSize.Width - 5 - textBox.DesiredSize.Width, left);
+                left = Math.Min(_canvas.DeviceClipBounds.Width - 2 - x1TextBox.DesiredSize.Width - 5 - textBox.DesiredSize.Width, left);
             Canvas.SetLeft(textBox, left);
             Canvas.SetTop(textBox, yOffsetInPixels + textY - (isUpperEdge ? textBox.DesiredSize.Height - 1 : 5));
             // The X0 box sits under the left end of the bar, but never overlaps the middle box and
             // never goes left of 1 px.
-            var left1 = Math.Min(xOffsetInPixels + reinfPath.Bounds.Left - 0.5 * textBox1.DesiredSize.Width, left - textBox1.DesiredSize.Width - 5);
+            var left1 = Math.Min(xOffsetInPixels + reinfPath.Bounds.Left - 0.5 * x0TextBox.DesiredSize.Width, left - x0TextBox.DesiredSize.Width - 5);
             left1 = Math.Max(1, left1);
-            Canvas.SetLeft(textBox1, left1);
-            Canvas.SetTop(textBox1,
+            Canvas.SetLeft(x0TextBox, left1);
+            Canvas.SetTop(x0TextBox,
                 yOffsetInPixels + textY - (isUpperEdge ? textBox.DesiredSize.Height - 1 : 5));
             // The X1 box sits under the right end of the bar, after the middle box, and is clamped
             // inside the canvas.
-            var left2 = Math.Max(xOffsetInPixels + reinfPath.Bounds.Right - 0.5 * textBox2.DesiredSize.Width, left + textBox.DesiredSize.Width + 5);
+            var left2 = Math.Max(xOffsetInPixels + reinfPath.Bounds.Right - 0.5 * x1TextBox.DesiredSize.Width, left + textBox.DesiredSize.Width + 5);
             if (_canvas is not null)
-                left2 = Math.Min(_canvas.DeviceClipBounds.Width - textBox2.DesiredSize.Width - 2, left2);
-            Canvas.SetLeft(textBox2, left2);
-            Canvas.SetTop(textBox2,
+                left2 = Math.Min(_canvas.DeviceClipBounds.Width - x1TextBox.DesiredSize.Width - 2, left2);
+            Canvas.SetLeft(x1TextBox, left2);
+            Canvas.SetTop(x1TextBox,
                 yOffsetInPixels + textY - (isUpperEdge ? textBox.DesiredSize.Height - 1 : 5));
             pathBounds = new SKRect(
-                new[] { pathBounds.Left, (float)Canvas.GetLeft(textBox) - xOffsetInPixels, (float)Canvas.GetLeft(textBox1) - xOffsetInPixels }.Min(),
+                new[] { pathBounds.Left, (float)Canvas.GetLeft(textBox) - xOffsetInPixels, (float)Canvas.GetLeft(x0TextBox) - xOffsetInPixels }.Min(),
                 new[] { pathBounds.Top, (float)Canvas.GetTop(textBox) - yOffsetInPixels }.Min(),
                 new[]
                 {
                     pathBounds.Right, (float)(Canvas.GetLeft(textBox) + textBox.DesiredSize.Width) - xOffsetInPixels,
-                    (float)(Canvas.GetLeft(textBox2) + textBox2.DesiredSize.Width) - xOffsetInPixels
+                    (float)(Canvas.GetLeft(x1TextBox) + x1TextBox.DesiredSize.Width) - xOffsetInPixels
                 }.Max(),
                 new[] { pathBounds.Bottom, (float)(Canvas.GetTop(textBox) + textBox.DesiredSize.Height) - yOffsetInPixels }
                     .Max());
