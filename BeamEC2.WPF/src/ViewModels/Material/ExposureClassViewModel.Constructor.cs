@@ -45,8 +45,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                 modelService
                 ?? Locator.Current.GetService<ModelService>()!;
 
-            var modelService1 = ModelService!;
-            modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial)
+            ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial)
                 .Do(_ => { })
                 .Subscribe(
                     concreteMaterial => { },
@@ -77,7 +76,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                 new OutputVariable(
                     "w" + "max,upper".Sub(),
                     "Maximum acceptable crack width, Upper Edge",
-                    modelService1
+                    ModelService
                         .WhenAnyValue(x => x.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_UpperEdge
                             .MaximumCrackWidth)
                         .Select(o => o?.Millimeters ?? 0.0),
@@ -92,14 +91,14 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualMaximumCrackWidth_UpperEdge = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
                         x => !x),
                    null),
 
                 new OutputVariable(
                     "w" + "max,lower".Sub(),
                     "Maximum acceptable crack width, Lower Edge",
-                    modelService1
+                    ModelService
                         .WhenAnyValue(x => x.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_LowerEdge
                             .MaximumCrackWidth)
                         .Select(o => o?.Millimeters ?? 0.0),
@@ -111,14 +110,14 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualMaximumCrackWidth_LowerEdge = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
                         x => !x),
                     null),
 
                 new OutputVariable(
                     "c" + "nom,upper".Sub(),
                     "Nominal Concrete Cover, Upper Edge",
-                    modelService1.WhenAnyValue(x =>
+                    ModelService.WhenAnyValue(x =>
                             x
                                 .BeamModel
                                 .ConcreteMaterial
@@ -126,7 +125,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                                 .ActualCover
                                 .Result)
                         .Select(o => o.Millimeters),
-                    modelService1.WhenAnyValue(x =>
+                    ModelService.WhenAnyValue(x =>
                             x
                                 .BeamModel
                                 .ConcreteMaterial
@@ -142,14 +141,14 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualMinimumConcreteCover_UpperEdge = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
                         x => !x),
                     null),
 
                 new OutputVariable(
                     "c" + "nom,lower".Sub(),
                     "Nominal Concrete Cover, Lower Edge",
-                    modelService1.WhenAnyValue(x =>
+                    ModelService.WhenAnyValue(x =>
                             x
                                 .BeamModel
                                 .ConcreteMaterial
@@ -157,7 +156,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                                 .ActualCover
                                 .Result)
                         .Select(o => o.Millimeters),
-                    modelService1.WhenAnyValue(x =>
+                    ModelService.WhenAnyValue(x =>
                             x
                                 .BeamModel
                                 .ConcreteMaterial
@@ -173,14 +172,14 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualMinimumConcreteCover_LowerEdge = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
                         x => !x),
                     null),
 
                 new OutputVariable(
                     "c" + "nom,side".Sub(),
                     "Nominal Concrete Cover, Side",
-                    modelService1.WhenAnyValue(x => x
+                    ModelService.WhenAnyValue(x => x
                             .BeamModel
                             .ConcreteMaterial
                             .Side_ActualCover)
@@ -193,14 +192,14 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualMinimumConcreteCoverSide = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
                         x => !x),
                     null),
 
                 new OutputVariable(
                     "\\zeta" + "upper".Sub(),
                     "Crack Safety Factor, Upper Edge",
-                    modelService1
+                    ModelService
                         .WhenAnyValue(x => x.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_UpperEdge
                             .CrackSafetyFactor),
                     (v) =>
@@ -213,14 +212,14 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualCrackSafety_UpperEdge = newValue;
                     },
                     Observable.Return("-"),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
                         x => !x),
                     null),
 
                 new OutputVariable(
                     "\\zeta" + "lower".Sub(),
                     "Crack Safety Factor, Lower Edge",
-                    modelService1
+                    ModelService
                         .WhenAnyValue(x => x.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_LowerEdge
                             .CrackSafetyFactor),
                     (v) =>
@@ -231,7 +230,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualCrackSafety_LowerEdge = newValue;
                     },
                     Observable.Return("-"),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
                         x => !x),
                     null),
             };
@@ -244,7 +243,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                 new OutputVariable(
                     "w" + "max".Sub(),
                     "Maximum acceptable crack width",
-                    modelService1
+                    ModelService
                         .WhenAnyValue(x => x.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_UpperEdge
                             .MaximumCrackWidth)
                         .Select(o => o?.Millimeters ?? 0),
@@ -256,14 +255,14 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualMaximumCrackWidth_UpperEdge = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
                         x => !x),
                     null),
 
                 new OutputVariable(
                     "c" + "nom".Sub(),
                     "Nominal Concrete Cover",
-                    modelService1.WhenAnyValue(x =>
+                    ModelService.WhenAnyValue(x =>
                             x
                                 .BeamModel
                                 .ConcreteMaterial
@@ -271,7 +270,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                                 .ActualCover
                                 .Result)
                         .Select(o => o.Millimeters),
-                    modelService1.WhenAnyValue(x =>
+                    ModelService.WhenAnyValue(x =>
                             x
                                 .BeamModel
                                 .ConcreteMaterial
@@ -287,14 +286,14 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualMinimumConcreteCover_LowerEdge = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
                         x => !x),
                     null),
 
                 new OutputVariable(
                     "c" + "nom,side".Sub(),
                     "Nominal Concrete Cover, Side",
-                    modelService1.WhenAnyValue(x => x
+                    ModelService.WhenAnyValue(x => x
                             .BeamModel
                             .ConcreteMaterial
                             .Side_ActualCover)
@@ -307,13 +306,13 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualMinimumConcreteCoverSide = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
                         x => !x),
                     null),
                 new OutputVariable(
                     "\\zeta",
                     "Crack Safety Factor",
-                    modelService1
+                    ModelService
                         .WhenAnyValue(x => x.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_UpperEdge
                             .CrackSafetyFactor),
                     (v) =>
@@ -324,7 +323,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualCrackSafety_UpperEdge = newValue;
                     },
                     Observable.Return("-"),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
                         x => !x),
                     null),
 
@@ -360,10 +359,10 @@ namespace BeamEC2.WPF.ViewModels.Material
                 new OutputVariable(
                     "s" + "bar,upper".Sub(),
                     "Required Free Bar Spacing, Upper Edge",
-                    modelService1.WhenAnyValue(x =>
+                    ModelService.WhenAnyValue(x =>
                             x.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters
                                 .ActualBarCenterSpacing)
-                        .Select(o => o - modelService1.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ReinforcementDiameter)
+                        .Select(o => o - ModelService.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ReinforcementDiameter)
                         .Select(o => o.Millimeters),
                     (v) =>
                     {
@@ -373,17 +372,17 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualFreeBarSpacingUpperEdge = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,
                         x => !x),
                    null),
 
                 new OutputVariable(
                     "s" + "bar,lower".Sub(),
                     "Required Free Bar Spacing, Lower Edge",
-                    modelService1.WhenAnyValue(x =>
+                    ModelService.WhenAnyValue(x =>
                             x.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters
                                 .ActualBarCenterSpacing)
-                        .Select(o => o - modelService1.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ReinforcementDiameter)
+                        .Select(o => o - ModelService.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ReinforcementDiameter)
                         .Select(o => o.Millimeters),
                     (v) =>
                     {
@@ -393,17 +392,17 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualFreeBarSpacingLowerEdge = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,
                         x => !x),
                    null),
 
                 new OutputVariable(
                     "s" + "layer,upper".Sub(),
                     "Required Free Layer Spacing, Upper Edge",
-                    modelService1.WhenAnyValue(x =>
+                    ModelService.WhenAnyValue(x =>
                             x.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters
                                 .ActualLayerCenterSpacing)
-                        .Select(o => o - modelService1.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ReinforcementDiameter)
+                        .Select(o => o - ModelService.BeamModel.ConcreteMaterial.UpperEdgeReinforcementLayoutParameters.ReinforcementDiameter)
                         .Select(o => o.Millimeters),
                     (v) =>
                     {
@@ -413,17 +412,17 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualFreeLayerSpacingUpperEdge = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,
                         x => !x),
                    null),
 
                 new OutputVariable(
                     "s" + "layer,lower".Sub(),
                     "Required Free Layer Spacing, Lower Edge",
-                    modelService1.WhenAnyValue(x =>
+                    ModelService.WhenAnyValue(x =>
                             x.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters
                                 .ActualLayerCenterSpacing)
-                        .Select(o => o - modelService1.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ReinforcementDiameter)
+                        .Select(o => o - ModelService.BeamModel.ConcreteMaterial.LowerEdgeReinforcementLayoutParameters.ReinforcementDiameter)
                         .Select(o => o.Millimeters),
                     (v) =>
                     {
@@ -433,7 +432,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                         latestManualFreeLayerSpacingLowerEdge = newLength;
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
-                    modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,
+                    ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,
                         x => !x),
                    null),
             };
@@ -442,7 +441,7 @@ namespace BeamEC2.WPF.ViewModels.Material
 
             // The table headers all take NationalAnnex.Title. They refresh whenever the model's
             // national annex or concrete material is replaced.
-            modelService1
+            ModelService
                 .WhenAnyValue(x =>
                     x
                         .BeamModel
@@ -452,7 +451,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                 .ToPropertyEx(this,
                     x => x.TableD1_Header);
 
-            modelService1
+            ModelService
                 .WhenAnyValue(x =>
                     x
                         .BeamModel
@@ -461,7 +460,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                 .Select(o => o.Name)
                 .ToPropertyEx(this,
                     x => x.TableD2_Header);
-            modelService1
+            ModelService
                 .WhenAnyValue(x =>
                     x
                         .BeamModel
@@ -471,7 +470,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                 .ToPropertyEx(this,
                     x => x.TableD3_Header);
 
-            modelService1
+            ModelService
                 .WhenAnyValue(x =>
                     x
                         .BeamModel
@@ -484,21 +483,21 @@ namespace BeamEC2.WPF.ViewModels.Material
             // Visibility flags are re-read only when the ConcreteMaterial reference itself
             // changes. A change to IsPortlandLimestonCementSelected on the same material instance
             // does not trigger an update here.
-            modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial)
+            ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial)
                 .Select(o => o.IsPortlandLimestonCementSelected)
                 .ToPropertyEx(this,
                     x => x.IsPCKlinkerVisible);
 
             // The same rule applies here: this flag is re-evaluated only when a different
             // ConcreteMaterial object is assigned.
-            modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial)
+            ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial)
                 .Select(o => o.IsStructuralClassSelected)
                 .ToPropertyEx(this,
                     x => x.IsStructuralClassVisible);
 
             // IsSwedishNASelected mirrors IsSwedishNationalAnnexSelected from the current
             // material. It updates only when the material reference changes.
-            modelService1.WhenAnyValue(x => x.BeamModel.ConcreteMaterial)
+            ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial)
                 .Select(o => o.IsSwedishNationalAnnexSelected)
                 .ToPropertyEx(this,
                     x => x.IsSwedishNASelected);
