@@ -49,7 +49,7 @@ public class ResultCoordinates
 
         // Interior points i/50 of the length for i = 1..49; with the two end keys this gives 51
         // points. For a 10 m beam they fall 0.2 m apart.
-        SpanCoordinates = Enumerable.Range(1, 49).Select(i => i / 50.0 * l)
+        SpanCoordinates = Enumerable.Range(1, NumberOfMinimumCalculationPoints - 2).Select(i => i / (NumberOfMinimumCalculationPoints - 1.0) * l)
             .Select((x) => new XKey(x, SectionSide.Middle)).Prepend(XKey.Right(Length.Zero)).Append(XKey.Left(l))
             .ToList();
         SupportCoordinates = supports.SelectMany((sup) =>
