@@ -204,11 +204,11 @@ public class LongitudinalReinforcementOption : ReinforcementOptionBase
         var reinforcementGroupsAnchorageBentInfo = reinforcementGroupsOnOtherSide
             .Where(x => x.ReinforcementType == ReinforcementType.B).ToList();
 
-        var ba = reinforcementGroupsAnchorageBentInfo
+        var otherSideBentLeft = reinforcementGroupsAnchorageBentInfo
             .Where(x => x.LeftAnchorage == EndAnchorageType.Bent)
             .ToList();
 
-        var bb = reinforcementGroupsAnchorageBentInfo
+        var otherSideBentRight = reinforcementGroupsAnchorageBentInfo
             .Where(x => x.RightAnchorage == EndAnchorageType.Bent)
             .ToList();
 
@@ -242,40 +242,40 @@ public class LongitudinalReinforcementOption : ReinforcementOptionBase
             {
                 // Other-side bars whose left end is bent count when their X0 is within this
                 // group's diameter plus their own of this group's X0.
-                var esumLocal = ba.Where(x =>
+                var bentLeftEndArea = otherSideBentLeft.Where(x =>
                         x.X0.Millimeters.IsWithin(rg.X0.Millimeters - rg.Diameter.Millimeters - x.Diameter.Millimeters,
                             rg.X0.Millimeters + rg.Diameter.Millimeters + x.Diameter.Millimeters))
                     .Sum(x => x.TotalArea.SquareMillimeters);
 
                 // Other-side bars whose right end is bent count when their X1 is within the same
                 // window around this group's X0.
-                var esumLocal2 = bb.Where(x =>
+                var bentRightEndArea = otherSideBentRight.Where(x =>
                         x.X1.Millimeters.IsWithin(rg.X0.Millimeters - rg.Diameter.Millimeters - x.Diameter.Millimeters,
                             rg.X0.Millimeters + rg.Diameter.Millimeters + x.Diameter.Millimeters))
                     .Sum(x => x.TotalArea.SquareMillimeters);
 
-                var esumLocal3 = esumLocal + esumLocal2;
+                var bentEndArea = bentLeftEndArea + bentRightEndArea;
 
-                dlL = Math.Max(dlL, esumLocal3 / rg.TotalArea.SquareMillimeters);
+                dlL = Math.Max(dlL, bentEndArea / rg.TotalArea.SquareMillimeters);
             }
 
             var dlR = FractionDeveloped(rg.Length, materialAnchoragesR.Result);
             if (rg.RightAnchorage == EndAnchorageType.Bent)
             {
                 // Same window test as the left end, centred on this group's X1.
-                var esumLocal = ba.Where(x =>
+                var bentLeftEndArea = otherSideBentLeft.Where(x =>
                         x.X0.Millimeters.IsWithin(rg.X1.Millimeters - rg.Diameter.Millimeters - x.Diameter.Millimeters,
                             rg.X1.Millimeters + rg.Diameter.Millimeters + x.Diameter.Millimeters))
                     .Sum(x => x.TotalArea.SquareMillimeters);
 
-                var esumLocal2 = bb.Where(x =>
+                var bentRightEndArea = otherSideBentRight.Where(x =>
                         x.X1.Millimeters.IsWithin(rg.X1.Millimeters - rg.Diameter.Millimeters - x.Diameter.Millimeters,
                             rg.X1.Millimeters + rg.Diameter.Millimeters + x.Diameter.Millimeters))
                     .Sum(x => x.TotalArea.SquareMillimeters);
 
-                var esumLocal3 = esumLocal + esumLocal2;
+                var bentEndArea = bentLeftEndArea + bentRightEndArea;
 
-                dlR = Math.Max(dlR, esumLocal3 / rg.TotalArea.SquareMillimeters);
+                dlR = Math.Max(dlR, bentEndArea / rg.TotalArea.SquareMillimeters);
             }
 
             // For a bent left end, the developed fraction from the hook region is added to the
