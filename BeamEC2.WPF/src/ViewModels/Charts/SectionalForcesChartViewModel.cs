@@ -664,9 +664,9 @@ public class SectionalForcesChartViewModel : ViewModelBase
                 {
                     // Determine how to separate positive and negative parts
                     var sampleTuple = (X: 0.0, Mmax: 1.0, Mmin: -1.0, Vmax: 2.0, Vmin: -2.0); // Sample to test valueSelector function
-                    var value1 = valueSelector(sampleTuple);
+                    var sampleValue = valueSelector(sampleTuple);
                     
-                    if (Math.Abs(value1 - 1.0) < 1e-9) // valueSelector selects Mmax
+                    if (Math.Abs(sampleValue - 1.0) < 1e-9) // valueSelector selects Mmax
                     {
                         maxValueSelector = (y) => y.Mmax;
                         minValueSelector = (at) => at.Mmin;
