@@ -113,13 +113,13 @@ namespace BeamEC2.Core.Domain.Geometry.CrossSection
             double ε_syd = fyd / E_s;
 
             Calculation<Torque> MRd;
-            bool yieldStrain;
+            bool allYield;
             // When x_ULS stays within hw, the compression zone lies entirely in the web. The
             // flange is on the tension edge, so the rectangular web formula with lever arm d − β·x
             // applies.
             if (x_ULS <= hw) // Can be solved analytically for simple formulation. Initial designation of x can be used for bending capacity.
             {
-                yieldStrain = reinforcement.ReinforcementLayers.All(layer =>
+                allYield = reinforcement.ReinforcementLayers.All(layer =>
                 {
                     // Linear strain over the depth with the concrete edge at 0.0035, so a layer at
                     // depth d_i strains (d_i − x) / x · 0.0035. Example: d_i = 500 mm and x = 145
@@ -159,7 +159,7 @@ namespace BeamEC2.Core.Domain.Geometry.CrossSection
                     $@"\frac{{ {valueLatex} - {fcd_η.ResStr} \cdot \left({_b.ResStr}-{_bw.ResStr}\right) \cdot {_hw.ResStr} }}{{ {fcd_η.ResStr} \cdot {_b.ResStr} }}",
                     x => x.ToUnitValue());
 
-                yieldStrain = reinforcement.ReinforcementLayers.All(layer =>
+                allYield = reinforcement.ReinforcementLayers.All(layer =>
                 {
                     // Same yield test as the web case, but evaluated at x_PNA from the flanged
                     // formula.
@@ -196,7 +196,7 @@ namespace BeamEC2.Core.Domain.Geometry.CrossSection
 
             // The closed-form result is returned only when every layer yields. Otherwise the steel
             // stresses are below fyd and the depth has to be found by iteration.
-            if (yieldStrain)
+            if (allYield)
             {
                 return (MRd, x_ULS);
             }
