@@ -411,13 +411,13 @@ public static class PrestressedSectionAssembler
         // Accidental partial factors come from the national annex, the same factors as the
         // composite below.
         AccidentalPartialFactors factors = AccidentalPartialFactors.Of(inputs.DesignCode.CreateDesignCode().NationalAnnex);
-        (Material rInputs, SteelBar rArtifacts) = SectionGeometryBuilder.ResolveAccidentalAnalysisMaterials(inputs, factors);
+        (Material concrete, SteelBar steel) = SectionGeometryBuilder.ResolveAccidentalAnalysisMaterials(inputs, factors);
 
         PrestressingSteelGrade grade = EC2PrestressingSteel.GradeByName(inputs.Prestressing.StrandGrade);
         Dictionary<Guid, Pressure> sigmaPmInf = artifacts.TendonLosses.ToDictionary(c => c.TendonId, c => c.Losses.SigmaPmInfinity.Value);
 
         TendonSystem system = inputs.Prestressing.System;
-        AcadGeom.CompoundGeometry baseModel = SectionGeometryBuilder.BuildCompound(inputs, rInputs, rArtifacts, factors.GammaC, ct)
+        AcadGeom.CompoundGeometry baseModel = SectionGeometryBuilder.BuildCompound(inputs, concrete, steel, factors.GammaC, ct)
             ?? throw new SectionConstructionException("Section geometry is incomplete; cannot build a prestressed section.");
         // Strands are built at their stress after all losses under γP, with their area scaled by
         // tendonAreaShare.
@@ -425,7 +425,7 @@ public static class PrestressedSectionAssembler
 
         // The reduced section always takes the service bond and the loading of the service check
         // section.
-        return BuildStage(inputs, baseModel, rInputs, holedStrands, FinalBond(system), system, artifacts.FinalSection.PrestressStatedUnder, ct);
+        return BuildStage(inputs, baseModel, concrete, holedStrands, FinalBond(system), system, artifacts.FinalSection.PrestressStatedUnder, ct);
     }
 
     /// <summary>

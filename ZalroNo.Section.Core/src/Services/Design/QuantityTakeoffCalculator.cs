@@ -27,11 +27,11 @@ public static class QuantityTakeoffCalculator
         StirrupState stirrups,
         double stirrupCoverMm)
     {
-        double longitndinalSteelArea_mm2 = reinforcement.TotalBarArea_mm2;
+        double longitudinalSteelArea_mm2 = reinforcement.TotalBarArea_mm2;
 
         // 0.00785 kg/(m·mm²) is 7850 kg/m³ × 1e-6 m²/mm². For example, 1256.6 mm² of bars gives
         // 1256.6 × 0.00785 ≈ 9.86 kg/m.
-        Expr steelMassPerMetre = Expr.Var("A_s,l", longitndinalSteelArea_mm2, "mm²") with { Label = "longitudinal reinforcement area" }
+        Expr steelMassPerMetre = Expr.Var("A_s,l", longitudinalSteelArea_mm2, "mm²") with { Label = "longitudinal reinforcement area" }
             * SteelKgPerMetrePerMm2;
         // A spacing of zero or less would divide by zero in the per-metre link count. Such links
         // add no mass, the same as disabled ones.
