@@ -59,7 +59,7 @@ namespace ZalroNo.Section.Core.Services
         /// </summary>
         public static bool AreBarsBelowClearance(ReinforcementBarState bar1, ReinforcementBarState bar2)
         {
-            return ReinforcementPlacementValidator.IsBelowClearance(Disk(bar1), Disk(bar2), 2.0);
+            return ReinforcementPlacementValidator.IsBelowClearance(Disk(bar1), Disk(bar2), PlacementEnvironment.MinimumClearance_mm);
         }
 
         private static OccupancyDisk Disk(ReinforcementBarState bar) =>

@@ -328,7 +328,7 @@ public static class CoverFixService
             }
 
             // Neighbours must keep at least 2 mm clear between their surfaces.
-            if (ReinforcementPlacementValidator.IsBelowClearance(moved, other, 2.0))
+            if (ReinforcementPlacementValidator.IsBelowClearance(moved, other, PlacementEnvironment.MinimumClearance_mm))
             {
                 return true;
             }

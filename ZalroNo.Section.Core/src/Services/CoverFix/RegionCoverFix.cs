@@ -220,7 +220,7 @@ internal static class RegionCoverFix
                 return new CoverPlacement.AlreadyAtThisCover();
             var inwardDisk = piece with { X_mm = inwardX, Y_mm = inwardY };
             // Every other piece is checked against the disk at the new spot.
-            return others.Any(o => ReinforcementPlacementValidator.IsBelowClearance(inwardDisk, o, 2.0))
+            return others.Any(o => ReinforcementPlacementValidator.IsBelowClearance(inwardDisk, o, PlacementEnvironment.MinimumClearance_mm))
                 ? (CoverPlacement)new CoverPlacement.BlockedByANeighbour()
                 : new CoverPlacement.Placed(inwardX, inwardY);
         }
