@@ -56,7 +56,7 @@ public static class LinkFit
         return collisions;
     }
 
-    /// R9/R11/FR6: corrección determinista; aro (fijo) → varillas más próximas (desplazadas).
+    /// Corrección determinista; aro (fijo) → varillas más próximas (desplazadas).
     public static ReinforcementState? WithTheBarsMovedIn(ApplicationState state)
     {
         // Only bars lying outside the link are moved, worst overlap first. X then Y make the order
@@ -111,13 +111,13 @@ public static class LinkFit
                 b => seats.TryGetValue(b.Id, out var seat) ? b with { X = seat.Item1, Y = seat.Item2 } : b));
     }
 
-    /// R4/R9: cuántas varillas mueve esa corrección (declaración previa al usuario).
+    /// Cuántas varillas mueve esa corrección (declaración previa al usuario).
     public static int BarsMovedIn(ApplicationState state, ReinforcementState movedIn) =>
         state.Reinforcement.Bars.Count(b =>
             movedIn.Bars.Find(m => m.Id == b.Id) is { } m && (m.X != b.X || m.Y != b.Y));
 
-    /// <summary>US23/R12: cobertura alternativa que sí judge la aglomeración dada. null si ya la
-    /// judga con la cobertura actual (US16/R3) y si ninguna cobertura mayor la resuelve: la
+    /// <summary>Cobertura alternativa que sí judge la aglomeración dada. null si ya la
+    /// judga con la cobertura actual y si ninguna cobertura mayor la resuelve: la
     /// aproximación bisecada puede rozar lo dado y no es quien lo decide.</summary>
     public static double? EnlargedCover_mm(ApplicationState state)
     {
@@ -143,7 +143,7 @@ public static class LinkFit
             return null;
         }
 
-        // R12: el arco del tramo escogido baja uniformemente: la varilla que limita es la más
+        // El arco del tramo escogido baja uniformemente: la varilla que limita es la más
         // atrapada (todas deben quedar judgeables) y la cobertura baja lo que falte, alejando el
         // mandril y ensanchando la ventana del enlace por igual a izquierda y derecha.
         var sweep = outerCover;
@@ -178,7 +178,7 @@ public static class LinkFit
         }
 
         // la cobertura setting tiene un piso y el trámite exige la nominal: lo dado se rinde
-        // contra la cobertura resultante, la que se te entrega (US16/R3): si la varilla cabe
+        // contra la cobertura resultante, la que se te entrega: si la varilla cabe
         // judgeada pero el aro desplazado rebasa el espacio libre, la propuesta se retira.
         var enlarged = Math.Max(Math.Floor(sweep + Tolerance_mm), cover);
         // A result not below the current outer cover is no proposal.
@@ -199,7 +199,7 @@ public static class LinkFit
         && y >= region.Bottom
         && y <= region.Bottom + region.Height;
 
-    /// R2: el núcleo que el enlace libra, dentro de la holgura del propio enlace (R9) — medido
+    /// El núcleo que el enlace libra, dentro de la holgura del propio enlace — medido
     /// sobre el mandril, no sobre el eje del enlace. El mandril, no el recorrido: aro y enlace
     /// topan por su plegado. Los cortos se pliegan triviales (arco = la mitad menor).
     private static Inside? InsideOf(StirrupCage cage, double bendDiameter_mm)

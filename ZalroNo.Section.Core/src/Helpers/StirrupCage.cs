@@ -7,7 +7,7 @@ using ZalroNo.Section.DomainObjects.Section;
 namespace ZalroNo.Section.Core.Helpers;
 
 /// <summary>
-/// The resolved cage (§1.1). A <see cref="Placed"/> cage carries the
+/// The resolved cage. A <see cref="Placed"/> cage carries the
 /// core rectangle every consumer reads; the states that carry none carry none.
 /// </summary>
 public abstract record StirrupCage
@@ -46,7 +46,7 @@ public abstract record StirrupCage
     /// <summary>Links are not detailed in this model.</summary>
     public sealed record NotDetailed : StirrupCage;
 
-    /// <summary>A union, a U-profile or a slab has no stirrup region (§1.10).</summary>
+    /// <summary>A union, a U-profile or a slab has no stirrup region.</summary>
     public sealed record NoRegion : StirrupCage;
 
     /// <summary>The region is too small to frame a cage.</summary>
@@ -60,7 +60,7 @@ public abstract record StirrupCage
     /// </summary>
     public sealed record CrossesTheOutline : StirrupCage;
 
-    /// <summary>The cage is placed (§1.5).</summary>
+    /// <summary>The cage is placed.</summary>
     public sealed record Placed(
         StirrupGeometry.CenterlineRect Centerline,
         StirrupRegion Region,
@@ -198,7 +198,7 @@ public abstract record StirrupCage
     }
 
     /// <summary>
-    /// The cage's centre line (§1.5), in metres and CCW, swept by the link
+    /// The cage's centre line, in metres and CCW, swept by the link
     /// diameter: the band from which the outline gap is measured.
     /// </summary>
     private static NetTopologySuite.Geometries.Geometry LinkSweep(

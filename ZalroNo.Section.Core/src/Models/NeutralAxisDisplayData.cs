@@ -1,6 +1,6 @@
 namespace ZalroNo.Section.Core.Models;
 
 /// <summary>
-/// Stage 2 handoff to Stage 3.
+/// The neutral axis as shown: its depth, its angle and the analysis stage it belongs to.
 /// </summary>
 public sealed record NeutralAxisDisplayData(double DepthMm, double AngleDegrees, AnalysisStage Stage);

@@ -2,7 +2,7 @@ using ZalroNo.Section.DesignCodes.Checks;
 namespace ZalroNo.Section.Core.Models;
 
 /// <summary>
-/// Stage 3 handoff to Stage 4.
+/// The figures the strain and force diagram is drawn from.
 /// </summary>
 public record StrainForceDiagramData(
     AnalysisStageInfo Stage,

@@ -7,7 +7,7 @@ using System.Collections.Immutable;
 namespace ZalroNo.Section.Core.Services.Design;
 
 /// <summary>
-/// Phase 2 pre-prune (§3.4). Uses a three-line rectangular estimator
+/// A pre-prune of candidates. Uses a three-line rectangular estimator
 /// (<see cref="EC2MomentEstimator"/>) as a filter. The estimate over-states
 /// M_capacity, so it accepts every candidate the full-EC2 pass would accept
 /// (ratio_est >= 1 implies ratio_full >= 1).

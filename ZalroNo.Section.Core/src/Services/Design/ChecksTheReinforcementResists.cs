@@ -3,7 +3,7 @@ using ZalroNo.Section.DesignCodes.Checks;
 namespace ZalroNo.Section.Core.Services.Design;
 
 /// <summary>
-/// Which proposal candidates vary the longitudinal reinforcement (§4.4).
+/// Which proposal candidates vary the longitudinal reinforcement.
 /// A longitudinal-resisting check's <c>Failure</c> means more steel; a
 /// geometry / concrete-strength / shear / crack-control check's does not —
 /// more steel changes neither the resistance gate nor the crack criterion.

@@ -4,7 +4,7 @@ using ZalroNo.Section.Core.State;
 namespace ZalroNo.Section.Core.Services.Design;
 
 /// <summary>
-/// The §6/C2 concrete-vs-reinforcement cross-check: a
+/// The concrete-vs-reinforcement cross-check: a
 /// <see cref="ConcreteRateRow.Engineer"/>-priced packed replacement concrete
 /// must not be quoted for a *different* grade than the one being re-designed.
 /// </summary>
