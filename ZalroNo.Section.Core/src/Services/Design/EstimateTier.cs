@@ -366,17 +366,17 @@ public static class EstimateTier
 
         public ShearFaces(ApplicationState candidate, ConcreteSection section, DesignContext ctx)
         {
-            candidate_ = candidate; section_ = section; ctx_ = ctx;
+            _candidate = candidate; _section = section; _ctx = ctx;
         }
 
-        private readonly ApplicationState candidate_;
-        private readonly ConcreteSection section_;
-        private readonly DesignContext ctx_;
+        private readonly ApplicationState _candidate;
+        private readonly ConcreteSection _section;
+        private readonly DesignContext _ctx;
 
         public ShearEstimateInputs Of(UlsCaseActions actions, ShearAxis axis) => On(axis, CompressesMaxFibre(actions, axis));
 
         public IEnumerable<ShearEstimateInputs> OfEveryCase(ShearAxis axis)
-            => ctx_.UlsActions.Select(a => CompressesMaxFibre(a, axis)).Distinct().Select(face => On(axis, face));
+            => _ctx.UlsActions.Select(a => CompressesMaxFibre(a, axis)).Distinct().Select(face => On(axis, face));
 
         private static bool CompressesMaxFibre(UlsCaseActions actions, ShearAxis axis)
             => EffectiveDepthCalculator.CompressesMaxFibre(axis, Torque.FromKilonewtonMeters(actions.Mx_kNm), Torque.FromKilonewtonMeters(actions.My_kNm));
@@ -385,8 +385,8 @@ public static class EstimateTier
         {
             // Each shear tensile partition is computed at most once per candidate evaluation.
             if (!_inputs.TryGetValue((axis, compressionAtMaxFibre), out var inputs))
-                _inputs[(axis, compressionAtMaxFibre)] = inputs = ShearInputs(candidate_, section_, ctx_, axis,
-                    EffectiveDepthCalculator.CalculateShearTensilePartition(section_, axis, compressionAtMaxFibre));
+                _inputs[(axis, compressionAtMaxFibre)] = inputs = ShearInputs(_candidate, _section, _ctx, axis,
+                    EffectiveDepthCalculator.CalculateShearTensilePartition(_section, axis, compressionAtMaxFibre));
             return inputs;
         }
     }
