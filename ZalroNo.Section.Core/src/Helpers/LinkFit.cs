@@ -245,21 +245,21 @@ public static class LinkFit
         {
             // The effective arc is never tighter than the bar itself.
             var mandrel = Math.Max(BendRadius, radius);
-            var (push, clamp, _, _) = OffTheCore(x, y, mandrel);
+            var (dx, dy, _, _) = OffTheCore(x, y, mandrel);
             // Overlap is how far the bar's edge passes the corner arc. Example: bend radius 20,
             // bar radius 8, centre 15 mm from the nearest point of the rectangle inset by 20 gives
             // 15 - (20 - 8) = 3 mm. A bar wider than the core also counts through the second term.
             return Math.Max(
-                Math.Sqrt(push * push + clamp * clamp) - (mandrel - radius),
+                Math.Sqrt(dx * dx + dy * dy) - (mandrel - radius),
                 Math.Max(radius - (Right - Left) / 2.0, radius - (Top - Bottom) / 2.0));
         }
 
         public bool LiesOutside(double x, double y, double radius)
         {
-            var (push, clamp, _, _) = OffTheCore(x, y, BendRadius);
+            var (dx, dy, _, _) = OffTheCore(x, y, BendRadius);
             // True only when the bar's nearest edge sits at least a full link diameter beyond the
             // bend arc.
-            return Math.Sqrt(push * push + clamp * clamp) - radius >= BendRadius + LinkDiameter - Tolerance_mm;
+            return Math.Sqrt(dx * dx + dy * dy) - radius >= BendRadius + LinkDiameter - Tolerance_mm;
         }
 
         public (double X, double Y)? ClearSeat(double x, double y, double radius)
@@ -271,8 +271,8 @@ public static class LinkFit
             }
 
             var mandrel = Math.Max(BendRadius, radius);
-            var (push, clamp, plenaX, plenaY) = OffTheCore(x, y, mandrel);
-            var magnitude = Math.Sqrt(push * push + clamp * clamp);
+            var (dx, dy, nearestX, nearestY) = OffTheCore(x, y, mandrel);
+            var magnitude = Math.Sqrt(dx * dx + dy * dy);
             var stretch = mandrel - radius;
             if (magnitude <= stretch)
             {
@@ -280,19 +280,19 @@ public static class LinkFit
             }
             // This pulls the centre back onto the arc of radius stretch, which leaves an overlap
             // of zero. Example: stretch 12 and magnitude 15 give amount 0.8, so the seat lands 12
-            // mm from the plena point.
+            // mm from the nearest point.
             var amount = stretch / magnitude;
-            return (plenaX + push * amount, plenaY + clamp * amount);
+            return (nearestX + dx * amount, nearestY + dy * amount);
         }
 
-        private (double Push, double Clamp, double PlenaX, double PlenaY) OffTheCore(
+        private (double Dx, double Dy, double NearestX, double NearestY) OffTheCore(
             double x,
             double y,
             double inset)
         {
-            var plenaX = Clamp(x, Left + inset, Right - inset);
-            var plenaY = Clamp(y, Bottom + inset, Top - inset);
-            return (x - plenaX, y - plenaY, plenaX, plenaY);
+            var nearestX = Clamp(x, Left + inset, Right - inset);
+            var nearestY = Clamp(y, Bottom + inset, Top - inset);
+            return (x - nearestX, y - nearestY, nearestX, nearestY);
         }
 
         private static double Clamp(double value, double low, double high) =>

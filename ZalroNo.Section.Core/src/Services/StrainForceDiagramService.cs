@@ -225,7 +225,7 @@ public static partial class StrainForceDiagramService
         double stressBlockHeight;
         double stressBlockStress;
         StressBlockType stressBlockType;
-        IReadOnlyList<(double Depth_mm, double NormalizedStress)>? parabolicMalpSamples = null;
+        IReadOnlyList<(double Depth_mm, double NormalizedStress)>? parabolicSamples = null;
 
         // With no concrete geometry, First throws and Compute returns null.
         var concrete = section.ConcreteGeometries.Select(g => g.Material).OfType<Concrete>().First();
@@ -253,7 +253,7 @@ public static partial class StrainForceDiagramService
 
             // One sample per 5% of the swept depth gives the renderer the curved profile at the screen
             // scale without shipping the concrete law across the Core/Desktop boundary.
-            var malpSamples = new List<(double Depth_mm, double NormalizedStress)>(21);
+            var samples = new List<(double Depth_mm, double NormalizedStress)>(21);
             for (int sampleIndex = 0; sampleIndex <= 20; sampleIndex++)
             {
                 // The first tuple item holds the fraction t, not millimetres. t = 0 is the extreme
@@ -265,10 +265,10 @@ public static partial class StrainForceDiagramService
                 double stress = Math.Abs(concreteLaw.GetStress(strain).Megapascals);
                 // A zero peak stress would give NaN, so every sample reads 0 instead.
                 double normalized = stressBlockStress > 0.0 ? stress / stressBlockStress : 0.0;
-                malpSamples.Add((t, normalized));
+                samples.Add((t, normalized));
             }
 
-            parabolicMalpSamples = malpSamples;
+            parabolicSamples = samples;
         }
         else
         {
@@ -307,7 +307,7 @@ public static partial class StrainForceDiagramService
                 stressBlockType,
                 stressBlockStress,
                 stressBlockHeight,
-                parabolicMalpSamples,
+                parabolicSamples,
                 null),
             SectionDepth_mm: sectionDepth,
             SectionOutlines: compressedOutlines,

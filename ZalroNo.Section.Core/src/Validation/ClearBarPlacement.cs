@@ -277,11 +277,11 @@ public static class ClearBarPlacement
         // Starts strictly below the check minimum and uses the same value for cover and core
         // setback. A minimum of 25 tries 24, 23 … 2, and 24.5 starts at 24. A minimum of 2 or less
         // tries nothing and gives null.
-        for (var cent = Math.Ceiling(cover.MinimumMm) - 1; cent >= 2; cent--)
+        for (var clear_mm = Math.Ceiling(cover.MinimumMm) - 1; clear_mm >= 2; clear_mm--)
         {
-            if (FineScan(state, obstacles, outline, side, diameter, cent, cent, spacing) is { } spot)
+            if (FineScan(state, obstacles, outline, side, diameter, clear_mm, clear_mm, spacing) is { } spot)
             {
-                return new BarPlace.UnderTheCheckMinimum(spot.X, spot.Y, cent);
+                return new BarPlace.UnderTheCheckMinimum(spot.X, spot.Y, clear_mm);
             }
         }
 

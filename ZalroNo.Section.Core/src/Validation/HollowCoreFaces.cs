@@ -47,17 +47,17 @@ public sealed class HollowCoreFaces
         var flats = new List<LineString>();
         var joints = new List<LineString>();
         var cores = new List<LineString>();
-        var sawns = new List<LineString>();
+        var sawnRuns = new List<LineString>();
 
         // The x of the sawn end; none when the unit is unsawn.
-        var webLine = sawnEdge switch
+        var sawnX = sawnEdge switch
         {
             null => double.NaN,
             SawnEdge.Left => e.MinX,
             SawnEdge.Right => e.MaxX,
         };
-        var onOpen = false;
-        var onUnder = false;
+        var hasUpper = false;
+        var hasLower = false;
 
         for (var i = 0; i < outline.NumGeometries; i++)
         {
@@ -74,15 +74,15 @@ public sealed class HollowCoreFaces
                 // upper marks a flat at the least y, lower one at the greatest.
                 var upper = flat && System.Math.Max(a.Y, b.Y) < e.MinY + Level_m;
                 var lower = flat && System.Math.Min(a.Y, b.Y) > e.MaxY - Level_m;
-                // A flat at an extreme is filed before a sawn run; with webLine NaN every
+                // A flat at an extreme is filed before a sawn run; with sawnX NaN every
                 // comparison fails, so an unsawn unit has no sawn runs.
-                var web = System.Math.Abs(a.X - b.X) < Level_m
-                    && System.Math.Abs(a.X - webLine) < Level_m
-                    && System.Math.Abs(b.X - webLine) < Level_m;
+                var onSawnEnd = System.Math.Abs(a.X - b.X) < Level_m
+                    && System.Math.Abs(a.X - sawnX) < Level_m
+                    && System.Math.Abs(b.X - sawnX) < Level_m;
 
-                (upper || lower ? flats : web ? sawns : joints).Add(Join(a, b));
-                onOpen |= upper;
-                onUnder |= lower;
+                (upper || lower ? flats : onSawnEnd ? sawnRuns : joints).Add(Join(a, b));
+                hasUpper |= upper;
+                hasLower |= lower;
             }
 
             // The polygon's holes are its cores.
@@ -90,9 +90,9 @@ public sealed class HollowCoreFaces
         }
 
         // Without a flat at both extremes no faces are returned.
-        if (!onOpen || !onUnder) return null;
+        if (!hasUpper || !hasLower) return null;
 
-        return new(outline, factory.CreateMultiLineString(flats.ToArray()), factory.CreateMultiLineString(joints.ToArray()), factory.CreateMultiLineString(cores.ToArray()), factory.CreateMultiLineString(sawns.ToArray()));
+        return new(outline, factory.CreateMultiLineString(flats.ToArray()), factory.CreateMultiLineString(joints.ToArray()), factory.CreateMultiLineString(cores.ToArray()), factory.CreateMultiLineString(sawnRuns.ToArray()));
     }
 
     /// <summary>A disc's clearance from each of the faces, with the least of the exposed, joint

@@ -140,19 +140,19 @@ public static class ReinforcementPlacementValidator
     /// </summary>
     public static bool IsContained(OccupancyDisk disk, Geometry grossOutline, double clearance_mm = 0)
     {
-        var soid = new Coordinate(disk.X_mm / MmPerM, disk.Y_mm / MmPerM);
-        var footprint = grossOutline.Factory.CreatePoint(soid)
+        var centre = new Coordinate(disk.X_mm / MmPerM, disk.Y_mm / MmPerM);
+        var footprint = grossOutline.Factory.CreatePoint(centre)
             .Buffer((disk.Diameter_mm / 2 + clearance_mm - OverlapTolerance_mm) / MmPerM);
         return grossOutline.Covers(footprint);
     }
 
     public static bool ClashesWith(OccupancyDisk disk, ObstacleRegion region)
     {
-        var soid = region.Area.Factory.CreatePoint(new Coordinate(disk.X_mm / MmPerM, disk.Y_mm / MmPerM));
+        var centre = region.Area.Factory.CreatePoint(new Coordinate(disk.X_mm / MmPerM, disk.Y_mm / MmPerM));
         double radius = (disk.Diameter_mm / 2 - OverlapTolerance_mm) / MmPerM;
         // A centre inside the region has distance 0, so it always clashes. Otherwise the disk
         // clashes when it reaches into the region by more than the tolerance.
-        return region.Area.Distance(soid) < radius;
+        return region.Area.Distance(centre) < radius;
     }
 }
 

@@ -480,7 +480,7 @@ internal static class EngineInputs
         var horizontal = rectangle.Width > rectangle.Height;
         var thickness = Math.Min(rectangle.Width, rectangle.Height);
         // Across the thickness and along the length, whichever way the wall stands.
-        double otweenOf(ReinforcementBarState b) => horizontal ? b.Y : b.X;
+        double across(ReinforcementBarState b) => horizontal ? b.Y : b.X;
         double along(ReinforcementBarState b) => horizontal ? b.X : b.Y;
 
         WallFace Face(Func<ReinforcementBarState, bool> on)
@@ -499,8 +499,8 @@ internal static class EngineInputs
         // The split takes the across-thickness coordinate to run from zero at one face.
         return new WallReading(thickness,
         [
-            Face(b => otweenOf(b) < thickness / 2d),
-            Face(b => otweenOf(b) >= thickness / 2d)
+            Face(b => across(b) < thickness / 2d),
+            Face(b => across(b) >= thickness / 2d)
         ]);
     }
 
