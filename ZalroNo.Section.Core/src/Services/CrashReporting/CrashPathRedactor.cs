@@ -38,13 +38,13 @@ public static partial class CrashPathRedactor
 
             // Replace the current profile path first, since it need not live under
             // "C:\Users\"; the regex then covers any other profile path in the text.
-            string withKnowName = string.IsNullOrEmpty(userProfile)
+            string withKnownName = string.IsNullOrEmpty(userProfile)
                 ? text
                 : text.Replace(userProfile, UserPlaceholder, StringComparison.OrdinalIgnoreCase);
 
             // Covers profiles other than the current one and drops the drive letter along with the
             // account name, e.g. "D:\Users\bob\Plans\a.dwg" becomes "%USER%\Plans\a.dwg".
-            return UserProfilePathRegex().Replace(withKnowName, UserPlaceholder + @"\");
+            return UserProfilePathRegex().Replace(withKnownName, UserPlaceholder + @"\");
         }
         catch
         {
