@@ -24,7 +24,7 @@ internal static class MemberCopy
         "Tendon stress immediately after transfer: the member's release, bed relaxation "
         + "deducted, on the transformed section";
 
-    // The member097 reasons for holding back.
+    // The reasons for holding back.
     public const string InitialStressNotStated =
         "The jacking stress and the prestress losses need the initial prestress.";
 

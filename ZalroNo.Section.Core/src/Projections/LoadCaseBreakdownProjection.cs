@@ -38,7 +38,7 @@ internal static class LoadCaseBreakdownProjection
         IReadOnlyDictionary<Guid, double> rankingUtilByCase,
         IReadOnlyDictionary<Guid, string> envelopeNames)
     {
-        // Step 1-2: every specified case's ratio; only the true ranking winner carries the
+        // Every specified case's ratio; only the true ranking winner carries the
         // uncompressed verdict ratio and IsGoverning.
         var leaves = new List<LoadCaseUtilization>();
         foreach (var lc in loadCases)
@@ -50,7 +50,7 @@ internal static class LoadCaseBreakdownProjection
             leaves.Add(new LoadCaseUtilization(lc.Name, lc.Id, ratio, isGoverning, lc.Id));
         }
 
-        // Step 3-4: group the leaves by the governing parent; standalone singles (no parent) stay
+        // Group the leaves by the governing parent; standalone singles (no parent) stay
         // flat; each parented group pre-picks its worst child by utilization ratio.
         var lcLookup = loadCases.ToDictionary(lc => lc.Id);
         var rows = new List<LoadCaseUtilization>();
@@ -67,7 +67,7 @@ internal static class LoadCaseBreakdownProjection
                 var isParentGoverning = group.Any(u => u.IsGoverning);
                 // If no name is registered for the envelope, the row takes its worst child's name.
                 var name = envelopeNames.TryGetValue(group.Key.Value, out var envelopeName) ? envelopeName : worst.LoadCaseName;
-                // Step 5: a node carries the uncompressed verdict ratio only when the group holds
+                // A node carries the uncompressed verdict ratio only when the group holds
                 // the governing case; otherwise it carries its worst child's ratio.
                 var node = isParentGoverning ? group.Single(u => u.IsGoverning) : worst;
                 // The row's id is the envelope id. The last argument keeps the governing child's

@@ -8,10 +8,10 @@ using ZalroNo.Section.DesignCodes.Loads;
 namespace ZalroNo.Section.Core.Projections;
 
 /// <summary>
-/// The slab guard's "removed" list, exported before the clear removes them (v4.6):
+/// The slab guard's "removed" list, exported before the clear removes them:
 /// after the change the same fields read "undefined" on screen, but the list-and-confirm
-/// flow (Requirement 3.5) needs them named while the forces still exist. Requirement 3.6's
-/// list covers exactly the actions rule 2.5 deletes - M, V and T.
+/// flow needs them named while the forces still exist. The
+/// list covers exactly the actions the slab guard deletes - M, V and T.
 /// </summary>
 public static class OutOfScopeForcesNotice
 {
@@ -42,7 +42,7 @@ public static class OutOfScopeForcesNotice
     }
 
     /// <summary>
-    /// Requirement 3.6's list, in the order the clear lists the fields: M, V, T. "Lost" is
+    /// The list, in the order the clear lists the fields: M, V, T. "Lost" is
     /// derived here, from the same forces the clear acts on, rather than carried on the
     /// emission. A field that carried a non-zero value in a load combination or a basic load
     /// before the change and carries none after it is named; a field that already carried 0

@@ -11,13 +11,13 @@ namespace ZalroNo.Section.Core.Projections;
 
 /// <summary>
 /// One placed piece's name: the sentence a warning reads with, the bare noun a list counts
-/// with (v4.1 Requirement 8.3 gives a one-piece list its own length and a three-piece list its
+/// with (a one-piece list has its own length and a three-piece list its
 /// own), and the coordinates the same noun appears with in this state.
 /// </summary>
 public readonly record struct PlacementPieceLabel(string Text, string Noun, string Place)
 {
     /// <summary>
-    /// The noun pluralised — "1 strand" but "3 strands". Requirement 8.3 puts the length into
+    /// The noun pluralised — "1 strand" but "3 strands". The length goes into
     /// the sentence rather than hard-coding a plural.
     /// </summary>
     public string Plural(int count) => count == 1 ? Noun : Noun + "s";
@@ -30,8 +30,8 @@ public readonly record struct PlacementPieceLabel(string Text, string Noun, stri
 /// <see cref="SectionBuildInputs"/> it was built from.
 /// </summary>
 /// <remarks>
-/// Each element type reproduces the wording its typed message carried (Requirements
-/// 9.1–9.3, .docs/valid_state_notice.md v4.1 Requirement 8.1) — "bar at (x, y)", "layer
+/// Each element type reproduces the wording its typed message carried
+/// — "bar at (x, y)", "layer
 /// at …", "strand at (x, y)", "tendon layer at …" — except the shear links, which are one
 /// piece among many and so carry a sentence of their own. The coordinates a concrete bar or
 /// strand is placed at are quoted as they stand, in the 2D Y-down convention; a layer's depth
@@ -49,7 +49,7 @@ public sealed record PlacementPieceLabels(
 {
     /// <summary>
     /// Builds the labels from the <see cref="SectionBuildInputs"/> the engines ran on; the
-    /// section's overall height is what a layer's face is read against (v4.3 §4.2), and the
+    /// section's overall height is what a layer's face is read against, and the
     /// active convention is how every depth is displayed.
     /// </summary>
     public static PlacementPieceLabels For(
@@ -60,7 +60,7 @@ public sealed record PlacementPieceLabels(
     /// <summary>
     /// The label for a placed piece, or a thrown exception when <paramref name="id"/> is not
     /// among them — every id a notice carries came from these same slices, so being absent is
-    /// a bug in the projection that ran the engine, not an unrecognized shape (CLAUDE.md §9.3).
+    /// a bug in the projection that ran the engine, not an unrecognized shape.
     /// </summary>
     public PlacementPieceLabel Of(Guid id, ElementKind kind)
     {
@@ -120,8 +120,8 @@ public sealed record PlacementPieceLabels(
     }
 
     /// <summary>
-    /// <see cref="Of"/>, with a slab layer's face word in front where the count is one band's
-    /// (v5.1 §1.2, §2.6): "Top layer at 70.0 mm", "Second layer from top at 110.0 mm" — a stack
+    /// <see cref="Of"/>, with a slab layer's face word in front where the count is one band's:
+    /// "Top layer at 70.0 mm", "Second layer from top at 110.0 mm" — a stack
     /// read by position reads each layer's own word, not a generic "layer". A concrete piece has
     /// no face, so its label is returned as it is.
     /// </summary>

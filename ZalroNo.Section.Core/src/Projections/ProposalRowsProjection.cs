@@ -26,7 +26,7 @@ namespace ZalroNo.Section.Core.Projections;
 public static class ProposalRowsProjection
 {
     /// <summary>
-    /// What this page shows before it is asked for more (<c>INTERACTION-MODEL.md</c>
+    /// What this page shows before it is asked for more (the
     /// Proposals page: <i>Three at a time. Show N more</i>).
     /// </summary>
     public const int TopOfTheList = 3;

@@ -48,7 +48,7 @@ public static class SectionPreviewOf
 
     /// <summary>
     /// The stirrup set, or null when disabled: the proposal's transverse geometry belongs in
-    /// section visualization (<c>TRUTH-MODEL.md</c> Verification Display Contract §2).
+    /// section visualization.
     /// </summary>
     public static StirrupDisplayData? Stirrups(StirrupState? stirrups, ApplicationState state) =>
         stirrups is not null && stirrups.IsEnabled

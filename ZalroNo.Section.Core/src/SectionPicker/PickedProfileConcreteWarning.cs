@@ -6,7 +6,7 @@ using ZalroNo.Section.PrefabCatalog;
 namespace ZalroNo.Section.Core.SectionPicker;
 
 /// <summary>
-/// The single render for Story 4.2's concrete disclosure, whichever surface
+/// The single render for the concrete disclosure, whichever surface
 /// owns its editing state.
 /// </summary>
 public static class PickedProfileConcreteWarning

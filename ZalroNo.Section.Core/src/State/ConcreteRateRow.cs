@@ -7,7 +7,7 @@ namespace ZalroNo.Section.Core.State;
 
 /// Rows are closed: a Boverket row is its own type and an engineer's row is
 /// its own, so asking along the way what the other one's price means is
-/// something that cannot be written (docs/Features/embodied-carbon.md).
+/// something that cannot be written.
 [System.Text.Json.Serialization.JsonPolymorphic(TypeDiscriminatorPropertyName = "kind")]
 [System.Text.Json.Serialization.JsonDerivedType(typeof(ConcreteRateRow.Boverket),  "Boverket")]
 [System.Text.Json.Serialization.JsonDerivedType(typeof(ConcreteRateRow.Engineer),  "Engineer")]
@@ -53,8 +53,7 @@ public abstract record ConcreteRateRow
         figure is { } f && IsAFigure(f) ? f : null;
 
     /// Zero would read, wherever it was spoken, as a figure that was said and
-    /// said zero; what a row holds is a figure or none, never zero
-    /// (docs/Features/embodied-carbon.md).
+    /// said zero; what a row holds is a figure or none, never zero.
     private static double? NoneOrAFigure(double? figure, string name) =>
         figure is { } f && !IsAFigure(f)
             ? throw new ArgumentOutOfRangeException(name, f, "A concrete rate row's price or CO2 figure is above 0.")
@@ -77,7 +76,7 @@ public abstract record ConcreteRateRow
 
     /// Whether two rows are the same concrete said two ways; the same average
     /// factor from a different quotation is a new entry rather than a changed
-    /// one (docs/Features/embodied-carbon.md).
+    /// one.
     public bool NamesTheSameConcreteAs(ConcreteRateRow other) => Match(
         boverket: a => other is Boverket b && a.Column == b.Column,
         engineer: a => other is Engineer b && a.Name == b.Name
@@ -142,7 +141,7 @@ public static class ConcreteRateRowCopy
     public const string EngineerDefault = "Your concrete";
 
     /// The button's confirmation in copy, spoken by the section about the row
-    /// it came from (docs/Features/action-names.md).
+    /// it came from.
     public static string AddedAndPricingTheProject(string rowName) =>
         $"Add {rowName} and price the project with it";
 
@@ -154,7 +153,7 @@ public static class ConcreteRateRowCopy
 
     /// The next name nobody here has used: the first free engineer name, then
     /// a number that does not repeat another. Every row added gets its own
-    /// name (docs/Features/embodied-carbon.md).
+    /// name.
     public static string NextQuoteName(System.Collections.Generic.IEnumerable<string> taken)
     {
         // Duplicates in taken collapse; an empty sequence yields the bare default name.
