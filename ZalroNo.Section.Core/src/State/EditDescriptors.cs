@@ -734,9 +734,8 @@ public static class EditDescriptors
     /// </summary>
     public static EditDescriptor SwitchEquation(string equationName, bool selected)
     {
-        var emph = "Envelope.ToggleEquation";
         // The label switches on or off the named equation after the separator.
-        return new EditDescriptor($"{emph}", $"Switch {(selected ? "on" : "off")} equation{TargetSeparator}{equationName}", EditCause.UserEdit);
+        return new EditDescriptor("Envelope.ToggleEquation", $"Switch {(selected ? "on" : "off")} equation{TargetSeparator}{equationName}", EditCause.UserEdit);
     }
 
     // ---------------------------------------------------------------------
