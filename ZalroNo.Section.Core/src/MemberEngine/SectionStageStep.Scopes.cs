@@ -33,15 +33,15 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         {
             // Only positive line loads on the chosen side are kept. ToImmutableDictionary throws
             // on a repeated key.
-            var poling = reactions
+            var reaction_kNPerM = reactions
                 .Select(reaction => (reaction.Item1, side == LedgeSide.Left ? reaction.Item2.Left_kNPerM : reaction.Item2.Right_kNPerM))
                 .Where(reaction => reaction.Item2 > 0d)
                 .ToImmutableDictionary(reaction => reaction.Item1, reaction => reaction.Item2);
             // This yields at most one reaction, and none when there is no setback or no positive
             // load. A missing span leaves the span length null.
-            return (setback is null || poling.IsEmpty)
+            return (setback is null || reaction_kNPerM.IsEmpty)
                 ? []
-                : [new LedgeReaction(side, Length.FromMillimeters(projection_mm), setback, poling, span_m is { } span ? Length.FromMeters(span) : null)];
+                : [new LedgeReaction(side, Length.FromMillimeters(projection_mm), setback, reaction_kNPerM, span_m is { } span ? Length.FromMeters(span) : null)];
         }
     }
 

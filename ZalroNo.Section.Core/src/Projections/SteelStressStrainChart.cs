@@ -43,7 +43,7 @@ public static class SteelStressStrainChart
         bool hasTop = inclined is not null;
         // The elastic-plastic law runs to εuk, while the inclined branch stops at its own strain
         // limit.
-        double euloHat = hasTop
+        double strainLimit = hasTop
             ? MaterialExprs.StrainLimitPermille(
                     inclined!.Branch,
                     line => Expr.Strain("ε_uk", line.UltimateStrain) with { Label = "characteristic strain at maximum load" },
@@ -56,8 +56,8 @@ public static class SteelStressStrainChart
         var fullPoints = ImmutableArray.Create(
             new CurvePoint(0, 0),
             new CurvePoint(esy, fyd),
-            new CurvePoint(euloHat, sigmaUd),
-            new CurvePoint(euloHat, 0));
+            new CurvePoint(strainLimit, sigmaUd),
+            new CurvePoint(strainLimit, 0));
         // Leaves 15 % headroom above the top stress for the σud label.
         var fullMax = sigmaUd * 1.15;
         // For example, fyd 435 and σud 450 give a gap of 15, below 0.05 × 517.5 ≈ 25.9, so the fyd
@@ -79,13 +79,13 @@ public static class SteelStressStrainChart
         if (hasTop)
         {
             builder.Add(new CurveSeriesData("σud-line",
-                ImmutableArray.Create(new CurvePoint(0, sigmaUd), new CurvePoint(euloHat, sigmaUd)),
+                ImmutableArray.Create(new CurvePoint(0, sigmaUd), new CurvePoint(strainLimit, sigmaUd)),
                 CurveRole.Reference, CurveStyle.Dashed));
         }
 
         var fylab = new AxisTick(esy, FormattableString.Invariant($"$\\varepsilon_{{yd}}$ = {esy:F2} ‰"));
         var strainTicks = hasTop
-            ? ImmutableArray.Create(fylab, new AxisTick(euloHat, FormattableString.Invariant($"$\\varepsilon_{{ud}}$ = {euloHat:0.#} ‰")))
+            ? ImmutableArray.Create(fylab, new AxisTick(strainLimit, FormattableString.Invariant($"$\\varepsilon_{{ud}}$ = {strainLimit:0.#} ‰")))
             : ImmutableArray.Create(fylab, new AxisTick(euk, FormattableString.Invariant($"$\\varepsilon_{{uk}}$ = {euk:F0} ‰")));
         // The "≥" sign is used only when the branch is on the k line and the hardening ratio is a
         // bound.
@@ -102,7 +102,7 @@ public static class SteelStressStrainChart
 
         // The strain axis extends 10 % past the strain limit so the vertical drop stays visible.
         return new ChartSpec(
-            new AxisSpec("", "‰", 0, euloHat * 1.1, false, strainTicks, false, false),
+            new AxisSpec("", "‰", 0, strainLimit * 1.1, false, strainTicks, false, false),
             new AxisSpec("", "MPa", 0, fullMax, false, stressTicks, false, false),
             builder.ToImmutable());
     }

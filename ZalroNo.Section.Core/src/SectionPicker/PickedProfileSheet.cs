@@ -105,7 +105,7 @@ namespace ZalroNo.Section.Core.SectionPicker
 
             // The module-width figure is optional, and whether it exists also changes the closing
             // sentence.
-            string? drawingShowingsNumber = published.NormalisedOverModuleWidth_mm is { } moduleWidth
+            string? overModuleWidth = published.NormalisedOverModuleWidth_mm is { } moduleWidth
                 ? Number(moduleWidth)
                 : null;
             // A null agreement counts as disagreement.
@@ -118,13 +118,13 @@ namespace ZalroNo.Section.Core.SectionPicker
             return string.Join(" ", new[]
             {
                 agrees
-                    ? SectionPickerCopy.CalculatedWeightMatchesPublished(printedSentence, drawingShowingsNumber)
+                    ? SectionPickerCopy.CalculatedWeightMatchesPublished(printedSentence, overModuleWidth)
                     : SectionPickerCopy.CalculatedWeightDiffersFromPublished(
                         Number(Math.Round(Math.Abs(deviation), 1)),
                         deviation < 0,
                         printedSentence,
-                        drawingShowingsNumber),
-                SectionPickerCopy.WhatTheComparisonLeavesOpen(!agrees && !moreThanPublished, drawingShowingsNumber is not null),
+                        overModuleWidth),
+                SectionPickerCopy.WhatTheComparisonLeavesOpen(!agrees && !moreThanPublished, overModuleWidth is not null),
                 caveat
             }.OfType<string>());
         }
