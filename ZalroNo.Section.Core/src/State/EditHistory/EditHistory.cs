@@ -288,9 +288,7 @@ public sealed class EditHistory<TState> where TState : class
         _undoStack.Push(trimmed[index]);
     }
 
-    var oldestreachable = OldestReachablePosition;
-
-    if (_savePosition is { } t && t < oldestreachable)
+    if (_savePosition is { } t && t < OldestReachablePosition)
       _savePosition = null;
     _canUndo.OnNext(true);
   }
