@@ -401,7 +401,7 @@ public static class DesignCheckNarrativeProjection {
     /// The result card's header text: the percentage, or a dash where the percentage does
     /// not apply, or nothing where the figure is withheld.
     /// </summary>
-    public static string get_UtilizationPercentage(DesignCheckResult result) =>
+    public static string UtilizationPercentage(DesignCheckResult result) =>
         ShowsUtilization(result.Status, result.FlaggedUtilization, result.Standing)
             ? PercentText(result.Utilization)
             : result.Standing.WithholdsFigure ? string.Empty : "-";

@@ -177,11 +177,11 @@ public static class RememberedLayoutSeeder
     {
         var depth_mm = state.Geometry.OverallHeight;
         var code = state.DesignCode.CreateDesignCode();
-        var nac = code.NationalAnnex;
-        var exposure_Params = state.ExposureClassParameters;
+        var nationalAnnex = code.NationalAnnex;
+        var exposureParameters = state.ExposureClassParameters;
         var cover_mm = CoverAdequacyService.GetSpecifiedNominalCover_mm(
-            exposure_Params,
-            nac,
+            exposureParameters,
+            nationalAnnex,
             SeedDiameter_mm);
         // Layer positions are bar centres: cover plus half a bar from one face, and depth minus
         // that from the other. For example, a 30 mm cover in a 250 mm slab gives 38 mm and 212 mm.
