@@ -76,15 +76,14 @@ public partial class EnvelopeCombinationsViewModel : ReactiveObject, IDisposable
         // Switch the equation's CombinationIntent membership directly at the slice layer.
         var prefix = CombinationEquations.CombinationNamePrefix(equationKey,
             CombinationEquationSets.For(_stateStore.CurrentState.DesignCode));
-        var toggled = selected;
         // The selected-key set is edited first. The provider's rows are read only after that.
         _stateStore.DispatchImmediate(
-            EditDescriptors.SwitchEquation(prefix, toggled),
+            EditDescriptors.SwitchEquation(prefix, selected),
             s => s with
             {
                 CombinationIntent = s.CombinationIntent with
                 {
-                    SelectedEquationKeys = toggled
+                    SelectedEquationKeys = selected
                         ? s.CombinationIntent.SelectedEquationKeys.Add(equationKey)
                         : s.CombinationIntent.SelectedEquationKeys.Remove(equationKey)
                 }

@@ -315,7 +315,6 @@ public partial class ConcreteViewModel : RoutableViewModelBase, IDisposable
             })
             .DisposeWith(_subscriptions);
 
-        var mainSchedCodeFactors = sched;
         var concreteGradeObs = this.WhenAnyValue(x => x.SelectedConcreteGrade);
 
         _fckInputHelper = concreteGradeObs
@@ -506,8 +505,8 @@ public partial class ConcreteViewModel : RoutableViewModelBase, IDisposable
         // construction 50 ms later.
         this.WhenAnyValue(x => x.SelectedConcreteGrade)
             .Do(_ => PerformanceLogger.LogInfo("Concrete.StressStrain.Trigger fired"))
-            .Throttle(TimeSpan.FromMilliseconds(50), mainSchedCodeFactors)
-            .ObserveOn(mainSchedCodeFactors)
+            .Throttle(TimeSpan.FromMilliseconds(50), sched)
+            .ObserveOn(sched)
             .Subscribe(_ =>
             {
                 using var sw = PerformanceLogger.Time("Concrete.StressStrain.Rebuild");
@@ -520,7 +519,7 @@ public partial class ConcreteViewModel : RoutableViewModelBase, IDisposable
         // already built the ULS chart.
         this.WhenAnyValue(x => x.UseParabolicRectangular)
             .Skip(1)
-            .ObserveOn(mainSchedCodeFactors)
+            .ObserveOn(sched)
             .Subscribe(_ => UpdateUlsStressStrainChart())
             .DisposeWith(_subscriptions);
     }

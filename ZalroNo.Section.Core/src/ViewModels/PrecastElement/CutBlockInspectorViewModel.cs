@@ -178,8 +178,7 @@ public sealed partial class CutBlockInspectorViewModel : ReactiveObject
         // NaN, infinities and negative values are not numbers the drawing can be asked
         // about; a null comes from a field the user emptied out. Either way there is
         // nothing to have moved the block to.
-        var typed = value;
-        var block = typed is { } number && double.IsFinite(number) && number >= 0
+        var block = value is { } number && double.IsFinite(number) && number >= 0
             ? moved(existing, number)
             : null;
 

@@ -499,16 +499,15 @@ public sealed partial class SectionPanelViewModel : ReactiveObject, IDisposable
     /// <summary>Take a free row that can show <paramref name="check"/> in place, or make a new one.</summary>
     private DesignCheckRowViewModel Claim(List<DesignCheckRowViewModel> free, DesignCheckResult check)
     {
-        var shown = check;
         // A claimed row leaves the free list, so one VM never shows two checks.
-        var at = free.FindIndex(row => InspectorCheck.TakesInPlace(row, shown));
-        if (at < 0) return RowOf(shown);
+        var at = free.FindIndex(row => InspectorCheck.TakesInPlace(row, check));
+        if (at < 0) return RowOf(check);
         var row = free[at];
         free.RemoveAt(at);
-        row.UpdateFromResult(shown);
+        row.UpdateFromResult(check);
         // Only rows whose details are on screen are re-derived now. Other rows load details when
         // opened.
-        if (row.IsAnyPopupOpen || row.IsPinned) row.UpdateDetails(MemberDerivations.Check(shown));
+        if (row.IsAnyPopupOpen || row.IsPinned) row.UpdateDetails(MemberDerivations.Check(check));
         return row;
     }
 

@@ -262,9 +262,8 @@ public sealed partial class FixLeversViewModel : ReactiveObject, IDisposable
         {
             // The result carries the state it was computed for, not whatever is current when it
             // arrives.
-            var checkedRun = state;
             var on = await _service.ProposeFixLeversAsync(state, _row, progress, stop);
-            return new Checked(checkedRun, on);
+            return new Checked(state, on);
         });
     }
 
