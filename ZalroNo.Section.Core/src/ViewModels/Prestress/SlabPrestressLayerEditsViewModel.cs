@@ -94,7 +94,7 @@ internal sealed class SlabPrestressLayerEditsViewModel : IDisposable
         // slack lets a gap of exactly 2 mm pass despite rounding. A layer not in the state skips
         // this check.
         if (conflict != null
-            && conflict.Spacing_mm - diameter < 2 - 1e-6)
+            && conflict.Spacing_mm - diameter < PlacementEnvironment.MinimumClearance_mm - OverlapTolerance_mm)
         {
             Reject(id, "Diameter", ReinforcementValidationStrings.SlabStrandSpacingBelowClearance);
             return;
@@ -118,7 +118,7 @@ internal sealed class SlabPrestressLayerEditsViewModel : IDisposable
         var conflict = SlabPrestressViewModel.LayersOf(_stateStore.CurrentState.Prestressing).FirstOrDefault(l => l.Id == id);
         // Checked against the layer's diameter as currently stored. A layer not found skips this
         // check but still meets the count ceiling.
-        if (conflict != null && spacing - conflict.Diameter_mm < 2 - 1e-6)
+        if (conflict != null && spacing - conflict.Diameter_mm < PlacementEnvironment.MinimumClearance_mm - OverlapTolerance_mm)
         {
             Reject(id, "Spacing", ReinforcementValidationStrings.SlabStrandSpacingBelowClearance);
             return;

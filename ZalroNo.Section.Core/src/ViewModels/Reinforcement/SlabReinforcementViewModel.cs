@@ -348,7 +348,7 @@ public partial class SlabReinforcementViewModel : ReactiveObject, IDisposable
 
         // Clear gap between bars (spacing − diameter) must be at least 2 mm. Example: Ø16 at 18 mm
         // is accepted, and at 17.9 mm it is rejected.
-        if (candidate.Spacing_mm - candidate.Diameter_mm < 2.0 - OverlapTolerance_mm)
+        if (candidate.Spacing_mm - candidate.Diameter_mm < PlacementEnvironment.MinimumClearance_mm - OverlapTolerance_mm)
         {
             Layers.FirstOrDefault(r => r.Id == id)?.NotifyEditRejected(editedField);
             _overlapRejected.OnNext(
