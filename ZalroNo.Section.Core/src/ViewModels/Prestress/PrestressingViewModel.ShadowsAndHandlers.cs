@@ -145,7 +145,7 @@ namespace ZalroNo.Section.Core.ViewModels.Prestress
             DiscreteStrandsOf(_stateStore.CurrentState.Prestressing);
 
         /// <summary>Overflow-chip bridge — see <see cref="ValidatableViewModelBase.HasHiddenErrors"/>.</summary>
-        private bool HasCoverViolation(bool a) =>
+        private bool HasCoverViolation(bool _) =>
             Strands.Any(r => r.ShowCoverViolationChip);
 
         /// <summary>The load cases changed — re-resolve the transfer selection.</summary>
