@@ -652,9 +652,9 @@ public partial class ExposureClassViewModel : RoutableViewModelBase, IDisposable
         // The primary class and the optional freeze-thaw class each give a minimum.
         // ExposureRequirements picks the governing grade and whether it is required or only
         // recommended.
-        var (grade, ismin) = ExposureRequirements.MinConcreteGrade((gradeName, grBound), ftGrade);
+        var (grade, isMin) = ExposureRequirements.MinConcreteGrade((gradeName, grBound), ftGrade);
         AutoMinConcreteGrade = grade;
-        IsMinGradeRequired = ismin;
+        IsMinGradeRequired = isMin;
         // Empty when there is no freeze-thaw class; the breakdown only explains the two-class
         // case.
         GradeClassBreakdown = BuildClassBreakdown("≥", gradeName, ftGrade?.Code);

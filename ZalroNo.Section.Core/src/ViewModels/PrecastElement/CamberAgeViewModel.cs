@@ -71,10 +71,10 @@ public sealed partial class CamberAgeViewModel : ReactiveObject
         Total = derivation.Total;
 
         // The largest part opens first; the reader may open another.
-        var largest_camber = Parts.MaxBy(part => Math.Abs(part.Value_mm));
-        if (largest_camber is not null)
+        var largestPart = Parts.MaxBy(part => Math.Abs(part.Value_mm));
+        if (largestPart is not null)
         {
-            Open(largest_camber);
+            Open(largestPart);
         }
     }
 

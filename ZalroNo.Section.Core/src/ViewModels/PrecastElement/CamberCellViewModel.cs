@@ -135,16 +135,16 @@ public sealed partial class CamberCellViewModel : StageGridCellViewModel
         set
         {
             // The popup never opens while there are no ages, whatever the view asks.
-            var is_open = value && Opens;
+            var isOpen = value && Opens;
             // Load runs only on the closed-to-open transition.
-            if (is_open == _isOpen)
+            if (isOpen == _isOpen)
             {
                 return;
             }
 
-            this.RaiseAndSetIfChanged(ref _isOpen, is_open);
+            this.RaiseAndSetIfChanged(ref _isOpen, isOpen);
 
-            if (is_open)
+            if (isOpen)
             {
                 ShownAge?.Load();
             }

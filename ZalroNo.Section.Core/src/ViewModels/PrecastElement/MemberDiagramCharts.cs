@@ -57,16 +57,16 @@ public sealed record MemberDiagramCharts(
 
         // When an envelope is present, the standard moment, shear and deflection readings come
         // from the envelope at the section rather than from the single diagrams.
-        var standard = Hover.Envelope is { } env
+        var momentStandard = Hover.Envelope is { } env
             ? MemberDiagrams.EnvelopeAtSection(env.Moment, x, units.MomentLabel)
             : MemberDiagrams.ReadingAt(Hover.Moment, x, units.MomentLabel);
-        var shear_standard = Hover.Envelope is { } env2
+        var shearStandard = Hover.Envelope is { } env2
             ? MemberDiagrams.EnvelopeAtSection(env2.Shear, x, units.ForceLabel)
             : MemberDiagrams.ReadingAt(Hover.Shear, x, units.ForceLabel);
         // Axial has no envelope branch, so its standard reading always comes from the axial
         // diagram.
-        var axial_standard = MemberDiagrams.ReadingAt(Hover.Axial, x, units.ForceLabel);
-        var deflection_standard = Hover.Envelope is { } env3
+        var axialStandard = MemberDiagrams.ReadingAt(Hover.Axial, x, units.ForceLabel);
+        var deflectionStandard = Hover.Envelope is { } env3
             ? MemberDiagrams.EnvelopeAtSection(env3.Deflection, x, "mm")
             : MemberDiagrams.ReadingAt(Hover.Deflection, x, "mm");
 
@@ -75,9 +75,9 @@ public sealed record MemberDiagramCharts(
             shear,
             axial,
             deflection,
-            standard,
-            shear_standard,
-            axial_standard,
-            deflection_standard);
+            momentStandard,
+            shearStandard,
+            axialStandard,
+            deflectionStandard);
     }
 }

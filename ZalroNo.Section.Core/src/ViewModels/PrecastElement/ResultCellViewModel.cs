@@ -107,12 +107,12 @@ public sealed partial class ResultCellViewModel: StageGridCellViewModel
             FailsWithoutAFigure(unanswered, "no bending resistance in the fire case");
 
             // The fire-bending cause is left out because the first tooltip line already states it.
-            var the_rest = couldNot.Where(gap => gap.Cause is not GapCause.NoFireBendingResistance)
+            var otherGaps = couldNot.Where(gap => gap.Cause is not GapCause.NoFireBendingResistance)
                                    .ToImmutableArray();
 
             Tooltip = string.Join(Environment.NewLine,
                           new[] { $"{unanswered}: {ResultText.NotRunCause(new GapCause.NoFireBendingResistance())}",
-                                  the_rest.IsEmpty ? null : PrecastElementCopy.WhyItCouldNotBeCheckedInTheStage(the_rest) }
+                                  otherGaps.IsEmpty ? null : PrecastElementCopy.WhyItCouldNotBeCheckedInTheStage(otherGaps) }
                           .OfType<string>());
             return;
         }

@@ -138,16 +138,16 @@ internal static class BeamBottomBarPlacement
             ReinforcementBarState candidate = ReinforcementBarState.Create(Settle(XOf(insertion), y, diameter), y, diameter);
             // Bars other than the bottom end bars skip the new bar's slot and take the row's mean
             // height.
-            List<ReinforcementBarState> row3 = [.. row.Select((bar, index) =>
+            List<ReinforcementBarState> newRow = [.. row.Select((bar, index) =>
                 row == bottom && (index == 0 || index == row.Length - 1)
                     ? bar
                     : bar with { X = Settle(XOf(index < insertion ? index : index + 1), y, bar.Diameter), Y = y })];
-            row3.Insert(insertion, candidate);
+            newRow.Insert(insertion, candidate);
 
             // Neighbouring centres must be at least the two radii plus the clear spacing apart.
             // Two 16 bars with clear 25 need 41. Tolerance lets an exact fit pass despite
             // rounding.
-            if (row3.Zip(row3.Skip(1), (a, b) => (a, b)).Any(pair => pair.b.X - pair.a.X < (pair.a.Diameter + pair.b.Diameter) / 2 + clear - Tolerance))
+            if (newRow.Zip(newRow.Skip(1), (a, b) => (a, b)).Any(pair => pair.b.X - pair.a.X < (pair.a.Diameter + pair.b.Diameter) / 2 + clear - Tolerance))
             {
                 return null;
             }
@@ -156,12 +156,12 @@ internal static class BeamBottomBarPlacement
             // The row's own bars are left out, so their old positions are not checked against
             // their new ones.
             ReinforcementBarState[] others = [.. reinforcement.Bars.Where(bar => !moved.Contains(bar.Id))];
-            if (!BarSetPlacement.AllFit(row3, others, state))
+            if (!BarSetPlacement.AllFit(newRow, others, state))
             {
                 return null;
             }
 
-            Dictionary<Guid, ReinforcementBarState> replacements = row3.ToDictionary(bar => bar.Id);
+            Dictionary<Guid, ReinforcementBarState> replacements = newRow.ToDictionary(bar => bar.Id);
             return reinforcement with
             {
                 Bars = [.. reinforcement.Bars.Select(bar => replacements.GetValueOrDefault(bar.Id, bar)), candidate],

@@ -332,10 +332,10 @@ public partial class QuickPatternsDialogViewModel : ReactiveObject, IDisposable
             x => x.SelectedPattern, x => x.Cover, x => x.Diameter,
             x => x.TopBars, x => x.BottomBars, x => x.SlabBottomBars)
             .Select(_ => Unit.Default);
-        var patternParams2 = this.WhenAnyValue(
+        var layerParams = this.WhenAnyValue(
             x => x.SideBars, x => x.TopLayers, x => x.BottomLayers, x => x.Spacing)
             .Select(_ => Unit.Default);
-        var patternParams3 = this.WhenAnyValue(x => x.StackBars, x => x.StackPosition, x => x.TopDiameter)
+        var stackParams = this.WhenAnyValue(x => x.StackBars, x => x.StackPosition, x => x.TopDiameter)
             .Select(_ => Unit.Default);
         var replaceModeParam = this.WhenAnyValue(x => x.ReplaceMode)
             .Select(_ => Unit.Default);
@@ -344,7 +344,7 @@ public partial class QuickPatternsDialogViewModel : ReactiveObject, IDisposable
         // so every helper below reads fresh _previewBars and _collidingBars. Replay(1).RefCount()
         // shares that single run among all subscribers and hands late subscribers the latest tick
         // without regenerating.
-        PreviewChanged = patternParams.Merge(patternParams2).Merge(patternParams3).Merge(replaceModeParam)
+        PreviewChanged = patternParams.Merge(layerParams).Merge(stackParams).Merge(replaceModeParam)
             .Do(_ => GeneratePreview())
             .Replay(1)
             .RefCount();

@@ -85,15 +85,15 @@ public sealed record StrandRowsText(ImmutableArray<StrandRowRead> Read, Immutabl
                 continue;
             }
 
-            double xmm;
-            if (Number(cells[columns.X]) is { } x) { xmm = x; }
+            double x_mm;
+            if (Number(cells[columns.X]) is { } x) { x_mm = x; }
             else
             {
                 unread.Add(new StrandRowUnread(number, row, StrandConfigurationCopy.NotANumber("a position across", cells[columns.X])));
                 continue;
             }
-            double ymm;
-            if (Number(cells[columns.Y]) is { } y) { ymm = y; }
+            double y_mm;
+            if (Number(cells[columns.Y]) is { } y) { y_mm = y; }
             else
             {
                 unread.Add(new StrandRowUnread(number, row, StrandConfigurationCopy.NotANumber("a height", cells[columns.Y])));
@@ -135,7 +135,7 @@ public sealed record StrandRowsText(ImmutableArray<StrandRowRead> Read, Immutabl
                 size = strand_mm;
             }
 
-            read.Add(new StrandRowRead(number, row, xmm, ymm, size));
+            read.Add(new StrandRowRead(number, row, x_mm, y_mm, size));
         }
 
         return new StrandRowsText(read.ToImmutable(), unread.ToImmutable());
