@@ -476,7 +476,7 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
             nameof(TransverseSpacing),
             edit: (_, to) => EditDescriptors.EditShearStirrupTransverseSpacing(to!.Value),
             mode: DispatchMode.Throttled,
-            get: static st => st.Match(static _ => (double?)null, static smeared => (double?)smeared.TransverseSpacing),
+            get: static st => st.Match(static _ => (double?)null, static smeared => smeared.TransverseSpacing),
             set: static (st, v) => st.Match(static link => link, smeared => (StirrupState)(smeared with { TransverseSpacing = v!.Value })));
 
         _isSlabHelper = stateStore.State
@@ -964,8 +964,8 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
         if (data.Stirrups is { } stirrups)
         {
             // Link areas per spacing are shown to three decimals.
-            AswPerS = $"{((Expr)stirrups.AswPerS).Evaluate():F3}";
-            AswMinPerS = $"{((Expr)stirrups.AswMinPerS).Evaluate():F3}";
+            AswPerS = $"{stirrups.AswPerS.Evaluate():F3}";
+            AswMinPerS = $"{stirrups.AswMinPerS.Evaluate():F3}";
         }
         else
         {
@@ -1008,7 +1008,7 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
         // The governing torsion result decides where there is one; otherwise the
         // capacity is computed from the section's torsion geometry, if it has one.
         var torsion = governingTorsion is not null
-            ? (TorsionCapacityOutcome)new TorsionCapacityOutcome.Stated(governingTorsion)
+            ? new TorsionCapacityOutcome.Stated(governingTorsion)
             : designCode.ExtractTorsionGeometry(
                 torsionSection_,
                 DesignCheckService.LinkCoverOf(_stateStore.CurrentState),

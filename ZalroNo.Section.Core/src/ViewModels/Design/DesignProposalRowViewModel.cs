@@ -172,7 +172,7 @@ public partial class DesignProposalRowViewModel : ReactiveUI.ReactiveObject, Sys
     /// </summary>
     public string? Tag => IsApplied
         ? "APPLIED"
-        : (IsCurrent ? "CURRENT" : (string?)null);
+        : (IsCurrent ? "CURRENT" : null);
 
     /// <summary>
     /// Every headline and secondary figure whose objective is steel mass, cost or CO2.

@@ -49,7 +49,7 @@ public sealed class SectionParameterRow : ReactiveObject
 				// Read once so the null check and the Get see the same draft. With no parametric
 				// draft, the row shows no value.
 				ParametricSectionDraft? draft = picker.ParametricDraft;
-				return draft is null ? (double?)null : dimension.Get(draft.Geometry);
+				return draft is null ? null : dimension.Get(draft.Geometry);
 			},
 			write: value => picker.SetParameter(dimension, value))
 	{

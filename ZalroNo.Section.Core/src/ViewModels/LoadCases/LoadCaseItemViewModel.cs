@@ -33,7 +33,7 @@ public sealed class LoadCaseItemViewModel : ReactiveObject, IDisposable
         Reference = LoadCombinationRef.For(initial);
         _source = new RowSource<LoadCombinationState>(initial);
         // Only a name change is visible on the card itself.
-        _nameSubscription = ((IObservable<LoadCombinationState>)_source)
+        _nameSubscription = _source
             .Select(s => s.Name).DistinctUntilChanged().Skip(1)
             .Subscribe(_ => this.RaisePropertyChanged(nameof(Name)));
     }

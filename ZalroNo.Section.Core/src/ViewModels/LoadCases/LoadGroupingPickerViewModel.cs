@@ -271,7 +271,7 @@ public sealed partial class LoadGroupingPickerViewModel : ReactiveUI.ReactiveObj
             ? _selectedBending.Result.UtilizationRatio
             : (double?)null;
         SelectedCaseUtilization = LoadGroupingCopy.Utilization(
-            selectedMember?.RankingUtilization is { } ranking ? bending ?? ranking : (double?)null);
+            selectedMember?.RankingUtilization is { } ranking ? bending ?? ranking : null);
         foreach (var row in _rows)
         {
             // Every row gets the same value, possibly null, so the row and the header agree.

@@ -382,7 +382,7 @@ public partial class ConcreteViewModel : RoutableViewModelBase, IDisposable
         _derivedFromDesignCodeFigureHelper = derivesAFigure
             .Select(derives => derives
                 ? MaterialStandardTables.Ec2Concrete.Figure
-                : (StandardTableFigure?)null)
+                : null)
             .ToProperty(this, x => x.DerivedFromDesignCodeFigure);
 
         _fcmSourceLabelHelper = gradeAndTable

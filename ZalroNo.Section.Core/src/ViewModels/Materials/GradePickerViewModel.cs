@@ -198,11 +198,11 @@ public partial class GradePickerViewModel : ReactiveObject, IDisposable
         }
         else if (publishers.Count == 0)
         {
-            Show((GradeChoice?)null, UnlistedGrade.NotInLibrary(gradeName));
+            Show(null, UnlistedGrade.NotInLibrary(gradeName));
         }
         else
         {
-            Show((GradeChoice?)null, UnlistedGrade.SharedName(gradeName));
+            Show(null, UnlistedGrade.SharedName(gradeName));
         }
     }
 

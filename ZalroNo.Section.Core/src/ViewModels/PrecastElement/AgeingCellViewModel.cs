@@ -129,7 +129,7 @@ public abstract partial class AgeingCellViewModel : StageGridCellViewModel
         var source = SourceOf(member);
         var entered = EnteredIn(member, source);
         var value = reading is null ? null : ShownIn(reading);
-        var held = refused is null ? (double?)null : HeldIn(refused);
+        var held = refused is null ? null : HeldIn(refused);
         var locked = LockedBecause(member);
         // A typed entry always wins. Otherwise a worked-out cell shows the reading's total, or
         // else the number held from a refused run. A typed-source cell with no entry shows

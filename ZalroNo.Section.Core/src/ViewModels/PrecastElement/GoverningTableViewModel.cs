@@ -278,7 +278,7 @@ public sealed partial class GoverningTableViewModel : ReactiveObject, IDisposabl
         GoverningRowViewModel? firstNotRun = grouped.FirstOrDefault(pair => CheckGroups.Of(pair.First) == 1).Second;
         // Each entry holds the row, whether it goes to the information list (group 3), and a
         // heading that only the first group-1 row carries.
-        _inspectorOrder = ImmutableCollectionsMarshal.AsImmutableArray(grouped.Select(pair => (pair.Second, CheckGroups.Of(pair.First) == 3, (string?)(pair.Second == firstNotRun ? notRunHeading : null))).ToArray());
+        _inspectorOrder = ImmutableCollectionsMarshal.AsImmutableArray(grouped.Select(pair => (pair.Second, CheckGroups.Of(pair.First) == 3, pair.Second == firstNotRun ? notRunHeading : null)).ToArray());
         // Marks the inspector as pending, so the next Attach rebinds it, either from the end of
         // this method or from Inspects once the panel opens.
         _attached = false;

@@ -446,7 +446,7 @@ public static class MemberDerivations
         return new CamberDerivation(
             new PopupContent(
                 SectionPanelCopy.CamberTitle(age),
-                ((NamedExpr)equation).Symbol.ToLaTeX(),
+                equation.Symbol.ToLaTeX(),
                 SectionPanelCopy.CamberReference,
                 SectionPanelCopy.CamberSupports(NamedAges.Stage(age), supports.Left.X_m, supports.Right.X_m, sections_m.Length),
                 [],
@@ -493,8 +493,8 @@ public static class MemberDerivations
 
         // Only the outer negation is unwrapped. Any other top-level shape throws rather than
         // yielding rows that no longer add up to the part's value.
-        var body = ((NamedExpr)equation).Inner is Neg { Inner: var sum } ? sum
-            : throw new InvalidOperationException($"A camber part is the negated sum of its sections; got {((NamedExpr)equation).Inner.ToSymbol()}.");
+        var body = equation.Inner is Neg { Inner: var sum } ? sum
+            : throw new InvalidOperationException($"A camber part is the negated sum of its sections; got {equation.Inner.ToSymbol()}.");
 
         var terms = Terms(body);
 
@@ -604,7 +604,7 @@ public static class MemberDerivations
         BeamBurstingGroupsResult groups => [.. groups.Groups
             .Select(group => group.Result)
             .OfType<BeamBurstingResult.Ties>()
-            .Select(ties => ties.Stress as StepExpr)],
+            .Select(ties => ties.Stress)],
 
         BeamSpallingResult.Compression compression => [compression.FarFacePressure],
 

@@ -160,7 +160,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
                 ? (Link: picked is not null && (Math.Abs(picked.X_m - at.X_m) > 1e-9 || drawn != at.Stage)
                           ? new GoverningLink(lead.Fails) : null,
                    X: (double?)at.X_m,
-                   Label: (ImmutableArray<TextPart>)MemberDrawingCopy.GoverningAt(lead.Name, lead.Percent, at.X_m))
+                   Label: MemberDrawingCopy.GoverningAt(lead.Name, lead.Percent, at.X_m))
                 : (Link: null, X: null, Label: ImmutableArray<TextPart>.Empty));
         picking.Subscribe(governing =>
         {

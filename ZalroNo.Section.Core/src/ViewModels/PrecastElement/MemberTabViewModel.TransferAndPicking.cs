@@ -314,7 +314,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
 
             EditMember(edit, member => member.WithHeatCuring(value is { } received
                 ? received
-                : (double?)null));
+                : null));
         }
     }
 
@@ -379,7 +379,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
         // A member-level row keeps the picked section, or else takes the member-level stage's governing one.
         var (stage, x) = row.Place switch
         {
-            GoverningPlace.AtSection at => (at.Stage, (double?)at.X_m),
+            GoverningPlace.AtSection at => (at.Stage, at.X_m),
             GoverningPlace.OncePerMember => (GoverningTable.OncePerMemberStage, Drawing.PickedSection?.X_m
                 ?? (Reading is { Sections: not [] } reading ? SectionCells.GoverningX(reading, GoverningTable.OncePerMemberStage) : null)),
         };

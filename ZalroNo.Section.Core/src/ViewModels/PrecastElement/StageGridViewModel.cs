@@ -1809,7 +1809,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
             ({ } weight, { } topping) => (LoadCopy.ToppingWeightFigure(weight),
                                           LoadCopy.ToppingWeightSourceParts(weight, topping.Mesh is not null)),
             (null, { })               => ("not run", ImmutableArray<TextPart>.Empty),
-            _                         => ((string?)null, ImmutableArray<TextPart>.Empty)
+            _                         => (null, ImmutableArray<TextPart>.Empty)
         };
     }
 

@@ -33,5 +33,5 @@ public sealed class StageStartCellViewModel : StageGridCellViewModel
     /// Show writes the backing field directly so a value coming from the grid is not sent back to
     /// it as an edit. While IsRefused holds, the cell keeps what it shows.
     /// </summary>
-    internal void Show(double startAge_days) { if (!IsRefused) { this.RaiseAndSetIfChanged(ref _value, (double?)startAge_days, nameof(Value)); } }
+    internal void Show(double startAge_days) { if (!IsRefused) { this.RaiseAndSetIfChanged(ref _value, startAge_days, nameof(Value)); } }
 }

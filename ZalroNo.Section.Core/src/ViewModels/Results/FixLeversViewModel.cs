@@ -108,7 +108,7 @@ public sealed partial class FixLeversViewModel : ReactiveObject, IDisposable
             .DisposeWith(_subscriptions);
 
         _appliedTextHelper = panel
-            .Select(p => p is FixLeverPanel.Applied applied ? FixLeverCopy.Applied(applied.Change) : (string?)null)
+            .Select(p => p is FixLeverPanel.Applied applied ? FixLeverCopy.Applied(applied.Change) : null)
             .ToProperty(this, x => x.AppliedText)
             .DisposeWith(_subscriptions);
 

@@ -259,21 +259,21 @@ public partial class RestraintConditionEditorViewModel : ReactiveObject, IDispos
         _restraintR1Helper = this
             .WhenAnyValue(x => x.RestraintCondition)
             .Select(c => (c as RestraintCondition.EdgeMechanism)?.Edge is CiriaEdge ce
-                ? ce.R1 : (double?)null)
+                ? ce.R1 : null)
             .ToProperty(this, x => x.RestraintR1)
             .DisposeWith(_subscriptions);
 
         _restraintR2Helper = this
             .WhenAnyValue(x => x.RestraintCondition)
             .Select(c => (c as RestraintCondition.EdgeMechanism)?.Edge is CiriaEdge ce
-                ? ce.R2 : (double?)null)
+                ? ce.R2 : null)
             .ToProperty(this, x => x.RestraintR2)
             .DisposeWith(_subscriptions);
 
         _restraintR3Helper = this
             .WhenAnyValue(x => x.RestraintCondition)
             .Select(c => (c as RestraintCondition.EdgeMechanism)?.Edge is CiriaEdge ce
-                ? ce.R3 : (double?)null)
+                ? ce.R3 : null)
             .ToProperty(this, x => x.RestraintR3)
             .DisposeWith(_subscriptions);
 

@@ -187,7 +187,7 @@ public sealed partial class StrandDrawingSource : ReactiveObject, IDisposable
         try
         {
             // A single outline leaves nothing to choose, so it is offered as none.
-            var offered = outlines.Count <= 1 ? (IReadOnlyList<StrandDrawingOutline>)[] : outlines;
+            var offered = outlines.Count <= 1 ? [] : outlines;
             // Outlines keeps the same list when the offered outlines are equal, so a placement
             // that finds the same outlines raises no change notice.
             if (!offered.SequenceEqual(Outlines))
