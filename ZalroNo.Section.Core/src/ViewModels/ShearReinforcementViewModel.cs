@@ -1004,18 +1004,18 @@ public partial class ShearReinforcementViewModel : RoutableViewModelBase, IDispo
             CotTheta: CotTheta)
         { LinkDuctility = DesignCheckService.LinkDuctilityOf(_stateStore.CurrentState),
             WallSteel = DesignCheckService.WallSteelOf(_stateStore.CurrentState) };
-        var torsionSection_ = torsionSection ?? section;
+        var sectionForTorsion = torsionSection ?? section;
         // The governing torsion result decides where there is one; otherwise the
         // capacity is computed from the section's torsion geometry, if it has one.
         var torsion = governingTorsion is not null
             ? new TorsionCapacityOutcome.Stated(governingTorsion)
             : designCode.ExtractTorsionGeometry(
-                torsionSection_,
+                sectionForTorsion,
                 DesignCheckService.LinkCoverOf(_stateStore.CurrentState),
                 DesignCheckService.LinkCageOf(_stateStore.CurrentState)?.Outline) switch
             {
                 { } torsionGeometry => designCode.CalculateTorsionCapacityOutcome(
-                    torsionSection_,
+                    sectionForTorsion,
                     torsionGeometry,
                     TorsionLinkCage.DistributionFor(
                         DesignCheckService.LinkCageOf(_stateStore.CurrentState),
