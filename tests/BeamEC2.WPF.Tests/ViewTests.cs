@@ -10,7 +10,7 @@ public class ViewTests
     private static readonly Regex Created = new(@"(?:GetService<|new )(?<type>[\w.]+)");
     private static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
 
-    /// <summary>Every binding path of the views (013) names a property of its data context by reflection, as
+    /// <summary>Every binding path of the views (BeamEC2.WPF) names a property of its data context by reflection, as
     /// BindingWalker walks them from the contexts the code names: a DataTemplate's DataType in MainView for the view it
     /// holds, a view model the code-behind sets as DataContext. WPF shows nothing for a path no member answers.</summary>
     [Fact]

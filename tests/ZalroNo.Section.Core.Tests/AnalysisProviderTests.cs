@@ -49,7 +49,7 @@ public sealed class AnalysisProviderTests
     }
 
     /// <summary>
-    /// The 3D chart's ray on the ULS case selected, as its view model (022's MxMyN3DViewModel.ApplyRay, whose
+    /// The 3D chart's ray on the ULS case selected, as its view model (ZalroNo.Section.WPF's MxMyN3DViewModel.ApplyRay, whose
     /// fields are WPF types) draws it: the load point on the surface's ray and the bending's failure state as
     /// the capacity, the leg between them taken on the basis the bending was measured on.
     /// </summary>

@@ -12,7 +12,7 @@ using ZalroNo.Section.DomainObjects.LoadCases;
 namespace ZalroNo.Section.Core.Tests;
 
 /// <summary>
-/// The section core composed as 022's App composes it: <c>AddSectionCoreServices</c> with the shell's
+/// The section core composed as ZalroNo.Section.WPF's App composes it: <c>AddSectionCoreServices</c> with the shell's
 /// edit gate (here one that allows every edit), then the design check service without the fire rows.
 /// UI work runs at once.
 /// </summary>

@@ -12,7 +12,7 @@ using ZalroNo.Update;
 namespace ZalroNo.Section.Core.ViewModels.Tests;
 
 /// <summary>
-/// The section core composed as 022's App composes it (<c>AddSectionCoreServices</c> with the shell's edit
+/// The section core composed as ZalroNo.Section.WPF's App composes it (<c>AddSectionCoreServices</c> with the shell's edit
 /// gate, the toast and telemetry services, the file and dialog hosts), with every per-user file kept in a
 /// folder of its own. UI and background work queue on one virtual clock that <see cref="Settle"/> runs, as
 /// the dispatcher would once the handler that queued it returns.
@@ -47,7 +47,7 @@ internal sealed class Pages : IDisposable
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
 
-    /// <summary>The Forces page as 022's page factory builds it, with this clock as its scheduler.</summary>
+    /// <summary>The Forces page as ZalroNo.Section.WPF's page factory builds it, with this clock as its scheduler.</summary>
     public ForcesViewModel Forces() => new(Screen, Store, Clock, Get<ICoordinateConventionSource>(),
         Get<IAppSettingsService>(), Get<IDesignCodeEditService>(), Get<ICombinationProvider>());
 

@@ -29,7 +29,7 @@ public sealed class PrecastElementTests
     /// <summary>The example the program ships beside itself.</summary>
     private static readonly string Shipped = Path.Combine(AppContext.BaseDirectory, "Examples", "Precast Element example.aspe");
 
-    /// <summary>The window's page model as 022's window service builds it.</summary>
+    /// <summary>The window's page model as ZalroNo.Section.WPF's window service builds it.</summary>
     private static PrecastElementWindowViewModel Window(Pages pages, PrecastWindowOpening opening, List<string>? errorsShown = null) => new(
         new SectionPrecastMemberRunner(), pages.Get<ITelemetryService>(), pages.Get<IFileDialogService>(), new NoErrorDialogs(errorsShown),
         pages.Get<ICoordinateConventionSource>(), pages.Get<ISectionDrawingReader>(), pages.Clock,
@@ -42,7 +42,7 @@ public sealed class PrecastElementTests
     public async Task TheShippedExampleIsCalculatedSavedOpenedAgainAndItsResultsExported()
     {
         using var pages = new Pages();
-        // Where 022's window service looks for the example it ships.
+        // Where ZalroNo.Section.WPF's window service looks for the example it ships.
         var window = Window(pages, PrecastWindowOpening.First(Shipped, starterLeft: false));
         pages.Settle();
         Assert.True(window.IsExample);

@@ -39,9 +39,9 @@ internal sealed record Case(string Name, LimitState LimitState, double N_kN = 0,
 
 /// <summary>
 /// A 300 × 500 mm C30/37 beam with 3 Ø20 B500B bars (942 mm²) at 50 mm above the soffit (d = 450 mm), built as
-/// 004's own tests build it (f_cd = 30/1.5 = 20 MPa, E_c = 33 GPa, E_s = 200 GPa), and the engine's input around it
-/// as 007's EngineInputs.For/Facts fill it for a reinforced beam under the general annex. Runs the catalogue through
-/// SectionCheckEngine.RunSection the way 007's DesignCheckService.CheckEveryRowAsync calls it.
+/// ZalroNo.Section.Analysis's own tests build it (f_cd = 30/1.5 = 20 MPa, E_c = 33 GPa, E_s = 200 GPa), and the engine's input around it
+/// as ZalroNo.Section.Core's EngineInputs.For/Facts fill it for a reinforced beam under the general annex. Runs the catalogue through
+/// SectionCheckEngine.RunSection the way ZalroNo.Section.Core's DesignCheckService.CheckEveryRowAsync calls it.
 /// </summary>
 internal static class Beam
 {
@@ -68,7 +68,7 @@ internal static class Beam
     public static IReadOnlyList<DesignCheckResult> Run(IReadOnlyList<Case> cases, Func<ProjectFacts, ProjectFacts>? facts = null) =>
         Run(Section.Value, ConcreteGrade.CodeDerived("C30/37", 30), cases, facts);
 
-    /// <summary>The engine's input for <paramref name="section"/> as 007's EngineInputs.For builds it, and the run.</summary>
+    /// <summary>The engine's input for <paramref name="section"/> as ZalroNo.Section.Core's EngineInputs.For builds it, and the run.</summary>
     public static IReadOnlyList<DesignCheckResult> Run(ConcreteSection section, ConcreteGrade grade, IReadOnlyList<Case> cases,
         Func<ProjectFacts, ProjectFacts>? facts) =>
         SectionCheckEngine.RunSection(Input(section, grade, cases, facts), new StageContext.Persistent(28), new BendingRanking.ExactSolves(),

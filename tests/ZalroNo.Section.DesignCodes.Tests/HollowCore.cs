@@ -15,7 +15,7 @@ namespace ZalroNo.Section.DesignCodes.Tests;
 
 /// <summary>
 /// A 1200 × 200 mm C45/55 hollow-core unit with six 150 × 120 mm rectangular cores (40 mm flanges; webs 50 at the
-/// edges and 40 between, Σb_w = 300 mm) and seven Ø12 bars 30 mm above the soffit, unprestressed, built as 007's
+/// edges and 40 between, Σb_w = 300 mm) and seven Ø12 bars 30 mm above the soffit, unprestressed, built as ZalroNo.Section.Core's
 /// SectionGeometryBuilder builds a plank (one voided outline, bars voided out of it).
 /// </summary>
 internal static class HollowCore

@@ -17,7 +17,7 @@ using static System.Math;
 namespace ZalroNo.Section.DesignCodes.Tests;
 
 /// <summary>
-/// One row of the engine's catalogue per test, run through SectionCheckEngine.RunSection as 007's design-check service
+/// One row of the engine's catalogue per test, run through SectionCheckEngine.RunSection as ZalroNo.Section.Core's design-check service
 /// runs it, against hand calculations on the fixtures' beam (300 × 500, C30/37, 3 Ø20, d = 450 mm) and plank.
 /// </summary>
 public class SectionCheckEngineTests

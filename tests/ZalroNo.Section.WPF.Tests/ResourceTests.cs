@@ -20,7 +20,7 @@ public class ResourceTests
     // window's themed brushes, the command palette's row icons), and the tokens DomainColors reads (it throws too).
     private static readonly Regex FoundInCode = new(@"(?<!Try)FindResource\(""(?<key>[^""]+)""\)|\bToken\(\w+,\s*""(?<key>[^""]+)""|\(""ReleaseNotes\.\w+"",\s*""(?<key>[^""]+)""\)|(?:NavItem|Action|CommandPaletteItem)\(\s*""[^""]*"",\s*(?:\w+,\s*)?""(?<key>[^""]+)""");
 
-    /// <summary>Every resource key that the XAML of the program (022) and its controls (015) names is defined: in the
+    /// <summary>Every resource key that the XAML of the program (ZalroNo.Section.WPF) and its controls (ZalroNo.UI) names is defined: in the
     /// same file, in a dictionary App.xaml merges, or by the theme code; a missing StaticResource throws when the view loads.</summary>
     [Fact]
     public void EveryResourceTheProgramsXamlNamesIsDefined()
@@ -40,7 +40,7 @@ public class ResourceTests
         Assert.Empty(missing);
     }
 
-    /// <summary>Every resource key that the C# of the program (022) and the parts it uses (015, 011, 007) finds with
+    /// <summary>Every resource key that the C# of the program (ZalroNo.Section.WPF) and the parts it uses (ZalroNo.UI, ZalroNo.Desktop, ZalroNo.Section.Core) finds with
     /// FindResource (or DomainColors as a token) is defined as the XAML's are (a code-behind's own XAML counts as its file); a missing one throws
     /// where the code reads it, e.g. the What's-new window's constructor.</summary>
     [Fact]
@@ -124,7 +124,7 @@ public class ResourceTests
     private static readonly Regex EnumBound = new(@"(?:SegmentedChoiceBinding\.Bind(?:<(?<type>\w+)>)?\(\s*(?<group>[\w.]+),|SegmentedChoiceBinding\.BindWithNone\(\s*(?<group>[\w.]+),\s*(?<none>\w+),|(?<group>[\w.]+?)!?\.Bind(?:<(?<type>\w+)>)?\()\s*(?:this|RefusedEditBinding)\.WhenAnyValue\((?:\w+,\s*)?\w+\s*=>\s*\w+\.(?:ViewModel!?\.)?(?<path>[\w.]+)\)");
     private static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
 
-    /// <summary>Every segmented group the program (022) binds to an enum declares its segments inline, each valued with a
+    /// <summary>Every segmented group the program (ZalroNo.Section.WPF) binds to an enum declares its segments inline, each valued with a
     /// member of that enum (or the none segment's value); SegmentedChoiceBinding throws as the view activates otherwise.</summary>
     [Fact]
     public void EverySegmentedGroupBoundToAnEnumDeclaresSegmentsNamingItsMembers()
@@ -167,7 +167,7 @@ public class ResourceTests
     private static readonly Regex Filled = new(@"\b(?!SegmentedChoiceBinding\.)(?<group>\w+)\.(?:ItemsSource|BindOptions)\b|BindOptions<[^>]+>\(\s*(?:[\w.]+\.)?(?<group>\w+),");
     private static readonly Regex Comment = new(@"^\s*//.*$", RegexOptions.Multiline);
 
-    /// <summary>Every segmented group of the program (022) and its controls (015) that no code fills and whose value a
+    /// <summary>Every segmented group of the program (ZalroNo.Section.WPF) and its controls (ZalroNo.UI) that no code fills and whose value a
     /// code-behind sets or reads as a string declares its segments inline (an empty group offers nothing to pick), and
     /// each string the code sets it to or compares its value with is a declared segment value.</summary>
     [Fact]
@@ -200,7 +200,7 @@ public class ResourceTests
     private static readonly XNamespace D = "http://schemas.microsoft.com/expression/blend/2008";
     private static readonly Regex BindsViewModel = new(@"WhenAnyValue\(\w+ => \w+\.ViewModel\)\s*\.BindTo\(this, \w+ => \w+\.DataContext\)");
 
-    /// <summary>Every binding path of the program's views (022) names a property chain of its data context's type, as
+    /// <summary>Every binding path of the program's views (ZalroNo.Section.WPF) names a property chain of its data context's type, as
     /// BindingWalker walks them from each view's own context: its design-time context, or its view model where its
     /// code-behind binds that to its DataContext (WPF shows nothing for a path no property answers, and throws on a
     /// read-only one a target writes back to).</summary>
@@ -227,7 +227,7 @@ public class ResourceTests
         Assert.Empty(faults.Where(fault => !unheld.Contains(fault.Split(':')[0])));
     }
 
-    /// <summary>Every segmented group of the program (022) and its controls (015) that its XAML or a code-behind fills
+    /// <summary>Every segmented group of the program (ZalroNo.Section.WPF) and its controls (ZalroNo.UI) that its XAML or a code-behind fills
     /// through ItemsSource values its segments: a SelectedValuePath on the group or set where it is filled, or set by
     /// SegmentedChoiceBinding.BindOptions for the groups it fills; a segment without a value can be neither shown nor picked.
     /// A group valued by a member of its items (a path other than ".") shows them through an item template, or its segments
@@ -253,7 +253,7 @@ public class ResourceTests
         Assert.Empty(untemplated);
     }
 
-    /// <summary>The XAML of the program (022) and its controls (015), and their code-behinds with comments left out.</summary>
+    /// <summary>The XAML of the program (ZalroNo.Section.WPF) and its controls (ZalroNo.UI), and their code-behinds with comments left out.</summary>
     private static (Dictionary<string, XDocument> Xamls, Dictionary<string, string> Codes) XamlAndCode(string root)
     {
         var parts = new[] { "ZalroNo.Section.WPF", "ZalroNo.UI" };

@@ -196,7 +196,7 @@ public static class DesignCheckNarrativeProjection {
         DesignCheckType.RcWebReinforcement or DesignCheckType.RcCoverInResistanceZone
                 => DeficitShape.BoundMissed,
         DesignCheckType.Availability => DeficitShape.BoundMissed,
-        // The engine's own check types (002).
+        // The engine's own check types (ZalroNo.Section.DesignCodes).
         DesignCheckType.UlsShearTorsionInteraction or DesignCheckType.UlsTorsionLinks or DesignCheckType.UlsWebFlangeShear or DesignCheckType.UlsInterfaceShear or DesignCheckType.HollowCoreWebShear or DesignCheckType.HollowCoreToppingShearTension or DesignCheckType.FireShearAtSupport or DesignCheckType.LedgeTie or DesignCheckType.LedgeHangers or DesignCheckType.LedgeNode or DesignCheckType.LedgeNibLinks or DesignCheckType.LedgeSlabBearing or DesignCheckType.BeamSplittingAtRelease or DesignCheckType.BeamBurstingAtRelease or DesignCheckType.BeamSpallingAtRelease or DesignCheckType.BeamLateralStability or DesignCheckType.LinksNearASupport or DesignCheckType.GroutedJointShearCapacity or DesignCheckType.SlabVEdPunchingShear or DesignCheckType.SlabPunchingShearSet or DesignCheckType.MemberEndAnchorage or DesignCheckType.UltimateBondStress or DesignCheckType.MaximumLongitudinalF or DesignCheckType.PrestressBrittleFailure or DesignCheckType.SlabReinforcementDesign or DesignCheckType.FireColumn or DesignCheckType.FireWall
             => DeficitShape.ResistanceShortfall,
         DesignCheckType.UlsLongitudinalChordAdequacy

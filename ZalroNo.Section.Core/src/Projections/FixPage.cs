@@ -95,7 +95,7 @@ public abstract record FixPage
             or DesignCheckType.LoFlange => new NoSinglePage(),
         DesignCheckType.VEdi => new On(RailPage.Shear),
         DesignCheckType.TEd => new NoSinglePage(),
-        // The engine's own check types (002).
+        // The engine's own check types (ZalroNo.Section.DesignCodes).
         DesignCheckType.UlsBending or DesignCheckType.UlsLongitudinalChordAdequacy or DesignCheckType.SlsSteelStress or DesignCheckType.SlsMinReinforcementCrackControl or DesignCheckType.SlsSkinReinforcement or DesignCheckType.DetailingReinforcement or DesignCheckType.DetailingBarSpacing or DesignCheckType.DetailingSlabMaxSpacing or DesignCheckType.DetailingCover or DesignCheckType.LapLength or DesignCheckType.UltimateBondStress or DesignCheckType.MaximumLongitudinalF or DesignCheckType.SlabReinforcementDesign
             => new On(RailPage.Longitudinal),
         DesignCheckType.UlsShear or DesignCheckType.UlsTorsion or DesignCheckType.UlsShearTorsionInteraction or DesignCheckType.UlsTorsionLinks or DesignCheckType.UlsWebFlangeShear or DesignCheckType.UlsInterfaceShear or DesignCheckType.DetailingStirrups or DesignCheckType.DetailingLinkMandrel or DesignCheckType.LinksNearASupport

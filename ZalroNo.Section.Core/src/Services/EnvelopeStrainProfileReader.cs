@@ -151,7 +151,7 @@ public sealed record EnvelopeReplayKey(SectionSnapshotId Snapshot, Angle Theta, 
 {
     /// <summary>
     /// The depth standing for an infinite one: UnitsNet refuses an infinite quantity, so the plateaus
-    /// carry ±10¹⁵⁰ m, as the section (004) does for its unbounded neutral-axis depth.
+    /// carry ±10¹⁵⁰ m, as the section (ZalroNo.Section.Analysis) does for its unbounded neutral-axis depth.
     /// </summary>
     public const double UnboundedDepth_m = UnboundedDepth.Meters;
 

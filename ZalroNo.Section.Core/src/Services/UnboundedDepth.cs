@@ -2,7 +2,7 @@ namespace ZalroNo.Section.Core.Services;
 
 /// <summary>
 /// An infinite neutral-axis depth, as the section carries it: UnitsNet refuses an infinite quantity, so
-/// the section (004) and the envelope plateaus use ±10¹⁵⁰ m for "no neutral axis in reach".
+/// the section (ZalroNo.Section.Analysis) and the envelope plateaus use ±10¹⁵⁰ m for "no neutral axis in reach".
 /// </summary>
 public static class UnboundedDepth
 {

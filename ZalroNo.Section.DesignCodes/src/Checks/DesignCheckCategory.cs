@@ -11,6 +11,6 @@ public enum DesignCheckCategory {
     Detailing,
     CiriaC766,
 
-    // A category 007's member pages filter on; no row of the engine carries it.
+    // A category ZalroNo.Section.Core's member pages filter on; no row of the engine carries it.
     FinalStagesExceeding,
 }

@@ -17,7 +17,7 @@ public enum DesignCheckStatus {
     OutOfRange,
     SignRetaining,
 
-    // Statuses 007's pages read; no row of the engine carries them.
+    // Statuses ZalroNo.Section.Core's pages read; no row of the engine carries them.
     NotActivated,
     Unverified,
     Incomplete,
@@ -30,7 +30,7 @@ public enum DesignCheckStatus {
     NotYetVerified,
     NotStarted,
     NotDesigned,
-    // Statuses 022's result views read; no row of the engine carries them.
+    // Statuses ZalroNo.Section.WPF's result views read; no row of the engine carries them.
     Informational,
     Caveat,
     Accepted,

@@ -74,7 +74,7 @@ public enum DesignCheckType {
     SlabPunchingShearSet,
     SlabReinforcementDesign,
 
-    // Names 007's pages read, or give their placeholder rows before the first run; the engine emits none of them.
+    // Names ZalroNo.Section.Core's pages read, or give their placeholder rows before the first run; the engine emits none of them.
     ReinforcementLayout,
     BondAnchorage,
     ShearSection,

@@ -55,7 +55,7 @@ public sealed record FixLeverKinds
             or DesignCheckType.NA_623_im55 or DesignCheckType.NA_624_im55 or DesignCheckType.NA_634_im55
             or DesignCheckType.NA_644_im55 or DesignCheckType.CrackWidth_s_r_max or DesignCheckType.CrackWidth_s_max_sls
             => null,
-        // The engine's own check types (002).
+        // The engine's own check types (ZalroNo.Section.DesignCodes).
         DesignCheckType.UlsBending
             => Bending,
         DesignCheckType.UlsShear

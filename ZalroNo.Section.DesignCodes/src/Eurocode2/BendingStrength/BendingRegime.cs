@@ -8,7 +8,7 @@ public enum BendingRegime
     Biaxial,
     AxialOnly,
 
-    // Regimes 007's readings name; the engine gives none of them.
+    // Regimes ZalroNo.Section.Core's readings name; the engine gives none of them.
     UniaxialMx,
     UniaxialMy,
     ClosedForm,

@@ -7,7 +7,7 @@ public enum UlsUtilizationBasis
     AxialForce,
     MomentAtHeldAxial,
 
-    // Bases 007's readings name; the engine gives none of them.
+    // Bases ZalroNo.Section.Core's readings name; the engine gives none of them.
     InteractionSurface,
     ScanLimitReached,
     StabilizedAxialResistance,
