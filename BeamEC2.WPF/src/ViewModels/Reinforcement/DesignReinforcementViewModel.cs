@@ -41,7 +41,7 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
         CancelDesignCommand = CreateObservableCommand(CancelDesign, nameof(CancelDesignCommand));
         DesignReinforcementCommand.IsExecuting.ToPropertyEx(this, x => x.IsDesigning);
 
-        ModelService.WhenAnyValue(x => x.BeamModel).Subscribe(UpdateAllCollecions);
+        ModelService.WhenAnyValue(x => x.BeamModel).Subscribe(UpdateAllCollections);
 
         var lengthUnit = _settingsService.WhenAnyValue(x => x.LengthUnitString);
         var isSpacingEditable = ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced, x => !x);
@@ -286,7 +286,7 @@ public class DesignReinforcementViewModel : ValidatableViewModelBase
     /// Every bound property reads through the current BeamModel, so all of them must be raised
     /// whenever the model is replaced; a property left out here keeps showing the old value.
     /// </summary>
-    private void UpdateAllCollecions(BeamModel model)
+    private void UpdateAllCollections(BeamModel model)
     {
         this.RaisePropertyChanged(nameof(UeConcreteCover));
         this.RaisePropertyChanged(nameof(LeConcreteCover));
