@@ -8,7 +8,7 @@ namespace ZalroNo.Section.Core.ViewModels.Geometry;
 
 /// <summary>
 /// The picker panel's copy: the controls say what a production section's dimensions
-/// mean. Voice in Design Codes/CONVENTIONS.md: British spelling, sentence
+/// mean. Voice: British spelling, sentence
 /// case, Australian.
 /// </summary>
 /// <remarks>

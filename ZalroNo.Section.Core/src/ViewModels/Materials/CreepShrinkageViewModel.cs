@@ -80,12 +80,12 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
                 : a == b);
 
     /// <summary>
-    /// Follow = Default semantics: the active design working life of the current edition (§4.13).
+    /// Follow = Default semantics: the active design working life of the current edition.
     /// </summary>
     public ReactiveCommand<Unit, Unit> FollowDesignWorkingLife { get; }
 
     /// <summary>
-    /// Calculate by Annex B adopts the code's own default behaviour (§4.13).
+    /// Calculate by Annex B adopts the code's own default behaviour.
     /// </summary>
     public ReactiveCommand<Unit, Unit> CalculateByAnnexB { get; }
 
@@ -149,7 +149,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
 
     /// <summary>
     /// True when the evaluation age follows the active design code's default; false when the user
-    /// typed a t (§4.13).
+    /// typed a t.
     /// </summary>
     public bool IsEvaluationAgeAutomatic
     {
@@ -158,8 +158,8 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
     }
 
     /// <summary>
-    /// Evaluation age t in days: always reads the resolved value, whichever strategy is active
-    /// (§4.13); setting it pins a manual age.
+    /// Evaluation age t in days: always reads the resolved value, whichever strategy is active;
+    /// setting it pins a manual age.
     /// </summary>
     public double TDays
     {
@@ -181,7 +181,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
     public string TProvenance => _resolvedAge.Origin.Provenance;
 
     /// <summary>
-    /// Load age t₀ in days - one edit field (§4.6, §14.2)
+    /// Load age t₀ in days - one edit field
     /// </summary>
     public double T0Days
     {
@@ -192,7 +192,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
     /// <summary>Years label rendered right of the t₀ field.</summary>
     [ObservableAsProperty] private string _t0YearsLabel;
 
-    /// <summary>Drying-start age tₛ in days - one edit field (§4.6, §14.2)</summary>
+    /// <summary>Drying-start age tₛ in days - one edit field</summary>
     public double TsDays
     {
         get => _tsDays.Value;
@@ -203,7 +203,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
     [ObservableAsProperty] private string _tsYearsLabel;
 
     /// <summary>
-    /// Relative humidity of exposure, percent - one edit field (§4.9, §14.2)
+    /// Relative humidity of exposure, percent - one edit field
     /// </summary>
     public double RhPercent
     {
@@ -279,7 +279,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
         _mainScheduler = scheduler ?? RxSchedulers.MainThreadScheduler;
         _backgroundScheduler = scheduler ?? RxSchedulers.TaskpoolScheduler;
 
-        // §4.14 save reflection needs the state's root to move when fields are edited here, or the
+        // Save reflection needs the state's root to move when fields are edited here, or the
         // store's dedup drops the Save button's dispatch.
         _binder = ScalarSliceBinder.For(stateStore, s => s.CreepShrinkage,
             (s, cs) => s with { CreepShrinkage = cs }, this, _mainScheduler);
@@ -315,7 +315,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
             (cs, v) => cs with { ManualShrinkageStrain = v / 1000, CreepLeftAtOldDefault = false },
             PermilleTolerance);
 
-        // Strategy is an enum edit (§6.3): toggling to manual pins the resolved value under
+        // Strategy is an enum edit: toggling to manual pins the resolved value under
         // the same EditDescriptor.
         _isEvaluationAgeAutomatic = _binder.Value(
             "IsEvaluationAgeAutomatic", (_, to) => EditDescriptors.SetEvaluationAgeMode(to),
@@ -337,7 +337,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
         // RH is a 0..1 fraction in the store and a percent in the field. For example, 65 % is
         // stored as 0.65. The 1e-10 tolerance is in percent units.
         _rhPercent = _binder.Double("RhPercent", (_, to) => EditDescriptors.EditRelativeHumidity(to),
-            DispatchMode.Throttled, s => s.RH * 100.0,                 // §4.9: store 0..1, UI %
+            DispatchMode.Throttled, s => s.RH * 100.0,                 // store 0..1, UI %
             (cs, v) => cs with { RH = v / 100.0 }, 1e-10);
 
         _selectedCementClass = _binder.Value("SelectedCementClass", (_, to) => EditDescriptors.SetCementClass(to),
@@ -357,7 +357,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
             .Subscribe(g => CurrentGeometry = g)
             .DisposeWith(_subscriptions);
 
-        // Whether the ACTIVE edition uses a life class at all (§6.3).
+        // Whether the ACTIVE edition uses a life class at all.
         var usesLifeClassActive = _stateStore.State
             .Select(s => s.DesignCode)
             .DistinctUntilChanged()
@@ -365,7 +365,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
             .Replay(1).RefCount();
 
         // The Follow label names the user's authored life class, only where the active edition
-        // reads one (§6.4).
+        // reads one.
         _stateStore.State
             .Select(s => s.ExposureClassParameters.LifeClass)
             .DistinctUntilChanged()
@@ -378,7 +378,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
             .DisposeWith(_subscriptions);
 
         // Default notice: shown while the engineer's stored creep state is left at an earlier
-        // edition's default, keyed to the stored state's flag (§4.20).
+        // edition's default, keyed to the stored state's flag.
         _oldDefaultNotice = NoticeFor(stateStore.CurrentState.CreepShrinkage);
         // The constructor sets the backing field directly, so the notice shows before this stream
         // first reaches the main scheduler.
@@ -520,7 +520,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
             .DisposeWith(_subscriptions);
 
         // Effective moduli: Ec,eff = K(φ)·Ecm (clause 3.1.4(3)). The panels belong to the ACTIVE
-        // edition (§4), so a switch re-derives them off the edition's own port.
+        // edition, so a switch re-derives them off the edition's own port.
         var panelState = this
             .WhenAnyValue(x => x.CreepCoefficient)          // moduli follow — fixes stale ratios on manual-φ edits
             .CombineLatest(
@@ -554,7 +554,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
     }
 
     /// <summary>
-    /// §6.3: one resolved age everywhere. Typing a value pins a manual age through the store;
+    /// One resolved age everywhere. Typing a value pins a manual age through the store;
     /// switching strategy lets it float with the design life.
     /// </summary>
     private void EditEnteredAge(double days)
@@ -583,7 +583,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
             v.EffectiveH0Mm,
             grade.Fck_MPa.Megapascals(),
             grade.Fcm_MPa!.Value.Megapascals(),
-            v.RhPercent / 100.0,                              // §4.9: store 0..1, calculate 0..1
+            v.RhPercent / 100.0,                              // store 0..1, calculate 0..1
             age.Days,
             v.T0Days,
             v.TsDays,
@@ -601,7 +601,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
         System.IObservable<IEurocode2Version> edition)
     {
         // Effective geometry: the exposed perimeter and the notional size h₀ follow the geometry
-        // and the §D.5 drying exposure synchronously (§4.3).
+        // and the §D.5 drying exposure synchronously.
         this.WhenAnyValue(
                 x => x.CurrentGeometry,
                 x => x.DryingExposure)
@@ -669,7 +669,7 @@ public partial class CreepShrinkageViewModel : RoutableViewModelBase, IDisposabl
 
     /// <summary>
     /// Direct computation over the current inputs, the saved geometry and the state's
-    /// evaluation age (§4.16).
+    /// evaluation age.
     /// </summary>
     private (CreepPanelResult<CalcExpr> Creep, CreepPanelResult<CalcExpr> Shrinkage, CreepPanelResult<CalcExpr> Drying, CreepPanelResult<CalcExpr> Autogenous)
         Recalculate(ConcreteGrade grade)

@@ -20,7 +20,7 @@ using ZalroNo.Section.Member.Statics;
 
 namespace ZalroNo.Section.Core.ViewModels.PrecastElement;
 
-/// The stage grid of one precast member (§17.6.04). One row per kind of
+/// The stage grid of one precast member. One row per kind of
 /// datum, one cell per member stage, every value marked with where its
 /// answer comes from. Each cell decides *how* it is edited and what it
 /// shows; what an edit changes, whether it stands, and what happens to
@@ -163,7 +163,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
                                                   : ReadingCellViewModel.NotApplicable(stage, this))];
 
         // The supports stop the member rotating, so they count for nothing on
-        // a stage with no load from above on it to fall off under (§17.6.06).
+        // a stage with no load from above on it to fall off under.
         HeldAgainstRotation = [.. Stages.InOrder
                                         .Select(stage => stage switch
                                         {
@@ -247,14 +247,14 @@ public sealed partial class StageGridViewModel : ReactiveObject
     public ImmutableArray<StageHeaderCellViewModel> Headers { get; }
 
     /// How the member stands at every stage, and where the first one that
-    /// turns it out stops everything after. The member's own page sets it
-    /// (§17.6.10); the conclusions after the bending are not given until
+    /// turns it out stops everything after. The member's own page sets it;
+    /// the conclusions after the bending are not given until
     /// then. Null until the run is read.
     internal MemberVerdict? Verdict { get; set; }
 
     private readonly Subject<Stage> _stagePicked = new();
 
-    /// Drawing a stage (§17.6.09). The picker's opposite number is the
+    /// Drawing a stage. The picker's opposite number is the
     /// results matrix: a cell is asked to draw its stage, and whoever else
     /// shows the verdict is kept in step with it.
     public IObservable<Stage> StagePicked => _stagePicked;
@@ -277,7 +277,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
 
     /// The whole transport stage, from the column that opens above it.
     /// It has no row of its own: every other stage's start is a row, and
-    /// the transport stage is entered in its column (§17.6.10).
+    /// the transport stage is entered in its column.
     public TransportCheckCellViewModel TransportCheck => Headers[(int)Stage.Transport].TransportCheck!;
 
     public ImmutableArray<SupportPositionsCellViewModel> Supports { get; }
@@ -331,8 +331,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     [ReactiveCommand]
     private void PreviousStage() => StepStage(-1);
 
-    /// One step along the chain: left steps earlier, right steps later
-    /// (§17.6.09).
+    /// One step along the chain: left steps earlier, right steps later.
     internal void StepStage(int step)
     {
         ImmutableArray<Stage> chain = Stages.InOrder;
@@ -354,7 +353,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
 
         // The typed option starts from what this screen shows: where the run
         // offered a creep value of its own it is kept, so choosing the option
-        // changes how the values are shown and no number (task 637).
+        // changes how the values are shown and no number.
         StageAgeingEntries prefilled = TypedPrefill();
 
         // A null cell puts any refusal at grid level. For the typed source, the prefill takes the
@@ -370,7 +369,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
 
     /// The ageing values at each stage on the chain: the creep the run
     /// behind this screen computed, where it offered one, and the cells'
-    /// own values otherwise (§17.6.03, task 637).
+    /// own values otherwise.
     private StageAgeingEntries TypedPrefill() =>
         Stages.OnTheChain.Aggregate(StageAgeingEntries.None, (entries, stage) => entries.With(
             stage,
@@ -398,7 +397,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
 
     /// Whether `cell` is the one whose committed value the store refused, so
     /// the refused value can stay in that cell until the definition is right
-    /// against the basis (§17.6.04).
+    /// against the basis.
     internal bool HoldsRefusedEdit(StageGridItemViewModel cell) => ReferenceEquals(cell, _refused);
 
     /// The stage of the creep cell the last edit came from; null when the
@@ -426,7 +425,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     public void Show(PrecastMember member, PrecastBasis basis, StageGridRun run) =>
         Show(member, basis, run, again: false);
 
-    /// Shows the run read a second time (§17.6.01): the same member and the
+    /// Shows the run read a second time: the same member and the
     /// same basis, so every store notification is about a send rather than
     /// an edit and the refusal an edit left stays with the cell it belongs
     /// to. The run itself is new, and it replaces whatever it drove.
@@ -488,12 +487,12 @@ public sealed partial class StageGridViewModel : ReactiveObject
         Render();
     }
 
-    /// Draws one stage of the chain (§17.6.10): what is plotted at it, and
+    /// Draws one stage of the chain: what is plotted at it, and
     /// what is shown at it instead of the unread markers.
     internal void Draw(Stage stage) => DrawnStage = stage;
 
     /// The midpoint along the member of a crack zone picked in a stage's
-    /// header (§17.6.08).
+    /// header.
     public IObservable<double> ZonesPicked => _zonesPicked;
 
     /// <summary>
@@ -747,7 +746,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         DropRefusal();
 
         // A closed draft is put back, so what was typed into it is not lost
-        // with the shut window (§17.6.05).
+        // with the shut window.
         LoadEditorViewModel? draft = _draft;
 
         // A kept draft is reused only while it is still a draft for the current member; otherwise
@@ -767,14 +766,14 @@ public sealed partial class StageGridViewModel : ReactiveObject
         }
 
         // The member's own copy of the row's load is opened, so the window
-        // starts from the stored declaration (§17.6.05); the row's load only
+        // starts from the stored declaration; the row's load only
         // when the member no longer has it.
         LoadEditor = new LoadEditorViewModel(
             this, member, member.FindLoad(row.Load.Id) ?? row.Load, LoadField.Name);
     }
 
     /// Opens the given load's own window — the slab line chart's opening for a
-    /// load that places a slab (§17.6.08) — or nothing when the member has no
+    /// load that places a slab — or nothing when the member has no
     /// load of that id.
     public void OpenLoad(Guid id)
     {
@@ -787,7 +786,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     }
 
     /// Opens the first load still awaiting a slab span, at the field that
-    /// awaits it, and says whether there was one (§4.3.06).
+    /// awaits it, and says whether there was one.
     public bool OpenTheLoadAwaitingASlabSpan()
     {
         if (Member is not { } member)
@@ -811,8 +810,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     internal void CloseLoadEditor()
     {
         // Closing without saving keeps the draft this run of a new load's
-        // window was working on, so opening it again brings it back
-        // (§17.6.05).
+        // window was working on, so opening it again brings it back.
         if (LoadEditor is { } editor && Member is { } member && editor.IsDraftFor(member))
         {
             _draft = editor;
@@ -822,7 +820,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     }
 
     /// Leaves a window — a window refused with `Cancel` goes with nothing kept,
-    /// so its next open starts from the member's stored declarations (§17.6.05).
+    /// so its next open starts from the member's stored declarations.
     internal void DiscardLoadEditor()
     {
         _draft     = null;
@@ -911,7 +909,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
 
     /// Keeps the load, and repoints it onto the window the chart was
     /// dragged to — so the run that follows prices it where the window now
-    /// stands (§17.6.05). A window that cannot be made leaves the edge where
+    /// stands. A window that cannot be made leaves the edge where
     /// it was, with what is wrong with it under the row, and nothing changed.
     internal void MoveLoadWindow(LoadRowViewModel row, Stage start, Stage end)
     {
@@ -1003,8 +1001,8 @@ public sealed partial class StageGridViewModel : ReactiveObject
             edited = edit(member);
 
             // Chain-shape refusals — the editable stages out of order, which is
-            // the #out-of-order invariant (§17.6.03) — are enforced synchronously,
-            // as the load editor is told to be (§17.6.05). Every other refusal is
+            // the out-of-order invariant — are enforced synchronously,
+            // as the load editor is told to be. Every other refusal is
             // the member's validation and reaches the cell through the run's
             // reason setter. Consult the property, not the resolved chain: the
             // declarations only turn into a chain on the run's worker.
@@ -1052,7 +1050,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         });
     }
 
-    /// Refuses a change in the cell's own words (§17.6.04), until a
+    /// Refuses a change in the cell's own words, until a
     /// send is about a different definition, and every cell settled
     /// top to bottom (#refusals-shown).
     private void Refuse(StageGridItemViewModel? cell, string reason)
@@ -1162,7 +1160,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
 
             // On any stage that carries something above it the supports
             // count; otherwise the supports are on nothing and the toggle
-            // does not apply (§17.6.06). The column is drawn only on the
+            // does not apply. The column is drawn only on the
             // stages it applies to.
             HeldAgainstRotationCellViewModel? held = HeldAgainstRotation[column] as HeldAgainstRotationCellViewModel;
 
@@ -1175,11 +1173,10 @@ public sealed partial class StageGridViewModel : ReactiveObject
             (ToppingCreep[column] as AgeingCellViewModel)?.Show(member, _reading, _refusedAgeing);
             (ToppingShrinkage[column] as AgeingCellViewModel)?.Show(member, _reading, _refusedAgeing);
 
-            // The camber's own curves: one per age the graph is read at
-            // (§17.6.10). A state the deformation is refused in — past reach, unsolved,
+            // The camber's own curves: one per age the graph is read at.
+            // A state the deformation is refused in — past reach, unsolved,
             // not run — names that state in every cell, rather than
-            // showing a mark on one of several where there are none
-            // (§17.6.10).
+            // showing a mark on one of several where there are none.
             Reading run = _reading is { } plotted ? CamberAt(plotted, stage, member.Length_m) : Reading.NotRun();
 
             // Curves are offered only when the reading is within reach, a run was read and the
@@ -1198,7 +1195,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
                                      : FrequentBeforeARun(stage));
 
             // Only the final column names the resistance a failing member
-            // could not answer (§17.6.10).
+            // could not answer.
             Results[column].Show(_reading?.Governing[stage], _reading?.MemberGoverning, _reading is not null, Verdict is MemberVerdict.Waiting,
                                  _reading?.NotRun[stage] ?? [], _reading?.CannotCarry_m[stage] ?? [],
                                  stage == Stage.FinalLong && _reading is not null ? UnansweredOf(Verdict) : null);
@@ -1215,7 +1212,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
             : null;
 
     /// The two supports as the grid shows them, with a flag per support on
-    /// whether the member has left the slab there (§17.6.07).
+    /// whether the member has left the slab there.
     private static void ShowSupports(SupportPositionsCellViewModel cell, PrecastSupports supports, double length_m)
     {
         cell.Show(supports.Left.X_m, supports.Right.X_m);
@@ -1224,7 +1221,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     }
 
     /// Closes the one floating thing an escape finds open and says whether it
-    /// found one (§17.6.10): the load editor, the open crack-zone picker, or
+    /// found one: the load editor, the open crack-zone picker, or
     /// the open camber.
     public bool ClosePopover()
     {
@@ -1255,7 +1252,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         return false;
     }
 
-    /// The instants a stage's deformation is read at (§17.6.10): the transfer
+    /// The instants a stage's deformation is read at: the transfer
     /// stage at transfer; storage at dispatch; erection before and with the
     /// topping; the final stage at the end of the working life. A stage none
     /// of them reads at has no curves.
@@ -1269,8 +1266,8 @@ public sealed partial class StageGridViewModel : ReactiveObject
         Stage.FinalLong                  => [NamedAge.Final]
     };
 
-    /// The instants through the member's life that a run sent ages exist for
-    /// (§17.6.10), each with its deformation.
+    /// The instants through the member's life that a run sent ages exist for,
+    /// each with its deformation.
     private static ImmutableArray<CamberAgeViewModel> CamberAges(StageGridReading reading, PrecastMember member) =>
     [
         .. NamedAges.InOrder
@@ -1316,7 +1313,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     }
 
     /// The age at which a named age's moment acts, for the prestress on its
-    /// derivation (§17.6.10): transfer at transfer; dispatch and erection
+    /// derivation: transfer at transfer; dispatch and erection
     /// each at erection; the final at the end of the working life.
     private static double CamberAge_days(NamedAge age, PrecastMember member) => age switch
     {
@@ -1329,7 +1326,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     };
 
     /// The final curve's read on the camber, with the concrete and
-    /// ageing its moment was carried on (§17.6.10).
+    /// ageing its moment was carried on.
     private static CamberCard CamberCardOf(
         StageGridReading reading, PrecastMember member, PrecastBasis basis)
     {
@@ -1397,8 +1394,8 @@ public sealed partial class StageGridViewModel : ReactiveObject
         return rests.ToImmutable();
     }
 
-    /// The shortening at a stage, read at the same instants as the camber
-    /// (§17.6.10); a stage with nothing to read says so.
+    /// The shortening at a stage, read at the same instants as the camber;
+    /// a stage with nothing to read says so.
     private static Reading ShorteningAt(StageGridReading reading, Stage stage) => stage switch
     {
         Stage.Transfer                   => ShorteningOf(reading.NamedAges.Transfer, null),
@@ -1428,12 +1425,12 @@ public sealed partial class StageGridViewModel : ReactiveObject
         NamedAgeDeformation.Computed computed              => new Reading(
                                                                   StageGridCopy.Shortened(computed.Shortening_m),
                                                                   note),
-        // The cells name the state (§17.6.06), in the same words as the camber's.
+        // The cells name the state, in the same words as the camber's.
         NamedAgeDeformation.NotComputed notComputed         => Reading.NotRun(StageGridCopy.NotSolved(notComputed.UnsolvedSections_m)),
         NamedAgeDeformation.NoLoadStartsInErection          => Reading.NotApplicable(StageGridCopy.NoLoadStartsInErection)
     };
 
-    /// The end reactions at a stage (§17.6.06): the characteristic
+    /// The end reactions at a stage: the characteristic
     /// combinations' reactions, as the table's reaction route shows them,
     /// or why the stage has none.
     private static Reading ReactionsAt(StageDiagrams diagrams)
@@ -1446,8 +1443,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
                                                       diagram.Combination.Equation
                                                           == CombinationEquationKey.Sls614).ToList();
 
-        // The combination's own name, where the shared formatter knows it
-        // (§18.5.03).
+        // The combination's own name, where the shared formatter knows it.
         ImmutableArray<string> named = [.. solved.Select(diagram => MemberCombinationNames.Of(diagram.Combination.Equation))];
         // The names are read by index, one per solved combination, in the order they were solved.
         IEnumerable<string> lines = solved.Select((diagram, i) => ReactionLine(named[i], diagram));
@@ -1463,7 +1459,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     }
 
     // How far the load and the two reactions may differ before the line
-    // says they are out of balance (§17.6.06).
+    // says they are out of balance.
     public const double Balance_kN = 0.1;
 
     private static string ReactionLine(string combination, CombinationDiagram diagram)
@@ -1480,7 +1476,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     private static Reading StrengthAt(PrecastMember member, PrecastBasis basis, Stage stage)
     {
         // Resolved as the basis's own by the runner, so the cell agrees
-        // with the run below it (task 657).
+        // with the run below it.
         if (member.CementClassOver(basis) is not { } cls)
         {
             return Reading.NotRun("The strength at each stage needs the cement class.");
@@ -1491,7 +1487,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         double age = member.Stages.StartAge_days(stage);
 
         // The stages before the concrete exists are not strength zero
-        // days old (§17.6.03), unlike the transfer stage, which is that
+        // days old, unlike the transfer stage, which is that
         // moment itself.
         return age < member.Stages.Transfer.Basis.AgeAtTransfer_days
                    ? Reading.NotApplicable(StageGridCopy.StartsBeforeTransfer)
@@ -1511,15 +1507,15 @@ public sealed partial class StageGridViewModel : ReactiveObject
 
     private string? AgeingNote(PrecastMember member, PrecastBasis basis)
     {
-        // A refused read carries the run's own reasons (task 655).
+        // A refused read carries the run's own reasons.
         if (_refusedAgeing is { } refused)
         {
             // The run's reasons are joined into one line, separated by single spaces.
             return string.Join(" ", refused.Reasons);
         }
 
-        // With no record, the owning members' readiness is the truth
-        // (§17.6.03): the typed values still missing, the cement class the
+        // With no record, the owning members' readiness is the truth:
+        // the typed values still missing, the cement class the
         // member and the basis between them leave unresolved, and the
         // humidity the member's own run will need.
         if (member.CreepShrinkage.Source != AgeingSource.Typed)
@@ -1565,7 +1561,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
         }
     }
 
-    /// The camber at a stage (§17.6.10): storage is read at dispatch,
+    /// The camber at a stage: storage is read at dispatch,
     /// transport and final short at midspan under their own loads, erection
     /// before and after the topping, and the final stage at the end of the
     /// working life.
@@ -1583,13 +1579,13 @@ public sealed partial class StageGridViewModel : ReactiveObject
                                                StageGridCopy.Topped(CamberText(Millimetres(before), length_m), CamberText(Millimetres(after), length_m), "mm"))
                                          : CamberOf(reading.NamedAges.ErectionBeforeTopping, length_m, null),
         // Final short reads the deflection at midspan under its own stage's
-        // load (§17.6.10).
+        // load.
         Stage.FinalShort          => CamberAtMidspan(reading, Stage.FinalShort, length_m, "sustained"),
         Stage.FinalLong           => CamberOf(reading.NamedAges.Final, length_m, "final")
     };
 
     /// The deflection at a stage, read at the member's midspan under the
-    /// stage's own load, or why it is not there (§17.6.10). Upward is
+    /// stage's own load, or why it is not there. Upward is
     /// positive, so the downward sag is negated.
     private static Reading CamberAtMidspan(StageGridReading reading, Stage stage, double length_m, string? note) =>
         reading.Diagrams[stage].Deflection switch
@@ -1614,9 +1610,8 @@ public sealed partial class StageGridViewModel : ReactiveObject
                          .MinBy(i => Math.Abs(reading.Sections_m[i] - midspan_m));
     }
 
-    /// The frequent deflection at a stage (§17.6.10). Only the two final
-    /// checks carry a value; an earlier stage has none to show, and says so
-    /// (§17.6.02).
+    /// The frequent deflection at a stage. Only the two final
+    /// checks carry a value; an earlier stage has none to show, and says so.
     private static Reading FrequentAt(StageGridReading reading, Stage stage, double length_m) => stage switch
     {
         Stage.Transfer or Stage.Storage
@@ -1657,7 +1652,7 @@ public sealed partial class StageGridViewModel : ReactiveObject
     {
         NamedAgeDeformation.Computed computed      => DeflectionReading(
                                                           computed.Camber.Total.Value.Millimeters, length_m, note),
-        // The cells state their deformation's own verdict (§17.6.10):
+        // The cells state their deformation's own verdict:
         NamedAgeDeformation.NotComputed notComputed => Reading.NotRun(StageGridCopy.NotSolved(notComputed.UnsolvedSections_m)),
         NamedAgeDeformation.NoLoadStartsInErection => Reading.NotApplicable(StageGridCopy.NoLoadStartsInErection)
     };
@@ -1687,33 +1682,31 @@ public sealed partial class StageGridViewModel : ReactiveObject
         set { if (!value) { CloseLoadEditor(); } }
     }
 
-    /// "Joint grout", the name §17.6.09 gives the joint-grout row's bar.
+    /// "Joint grout", the name of the joint-grout row's bar.
     public static string JointGroutName => "Joint grout";
     public static string ToppingWeightName => "Structural topping";
     public static string ToppingWeightActs => LoadCopy.ToppingWeightActs;
     public static string ToppingWeightUnit => "kN/m wet";
     public static string JointGroutActs => LoadCopy.JointGroutActs;
 
-    /// "Self-weight", the name the bar carries declaration or not
-    /// (§17.6.09).
+    /// "Self-weight", the name the bar carries declaration or not.
     public static string SelfWeightName => "Self-weight";
     public static string SelfWeightCategory => "G";
     public static string SelfWeightActs => LoadCopy.SelfWeightActs;
 
-    /// The self-weight bar runs the member's whole life, from transfer
-    /// (§17.6.09).
+    /// The self-weight bar runs the member's whole life, from transfer.
     public static StageBar SelfWeightBar { get; } = StageBar.StartingIn(Stage.Transfer);
 
     /// The joint-grout bar runs from final short to the end of the working
-    /// life (§17.6.09).
+    /// life.
     public static StageBar JointGroutBar { get; } = StageBar.StartingIn(Stage.FinalShort);
 
     /// The structural topping's bar runs from erection to the end of the
-    /// working life (§17.6.09).
+    /// working life.
     public static StageBar ToppingWeightBar { get; } = StageBar.StartingIn(Stage.Erection);
 
     /// The member's own typed self-weight in kN/m, or null for the run's
-    /// figure (§17.6.09).
+    /// figure.
     public double? TypedSelfWeight
     {
         get => _typedSelfWeight;
