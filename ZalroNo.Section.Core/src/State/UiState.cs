@@ -48,7 +48,7 @@ public sealed record UiState
     }
 
     /// <summary>
-    ///     The bars double-clicked on the section picture, per the dwg.pdf p.24 '不参与控制截面配筋率与受压区高度计算' edit.
+    ///     The bars double-clicked on the section picture, per the '不参与控制截面配筋率与受压区高度计算' edit.
     ///     It is a PREVIEW, not the edit: a bar is only added once the user confirms, and it lands in
     ///     <c>SectionDesign.ExcludedReinforcementIds</c>.
     ///     Ephemeral, and not a validation scope.
@@ -57,8 +57,8 @@ public sealed record UiState
         SelectedReinforcementBarIds { get; init; } = ImmutableHashSet<Guid>.Empty;
 
     /// <summary>
-    ///     The rows the shell is about to merge behind the confirm popup (dwg.pdf p.15:
-    ///     ‘弹出窗口，选择是否更新“集合名称”列’), or <c>null</c> for no popup.
+    ///     The rows the shell is about to merge behind the confirm popup
+    ///     (‘弹出窗口，选择是否更新“集合名称”列’), or <c>null</c> for no popup.
     /// </summary>
     public PendingRowMerge?
         PendingRowMerge { get; init; }
@@ -118,7 +118,7 @@ public sealed record UiState
     }
 
     /// <summary>
-    ///     Forces checkbox: "Highlight maximum and minimum in forces grid" (dwg.pdf p.41, PIC 26) — marks the governing
+    ///     Forces checkbox: "Highlight maximum and minimum in forces grid" — marks the governing
     ///     row against the axial force, the bending moment and their combination. Defaults on,
     ///     exactly as the sketch shows it checked.
     /// </summary>
@@ -126,13 +126,13 @@ public sealed record UiState
         HighlightMaxMinInForcesGrid { get; init; } = true;
 
     /// <summary>
-    ///     Forces checkbox: "Hide deactivated checks in Output" (dwg.pdf p.44).
+    ///     Forces checkbox: "Hide deactivated checks in Output".
     /// </summary>
     public bool
         HideDeactivatedChecks { get; init; }
 
     /// <summary>
-    ///     Right-click the governing case in the results legend → 'Show Governing Load Case' (dwg.pdf p.46). Off hides the
+    ///     Right-click the governing case in the results legend → 'Show Governing Load Case'. Off hides the
     ///     governing case's force-arrow rows there.
     /// </summary>
     public bool
