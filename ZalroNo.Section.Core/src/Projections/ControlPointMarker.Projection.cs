@@ -19,8 +19,8 @@ public sealed record InteractionChartAxes(
     EnvelopeChartAxis Axial);
 
 /// <summary>
-/// The markers an interaction chart plots, from the curves and the two directions in question. Pure (C#-11
-/// United Section 06.1); the chart view draws them and owns nothing about what they mean.
+/// The markers an interaction chart plots, from the curves and the two directions in question. Pure;
+/// the chart view draws them and owns nothing about what they mean.
 /// </summary>
 public static class ControlPointMarkerProjection {
     /// <summary>A tip's moments are the test's own residual that clears its tolerance (0.1 kNm), so a tip short
@@ -30,8 +30,7 @@ public static class ControlPointMarkerProjection {
 
     /// <summary>
     /// The Mxn chart's markers. Plots Mx (the curve's own axis); the companion Mx_t, Mx_c are not interaction
-    /// distances and the chart has no field for them (the deliverable's
-    /// <see href="C# 11 United Section 06.1">forbidden-framing list</see>).
+    /// distances and the chart has no field for them.
     /// </summary>
     public static IReadOnlyList<ControlPointMarker> ForMxN(InteractionCurves curves, InteractionChartAxes axes) =>
         ForMomentAxial(curves, curves.MxN, tip => tip.Mx_kNm, axes.MomentH, axes);

@@ -9,7 +9,7 @@ using ZalroNo.UI.Models;
 namespace ZalroNo.Section.Core.Projections;
 
 /// <summary>
-/// The per-row shaping of the cover check's three verdicts. Pure (C#-11 United Section 06.1); the panel's result
+/// The per-row shaping of the cover check's three verdicts. Pure; the panel's result
 /// region draws it. The cover check is unique in the reinforcement panel: a provision failing is answered
 /// by editing the layout, whereas the other checks fail against a demand, so this row carries
 /// the one command on the panel and is where that cause and its cure sit together.

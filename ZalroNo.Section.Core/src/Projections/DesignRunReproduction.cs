@@ -5,7 +5,7 @@ namespace ZalroNo.Section.Core.Projections;
 /// resolves the method card's choice by running it, and keeps unchanged
 /// input and unchanged composition reproducing the same result. Carried in
 /// the claim and there only: this line's headline no longer carries the
-/// click (3.5.25).
+/// click.
 /// </summary>
 public sealed record DesignRunReproduction(
     Core.Models.Design.GeneticAlgorithm Method,

@@ -301,7 +301,7 @@ public static class TracedSectionResolver
         {
             File = file,
 
-            // Nothing in DWG says what a layer means (docs/reference/04-cad-formats.md), so every
+            // Nothing in DWG says what a layer means, so every
             // layer the reading used is reported rather than one guessed at — a drawing of
             // several is one only the person reading it can tell apart.
             Layer = LayerNameOf(region.Layers),
