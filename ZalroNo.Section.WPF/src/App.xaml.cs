@@ -271,7 +271,7 @@ public partial class App : Application
             _telemetryService,
             VersionHelper.GetCurrentVersion());
         _telemetryService.TrackSessionStart();
-        // The trial opens at the first deliberate act, not at launch (#761).
+        // The trial opens at the first deliberate act, not at launch.
         LicensingServices.StartTrialOnUserInput(_host.Services);
 
         // Follow the vendor's channel pick, off the startup path.
