@@ -24,14 +24,14 @@ internal static class CarriedFigureSelection
     /// </summary>
     public static void ShowWhileFocusedAndUntyped(TextBox focused)
     {
-        if (focused is not NumberField hz)
+        if (focused is not NumberField field)
             return;
         // Remove before add so repeated focus calls never stack a second handler.
-        hz.TextChanged -= OnTyped;
-        hz.LostKeyboardFocus -= OnLeft;
-        hz.TextChanged += OnTyped;
-        hz.LostKeyboardFocus += OnLeft;
-        Paint(hz);
+        field.TextChanged -= OnTyped;
+        field.LostKeyboardFocus -= OnLeft;
+        field.TextChanged += OnTyped;
+        field.LostKeyboardFocus += OnLeft;
+        Paint(field);
     }
 
     /// <summary>
@@ -52,10 +52,10 @@ internal static class CarriedFigureSelection
     /// </summary>
     private static void OnLeft(object sender, KeyboardFocusChangedEventArgs e)
     {
-        var hz = (NumberField)sender;
-        hz.TextChanged -= OnTyped;
-        hz.LostKeyboardFocus -= OnLeft;
-        Paint(hz);
+        var field = (NumberField)sender;
+        field.TextChanged -= OnTyped;
+        field.LostKeyboardFocus -= OnLeft;
+        Paint(field);
     }
 
     private static void Paint(NumberField field)

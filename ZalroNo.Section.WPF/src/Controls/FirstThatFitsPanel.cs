@@ -165,11 +165,11 @@ public class FirstThatFitsPanel : Panel
         if (_chosen < 0)
             _chosen = last;
 
-        var glue = children[_chosen];
+        var chosen = children[_chosen];
         // Measured again at the real offer after the unbounded measure, so the height the panel
         // reports is taken at the width offered.
-        glue.Measure(availableSize);
-        return new Size(AsksNoWidth ? 0 : trailing, glue.DesiredSize.Height);
+        chosen.Measure(availableSize);
+        return new Size(AsksNoWidth ? 0 : trailing, chosen.DesiredSize.Height);
     }
 
     /// <summary>The child's natural width, measured the first time it is asked for.</summary>

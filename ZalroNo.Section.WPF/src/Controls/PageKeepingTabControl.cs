@@ -189,7 +189,7 @@ public class PageKeepingTabControl : TabControl
     // Right after the shown page, which is first in _pages.
     _pages.Insert(Math.Min(1, _pages.Count), page);
 
-    void FromItsVessel()
+    void PutOnShelf()
     {
       // The page may have been dropped by an items change, or already put on the shelf by PageOf,
       // before this dispatch runs.
@@ -200,7 +200,7 @@ public class PageKeepingTabControl : TabControl
       page.ApplyTemplate();
     }
 
-    Dispatcher.BeginInvoke(DispatcherPriority.Background, FromItsVessel);
+    Dispatcher.BeginInvoke(DispatcherPriority.Background, PutOnShelf);
   }
 
   protected override AutomationPeer OnCreateAutomationPeer() => new ShownPagePeer(this);

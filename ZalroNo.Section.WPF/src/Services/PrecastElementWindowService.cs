@@ -163,7 +163,7 @@ public sealed class PrecastElementWindowService
                 provider.GetRequiredService<ICoordinateConventionSource>(),
                 provider.GetRequiredService<IConcreteSectionProvider>());
 
-            var slabArmour = new SlabReinforcementViewModel(
+            var slabReinforcement = new SlabReinforcementViewModel(
                 store,
                 provider.GetRequiredService<IDesignCheckRunProvider>(),
                 provider.GetRequiredService<ICoordinateConventionSource>(),
@@ -176,7 +176,7 @@ public sealed class PrecastElementWindowService
                 reinforcement,
                 provider.GetRequiredService<Func<IScreen, ShearReinforcementViewModel>>()(screen),
                 slabPrestress,
-                slabArmour,
+                slabReinforcement,
                 visualization,
                 provider.GetRequiredService<ReinforcementGradeCatalog>(),
                 new System.Reactive.Disposables.CompositeDisposable(visualization, provider));

@@ -103,10 +103,10 @@ public sealed class MemberCursorOverlay : FrameworkElement
       }
 
       // the picked cut's x on the overlay, if any
-      var psi = strip.Elevation?.PickedX_m is { } picked ? (double?)X(picked) : null;
+      var pickedX = strip.Elevation?.PickedX_m is { } picked ? (double?)X(picked) : null;
       var readouts = Readouts(strip).ToList();
       // the governing cut's dashed tick, over the strip and each plot, unless the cursor is on it
-      if (GoverningX_m is { } cut_x && TickInk is { } tick_ink && psi != X(cut_x)) {
+      if (GoverningX_m is { } cut_x && TickInk is { } tick_ink && pickedX != X(cut_x)) {
          var tick_pen = Frozen(new Pen(tick_ink, 1d) { DashStyle = new DashStyle(TickDash, 0d) });
          // The half-pixel offset centres the 1 dp line on a pixel, so it fills one pixel instead
          // of two half pixels.
@@ -117,7 +117,7 @@ public sealed class MemberCursorOverlay : FrameworkElement
       }
 
       // the cursor itself, last, from the strip's cursor top down to the lowest plot in view
-      if (Ink is not { } ink || psi is not { } x) return;
+      if (Ink is not { } ink || pickedX is not { } x) return;
       // With no cursor top, the line starts at the strip's top.
       var echoY = strip.CursorTop ?? strip_px.Top;
       var echoTop = strip.TranslatePoint(new Point(0d, echoY), this).Y;

@@ -427,8 +427,8 @@ public partial class ReinforcementEditorView : ReactiveUserControl<Reinforcement
             var clearBtn = new Button { Content = "Clear", Padding = new Thickness(6, 2, 6, 2) };
             clearBtn.SetResourceReference(FrameworkElement.StyleProperty, "DestructiveButtonStyle");
             // Captured for the Clear, + and − handlers of this layer.
-            var layer2 = layer.Key;
-            clearBtn.Events().Click.Subscribe(_ => ViewModel.ClearLayer(layer2)).DisposeWith(_panelDisposables);
+            var layerKey = layer.Key;
+            clearBtn.Events().Click.Subscribe(_ => ViewModel.ClearLayer(layerKey)).DisposeWith(_panelDisposables);
             Grid.SetColumn(clearBtn, 1);
             headerGrid.Children.Add(clearBtn);
             stack.Children.Add(headerGrid);
@@ -450,13 +450,13 @@ public partial class ReinforcementEditorView : ReactiveUserControl<Reinforcement
                 var plusBtn = new Button { Content = "+", Padding = new Thickness(6, 2, 6, 2), Margin = new Thickness(0, 0, 4, 0) };
                 plusBtn.SetResourceReference(FrameworkElement.StyleProperty, "SecondaryButtonStyle");
                 var dia = diaGroup.Key;
-                plusBtn.Events().Click.Subscribe(_ => ViewModel.AddOneBar(layer2, dia)).DisposeWith(_panelDisposables);
+                plusBtn.Events().Click.Subscribe(_ => ViewModel.AddOneBar(layerKey, dia)).DisposeWith(_panelDisposables);
                 Grid.SetColumn(plusBtn, 1);
                 diaRow.Children.Add(plusBtn);
 
                 var minusBtn = new Button { Content = "−", Padding = new Thickness(6, 2, 6, 2) };
                 minusBtn.SetResourceReference(FrameworkElement.StyleProperty, "SecondaryButtonStyle");
-                minusBtn.Events().Click.Subscribe(_ => ViewModel.RemoveOneBar(layer2, dia)).DisposeWith(_panelDisposables);
+                minusBtn.Events().Click.Subscribe(_ => ViewModel.RemoveOneBar(layerKey, dia)).DisposeWith(_panelDisposables);
                 Grid.SetColumn(minusBtn, 2);
                 diaRow.Children.Add(minusBtn);
                 stack.Children.Add(diaRow);
