@@ -349,7 +349,7 @@ internal static class ChartLabelLayout
             }
         }
 
-        foreach (LabelPlacement placed in LabelLayoutEngine.Solve(new LabelLayoutInput(boxes, avoid, drawArea, 24, 6.0, 0.5)))
+        foreach (LabelPlacement placed in LabelLayoutEngine.Solve(new LabelLayoutInput(boxes, avoid, drawArea, 24, MinSeparationPx, 0.5)))
         {
             // Moves are always measured from the site's own desired spot, not the re-anchored one.
             // A re-anchored label therefore reports the anchor change plus the engine's shift, and

@@ -24,10 +24,10 @@ public partial class StageGridView : UserControl
             new PropertyMetadata(LeadWidth, OnLeadColumnWidthChanged));
     public static Thickness LeadEdgeMargin { get; } = LeadEdgeOf(LeadWidth);
     public static GridLength PairGapWidth { get; } = new(8.0);
-    public static Thickness ReadOnlyCellPadding { get; } = new(7.0, 0, 4.0, 0);
+    public static Thickness ReadOnlyCellPadding { get; } = new(7.0, 0, CellTrailingPadding, 0);
     public static Thickness ReadOnlyFieldBleed { get; } =
         new(-FigureSlot.FieldTextInset.Right, 0, -FigureSlot.FieldTextInset.Right, 0);
-    public static Thickness ReadOnlyMenuBleed { get; } = new(-4.0, 0, 4.0, 0);
+    public static Thickness ReadOnlyMenuBleed { get; } = new(-MenuPadding, 0, MenuPadding, 0);
     public static Thickness ReadOnlyToggleBleed { get; } = new(-5.0, 0, 0, 0);
     public static double ScrollGutter { get; } = 8.0;
     public static Thickness ScrollGutterMargin { get; } = new(0, 0, ScrollGutter, 0);
