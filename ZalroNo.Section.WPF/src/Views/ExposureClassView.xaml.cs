@@ -244,7 +244,7 @@ public partial class ExposureClassView : ReactiveUserControl<ExposureClassViewMo
             // ManualMaxCrackWidth. In manual mode the echo writes back an already-rounded value.
             WMaxNumberBox.Events().ValueChanged
                 .Where(_ => !ViewModel!.IsAutomatic)
-                .Subscribe(e => ViewModel!.ManualMaxCrackWidth = e.NewValue is { } v ? Math.Round((double)v, 2) : null)
+                .Subscribe(e => ViewModel!.ManualMaxCrackWidth = e.NewValue is { } v ? Math.Round(v, 2) : null)
                 .DisposeWith(disposables);
 
             // Unlike w_max, a blank cover is ignored rather than written as null, because
