@@ -5,7 +5,7 @@ using UnitsNet.Units;
 namespace ZalroNo.Section.Analysis;
 
 /// <summary>
-/// A single plateau of the spec §5.3 fully-plastic axial resistance. The material is reported
+/// A single plateau of the fully-plastic axial resistance. The material is reported
 /// by reference, and the contributed area and design strength are stored as resolved
 /// <see cref="UnitsNet"/> values.
 /// </summary>
@@ -15,10 +15,10 @@ namespace ZalroNo.Section.Analysis;
 public sealed record AxialPlateauTerm(AxialPlateauMaterial Material, Area Area, Pressure DesignStrength);
 
 /// <summary>
-/// The fully plastic axial resistance <c>N_Rd</c> at the spec §5.3 maximum-axial-strain extreme,
+/// The fully plastic axial resistance <c>N_Rd</c> at the maximum-axial-strain extreme,
 /// together with the moments that accompany it and its per-material plateau terms.
 /// </summary>
-/// <param name="N_Rd">The maximum nominal axial resistance (spec §5.3).</param>
+/// <param name="N_Rd">The maximum nominal axial resistance.</param>
 /// <param name="AccompanyingMx">The moment about x accompanying <c>N_Rd</c>.</param>
 /// <param name="AccompanyingMy">The moment about y accompanying <c>N_Rd</c>.</param>
 /// <param name="Terms">Per-material plateau terms; surfaced for diagnostic display.</param>
@@ -29,7 +29,7 @@ public sealed record FullyPlasticAxialResistance(
 	IReadOnlyList<AxialPlateauTerm> Terms);
 
 /// <summary>
-/// The variant-tagged record family for the pure-axial capacity (spec §5.3). Every instance is
+/// The variant-tagged record family for the pure-axial capacity. Every instance is
 /// exactly one of the two nested subtypes: <see cref="AtZeroMoment"/> or
 /// <see cref="AtFullyPlasticLimit"/>.
 /// </summary>

@@ -1,7 +1,7 @@
 namespace ZalroNo.Section.Analysis;
 
 /// <summary>
-/// Time-dependent parameters of concrete (CONCRETE-MECHANICS §3.3): the creep coefficient φ(∞, t0), the shrinkage strain
+/// Time-dependent parameters of concrete: the creep coefficient φ(∞, t0), the shrinkage strain
 /// ε_cs(t), the relaxation parameter and the aging coefficient χ.
 /// </summary>
 public record TimeDependentParameters
@@ -30,7 +30,7 @@ public record TimeDependentParameters
         init;
     }
 
-    // χ (CONCRETE §3.3), defaulting to the code constant 0.65.
+    // χ, defaulting to the code constant 0.65.
     public double AgingCoefficient
     {
         get;
