@@ -7,14 +7,13 @@ namespace ZalroNo.Section.DomainObjects.Geometry;
 /// <summary>
 /// Bounding box of a set of model-space <see cref="Point"/>s, over the x AND y axes — <see cref="Point"/> carries
 /// a third, signed <c>z = E·ε</c> coordinate, but the bounding box IS the PLAN outline: planes are plan
-/// geometry, so z never extends it. The fill therefore stretches the face over just the drawn width × depth
-/// (<c>docs/DESIGN.md §§11, 16</c>).
+/// geometry, so z never extends it. The fill therefore stretches the face over just the drawn width × depth.
 /// </summary>
 /// <remarks>
 /// The value-object minimum for the CAD exchange: it reports a size and never builds a curve/surface, keeping
 /// OpenCASCADE out of the model layer exactly as <see cref="TracedVertex"/> keeps bulges out of the trace tier.
-/// Safe as a <c>readonly record struct</c>: four read-only values with nothing to wire back
-/// (<c>docs/DESIGN.md §17.3</c>). Exact corner coordinates come from <c>Entity.Polygon.GetCoordinates()</c>;
+/// Safe as a <c>readonly record struct</c>: four read-only values with nothing to wire back.
+/// Exact corner coordinates come from <c>Entity.Polygon.GetCoordinates()</c>;
 /// this carries only the extremes.
 /// </remarks>
 public readonly record struct BoundaryBox : IEquatable<BoundaryBox>
@@ -32,7 +31,7 @@ public readonly record struct BoundaryBox : IEquatable<BoundaryBox>
         MaxY = maxY;
     }
 
-    /// <summary>Left pad edge (min-x vertex). Unit-typed per <c>DESIGN.md §3</c>.</summary>
+    /// <summary>Left pad edge (min-x vertex). Unit-typed.</summary>
     public Length MinX { get; }
 
     /// <summary>Bottom pad edge (min-y vertex).</summary>
@@ -51,7 +50,7 @@ public readonly record struct BoundaryBox : IEquatable<BoundaryBox>
     public Length Height => MaxY - MinY;
 
     /// <summary>Corner-to-corner span, <c>sqrt(Width² + Height²)</c> — the sizing probe's origin-dot interpolation
-    /// length (<c>docs/DESIGN.md §4.2</c>/§11), which must reach past both the column and the eccentric load column
+    /// length, which must reach past both the column and the eccentric load column
     /// out to open air.</summary>
     public Length Diagonal
     {
@@ -68,7 +67,7 @@ public readonly record struct BoundaryBox : IEquatable<BoundaryBox>
     /// <summary>
     /// Min-corner placement: translate by <c>(-MinX, -MinY)</c> so the outline lands flush with the model origin.
     /// Labelled "let it flow" — a convenient, rebasing GENERATION choice, not a coordinate-system rule: the CAD pad
-    /// carries no sketch-plane offset, so VALUES are absolute regardless of placement (<c>docs/DESIGN.md §12</c>).
+    /// carries no sketch-plane offset, so VALUES are absolute regardless of placement.
     /// </summary>
     public (Length X, Length Y) ShiftToOrigin => (-MinX, -MinY);
 

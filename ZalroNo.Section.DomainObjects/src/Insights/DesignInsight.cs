@@ -4,12 +4,11 @@ namespace ZalroNo.Section.DomainObjects.Insights;
 /// One ranked, explainable engineering finding — a single "why" the calculator can give about its result.
 /// Immutable value built once per finding; <see cref="Root"/> is the <b>live</b> tree node the finding
 /// arose from, so the UI derives the same display, tooltip and breakdown a variable row uses instead of
-/// holding stale strings (the live-at-source rule; see <c>docs/DESIGN.md §12</c>).
+/// holding stale strings (the live-at-source rule).
 ///
 /// <para>Invariant: <see cref="HeadlineDisplay"/> is a preformatted, dimension-aware string, formatted by the
 /// owning quantity type rather than the UI guessing the unit.
-/// Values are SI; the single consuming <c>Display</c> converter localises for the user's unit system
-/// (white-paper §1.2; <c>docs/DESIGN.md §13</c>).</para>
+/// Values are SI; the single consuming <c>Display</c> converter localises for the user's unit system.</para>
 /// </summary>
 /// <remarks>
 /// <b>Why a record, and why an immutable type that is not <c>BaseViewModel</c>.</b> A finding is a value, not
@@ -26,7 +25,7 @@ namespace ZalroNo.Section.DomainObjects.Insights;
 /// read-time projection, not copied onto the record</b> (rule 1 — see <c>DesignInsight.xaml</c>), and it is
 /// what makes "the calculator explains itself" a first-class, teachable feature. The preformatted
 /// <see cref="HeadlineDisplay"/> is that same value narrowed to a single line for the turning-point overview,
-/// where vertical room is scarce; the two cover the overview↔details split (white-paper §1.3).</para>
+/// where vertical room is scarce; the two cover the overview↔details split.</para>
 ///
 /// <para><b>Why <c>Root</c> is an <c>Expr</c> and not a <c>CalcValue&lt;T&gt;</c>.</b> A <c>CalcValue&lt;T&gt;</c>
 /// carries a <i>phantom</i> <c>T</c> its tree never uses at runtime — the type image exists for compile-time
@@ -53,7 +52,7 @@ public sealed record DesignInsight
     /// always name the same thing in different words.</param>
     /// <param name="Summary">"The what" — the one-line finding shown <b>collapsed</b> (<c>TextTrimming="CharacterEllipsis"</c>),
     /// re-measured at each surface width so its truncation is per-width, not baked once.</param>
-    /// <param name="Message">"The what" <b>and</b> its "what to do", expanded — the drill-down that explains the count (white-paper §7.2).</param>
+    /// <param name="Message">"The what" <b>and</b> its "what to do", expanded — the drill-down that explains the count.</param>
     /// <param name="Root">Live expression whose value is the finding's number; the details template reads it
     /// as symbolic + substituted rows (<c>AnnotationView</c>), its display/tooltip drilldown free — not snapshots.</param>
     /// <param name="HeadlineDisplay">The headline's preformatted display string (display unit, preformatted by the
@@ -104,7 +103,7 @@ public sealed record DesignInsight
     /// </summary>
     public string Title { get; init; }
 
-    /// <summary>The one-line "what" shown collapsed; truncated to fit its row (white-paper §7.2).</summary>
+    /// <summary>The one-line "what" shown collapsed; truncated to fit its row.</summary>
     public string Summary { get; init; }
 
     /// <summary>"The what" and its "what to do" when the row is expanded — a drill-down into the same teaching
@@ -128,14 +127,14 @@ public sealed record DesignInsight
     public string Ec2Reference { get; init; }
 
     /// <summary>The load case keying the finding, so the combination pick can switch to it with one click;
-    /// <see cref="System.Guid.Empty"/> for a whole-design finding (white-paper §7.3).</summary>
+    /// <see cref="System.Guid.Empty"/> for a whole-design finding.</summary>
     public Guid GoverningLoadCaseId { get; init; }
 
     /// <summary>Display name of <see cref="GoverningLoadCaseId"/> (e.g. "Ultimate 2"), so the clickable action
     /// needs no name lookup; empty for a whole-design finding.</summary>
     public string GoverningLoadCaseName { get; init; }
 
-    /// <summary>The finding's number — the live root's evaluated value, SI (<c>docs/DESIGN.md §3</c>); the
+    /// <summary>The finding's number — the live root's evaluated value, SI; the
     /// displayed headline is this through its owning quantity type. A projection of
     /// <see cref="Root"/>, not state.</summary>
     public double HeadlineValue => Root.Evaluate();

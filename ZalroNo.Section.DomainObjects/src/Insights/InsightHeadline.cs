@@ -8,7 +8,7 @@ namespace ZalroNo.Section.DomainObjects.Insights;
 /// Builds the insight's drill-down strings from its live <see cref="Expressions.Expr"/> root. The
 /// turning-point <i>overview</i> carries a single mathematical formula per insight: <see cref="Formula"/> for
 /// post-hoc results/derived values and <see cref="FormulaWithDefinition{T}"/> for governing checks,
-/// both rendered little-endian (symbol first, value last) per white-paper §2.3. The symbolic/substituted
+/// both rendered little-endian (symbol first, value last). The symbolic/substituted
 /// <i>details</i> projection still reads <c>Root.ToSymbol()</c>/<c>Root.Result</c> via
 /// <c>AnnotationView</c>. <see cref="MaxPlainTextLength"/> is grandfathered for the four graphic-anchored
 /// flat findings (optimizer/concrete-only/steel-only/single-role) and the two synthetic overview rollups
@@ -34,8 +34,8 @@ public static class InsightHeadline
     public const int MaxPlainTextLength = 12;
 
     /// <summary>The turning-point overview's single mathematical formula per insight —
-    /// <c>root.ToSymbol() = root.Result</c>, the full set form (symbolic first, value last, little-endian per
-    /// white-paper §2.3). <see cref="Expr.Result"/> already carries its own <c>[unit]</c> (e.g.
+    /// <c>root.ToSymbol() = root.Result</c>, the full set form (symbolic first, value last, little-endian).
+    /// <see cref="Expr.Result"/> already carries its own <c>[unit]</c> (e.g.
     /// <c>30 [mm]</c>, <c>4/3</c> dimensionless), so no caller-supplied display unit is taken. Used by
     /// <b>post-hoc results and derived values</b> where this insight <i>is</i> the definition: the structural
     /// adequacy headlines (<c>MinBarSpacing</c> / <c>GaugeFitCmin</c>), the bar provenance rollups, the
