@@ -6,11 +6,11 @@ namespace ZalroNo.Section.Cad;
 /// <summary>A closed boundary together with the drawing entity it was closed from.</summary>
 /// <param name="Placements">Where it stood in the drafter's own drawing — once where it is
 /// drawn, and once more for every copy of it the bar sits inside. A closed polyline is reported
-/// once per placement (<i>spec_architecture.md &#xA7;7.1</i>), so the same boundary can arrive
+/// once per placement, so the same boundary can arrive
 /// more than once.</param>
 /// <param name="ClosureGap_mm">How far apart the polyline's own two ends stand, were it left
 /// open. Zero when it stood closed, and when the ring was not a polyline at all — a trimmed
-/// entity closes by itself, and an inconsistent figure would be worse than none (&#xA7;5.7).</param>
+/// entity closes by itself, and an inconsistent figure would be worse than none.</param>
 /// <param name="Recorded">The drafter's own statement that this boundary is to stand closed, where
 /// there is one.</param>
 internal sealed record CadNamedRing(string Entity, string Layer, BoundaryRing Ring,

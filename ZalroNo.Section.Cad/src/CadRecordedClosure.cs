@@ -1,7 +1,7 @@
 namespace ZalroNo.Section.Cad;
 
 /// <summary>Where the drafter has recorded a boundary to have stood closed. Hand-picked, never
-/// listed alongside the ordinary ways a boundary may be accepted (<i>&#xA7;5.7</i>).</summary>
+/// listed alongside the ordinary ways a boundary may be accepted.</summary>
 public sealed record CadRecordedClosure
 {
     /// <summary>
@@ -24,7 +24,7 @@ public sealed record CadRecordedClosure
     /// drawing units.</summary>
     public const double EndsMustAgreeWithin_mm = 0.1;
 
-    /// <summary>The only kind of agreement &#xA7;5.7 admits to hold.</summary>
+    /// <summary>The only kind of agreement admitted to hold.</summary>
     public const string TheOpeningPieceIsRetraced
         = "its last corner is its second, because the polyline retraces its opening piece before going round";
 

@@ -6,7 +6,7 @@ namespace ZalroNo.Section.Cad;
 
 /// <summary>
 /// What the walls said about how one structure was closed, before anything is read off
-/// them: the file's own confirmation (ADR 0003) made permanent.
+/// them: the file's own confirmation made permanent.
 /// </summary>
 /// <param name="RingsClosed">
 /// How many open chains the normaliser closed to reach what it did. A drawer who drew
@@ -28,7 +28,7 @@ public sealed record CadClosureSummary(int RingsClosed, double LargestGap_mm)
 
 /// <summary>
 /// The structure one DXF boundary bounds, with its holes and its bars — the same half
-/// <c>SectionBuilder.FromExtraction</c> consumes from a resource (ADR 0002), now derivable
+/// <c>SectionBuilder.FromExtraction</c> consumes from a resource, now derivable
 /// from a drawer's file. <see cref="Holes"/> and <see cref="Bars"/> are in the structure's
 /// own millimetres.
 /// </summary>
@@ -42,7 +42,7 @@ public sealed record CadRegion
 
     /// <summary>
     /// The lettering and arrowheads when <c>CadExtractionOptions.KeepMarks</c> asked for
-    /// them (ADR 0011), kept whole rather than reduced to circles.
+    /// them, kept whole rather than reduced to circles.
     /// </summary>
     public ImmutableArray<CadPlacedSymbol> Marks { get; init; } = [];
 
@@ -59,20 +59,20 @@ public sealed record CadRegion
     public ImmutableArray<CadRecordedClosure> RecordedClosures { get; init; } = [];
 
     /// <summary>
-    /// Whether the outline is itself a bar (ADR 0009), decided on what the drawing
+    /// Whether the outline is itself a bar, decided on what the drawing
     /// already contained.
     /// </summary>
     public bool OutlineIsABar => CadRegionNesting.IsABar(Outline);
 
     /// <summary>
-    /// Whether a mark stands at the centre of one of the bars (ADR 0011).
+    /// Whether a mark stands at the centre of one of the bars.
     /// </summary>
     public bool IsACentreMark(CadPlacedSymbol mark) =>
         Bars.Any(bar => StandsAtTheCentreOf(bar.Ring, mark.Position));
 
     /// <summary>
     /// Whether a ring's own geometry puts <paramref name="point"/> at its middle: within
-    /// 10% of its smaller side in each direction (ADR 0011).
+    /// 10% of its smaller side in each direction.
     /// </summary>
     private static bool StandsAtTheCentreOf(BoundaryRing ring, Point point)
     {
@@ -96,7 +96,7 @@ public sealed record CadRegion
     /// <summary>
     /// This region moved so its outline's bottom-left corner sits on the origin — the
     /// drawing's coordinates are wherever the drawing put them, and nothing else downstream
-    /// is allowed to depend on that a second time (ADR 0002, Consequences). A no-op on a
+    /// is allowed to depend on that a second time. A no-op on a
     /// region already there.
     /// </summary>
     public CadRegion OnBottomLeftOrigin()

@@ -5,7 +5,7 @@ using ZalroNo.Section.DomainObjects.Geometry;
 namespace ZalroNo.Section.Cad;
 
 /// <summary>
-/// What the drawing could not be resolved to, refused on the evidence in it (ADR 0005).
+/// What the drawing could not be resolved to, refused on the evidence in it.
 /// One at a time, never accumulated, so a refusal cannot be acted on before it is
 /// understood: which piece of the drawing could not be trusted, why, and — where the
 /// problem was a gap in walls that join — the path traced up to it. The reason is open
