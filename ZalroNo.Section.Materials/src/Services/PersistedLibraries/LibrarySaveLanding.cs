@@ -25,7 +25,7 @@ public sealed class LibrarySaveLanding
 
     /// <summary>
     /// Names the file a save is aimed at; the faulting flow writes this line in
-    /// <c>LibraryRefusalReport</c>, in every voice (docs/i18n.md).
+    /// <c>LibraryRefusalReport</c>, in every voice.
     /// </summary>
     public LibrarySaveLanding(string path, ITelemetryService? telemetry)
     {
@@ -47,8 +47,8 @@ public sealed class LibrarySaveLanding
     /// unchanged, so a flow keeps testing the same boolean it asked for. False is
     /// reported once, the first time, in the app's own voice and on the telemetry
     /// channel; every later false passes through quietly, since repeating the same fact
-    /// in every session buries it until it is ignored the way an unexplained toast is
-    /// (docs/feedback.md). True after a false clears the mark.
+    /// in every session buries it until it is ignored the way an unexplained toast is.
+    /// True after a false clears the mark.
     /// </summary>
     public bool Record(bool landed, bool attempted = true)
     {

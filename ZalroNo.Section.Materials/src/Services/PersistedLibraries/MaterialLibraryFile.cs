@@ -11,8 +11,8 @@ namespace ZalroNo.Section.Materials.Services.PersistedLibraries;
 
 /// <summary>
 /// Reads the material library file: entry by entry, so one damaged concrete grade
-/// costs that grade instead of refusing the whole file (docs/architecture.md,
-/// "A damaged library refuses the entry that is wrong, not the file"). The shape
+/// costs that grade instead of refusing the whole file
+/// ("A damaged library refuses the entry that is wrong, not the file"). The shape
 /// and the engine are shared with the other libraries
 /// (<see cref="PerEntryLibraryFile"/>); this file supplies the concrete's quirk:
 /// a library record holds the grades it states, and a damaged grade is refused

@@ -15,7 +15,7 @@ namespace ZalroNo.Section.Materials.Services.PersistedLibraries;
 /// entries array holds independent records, each naming its own identity. The shape and
 /// the damage detail are uniform, so the read is too: each entry is deserialized on its
 /// own, a failure costs that one record, and the entries that read are kept in file
-/// order (docs/architecture.md, "A damaged library refuses the entry that is wrong, not
+/// order ("A damaged library refuses the entry that is wrong, not
 /// the file"). What differs between libraries is only what a record is made of, and that
 /// stays with each library's own service and file.
 /// </summary>
@@ -53,7 +53,7 @@ public static class PerEntryLibraryFile
     /// before any entry is read. One hand for every open of the file this engine
     /// serves (<see cref="Read"/>, and anything that complements its references from
     /// the same root afterwards), so what is read and what the refusal covers cannot
-    /// come out to two different facts about one document (docs/architecture.md).
+    /// come out to two different facts about one document.
     /// </summary>
     public static LibraryDocument Open<TDocument>(string path)
         where TDocument : class
@@ -90,7 +90,7 @@ public static class PerEntryLibraryFile
 
         // The current generation and every older one are readable; a NEWER
         // one is refused whole, with the fact, never an act over a generation
-        // this build does not state (docs/discipline.md). The target version
+        // this build does not state. The target version
         // comes from the persistence's own migration chain.
         var expected = JsonMigrator.CheckCompatibility<TDocument>(json).TargetVersion;
         // Equal or lower passes, including 0 for an unstamped file, so older dialects go on to
@@ -206,7 +206,7 @@ public static class PerEntryLibraryFile
         // property, everything else of the root carried as it stands, and the entries
         // array holding just the one record. The holding root must carry the file's
         // VERSION, so that whichever dialect the load came in through (a generation
-        // earlier than the target) meets this generation's own steps (docs/discipline.md).
+        // earlier than the target) meets this generation's own steps.
         var document = JsonMigrator.Deserialize<TDocument>(
             RootHolding(root, entriesProperty, entriesProperty, new JsonArray(entry?.DeepClone())).ToJsonString(), options);
         var read = entriesOf(document).ToList();
@@ -251,7 +251,7 @@ public static class PerEntryLibraryFile
     /// The version a root document states on its own face. An absent property is 0,
     /// the dialect before any generation was stamped; a value that is not a whole
     /// number cannot name a shape, and is refused at the file's own prefix instead of
-    /// being read as some version (docs/discipline.md).
+    /// being read as some version.
     /// </summary>
     /// <exception cref="InvalidOperationException">The declared version is not a whole number.</exception>
     public static int VersionOf(JsonObject root)
