@@ -70,7 +70,7 @@ public sealed record RatioCheck
     public bool IsPassing => Ratio <= 1.0;
 
     /// <summary>
-    /// The §6.2 comparison sign between the <see cref="Numerator"/> demand and the
+    /// The comparison sign between the <see cref="Numerator"/> demand and the
     /// <see cref="Denominator"/> capacity (default chain note mechanism #1):
     /// <c>"≤"</c> when <see cref="IsPassing"/> (ratio at most one — demand within
     /// capacity), else <c>">"</c> — the sign that keeps the engineering reading true when
@@ -82,7 +82,7 @@ public sealed record RatioCheck
 
     /// <summary>
     /// The (demand, limit) figures the default chain note prints, starting at the given
-    /// <paramref name="decimals"/>, with the §6.2 rounding-noise guard: when
+    /// <paramref name="decimals"/>, with the rounding-noise guard: when
     /// those printed figures would falsely read the comparison sign's own side — the
     /// printed demand at or below the printed limit against a <c>"&gt;"</c> (over-limit)
     /// read, or above it against an <c>"≤"</c> (within-limit) read — we widen the decimals
@@ -101,7 +101,7 @@ public sealed record RatioCheck
     }
 
     /// <summary>
-    /// The decimal places at which the §6.2 comparison sign between the
+    /// The decimal places at which the comparison sign between the
     /// <paramref name="demand"/> and <paramref name="limit"/> reads true after
     /// <c>ToString("F")</c> rounding — the rounding-noise guard the default chain note
     /// applies through <see cref="NoteFigures"/> (its display
@@ -130,7 +130,7 @@ public sealed record RatioCheck
         return places;
     }
 
-    /// <summary>The §6.2 sign read over PRINTED figures: passing ⇒ demand ≤ limit, else
+    /// <summary>The sign read over PRINTED figures: passing ⇒ demand ≤ limit, else
     /// demand &gt; limit.</summary>
     private bool ReadsTrue(double printedDemand, double printedLimit) => IsPassing
         ? printedDemand <= printedLimit

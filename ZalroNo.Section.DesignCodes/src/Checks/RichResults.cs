@@ -5,15 +5,15 @@ using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Loads;
 namespace ZalroNo.Section.DesignCodes.Checks;
 /// <summary>
-/// The calculator-extended full §8.1 result: the bishop <see cref="CheckResult"/> TOGETHER
+/// The calculator-extended full result: the bishop <see cref="CheckResult"/> TOGETHER
 /// WITH the per-heading check-classes' own <c>CheckResult</c> typings
 /// — the extensions and the rename, OVER the status quo's
 /// fingerprint (no converted ULS check emits a <c>RatioCheck</c> yet,
 /// so the certificate fingerprint is unchanged).
 /// <para>
 /// Composition only: <c>CheckResult</c> is unchanged and unextended to cracking /
-/// steel-fatigue / buckling (§8.1 Forbidden; Property 4) — the base table stays the unified
-/// §8.2 table with the Four-box Cracking branch revoked.
+/// steel-fatigue / buckling — the base table stays the unified
+/// table with the Four-box Cracking branch revoked.
 /// <c>CrackWidthCases</c> is the single crack-width WitnessedCaseTable the calculator holds —
 /// contiguous <c>Bar</c>-tagged re-keys of the base governing rows.
 /// Immutable: <c>with</c> rebuilds, never mutates; <c>Empty</c> is the
@@ -83,11 +83,11 @@ public sealed record RichResults(
     /// layer and never bare tuples) — the cater-conditional bending code arms wire their
     /// wanter HERE and NOWHERE else. Read by the ranking loop with <c>kind:"derived"</c> and
     /// by the skeleton's pseudo-arm table as UTILIZATION UNITS
-    /// (<c>Utilization = Eta.Value</c>, Study §3.3).
+    /// (<c>Utilization = Eta.Value</c>).
     /// </summary>
     public ImmutableList<PseudoCaseUtilization> PseudoCases { get; init; } = PseudoCases;
 
-    /// <summary>The cat-(b) post-governing biaxial shear interaction — the §7.7
+    /// <summary>The cat-(b) post-governing biaxial shear interaction — the
     /// interaction-bound certificate's witness content; null when the consumer recorded
     /// none.
     /// </summary>

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 namespace ZalroNo.Section.DesignCodes.Loads;
 
 /// <summary>
-///     The alternate action arms an Annex-J rule may check, richer than a single collapsed demand (§8.2.4).
+///     The alternate action arms an Annex-J rule may check, richer than a single collapsed demand.
 /// </summary>
 /// <remarks>
 ///     <para>
@@ -16,7 +16,7 @@ namespace ZalroNo.Section.DesignCodes.Loads;
 ///         alternate arm (the Bredt–nodal rule names one loading and evaluates shear/torsion cross-
 ///         strain regardless of torsion magnitude). J.3(1) and J.8 are richer: their expressions
 ///         branch on T/V&lt;sub&gt;Sd&lt;/sub&gt;, so the evaluator must give the decision maker
-///         the alternate arm (the small-torsion arm of J.3(1)) to fall to (§8.2.4).
+///         the alternate arm (the small-torsion arm of J.3(1)) to fall to.
 ///     </para>
 ///     <para>
 ///         The value (provenance) stays disjoint from detail (arm-expression maths): the panel

@@ -6,13 +6,13 @@ namespace ZalroNo.Section.DesignCodes.Loads;
 /// <summary>
 ///     The design actions the Annex-J interaction expressions consume, shaped from a case's forces by member type:
 ///     a slab or beam carries moments and shear (N, M, V) but torque is absent; the hollow-core rule also carries
-///     torque (N, M, V, T) (§¶ 8.1).
+///     torque (N, M, V, T).
 /// </summary>
 /// <remarks>
 ///     <para>
 ///         The torque-absent case holds torque at <see cref="UnitsNet.Torque.Zero" />, as a numeric zero the
 ///         interaction expressions substitute. This is deliberately not a decorator or a surface shape: the
-///         panel forms one per case from the forces (§8.1), and the scalar resolver is only handed the shape
+///         panel forms one per case from the forces, and the scalar resolver is only handed the shape
 ///         the rule carries.
 ///     </para>
 /// </remarks>
@@ -67,8 +67,8 @@ public sealed record DesignActions
 
     /// <summary>
     ///     Whether the member carries torque, so its Annex-J interaction compares V with V
-    ///     <sub>Ed,T</sub> and can fall to an alternate arm: only the singly-reinforced hollow-core rule (§8.1,
-    ///     J.8(3)).
+    ///     <sub>Ed,T</sub> and can fall to an alternate arm: only the singly-reinforced hollow-core rule
+    ///     (J.8(3)).
     /// </summary>
     public bool CarriesTorsion()
     {
@@ -78,7 +78,7 @@ public sealed record DesignActions
     }
 
     /// <summary>
-    ///     Whether the member carries its shear on the given axis, else that shear is no demand at all (§8.1).
+    ///     Whether the member carries its shear on the given axis, else that shear is no demand at all.
     /// </summary>
     public bool CarriesShear(ShearAxis axis)
     {
@@ -94,7 +94,7 @@ public sealed record DesignActions
     }
 
     /// <summary>
-    ///     Whether the member carries either shear axis, read across both (§8.1).
+    ///     Whether the member carries either shear axis, read across both.
     /// </summary>
     public bool CarriesShear()
     {
@@ -139,7 +139,7 @@ public sealed record DesignActions
     }
 
     /// <summary>
-    ///     Native-unit copies of these actions (§8.1) - this record wraps values already in their native forms,
+    ///     Native-unit copies of these actions - this record wraps values already in their native forms,
     ///     so the copy shares them.
     /// </summary>
     internal Components AsComponents()
@@ -179,7 +179,7 @@ public sealed record DesignActions
     public UnitsNet.Torque T { get; }
 
     /// <summary>
-    ///     Creates the design actions, including a member-type's kept N, Vy and Mx (§8.1).
+    ///     Creates the design actions, including a member-type's kept N, Vy and Mx.
     /// </summary>
     private DesignActions(UnitsNet.Force n, UnitsNet.Torque mx, UnitsNet.Torque my, UnitsNet.Force vx, UnitsNet.Force vy, UnitsNet.Torque t)
     {

@@ -7,7 +7,7 @@ namespace ZalroNo.Section.DesignCodes.Loads;
 ///     compression.
 /// </summary>
 /// <remarks>
-///     Made a value rather than closed over as delegates (§8.4).
+///     Made a value rather than closed over as delegates.
 /// </remarks>
 public abstract record ForceRegime
 {
@@ -111,7 +111,7 @@ public abstract record ForceRegime
     /// </summary>
     public double N_kN { get; }
 
-    /// <summary>Whether the axial demand is compression (NEd &lt; 0) — the formulation §3.3 provenance's derived
+    /// <summary>Whether the axial demand is compression (NEd &lt; 0) — the formulation provenance's derived
     ///     <c>IsCompressed</c>.</summary>
     public bool IsCompressed => N_kN < 0d;
 

@@ -5,7 +5,7 @@ namespace ZalroNo.Section.DesignCodes.StageSteps;
 
 /// <summary>
 /// The fibre stresses of one application increment: the closed forms where nothing disturbs
-/// the plane (§3), the per-fibre zig-zag where an opening or a partial banding does.
+/// the plane, the per-fibre zig-zag where an opening or a partial banding does.
 /// </summary>
 public abstract record StressField
 {
@@ -28,7 +28,7 @@ public abstract record StressField
             AtOrigin_MPa + Gradient_MPaPerMm * y_m * 1000d;
 
         // A plane field rings the new portion only: the silent tail beyond it is 0 — a fresh
-        // opening drags the completed rings anyway (§4.2(c)) — and its slope there, past the
+        // opening drags the completed rings anyway — and its slope there, past the
         // ring checked, is 0 as well.
         public override double LaterStressAt_MPa(int later, double y_m) => 0d;
 
@@ -76,7 +76,7 @@ public abstract record StressField
 
         // The later curvatures: each later completed ring δ carries its own increment's value
         // and slope there — and the silent tail beyond what this increment rang keeps the value
-        // its last ringed fibre finished (§5.4(b)'s same-age arm).
+        // its last ringed fibre finished (the same-age arm).
         public override double LaterStressAt_MPa(int later, double y_m)
         {
             int fibre = _layout.StripAt(later + 1, y_m * 1000d);
@@ -103,7 +103,7 @@ public abstract record StressField
     /// <summary>How many of the innermost fibres this field rings — a plane's new portion, a zig-zag's length.</summary>
     internal abstract int FibresCovered(FibreLayout layout);
 
-    /// <summary>The field's value at one innermost fibre's middle — what the tail fibres past the field inherit (§4.2(c)).</summary>
+    /// <summary>The field's value at one innermost fibre's middle — what the tail fibres past the field inherit.</summary>
     internal abstract double ValueAt(FibreLayout layout, int fibre);
 
     /// <summary>The field's slope over one innermost fibre — the last fibre's serves the silent tail.</summary>

@@ -7,7 +7,7 @@ public static partial class SectionCheckEngine
 {
     /// <summary>
     /// The section's face-by-face layout under one design case, in the frame the crack-control scope
-    /// asked for (DESIGNING §"Crack control, rung by rung": the tension rebar that governs and the
+    /// asked for (the tension rebar that governs and the
     /// one reached depth-wise over that width).
     /// </summary>
     private readonly record struct CaseLayout(double Cover_mm, double PhiEq_mm, double AsEff_mm2, double? Spacing_mm,

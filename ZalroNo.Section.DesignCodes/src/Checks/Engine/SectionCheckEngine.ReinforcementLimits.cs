@@ -113,7 +113,7 @@ public static partial class SectionCheckEngine
         }
         else
         {
-            // per metre of the member (S060)
+            // per metre of the member
             var units = PerMetreUnits.For(memberType == MemberType.Slab);
 
             FlexuralSteel? flexuralSteel = DetailingTensileReinforcement(
@@ -184,7 +184,7 @@ public static partial class SectionCheckEngine
     /// <summary>
     /// Appends the reinforcement limits row of a compression-dominated member, graded against
     /// § 9.5.3's column minimum or, when the project's wall data arrived, § 9.6.2's wall minimum,
-    /// together with the matching bar-selection rules (S080).
+    /// together with the matching bar-selection rules.
     /// </summary>
     private static void AppendCompressionMemberRow(
         List<DesignCheckResult> results,
@@ -200,17 +200,17 @@ public static partial class SectionCheckEngine
         ProjectFacts project = basis.Project;
         IEurocode2NationalAnnex na = basis.DesignCode.NationalAnnex;
 
-        // per metre of the member (S060): both minimums below read it
+        // per metre of the member: both minimums below read it
         var units = PerMetreUnits.For(project.IsSlab);
 
         // A compression member's provided steel sums every bar in the member's extent, tension
-        // face and compression face alike (S090).
+        // face and compression face alike.
         StepExpr providedSteel = basis.Section is { } providedSection
             ? ProvidedSteelOf(ProvidedSteel.Total, providedSection, providedSection.LumpedReinforcementGeometries.Select(bar => bar.Geom), project)
             : ProvidedSteelOf(ProvidedSteel.Total, project);
 
         // § 9.6.2's wall minimum arm replaces § 9.5.3's column arm where the substance is a
-        // wall (S080: § 9.6.3's horizontal mesh is not checked) - the maximum moves to the
+        // wall (§ 9.6.3's horizontal mesh is not checked) - the maximum moves to the
         // Wall-keyed family with it
         WallReading? wall = project.Detailing.Value.Wall.Value;
         bool isWall = wall is not null;
@@ -241,7 +241,7 @@ public static partial class SectionCheckEngine
             var combined = new LargerOfTwoMinReinforcement(asmin, flexural.Result.MinArm);
             minReinforcementArm = combined;
             // the row carries only one case reference; the rich results keep
-            // both arms' clauses for the contributor-trail display (S079)
+            // both arms' clauses for the contributor-trail display
             if (combined.Governing is not CompressionMemberMinReinforcement)
                 caseForResult = flexural.Case;
             affixedCopy = DetailingCopy.AlsoFlexural(affixedCopy, flexural.Case.Name);
@@ -308,8 +308,8 @@ public static partial class SectionCheckEngine
     }
 
     /// <summary>
-    /// The bar-selection rules a compression member's provided steel is graded against
-    /// (S080), built from the project's own reinforcement layout measurements: § 8.2(1)'s
+    /// The bar-selection rules a compression member's provided steel is graded against,
+    /// built from the project's own reinforcement layout measurements: § 8.2(1)'s
     /// minimum diameter off the thinnest bar actually placed, the link diameter off the
     /// project's links or, without them, off the thickest bar; and § 9.5.2(4)'s corner-bar
     /// provision off the per-corner count along the outline's own corner ordering.
@@ -328,7 +328,7 @@ public static partial class SectionCheckEngine
         double link = reading.Links.IsEnabled ? reading.Links.Diameter_mm : EC2DetailingChecker.ColumnMinimumLinkDiameter(bars.Max(b => b.Diameter_mm)).Evaluate();
 
         // the graded axis distance for the fire checks, already resolved upstream
-        // by the rich-results builder (S079)
+        // by the rich-results builder
         double cover = reading.NominalCover.Required_mm(link) + link;
         var (totalPerCorner, fireOnlyPerCorner) = ColumnCornerBars.Count(
             (Polygon)reading.GrossOutline.Value!, bars, cover, fireAxisDistance_mm);
@@ -336,7 +336,7 @@ public static partial class SectionCheckEngine
         if (totalPerCorner == 0)
         {
             // No corner bar counted: a two- or three-bar column is graded on its bar
-            // count (S089); a layout of four or more bars keeps only the minimum diameter.
+            // count; a layout of four or more bars keeps only the minimum diameter.
             if (bars.Count < 4) return [minimumDiameter, EC2DetailingChecker.BuildCircularBarCount(bars.Count)];
             return [minimumDiameter];
         }
@@ -349,7 +349,7 @@ public static partial class SectionCheckEngine
     }
 
     /// <summary>
-    /// The bar-selection rules a wall's provided steel is graded against (S080), built from
+    /// The bar-selection rules a wall's provided steel is graded against, built from
     /// the project's own wall-face measurements: the vertical bar spacing off the widest gap
     /// measured on any face, when one was measured, and, where the smallest face carries less
     /// than half of the wall's steel, that face's area against the vertical minimum.
@@ -379,14 +379,14 @@ public static partial class SectionCheckEngine
     /// <summary>
     /// Picks the compression-dominated member case among the ULS design cases, or
     /// null when the member is not compression-dominated (the flexural § 13(7) limits
-    /// come back). The whole-member nuance (S088): the largest compression anywhere in
+    /// come back). The whole-member nuance: the largest compression anywhere in
     /// the set decides the membership.
     /// </summary>
     private static IDesignCase? CompressionMemberCombination(CheckContext<SectionCheckInput, IDesignCase> ctx)
         => CompressionMemberCombination(RegimeBasis(ctx.Basis), ctx.ResistanceCases());
 
     /// <summary>
-    /// The whole-member compression nuance (S088): the largest compression
+    /// The whole-member compression nuance: the largest compression
     /// anywhere in the exercised ULS cases decides the membership, whatever the
     /// case that carries it.
     /// </summary>
@@ -409,7 +409,7 @@ public static partial class SectionCheckEngine
         => CompressionMemberCase(RegimeBasis(ctx.Basis), ctx.Basis.Project.Detailing.Value.Wall.Value is not null, ctx.ResistanceCases());
 
     /// <summary>
-    /// The affixed copy naming the given case as the compression member's governing case (S080).
+    /// The affixed copy naming the given case as the compression member's governing case.
     /// </summary>
     private static string ColumnRegime(IDesignCase column, ProjectFacts project)
         => DetailingCopy.TreatedAsCompressionMember(column.Name, column.Forces.N_kN, PerMetreUnits.For(project.IsSlab).ForceLabel);

@@ -8,9 +8,9 @@ namespace ZalroNo.Section.DesignCodes.Checks.Engine;
 /// as the <c>PrestressedSample.ToppingShrinkage</c> channel expects.
 /// </summary>
 /// <remarks>
-/// The per-branch draws mirror <seealso cref="DifferentialShrinkage"/> (§13);
+/// The per-branch draws mirror <seealso cref="DifferentialShrinkage"/>;
 /// the two channels stay separate because shrinkage does not select EC2 §7.3.4's
-/// interacting state — the precompressed branch's n_i is the CREEP ratio (§12.1).
+/// interacting state — the precompressed branch's n_i is the CREEP ratio.
 /// </remarks>
 public abstract record ToppingShrinkage
 {
@@ -21,14 +21,14 @@ public abstract record ToppingShrinkage
     private ToppingShrinkage() { }
 
     /// <summary>
-    /// The §13/§15 precomputed-substitution draw: the total shrinkage strain
+    /// The precomputed-substitution draw: the total shrinkage strain
     /// difference at release — the
     /// <seealso cref="DifferentialShrinkage.Precomputed"/> pair, independently settable.
     /// </summary>
     public sealed record Released(DifferentialShrinkageRelease Release) : ToppingShrinkage;
 
     /// <summary>
-    /// The loader could not build the channel (§13.6 item 6).
+    /// The loader could not build the channel.
     /// </summary>
     public sealed record NotComputable(MissingInputReason Reason) : ToppingShrinkage;
 }

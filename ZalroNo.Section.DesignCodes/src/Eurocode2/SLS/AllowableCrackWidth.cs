@@ -162,7 +162,7 @@ public abstract record AllowableCrackWidth
     /// A width taken from the crack width table and carried with the cover factor its entry survived
     /// the depth interpolation with, so the report flow panel can replay the product
     /// <c>w_k,max = w̃ · k_c,cov</c> from its inputs. The cover factor derivation is part of the value
-    /// rather than a piece of bookkeeping beside it (coding standards §1.1), and the reported cover is
+    /// rather than a piece of bookkeeping beside it, and the reported cover is
     /// the one the factor was read at — minimum concrete cover plus allowance, in dispute with the
     /// anchorage measure (see <see cref="CrackWidthCoverFactor"/>).
     /// <para>

@@ -65,7 +65,7 @@ public abstract record TorsionNeglectGateApplicability : IEquatable<TorsionNegle
 
     /// <summary>
     /// The gate's answer when the section is judged against EC2 2023 with no declared allowance: the
-    /// §7.2 no-rule-when-undeclared contract means the stance wears this case rather than the one
+    /// no-rule-when-undeclared contract means the stance wears this case rather than the one
     /// EC2 2004 happens to give.
     /// </summary>
     /// <remarks>
