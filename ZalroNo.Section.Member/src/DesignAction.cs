@@ -6,8 +6,8 @@ namespace ZalroNo.Section.Member;
 
 /// <summary>
 /// One action on a member at a point (design bending + its animated evidence) — the section
-/// is erected per combination; this type holds none (mainability §D&amp;B). Phase G.A.0 /
-/// VL4 adds the member's **torque** action (§8). For a 2.10 one-way member the action is
+/// is erected per combination; this type holds none. It also
+/// carries the member's **torque** action. For a 2.10 one-way member the action is
 /// **constructed by the caller** — the strong-axis combination's actions + diagram windows
 /// paired at the section's position; nothing here looks at the other combinations.
 /// </summary>
@@ -50,7 +50,7 @@ public sealed record DesignAction(MemberCombination Combination, SectionForces F
         => Window is DiagramMomentWindow diagram ? diagram.FlangePanelEnds(before_m, after_m) : [];
 
     /// <summary>The combination's raw diagram moment at a location — the slab-strip diagram
-    /// path (Std 373 §4.2.4 / 10e §4.2 cl.7), the §6 debt.</summary>
+    /// path (Std 373 §4.2.4 / 10e §4.2 cl.7).</summary>
     public double? MomentFromDiagramAt_kNm(double x_m) => Window is DiagramMomentWindow diagram ? diagram.MomentAt_kNm(x_m) : null;
 
     /// <summary>The torque action on the design's currently-examined `side` end — the

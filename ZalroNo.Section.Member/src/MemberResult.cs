@@ -3,16 +3,16 @@ using System.Collections.Immutable;
 namespace ZalroNo.Section.Member;
 
 /// <summary>
-/// Everything a span checks out to, end to end, as the pure record (SP07 §4, §5). It bundles the
+/// Everything a span checks out to, end to end, as the pure record. It bundles the
 /// stations, the per-stage diagrams, the self-weight along, the total weight (the bridging inputs,
-/// each to its own loading edge, the split `SelfWeight`/`JointGrout`, then `Topping`, `Section116` §3),
+/// each to its own loading edge, the split `SelfWeight`/`JointGrout`, then `Topping`),
 /// the staging's ageing, the per-stage section arrays — each holding every station's geometry, both
 /// checks, and the slenderness each stage's state produced — plus the named-age series (a deflection,
-/// `Deflection` SP 06 §3.15 / SP 08 §6), the at-the-final-stages series (the frequent SLS only,
-/// `FrequentDeflection` SP 06 §3.16) and the final deflections. No at-first-placing series is held.
+/// `Deflection`), the at-the-final-stages series (the frequent SLS only,
+/// `FrequentDeflection`) and the final deflections. No at-first-placing series is held.
 /// </summary>
-/// <typeparam name="TState">The §3 section-state type the `-based compute stage is stamped with — the
-/// §7.1.1 parity point (`Section116` §11.2); both comparison stores it, and parity holds when the
+/// <typeparam name="TState">The section-state type the `-based compute stage is stamped with — the
+/// parity point; both comparison stores it, and parity holds when the
 /// `Standard` and `ZalroNoSteel21`-stamped reports' records are equal.</typeparam>
 public sealed record MemberResult<TState>(
     ImmutableArray<double> Sections_m,
@@ -31,7 +31,7 @@ public sealed record MemberResult<TState>(
     public ImmutableArray<double> Sections_m { get; init; } = Sections_m;
 
     /// <summary>Stores the three per-stage diagrams — stage 1 SW, stage 2 joint grout, stage 3 SDL + LL —
-    /// built by each stage's *construction moments* (§6.1–§6.3).</summary>
+    /// built by each stage's *construction moments*.</summary>
     public PerStage<StageDiagrams> Stages { get; init; } = Stages;
 
     /// <summary>Holds the pre-composite self-weight along the span (girder + panels + deck — `SelfWeight`),
@@ -43,7 +43,7 @@ public sealed record MemberResult<TState>(
 
     /// <summary>Holds the total topping weight (the per-member `Topping_m` of
     /// `ToppingSchedule.PerMember(Basis)`) — the construction-stage total weight, stored on the report
-    /// and validated against §1, so it is deliberately a ctor parameter rather than a derived property.</summary>
+    /// and validated, so it is deliberately a ctor parameter rather than a derived property.</summary>
     public ToppingWeight Topping { get; init; } = Topping;
 
     /// <summary>Records each stage's age, duration, and child age (`Etas.Ctx.ages`).</summary>
@@ -54,12 +54,12 @@ public sealed record MemberResult<TState>(
     public ImmutableArray<SectionResult<TState>> Sections { get; init; } = Sections;
 
     /// <summary>Holds the named-age series — a system-+-composite deflection (`Deflection`) at the child
-    /// ages (28, 365) (§5, SP 03 §6.3) — together with the effective child-age
+    /// ages (28, 365) — together with the effective child-age
     /// modulus of elasticity (`0.85 × Etas.Ctx.Ec_child`).</summary>
     public AtNamedAges<NamedAgeDeformation> NamedAges { get; init; } = NamedAges;
 
-    /// <summary>Carries the at-the-final-stages series — just the frequent SLS (`FrequentDeflection`,
-    /// SP 06 §3.16: one panel disabled, ψ₁ = 0.3, LL at the frequent modulus).</summary>
+    /// <summary>Carries the at-the-final-stages series — just the frequent SLS (`FrequentDeflection`:
+    /// one panel disabled, ψ₁ = 0.3, LL at the frequent modulus).</summary>
     public AtTheFinalStages<FrequentDeflection> Frequent { get; init; } = Frequent;
 
     /// <summary>Holds the final deflections of the member.</summary>

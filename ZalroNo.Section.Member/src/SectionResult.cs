@@ -2,11 +2,11 @@ namespace ZalroNo.Section.Member;
 
 /// <summary>
 /// One station's results across the stages: the station abscissa plus, per stage, the section
-/// outcome (the geometry built from the §3 state and the two checks). Any later stage or step
+/// outcome (the geometry built from the state and the two checks). Any later stage or step
 /// extends this record rather than deriving it afresh.
 /// </summary>
-/// <typeparam name="TState">The §3 section-state type the stage's `-based compute is run at the
-/// outcome step — the §7.1.1 parity point (`Section116` §11.2); both comparison producers store it, and
+/// <typeparam name="TState">The section-state type the stage's `-based compute is run at the
+/// outcome step — the parity point; both comparison producers store it, and
 /// equality of two reports holds when the `Standard`- and `ZalroNoSteel21`-stamped records are
 /// equal.</typeparam>
 public sealed record SectionResult<TState>(double X_m, PerStage<StageOutcome<TState>> Stages)
