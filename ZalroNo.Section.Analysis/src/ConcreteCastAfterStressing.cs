@@ -97,7 +97,7 @@ internal sealed class ConcreteCastAfterStressing
         // itself has no cast.
         var (ductHoledSection, withTheToppingArg) = appliedTo switch
         {
-            PrestressAppliedTo.ThisSection => ((CompoundGeometry?)null, false),
+            PrestressAppliedTo.ThisSection => (null, false),
             PrestressAppliedTo.ThisSectionWithItsDuctsOpen open => (open.DuctHoledSection, false),
             PrestressAppliedTo.ThePrecastBeforeItsTopping precast => (precast.Precast, withTheTopping),
         };

@@ -201,7 +201,7 @@ namespace ZalroNo.Section.Analysis
         /// The bonded strand's stress when the concrete around it is at zero strain.
         /// </summary>
         public Pressure BondedStrandStressAtZeroConcreteStrain(StrandGeometry bondedStrand)
-            => -(((Material)bondedStrand.Material).ElasticModulus
+            => -(bondedStrand.Material.ElasticModulus
                  * LumpedForceIntegrator.EffectivePrestressStrainOffset(bondedStrand.Material, DecompressionStrainAt(bondedStrand)));
 
         private protected virtual StressFieldRule UncrackedStressFieldRule(Force N, Torque M_x, Torque M_y)

@@ -991,7 +991,7 @@ namespace ZalroNo.Section.Analysis
             CPGeom WithItsPrestressScaled(CPGeom g) =>
                 g.Material is not SteelStrand description
                     ? g
-                    : new CPGeom(g.Polygon, (IMaterial)(description with { PrestressStress = description.PrestressStress * factor }));
+                    : new CPGeom(g.Polygon, description with { PrestressStress = description.PrestressStress * factor });
             var geometry = new CompoundGeometry([.. CompoundGeometry.Geometries.Select(WithItsPrestressScaled)]);
             var next = new PrestressedSection(
                 geometry, PrestressStatedUnder, PrestressAppliedTo, _unbondedTendonStressCalculator,

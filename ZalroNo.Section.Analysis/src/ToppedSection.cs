@@ -77,8 +77,8 @@ public sealed class ToppedSection
 
         // The length of boundary the topping's concrete shares with the slab's concrete.
         var joint = topping.Where(g => g.Material is Concrete).Sum(piece => slab
-            .ConcreteGeometries.Sum(precast => ((NetTopologySuite.Geometries.Geometry)piece.Polygon).Boundary
-                .Intersection(((NetTopologySuite.Geometries.Geometry)precast.Polygon).Boundary).Length));
+            .ConcreteGeometries.Sum(precast => piece.Polygon.Boundary
+                .Intersection(precast.Polygon.Boundary).Length));
         if (joint <= 0)
         {
             throw new SectionConstructionException(
