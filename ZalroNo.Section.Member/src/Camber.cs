@@ -51,7 +51,7 @@ internal static class Camber
         // The negation makes compressive (negative) strain give positive shortening: -300e-6 over
         // a 0.5 m tributary length adds 0.15 mm. Aggregate has no seed, but this is only reached
         // when some deformation has a topping, so there is at least one term.
-        CalcValue<UnitsNet.Length> compositeShortening = ((NamedExpr)Expr.Step( new SymbolDef(@"\Delta L", "c"), -centroidStrains.Aggregate( ( first, second ) => first + second), "Composite shortening integrated along the span at the centroid of the precast slab", UnitConversion.Metres_to_mm, MillimetreDecimals)).AsCalcValue<UnitsNet.Length>();
+        CalcValue<UnitsNet.Length> compositeShortening = Expr.Step( new SymbolDef(@"\Delta L", "c"), -centroidStrains.Aggregate( ( first, second ) => first + second), "Composite shortening integrated along the span at the centroid of the precast slab", UnitConversion.Metres_to_mm, MillimetreDecimals).AsCalcValue<UnitsNet.Length>();
 
         return new NamedAgeDeformation.Computed(computed, compositeShortening.Value.Meters) { ShorteningAtSlabCentroid = compositeShortening };
     }
@@ -132,9 +132,9 @@ internal static class Camber
             sum += differentialShrinkage.Expr;
         }
 
-        var total = ((NamedExpr)Expr.Step(symbols.Total, sum,
+        var total = Expr.Step(symbols.Total, sum,
                                           description, UnitConversion.Millimeters,
-                                          MillimetreDecimals)).AsCalcValue<UnitsNet.Length>();
+                                          MillimetreDecimals).AsCalcValue<UnitsNet.Length>();
 
         return new MemberCamber(total, byCause);
 
@@ -172,7 +172,7 @@ internal static class Camber
 
             // The virtual work relation \displaystyle \Delta = \int_0^L \kappa_i \bar{m}_i \dif x for
             // this case.
-            return (Expr)Expr.Named(curvature.Indexed(i + 1), section, UnitConversion.PerMetre)
+            return Expr.Named(curvature.Indexed(i + 1), section, UnitConversion.PerMetre)
                  * unitMoment * tributary;
         }).ToList();
 
@@ -181,7 +181,7 @@ internal static class Camber
         var workIntegral = sectionTerms.Skip(1).Aggregate(sectionTerms[0], (total, term) => total + term);
 
         // Upward is positive, so downward deformation under an upward virtual load has the opposite sign.
-        return ((NamedExpr)Expr.Step(camber, -workIntegral, description, UnitConversion.Metres_to_mm,
-                                     MillimetreDecimals)).AsCalcValue<UnitsNet.Length>();
+        return Expr.Step(camber, -workIntegral, description, UnitConversion.Metres_to_mm,
+                                     MillimetreDecimals).AsCalcValue<UnitsNet.Length>();
     }
 }

@@ -72,7 +72,7 @@ public abstract partial record MemberLoad
                     width_m,
                     (from + to) / 2.0,
                     Across.ReachesAFreeEdgeOf(slab))
-                : (Spreading)new Spreading.OverTheSlab();
+                : new Spreading.OverTheSlab();
 
             // The C2 centre is the middle of the reach, so from 2 m to 6 m gives 4 m. The
             // magnitude is compared strictly, so −6 kN/m spreads by C2 and exactly −5 kN/m spreads

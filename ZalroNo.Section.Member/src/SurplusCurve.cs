@@ -131,11 +131,11 @@ internal sealed record SurplusCurve
             moments, tributaries);
         // The total is built as one step adding the two camber expressions, so the written sum
         // shows both terms. It is expressed in millimetres.
-        CalcValue<Length> total = ((NamedExpr)Expr.Step(
+        CalcValue<Length> total = Expr.Step(
             new SymbolDef(@"\delta", "c," + variable, true),
             sustained.Expr + surplus.Expr,
             SurplusCopy.Total(Combination, place),
-            UnitConversion.Millimeters)).AsCalcValue<Length>();
+            UnitConversion.Millimeters).AsCalcValue<Length>();
 
         return new DeflectionUnder(total, sustained, surplus);
     }
