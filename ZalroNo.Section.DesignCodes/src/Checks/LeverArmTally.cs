@@ -83,7 +83,7 @@ internal sealed class LeverArmTally<TInput, TCase>
         where TPayload : class, IPopupDesignResult =>
         Row(
             ctx,
-            governing is var (lc, utilization, _) ? ((TCase Lc, double Utilization)?)(lc, utilization) : null,
+            governing is var (lc, utilization, _) ? (lc, utilization) : null,
             _ => new LeverRow(
                 RowUtilization.Of(governing!.Value.Utilization, new UnboundedCause.InItsDeficitShape()),
                 governing.Value.Payload,

@@ -154,10 +154,10 @@ internal sealed class HollowCoreGeneralWebShear(IEurocode2NationalAnnex national
         var root = sum is null
             ? Expr.Sqrt(f_ctd_value * f_ctd_value)
             : Expr.Sqrt(Expr.Max(
-                f_ctd_value * f_ctd_value + (Expr)(Expr.Step("σ_cp", sum, "Concrete stress, compression positive", UnitConversion.Megapascals) with {EurocodeRef = Clause}) * f_ctd_value,
+                f_ctd_value * f_ctd_value + (Expr.Step("σ_cp", sum, "Concrete stress, compression positive", UnitConversion.Megapascals) with {EurocodeRef = Clause}) * f_ctd_value,
                 0));
         if (sumShear is not null)
-            root -= (Expr)(Expr.Step("τ_cp", sumShear / b_w, "Shear stress from prestress transfer", UnitConversion.Megapascals) with {EurocodeRef = Clause});
+            root -= (Expr.Step("τ_cp", sumShear / b_w, "Shear stress from prestress transfer", UnitConversion.Megapascals) with {EurocodeRef = Clause});
 
         // The resistance is floored at zero when the transfer shear stress exceeds the root.
         var vrdc = Expr.Max(I * b_w / S_c * root, 0);
@@ -210,7 +210,7 @@ internal sealed class HollowCoreGeneralWebShear(IEurocode2NationalAnnex national
 
         var l_p = transfer.UpperTransmissionLength.Expr;
         var unbondedX = layer.UnbondedMm > 0
-            ? l_x - (Expr)(Expr.Var(SymbolDef.Natural("l_u").Indexed(index), Length.FromMillimeters(layer.UnbondedMm), LengthUnit.Millimeter) with {Label = "unbonded length of the layer"})
+            ? l_x - (Expr.Var(SymbolDef.Natural("l_u").Indexed(index), Length.FromMillimeters(layer.UnbondedMm), LengthUnit.Millimeter) with {Label = "unbonded length of the layer"})
             : l_x;
         // P = clamp((l_x − l_u)/l_p, 0, 1)·P_∞. For example, l_x 400, l_u 100 and l_p 600 give
         // 0.5·P_∞.

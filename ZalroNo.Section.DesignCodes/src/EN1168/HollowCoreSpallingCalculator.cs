@@ -80,7 +80,7 @@ public sealed class HollowCoreSpallingCalculator
 
 		var per = strands.Select((s, i) =>
 		{
-			var P = PoStep($"P_o,{i + 1}", (Expr.Var($"A_p,{i + 1}", s.A_p, AreaUnit.SquareMillimeter) with { Label = "strand area" }) * (Expr)(Expr.Var($"σ_pm0,{i + 1}", s.Sigma_pm0.Value, PressureUnit.Megapascal) with { Label = "strand stress after release" }), "Prestressing force of one strand just after release");
+			var P = PoStep($"P_o,{i + 1}", (Expr.Var($"A_p,{i + 1}", s.A_p, AreaUnit.SquareMillimeter) with { Label = "strand area" }) * (Expr.Var($"σ_pm0,{i + 1}", s.Sigma_pm0.Value, PressureUnit.Megapascal) with { Label = "strand stress after release" }), "Prestressing force of one strand just after release");
 			return (step: P, y: (Expr)(Expr.Var($"y_p,{i + 1}", s.Y, LengthUnit.Millimeter) with { Label = "strand height above the soffit" }));
 		}).ToList();
 

@@ -58,7 +58,7 @@ public static class EC2PrestressingSteel
     /// </summary>
     public static SteelStrand Create(PrestressingSteelGrade grade, Pressure prestressStress, double gamma_p) =>
         new(
-            (SteelStressStrainProfile)CreateEC2DesignCurve(grade, gamma_p),
+            CreateEC2DesignCurve(grade, gamma_p),
             prestressStress,
             new TendonMakeup.Single(grade.Product));
 

@@ -136,11 +136,11 @@ public static class SectionAxialStress
         // With no prestress the term stays null, and the bonded share is dropped.
         var term = bondedShare is not null && prestress is not null
             ? bondedShare * prestress
-            : (Expr)prestress!;
+            : prestress!;
 
         Expr? axial = hasAxial
             ? -(Expr.Var("N_Ed", appliedAxial!.Value, ForceUnit.Newton) with { Label = "design axial force" })
-            : (Expr?)null;
+            : null;
 
         // The throw cannot be reached, because the return above already covers the case of no
         // axial force and no prestress.
@@ -177,7 +177,7 @@ public static class SectionAxialStress
         if (sigma_cp is null)
             return Expr.Var("α_cw", 1.0) with { Label = "compression chord coefficient" };
 
-        Expr raw = (Expr)sigma_cp / (Expr)f_cd;
+        Expr raw = sigma_cp / f_cd;
 
         // Evaluate() is read once, when the expression is built; a ratio of 1 or more is capped at
         // 0.999 so that 2.5·(1 − ratio) stays positive. For example, σ_cp/f_cd = 1.2 becomes

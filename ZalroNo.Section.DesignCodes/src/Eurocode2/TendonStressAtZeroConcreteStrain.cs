@@ -120,7 +120,7 @@ public sealed record TendonStressAtZeroConcreteStrain
     public Pressure Stress => Pressure.FromMegapascals(AsExpr().Evaluate());
     /// <summary>The stress a bonded strand of the section carries at zero concrete strain.</summary>
     public static TendonStressAtZeroConcreteStrain Of(ConcreteSection section, StrandGeometry bondedStrand) =>
-        new(bondedStrand.Material.PrestressStress, ((Material)bondedStrand.Material).ElasticModulus,
+        new(bondedStrand.Material.PrestressStress, bondedStrand.Material.ElasticModulus,
             section.DecompressionStrainAt(bondedStrand), StatedUnderOf(section), AppliedToOf(section));
     /// <summary>The area-weighted stress of several bonded strands.</summary>
     public static TendonStressAtZeroConcreteStrain AreaWeighted(ConcreteSection section, IReadOnlyCollection<StrandGeometry> bondedStrands)
@@ -139,7 +139,7 @@ public sealed record TendonStressAtZeroConcreteStrain
     /// <summary>
     /// This is E·A in MPa·mm², which is newtons.
     /// </summary>
-    static double EsDotAs(StrandGeometry s) => ((Material)s.Material).ElasticModulus.Megapascals * s.Area.SquareMillimeters;
+    static double EsDotAs(StrandGeometry s) => s.Material.ElasticModulus.Megapascals * s.Area.SquareMillimeters;
     /// <summary>
     /// A section that is not prestressed throws an error.
     /// </summary>

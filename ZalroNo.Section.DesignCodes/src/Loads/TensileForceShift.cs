@@ -51,7 +51,7 @@ public abstract record TensileForceShift
         /// kN and a_l = 450 give 200·450/1000 = 90 kNm.
         /// </summary>
         public override Torque Added
-            => Torque.FromKilonewtonMeters(Math.Abs(V.Kilonewtons) * ((Expr)ShiftLength).Evaluate() / 1000d);
+            => Torque.FromKilonewtonMeters(Math.Abs(V.Kilonewtons) * ShiftLength.Evaluate() / 1000d);
 
         public override StepExpr Moment([NaturalNotation] string symbol, Expr bare, PerMetreUnits units)
         {
@@ -59,10 +59,10 @@ public abstract record TensileForceShift
             // whichever way the section bends.
             var bareMagnitude = Expr.Abs(bare);
             var addedSymbol = "Δ M_Ed";
-            var addedValue = Expr.Abs((Expr)(Expr.Var("V_{\\mathrm{Ed}}", V, ForceUnit.Kilonewton) with { Label = "design shear force" }))
-                * (Expr)ShiftLength;
+            var addedValue = Expr.Abs(Expr.Var("V_{\\mathrm{Ed}}", V, ForceUnit.Kilonewton) with { Label = "design shear force" })
+                * ShiftLength;
             var shifted = bareMagnitude
-                + (Expr)(Expr.Step(addedSymbol, addedValue, "Moment added by the tensile force shift", units.MomentFromKnMm)
+                + (Expr.Step(addedSymbol, addedValue, "Moment added by the tensile force shift", units.MomentFromKnMm)
                     with { EurocodeRef = ClauseCitation.Reference("9.2.1.3(2)") });
             return Expr.Step(symbol, shifted, "Shifted design moment", units.MomentKnm);
         }
@@ -97,7 +97,7 @@ public abstract record TensileForceShift
                     symbol,
                     Expr.Max(
                         Expr.Abs(bare),
-                        new MeasuredAtExpr(new SymbolDef("M", "\\mathrm{Ed},a_{l}", false), (Expr)ShiftLength, ShiftedMagnitude.KilonewtonMeters, units.MomentLabel)),
+                        new MeasuredAtExpr(new SymbolDef("M", "\\mathrm{Ed},a_{l}", false), ShiftLength, ShiftedMagnitude.KilonewtonMeters, units.MomentLabel)),
                     "Shifted design moment",
                     units.MomentKnm)
                 with

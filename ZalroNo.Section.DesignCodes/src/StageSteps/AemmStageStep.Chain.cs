@@ -67,7 +67,7 @@ public sealed partial class AemmStageStep
         }
 
         private static CalcValue<ReciprocalLength> Zero(SymbolDef symbol) =>
-            Expr.Named(symbol, new Const(0d, (string?)null), UnitConversion.PerMetre).AsCalcValue<ReciprocalLength>();
+            Expr.Named(symbol, new Const(0d, null), UnitConversion.PerMetre).AsCalcValue<ReciprocalLength>();
 
         /// <summary>
         /// Prestress curvature is what remains of the elastic curvature, plus relaxation when

@@ -85,13 +85,13 @@ public sealed partial class AemmStageStep
     SymbolDef effectiveModulusSymbol = new("E", "c,eff");
     StepExpr effectiveModulusInStage = Expr.Step(effectiveModulusSymbol.Indexed(input.Stage),
       input.ConcreteModulus_MPa.Expr /
-      ((Expr)1.0 + input.AgeingCoefficient.Expr * (Expr)phiOwn * input.ConcreteModulus_MPa.Expr /
+      ((Expr)1.0 + input.AgeingCoefficient.Expr * phiOwn * input.ConcreteModulus_MPa.Expr /
        Section.CreepReferenceModulus_MPa.Expr),
       "Age-adjusted effective modulus of the stage", UnitConversion.Megapascals);
 
     // Cross-checks the solved value against the expression printed in the report. With a relative
     // tolerance of 1e-9, the report can never show a modulus other than the one used in the solve.
-    if (Math.Abs(((Expr)effectiveModulusInStage).Evaluate() - effectiveModulus) > 1e-9 * effectiveModulus)
+    if (Math.Abs(effectiveModulusInStage.Evaluate() - effectiveModulus) > 1e-9 * effectiveModulus)
     {
       throw new InvalidOperationException(
         "The age-adjusted modulus and its Expr disagree.");
@@ -115,14 +115,14 @@ public sealed partial class AemmStageStep
       };
 
       ownAxialTerms.Add(creepFactor *
-        (Expr)(Expr.Var(new SymbolDef("N", $"c{index + 1}{ownTag}").Indexed(input.Stage),
+        (Expr.Var(new SymbolDef("N", $"c{index + 1}{ownTag}").Indexed(input.Stage),
           math.IncrementResultants[0][index].N, "N") with { Label = "axial force of a stress increment" }));
       ownMomentTerms.Add(creepFactor *
-        (Expr)(Expr.Var(new SymbolDef("M", $"c{index + 1}{ownTag}").Indexed(input.Stage),
+        (Expr.Var(new SymbolDef("M", $"c{index + 1}{ownTag}").Indexed(input.Stage),
           math.IncrementResultants[0][index].M, "N·mm") with { Label = "moment of a stress increment" }));
     }
 
-    Expr ownStiffnessFactor = (Expr)effectiveModulusInStage / Section.CreepReferenceModulus_MPa.Expr;
+    Expr ownStiffnessFactor = effectiveModulusInStage / Section.CreepReferenceModulus_MPa.Expr;
     Var activeArea = Expr.Var(new SymbolDef("A", "c" + ownTag).Indexed(input.Stage),
       math.ActiveAreas[0].N, "mm²") with { Label = "active concrete area" };
     Var activeFirstMoment = Expr.Var(new SymbolDef("B", "c" + ownTag).Indexed(input.Stage),
@@ -130,10 +130,10 @@ public sealed partial class AemmStageStep
     Expr shrinkage = input.ShrinkageIncrement_permille.Expr / (Expr)1000.0;
     Expr gradualN = ownStiffnessFactor * Sum(ownAxialTerms);
     Expr gradualM = ownStiffnessFactor * Sum(ownMomentTerms);
-    Expr shrinkingArea = (Expr)effectiveModulusInStage * shrinkage * (Expr)activeArea;
+    Expr shrinkingArea = effectiveModulusInStage * shrinkage * activeArea;
     // The first-moment term has the opposite sign to the area term. This matches the plane form
     // strain = axial − y·curvature used for rebar and tendons.
-    Expr shrinkingFirstMoment = -(Expr)effectiveModulusInStage * shrinkage * (Expr)activeFirstMoment;
+    Expr shrinkingFirstMoment = -effectiveModulusInStage * shrinkage * activeFirstMoment;
 
     for (int laterIndex = 0; laterIndex < input.LaterConcretes.Length; laterIndex++)
     {
@@ -151,13 +151,13 @@ public sealed partial class AemmStageStep
         new("E", $"c{tracked + 1},eff");
       StepExpr effectiveModulusAfter = Expr.Step(laterModulusSymbol.Indexed(input.Stage),
         own.ConcreteModulus_MPa.Expr /
-        ((Expr)1.0 + own.AgeingCoefficient.Expr * (Expr)phiLaterOwn *
-         (Expr)own.ConcreteModulus_MPa.Expr /
+        ((Expr)1.0 + own.AgeingCoefficient.Expr * phiLaterOwn *
+         own.ConcreteModulus_MPa.Expr /
          Section.LaterConcretes[laterIndex].CreepReferenceModulus_MPa.Expr),
         $"Age-adjusted effective modulus of the concrete acting from stage {actsFrom}",
         UnitConversion.Megapascals);
 
-      if (Math.Abs(((Expr)effectiveModulusAfter).Evaluate() - moduliMPa[tracked]) >
+      if (Math.Abs(effectiveModulusAfter.Evaluate() - moduliMPa[tracked]) >
           1e-9 * moduliMPa[tracked])
       {
         throw new InvalidOperationException(
@@ -180,13 +180,13 @@ public sealed partial class AemmStageStep
           ? phiLater
           : phiLater - increment.LaterCreepReached[laterIndex].Expr;
         concreteAdd.Add(own_ *
-          (Expr)(Expr.Var(new SymbolDef("N",
+          (Expr.Var(new SymbolDef("N",
               $"c{tracked + 1},{index + 1}{ownTag}").Indexed(input.Stage),
             math.IncrementResultants[tracked][index].N, "N") with
             { Label = "axial force of a stress increment" }));
 
         concreteAge.Add(own_ *
-          (Expr)(Expr.Var(new SymbolDef("M",
+          (Expr.Var(new SymbolDef("M",
               $"c{tracked + 1},{index + 1}{ownTag}").Indexed(input.Stage),
             math.IncrementResultants[tracked][index].M, "N·mm") with
             { Label = "moment of a stress increment" }));
@@ -196,17 +196,17 @@ public sealed partial class AemmStageStep
       // added below.
       if (concreteAdd.Count > 0)
       {
-        Expr stiffnessFactor = (Expr)effectiveModulusAfter / Section.LaterConcretes[laterIndex].CreepReferenceModulus_MPa.Expr;
+        Expr stiffnessFactor = effectiveModulusAfter / Section.LaterConcretes[laterIndex].CreepReferenceModulus_MPa.Expr;
         gradualN += stiffnessFactor * Sum(concreteAdd);
         gradualM += stiffnessFactor * Sum(concreteAge);
       }
 
       Expr laterShrinkage = own.ShrinkageIncrement_permille.Expr / (Expr)1000.0;
-      Expr laterShrinkingArea = (Expr)effectiveModulusAfter * laterShrinkage *
-        (Expr)(Expr.Var(new SymbolDef("A", $"c{tracked + 1}" + ownTag).Indexed(input.Stage),
+      Expr laterShrinkingArea = effectiveModulusAfter * laterShrinkage *
+        (Expr.Var(new SymbolDef("A", $"c{tracked + 1}" + ownTag).Indexed(input.Stage),
           math.ActiveAreas[tracked].N, "mm²") with { Label = "active concrete area" });
-      Expr laterShrinkingFirstMoment = -(Expr)effectiveModulusAfter * laterShrinkage *
-        (Expr)(Expr.Var(new SymbolDef("B", $"c{tracked + 1}" + ownTag).Indexed(input.Stage),
+      Expr laterShrinkingFirstMoment = -effectiveModulusAfter * laterShrinkage *
+        (Expr.Var(new SymbolDef("B", $"c{tracked + 1}" + ownTag).Indexed(input.Stage),
           math.ActiveAreas[tracked].M, "mm³") with { Label = "first moment of active area" });
       shrinkingArea = shrinkingArea + laterShrinkingArea;
       shrinkingFirstMoment = shrinkingFirstMoment + laterShrinkingFirstMoment;
@@ -214,11 +214,11 @@ public sealed partial class AemmStageStep
 
     NamedExpr axialResultant = Expr.Named(
       new SymbolDef("f", "N,cr" + ownTag).Indexed(input.Stage),
-      gradualN + (Expr)(Expr.Var(new SymbolDef("N", "crack" + ownTag).Indexed(input.Stage),
+      gradualN + (Expr.Var(new SymbolDef("N", "crack" + ownTag).Indexed(input.Stage),
         math.Crack.N, "N") with { Label = "axial force released by cracks" }));
     NamedExpr momentResultant = Expr.Named(
       new SymbolDef("f", "M,cr" + ownTag).Indexed(input.Stage),
-      gradualM + (Expr)(Expr.Var(new SymbolDef("M", "crack" + ownTag).Indexed(input.Stage),
+      gradualM + (Expr.Var(new SymbolDef("M", "crack" + ownTag).Indexed(input.Stage),
         math.Crack.M, "N·mm") with { Label = "moment released by cracks" }));
     NamedExpr shrinkingAxialResultant = Expr.Named(
       new SymbolDef("f", "N,cs" + ownTag).Indexed(input.Stage),
@@ -229,17 +229,17 @@ public sealed partial class AemmStageStep
     NamedExpr relaxationAxialResultant = Expr.Named(
       new SymbolDef("f", "N,r" + ownTag).Indexed(input.Stage),
       Sum(Section.Tendons.Select((tendon, index) =>
-          (Expr)(Expr.Var(new SymbolDef("A", $"p{index + 1}"), tendon.Area_m2 * 1e6, "mm²")
+          (Expr.Var(new SymbolDef("A", $"p{index + 1}"), tendon.Area_m2 * 1e6, "mm²")
             with { Label = "tendon area" }) *
           input.RelaxationLosses[index].Expr)
         .ToList()));
     NamedExpr relaxationMomentResultant = Expr.Named(
       new SymbolDef("f", "M,r" + ownTag).Indexed(input.Stage),
       Sum(Section.Tendons.Select((tendon, index) =>
-          ((Expr)(Expr.Var(new SymbolDef("A", $"p{index + 1}"), tendon.Area_m2 * 1e6, "mm²")
+          ((Expr.Var(new SymbolDef("A", $"p{index + 1}"), tendon.Area_m2 * 1e6, "mm²")
             with { Label = "tendon area" }) *
           input.RelaxationLosses[index].Expr) *
-          (Expr)(Expr.Var(new SymbolDef("e", $"p{index + 1}"), Eccentricity_mm(tendon), "mm")
+          (Expr.Var(new SymbolDef("e", $"p{index + 1}"), Eccentricity_mm(tendon), "mm")
             with { Label = "tendon eccentricity" }))
         .ToList()));
 
@@ -278,9 +278,9 @@ public sealed partial class AemmStageStep
     StrainLaterRebar(chain, present, math);
 
     // The total change in the plane is the sum of the three separate effects.
-    Expr strainAxial = (Expr)gradual.rate + (Expr)shrinking.rate + (Expr)relaxation.rate;
-    Expr strainCurvature = (Expr)gradual.difference + (Expr)shrinking.difference +
-      (Expr)relaxation.difference;
+    Expr strainAxial = gradual.rate + shrinking.rate + relaxation.rate;
+    Expr strainCurvature = gradual.difference + shrinking.difference +
+      relaxation.difference;
 
     for (int index = 0; index < Section.Tendons.Length; index++)
     {
@@ -288,14 +288,14 @@ public sealed partial class AemmStageStep
       // The new stress is the previous stress plus Ep times the plane strain at the tendon level,
       // less this stage's relaxation loss.
       Expr tendonStress = chain.Tendons[index].Expr +
-        (Expr)(Expr.Var(new SymbolDef("E", $"p{index + 1}"), tendon.Ep_MPa, "MPa")
+        (Expr.Var(new SymbolDef("E", $"p{index + 1}"), tendon.Ep_MPa, "MPa")
           with { Label = "tendon elastic modulus" }) *
-        (strainAxial - (Expr)(Expr.Var(new SymbolDef("y", $"p{index + 1}"), tendon.Y_m, "m")
+        (strainAxial - (Expr.Var(new SymbolDef("y", $"p{index + 1}"), tendon.Y_m, "m")
           with { Label = "tendon level" }) * strainCurvature);
-      chain.Tendons[index] = ((NamedExpr)Expr.Step(
+      chain.Tendons[index] = Expr.Step(
           new SymbolDef("\\sigma", $"p{index + 1},t{ownTag}").Indexed(input.Stage),
           tendonStress - input.RelaxationLosses[index].Expr,
-          "Tendon stress at the stage's end", UnitConversion.Megapascals))
+          "Tendon stress at the stage's end", UnitConversion.Megapascals)
         .AsCalcValue<Pressure>();
     }
 

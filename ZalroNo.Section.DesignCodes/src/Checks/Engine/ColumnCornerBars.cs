@@ -24,7 +24,7 @@ internal static class ColumnCornerBars
     {
         // Only the outline is scaled; bar centres are read as they stand, so they must already be
         // in millimetres.
-        var coordinates = ((Geometry)outline.ExteriorRing).Coordinates.Select(
+        var coordinates = outline.ExteriorRing.Coordinates.Select(
             c => new Coordinate(c.X * MmPerM, c.Y * MmPerM)).ToArray();
 
         // Normalized to counter-clockwise winding first, so every corner

@@ -41,7 +41,7 @@ internal abstract record CrackingArm(
     // returns it: 50 / 0.8 = 62.5, and 50 / 62.5 = 0.8. A zero utilization gives an infinite
     // resistance for any nonzero moment.
     Expr capped = cappedResistance
-      ?? (Expr)(Expr
+      ?? (Expr
         .Var("M_Rd,cap", shifted / AtCrackingUtilization, units.MomentLabel)
         with
         {

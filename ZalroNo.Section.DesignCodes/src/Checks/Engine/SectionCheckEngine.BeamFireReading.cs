@@ -94,7 +94,7 @@ public static partial class SectionCheckEngine
 
             if (counted.Bars.Count > 0)
                 terms.Add(Expr.Var("A_s", Area.FromSquareMillimeters(counted.Bars.Sum(b => b.Area)), AreaUnit.SquareMillimeter) with { Label = "reinforcement area" }
-                    * (Expr)(Expr.Var("f_yk", counted.Reinforcing.f_yk, PressureUnit.Megapascal) with { Label = "characteristic yield strength" }));
+                    * (Expr.Var("f_yk", counted.Reinforcing.f_yk, PressureUnit.Megapascal) with { Label = "characteristic yield strength" }));
 
             if (counted.Tendons.Count > 0)
             {
@@ -107,12 +107,12 @@ public static partial class SectionCheckEngine
                     FireSteel.Reinforcing => throw new InvalidOperationException("Tendons read curve 2 or 3.")
                 };
                 terms.Add(Expr.Var("A_p", Area.FromSquareMillimeters(counted.Tendons.Sum(t => t.Area)), AreaUnit.SquareMillimeter) with { Label = "tendon area" }
-                    * (Expr)(Expr.Var("f_p0,1k", f_p01k, PressureUnit.Megapascal) with { Label = "tendon 0.1\u202F% proof stress" }));
+                    * (Expr.Var("f_p0,1k", f_p01k, PressureUnit.Megapascal) with { Label = "tendon 0.1\u202F% proof stress" }));
             }
 
             // `Aggregate` has no seed, so it throws when both lists are empty. At least one
             // counted steel is required.
-            var N_Rd = terms.Aggregate((x, y) => x + y) / (Expr)(Expr.Var("γ_s", Gamma_s, 2) with { Label = "partial factor for reinforcement" });
+            var N_Rd = terms.Aggregate((x, y) => x + y) / (Expr.Var("γ_s", Gamma_s, 2) with { Label = "partial factor for reinforcement" });
             // mm² times MPa gives N, which is converted to kN. Example: A_s = 1000 mm², f_yk = 500
             // MPa, γ_s = 1.15 gives 500000 / 1.15 = 434783 N, or 434.8 kN.
             return Expr.Step("N_Rd", N_Rd, "Tension resistance of the steel", UnitConversion.Newtons_to_kN, 1);
@@ -152,11 +152,11 @@ public static partial class SectionCheckEngine
                     with { EurocodeRef = fourSided ? "EN 1992-1-2 Eq. (5.12)" : "EN 1992-1-2 §5.5(3)" });
 
             // Below a critical temperature of 400 °C the width is reduced by Δb = 0.8 · (400 − θ_cr).
-            if (theta_cr != null && ((Expr)theta_cr).Evaluate() < 400)
+            if (theta_cr != null && theta_cr.Evaluate() < 400)
             {
                 // Example: θ_cr = 350 °C gives Δb = 0.8 · 50 = 40 mm. With b = 300 mm, the
                 // candidate is then 260 mm.
-                var reduction = Expr.Step("Δ b", 0.8 * (Expr)(400 - theta_cr), "Widening for a critical temperature below 400 °C", UnitConversion.Millimeters, 1) with
+                var reduction = Expr.Step("Δ b", 0.8 * (400 - theta_cr), "Widening for a critical temperature below 400 °C", UnitConversion.Millimeters, 1) with
                 {
                     EurocodeRef = "EN 1992-1-2 Eq. (5.4)"
                 };

@@ -215,7 +215,7 @@ public static partial class SectionCheckEngine
         {
             // The layer subscript is added only when there is more than one layer. The stress is
             // the lower of the layer cap and the strand strength.
-            return (Expr)(Expr.Var(((caps.Length == 1) ? SymbolDef.Natural("A_p,t") : SymbolDef.Natural("A_p,t").WithSubscriptSuffix($"{i + 1}")), tensionAreaPerLayer[i], UnitsNet.Units.AreaUnit.SquareMillimeter) with
+            return (Expr.Var(((caps.Length == 1) ? SymbolDef.Natural("A_p,t") : SymbolDef.Natural("A_p,t").WithSubscriptSuffix($"{i + 1}")), tensionAreaPerLayer[i], UnitsNet.Units.AreaUnit.SquareMillimeter) with
             {
                 Label = "tendon area in tension"
             }) * Expr.Min(caps[i], strandStrength);
@@ -233,11 +233,11 @@ public static partial class SectionCheckEngine
         internal EndAnchorageResult Derivation(IDesignCase lc)
         {
             string symbol = "F_E";
-            Expr shearPart = Expr.Abs((Expr)(Expr.Var("V_{\\mathrm{Ed}}", lc.Forces.Vy_kN, "kN") with
+            Expr shearPart = Expr.Abs(Expr.Var("V_{\\mathrm{Ed}}", lc.Forces.Vy_kN, "kN") with
             {
                 Label = "design shear force"
-            })) * a_l / z;
-            Expr anchorForce = shearPart + (Expr)(Expr.Var("N_{\\mathrm{Ed}}", lc.Forces.N_kN, "kN") with
+            }) * a_l / z;
+            Expr anchorForce = shearPart + (Expr.Var("N_{\\mathrm{Ed}}", lc.Forces.N_kN, "kN") with
             {
                 Label = "design axial force"
             });
@@ -290,26 +290,26 @@ public static partial class SectionCheckEngine
         {
             // This is span/1200 kept within 10–30 mm. A span of 6000 mm gives 5 and is raised to
             // 10 mm, while 24000 mm gives 20 mm.
-            return Expr.Clamp((Expr)span / (Expr)new Const(1200.0, null), (Expr)(Expr.Var("Δ a_2,min", 10.0, "mm") with
+            return Expr.Clamp(span / new Const(1200.0, null), Expr.Var("Δ a_2,min", 10.0, "mm") with
             {
                 Label = "smallest span tolerance allowance"
-            }), (Expr)(Expr.Var("Δ a_2,max", 30.0, "mm") with
+            }, Expr.Var("Δ a_2,max", 30.0, "mm") with
             {
                 Label = "largest span tolerance allowance"
-            }));
+            });
         }
 
         internal Expr SpanTolerancePlus5mm()
         {
             // This is span/1200 + 5 kept within 15–40 mm. A span of 24000 mm gives 25 mm, and 6000
             // mm gives 10 and is raised to 15 mm.
-            return Expr.Clamp((Expr)span / (Expr)new Const(1200.0, null) + (Expr)new Const(5.0, null), (Expr)(Expr.Var("Δ a_2,min", 15.0, "mm") with
+            return Expr.Clamp(span / new Const(1200.0, null) + new Const(5.0, null), Expr.Var("Δ a_2,min", 15.0, "mm") with
             {
                 Label = "smallest span tolerance allowance"
-            }), (Expr)(Expr.Var("Δ a_2,max", 40.0, "mm") with
+            }, Expr.Var("Δ a_2,max", 40.0, "mm") with
             {
                 Label = "largest span tolerance allowance"
-            }));
+            });
         }
 
         internal BearingBand BandFor(Force reaction)
@@ -369,22 +369,22 @@ public static partial class SectionCheckEngine
             {
                 Label = "design support reaction"
             };
-            StepExpr a1Rd = Expr.Step("a_1,Rd", (Expr)fEd / (b_1 * f_Rd), "Net bearing length for the bearing stress", UnitConversion.Metres_to_mm) with
+            StepExpr a1Rd = Expr.Step("a_1,Rd", fEd / (b_1 * f_Rd), "Net bearing length for the bearing stress", UnitConversion.Metres_to_mm) with
             {
                 EurocodeRef = "EC2 Eq. (10.6)"
             };
             string a1Symbol = "a_1";
-            Expr a1Candidates = Expr.Max((Expr)a1Rd, (Expr)(Expr.Var("a_1,min", bearingBand.Minimum_mm, "mm") with
+            Expr a1Candidates = Expr.Max(a1Rd, Expr.Var("a_1,min", bearingBand.Minimum_mm, "mm") with
             {
                 Label = "minimum net bearing length",
                 Annotation = MemberRowsCopy.TableMinimum(bearingBand.Label)
-            }));
+            });
             StepExpr a1 = Expr.Step(a1Symbol, a1Candidates, "Net bearing length", UnitConversion.Millimeters) with
             {
                 EurocodeRef = "EC2 Table 10.2"
             };
-            StepExpr sigmaEd = Expr.Step("σ_Ed", (Expr)fEd / (b_1 * a1), "Bearing stress", UnitConversion.KilonewtonPerSquareMm_to_MPa);
-            StepExpr relativeStress = Expr.Step((SymbolDef)"\\frac{\\sigma_{\\mathrm{Ed}}}{f_{\\mathrm{cd}}}", (Expr)sigmaEd / f_cd, "Relative bearing stress", UnitConversion.Dimensionless) with
+            StepExpr sigmaEd = Expr.Step("σ_Ed", fEd / (b_1 * a1), "Bearing stress", UnitConversion.KilonewtonPerSquareMm_to_MPa);
+            StepExpr relativeStress = Expr.Step((SymbolDef)"\\frac{\\sigma_{\\mathrm{Ed}}}{f_{\\mathrm{cd}}}", sigmaEd / f_cd, "Relative bearing stress", UnitConversion.Dimensionless) with
             {
                 EurocodeRef = "EC2 Table 10.2"
             };
@@ -394,7 +394,7 @@ public static partial class SectionCheckEngine
                 Annotation = MemberRowsCopy.IneffectiveAtSupport(SectionCheckEngine.MaterialName(support.Material), bearingBand.Label)
             };
             // The two tolerances combine as √(Δa_2² + Δa_3²), so 15 mm and 20 mm give 25 mm.
-            return new BearingLengthResult(Expr.Step("a", (Expr)a1 + a2 + a_3 + Expr.Sqrt((Expr)Δa_2 * (Expr)Δa_2 + (Expr)Δa_3 * (Expr)Δa_3), "Nominal bearing length", UnitConversion.Millimeters) with
+            return new BearingLengthResult(Expr.Step("a", a1 + a2 + a_3 + Expr.Sqrt(Δa_2 * Δa_2 + Δa_3 * Δa_3), "Nominal bearing length", UnitConversion.Millimeters) with
             {
                 EurocodeRef = "EC2 Eq. (10.5)"
             }, provided, relativeStress);
@@ -630,7 +630,7 @@ public static partial class SectionCheckEngine
 
             // With both moments set to zero, this tests whether N and prestress alone reach
             // fctEff. If they do, the reading says the prestress cracks the face.
-            SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase reading = ((!(section.PeakUncrackedConcreteStress(actions.N, UnitsNet.Torque.Zero, UnitsNet.Torque.Zero, rInf) >= fctEff)) ? ((SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase)new SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase.NoFirstCrackingState()) : ((SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase)new SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase.ThePrestressCracksTheFace()));
+            SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase reading = ((!(section.PeakUncrackedConcreteStress(actions.N, UnitsNet.Torque.Zero, UnitsNet.Torque.Zero, rInf) >= fctEff)) ? new SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase.NoFirstCrackingState() : new SlsMinReinforcementCrackControlCalculator.CrackingReading.UnderTheCase.ThePrestressCracksTheFace());
             return AtReading(lc, section.StateUnderTheCase(actions.N, actions.Mx, actions.My, rInf), actions.N, actions.My, reading);
         }
     }

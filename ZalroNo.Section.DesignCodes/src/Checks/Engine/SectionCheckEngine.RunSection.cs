@@ -276,7 +276,7 @@ public static partial class SectionCheckEngine
         var tEd = walk.FirstOrDefault(v => v.Symbol == (SymbolDef)"T_Ed");
         var nEd = walk.FirstOrDefault(v => v.Symbol == (SymbolDef)"N_Ed");
         var strandPulls = (basis.Prestress?.StrandLayers.Select(l => l.FinalStress.Expr) ?? [])
-            .Select(e => (Expr)e).ToList();
+            .ToList();
         var stressReplaced = strandPulls.Any(walked.Contains);
         // When any strand pull expression is found in the tree, no bond line is carried on any
         // value.

@@ -319,7 +319,7 @@ public static partial class SectionCheckEngine
                 (nationalAnnex.GetCrackingStress(meanTensileStrength, characteristicTensileStrength, exposure.ExposureClass, exposure.Durability),
                  nationalAnnex.GetCrackSafetyFactor(exposure.ExposureClass, exposure.Durability)),
             CrackSafetyFactorReading.Stated { Zeta: var zeta } =>
-                ((Pressure, double))(nationalAnnex.CrackingStressForm switch
+                (nationalAnnex.CrackingStressForm switch
                 {
                     CrackingStressForm.Fctm => meanTensileStrength,
                     CrackingStressForm.Fctk005OverZeta => characteristicTensileStrength / zeta,

@@ -46,7 +46,7 @@ public static partial class SectionCheckEngine
             // With no stated tensile strength at release, the check passes only on the producer's
             // test evidence. Otherwise it is reported as missing input.
             return basis.Project.TestEvidence is ProducersEvidence producersWord
-                ? ctx.PassUnderTestEvidenceLatitude(ctx.GeometryRow(0.0, (IPopupDesignResult?)null), "$f_{ct}$ not stated", DetailingCopy.SpallingTestEvidenceLatitude(producersWord), new TestEvidenceBasis.WithoutAFigure(producersWord))
+                ? ctx.PassUnderTestEvidenceLatitude(ctx.GeometryRow(0.0, null), "$f_{ct}$ not stated", DetailingCopy.SpallingTestEvidenceLatitude(producersWord), new TestEvidenceBasis.WithoutAFigure(producersWord))
                 : ctx.MissingInput(MissingInputReason.ReleaseTensileStrength("Spalling is verified against the tensile strength at release from tests, and none is stated."));
         }
         // An empty strand-layer list leaves no strand diameter for the transmission length.

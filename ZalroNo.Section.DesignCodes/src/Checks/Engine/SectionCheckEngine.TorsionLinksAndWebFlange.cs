@@ -434,7 +434,7 @@ public static partial class SectionCheckEngine
         {
             var b_w = Expr.Var("b_w", junction.WebWidth, LengthUnit.Meter) with { Label = "web width" };
             // Example: b_f = 1200 mm, b_w = 300 mm gives (1200 − 300)/(2·1200) = 0.375.
-            share = ((Expr)b_f - b_w) / (new Const(2, null) * b_f);
+            share = (b_f - b_w) / (new Const(2, null) * b_f);
         }
         else
         {
@@ -499,7 +499,7 @@ public static partial class SectionCheckEngine
         var outstand = leftOutstand > rightOutstand ? leftOutstand : rightOutstand;
         var F_sf = Expr.Var("F_sf", outstand, ForceUnit.Newton) with { Label = "tension steel force in the outstand" };
         var F_s = Expr.Var("F_s", total, ForceUnit.Newton) with { Label = "total tension steel force" };
-        var step = Expr.Step(ShareSymbol, (Expr)F_sf / F_s, "Flange share of the chord force", UnitConversion.Dimensionless) with
+        var step = Expr.Step(ShareSymbol, F_sf / F_s, "Flange share of the chord force", UnitConversion.Dimensionless) with
         {
             EurocodeRef = ClauseCitation.Reference("6.2.4(3)"),
             Explanation = "Design yield force in one outstand over that of all tension elements",

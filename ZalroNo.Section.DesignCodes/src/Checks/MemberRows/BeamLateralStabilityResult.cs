@@ -15,7 +15,7 @@ public sealed record BeamLateralStabilityResult(
     /// enter.
     /// </summary>
     public Expr UtilizationExpr { get; }
-        = Expr.Max((Expr)SpanRatio / (Expr)SpanLimit, (Expr)DepthRatio / (Expr)DepthLimit).Utilization();
+        = Expr.Max(SpanRatio / SpanLimit, DepthRatio / DepthLimit).Utilization();
 
     public double UtilizationRatio => UtilizationExpr.Evaluate();
 }

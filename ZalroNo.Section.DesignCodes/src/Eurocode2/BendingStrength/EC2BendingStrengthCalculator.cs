@@ -181,7 +181,7 @@ public sealed class EC2BendingStrengthCalculator
 
             Expr FlooredComponent([NaturalNotation] string symbol, string subscript, Torque applied)
             {
-                var component = (Expr)(Expr.Var(
+                var component = (Expr.Var(
                         SymbolDef.Simple("M", "{\\mathrm{Ed}," + subscript + ",\\mathrm{comb}}"),
                         applied.KilonewtonMeters, opts.Units.MomentLabel) with { Label = "combination moment component" })
                     * floored / combination;
@@ -334,7 +334,7 @@ public sealed class EC2BendingStrengthCalculator
         // t = (c/depth − 0.51)/(2/3 − 0.51). For example, c/depth = 0.6 gives 0.09/0.1567 ≈ 0.574,
         // and 2/3 gives 1. The depth is the block depth while it is shorter than the section,
         // otherwise the section depth.
-        var graded = ((Expr)centroidDepth / depth - 0.51) / (2.0 / 3.0 - 0.51);
+        var graded = (centroidDepth / depth - 0.51) / (2.0 / 3.0 - 0.51);
         // t is capped at 1 only when TaperPastConstantWidth exceeds 1; otherwise the graded value
         // is used as it stands.
         var taper = Expr.Step("t",
@@ -350,7 +350,7 @@ public sealed class EC2BendingStrengthCalculator
         };
         // k = 1 − reduction·t·min(1, h_n/λx). With reduction 0.1 and t = 1, k is 0.9. If the block
         // reaches to twice the section depth, the min gives 0.5 and k is 0.95.
-        var factor = 1.0 - (Expr)zone.Reduction * taper * Expr.Min(1.0, (Expr)sectionDepth / blockDepth);
+        var factor = 1.0 - (Expr)zone.Reduction * taper * Expr.Min(1.0, sectionDepth / blockDepth);
         return Expr.Step("k", factor, "Stress block reduction factor",
             UnitConversion.Dimensionless) with
         {
@@ -663,7 +663,7 @@ public sealed class EC2BendingStrengthCalculator
                 if (peak is not null)
                 {
                     var shift = Expr.Step("F_Ed,M",
-                        (Expr)(Expr.Var("M_Ed", Math.Abs(actions.Mx.KilonewtonMeters), units.MomentLabel)
+                        (Expr.Var("M_Ed", Math.Abs(actions.Mx.KilonewtonMeters), units.MomentLabel)
                             with { Label = "design bending moment" }) / zNode,
                         "Chord force from bending",
                         units.ForceFromKnmPerMm) with { EurocodeRef = "EC2 6.2.3(7)" };

@@ -234,7 +234,7 @@ public static partial class FailureStateWalk
             FailureStateWalk.StrainPlane plane, FailureStateWalk.StrandLayer.Bonded layer, int? index, FailureStateWalk.RectangleZone? zone)
         {
             // The strand's material must be Steel, or the cast throws.
-            var law = ((Steel)layer.Terms[0].Strand.Material).StressStrainProfile;
+            var law = layer.Terms[0].Strand.Material.StressStrainProfile;
             var curve = FailureStateWalk.Curve(law);
             if (curve is null)
                 return false;

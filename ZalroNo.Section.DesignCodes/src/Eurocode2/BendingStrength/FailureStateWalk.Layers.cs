@@ -36,7 +36,7 @@ public static partial class FailureStateWalk
             // Only bonded layers name strand grades. Null parameters are dropped by
             // OfType<object>, and Distinct uses the parameters' own equality.
             var strandGrades = strands.OfType<StrandLayer.Bonded>()
-                .Select(layer => Curve(((Steel)layer.Terms[0].Strand.Material).StressStrainProfile)?.Parameters)
+                .Select(layer => Curve(layer.Terms[0].Strand.Material.StressStrainProfile)?.Parameters)
                 .OfType<object>().Distinct().ToList();
             // Tags follow depth order, since both lists come from depth-ordered layers. A bar key
             // equal to a strand key would make ToDictionary throw.
@@ -98,7 +98,7 @@ public static partial class FailureStateWalk
 
         public bool StrandsShareAPrestrain =>
             StrandsShareAPrestress &&
-                Bonded.Select(l => Curve(((Steel)l.Terms[0].Strand.Material).StressStrainProfile)?.Parameters).Distinct().Count() == 1;
+                Bonded.Select(l => Curve(l.Terms[0].Strand.Material.StressStrainProfile)?.Parameters).Distinct().Count() == 1;
 
         public bool StrandsShareADecompressionStrain =>
             Strands.Count > 1 && OneValue(Bonded.Select(l => l.Terms[0].CompressionPositiveDecompressionStrain), DecompressionStrainFloor);
@@ -164,7 +164,7 @@ public static partial class FailureStateWalk
         /// </summary>
         private static bool ShareABondedLayer(UltimateBondedStrandTerm a, UltimateBondedStrandTerm b) =>
             SameDepth(a.DepthFromCompressionFace, b.DepthFromCompressionFace) &&
-                SameStrandLaw(((Steel)a.Strand.Material).StressStrainProfile, ((Steel)b.Strand.Material).StressStrainProfile) &&
+                SameStrandLaw(a.Strand.Material.StressStrainProfile, b.Strand.Material.StressStrainProfile) &&
                 Agrees(a.Strand.Material.PrestressStress.Pascals, b.Strand.Material.PrestressStress.Pascals) &&
                 Agrees(a.CompressionPositiveDecompressionStrain, b.CompressionPositiveDecompressionStrain, 1e-6, DecompressionStrainFloor);
 

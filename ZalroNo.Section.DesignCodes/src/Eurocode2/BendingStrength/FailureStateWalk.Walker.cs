@@ -238,16 +238,16 @@ public static partial class FailureStateWalk
                     });
 
                     var reached = BarGradeOf(branch, profile).StrainLimitReached(branch,
-                        FailureStateWalkCopy.StrainLimitReached(((Expr)d_s).ToSymbol()));
+                        FailureStateWalkCopy.StrainLimitReached(d_s.ToSymbol()));
                     // Similar triangles about the neutral axis give ε_c = ε_s·x/(d_s − x). With
                     // 10‰ at d_s = 0.5 m and x = 0.1 m, ε_c = 10·0.1/0.4 = 2.5‰.
-                    var gap = (Expr)d_s - _x;
-                    var plane = Reg(Expr.Step("ε_c", (Expr)reached * _x / gap,
+                    var gap = d_s - _x;
+                    var plane = Reg(Expr.Step("ε_c", reached * _x / gap,
                         "Concrete strain at the compression face", UnitConversion.PermilleIdentity, 2) with { EurocodeRef = "EC2 6.1(2)" });
 
                     // The rebuilt strain is in permille, so the solve's strain is scaled by 1000
                     // before comparing. A mismatch withholds the walk.
-                    if (!Agrees(((Expr)plane).Evaluate(), pivot.ExtremeFibreStrain * 1000, 1e-9, 1e-9))
+                    if (!Agrees(plane.Evaluate(), pivot.ExtremeFibreStrain * 1000, 1e-9, 1e-9))
                     {
                         Mismatch("concrete strain", tag);
                         return null;
@@ -324,7 +324,7 @@ public static partial class FailureStateWalk
             // summed. Aggregate throws on an empty sequence, but Build returns before Close
             // whenever there is no force.
             var M = Reg(Expr.Step(momentSymbol, _forces
-                .Select(f => (Expr)f.force * ((Expr)f.rewrite - A_C))
+                .Select(f => f.force * (f.rewrite - A_C))
                 .Aggregate((left, right) => left + right),
                 "Moment resistance", units.MomentFromKnMm) with { EurocodeRef = "EC2 6.1" });
 
@@ -336,7 +336,7 @@ public static partial class FailureStateWalk
         /// The strand design limits the bonded branches settled on, one step per distinct limit.
         /// </summary>
         private List<Var> StrandLimits() =>
-            _strandGrades.Values.GroupBy(grade => ((Expr)grade.EpsilonUd).ToSymbol())
+            _strandGrades.Values.GroupBy(grade => grade.EpsilonUd.ToSymbol())
                 .Select(limit => limit.First().EpsilonUd with { Annotation = limit.Any(grade => grade.PastLimit)
                     ? "Passed by a strand: its design curve is flat past this strain."
                     : "Not reached by any strand." }).ToList();

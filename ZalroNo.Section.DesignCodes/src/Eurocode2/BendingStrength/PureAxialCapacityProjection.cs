@@ -83,8 +83,8 @@ public sealed record PureAxialCapacityProjection(
         // when N_Rd is negative makes the written expression carry the sign of N_Rd.
         bool reversedMoment = fullyPlastic.N_Rd.Newtons < 0;
 
-        return ((NamedExpr)Expr.Step("N_Rd", reversedMoment ? -sum! : sum!,
-            "Axial resistance at the fully plastic state", units.Force)).AsCalcValue<Force>();
+        return Expr.Step("N_Rd", reversedMoment ? -sum! : sum!,
+            "Axial resistance at the fully plastic state", units.Force).AsCalcValue<Force>();
     }
 
     /// <summary>

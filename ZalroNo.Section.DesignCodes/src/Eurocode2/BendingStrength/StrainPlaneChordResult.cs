@@ -24,5 +24,5 @@ public sealed record StrainPlaneChordResult(
     /// Evaluated once, in the primary constructor. A `with` copy keeps this value even if
     /// UtilizationExpr is replaced.
     /// </summary>
-    public double UtilizationRatio { get; } = ((Expr)UtilizationExpr).Evaluate();
+    public double UtilizationRatio { get; } = UtilizationExpr.Evaluate();
 }

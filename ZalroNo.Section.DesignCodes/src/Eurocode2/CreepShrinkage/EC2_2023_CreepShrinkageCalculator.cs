@@ -26,12 +26,12 @@ public static class EC2_2023_CreepShrinkageCalculator
 
     /// <summary>Basic (internal, autogenous) part — the named step expression, evaluated.</summary>
     public static double CalculateBasicShrinkageStrain(Pressure fcm, double t_days, CementClass cementClass) =>
-        ((NamedExpr)AnnexBCreepShrinkageExprs2023.BasicShrinkageStep(fcm, t_days, cementClass, ExprNote.None)).Inner.Evaluate();
+        AnnexBCreepShrinkageExprs2023.BasicShrinkageStep(fcm, t_days, cementClass, ExprNote.None).Inner.Evaluate();
 
     /// <summary>Drying part — the named step expression, evaluated.</summary>
     public static double CalculateDryingShrinkageStrain(double h0_mm, Pressure fcm, double RH,
                                                         double t_days, double ts_days, CementClass cementClass) =>
-        ((NamedExpr)AnnexBCreepShrinkageExprs2023.DryingShrinkageStep(h0_mm, fcm, RH, t_days,
-                                                                      ts_days, cementClass, ExprNote.None)).Inner.Evaluate();
+        AnnexBCreepShrinkageExprs2023.DryingShrinkageStep(h0_mm, fcm, RH, t_days,
+                                                                      ts_days, cementClass, ExprNote.None).Inner.Evaluate();
 }
 #pragma warning restore S1133

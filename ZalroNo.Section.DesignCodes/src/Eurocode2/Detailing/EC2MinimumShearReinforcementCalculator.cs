@@ -19,8 +19,8 @@ internal class EC2MinimumShearReinforcementCalculator(IEurocode2NationalAnnex na
 			f_ck.Megapascals, linkGrade_f_yk);
 		return new(
 			rho_w_min_expr.Utilization(new Var(@"\rho_w", 0, null) with { Label = "provided shear reinforcement ratio" }),
-			$"No stirrups provided. {rho_w_min_expr.EurocodeRef} requires $\\rho_w$ ≥ {((Expr)rho_w_min_expr).ResultPlainText}.",
-			$@"$\rho_w$ = 0 < {((Expr)rho_w_min_expr).ResultPlainText}.");
+			$"No stirrups provided. {rho_w_min_expr.EurocodeRef} requires $\\rho_w$ ≥ {rho_w_min_expr.ResultPlainText}.",
+			$@"$\rho_w$ = 0 < {rho_w_min_expr.ResultPlainText}.");
 	}
 
 	/// <summary>A beam's links, checked in each direction in which they are measured.</summary>
@@ -103,7 +103,7 @@ internal class EC2MinimumShearReinforcementCalculator(IEurocode2NationalAnnex na
 		GoverningRatio<(MeasuredPlane, LinkPlaneNaming.Direction, GoverningRatio<Arm>)> governing =
 			directions.Count == 1
 				? RatioCheck.MaxOf(withRatio, d => d.Governing.Eta.Inner)
-				: RatioCheck.MaxOf(withRatio, d => (Expr)(Expr.Step(d.Item2.Of("η"), d.Governing.Eta.Inner,
+				: RatioCheck.MaxOf(withRatio, d => (Expr.Step(d.Item2.Of("η"), d.Governing.Eta.Inner,
 					d.Item2.Described("Utilisation"), UnitConversion.Dimensionless) with { Display = RatioDisplay.Percent }));
 		(MeasuredPlane plane, LinkPlaneNaming.Direction direction, GoverningRatio<Arm> arms) = governing.Governing;
 		ShearRequirements requirements = plane.Requirements;
@@ -137,7 +137,7 @@ internal class EC2MinimumShearReinforcementCalculator(IEurocode2NationalAnnex na
 		ShearRequirements requirements = Requirements(rho_w_min_expr, s_l_max_expr, s_t_max_expr, properties);
 		// Where links are provided in a slab, the depth has a minimum.
 		StepExpr slabDepth = EC2ShearDetailingExprs.MinimumSlabDepthWithShearReinforcement;
-		double minDepth = ((Expr)slabDepth).Evaluate();
+		double minDepth = slabDepth.Evaluate();
 		double actual = h.Millimeters;
 		// The ratio is h_min / h, so a thicker slab lowers utilisation. For example, h_min 200 mm
 		// and h 180 mm gives 1.11 and fails.
@@ -156,9 +156,9 @@ internal class EC2MinimumShearReinforcementCalculator(IEurocode2NationalAnnex na
 	private static ShearRequirements Requirements(
 		StepExpr rho_w_min_expr, StepExpr s_l_max_expr, StepExpr s_t_max_expr, SectionShearGeometry props)
 		=> new(
-			((Expr)rho_w_min_expr).Evaluate() * props.b_w.Millimeters * 1000.0.SquareMillimeters(),
-			((Expr)s_l_max_expr).Evaluate().Millimeters(),
-			((Expr)s_t_max_expr).Evaluate().Millimeters());
+			rho_w_min_expr.Evaluate() * props.b_w.Millimeters * 1000.0.SquareMillimeters(),
+			s_l_max_expr.Evaluate().Millimeters(),
+			s_t_max_expr.Evaluate().Millimeters());
 
 	private static (SectionShearGeometry properties, double f_ck_MPa) Geometry(
 		ConcreteSection section, ShearCalculationOptions options)
@@ -193,12 +193,12 @@ internal class EC2MinimumShearReinforcementCalculator(IEurocode2NationalAnnex na
 			naming.Described("Provided shear reinforcement ratio"), UnitConversion.Dimensionless)
 			with { Display = RatioDisplay.Percent };
 		Expr rho_w_min = rho_w_min_expr;
-		double met = ((Expr)rho_w_actual).Evaluate();
+		double met = rho_w_actual.Evaluate();
 		// The note's wording switches on the same comparison that makes the ratio ≤ 1, so the
 		// prose and the pass state agree.
-		string note = met >= ((Expr)rho_w_min_expr).Evaluate()
-			? $"$\\rho_w$ = {((Expr)rho_w_actual).ResultPlainText} ≥ {((Expr)rho_w_min_expr).ResultPlainText}"
-			: $"$\\rho_w$ = {((Expr)rho_w_actual).ResultPlainText} vs $\\rho_{{w,min}}$ = {((Expr)rho_w_min_expr).ResultPlainText}";
+		string note = met >= rho_w_min_expr.Evaluate()
+			? $"$\\rho_w$ = {rho_w_actual.ResultPlainText} ≥ {rho_w_min_expr.ResultPlainText}"
+			: $"$\\rho_w$ = {rho_w_actual.ResultPlainText} vs $\\rho_{{w,min}}$ = {rho_w_min_expr.ResultPlainText}";
 		// The ratio is min over provided, so more steel lowers utilisation. For example, 0.0009 /
 		// 0.0026 ≈ 0.35.
 		return new(rho_w_min / rho_w_actual, StirrupDetailingLimit.MinimumRatio, note);
@@ -207,7 +207,7 @@ internal class EC2MinimumShearReinforcementCalculator(IEurocode2NationalAnnex na
 	private static Arm SpacingArm(StepExpr s_l_max_expr, ProvidedShearReinforcement links)
 	{
 		double s = links.Spacing.Millimeters;
-		double s_l_max = ((Expr)s_l_max_expr).Evaluate();
+		double s_l_max = s_l_max_expr.Evaluate();
 		// The ratio is s / s_l,max. For example, 250 / 300 ≈ 0.83 passes and 350 / 300 ≈ 1.17
 		// fails.
 		Expr raw = (Expr.Var("s", s, "mm") with { Label = "link spacing" }) / s_l_max_expr;
@@ -218,7 +218,7 @@ internal class EC2MinimumShearReinforcementCalculator(IEurocode2NationalAnnex na
 	private static Arm TransverseArm(StepExpr s_t_max_expr, ProvidedShearReinforcement links, LinkPlaneNaming naming)
 	{
 		double s_t = links.TransverseSpacing.Millimeters;
-		double s_t_max = ((Expr)s_t_max_expr).Evaluate();
+		double s_t_max = s_t_max_expr.Evaluate();
 		// Only the leg-spacing symbol takes the plane's naming; the along-member spacing s is
 		// shared by every direction.
 		Expr raw = (Expr.Var(naming.Of("s_t"), s_t, "mm") with { Label = "transverse leg spacing" }) / s_t_max_expr;

@@ -181,7 +181,7 @@ internal static class EC2BeamEndAnchorage
 
         // x = 200 mm with c = 40 mm leaves l_x = 160 mm to develop stress against the anchorage
         // length.
-        StepExpr length = Expr.Step(SymbolDef.Natural("l_x").Indexed(number), (Expr)x - c,
+        StepExpr length = Expr.Step(SymbolDef.Natural("l_x").Indexed(number), x - c,
                                     "Bar length between the section and the beam end", UnitConversion.Millimeters)
                                   with { Explanation = "A straight bar stops one cover short of the beam end." };
 
@@ -243,7 +243,7 @@ internal static class EC2BeamEndAnchorage
             {
                 // The subscript is the position within the list passed in, not within the beam's
                 // sets.
-                sum += (Var)(Expr.Var(SymbolDef.Natural(symbol).Indexed(sets.Count == 1 ? null : i + 1), sets[i].Area, AreaUnit.SquareMillimeter)
+                sum += (Expr.Var(SymbolDef.Natural(symbol).Indexed(sets.Count == 1 ? null : i + 1), sets[i].Area, AreaUnit.SquareMillimeter)
                     with { Label = label }) * StressOf(sets[i]);
 
             }

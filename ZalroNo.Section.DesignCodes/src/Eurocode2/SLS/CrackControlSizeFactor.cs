@@ -59,7 +59,7 @@ public static class CrackControlSizeFactor
 		// k is flat at Lo up to LoBreakMm, flat at Hi from HiBreakMm, and linear between. With Lo
 		// 1.0 at 300 mm and Hi 0.65 at 800 mm, h = 550 mm gives 1.0 − 0.35·250/500 = 0.825.
 		var piecewise = h_mm <= curve.LoBreakMm
-			? (Expr)new Const(curve.Lo)
+			? new Const(curve.Lo)
 			: h_mm >= curve.HiBreakMm
 				? new Const(curve.Hi)
 				: Interpolated(curve, h);

@@ -196,7 +196,7 @@ public static class EC2StressLimitCalculator
                        Pressure.FromMegapascals(f_ck.Evaluate());
 
         var k1 = Expr.Var("k_1", limits.K1Characteristic) with { Label = "characteristic stress limit factor" };
-        var allowable = Expr.Step("σ_c,allow", (Expr)k1 * f_ck, "Allowable concrete stress")
+        var allowable = Expr.Step("σ_c,allow", k1 * f_ck, "Allowable concrete stress")
                with { EurocodeRef = "EC2 7.2(2)" };
 
         var ratio = RatioCheck.For(demandExpr, allowable);
@@ -227,7 +227,7 @@ public static class EC2StressLimitCalculator
                        Pressure.FromMegapascals(f_ck.Evaluate());
 
         var k2 = Expr.Var("k_2", limits.K2QuasiPermanent) with { Label = "quasi-permanent stress limit factor" };
-        var allowable = Expr.Step("σ_c,allow", (Expr)k2 * f_ck, "Allowable concrete stress (quasi-permanent)")
+        var allowable = Expr.Step("σ_c,allow", k2 * f_ck, "Allowable concrete stress (quasi-permanent)")
                with { EurocodeRef = "EC2 7.2(3)" };
 
         var ratio = RatioCheck.For(demandExpr, allowable);
@@ -275,7 +275,7 @@ public static class EC2StressLimitCalculator
         // Example: with fck 30 and βcc(t₀) 0.9, fck(t₀) = 0.9·38 − 8 = 26.2 MPa.
         Expr strengthAtLoading = t0_days >= 28d
             ? f_ck
-            : ((StepExpr)Expr.Step(StrengthAtLoadingSymbol,
+            : (Expr.Step(StrengthAtLoadingSymbol,
                     ConcreteAtAge.ByAge(s, t0_days).BetaCc.Expr * (f_ck + 8d) - 8d,
                     "Concrete strength at loading"))
                 with { EurocodeRef = "EC2 3.1.2(5)" };
@@ -314,7 +314,7 @@ public static class EC2StressLimitCalculator
 
         var fyk = Expr.Var("f_yk", f_yk, PressureUnit.Megapascal) with { Label = "characteristic yield strength" };
         var k3 = limits.K3Steel.Leaf();
-        var allowable = Expr.Step("σ_s,allow", (Expr)k3 * fyk, "Allowable steel stress")
+        var allowable = Expr.Step("σ_s,allow", k3 * fyk, "Allowable steel stress")
                with { EurocodeRef = "EC2 7.2(5)" };
 
         var ratio = RatioCheck.For(demandExpr, allowable);
@@ -345,7 +345,7 @@ public static class EC2StressLimitCalculator
 
         var fpk = Expr.Var("f_pk", f_pk, PressureUnit.Megapascal) with { Label = "tendon tensile strength" };
         var k5 = Expr.Var("k_5", limits.K5Prestressing) with { Label = "tendon stress limit factor" };
-        var allowable = Expr.Step("σ_p,allow", (Expr)k5 * fpk, "Allowable prestressing steel stress")
+        var allowable = Expr.Step("σ_p,allow", k5 * fpk, "Allowable prestressing steel stress")
                with { EurocodeRef = "EC2 7.2(5)" };
 
         var ratio = RatioCheck.For(demandExpr, allowable);

@@ -55,7 +55,7 @@ public static class EC2InterfaceShearCalculator
 			InterfaceSteel.Crossing crossing =>
 				(cohesionPlusFriction + SteelTerm(crossing, width, μ),
 					"Interface shear resistance from cohesion, friction and crossing steel",
-					(string)null),
+					null),
 		};
 
 		// Entries left null here are dropped when the notes are joined.

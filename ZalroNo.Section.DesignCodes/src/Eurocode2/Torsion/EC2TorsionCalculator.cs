@@ -179,7 +179,7 @@ public class EC2TorsionCalculator
         ImmutableArray<TorsionSubSectionGeometry> subSections = rectangles.Value.Select((rectangle, i) => TorsionSubSectionGeometries.Build(rectangle, single ? null : i + 1, bars, _version.TorsionClauses, _version.TorsionSpalling, coverToLinks)).ToImmutableArray();
 
         // EC2 6.3.1(4): the sum over the sub-sections of their stiffness.
-        Expr ΣC_expr = subSections.Skip(1).Aggregate((Expr)subSections[0].C.Expr, (acc, s) => acc + s.C.Expr);
+        Expr ΣC_expr = subSections.Skip(1).Aggregate(subSections[0].C.Expr, (acc, s) => acc + s.C.Expr);
         StepExpr ΣC = Expr.Step("Σ C", ΣC_expr, "Sum of the sub-sections' torsion constants", conversion: UnitConversion.MillimetersToTheFourth)
                       with
                       {
@@ -360,7 +360,7 @@ public class EC2TorsionCalculator
         CalcValue<AreaMomentOfInertia> ΣC,
         TorsionClauses clauses)
     {
-        List<(TorsionSubSectionGeometry Section, Expr Distributed)> distributed = parts.Select(p => (p.Section, (Expr)p.Resistance * ΣC.Expr / p.Section.C.Expr)).ToList();
+        List<(TorsionSubSectionGeometry Section, Expr Distributed)> distributed = parts.Select(p => (p.Section, p.Resistance * ΣC.Expr / p.Section.C.Expr)).ToList();
         Expr governingExpr = distributed.Skip(1).Aggregate(distributed[0].Distributed, (acc, s) => Expr.Min(acc, s.Distributed));
         TorsionSubSectionGeometry section = distributed.MinBy(s => s.Distributed.Evaluate()).Section;
         NamedExpr named = Expr.Step(symbol, governingExpr, description, conversion: UnitConversion.KilonewtonMeters)
@@ -405,7 +405,7 @@ public class EC2TorsionCalculator
         Expr J_tot = J_t.Expr;
 
         // The radicand is clamped at zero, so a large tensile σ_cp cannot leave the root undefined.
-        Expr radicand = Expr.Max(1 + ((Expr)10 * σ_cp) / (Expr)f_ck_e, 0);
+        Expr radicand = Expr.Max(1 + ((Expr)10 * σ_cp) / f_ck_e, 0);
         Expr rootExpr = Expr.Sqrt(radicand);
         Expr denominator = J_tot * f_ctd_calc.Expr * rootExpr;
 
