@@ -267,11 +267,11 @@ public static class BarSeat
         double? rootX =
             x < left + surface ? left + surface :
             x > right - surface ? right - surface :
-            (double?)null;
+            null;
         double? rootY =
             y < bottom + surface ? bottom + surface :
             y > top - surface ? top - surface :
-            (double?)null;
+            null;
         // A bar that is near only one face sits on a straight run, not in a corner, so both
         // coordinates are required.
         if (rootX is not { } rX || rootY is not { } rY)

@@ -128,10 +128,10 @@ internal static class BeamBursting
             // Item2 is the neighbour's resultant height; the group list runs bottom to top, so
             // index - 1 is the group below.
             var between = index > 0
-                ? new Expr[] { (Expr)centroid - resultants[index - 1].Item2 }
+                ? new Expr[] { centroid - resultants[index - 1].Item2 }
                 : Array.Empty<Expr>();
             var toward = index < named.Length - 1
-                ? new Expr[] { (Expr)resultants[index + 1].Item2 - centroid }
+                ? new Expr[] { resultants[index + 1].Item2 - centroid }
                 : Array.Empty<Expr>();
 
             // The prism reaches twice the distance to the nearer face, capped by the distance to each
@@ -235,7 +235,7 @@ internal static class BeamBursting
 
         // (7.13-16): the strands above the resultant reduce the bursting force by their moment about it.
         var eccentric = Add(strands.Where(strand => strand.Height.Value > axis)
-            .Select(strand => (Expr)strand.Force * (strand.Height - centroid)));
+            .Select(strand => strand.Force * (strand.Height - centroid)));
         // Clamped at zero because the moment of the strands above the resultant can outweigh the
         // first term. With P 1000 kN, h_bs 200 and z_bs 125, and no strands above:
         // 1.1·(0.5·1000·50)/125 = 220 kN.
@@ -387,7 +387,7 @@ internal static class BeamBursting
         /// The force-weighted mean height. Groups from Split are never empty.
         /// </summary>
         private static double Centroid(IReadOnlyList<BeamReleasePrestress.Strand> group) =>
-            group.Sum(strand => ((Expr)strand.Force).Evaluate() * strand.Height.Value)
-            / group.Sum(strand => ((Expr)strand.Force).Evaluate());
+            group.Sum(strand => strand.Force.Evaluate() * strand.Height.Value)
+            / group.Sum(strand => strand.Force.Evaluate());
     }
 }

@@ -261,8 +261,8 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
             return true;
         var stemCentre = ibeam.LeftLedge + ibeam.WebWidth / 2;
         double sumArea = 0, sumDeviationAreaMean = 0;
-        foreach (var strand in ((ConcreteSection)section).BondedStrandGeometries
-                     .Where(strand => strand.Centroid.Y < ((ConcreteSection)section).ElasticCentroid.Y))
+        foreach (var strand in section.BondedStrandGeometries
+                     .Where(strand => strand.Centroid.Y < section.ElasticCentroid.Y))
         {
             var xMm = strand.Centroid.X.Millimeters - stemCentre;
             if (Math.Abs(xMm) > ibeam.WebWidth / 2)
@@ -285,9 +285,9 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
     {
         // Areas are indexed by layer position. A layer with no strand below the centroid stays at
         // zero, and Single requires each tendon to sit in exactly one layer.
-        var centroid_m = ((ConcreteSection)section).ElasticCentroid.Y.Meters;
+        var centroid_m = section.ElasticCentroid.Y.Meters;
         var areas = new Area[layers.Length];
-        foreach (var strand in ((ConcreteSection)section).BondedStrandGeometries
+        foreach (var strand in section.BondedStrandGeometries
                      .Where(strand => strand.Centroid.Y.Meters < centroid_m))
         {
             var tendon = variant.TendonAt(strand);

@@ -63,7 +63,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
 			// The capped anchorage's section is used only at full transmission, and only when the
 			// peak uncracked stress from the pure moment exceeds the filling section's
 			// characteristic tensile strength.
-			PrestressedSection resisting = (!shorterTransmission && anchorage is StrandAnchorage.Capped capped && filling.PeakUncrackedConcreteStress(Force.Zero, couple, Torque.Zero, 1.0) > ((ConcreteSection)filling).ConcreteCharacteristicTensileStrength) ? capped.Section : filling;
+			PrestressedSection resisting = (!shorterTransmission && anchorage is StrandAnchorage.Capped capped && filling.PeakUncrackedConcreteStress(Force.Zero, couple, Torque.Zero, 1.0) > filling.ConcreteCharacteristicTensileStrength) ? capped.Section : filling;
 
 			// The strand situation decides which section resists the moment at this flange's station: the fully-bonded one, the bond's lower or
 			// upper stage, or the capped anchorage's section once the uncracked section would exceed its tensile strength.

@@ -73,7 +73,7 @@ namespace ZalroNo.Section.Core.MemberEngine
             var (carryAt, carryTo) = input.Inherited switch
             {
                 InheritedState<SectionStageState>.NoneAtTransfer => ((InheritedStageState)new InheritedStageState.NoneAtTransfer(), (InheritedStageState)new InheritedStageState.NoneAtTransfer()),
-                InheritedState<SectionStageState>.From from => ((InheritedStageState)new InheritedStageState.From(from.State.Carried), new InheritedStageState.From(from.State.FullyBonded)),
+                InheritedState<SectionStageState>.From from => (new InheritedStageState.From(from.State.Carried), new InheritedStageState.From(from.State.FullyBonded)),
                 var x => throw new System.Runtime.CompilerServices.SwitchExpressionException(x)
             };
             int ordinal = Stages.ChainOrdinal(input.Stage);

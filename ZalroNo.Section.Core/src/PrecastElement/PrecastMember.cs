@@ -1198,7 +1198,7 @@ public sealed record PrecastMember
             ? (prestressing.TransferBasis, prestressing.StrengthAtTransferOrigin, Stages.Transfer.BasisSetBy)
             : profile.StrandLadder?.ReleaseStrength_MPa is { } release
                 ? (new TransferBasis.ByStrength(release, Stages.Transfer.Basis.AgeAtTransfer_days),
-                    (StrengthAtTransferOrigin?)null, TransferBasisSetBy.Drawing)
+                    null, TransferBasisSetBy.Drawing)
                 : OnADrawingStatingNoStrength();
         var replacedInitialStress = layout with { TransferBasis = transferBasis, StrengthAtTransferOrigin = strength };
         // The chain's transfer is set first. Setting Section then restates the prestressing on

@@ -47,15 +47,15 @@ public sealed record CodeDerivation(double Value, string? Formula, string Clause
         {
             // A bare value carries no formula of its own.
             NamedExpr { Inner: Const } n =>
-                (Math.Round(((Expr)n).Evaluate(), decimals), null, n.Annotation ?? "EC2 Table 3.1"),
+                (Math.Round(n.Evaluate(), decimals), null, n.Annotation ?? "EC2 Table 3.1"),
 
             // A step with its own code reference is labelled with its symbol under that reference.
             StepExpr { EurocodeRef: { } clause } step =>
-                (Math.Round(((Expr)step).Evaluate(), decimals), step.Symbolic, clause),
+                (Math.Round(step.Evaluate(), decimals), step.Symbolic, clause),
 
             // Any other named quantity: its symbol, under its annotation or EC2 Table 3.1.
             NamedExpr named =>
-                (Math.Round(((Expr)named).Evaluate(), decimals), named.Symbolic,
+                (Math.Round(named.Evaluate(), decimals), named.Symbolic,
                     named.Annotation ?? "EC2 Table 3.1"),
 
             _ => throw new ArgumentOutOfRangeException(nameof(produced), produced,

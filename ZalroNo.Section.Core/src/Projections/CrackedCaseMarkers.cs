@@ -41,7 +41,7 @@ public static class CrackedCaseMarkers
                 bending?.GoverningLoadCaseId == c.Key
                     ? LoadCaseBreakdownProjection.CaseRatio(bending.Utilization)
                     : run.Rich.PerCaseRankingUtilization.TryGetValue(
-                          (DesignCheckType.UlsBending, c.Key), out var r) ? (double?)r : null));
+                          (DesignCheckType.UlsBending, c.Key), out var r) ? r : null));
     }
 
     /// <summary>Partition NMM points by the cracked substitution. Returns the

@@ -62,7 +62,7 @@ public static class DetailingCheckRowProjection
         // When A_s,min has a value, it is shown as the larger of the ratio term and 0.0015·A_c.
         // Otherwise the unavailable case supplies its own LaTeX.
         var detailSegments = minReinf.As_min.Match(
-            v => (IReadOnlyList<CheckDetailSegment>)[
+            v => [
                 CheckDetailSegment.Latex($@"A_{{s,min,total}} = max({minReinf.GoverningRatioBasis.Title}·A_c;\, 0.0015·A_c) = {v.Symbolic}")],
             u => (IReadOnlyList<CheckDetailSegment>)[CheckDetailSegment.Latex($@"A_{{s,min}} = \text{{{u.Fragment}}}")]);
 

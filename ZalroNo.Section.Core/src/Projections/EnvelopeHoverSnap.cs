@@ -120,7 +120,7 @@ public static class EnvelopeHoverSnap
         Func<T, EnvelopePointState> state)
     {
         // A single list becomes arc 0.
-        return Build((IReadOnlyList<IReadOnlyList<T>>)[points], x, y, state);
+        return Build([points], x, y, state);
     }
 
     private static IReadOnlyList<EnvelopeCurvePoint> Build<T>(

@@ -79,5 +79,5 @@ public static class ResultsChangedMarkProjection
                 RowUtilization.Unbounded => double.PositiveInfinity,
                 RowUtilization.Measured measured => Math.Round(measured.Ratio * 100, 1, MidpointRounding.ToEven)
             }
-            : (double?)null;
+            : null;
 }

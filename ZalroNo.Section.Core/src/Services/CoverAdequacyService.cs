@@ -500,7 +500,7 @@ public sealed class CoverAdequacyService : ICoverAdequacyService, IDisposable
     /// A null diameter gives the no-bar required cover.
     /// </summary>
     private static CoverElement FallbackElement(ApplicationState state, IEurocode2NationalAnnex nationalAnnex) =>
-        CoverElement.NoBar(Length.FromMillimeters(GetRequiredLongitudinalBarCover_mm(state, nationalAnnex, null)), (string?)null);
+        CoverElement.NoBar(Length.FromMillimeters(GetRequiredLongitudinalBarCover_mm(state, nationalAnnex, null)), null);
 
     public double GetRequiredNominalCover_mm(ApplicationState state, double? outermostDiameter_mm) =>
         GetRequiredNominalCover_mm(state.ExposureClassParameters, ResolveNationalAnnex(state), outermostDiameter_mm);

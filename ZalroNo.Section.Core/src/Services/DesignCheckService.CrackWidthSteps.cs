@@ -172,7 +172,7 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
             yield return step;
 
         // The derivation steps are materialised so the last one can be found by index.
-        var gateSteps = PopupBuilder.DerivationSteps((Expr)gate.GateExpr).ToList();
+        var gateSteps = PopupBuilder.DerivationSteps(gate.GateExpr).ToList();
         // Only the last derivation step carries the verdict note, merged with the gate
         // expression's own annotation. The cast to NamedExpr throws if GateExpr is not one.
         for (var i = 0; i < gateSteps.Count; i++)
@@ -181,10 +181,10 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
                 {
                     Annotation = TorsionCheckCopy.GateNoteWithItsSources(
                         NeglectedGateVerdictNote(
-                            ((Expr)gate.GateExpr).Evaluate(),
+                            gate.GateExpr.Evaluate(),
                             gate.Regime,
                             gate.T_Rdc),
-                        ((NamedExpr)gate.GateExpr).Annotation)
+                        gate.GateExpr.Annotation)
                 }
                 : gateSteps[i];
     }

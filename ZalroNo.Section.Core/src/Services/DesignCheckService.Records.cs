@@ -26,12 +26,12 @@ public partial class DesignCheckService : IDesignCheckService, IStrutAnglePropos
         /// </summary>
         public static WallOutline? Of(GeometryState geometry) => geometry.Match(
             r => Math.Max(r.Width, r.Height) > 4d * Math.Min(r.Width, r.Height) ? new Rectangle(r) : null,
-            _ => (WallOutline?)null,
-            _ => (WallOutline?)null,
-            _ => (WallOutline?)null,
+            _ => null,
+            _ => null,
+            _ => null,
             s => new SlabStrip(s),
-            _ => (WallOutline?)null,
-            _ => (WallOutline?)null,
+            _ => null,
+            _ => null,
             _ => (WallOutline?)null);
 
         /// <summary>

@@ -181,7 +181,7 @@ public static class SectionGeometryBuilder
 
         // A 180 degree turn about the box centre maps the box onto itself. The flange moves to the
         // bottom while the outline keeps the same extents.
-        return ((CPGeom)tee).RotateSection(UnitsNet.Angle.FromDegrees(180), center);
+        return tee.RotateSection(UnitsNet.Angle.FromDegrees(180), center);
     }
 
     private static CPGeom CreateSlabStripOutline(SlabStripGeometryState geom, Material material) =>

@@ -85,7 +85,7 @@ public static class SlsStressCalculator
 	{
 		try
 		{
-			return new SlsCaseOutcome.Evaluated(((ConcreteSection)section).CalculateStresses(N, Mx, My));
+			return new SlsCaseOutcome.Evaluated(section.CalculateStresses(N, Mx, My));
 		}
 		catch (AnalysisError)
 		{
@@ -97,7 +97,7 @@ public static class SlsStressCalculator
 	{
 		try
 		{
-			return new SlsCaseOutcome.Withheld.WithheldNonConvergence(((ConcreteSection)section).CalculateUncrackedStress(N, Mx, My));
+			return new SlsCaseOutcome.Withheld.WithheldNonConvergence(section.CalculateUncrackedStress(N, Mx, My));
 		}
 		catch (AnalysisError)
 		{

@@ -119,7 +119,7 @@ public abstract record InitialStressOrigin
         // is stored. Its order is drawing, then not stated, then carried, then typed. Whatever is
         // chosen is then re-checked, except NotStated and Typed, which pass through unchanged.
         return (prestressing.InitialStressOrigin ?? (onTheDrawing
-                ? new OnTheDrawing() as InitialStressOrigin
+                ? new OnTheDrawing()
                 : notStated
                     ? new NotStated()
                     : carried

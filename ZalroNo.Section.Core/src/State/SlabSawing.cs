@@ -56,8 +56,8 @@ public static class SlabSawing
             return null;
         }
 
-        var fromSlab = from is null ? (FittingSlab?)null : FittingSlab.Of(profile, from).SlabOrNull;
-        var toSlab = cut is null ? (FittingSlab?)null : FittingSlab.Of(profile, cut).SlabOrNull;
+        var fromSlab = from is null ? null : FittingSlab.Of(profile, from).SlabOrNull;
+        var toSlab = cut is null ? null : FittingSlab.Of(profile, cut).SlabOrNull;
         // A null cut stands for the whole profile and needs no slab. A non-null cut that fits no
         // slab of the profile fails the whole saw rather than cutting part of it.
         if ((from is not null && fromSlab is null) || (cut is not null && toSlab is null))

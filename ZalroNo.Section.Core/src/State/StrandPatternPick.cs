@@ -233,20 +233,20 @@ public sealed record StrandPatternPick
 		// typed by hand: the drawing's tensioning stress replaces it only when the force
 		// alone determines it.
 		var (defaultStress, initialOrigin) = this.InitialStressFromForce_MPa is { } stress
-			? (stress, (InitialStressOrigin)new InitialStressOrigin.OnTheDrawing())
+			? (stress, new InitialStressOrigin.OnTheDrawing())
 			: PrestressPremises.For (prestressing).InitialStressOrigin.Match (
-				                                                              _ => (InitialStressOrigin.AppDefault_MPa (grade), (InitialStressOrigin)new InitialStressOrigin.NotStated()),
-				                                                              _ => (InitialStressOrigin.AppDefault_MPa (grade), (InitialStressOrigin)new InitialStressOrigin.NotStated()),
-				                                                              _ => (InitialStressOrigin.AppDefault_MPa (grade), (InitialStressOrigin)new InitialStressOrigin.NotStated()),
+				                                                              _ => (InitialStressOrigin.AppDefault_MPa (grade), new InitialStressOrigin.NotStated()),
+				                                                              _ => (InitialStressOrigin.AppDefault_MPa (grade), new InitialStressOrigin.NotStated()),
+				                                                              _ => (InitialStressOrigin.AppDefault_MPa (grade), new InitialStressOrigin.NotStated()),
 				                                                              taken => prestressing.StrandPattern is StrandPatternOrigin.Published from
 				                                                             && from.ProfileId       == this.profile.Id
 				                                                             && from.AlternativeSymbol == this.alternative.Symbol
-					                                                                ? (prestressing.DefaultInitialStress_MPa, (InitialStressOrigin)taken)
-					                                                                : (InitialStressOrigin.AppDefault_MPa (grade), (InitialStressOrigin)new InitialStressOrigin.NotStated()),
-				                                                              _ => (InitialStressOrigin.AppDefault_MPa (grade), (InitialStressOrigin)new InitialStressOrigin.NotStated()),
+					                                                                ? (prestressing.DefaultInitialStress_MPa, taken)
+					                                                                : (InitialStressOrigin.AppDefault_MPa (grade), new InitialStressOrigin.NotStated()),
+				                                                              _ => (InitialStressOrigin.AppDefault_MPa (grade), new InitialStressOrigin.NotStated()),
 				                                                              typed => PrestressPremises.InitialStressIsTyped (prestressing)
-					                                                                ? (prestressing.DefaultInitialStress_MPa, (InitialStressOrigin)typed)
-					                                                                : (InitialStressOrigin.AppDefault_MPa (grade), (InitialStressOrigin)new InitialStressOrigin.NotStated()),
+					                                                                ? (prestressing.DefaultInitialStress_MPa, typed)
+					                                                                : (InitialStressOrigin.AppDefault_MPa (grade), new InitialStressOrigin.NotStated()),
 				                                                              perStrand => (InitialStressFromForce.Typed (perStrand.Force_kN, this.Alternative.AreaPerStrand_mm2).Evaluate(), (InitialStressOrigin)perStrand)
 			                                                             );
 
@@ -255,7 +255,7 @@ public sealed record StrandPatternPick
 		// both values come from OnADrawingStatingNone.
 		var (transferBasis, strengthOrigin) = this.Ladder.ReleaseStrength_MPa is { } ladderStrength
 			? (TransferBasis : new TransferBasis.ByStrength (ladderStrength, prestressing.TransferBasis.AgeAtTransfer_days),
-				StrengthAtTransferOrigin : (StrengthAtTransferOrigin?)null)
+				StrengthAtTransferOrigin : null)
 			: StrengthAtTransferOrigin.OnADrawingStatingNone (prestressing);
 
 		// The layout is built from Positions, so strands lost to the saw never reach the

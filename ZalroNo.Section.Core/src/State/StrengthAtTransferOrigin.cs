@@ -33,8 +33,8 @@ public abstract record StrengthAtTransferOrigin
         // A typed strength keeps the basis with no origin. Otherwise the basis becomes by-age at
         // the current age, recorded as NotStated.
         return PrestressPremises.StrengthAtTransferIsTyped(prestressing)
-            ? ((TransferBasis)prestressing.TransferBasis, (StrengthAtTransferOrigin?)null)
-            : ((TransferBasis)new TransferBasis.ByAge(age), new NotStated(age));
+            ? (prestressing.TransferBasis, null)
+            : (new TransferBasis.ByAge(age), new NotStated(age));
     }
 
     public abstract TResult Match<TResult>(Func<NotStated, TResult> notStated);

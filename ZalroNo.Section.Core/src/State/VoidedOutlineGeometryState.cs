@@ -100,7 +100,7 @@ public abstract record VoidedOutlineGeometryState : GeometryState
 			Expr expr = this.OutlineAreaExpr();
 			// Circular diameters are taken in void order. Explicit voids map to null and are
 			// dropped by OfType.
-			List<double> circularDiameters = Voids.Select<VoidShape, double?>( v => v.Match( c => ( double? )c.Diameter_mm, _ => ( double? )null ) )
+			List<double> circularDiameters = Voids.Select<VoidShape, double?>( v => v.Match( c => c.Diameter_mm, _ => ( double? )null ) )
 				.OfType<double>().ToList();
 			// The position in this list becomes the subscript. For example, diameters 100, 150,
 			// 100 become d_1 = 150 and d_2 = 100, and d_2 carries a count of 2.
@@ -131,7 +131,7 @@ public abstract record VoidedOutlineGeometryState : GeometryState
 			new PowExpr( Expr.Var( name, diameter_mm, "mm" ) with { Label = "void diameter" }, 2 ) / 4 );
 
 		// A lone hole of a size is written without a multiplier.
-		return count == 1 ? voidArea : ( Expr )new Const( count, null ) * voidArea;
+		return count == 1 ? voidArea : new Const( count, null ) * voidArea;
 	}
 
 	// One term per explicit void, measured off its ring; voids of the same size collapse into their
@@ -154,7 +154,7 @@ public abstract record VoidedOutlineGeometryState : GeometryState
 		}
 
 		foreach((int index, double area) in measured)
-			yield return Expr.Var( ExplicitVoidSymbol.Indexed( Voids.Count == 1 ? ( int? )null : index ), area, "mm²" ) with
+			yield return Expr.Var( ExplicitVoidSymbol.Indexed( Voids.Count == 1 ? null : index ), area, "mm²" ) with
 				{ Label = "measured void area" };
 	}
 

@@ -123,7 +123,7 @@ public static class RankingRatesCopy
         // to null the same way a steel hand figure does.
         string? c = concrete.Match(
             (ConcreteRateRow.Boverket b) => Word(b.Column),
-            (ConcreteRateRow.Engineer _) => (string?)null);
+            (ConcreteRateRow.Engineer _) => null);
 
         // Both published and the same column — said once, because that is what both of them say. A hand
         // figure on either side forfeits the sentence: naming a published column would claim a provenance

@@ -221,14 +221,14 @@ internal static class RegionCoverFix
             var inwardDisk = piece with { X_mm = inwardX, Y_mm = inwardY };
             // Every other piece is checked against the disk at the new spot.
             return others.Any(o => ReinforcementPlacementValidator.IsBelowClearance(inwardDisk, o, PlacementEnvironment.MinimumClearance_mm))
-                ? (CoverPlacement)new CoverPlacement.BlockedByANeighbour()
+                ? new CoverPlacement.BlockedByANeighbour()
                 : new CoverPlacement.Placed(inwardX, inwardY);
         }
 
         // Away from the surface: the nearest free position on the target cover's region.
         return domain.Regions.For(targetCoverMm, piece.Diameter_mm).NearestPositionFor(piece, others).Match<CoverPlacement>(
             (x, y) => Math.Abs(x - piece.X_mm) < Tolerance && Math.Abs(y - piece.Y_mm) < Tolerance
-                ? (CoverPlacement)new CoverPlacement.AlreadyAtThisCover()
+                ? new CoverPlacement.AlreadyAtThisCover()
                 : new CoverPlacement.Placed(x, y),
             () => new CoverPlacement.AlreadyAtThisCover(),
             () => new CoverPlacement.NoPositionInSection(),

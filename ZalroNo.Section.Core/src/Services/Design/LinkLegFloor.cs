@@ -213,7 +213,7 @@ public static class LinkLegFloor
             .GetValue(context, _ => new ConcurrentDictionary<(GeometryState, string), double?>())
             .GetOrAdd((geometry, ExactBarsKey(bars)), _ => SectionOfTheDecodedBars(geometry, bars, context) is { } section
                 ? spacingsOf(section) is { } limit
-                    ? (double?)((Expr)limit.Transverse).Evaluate()
+                    ? limit.Transverse.Evaluate()
                     : null
                 : null);
 

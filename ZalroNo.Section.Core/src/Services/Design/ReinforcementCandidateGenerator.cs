@@ -52,7 +52,7 @@ public static class ReinforcementCandidateGenerator
         IEnumerable<double> top,
         IEnumerable<(double X, double Diameter)> side)
         => faces.Match(
-            () => new[] { (Bottom, (IEnumerable<double>)bottom), (Top, (IEnumerable<double>)top), (Side, side.Select(b => b.Diameter)) }
+            () => new[] { (Bottom, bottom), (Top, top), (Side, side.Select(b => b.Diameter)) }
                 .SelectMany(face => Counted(face.Item2).Select(count => $"{count} {face.Item1}")),
             () => OnThe(
                 BFaces,

@@ -108,7 +108,7 @@ public static class SectionDesignRun
 
         var run = method.Ends(rounds.Ended, seed);
         var outcome = rounds.Proposals.Count > 0
-            ? (DesignRunOutcome)new DesignRunOutcome.Found(
+            ? new DesignRunOutcome.Found(
                 ImmutableList.Create(DesignProposalService.ApplyTieBreak(rounds.Proposals, criteria.Objective).ToArray()), run)
             : await NothingPassedAsync(checks, fitness, space.Bounds, slsCases, criteria, context.Cap, ticks.Closest, rounds, run, ctx.BarCover, ctx.Faces, ticks.EvaluatedCount, ticks.Generation);
 

@@ -153,7 +153,7 @@ public abstract record LeverKind
             var grew = step * 50;
             var deeper = state.Geometry switch
             {
-               RectangularGeometryState rectangle  => (GeometryState)(rectangle with { Height = rectangle.Height + grew }),
+               RectangularGeometryState rectangle  => rectangle with { Height = rectangle.Height + grew },
                SlabStripGeometryState slab       => (GeometryState)(slab with { Height = slab.Height + grew }),
                _                                     => null   // Only rectangles and slab strips are deepened.
             };

@@ -225,7 +225,7 @@ public static class DesignInsightSynthesizer
                 DesignInsightCopy.SectionCracksMessage(c.GoverningLoadCaseName, $"{peak:F1} MPa", $"{strength:F1} MPa")
                     + (beside is null ? "" : DesignInsightCopy.BindsHardest(beside.DisplayName, DesignCheckNarrativeProjection.PercentText(beside.Utilization))),
                 "Cracked",
-                (Expr)sub
+                sub
             ),
 
             CrackingVerdict.Uncracked =>
@@ -234,7 +234,7 @@ public static class DesignInsightSynthesizer
                 "Stays uncracked under SLS.",
                 DesignInsightCopy.StaysUncrackedMessage($"{peak:F1} MPa", $"{strength:F1} MPa"),
                 "Uncracked",
-                (Expr)sub
+                sub
             ),
 
             CrackingVerdict.NotEstablished na =>
