@@ -60,13 +60,13 @@ public static class MenuOpensFocusedBehavior
 
         // Tried once more at input priority, in case the content could not take focus yet; only while the popup is
         // still open, and only when nothing inside it holds focus by then.
-        menu.Dispatcher.BeginInvoke(DispatcherPriority.Input, (Action)(() =>
+        menu.Dispatcher.BeginInvoke(DispatcherPriority.Input, () =>
         {
             if (popup.IsOpen)
             {
                 FocusFirst(menu);
             }
-        }));
+        });
     }
 
     private static void FocusFirst(UIElement menu)

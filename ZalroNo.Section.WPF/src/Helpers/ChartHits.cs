@@ -14,5 +14,5 @@ internal static class ChartHits
         [.. chart.GetPointsAt(at,
                 LiveChartsCore.Measure.FindingStrategy.CompareAll,
                 LiveChartsCore.Measure.FindPointFor.HoverEvent)
-            .Select(point => (object)point.Context.DataSource)];
+            .Select(point => point.Context.DataSource)];
 }

@@ -302,7 +302,7 @@ public sealed class SettingsPersistenceService : IDisposable
         _appSettings.SetScrollToChangeEnabled(dto.ScrollToChangeEnabled);
         _appSettings.SetUndoRedoMessagesEnabled(dto.UndoRedoMessagesEnabled);
         _appSettings.SetStrandDetailing(dto.StrandDetailingChecked
-            ? (StrandDetailing)new StrandDetailing.Checked() : new StrandDetailing.SuppliersPositions());
+            ? new StrandDetailing.Checked() : new StrandDetailing.SuppliersPositions());
         _appSettings.SetGeminiApiKey(dto.GeminiApiKey);
         _appSettings.SetHasCompletedFirstRun(dto.HasCompletedFirstRun);
         _appSettings.SetPrecastExampleNoticeClosed(dto.PrecastExampleNoticeClosed);
@@ -490,7 +490,7 @@ public sealed class SettingsPersistenceService : IDisposable
         var cost =
             dto.DesignConcreteCostKind switch
             {
-                "Custom" => (ConcreteCostSource)new ConcreteCostSource.Custom(dto.DesignConcreteCostPerM3),
+                "Custom" => new ConcreteCostSource.Custom(dto.DesignConcreteCostPerM3),
                 "Seeded" => ConcreteCostSource.Default,
                 // A missing kind reads as the seed when the stored price is the old default
                 // (1500); any other price reads as custom.

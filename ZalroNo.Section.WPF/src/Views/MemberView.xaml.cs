@@ -45,7 +45,7 @@ public partial class MemberView : ReactiveUserControl<MemberViewModel>
             // rounded the same way.
             this.WhenAnyValue(x => x.ViewModel!.BucklingLengthInFire)
                 .Subscribe(l => BucklingLengthNumberBox!.Value =
-                    l is { } v ? Math.Round(v, 2) : (double?)null)
+                    l is { } v ? Math.Round(v, 2) : null)
                 .DisposeWith(d);
             // User edits are rounded to 2 decimals too, and a cleared box writes null. Rounding
             // again doesn't change an already rounded value, so echoes between box and view model

@@ -79,7 +79,7 @@ public partial class LinksInput : ReactiveUserControl<ShearReinforcementViewMode
             // current leg count. Other values round to the nearest integer with Math.Round's
             // default midpoint rule: 2.6 gives 3, and 2.5 gives 2.
             this.Bind(ViewModel, vm => vm.LegCount, v => v.LegCountNumberBox.Value,
-                    n => n is { } i ? i : (double?)null,
+                    n => n is { } i ? i : null,
                     v => v is { } d ? (int)Math.Round(d) : ViewModel!.LegCount)
                 .DisposeWith(disposables);
             this.Bind(ViewModel, vm => vm.TransverseSpacing, v => v.TransverseSpacingNumberBox.Value).DisposeWith(disposables);

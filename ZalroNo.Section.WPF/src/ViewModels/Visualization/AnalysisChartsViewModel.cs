@@ -787,7 +787,7 @@ public partial class AnalysisChartsViewModel : ReactiveObject, IDisposable, INot
         // A cracked point takes the ratio stored for its Id in the settled run. An Id missing
         // there yields null.
         double? CrackedPredicateMr1(NMMPoint p) =>
-            crackedCases.TryGetValue(p.Id, out var crackedCase) ? crackedCase.Ratio : (double?)null;
+            crackedCases.TryGetValue(p.Id, out var crackedCase) ? crackedCase.Ratio : null;
 
         (List<LoadCasePoint> SafePlain, List<LoadCasePoint> WarningPlain, List<LoadCasePoint> FailingPlain, List<SlsContextPoint> SlsContextPlain) Markers(
             Func<NMMPoint, (double X, double Y)> at)

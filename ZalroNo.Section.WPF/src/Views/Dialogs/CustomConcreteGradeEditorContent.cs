@@ -79,13 +79,13 @@ public partial class CustomConcreteGradeEditorContent : ReactiveUserControl<Cust
             // to type.
             Dispatcher.BeginInvoke(
                 System.Windows.Threading.DispatcherPriority.Loaded,
-                (Action)(() =>
+                () =>
                 {
                     // Queued at Loaded priority because during activation the box may not yet sit
                     // in a visible window, where Focus would take no effect.
                     GradeNameBox.Focus();
                     GradeNameBox.SelectAll();
-                }));
+                });
         });
     }
 }

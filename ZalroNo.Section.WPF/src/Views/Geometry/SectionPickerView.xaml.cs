@@ -423,7 +423,7 @@ public partial class SectionPickerView : ReactiveUserControl<SectionPickerViewMo
         // shape detail.
         ParametricSectionChoice? parametric = highlighted?.Match(
             p => p,
-            _ => (ParametricSectionChoice?)null);
+            _ => null);
 
         ShapeDetail.Visibility = (parametric is not null).ToVisibility();
 

@@ -186,7 +186,7 @@ public partial class StatedBoundaryView : ReactiveUserControl<StatedBoundaryView
                 .DisposeWith(disposables);
 
             //  選択中の空洞の枠と、断面プレビューの空洞入力の連動。
-            this.OneWayBind(ViewModel, vm => vm.SelectedHole, v => v.SectionPreview.SelectedVoidIndex, hole => hole == null ? (int?) null : hole.Number - 1)
+            this.OneWayBind(ViewModel, vm => vm.SelectedHole, v => v.SectionPreview.SelectedVoidIndex, hole => hole == null ? null : hole.Number - 1)
                 .DisposeWith(disposables);
             this.OneWayBind(ViewModel, vm => vm.HoleTable.SelectedPointIndex, v => v.SectionPreview.HighlightedVoidPoint)
                 .DisposeWith(disposables);

@@ -168,7 +168,7 @@ public partial class ForcesView : ReactiveUserControl<ForcesViewModel>
         // Loaded priority runs after the pending layout pass, when the new row's container may
         // exist. The caller passes 5, so there are at most six tries. After the last one the edit
         // is not started.
-        Dispatcher.BeginInvoke(DispatcherPriority.Loaded, (Action)(() =>
+        Dispatcher.BeginInvoke(DispatcherPriority.Loaded, () =>
         {
             var grid = DesignForcesDataGrid;
             var rowRealized = grid.Items.Contains(row) && grid.ItemContainerGenerator.ContainerFromItem(row) != null;
@@ -189,7 +189,7 @@ public partial class ForcesView : ReactiveUserControl<ForcesViewModel>
             grid.Focus();
             grid.CurrentCell = new DataGridCellInfo(row, DesignNColumn);
             grid.BeginEdit();
-        }));
+        });
     }
 
     /// <summary>

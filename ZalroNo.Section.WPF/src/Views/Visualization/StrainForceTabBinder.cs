@@ -49,7 +49,7 @@ internal static class StrainForceTabBinder
                 StrainForceDiagramState.Drawn drawn => drawn.Data?.Prestress is { } prestress
                     ? PrestressBondCopy.DrawnAt(prestress)
                     : caption,
-                StrainForceDiagramState.Withheld or StrainForceDiagramState.AwaitingInput => (string?)null,
+                StrainForceDiagramState.Withheld or StrainForceDiagramState.AwaitingInput => null,
             })
             .Subscribe(caption => view.DiagramInfoChip.Caption = caption!).DisposeWith(d);
         view.OneWayBind(vm, x => x.DiagramStageBadgeText, v => v.DiagramInfoChip.StageText).DisposeWith(d);
