@@ -155,7 +155,7 @@ public partial class App : Application
 
         var args = Environment.GetCommandLineArgs();
 
-        // The OS update self-check (design/update-os-engine.md): runs before any window
+        // The OS update self-check: runs before any window
         // is drawn, headless, and exits with one of the reserved contract codes. An ordinary
         // launch leaves this block untouched.
         var selfCheck = UpdateSelfCheck.Parse(args);
@@ -241,7 +241,7 @@ public partial class App : Application
         Splat.AppLocator.CurrentMutable.RegisterConstant(chartTheme);
         Splat.AppLocator.CurrentMutable.RegisterConstant<IChartThemeService>(chartTheme);
 
-        // Axis-name resolution reads the convention per call (design/combined-section-design.md §11.3).
+        // Axis-name resolution reads the convention per call.
         AxisLabels.BindToSource(_host.Services.GetRequiredService<ICoordinateConventionSource>());
         AxisLabels.BindToStateStore(_host.Services.GetRequiredService<StateStore>());
 

@@ -6,23 +6,23 @@ namespace ZalroNo.Section.WPF.ViewModels.Visualization;
 /// <summary>The "computed value" treatment for chart data labels: the same
 /// halo plate the design dimension labels get (<see cref="DimensionCalloutPainter"/>),
 /// built from the SAME theme colors, so a demand/capacity/reading label and a dimension
-/// label read as one family (design/CORE_UX.md Part 8). Replaces the flat outline the
+/// label read as one family. Replaces the flat outline the
 /// section charts shipped with.
 ///
-/// The plate fill is a chart surface (design/CHARTS.md), so it uses
+/// The plate fill is a chart surface, so it uses
 /// <see cref="ChartSurfacePalette.LabelPlate"/> rather than the canvas the design-geometry
-/// paint shares with surrounding chrome (design/CORE_UX.md Part 2).</summary>
+/// paint shares with surrounding chrome.</summary>
 internal static class ChartLabelPlate
 {
-    /// <summary>The point-label text size shared by every chart in this module (design/CHARTS.md).
+    /// <summary>The point-label text size shared by every chart in this module.
     /// Kept as a constant so the declutter measure — which must size a laid-out label with the
     /// SAME metrics it will be drawn with — never reads a series' default size instead.</summary>
     public const int TextSize = 12;
 
     /// <summary>Widest a selected-case label may grow before it wraps onto a second line (px).
     /// It is long design CODE text — e.g. "ACI 318-14 (2014) (Strength)" — that cannot be
-    /// interior-placed without crossing the black-square case pointer (design/CHARTS.md), so
-    /// it is kept inside the plot width and wraps instead (design/CORE_UX.md Part 11).</summary>
+    /// interior-placed without crossing the black-square case pointer, so
+    /// it is kept inside the plot width and wraps instead.</summary>
     public const double SelectedCaseMaxWidth = 240d;
 
     /// <summary>

@@ -8,8 +8,8 @@ using SkiaSharp;
 namespace ZalroNo.Section.WPF.ViewModels.Visualization;
 
 /// <summary>
-/// Pushes freshly built series data into an already-placed chart series
-/// (LiveChartsCore_3.0_ByExample.md §9). The ViewModels re-assign `Values` on their
+/// Pushes freshly built series data into an already-placed chart series.
+/// The ViewModels re-assign `Values` on their
 /// existing `ISeries` instances rather than recreating and reassigning the series
 /// collection — recreating it would animate the chart from scratch. The oscillator's
 /// `ObservablePoint` series and the resultant's `LoadCasePoint` series take separate
@@ -57,7 +57,7 @@ internal static class ChartSeriesData
     /// Pushes a resultant's <see cref="LoadCasePoint"/>s into its <see cref="ScatterSeries{LoadCasePoint}"/>.
     /// A resultant series carries <see cref="LoadCasePoint"/>, not the <see cref="ObservablePoint"/>
     /// the envelope series carry — its tooltip and data label read the resultant's own numbers, which
-    /// no bare <see cref="ObservablePoint"/> could hold (design/CHARTS.md) — so the two cannot share
+    /// no bare <see cref="ObservablePoint"/> could hold — so the two cannot share
     /// one <c>UpdateSeriesData</c>.
     /// </summary>
     public static void UpdateSeriesData(ISeries series, List<LoadCasePoint> points)
@@ -69,7 +69,7 @@ internal static class ChartSeriesData
     /// Pushes one SLS context's <see cref="SlsContextPoint"/>s into its
     /// <see cref="ScatterSeries{SlsContextPoint}"/> — the same contract
     /// <see cref="UpdateSeriesData(ISeries, List{LoadCasePoint})"/> keeps for a resultant sample
-    /// (design/CHARTS.md: "Mx/My reversals are scatter samples for the selected SLS context").
+    /// (Mx/My reversals are scatter samples for the selected SLS context).
     /// Its own overload for the same reason: the resultant and the SLS family carry different
     /// point types, so they cannot share one <c>Values</c> collection.
     /// </summary>
@@ -115,11 +115,11 @@ internal static class ChartSeriesData
     /// <summary>
     /// Recolours the SELECTED resultant's series to <paramref name="color"/> — the
     /// selected LOAD CASE light-blue, or the selected load-combination family green
-    /// (design/CHARTS.md), on the M-M chart. A series' `Fill` is captured when its
+    /// on the M-M chart. A series' `Fill` is captured when its
     /// `Paint` is constructed, so changing the selected load case — or the
     /// combination family an SLS case answers to — never recolours it in place —
     /// this is how it follows the selection without recreating the series (which
-    /// would animate the chart from scratch, LiveChartsCore_3.0_ByExample.md §9).
+    /// would animate the chart from scratch).
     /// </summary>
     public static void UpdateSelectedSeriesFill(ISeries series, SKColor color)
     {

@@ -15,8 +15,8 @@ using SkiaSharp;
 namespace ZalroNo.Section.WPF.ViewModels.Visualization;
 
 /// <summary>
-/// The six MSS control-point sub-series layered onto a section interaction chart
-/// (design/CHARTS.md "MSS Control Point Overlay", design/CORE_UX.md Part 10). Each
+/// The six MSS control-point sub-series layered onto a section interaction chart.
+/// Each
 /// takes the current accent ramp's stroke as its core fill with a thin
 /// <b><see cref="SectionChartTheme.SecondaryInk">secondary-ink</see></b> outline,
 /// and points + labels stay in the chart (the interaction chart carries no
@@ -100,7 +100,7 @@ internal sealed class ControlPointMarkerLayer
     /// Projects one SLS <paramref name="slice"/>'s six SLS-specific control points into the
     /// three axial drawings and splices them onto the sub-series already in them — the SLS
     /// counterpart of <see cref="Draw(ObservableCollection{ISeries}, ObservableCollection{ISeries}, ObservableCollection{ISeries}, InteractionCurves?, InteractionChartAxes)"/>, fed by the SLS slice's own ribbon instead of the
-    /// bundled ULS curves (design/CHARTS.md "SLS Control Point Panel" §1).
+    /// bundled ULS curves.
     /// </summary>
     public static void Draw(
         ObservableCollection<ISeries> mxn, ObservableCollection<ISeries> myn,
@@ -134,7 +134,7 @@ internal sealed class ControlPointMarkerLayer
 
     /// <summary>
     /// Rebuilds the marker colours from the current accent ramp's stroke and the theme's
-    /// secondary-ink outline (design/CHARTS.md) —
+    /// secondary-ink outline —
     /// <see cref="Create"/> captured both at construction, and LiveCharts paints never
     /// refresh on their own. Both paints are owned by this layer, so they are repainted
     /// in place.
@@ -164,7 +164,7 @@ internal sealed class ControlPointMarkerLayer
         {
             Name = SeriesName(kind),
             Values = new ObservableCollection<ControlPointMarker>(),
-            // CODES line thickness * 2 for points (design/CHARTS.md).
+            // CODES line thickness * 2 for points.
             GeometrySize = 10,
             Fill = core,
             Stroke = halo,
@@ -181,7 +181,7 @@ internal sealed class ControlPointMarkerLayer
                 : DataLabelsPosition.Right,
             DataLabelsFormatter = p => p.Model!.Name,
         };
-        // CODES label plate, same halo as the section charts (design/CHARTS.md).
+        // CODES label plate, same halo as the section charts.
         series.PointMeasured += point =>
         {
             // This runs on every measure, so the plate picks up the theme's current chart fill

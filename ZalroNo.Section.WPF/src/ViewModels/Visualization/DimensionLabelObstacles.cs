@@ -6,11 +6,11 @@ namespace ZalroNo.Section.WPF.ViewModels.Visualization;
 
 /// <summary>
 /// The dimension-line labels as obstacles for the chart pane's declutter solve.
-/// These labels are placed by the diagram's own deterministic rule (design/CORE_UX.md
-/// Parts 6, 8) — the placer deliberately does not move them, since the rule is shared
+/// These labels are placed by the diagram's own deterministic rule
+/// — the placer deliberately does not move them, since the rule is shared
 /// with the PDF until the two are retired — and so the obstacles serve the OTHER
-/// labels: a chart label is only accepted at a position free of every dimension label
-/// (design/CHARTS.md). Where the pane draws none, the planner empties ITS existing
+/// labels: a chart label is only accepted at a position free of every dimension label.
+/// Where the pane draws none, the planner empties ITS existing
 /// overlay only; the declutter clear (<c>ChartLabelDeclutter.Clear</c>) stays reserved
 /// for zero chart labels in play or a detached view (its contract).
 /// </summary>
@@ -31,7 +31,7 @@ internal static class DimensionLabelObstacles
             .ToArray();
 
     /// <summary>Value comparison for the obstacle sequences above — the declutter
-    /// identity gate (design/CHARTS.md) compares these across recreations, and a
+    /// identity gate compares these across recreations, and a
     /// reference compare would report a change on every recreation, the same
     /// reference-compare bug class the load-case seeding caught.</summary>
     public static IEqualityComparer<IReadOnlyList<LabelObstacle>> SameObstacles { get; } = new SequenceComparer();
