@@ -95,7 +95,7 @@ public static class FireSlabTable
             SupportCondition.Continuous => A_Continuous_mm(duration),
         };
 
-        var expr = Expr.Step(
+        return Expr.Step(
                 "a_tab",
                 new Const(aTab),
                 "Axis distance for the class",
@@ -110,8 +110,6 @@ public static class FireSlabTable
                     SupportCondition.Continuous => "EN 1992-1-2 Table 5.8, §5.7.3(1)",
                 },
             };
-
-        return expr;
     }
 
     /// <summary>

@@ -256,10 +256,8 @@ public sealed record UlsDesignActions
         // Mx falls back to the shift's Bare moment where one was recorded and is kept as it is
         // otherwise. Alternates are unshifted the same way. The result carries no shift, so a
         // second call changes nothing.
-        var bare = new UlsDesignActions(
+        return new UlsDesignActions(
             N, TensileShift?.Bare ?? Mx, My, Vx, Vy, T, ShiftSource, EccentricityFloor, Alternates.Select(arm => arm.WithoutTensileShift()), null);
-
-        return bare;
     }
 
     /// <summary>

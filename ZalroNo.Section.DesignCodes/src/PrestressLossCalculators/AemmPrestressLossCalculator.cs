@@ -140,13 +140,12 @@ public class AemmPrestressLossCalculator
 
 
         // Step 6: Create results
-        var longTermAnalysisResults = new LongTermAnalysisResults
+        return new LongTermAnalysisResults
         {
             Stresses = longTermStresses,
             EffectiveElasticModulus = cementElasticModulus / (1.0 + φ * φ_max),
             CalculationMethod = "Age-adjusted Effective Modulus Method (AEMM)"
         };
-        return longTermAnalysisResults;
     }
 
     /// <summary>
@@ -418,8 +417,7 @@ public class AemmPrestressLossCalculator
             var sigma_pt_k = E_k * (strain_kappa - newlyBondedStrain + sigma_pt_0 - eta_p);
             strandStressList.Add(new ReinforcementStress(strandGeometry.Centroid, sigma_pt_k.Pascals(), null));
         }
-        var strandStresses = new ReinforcementStresses(strandStressList);
-        return strandStresses;
+        return new ReinforcementStresses(strandStressList);
     }
 
     private static StressAnalysisResult CalculateLongTermStresses(
@@ -489,8 +487,7 @@ public class AemmPrestressLossCalculator
 
         var meshStressData = MeshStressData.OverMeshVertices(mesh, meshValues);
         // The isCracked flag is passed through as decided in CalculateLongTermEffects.
-        var concreteStressField = new ConcreteStressField([meshStressData], section.ConcreteGeometries, isCracked);
-        return concreteStressField;
+        return new ConcreteStressField([meshStressData], section.ConcreteGeometries, isCracked);
     }
 
     private static ReinforcementStresses CalculateRebarStressesAemm(
@@ -578,11 +575,10 @@ public class AemmPrestressLossCalculator
             if (concreteMaterial != null)
             {
                 // Clone using 'with' expression with the age-adjusted stress-strain profile
-                var newMaterial = concreteMaterial with
+                var modifiedConcreteMaterial = concreteMaterial with
                 {
                     StressStrainProfile = ConcreteLinearProfile.Create(E_c_eff)
                 };
-                var modifiedConcreteMaterial = newMaterial;
                 var modifiedGeom = new CPGeom(geom.Polygon, modifiedConcreteMaterial);
                 modifiedGeometries.Add(modifiedGeom);
             }

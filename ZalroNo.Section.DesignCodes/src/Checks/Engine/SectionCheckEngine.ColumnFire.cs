@@ -384,10 +384,8 @@ public static partial class SectionCheckEngine
         // Stored even when null, so no value from an earlier run is left behind.
         rich.FireColumnBarAxisDistance_mm = barAxisDistance_mm;
 
-        var required = CheckRunner<SectionCheckInput, IDesignCase>.RankToRowRequired(
+        return CheckRunner<SectionCheckInput, IDesignCase>.RankToRowRequired(
             ctx, qualifying, c => results[c.Id], string.Join(" ", notes), ct);
-
-        return required;
     }
 
     /// <summary>

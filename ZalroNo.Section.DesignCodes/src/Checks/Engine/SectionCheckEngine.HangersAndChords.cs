@@ -259,8 +259,7 @@ public static partial class SectionCheckEngine
 		IReadOnlyList<IDesignCase> corners;
 		if (!offPeak)
 		{
-			IReadOnlyList<IDesignCase> provided = drivers;
-			corners = provided;
+			corners = drivers;
 		}
 		else
 		{ corners = cases; }

@@ -299,8 +299,7 @@ public static partial class SectionCheckEngine
                 new AnchorageGateResult(PeakTensionOf(prestress, governingPeakTension_MPa), gateStrength),
                 governingAnchorageCase.Id);
         }
-        var governed = governing.Value;
-        var (governingCase, governingResult, _) = governed;
+        var (governingCase, governingResult, _) = governing.Value;
         var steelReach = bars.Area > Area.Zero
             ? $"Bottom chord from bending and shear. Verify longitudinal torsion " +
                 $"reinforcement separately. {EndBarDetailing(bars.Anchorage)}"

@@ -67,14 +67,13 @@ public sealed class EC2BendingStrengthCalculator
 
         // A case the resolver cannot bring to a limit state is surfaced as a
         // degenerate result carrying the resolver's reason.
-        var failure = UlsFailureStateResolver.Resolve(section, actions, opts.LoadPath, ct) switch
+        return UlsFailureStateResolver.Resolve(section, actions, opts.LoadPath, ct) switch
         {
             UlsFailureResolution.Unresolved u => DegenerateResult(N_Ed, Mx_Ed, My_Ed, regime, u.Reason),
             UlsFailureResolution.Resolved r => BuildFailureStateResult(
                 section, N_Ed, Mx_Ed, My_Ed, actions.EccentricityFloor, actions.TensileShift, regime,
                 nZero, mxZero, myZero, r.State, opts, ct),
         };
-        return failure;
     }
 
     private BendingDesignResult BuildFailureStateResult(

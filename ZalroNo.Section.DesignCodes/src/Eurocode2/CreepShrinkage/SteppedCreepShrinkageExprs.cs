@@ -123,13 +123,12 @@ public static class SteppedCreepShrinkageExprs
                 // At t_0 no time has passed since transfer. Example for later j: a matured age at
                 // transfer of 3 days, t_0 = 1 and t_j = 29 give 3 + 28 = 31 days.
                 if (j == 0) return ageAtTransfer;
-                var loadingAge = Expr.Step($"t_{{{j},\\mathrm{{T}}}}",
+                return Expr.Step($"t_{{{j},\\mathrm{{T}}}}",
                     ageAtTransfer + (ages[j] - ages[0]),
                     "Matured age at loading: the age the stated strength at transfer gives, "
                     + "plus the time since transfer",
                     UnitConversion.Days, mandatoryDecimals: 1)
                     with { EurocodeRef = "EC2 10.3.1.2(2)" };
-                return loadingAge;
             // A loading-age kind with no case here throws.
             default:
                 throw new SwitchExpressionException(history.LoadingAge);

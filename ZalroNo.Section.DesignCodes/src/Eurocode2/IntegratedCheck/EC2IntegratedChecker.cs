@@ -234,7 +234,7 @@ public static class EC2IntegratedChecker
 				? Length.FromMillimeters(legSpacingMm)
 				: Length.Zero;
 
-		var action = designCode.CheckMinimumShearReinforcement(
+		return designCode.CheckMinimumShearReinforcement(
 			section,
 			new ShearCalculationOptions(
 				SectionAxisLetters.Section, NoAggregateStated, ShearAxis.Vy, PerMetreUnits.Total,
@@ -247,8 +247,6 @@ public static class EC2IntegratedChecker
 			{
 				LinkDuctility = null
 			});
-
-		return action;
 	}
 
 	/// <summary>

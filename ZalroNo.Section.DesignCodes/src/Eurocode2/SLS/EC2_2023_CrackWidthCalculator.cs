@@ -142,10 +142,9 @@ public static class EC2_2023_CrackWidthCalculator
     public static double hc_eff(double h_mm,double d_mm, double x_mm)
     {
         // Example: h = 500, d = 450, x = 150 gives min(125, 116.7, 250) = 116.7 mm.
-        double hceff = Math.Min(
+        return Math.Min(
     Math.Min(2.5 * (h_mm - d_mm), (h_mm - x_mm) / 3.0),
     h_mm / 2.0);
-        return hceff;
     }
 
     #endregion

@@ -1115,12 +1115,11 @@ public static class SlsMinReinforcementCrackControlCalculator
     {
         // Whole-section tension takes precedence over a tilted zone. The tilted-zone annotation is
         // used only when a zone depth is given.
-        var placed = wholeSectionInTension
+        return wholeSectionInTension
             ? Expr.Var("A_ct", act_mm2, areaLabel) with { Label = "tensile zone area", Explanation = "Full concrete area; the whole section is in tension." }
             : zone is { Depth_mm: { } depth } tiltedZone
                 ? Expr.Var("A_ct", act_mm2, areaLabel) with { Label = "tensile zone area", Annotation = MinReinforcementCrackControlCopy.TensileZoneOf(depth, tiltedZone) }
                 : Expr.Var("A_ct", act_mm2, areaLabel) with { Label = "tensile zone area", Explanation = "Tensile zone on the tension side of the neutral axis; voids deducted." };
-        return placed;
     }
 
     private static SlsMinReinforcementCrackControlResult MakeResult(StepExpr asMinStep, double asProvided_mm2, PerMetreUnits units)

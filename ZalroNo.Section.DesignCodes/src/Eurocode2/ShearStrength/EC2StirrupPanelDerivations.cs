@@ -56,11 +56,10 @@ public static class EC2StirrupPanelDerivations
         // The ratio is dimensionless, so ratio·b_w in mm comes out directly in mm²/mm. For
         // example, 0.0008 · 300 mm = 0.240 mm²/mm. The step takes the ratio's clause reference,
         // since it only scales that ratio.
-        var expr = Expr.Step(StirrupSymbols.AswMinPerS, ratio * b_w, "Minimum stirrup area per unit length",
+        return Expr.Step(StirrupSymbols.AswMinPerS, ratio * b_w, "Minimum stirrup area per unit length",
                 UnitConversion.SquareMillimetersPerMillimetre, 3)
             with
         { EurocodeRef = ratio.EurocodeRef };
-        return expr;
     }
 }
 
