@@ -203,18 +203,16 @@ public class ConcreteDesignSection
         //start: 43.2, unif. distributed reinforcement until maximum moment
         
         Torque MEdMax_SLSCrackWidth = Torque.Zero.Max(-resultsSlsCrackWidth.DefaultIfEmpty().Min(x => x.Mmin));
-        var startReinfCalcs_Lower = new LongReinfCalc(MEdMax_SLSCrackWidth, Torque.Zero,
+        UpperEdgeCalcs = new LongReinfCalc(MEdMax_SLSCrackWidth, Torque.Zero,
             concreteSection.UpperEdgeTensionCalculations, reinforcementUpperEdge, reinforcementLowerEdge,
             creep, shrinkage, concrete, concrete.ExposureClassOutputParameters_UpperEdge.CrackSafetyFactor, considerSectionCracked, considerShrinkageInStressCalculations, false);
-        UpperEdgeCalcs = startReinfCalcs_Lower;
         
         // Largest sagging moment, clamped at zero. The edges swap roles relative to the upper-edge
         // call.
         Torque MEdMax_SLSCrackWidth2 = Torque.Zero.Max(resultsSlsCrackWidth.DefaultIfEmpty().Max(x=> x.Mmax));
-        var startReinfCalcs_Upper = new LongReinfCalc(MEdMax_SLSCrackWidth2, Torque.Zero,
+        LowerEdgeCalcs = new LongReinfCalc(MEdMax_SLSCrackWidth2, Torque.Zero,
             concreteSection.LowerEdgeTensionCalculations, reinforcementLowerEdge, reinforcementUpperEdge,
             creep, shrinkage, concrete, concrete.ExposureClassOutputParameters_LowerEdge.CrackSafetyFactor, considerSectionCracked, considerShrinkageInStressCalculations, false);
-        LowerEdgeCalcs = startReinfCalcs_Upper;
 
         // Upper-edge results are chosen only when their hogging moment is strictly larger after
         // rounding to 0.01 kNm. Ties go to the lower edge. The upper-edge curvatures are negated

@@ -145,8 +145,7 @@ public class ReinforcementPlacementIterator
             if (zone.Count == 0)
                 yield break;
 
-            var requiredReinforcementZone = new ReinforcementPlacementIterator(zone);
-            yield return requiredReinforcementZone;
+            yield return new ReinforcementPlacementIterator(zone);
         }
     }
 }
