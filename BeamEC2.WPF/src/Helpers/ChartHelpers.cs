@@ -44,7 +44,7 @@ public static class ChartHelpers
 		// SKColor.Parse throws on a string that is not a valid colour.
 		var skColor = SKColor.Parse(input.Stroke);
 		var thickness = 1.8f;
-		var series = new LineSeries<DataPoint>
+		return new LineSeries<DataPoint>
 		{
 			Name = input.Name,
 			IsVisible = input.IsVisible,
@@ -70,7 +70,6 @@ public static class ChartHelpers
 			GeometryFill = null,
 			ClippingMode = ClipMode.None
 		};
-		return series;
 	}
 	/// <summary>
 	/// The returned snapshot is the one the chart was built from, so its series and elements belong

@@ -124,10 +124,7 @@ public class LoadsSkiaDrawing : SkiaDrawingBase
         foreach ((LoadCaseViewModel loadCaseVM, UniformLoadViewModel loadVM) in uniformLoadInfo)
         {
             var load = loadVM.UniformLoad;
-            // The variable named loadArrowHeight holds the scaled start position, which x0 then
-            // reuses.
-            float loadArrowHeight = _scale * (float)load.X0_Global.Millimeters;
-            float x0 = loadArrowHeight;
+            float x0 = _scale * (float)load.X0_Global.Millimeters;
             float x1 = _scale * (float)load.X1_Global.Millimeters;
 
             // A uniform load is drawn as a trapezoid with equal end amplitudes, so it shares the

@@ -373,14 +373,12 @@ public abstract class SkiaDrawingBase
 
     protected static SKPath GetPointMomentPath(double amplitude, double minAmplitude, double maxAmplitude)
     {
-        var momentArrowHeight = DoubleMixins.LinInterp(Math.Abs(amplitude),
+        var arrowHeight = DoubleMixins.LinInterp(Math.Abs(amplitude),
                 minAmplitude,
                 maxAmplitude,
                 25,
                 SkiaDrawingBase.PointLoadMaxHeight
             );
-
-        var arrowHeight = momentArrowHeight;
 
         var s = arrowHeight * 0.5;
         var x = (arrowHeight - s) * 1.2;

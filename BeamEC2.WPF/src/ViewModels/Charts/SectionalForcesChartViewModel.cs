@@ -248,8 +248,7 @@ public class SectionalForcesChartViewModel : ViewModelBase
                     if (ResultService.ComparisonResult == Guid.Empty ||
                         !availableResults.Any(r => r.Id == ResultService.ComparisonResult))
                     {
-                        var firstResult = availableResults.FirstOrDefault()?.Id ?? Guid.Empty;
-                        ResultService.ComparisonResult = firstResult;
+                        ResultService.ComparisonResult = availableResults.FirstOrDefault()?.Id ?? Guid.Empty;
                     }
                 }
             })

@@ -114,9 +114,8 @@ public class DiameterAnchorageViewModel : ReactiveObject
                             ReinforcementDiameter = Diameter
                         };
                         var h = parent.ModelService.BeamModel.CrossSection.Height;
-                        var parametersConcreteMaterial =
+                        var concreteMaterial =
                             parent.ModelService.BeamModel.ConcreteMaterial;
-                        var concreteMaterial = parametersConcreteMaterial;
                         // The lower bar axis is measured from the top face, so cover and half
                         // diameter are subtracted from the height.
                         var a = h - parms.ActualCover - 0.5 * Diameter;

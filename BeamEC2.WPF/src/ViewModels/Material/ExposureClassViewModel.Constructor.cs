@@ -87,8 +87,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                         // manual value.
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualMaximumCrackWidth_UpperEdge = newLength;
+                        latestManualMaximumCrackWidth_UpperEdge = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
@@ -106,8 +105,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualMaximumCrackWidth_LowerEdge = newLength;
+                        latestManualMaximumCrackWidth_LowerEdge = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
@@ -137,8 +135,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualMinimumConcreteCover_UpperEdge = newLength;
+                        latestManualMinimumConcreteCover_UpperEdge = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
@@ -168,8 +165,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualMinimumConcreteCover_LowerEdge = newLength;
+                        latestManualMinimumConcreteCover_LowerEdge = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
@@ -188,8 +184,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualMinimumConcreteCoverSide = newLength;
+                        latestManualMinimumConcreteCoverSide = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
@@ -208,8 +203,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                         // fails, GetValueOrDefault yields 0.0.
                         var validated =
                             ModelValidator.ValidateValue(v, o => o);
-                        var newValue = validated.GetValueOrDefault();
-                        latestManualCrackSafety_UpperEdge = newValue;
+                        latestManualCrackSafety_UpperEdge = validated.GetValueOrDefault();
                     },
                     Observable.Return("-"),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
@@ -226,8 +220,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, o => o);
-                        var newValue = validated.GetValueOrDefault();
-                        latestManualCrackSafety_LowerEdge = newValue;
+                        latestManualCrackSafety_LowerEdge = validated.GetValueOrDefault();
                     },
                     Observable.Return("-"),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
@@ -251,8 +244,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualMaximumCrackWidth_UpperEdge = newLength;
+                        latestManualMaximumCrackWidth_UpperEdge = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
@@ -282,8 +274,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualMinimumConcreteCover_LowerEdge = newLength;
+                        latestManualMinimumConcreteCover_LowerEdge = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
@@ -302,8 +293,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualMinimumConcreteCoverSide = newLength;
+                        latestManualMinimumConcreteCoverSide = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
@@ -319,8 +309,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, o => o);
-                        var newValue = validated.GetValueOrDefault();
-                        latestManualCrackSafety_UpperEdge = newValue;
+                        latestManualCrackSafety_UpperEdge = validated.GetValueOrDefault();
                     },
                     Observable.Return("-"),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsExposureClassEnforced,
@@ -368,8 +357,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualFreeBarSpacingUpperEdge = newLength;
+                        latestManualFreeBarSpacingUpperEdge = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,
@@ -388,8 +376,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualFreeBarSpacingLowerEdge = newLength;
+                        latestManualFreeBarSpacingLowerEdge = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,
@@ -408,8 +395,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualFreeLayerSpacingUpperEdge = newLength;
+                        latestManualFreeLayerSpacingUpperEdge = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,
@@ -428,8 +414,7 @@ namespace BeamEC2.WPF.ViewModels.Material
                     {
                         var validated =
                             ModelValidator.ValidateValue(v, x => Length.FromMillimeters(x));
-                        var newLength = validated.GetValueOrDefault(Length.Zero);
-                        latestManualFreeLayerSpacingLowerEdge = newLength;
+                        latestManualFreeLayerSpacingLowerEdge = validated.GetValueOrDefault(Length.Zero);
                     },
                     _settingsService.WhenAnyValue(x => x.LengthUnitString),
                     ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial.IsMinimumSpacingsEnforced,

@@ -21,8 +21,7 @@ public partial class DeflectionChartView : UserControl
         var _telemetry = Locator.Current.GetService<ITelemetryService>();
         
         InitializeComponent();
-        var vm = Locator.Current.GetService<DeflectionChartViewModel>();
-        DataContext = vm;
+        DataContext = Locator.Current.GetService<DeflectionChartViewModel>();
         
         // The page view is recorded once per construction, so each new instance of this view
         // counts again.

@@ -20,8 +20,7 @@ public partial class ReinforcementWindow : MetroWindow
     {
         ITelemetryService? telemetry = Locator.Current.GetService<ITelemetryService>();
         InitializeComponent();
-        ReinforcementTableViewModel viewModel = Locator.Current.GetService<ReinforcementTableViewModel>()!;
-        DataContext = viewModel;
+        DataContext = Locator.Current.GetService<ReinforcementTableViewModel>()!;
         telemetry?.TrackPageView(nameof(ReinforcementWindow));
     }
 }

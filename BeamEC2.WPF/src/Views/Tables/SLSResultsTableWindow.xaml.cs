@@ -17,8 +17,7 @@ public partial class SLSResultsTableWindow : MetroWindow
         ITelemetryService? telemetry = Locator.Current.GetService<ITelemetryService>();
         InitializeComponent();
 
-        SLSResultsTableViewModel viewModel = Locator.Current.GetService<SLSResultsTableViewModel>()!;
-        DataContext = viewModel;
+        DataContext = Locator.Current.GetService<SLSResultsTableViewModel>()!;
         telemetry?.TrackPageView(nameof(SLSResultsTableWindow));
     }
 }

@@ -21,8 +21,7 @@ public partial class SectionManagerWindow : MetroWindow
     {
         ITelemetryService? telemetry = Locator.Current.GetService<ITelemetryService>();
         InitializeComponent();
-        SectionManagerViewModel viewModel = Locator.Current.GetService<SectionManagerViewModel>()!;
-        DataContext = viewModel;
+        DataContext = Locator.Current.GetService<SectionManagerViewModel>()!;
         telemetry?.TrackPageView(nameof(SectionManagerWindow));
     }
 }

@@ -26,8 +26,7 @@ public partial class SectionalForcesWindow : MetroWindow
     {
         ITelemetryService? telemetry = Locator.Current.GetService<ITelemetryService>();
         InitializeComponent();
-        SectionalForcesTableViewModel viewModel = Locator.Current.GetService<SectionalForcesTableViewModel>()!;
-        DataContext = viewModel;
+        DataContext = Locator.Current.GetService<SectionalForcesTableViewModel>()!;
         telemetry?.TrackPageView(nameof(SectionalForcesWindow));
         }
 }

@@ -20,8 +20,7 @@ public partial class ULSResultsTableWindow : MetroWindow
         ITelemetryService? telemetry = Locator.Current.GetService<ITelemetryService>();
         InitializeComponent();
 
-        ULSResultsTableViewModel viewModel = Locator.Current.GetService<ULSResultsTableViewModel>()!;
-        DataContext = viewModel;
+        DataContext = Locator.Current.GetService<ULSResultsTableViewModel>()!;
         telemetry?.TrackPageView(nameof(ULSResultsTableWindow));
         }
 }

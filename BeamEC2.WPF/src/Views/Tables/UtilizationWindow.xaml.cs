@@ -19,8 +19,7 @@ public partial class UtilizationWindow : MetroWindow
     {
         ITelemetryService? telemetry = Locator.Current.GetService<ITelemetryService>();
         InitializeComponent();
-        UtilizationTableViewModel viewModel = Locator.Current.GetService<UtilizationTableViewModel>()!;
-        DataContext = viewModel;
+        DataContext = Locator.Current.GetService<UtilizationTableViewModel>()!;
         telemetry?.TrackPageView(nameof(UtilizationWindow));
     }
 }
