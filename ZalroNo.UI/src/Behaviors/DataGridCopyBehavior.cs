@@ -35,8 +35,7 @@ public static class DataGridCopyBehavior
 
         if ((bool)e.NewValue)
         {
-            var state = new CopyState(dataGrid);
-            _states[dataGrid] = state;
+            _states[dataGrid] = new CopyState(dataGrid);
 
             dataGrid.PreviewKeyDown += OnPreviewKeyDown;
             dataGrid.Loaded += OnDataGridLoaded;
