@@ -738,9 +738,7 @@ public partial class MainWindow : ZalroNo.Section.WPF.Controls.ShellWindow, Reac
         var clientInset = ActualWidth > 0.0 ? ActualWidth - ShellGrid.ActualWidth - ClientInset.Left - ClientInset.Right : 0.0;
         // With a 360 floor, the splitter of 6 and the panel's 445, this comes to 50 + 360 + 6 +
         // 445 = 861 plus the frame. With the 720 floor it is 1221 plus the frame.
-        var shell = SidebarCollapsedWidth + ContentColumn.MinWidth + SplitterColumnWidth + RightPanelColumn.MinWidth + clientInset;
-
-        MinWidth = shell;
+        MinWidth = SidebarCollapsedWidth + ContentColumn.MinWidth + SplitterColumnWidth + RightPanelColumn.MinWidth + clientInset;
     }
 
     /// <summary>

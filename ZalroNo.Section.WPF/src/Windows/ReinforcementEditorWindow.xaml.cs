@@ -36,8 +36,7 @@ public partial class ReinforcementEditorWindow : ShellWindow
         InitializeComponent();
 
         _viewModel = new ReinforcementEditorViewModel(stateStore, coverAdequacyService);
-        var view = new ReinforcementEditorView { ViewModel = _viewModel };
-        EditorContentPresenter.Content = view;
+        EditorContentPresenter.Content = new ReinforcementEditorView { ViewModel = _viewModel };
 
         // Esc closes the window.
         // ReSharper disable once HeapView.ObjectAllocation, HeapView.ClosureAllocation

@@ -124,10 +124,9 @@ public partial class SectionVisualizationViewModel : ReactiveObject, IDisposable
         ToppingMeshGeometry = toppingMeshGeometry;
         // Topping bounds are computed in the same zero-origin frame as the viewport. For example,
         // a 300 × 600 section with a 75 mm topping passes Rect2D(0, 0, 300, 600) and 75.
-        Core.Visualization.Rect2D toppingBounds = topping is { Thickness: var thickness }
+        ToppingBounds = topping is { Thickness: var thickness }
             ? SectionRenderer.ToppingBounds(new Core.Visualization.Rect2D(0, 0, fitBounds.Width, fitBounds.Height), thickness)
             : Core.Visualization.Rect2D.Empty;
-        ToppingBounds = toppingBounds;
 
         GeometryGroup slabStripEdgeGeometry = SectionFigureGeometry.ToGeometry(renderModel.SlabClipEdges);
         slabStripEdgeGeometry?.Freeze();
