@@ -559,7 +559,7 @@ internal sealed record CutPlan(
     /// </summary>
     static string? Refusal(ImmutableArray<ImmutableArray<double>> cores_mm, double from_mm, double to_mm)
     {
-        var rule = FittingSlab.RefusalBetween(cores_mm, from_mm, to_mm) switch
+        return FittingSlab.RefusalBetween(cores_mm, from_mm, to_mm) switch
         {
             null => null,
             FittingSlabClip.NarrowerThanAFittingSlab { } narrower =>
@@ -572,7 +572,6 @@ internal sealed record CutPlan(
                 throw new System.InvalidOperationException(
                     "A piece between two saw lines is only ever refused for its width, its webs or its cores."),
         };
-        return rule;
     }
 
     /// <summary>The 1-based number a block is revealed by, and titled with.</summary>

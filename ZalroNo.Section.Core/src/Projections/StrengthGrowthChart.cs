@@ -54,7 +54,7 @@ public static class StrengthGrowthChart
 
         // Ticks at or before the origin are dropped and the origin itself is prepended, so the
         // axis always starts labelled at x = 0.
-        var area = new ChartSpec(
+        return new ChartSpec(
             new AxisSpec("", "",
             0.0, X(first, LastDay), false,
             [.. TickDays.Where(days => days > first).Prepend(first)
@@ -72,8 +72,6 @@ public static class StrengthGrowthChart
             new CurveSeriesData("strength development", Sampled(grade, s, DeclaredAt, LastDay, first),
                 CurveRole.Primary, CurveStyle.Solid, Filled: true),
             ..series]);
-
-        return area;
     }
 
     private static ImmutableArray<CurveSeriesData> Unstated(double first, double age, double top) =>

@@ -42,9 +42,7 @@ public static class CompressionZoneMath
             var (polysAbove, polysBelow) = sectionGeometry.SplitSection(pointNA, neutralAxisAngle);
 
             // Select the compression zone
-            var compressionZone = SelectCompressionPolygons(polysAbove, polysBelow, pointNA, neutralAxisAngle, sectionGeometry);
-
-            return compressionZone;
+            return SelectCompressionPolygons(polysAbove, polysBelow, pointNA, neutralAxisAngle, sectionGeometry);
         }
         catch
         {

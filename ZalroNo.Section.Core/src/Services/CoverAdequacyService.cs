@@ -55,10 +55,9 @@ public sealed class CoverAdequacyService : ICoverAdequacyService, IDisposable
             : CoverBond.NoBar.Instance;
         // A null result means the reinforcing chain is not modelled under this annex. That is
         // treated as an error, not as zero cover.
-        var required = RequiredNominalCover_mm(ecParams, nationalAnnex, bond)
+        return RequiredNominalCover_mm(ecParams, nationalAnnex, bond)
             ?? throw new InvalidOperationException(
                 $"Reinforcing c_min,dur must be Modelled but was {"NotModelled"} under '{nationalAnnex.Name}'.");
-        return required;
     }
 
     /// <summary>The required nominal cover for <paramref name="bond"/>, or <c>null</c> when

@@ -158,7 +158,7 @@ public static partial class StrainForceDiagramService
 
         // Arms are tried in order. A resolved state with no moment resistance yields null before
         // its capacity is read, and a resolved state without a capacity falls to the last arm.
-        var failure = resolution switch
+        return resolution switch
         {
             // No moment resistance in the loads' sense: no strained pair to draw.
             UlsFailureResolution.Resolved { State.HasNoMomentResistanceInTheLoadsSense: true } => null,
@@ -175,8 +175,6 @@ public static partial class StrainForceDiagramService
                     appliedMomentAxis,
                     bars),
         };
-
-        return failure;
     }
 
     /// <summary>

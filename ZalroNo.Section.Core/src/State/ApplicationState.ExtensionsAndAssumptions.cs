@@ -267,7 +267,7 @@ public static class ApplicationStateExtensions
 
         // The transfer loading can only be remapped at this point, after both id maps are
         // complete.
-        var result = state with
+        return state with
         {
             Reinforcement = state.Reinforcement with
             {
@@ -289,8 +289,6 @@ public static class ApplicationStateExtensions
                     : state.Prestressing.TransferLoading
             }
         };
-
-        return result;
     }
 
     internal static ImmutableList<ReinforcementBarState> RegenerateBarIds(ImmutableList<ReinforcementBarState> bars) =>

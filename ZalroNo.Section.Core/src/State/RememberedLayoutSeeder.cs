@@ -188,12 +188,10 @@ public static class RememberedLayoutSeeder
         var topLayer = SlabReinforcementLayer.Create(SeedDiameter_mm, SeedSpacing_mm, cover_mm + SeedDiameter_mm / 2);
         var bottomLayer = SlabReinforcementLayer.Create(SeedDiameter_mm, SeedSpacing_mm, depth_mm - cover_mm - SeedDiameter_mm / 2);
 
-        var layers = new SlabReinforcementState
-                     {
-                         Layers = ImmutableList.Create(topLayer, bottomLayer),
-                         DefaultSteelGrade = state.Reinforcement.DefaultSteelGrade
-                     };
-
-        return layers;
+        return new SlabReinforcementState
+               {
+                   Layers = ImmutableList.Create(topLayer, bottomLayer),
+                   DefaultSteelGrade = state.Reinforcement.DefaultSteelGrade
+               };
     }
 }

@@ -703,7 +703,7 @@ public sealed class StateStore : IEditableState, IDisposable
             return null;
         return state =>
         {
-            ApplicationState next = state with
+            return state with
             {
                 Reinforcement = section.Bars.IsEmpty ? state.Reinforcement : state.Reinforcement with
                 {
@@ -716,7 +716,6 @@ public sealed class StateStore : IEditableState, IDisposable
                     StrandGrade = section.StrandGrade ?? state.Prestressing.StrandGrade,
                 },
             };
-            return next;
         };
     }
 

@@ -97,7 +97,7 @@ public static class SavedStrandPatternApply
         // Replace discards the section's units. Add keeps them, with their ids, and appends the
         // pattern's copies after them. Either way, only the copied units get fresh Guids. A
         // placement other than Replace or Add matches no arm and throws at run time.
-        var applied = prestressing with
+        return prestressing with
         {
             Layout = placement switch
             {
@@ -107,7 +107,6 @@ public static class SavedStrandPatternApply
                 StrandPatternPlacement.Add => Beside(prestressing.Layout, saved),
             }
         };
-        return applied;
     }
 
     /// <summary>Brings <paramref name="pattern"/>'s units in beside the units

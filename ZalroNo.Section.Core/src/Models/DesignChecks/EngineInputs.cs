@@ -271,7 +271,7 @@ internal static class EngineInputs
         // Only the members listed here are replaced. Every other member, including lazies that may
         // already have been read, comes over from the given facts unchanged. A new link-driven
         // member added to Facts needs the same line here, or it keeps reading the earlier state.
-        var with = facts with
+        return facts with
         {
             BarsInTheLinksBend = BarSeat.RestingInTheBends(state),
             WebFlange = new Lazy<WebFlangeReading>(() => WebFlangeOf(state)),
@@ -289,7 +289,6 @@ internal static class EngineInputs
                                   && state.Stirrups.IsEnabled && split.LegCount > 2,
             Detailing = new Lazy<DetailingReading>(() => DetailingOf(state, nationalAnnex))
         };
-        return with;
     }
 
     /// <summary>

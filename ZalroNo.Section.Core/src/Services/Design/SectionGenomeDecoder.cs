@@ -150,7 +150,7 @@ public static class SectionGenomeDecoder
       stirrups.BendDiameter,
       bars.Select(b => (b.X, b.Y, b.Diameter)).ToImmutableArray());
 
-    var section = new DecodedSection
+    return new DecodedSection
     {
       Genome = genome with
       {
@@ -171,8 +171,6 @@ public static class SectionGenomeDecoder
       Top = top,
       Side = side,
     };
-
-    return section;
   }
 
   /// <summary>The ring-reinforced circular section the genome names.</summary>
@@ -198,7 +196,7 @@ public static class SectionGenomeDecoder
     // One concentric layer; no top or side steel exists on this shape.
     var empty = new EdgeSteel { RequestedRung = 0, BuiltRung = 0, Bars = ImmutableArray<BarDisplayData>.Empty };
 
-    var section = new DecodedSection
+    return new DecodedSection
     {
       Genome = genome with
       {
@@ -218,7 +216,5 @@ public static class SectionGenomeDecoder
       Top = empty,
       Side = empty,
     };
-
-    return section;
   }
 }
