@@ -84,8 +84,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
         {
             k = k, increments = increments, carried = carried, stage = stage, input = input, variant = variant,
         };
-        var afterSudden = increments.Where(scope.IsKeptAfterSudden);
-        scope.afterSudden = afterSudden;
+        scope.afterSudden = increments.Where(scope.IsKeptAfterSudden);
 
         // Each fibre's stress is the larger of the stress just after this stage's sudden
         // increments and the stress with every increment in.

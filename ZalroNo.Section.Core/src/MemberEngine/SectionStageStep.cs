@@ -354,8 +354,7 @@ internal sealed partial class SectionStageStep : ISectionStep<SectionStageState>
                 Stages.InOrder.Where(member.IsHeldWhileTheSlabsArePlacedIn).ToArray())
         };
 
-        var ecm_MPa = slab.Template.Ecm.Megapascals;
-        scope.ecm_MPa = ecm_MPa;
+        scope.ecm_MPa = slab.Template.Ecm.Megapascals;
 
         // The slab's concrete at each stage's start age.
         PerStage<StageConcrete> concreteIn = PerStage.Of(scope.ConcreteAt);

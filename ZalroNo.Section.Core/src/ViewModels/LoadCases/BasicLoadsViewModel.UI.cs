@@ -380,7 +380,7 @@ public partial class BasicLoadsViewModel
         var duplicateIds = new HashSet<Guid>();
         foreach (var (keeper, duplicates) in groups)
         {
-            var k = keeper with
+            keeperUpdates[keeper.Id] = keeper with
             {
                 N_kN = keeper.N_kN + duplicates.Sum(d => d.N_kN),
                 Mx_kNm = keeper.Mx_kNm + duplicates.Sum(d => d.Mx_kNm),
@@ -389,7 +389,6 @@ public partial class BasicLoadsViewModel
                 Vy_kN = keeper.Vy_kN + duplicates.Sum(d => d.Vy_kN),
                 T_kNm = keeper.T_kNm + duplicates.Sum(d => d.T_kNm),
             };
-            keeperUpdates[keeper.Id] = k;
             groupByKeeper[keeper.Id] = duplicates.Select(d => d.Id).ToImmutableList();
             foreach (var d in duplicates) duplicateIds.Add(d.Id);
         }

@@ -69,11 +69,10 @@ public sealed partial class LoadEditorViewModel : ReactiveObject
         bool picked = editing?.Shape is PrecastLoadShape.LedgeLine;
         // Keeping a ledge line's own kind on offer means Fill can set LedgeReaction even on a
         // section that no longer has a ledge.
-        var offered = _hasLeftLedge || _hasRightLedge || picked
+        _offeredKinds = _hasLeftLedge || _hasRightLedge || picked
             ? LoadKind.AlongABeam.Append(new LoadKind.LedgeReaction()).ToImmutableArray()
             : member.Section.IsParametricBeam ? LoadKind.AlongABeam
             : LoadKind.All;
-        _offeredKinds = offered;
 
         // The first offered kind is only the starting value for a new load. For an edit, Fill
         // replaces it.

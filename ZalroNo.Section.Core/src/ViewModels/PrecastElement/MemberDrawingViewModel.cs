@@ -759,8 +759,7 @@ public sealed partial class MemberDrawingViewModel : ReactiveObject
         int last = reading.Sections.Length - 1;
         // For example, with ten sections (last = 9), Right from 9 stays at 9, and Left from no
         // pick takes 9.
-        int index = PickedIndex is { } picked ? Math.Clamp(picked + step, 0, last) : step > 0 ? 0 : last;
-        PickedIndex = index;
+        PickedIndex = PickedIndex is { } picked ? Math.Clamp(picked + step, 0, last) : step > 0 ? 0 : last;
         RenderPick(reading);
     }
     private void RenderPick(MemberReading? reading)

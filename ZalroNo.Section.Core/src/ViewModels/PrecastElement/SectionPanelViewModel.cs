@@ -191,13 +191,12 @@ public sealed partial class SectionPanelViewModel : ReactiveObject, IDisposable
         Bars = look.Bars ?? [];
         Stirrups = look.Stirrups;
 
-        var drawing = look.Drawing switch
+        Pieces = look.Drawing switch
         {
             SectionDrawing.Whole => ImmutableArray<SectionOutlineInput.Polygon>.Empty,
             SectionDrawing.Pieces pieces => pieces.Outlines,
             _ => throw new SwitchExpressionException(look.Drawing),
         };
-        Pieces = drawing;
         Caption = look.Caption;
         // A default ImmutableArray throws when enumerated, so it is swapped for Empty.
         IdentityFacts = look.IdentityFacts.IsDefault ? ImmutableArray<SectionFact>.Empty : look.IdentityFacts;
