@@ -105,8 +105,8 @@ public class LoadsSkiaDrawing : SkiaDrawingBase
 
         foreach (SKPath drawnLoadPath in _drawnLoadPaths)
         {
-            DrawingManager.AddAnnotation(new SKRect(drawnLoadPath.TightBounds.Left - 0.5f * 1.5f, 0,
-                drawnLoadPath.TightBounds.Right + 0.5f * 1.5f, 0));
+            DrawingManager.AddAnnotation(new SKRect(drawnLoadPath.TightBounds.Left - 0.5f * LoadStrokeThickness, 0,
+                drawnLoadPath.TightBounds.Right + 0.5f * LoadStrokeThickness, 0));
         }
     }
 
@@ -134,8 +134,8 @@ public class LoadsSkiaDrawing : SkiaDrawingBase
                 x1 - x0, _minDistributedLoad, _maxDistributedLoad);
 
             SKRect loadPathBounds = DrawingManager.DrawObject(DrawingDirection.Up,
-                loadPath, new SKRect(x0, loadPath.TightBounds.Top - 0.5f * 1.5f, x1,
-                    loadPath.TightBounds.Bottom + 0.5f * 1.5f), x0);
+                loadPath, new SKRect(x0, loadPath.TightBounds.Top - 0.5f * LoadStrokeThickness, x1,
+                    loadPath.TightBounds.Bottom + 0.5f * LoadStrokeThickness), x0);
 
             // Enlarge bounds to account for arrow heads and paint stroke width
             loadPathBounds.Inflate(0, LoadStrokeThickness);
@@ -258,8 +258,8 @@ public class LoadsSkiaDrawing : SkiaDrawingBase
                 x1 - x0, _minDistributedLoad, _maxDistributedLoad);
 
             SKRect loadPathBounds = DrawingManager.DrawObject(DrawingDirection.Up,
-                loadPath, new SKRect(x0, loadPath.TightBounds.Top - 0.5f * 1.5f, x1,
-                    loadPath.TightBounds.Bottom + 0.5f * 1.5f), x0);
+                loadPath, new SKRect(x0, loadPath.TightBounds.Top - 0.5f * LoadStrokeThickness, x1,
+                    loadPath.TightBounds.Bottom + 0.5f * LoadStrokeThickness), x0);
 
             // Enlarge bounds to account for arrow heads and paint stroke width
             loadPathBounds.Inflate(0, LoadStrokeThickness);
