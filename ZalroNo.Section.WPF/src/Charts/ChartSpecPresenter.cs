@@ -639,7 +639,7 @@ public static class ChartSpecPresenter
             var width = Width(label.Text);
 
             // The 10 × 10 box is the dot as drawn: DotSize, and GeometrySize in Dot.
-            var dot = new Rect(x(label.Point.X) - 5, y(label.Point.Y) - 5, 10, 10);
+            var dot = new Rect(x(label.Point.X) - DotSize / 2, y(label.Point.Y) - DotSize / 2, DotSize, DotSize);
 
             // The other boxes are read from the places as updated so far, so a label moved earlier
             // in this loop is avoided at its new spot.

@@ -72,7 +72,7 @@ internal sealed class CrackedOutlineLayer
                 GeometrySize = 0, GeometryStroke = null, GeometryFill = null, LineSmoothness = 0,
                 IsHoverable = false, IsVisibleAtLegend = false,
                 AnimationsSpeed = TimeSpan.Zero,
-                DataLabelsSize = 12,
+                DataLabelsSize = ChartLabelPlate.TextSize,
                 DataLabelsPaint = new SolidColorPaint(ContextColor),
                 DataLabelsPadding = ChartLabelPlate.Padding,
                 DataLabelsPosition = LiveChartsCore.Measure.DataLabelsPosition.Start,

@@ -32,7 +32,7 @@ public static class PopupSizeBudget {
 			&& to.Transform(new Point()) is { X: var left }) {
 			// Room left of the anchor, less the margin and a 12 px gap, never below 1. An anchor
 			// at x = 500 gives 464.
-			double beside = Math.Max(1, left - EdgeMargin - 12);
+			double beside = Math.Max(1, left - EdgeMargin - WindowCenteredPopup.RowClearanceGap);
 			if (minimumWidthForSideBySide <= beside || width < minimumWidthForSideBySide)
 				width = Math.Min(width, beside);
 		}

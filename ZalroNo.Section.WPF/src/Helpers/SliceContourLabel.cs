@@ -60,7 +60,7 @@ internal sealed class SliceContourLabel
             IsVisibleAtLegend = false,
             AnimationsSpeed = TimeSpan.Zero,
 
-            DataLabelsSize = 12,
+            DataLabelsSize = ChartLabelPlate.TextSize,
 
             //The same paint the other readings use, so it follows the theme.
             DataLabelsPaint = theme.CreateReadingLabelPaint(),

@@ -70,7 +70,7 @@ public static class CompressionZoneGeometryService
         // screen pixels.
         return HatchGeometry.CreateDiagonalHatchGeometry(
             zoneBounds,
-            HatchGeometry.SpacingForScreenPitch(10.0, HatchGeometry.HatchZoomStep(zoomLevel)),
+            HatchGeometry.SpacingForScreenPitch(HatchGeometry.CompressionHatchPitchPx, HatchGeometry.HatchZoomStep(zoomLevel)),
             HatchCanvas.YUp);
     }
 

@@ -111,11 +111,11 @@ internal sealed class InteractionChartSeriesFactory(ISectionChartTheme theme)
         Fill = new SolidColorPaint(UtilizationPalette.Neutral.AsSkColor()),
         Stroke = new SolidColorPaint(SectionChartTheme.PrimaryInk(theme.IsDarkTheme)) { StrokeThickness = 1 },
         Mapping = (point, _) => new Coordinate(point.X, point.Y),
-        DataLabelsSize = 12,
+        DataLabelsSize = ChartLabelPlate.TextSize,
         DataLabelsPaint = theme.CreateReadingLabelPaint(),
         DataLabelsPadding = ChartLabelPlate.Padding,
         DataLabelsPosition = DataLabelsPosition.Top,
-        DataLabelsMaxWidth = 240,
+        DataLabelsMaxWidth = ChartLabelPlate.SelectedCaseMaxWidth,
         DataLabelsFormatter = p => p.Model.Name + ": " + MarkerStatus.NamedUtilization(p.Model.UtilizationPercent),
         YToolTipLabelFormatter = p => AxisLabels.FormatTooltip(p.Model.Name, p.Model.N_kN, p.Model.Mx_kNm, p.Model.My_kNm, p.Model.UtilizationPercent)
     };

@@ -159,7 +159,7 @@ internal static class InteractionMarkerSeries
             Stroke = new SolidColorPaint(AnalysisChartsViewModel.CapacityPointColor) { StrokeThickness = 2.5f },
             IsVisibleAtLegend = false,
             AnimationsSpeed = TimeSpan.Zero,
-            DataLabelsSize = 12,
+            DataLabelsSize = ChartLabelPlate.TextSize,
             DataLabelsPaint = theme.CreateReadingLabelPaint(),
             YToolTipLabelFormatter = (p) => "Capacity point",
             DataLabelsFormatter = (p) => "Capacity point",
