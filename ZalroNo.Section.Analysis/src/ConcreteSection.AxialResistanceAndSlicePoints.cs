@@ -568,7 +568,7 @@ public partial class ConcreteSection
         var peak = peakAtHigher;
         // Six halvings narrow the band to 1/64 of the starting gap. For example, a 64 kN gap
         // shrinks to 1 kN.
-        for (var step = 0; step < 6; step++)
+        for (var step = 0; step < TruncationAxialBisections; step++)
         {
             ct.ThrowIfCancellationRequested();
 
@@ -609,7 +609,7 @@ public partial class ConcreteSection
             var right = lower + GoldenSectionRatio * (upper - lower);
             var leftBulge = BulgeOf(n, arc, left, held, ct);
             var rightBulge = BulgeOf(n, arc, right, held, ct);
-            for (var step = 0; step < 8; step++)
+            for (var step = 0; step < TruncationArcRefinements; step++)
             {
                 ct.ThrowIfCancellationRequested();
 
@@ -774,12 +774,12 @@ public partial class ConcreteSection
     /// Solves the section for its working (service) state under the given actions, or reports why no working state is available.
     /// </summary>
     public WorkingStateOutcome SolveWorkingState(Force N, Torque M_x, Torque M_y, CancellationToken ct = default)
-        => SolveWorkingState(N, M_x, M_y, null, 50, ct);
+        => SolveWorkingState(N, M_x, M_y, null, WorkingStateMaxIterations, ct);
 
     /// <inheritdoc cref="SolveWorkingState(UnitsNet.Force, UnitsNet.Torque, UnitsNet.Torque, System.Threading.CancellationToken)"/>
     /// <param name="stressBlockParabola">An optional parabola-rectangle law handed to the working integrand; null leaves the choice to the section.</param>
     public WorkingStateOutcome SolveWorkingState(Force N, Torque M_x, Torque M_y, ParabolicRectangularProfile? stressBlockParabola, CancellationToken ct = default)
-        => SolveWorkingState(N, M_x, M_y, stressBlockParabola, 50, ct);
+        => SolveWorkingState(N, M_x, M_y, stressBlockParabola, WorkingStateMaxIterations, ct);
 
     internal WorkingStateOutcome SolveWorkingState(Force N, Torque M_x, Torque M_y, ParabolicRectangularProfile? stressBlockParabola, int maxIterations, CancellationToken ct)
     {

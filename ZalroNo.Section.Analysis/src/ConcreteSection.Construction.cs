@@ -13,7 +13,7 @@ namespace ZalroNo.Section.Analysis;
 public partial class ConcreteSection
 {
     private readonly ConcurrentDictionary<CPGeom, Lazy<AnalysisSection>> _analysisSections = new();
-    private ConcurrentDictionary<double, (Point Point, Length Distance)> _extremeFibreCache = NewMemo<double, (Point Point, Length Distance)>(512);
+    private ConcurrentDictionary<double, (Point Point, Length Distance)> _extremeFibreCache = NewMemo<double, (Point Point, Length Distance)>(MaxExtremeFibreCacheSize);
     /// <summary>Constant-axial slices of the interaction curve, each computed at most once.</summary>
     private readonly ConcurrentDictionary<double, TaskCompletionSource<SlicedInteractionCurve>> _constantAxialSlices = new();
     /// <summary>
@@ -26,7 +26,7 @@ public partial class ConcreteSection
     // Concurrent: the cached section instance is shared by callers running in parallel,
     // and a plain Dictionary does not survive simultaneous inserts.
     private ConcurrentDictionary<UltimateCapacityKey, UltimateBendingResults> _ultimateCapacities
-        = NewMemo<UltimateCapacityKey, UltimateBendingResults>(512);
+        = NewMemo<UltimateCapacityKey, UltimateBendingResults>(MaxUltimateCapacityCacheSize);
     /// <summary>
     /// Derived sections choose whether strands are accepted.
     /// </summary>
@@ -276,7 +276,7 @@ public partial class ConcreteSection
             return cached.Value;
 
         // Past the cap, shed the non-permanent entries.
-        if (_analysisSections.Count - _permanentMeshKeys.Count >= 100)
+        if (_analysisSections.Count - _permanentMeshKeys.Count >= MaxAnalysisSectionsCacheSize)
             EvictAnalysisSectionsCache();
 
         // Under a race GetOrAdd may build more than one Lazy, but only the stored one is read, so
@@ -324,12 +324,12 @@ public partial class ConcreteSection
         var result = CalculateExtremeFibre_Local(Points, theta);
 
         // Past the cap, start over with an empty cache.
-        if (Interlocked.Increment(ref _extremeFibreEntries) > 512)
+        if (Interlocked.Increment(ref _extremeFibreEntries) > MaxExtremeFibreCacheSize)
         {
             // The fresh dictionary is published before the counter is zeroed; a result added to
             // the old one during the swap is simply lost from the cache.
             Volatile.Write(ref _extremeFibreCache, NewMemo<double, (Point Point, Length Distance)>(
-                512));
+                MaxExtremeFibreCacheSize));
             Volatile.Write(ref _extremeFibreEntries, 0);
         }
         // The first result stored for a key wins; a racing caller still returns its own result.
@@ -376,10 +376,10 @@ public partial class ConcreteSection
         var result = SolvedUltimateBendingCapacity(nComp, theta, ct);
 
         // Past the cap, start over with an empty cache.
-        if (Interlocked.Increment(ref _ultimateCapacityEntries) > 512)
+        if (Interlocked.Increment(ref _ultimateCapacityEntries) > MaxUltimateCapacityCacheSize)
         {
             Volatile.Write(ref _ultimateCapacities, NewMemo<UltimateCapacityKey, UltimateBendingResults>(
-                512));
+                MaxUltimateCapacityCacheSize));
             Volatile.Write(ref _ultimateCapacityEntries, 0);
         }
         Volatile.Read(ref _ultimateCapacities).TryAdd(key, result);

@@ -163,7 +163,7 @@ public partial class ConcreteSection
         var state = PlaneStateAt(kappa, theta, n_target_N, seed, concreteCarriesTensionUpToFctm);
         // At most fifty Newton steps. Running out falls through to the non-convergence log and a
         // null result.
-        for (int iteration = 0; iteration < 50; iteration++)
+        for (int iteration = 0; iteration < TurningPlaneMaxIterations; iteration++)
         {
             ct.ThrowIfCancellationRequested();
             // Where the integrated tangent gives no step, the gross elastic tangent supplies one.

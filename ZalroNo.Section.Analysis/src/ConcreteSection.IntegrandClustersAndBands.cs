@@ -74,13 +74,13 @@ public partial class ConcreteSection
                 Recurse(0, triangles, 0);
                 // Each node gets 16 summed moments at i·16, the same layout as the per-triangle
                 // moments.
-                var moments = new double[nodes.Count * 16];
+                var moments = new double[nodes.Count * MomentCount];
                 for (var i = 0; i < nodes.Count; i++)
                 {
-                    var into = moments.AsSpan(i * 16, 16);
+                    var into = moments.AsSpan(i * MomentCount, MomentCount);
                     // Triangle moments are read through order, because each node covers a
                     // contiguous run of order rather than of the triangles.
-                    for (var q = nodes[i].Start; q < nodes[i].Start + nodes[i].Count; q++) AddMoments(into, triangleMoments.AsSpan(order[q] * 16, 16));
+                    for (var q = nodes[i].Start; q < nodes[i].Start + nodes[i].Count; q++) AddMoments(into, triangleMoments.AsSpan(order[q] * MomentCount, MomentCount));
                 }
                 return new([.. nodes], order, moments);
 

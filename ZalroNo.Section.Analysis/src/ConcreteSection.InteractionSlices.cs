@@ -162,7 +162,7 @@ public partial class ConcreteSection
             ct.ThrowIfCancellationRequested();
 
             // The key set is the unbounded set of requested force levels: bound it.
-            if (!_constantAxialSlices.ContainsKey(key) && _constantAxialSlices.Count >= 64)
+            if (!_constantAxialSlices.ContainsKey(key) && _constantAxialSlices.Count >= MaxConstantAxialSliceCacheSize)
                 EvictConstantAxialSlices();
 
             // Continuations run asynchronously so that completing the claim never runs a waiter's
@@ -436,7 +436,7 @@ public partial class ConcreteSection
                 lower.Radians,
                 upper.Radians,
                 SliceAngleTolerance_rad,
-                100);
+                SliceAngleMaxIterations);
         }
         catch (AxialCapacityExceededError)
         {
@@ -731,7 +731,7 @@ public partial class ConcreteSection
     #region Polar Coordinates Moment Curvature (Mc curve, EC2, Moment–curvature API)
 
     public MomentCurvatureResults GetMomentCurvatureDiagram(Angle theta, Force n_target, CancellationToken ct = default) =>
-        GetMomentCurvatureDiagram(theta, n_target, 50, ct);
+        GetMomentCurvatureDiagram(theta, n_target, DefaultMomentCurvaturePoints, ct);
 
     /// <summary>
     /// Moment–curvature diagram about direction <paramref name="theta"/> at the axial force <paramref name="n_target"/>.

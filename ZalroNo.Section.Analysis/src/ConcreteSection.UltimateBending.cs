@@ -61,7 +61,7 @@ public partial class ConcreteSection
         double N_scale = InternalForceScale_N(solved, theta, ct);
         // The tolerance is 0.1% of the internal force scale, so the 3500 kN example allows 3.5 kN
         // of residual.
-        if (residual > 0.001 * N_scale) // hephaestus:allow
+        if (residual > EquilibriumTolerance * N_scale) // hephaestus:allow
             throw OutOfBalance(
                 $"The neutral axis found leaves the section's forces {residual / 1e3:G3} kN out of balance, {residual / N_scale * 100:F2}\u202F% of the {N_scale / 1e3:G4} kN they carry, so no capacity is reported. " +
                 SendTheProjectFile,
@@ -678,7 +678,7 @@ public partial class ConcreteSection
         UnsymmetricBending.Coupling(ElasticProps.EI_xx.Value, ElasticProps.EI_yy.Value, ElasticProps.EI_xy.Value);
 
     /// <summary>True where this section's gross properties imply bending about x and y is coupled.</summary>
-    public bool HasCoupledBendingAxes => BendingAxisCoupling > 1e-6;
+    public bool HasCoupledBendingAxes => BendingAxisCoupling > PrincipalAxisCouplingTolerance;
 
     /// <summary>
     /// Which face the concrete carries tension on under the uncracked state this resultant puts the section in.

@@ -110,7 +110,7 @@ public partial class ConcreteSection
             // Vertices come in consecutive triples, one per triangle, so the length of Xs must be
             // a multiple of three and Ys at least as long. Each triangle takes 24 entries: six
             // points of four values.
-            double[] points = new double[xs.Length / 3 * 24];
+            double[] points = new double[xs.Length / 3 * GaussStride];
             for (int i = 0; i < xs.Length; i += 3)
             {
                 double x0 = xs[i];
@@ -122,7 +122,7 @@ public partial class ConcreteSection
                 // The area is signed, so clockwise triangles give negative weights and flip the
                 // sign of every integral over them.
                 double area = 0.5 * ((x1 - x0) * (y2 - y0) - (x2 - x0) * (y1 - y0));
-                int at = i / 3 * 24;
+                int at = i / 3 * GaussStride;
                 // The six points form two groups of three, each group sharing one weight. Within a
                 // group, the last two points swap the given barycentric coordinates.
                 at = GaussPoint(points, at, xc, yc, x0, y0, x1, y1, x2, y2, A1, A1, W1 * area);

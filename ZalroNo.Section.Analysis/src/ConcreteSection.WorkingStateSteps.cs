@@ -183,7 +183,7 @@ public partial class ConcreteSection
 
     private static bool StepSmall(ReadOnlySpan<double> a, ReadOnlySpan<double> b)
     {
-        return Math.Abs(a[0] - b[0]) <= 1e-9 &&
+        return Math.Abs(a[0] - b[0]) <= WorkingStrainFloor &&
                Math.Abs(a[1] - b[1]) <= WorkingCurvatureFloor_PerMetre &&
                Math.Abs(a[2] - b[2]) <= WorkingCurvatureFloor_PerMetre;
     }
@@ -344,7 +344,7 @@ public partial class ConcreteSection
     private bool BeyondArc(Force N, EnvelopeRay ray, BoundaryPoint lo, BoundaryPoint hi, CancellationToken ct)
     {
         // Eight halvings narrow the arc to 1/256 of its angle span.
-        for (var halving = 0; halving < 8; halving++)
+        for (var halving = 0; halving < EnvelopeArcBisections; halving++)
         {
             // A boundary crossing at or past the load along the ray means the load is not beyond
             // the arc.
