@@ -294,12 +294,12 @@ public static partial class SectionCheckEngine
             // Method A's conditions (EN 1992-1-2 §5.3.2(2) and Table 5.2a).
             var method_A = new[]
             {
-                Holds("Method A: buckling length in fire", effectiveLength, new Const(3, "m"),
+                Holds("Method A: buckling length in fire", effectiveLength, new Const(FireColumnTable.MethodAMaxBucklingLength_m, "m"),
                     "EN 1992-1-2 §5.3.2(2)"),
                 Holds("Method A: first-order eccentricity", eccentricity,
-                    0.15 * (Expr.Var("h", outline.Depth(aboutY), "mm") with { Label = "section depth" }),
+                    FireColumnTable.MethodAMaxEccentricityRatio * (Expr.Var("h", outline.Depth(aboutY), "mm") with { Label = "section depth" }),
                     "EN 1992-1-2 §5.3.2(2)"),
-                Holds("Method A: reinforcement ratio", reinforcementArea, 0.04 * section.A_c,
+                Holds("Method A: reinforcement ratio", reinforcementArea, FireColumnTable.MethodAMaxSteelRatio * section.A_c,
                     "EN 1992-1-2 §5.3.2(2)", strict: true),
                 Holds("Method A: load level in fire", loadLevel, new Const(TableLoadLevel, null),
                     "EN 1992-1-2 Table 5.2a")

@@ -37,7 +37,7 @@ public static partial class SectionCheckEngine
 
 		// Inclinations below 1 or above SteepestLedgeStrut fall outside the clause. The row is
 		// kept at zero utilisation and its figure is withheld.
-		LoadedTie? beyondThePortal = loads.FirstOrDefault(tie => { var a = tie.Tie.Inclination; return a < 1d || a > SteepestLedgeStrut; });
+		LoadedTie? beyondThePortal = loads.FirstOrDefault(tie => { var a = tie.Tie.Inclination; return a < FlattestLedgeStrut || a > SteepestLedgeStrut; });
 		if (beyondThePortal is not null)
 			return new LedgeStrutReading.Refused(ctx.InformationOutsideTheClauseScope(
 				ctx.Row(0d, beyondThePortal.Case.Name, beyondThePortal.Case.Id),

@@ -381,7 +381,7 @@ public static partial class SectionCheckEngine
             // 1e-12 of the group's largest. Ties in either direction are all kept. Example: at N =
             // 0, shears of 10, -30 and 30 kN keep the 10 kN case as first met and both 30 kN
             // cases.
-            if (!ReferenceEquals(lc, best.Case) && !(Math.Abs(uls.Vy.Newtons) >= best.N * (1 - 1e-12)))
+            if (!ReferenceEquals(lc, best.Case) && !(Math.Abs(uls.Vy.Newtons) >= best.N * (1 - WebShearTieMargin)))
                 continue;
 
             result.Add(lc);

@@ -54,26 +54,26 @@ public static partial class SectionCheckEngine
         if (w < FireColumnTable.Omegas[0] || w > FireColumnTable.Omegas[^1])
             return new SectionCheckEngine.ColumnFireRead.NotVerified(FireCheckCopy.OmegaOutsideAnnexC(w));
         // The gates run in this order, so only the first one that fails gives the reported reason.
-        if (load > 0.7)
+        if (load > TableLoadLevel)
             return new SectionCheckEngine.ColumnFireRead.NotVerified(
                 FireCheckCopy.LoadLevelAboveAnnexC(load, lc.Name));
-        if (s.Lambda_fi.Evaluate() > 80)
+        if (s.Lambda_fi.Evaluate() > FireColumnTable.AnnexCMaxSlenderness)
             return new SectionCheckEngine.ColumnFireRead.NotVerified(
                 FireCheckCopy.SlendernessBeyondAnnexC(s.Lambda_fi.Evaluate()));
-        if (width > 600)
+        if (width > FireColumnTable.AnnexCMaxWidth_mm)
             return new SectionCheckEngine.ColumnFireRead.NotVerified(FireCheckCopy.WidthBeyondAnnexC(width));
         var b = s.B;
         // Example for b = 300 mm: e_max = min(75, 100) = 75 mm, e_low = max(7.5, 10) = 10 mm,
         // e_high = min(150, 200) = 150 mm.
-        var eMax = Expr.Min(0.25 * b, Expr.Var("e_max", 100, "mm") with
+        var eMax = Expr.Min(FireColumnTable.MethodBMaxEccentricityRatio * b, Expr.Var("e_max", FireColumnTable.MethodBMaxEccentricity_mm, "mm") with
             { Label = "Method B eccentricity cap" });
-        var eLow = Expr.Max(0.025 * b, Expr.Var("e_low", 10, "mm") with
+        var eLow = Expr.Max(FireColumnTable.LowEccentricityRatio * b, Expr.Var("e_low", FireColumnTable.LowEccentricity_mm, "mm") with
             { Label = "low band minimum eccentricity" });
-        var eHigh = Expr.Min(0.5 * b, Expr.Var("e_high", 200, "mm") with
+        var eHigh = Expr.Min(FireColumnTable.HighEccentricityRatio * b, Expr.Var("e_high", FireColumnTable.HighEccentricity_mm, "mm") with
             { Label = "high band eccentricity cap" });
         double e1 = e.Evaluate();
         // λ ≤ 30 with e1 within e_max reads Table 5.2b. Every other case reads an Annex C band.
-        bool upperBand = lam <= 30 && e1 <= eMax.Evaluate();
+        bool upperBand = lam <= FireColumnTable.MethodBMaxSlenderness && e1 <= eMax.Evaluate();
         // Bands are tried from the lowest cap upward, so e1 takes the first band whose cap it
         // meets. Above e_high there is no band.
         ColumnEccentricity? band = upperBand ? ColumnEccentricity.Moderate
@@ -99,7 +99,7 @@ public static partial class SectionCheckEngine
         ? []
         :
         [
-            Holds("Method B: slenderness in fire", s.Lambda_fi, new Const(30), "EN 1992-1-2 §5.3.3(2)"),
+            Holds("Method B: slenderness in fire", s.Lambda_fi, new Const(FireColumnTable.MethodBMaxSlenderness), "EN 1992-1-2 §5.3.3(2)"),
             Holds("Method B: first-order eccentricity", e, eMax, "EN 1992-1-2 §5.3.3(2)")
         ];
         // The caller's gates come first in the report, ahead of the checks added here.
@@ -107,10 +107,10 @@ public static partial class SectionCheckEngine
         ruled.AddRange(elsewhere.Where(l => !Met(l)));
         ruled.Add(upperBand
             ?new LimitCheck("Method B: slenderness in fire", s.Lambda_fi,
-                LimitOperator.LessOrEqual, new Const(30), "EN 1992-1-2 §5.3.3(2)")
+                LimitOperator.LessOrEqual, new Const(FireColumnTable.MethodBMaxSlenderness), "EN 1992-1-2 §5.3.3(2)")
             :new LimitCheck(
                 "Slenderness in fire", s.Lambda_fi,
-                LimitOperator.LessOrEqual, new Const(80), "EN 1992-1-2 Annex C(1)"));
+                LimitOperator.LessOrEqual, new Const(FireColumnTable.AnnexCMaxSlenderness), "EN 1992-1-2 Annex C(1)"));
         ruled.Add(new LimitCheck(upperBand ? "Method B: first-order eccentricity" : "First-order eccentricity", e,
             LimitOperator.LessOrEqual, eCap, upperBand ? "EN 1992-1-2 §5.3.3(2)" : annexC));
         ruled.Add(new LimitCheck("Load level", xi, LimitOperator.LessOrEqual,
@@ -120,7 +120,7 @@ public static partial class SectionCheckEngine
         ruled.Add(new LimitCheck("Mechanical reinforcement ratio", omega,
             LimitOperator.LessOrEqual, new Const(FireColumnTable.Omegas[^1]), annexC));
         ruled.Add(new LimitCheck("Width", b, LimitOperator.LessOrEqual,
-            new Const(600, "mm"), "EN 1992-1-2 Annex C(1)"));
+            new Const(FireColumnTable.AnnexCMaxWidth_mm, "mm"), "EN 1992-1-2 Annex C(1)"));
         // The axis distance check waits for a_tab from the table and applies no adjustment.
         Func<StepExpr, FireAxisDistanceResult> axisCheck = a_tab => FireAxisDistance.Check(a_tab,
                 new FireAxisAdjustment.None(), s.Bars, s.BarNotation);
