@@ -49,7 +49,7 @@ public static partial class FailureStateWalk
                 UnitConversion.PermilleIdentity, 2) with { EurocodeRef = "EC2 6.1(2)" });
 
             var magnitude = Math.Abs(first.CompressionPositiveStrain) * 1000.0;
-            if (!FailureStateWalk.Agrees(epsilon.Evaluate(), magnitude, 1e-09, 1e-09)) return Mismatch("bar strain", tag);
+            if (!FailureStateWalk.Agrees(epsilon.Evaluate(), magnitude, StrainAgreementRel, 1e-09)) return Mismatch("bar strain", tag);
             // The governing limit is the plane's own value, so only strains stated from the plane
             // are collected.
             if (!governing) _planeStrains.Add(epsilon);
@@ -59,7 +59,7 @@ public static partial class FailureStateWalk
             // The check uses the steel force alone, before any displaced concrete is added back,
             // because that is the force the analysis reports.
             if (!FailureStateWalk.Agrees(sign * area.Evaluate() * stress.Value.Evaluate(),
-                    layer.Sum(t => t.TensionPositiveForce.Newtons), 1e-06, 1d))
+                    layer.Sum(t => t.TensionPositiveForce.Newtons), ForceAgreementRel, 1d))
                 return Mismatch("bar force", tag);
 
             var displacing = zone is not null && zone.Holds(first.DepthFromCompressionFace);
@@ -165,7 +165,7 @@ public static partial class FailureStateWalk
                     new FailureStateWalk.LayerStress(
                         ElasticBarStress(grade, strain, yieldStrain, tag, index), null),
                 SteelInclinedHardening hardening when magnitude <= hardening.Branch.StrainLimit * 1000
-                        || FailureStateWalk.Agrees(magnitude, hardening.Branch.StrainLimit * 1000, 1e-09, 0d) =>
+                        || FailureStateWalk.Agrees(magnitude, hardening.Branch.StrainLimit * 1000, StrainAgreementRel, 0d) =>
                     HardeningBarStress(grade, hardening, tension, strain, tag, index),
                 SteelInclinedHardening =>
                     Withheld(tag, "past the strain limit the plane was pivoted on"),
@@ -251,7 +251,7 @@ public static partial class FailureStateWalk
             if (stress is null) return false;
             // Strand stress is tension-positive, so no sign is applied, unlike bar layers.
             if (!FailureStateWalk.Agrees(area.Evaluate() * stress.Value.Evaluate(),
-                    layer.Terms.Sum(t => t.TensionPositiveForce.Newtons), 1e-06, 1d))
+                    layer.Terms.Sum(t => t.TensionPositiveForce.Newtons), ForceAgreementRel, 1d))
                 return Mismatch("strand force", tag);
 
             var displacing = zone is not null && zone.Holds(layer.Depth);
@@ -306,9 +306,9 @@ public static partial class FailureStateWalk
             // Both strains are compared in tension-positive per mille. The expected total swaps
             // the value held for this decompression term in _decompressionData for the stated one.
             // That indexer throws if the term has no entry.
-            if (!FailureStateWalk.Agrees(planeStrain.Evaluate(), -term.CompressionPositivePlaneStrain * 1000, 1e-09, 1e-09) ||
+            if (!FailureStateWalk.Agrees(planeStrain.Evaluate(), -term.CompressionPositivePlaneStrain * 1000, StrainAgreementRel, 1e-09) ||
                 !FailureStateWalk.Agrees(row.Evaluate(),
-                    -term.CompressionPositiveTotalStrain * 1000 + relative.Evaluate() - _decompressionData[relative], 1e-09, 1e-09))
+                    -term.CompressionPositiveTotalStrain * 1000 + relative.Evaluate() - _decompressionData[relative], StrainAgreementRel, 1e-09))
             {
                 // The mismatch result is not used here. Null alone makes the caller stop.
                 Mismatch("strand strain", tag);

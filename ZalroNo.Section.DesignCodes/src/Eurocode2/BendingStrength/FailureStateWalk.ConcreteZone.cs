@@ -69,7 +69,7 @@ namespace ZalroNo.Section.DesignCodes.Eurocode2.BendingStrength
                     return null;
                 // The solver reports force as tension-positive, so its compression is negated. For
                 // example, 20e6 Pa × (0.3 × 0.16 − 0) m² = 960 kN must match −(−960 kN).
-                if(!Agrees(plateau * (width * bandDepth.Meters - displaced), -concrete.TensionPositiveForce.Newtons, 1e-6, 1d))
+                if(!Agrees(plateau * (width * bandDepth.Meters - displaced), -concrete.TensionPositiveForce.Newtons, ForceAgreementRel, 1d))
                     return null;
 
                 return new RectangleZone(

@@ -87,7 +87,7 @@ public static partial class FailureStateWalk
                 OneValue(Strands.SelectMany(AreasOf).Select(a => a.SquareMillimeters), 0);
 
         public bool StrandsShareADepth =>
-            Strands.Count > 1 && OneValue(Strands.Select(l => l.Depth.Meters), 1e-6, 0);
+            Strands.Count > 1 && OneValue(Strands.Select(l => l.Depth.Meters), SameLayerDepthMargin, 0);
 
         /// <summary>
         /// Only bonded layers are compared. With unbonded layers alone the list is empty, so All

@@ -269,7 +269,7 @@ public static partial class FailureStateWalk
 
             // The layer area times that stress must reproduce the summed force of every strand in
             // the layer. Strands that carry unequal stresses fail here.
-            if (!Agrees(area.Evaluate() * stress.Value, layer.Terms.Sum(t => t.TensionPositiveForce.Newtons), 1e-6, 1d))
+            if (!Agrees(area.Evaluate() * stress.Value, layer.Terms.Sum(t => t.TensionPositiveForce.Newtons), ForceAgreementRel, 1d))
                 return Mismatch("unbonded strand force", tag);
 
             StepExpr force = Reg(Expr.Step("F_" + tag, area * stress,

@@ -225,7 +225,7 @@ public static partial class FailureStateWalk
 
                 if (term.Bar.Material.StressStrainProfile is SteelInclinedHardening branch
                     && branch.Eurocode2 is { } profile
-                    && Agrees(branch.Branch.StrainLimit, pivot.StrainLimit, 1e-9, 0d)
+                    && Agrees(branch.Branch.StrainLimit, pivot.StrainLimit, StrainAgreementRel, 0d)
                     && Agrees(term.DepthFromCompressionFace.Meters, pivot.DepthFromCompressionFace.Meters, 0d, 1e-6))
                 {
                     // A single layer gets no index. Otherwise layers are numbered from 1.
@@ -247,7 +247,7 @@ public static partial class FailureStateWalk
 
                     // The rebuilt strain is in permille, so the solve's strain is scaled by 1000
                     // before comparing. A mismatch withholds the walk.
-                    if (!Agrees(plane.Evaluate(), pivot.ExtremeFibreStrain * 1000, 1e-9, 1e-9))
+                    if (!Agrees(plane.Evaluate(), pivot.ExtremeFibreStrain * 1000, StrainAgreementRel, 1e-9))
                     {
                         Mismatch("concrete strain", tag);
                         return null;
