@@ -314,7 +314,7 @@ public static class CrackSpacingExprs
         Expr k3 = na.CrackSpacingK3Model.Match<Expr>(
             constant => Expr.Var("k_3", na.GetCrackSpacingK3(Length.FromMillimeters(barDiameter_mm), Length.FromMillimeters(cover_mm))) with { Label = "cover coefficient" },
             swedish => Expr.Step("k_3", 7 * φ / c, "Crack spacing coefficient", UnitConversion.Dimensionless) with { EurocodeRef = swedish.Citation },
-            danish => Expr.Step("k_3", 3.4 * Expr.Pow(25.0 / c, (Expr)2.0 / 3.0), "Crack spacing coefficient", UnitConversion.Dimensionless) with { EurocodeRef = danish.Citation });
+            danish => Expr.Step("k_3", CrackSpacingK3Model.CoverScaled.Coefficient * Expr.Pow(CrackSpacingK3Model.CoverScaled.ReferenceCover_mm / c, (Expr)2.0 / 3.0), "Crack spacing coefficient", UnitConversion.Dimensionless) with { EurocodeRef = danish.Citation });
 
         // EC2 Eq. 7.14: wide spacing uses 1.3(h - x).
         double spacingLimit = EC2CrackWidthCalculator.w_spacing(cover_mm, barDiameter_mm);

@@ -65,7 +65,7 @@ public sealed class Eurocode2Version2004 : IEurocode2Version
 
     public double GetEta(Pressure fck) => Ec2_2004StressBlock.Eta(fck.Megapascals);
 
-    public double NarrowingZoneReduction => 0.1;
+    public double NarrowingZoneReduction => Ec2_2004StressBlock.NarrowingZoneReduction;
 
     public (string Clause, string Formula) FcdPopupReference => ("EC2 §3.1.6(1)", "EC2 Equation 3.15");
 
