@@ -244,7 +244,7 @@ public partial class ConcreteSection
         {
             return whole;
         }
-        var closeEnough = 0.5 * Math.Abs(startSlope);
+        var closeEnough = TurningPlaneAcceptedSlopeShare * Math.Abs(startSlope);
         var low = (lower: 0.0, slope: startSlope);
         var high = (upper: 1.0, slope: whole.SlopeAgainst(step));
         // Shares grow 2, 4, 8… and low always trails one doubling behind with a negative slope, so
@@ -253,8 +253,8 @@ public partial class ConcreteSection
         {
             ct.ThrowIfCancellationRequested();
             low = high;
-            whole = At(2.0 * high.upper);
-            high = (upper: 2.0 * high.upper, slope: whole.SlopeAgainst(step));
+            whole = At(TurningPlaneStepGrowth * high.upper);
+            high = (upper: TurningPlaneStepGrowth * high.upper, slope: whole.SlopeAgainst(step));
         }
         // Any slope at or below closeEnough returns here, including one still below minus
         // closeEnough once the extension budget has run out. Only a slope that has turned clearly
