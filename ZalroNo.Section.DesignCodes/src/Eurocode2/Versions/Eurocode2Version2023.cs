@@ -225,7 +225,7 @@ public sealed class Eurocode2Version2023 : IEurocode2Version
 
         // MPa·mm·mm gives newtons directly. For example, f_cd = 20, b_w = 300 and z = 450 with cot
         // θ = 2.5 give 0.5·20·300·450/(2.5 + 0.4) ≈ 465 517 N.
-        return Force.FromNewtons(0.5 * fcd * bw * zMm / (cotTheta + 1.0 / cotTheta));
+        return Force.FromNewtons(CompressionFieldStrengthReduction * fcd * bw * zMm / (cotTheta + 1.0 / cotTheta));
     }
 
     public StepExpr UltimateDryingShrinkage(UltimateDryingShrinkageInputs inputs) =>
