@@ -81,7 +81,7 @@ public readonly record struct StrandRungRow(string? Rung, string Label, bool IsS
     public UtilizationBand StandingBand => Standing switch
     {
         RungStanding.Fails or RungStanding.FailsWithoutRatio => UtilizationBand.Fail,
-        RungStanding.Passes passes => passes.WorstUtilisation.BarFill >= 0.85
+        RungStanding.Passes passes => passes.WorstUtilisation.BarFill >= UtilizationBands.DefaultWarning
             ? UtilizationBand.Warning
             : UtilizationBand.Safe,
         // Unappraised, in flight, silent, and held rows wear the neutral trough: none is a verdict yet.

@@ -15,7 +15,7 @@ public sealed class Chart3DSettingsService : IChart3DSettingsService
     private double _warning;
     private double _failure;
 
-    public Chart3DSettingsService(double initialWarning = 0.85, double initialFailure = 1.0)
+    public Chart3DSettingsService(double initialWarning = UtilizationBands.DefaultWarning, double initialFailure = UtilizationBands.DefaultFailure)
     {
         // Out-of-range values are clamped, not rejected. A warning of 2.5 becomes 2.0, and a
         // failure of -1 becomes 0.

@@ -240,7 +240,7 @@ public partial class DesignProposalRowViewModel : ReactiveUI.ReactiveObject, Sys
     /// The default amber threshold is 0.85. For example, a maximum utilization of 0.9 falls past
     /// it.
     /// </summary>
-    private double _utilizationWarningThreshold = 0.85;
+    private double _utilizationWarningThreshold = UtilizationBands.DefaultWarning;
 
     /// <summary>
     /// The amber threshold. Setting it re-raises <see cref="Band"/>.

@@ -117,7 +117,7 @@ public sealed record FamilyFigure(string Text, bool Fails, double Fraction, Util
     {
         // A failing reading is coloured Fail. A reading whose worst utilisation reaches 0.85 is
         // coloured Warning, and anything lower is Ok. For example, 0.60 gives Ok.
-        var band = reading?.Fails == true ? UtilizationBand.Fail : reading?.Worst.Reaches(0.85) == true ? UtilizationBand.Warning : UtilizationBand.Safe;
+        var band = reading?.Fails == true ? UtilizationBand.Fail : reading?.Worst.Reaches(UtilizationBands.DefaultWarning) == true ? UtilizationBand.Warning : UtilizationBand.Safe;
         // The by-test marker and note are shown only when the reading does not fail.
         var byTest = reading is { Fails: false } ? reading.ByTest : null;
         // An unbounded utilisation with a stated cause has no bar: the cell says fails and its sentence goes in the note.

@@ -41,7 +41,7 @@ public sealed partial class GoverningRowViewModel : ReactiveObject
         // The same bands the utilization overview sorts its entries into, so a colour moves with
         // the diagnosis and not with the percentage alone.
         Band = UtilizationBands.Classify(row.Check.Status, row.Check.Utilization, row.Check.Standing,
-            row.Check.IsActivated, row.Check.FlaggedUtilization, 0.85);
+            row.Check.IsActivated, row.Check.FlaggedUtilization, UtilizationBands.DefaultWarning);
         // This is wider than FailsItself: a row that could not be checked is also flagged here.
         Fails = row.FailsOrCouldNotBeChecked;
         // A failing row is already told as failing; calling it not checked as well would say it twice.

@@ -288,7 +288,7 @@ public static class MemberDiagrams
         // drawn.
         if (!shows(MemberCombinationNames.EquationOf(check.GoverningLoadCaseName))) return null;
         return new QuantityStanding(ResultText.Eta(check), check.Utilization.BarFill,
-            UtilizationBands.Classify(check.Status, check.Utilization, check.Standing, check.IsActivated, check.FlaggedUtilization, 0.85));
+            UtilizationBands.Classify(check.Status, check.Utilization, check.Standing, check.IsActivated, check.FlaggedUtilization, UtilizationBands.DefaultWarning));
     }
 
     /// <summary>

@@ -88,7 +88,7 @@ public sealed partial class ResultCellViewModel: StageGridCellViewModel
         Band = governing is null
              ? UtilizationBand.Neutral
              : UtilizationBands.Classify(
-                   governing.Status, governing.Utilization, governing.Standing, true, false, 0.85);
+                   governing.Status, governing.Utilization, governing.Standing, true, false, UtilizationBands.DefaultWarning);
 
         // A failing result keeps its own figure. Otherwise at most one override below applies, in
         // this order: cannot carry, unanswered, could not be checked.

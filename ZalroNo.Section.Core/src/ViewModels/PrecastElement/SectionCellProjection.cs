@@ -20,7 +20,7 @@ internal static class SectionCellProjection
         double? fill = worst is null || !showsUtilisation ? null : worst.Utilization.BarFill;
         var band = worst is null
             ? UtilizationBand.Neutral
-            : UtilizationBands.Classify(worst.Status, worst.Utilization, worst.Standing, worst.IsActivated, worst.FlaggedUtilization, 0.85);
+            : UtilizationBands.Classify(worst.Status, worst.Utilization, worst.Standing, worst.IsActivated, worst.FlaggedUtilization, UtilizationBands.DefaultWarning);
         return new SectionCell(section.X_m, section.X_m, section.X_m, fill, band, solved?.Crack?.Face,
             SectionCells.NotSolvedFrom(section, drawn) is not null);
     }

@@ -110,7 +110,7 @@ public partial class DesignCheckRowViewModel : CapacityBlockRowViewModel, IDispo
     /// <summary>
     /// This is the warning limit passed to band classification. It starts at 0.85, which is 85%.
     /// </summary>
-    [Reactive] private double _utilizationWarningThreshold = 0.85;
+    [Reactive] private double _utilizationWarningThreshold = UtilizationBands.DefaultWarning;
     [Reactive] private string _governingLoadCaseName = "-";
     [Reactive] private Action<DesignCheckRowViewModel>? _showInDrawing;
     [Reactive] private bool _isShownInDrawing;

@@ -25,6 +25,6 @@ public sealed record FixLeverLine(FixLever Lever, string Words, string Result, d
         FixLeverCopy.Words(lever.Change),
         FixLeverCopy.Result(lever.Row.Utilization),
         lever.Row.Utilization.BarFill,
-        UtilizationBands.OfAPassingProposal(lever.Row.Utilization is RowUtilization.Measured m ? m.Ratio : 0, 0.85),
+        UtilizationBands.OfAPassingProposal(lever.Row.Utilization is RowUtilization.Measured m ? m.Ratio : 0, UtilizationBands.DefaultWarning),
         FixLeverCopy.Adds(lever));
 }
