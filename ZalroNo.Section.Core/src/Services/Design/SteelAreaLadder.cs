@@ -39,12 +39,12 @@ public static class SteelAreaLadder
     /// <summary>The top rung: the number of nominal steps from the floor to the ceiling, rounded,
     /// plus one.</summary>
     public static int HighestRung { get; } = (int)Math.Round(
-        Math.Log(CeilingArea_mm2 / FloorArea_mm2) / Math.Log(NominalStep)) + 1;
+        Math.Log(CeilingArea_mm2 / FloorArea_mm2) / Math.Log(NominalStep)) + LowestSteelRung;
 
     /// <summary>The exact per-step multiplier <c>(Ceiling/Floor)^(1/(Highest-1))</c>, close to
     /// <c>NominalStep</c>, so that <c>Area(HighestRung)</c> is the ceiling.</summary>
     public static double Step { get; } =
-        Math.Pow(CeilingArea_mm2 / FloorArea_mm2, 1d / (HighestRung - 1));
+        Math.Pow(CeilingArea_mm2 / FloorArea_mm2, 1d / (HighestRung - LowestSteelRung));
 
     /// <summary>Rung area in mm²: <c>FloorArea_mm2 · Step^(rung-1)</c> (<c>0</c> for
     /// <see cref="NoSteel"/>).</summary>
