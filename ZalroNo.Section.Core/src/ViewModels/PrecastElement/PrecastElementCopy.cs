@@ -30,7 +30,7 @@ public sealed record OwnStrandSizeOption(double Diameter_mm, string Label)
     /// catalog sizes fall within 0.05 the first one wins.
     /// </summary>
     public static OwnStrandSizeOption Of(double diameter_mm) =>
-        All.FirstOrDefault(option => Math.Abs(option.Diameter_mm - diameter_mm) < 0.05);
+        All.FirstOrDefault(option => Math.Abs(option.Diameter_mm - diameter_mm) < StrandSizeCatalog.EquallyNear_mm);
 }
 
 /// The words the plan page speaks.

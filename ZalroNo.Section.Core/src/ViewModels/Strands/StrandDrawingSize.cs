@@ -14,7 +14,7 @@ public sealed record StrandDrawingSize(double Diameter_mm, string Label)
     /// within 0.05 mm of it.
     /// </summary>
     public static StrandDrawingSize Of(double diameter_mm) =>
-        All.FirstOrDefault(s => Math.Abs(s.Diameter_mm - diameter_mm) < 0.05)
+        All.FirstOrDefault(s => Math.Abs(s.Diameter_mm - diameter_mm) < StrandSizeCatalog.EquallyNear_mm)
         ?? All.MinBy(s => Math.Abs(s.Diameter_mm - diameter_mm))!;
 
     /// <summary>The catalog's sizes, in order.</summary>

@@ -112,7 +112,7 @@ public sealed record StrandRowsText(ImmutableArray<StrandRowRead> Read, Immutabl
 
                 // FirstOrDefault on the tuple yields (0, 0) when no catalogued diameter lies
                 // within 0.05 mm, which the check below takes as no match.
-                var (strand_mm, _) = StrandSizeCatalog.Strands.FirstOrDefault(s => Math.Abs(s.Diameter_mm - d) < 0.05);
+                var (strand_mm, _) = StrandSizeCatalog.Strands.FirstOrDefault(s => Math.Abs(s.Diameter_mm - d) < StrandSizeCatalog.EquallyNear_mm);
                 if (strand_mm <= 0)
                 {
                     // A diameter that is no standard size is refused; one that falls between two
@@ -340,7 +340,7 @@ public sealed record StrandRowsText(ImmutableArray<StrandRowRead> Read, Immutabl
         /// is what fixes the size. Later diameters more than 0.05 mm away from that one are refused
         /// with the first row's label named.
         /// </summary>
-        public string? Refusal(string label, double diameter_mm) => _first is (var first, var firstDiameter) && Math.Abs(firstDiameter - diameter_mm) > 0.05
+        public string? Refusal(string label, double diameter_mm) => _first is (var first, var firstDiameter) && Math.Abs(firstDiameter - diameter_mm) > StrandSizeCatalog.EquallyNear_mm
             ? StrandConfigurationCopy.OtherSize(diameter_mm, first, firstDiameter)
             : (_first ??= (label, diameter_mm)) is var _ ? null : null;
     }
