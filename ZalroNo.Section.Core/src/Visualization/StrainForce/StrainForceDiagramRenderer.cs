@@ -622,7 +622,7 @@ public static class StrainForceDiagramRenderer
         var topClearance = stacked && topLabel is not null ? topLabel.Position.Y + measure(topLabel.Text).Height + 1 : 0;
         // The vertical gap drops from 2 to 1 in the stacked layout once there are five or more
         // arrows.
-        var labelPositions = ResolveForceLabels(arrows, panelWidth, panelHeight, measure, vGap: stacked && arrows.Count >= 5 ? 1 : 2,
+        var labelPositions = ResolveForceLabels(arrows, panelWidth, panelHeight, measure, vGap: stacked && arrows.Count >= 5 ? 1 : VGap,
             topClearance: topClearance);
         if (stacked && arrows.Count > 0)
             (topLabel, bottomLabel, labelPositions) = SeparateStackedFibreAndForceLabels(topLabel, bottomLabel, arrows, labelPositions, panelWidth, measure);
