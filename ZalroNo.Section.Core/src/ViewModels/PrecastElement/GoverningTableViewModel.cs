@@ -270,15 +270,15 @@ public sealed partial class GoverningTableViewModel : ReactiveObject, IDisposabl
             .ThenByDescending(pair => GoverningTable.Utilization(pair.First))
             .ToList();
         string notRunHeading = CheckGroups.NotRunHeading(
-            grouped.Count(pair => CheckGroups.Of(pair.First) == 0),
-            grouped.Count(pair => CheckGroups.Of(pair.First) == 1),
+            grouped.Count(pair => CheckGroups.Of(pair.First) == CheckGroups.Failing),
+            grouped.Count(pair => CheckGroups.Of(pair.First) == CheckGroups.NotRun),
             CheckGroups.NoFigure(information));
         // When no pair is in group 1, FirstOrDefault returns a default tuple whose Second is null,
         // so no row gets the not-run heading.
-        GoverningRowViewModel? firstNotRun = grouped.FirstOrDefault(pair => CheckGroups.Of(pair.First) == 1).Second;
+        GoverningRowViewModel? firstNotRun = grouped.FirstOrDefault(pair => CheckGroups.Of(pair.First) == CheckGroups.NotRun).Second;
         // Each entry holds the row, whether it goes to the information list (group 3), and a
         // heading that only the first group-1 row carries.
-        _inspectorOrder = ImmutableCollectionsMarshal.AsImmutableArray(grouped.Select(pair => (pair.Second, CheckGroups.Of(pair.First) == 3, pair.Second == firstNotRun ? notRunHeading : null)).ToArray());
+        _inspectorOrder = ImmutableCollectionsMarshal.AsImmutableArray(grouped.Select(pair => (pair.Second, CheckGroups.Of(pair.First) == CheckGroups.Information, pair.Second == firstNotRun ? notRunHeading : null)).ToArray());
         // Marks the inspector as pending, so the next Attach rebinds it, either from the end of
         // this method or from Inspects once the panel opens.
         _attached = false;

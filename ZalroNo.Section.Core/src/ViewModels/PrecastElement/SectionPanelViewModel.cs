@@ -400,10 +400,10 @@ public sealed partial class SectionPanelViewModel : ReactiveObject, IDisposable
             ordered.Where(shown => CheckGroups.Of(shown.Row) == group).Select(Inspect).ToList();
         // Only group numbers 0 to 3 reach the display: failing, passing, noted and trailing, in
         // that order.
-        var failing = Group(0);
-        var passing = Group(1);
-        var noted = Group(2);
-        var trailing = Group(3);
+        var failing = Group(CheckGroups.Failing);
+        var passing = Group(CheckGroups.NotRun);
+        var noted = Group(CheckGroups.Passing);
+        var trailing = Group(CheckGroups.Information);
         var absence = CheckGroups.NoFigure(_shown.Select(shown => shown.Row));
         var heading = CheckGroups.NotRunHeading(failing.Count, passing.Count, absence);
         var all = new List<InspectorCheck>(failing.Count + passing.Count + noted.Count + trailing.Count);
