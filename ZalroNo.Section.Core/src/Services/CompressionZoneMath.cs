@@ -218,7 +218,7 @@ public static class CompressionZoneMath
 
             // How far the dimension line extends beyond its end points
             var overhangAmount = DimensionLineConstants.CalculateOverhang(offsetDistance, zoomLevel);
-            var extensionGap = 0.12 * offsetDistance;
+            var extensionGap = DimensionLineConstants.ExtensionGapFraction * offsetDistance;
             var arrowTailLength =
                 DimensionLineConstants.CalculateOverhang(offsetDistance, zoomLevel); // how far extension lines extend past the dimension line
 

@@ -21,7 +21,7 @@ public static class DimensionLineCalculator {
 
 		// Extension lines start 12% of the offset away from the measured points; an offset of 50
 		// leaves a gap of 6.
-		double gap = truepos * 0.12;
+		double gap = truepos * DimensionLineConstants.ExtensionGapFraction;
 
 		double overhang = DimensionLineConstants.CalculateOverhang(truepos, zoomLevel);
 
