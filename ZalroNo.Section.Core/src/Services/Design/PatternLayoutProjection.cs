@@ -209,7 +209,7 @@ public static class PatternLayoutProjection
                 ReinforcementLayout.Pattern { Request: { Bend: { } isBend } }
             )
                 when before.Stirrups == after.Stirrups
-                    && Math.Abs(wasBend.InnerFaceCover_mm - isBend.InnerFaceCover_mm) > 1e-6 =>
+                    && Math.Abs(wasBend.InnerFaceCover_mm - isBend.InnerFaceCover_mm) > LinkCoverSetting.SameCover_mm =>
                 EditDescriptors.BarsFollowedTheLink(
                     edit,
                     wasBend.InnerFaceCover_mm - before.Stirrups.Diameter,
