@@ -398,18 +398,18 @@ public sealed partial class SectionPanelViewModel : ReactiveObject, IDisposable
             shown => shown.Row).ToImmutableArray();
         List<InspectorCheck> Group(int group) =>
             ordered.Where(shown => CheckGroups.Of(shown.Row) == group).Select(Inspect).ToList();
-        // Only group numbers 0 to 3 reach the display: failing, passing, noted and trailing, in
+        // Only group numbers 0 to 3 reach the display: failing, not run, passing and trailing, in
         // that order.
         var failing = Group(CheckGroups.Failing);
-        var passing = Group(CheckGroups.NotRun);
-        var noted = Group(CheckGroups.Passing);
+        var notRun = Group(CheckGroups.NotRun);
+        var passing = Group(CheckGroups.Passing);
         var trailing = Group(CheckGroups.Information);
         var absence = CheckGroups.NoFigure(_shown.Select(shown => shown.Row));
-        var heading = CheckGroups.NotRunHeading(failing.Count, passing.Count, absence);
-        var all = new List<InspectorCheck>(failing.Count + passing.Count + noted.Count + trailing.Count);
+        var heading = CheckGroups.NotRunHeading(failing.Count, notRun.Count, absence);
+        var all = new List<InspectorCheck>(failing.Count + notRun.Count + passing.Count + trailing.Count);
         all.AddRange(failing);
+        all.AddRange(notRun);
         all.AddRange(passing);
-        all.AddRange(noted);
         all.AddRange(trailing);
         for (var i = 0; i < all.Count; i++)
         {
@@ -425,8 +425,8 @@ public sealed partial class SectionPanelViewModel : ReactiveObject, IDisposable
         HoldInPlace(DisplayedChecks, all);
         ChecksCount = all.Count;
         ChecksFailing = SectionPanelCopy.Failing(failing.Count);
-        // By-test checks are counted with the noted ones, although they are not on the grid.
-        ChecksRest = SectionPanelCopy.CountsAfterFailing(absence, passing.Count, noted.Count + (ByTest?.CheckCount ?? 0));
+        // By-test checks are counted with the passing ones, although they are not on the grid.
+        ChecksRest = SectionPanelCopy.CountsAfterFailing(absence, notRun.Count, passing.Count + (ByTest?.CheckCount ?? 0));
         Mark();
         _regrouped.OnNext(Unit.Default);
     }
