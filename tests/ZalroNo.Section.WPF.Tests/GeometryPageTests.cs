@@ -222,7 +222,7 @@ public class GeometryPageTests
     /// computed. The page turns its busy flag off before it lays the run's rows one after another, on the run's thread here:
     /// the rows are taken when two reads a moment apart agree (a read the page's update cut short counts as none).
     /// </summary>
-    private static List<(DesignCheckType, DesignCheckStatus, RowUtilization)> Rows(ResultsViewModel results, DesignCheckType computed = DesignCheckType.UlsBending)
+    internal static List<(DesignCheckType, DesignCheckStatus, RowUtilization)> Rows(ResultsViewModel results, DesignCheckType computed = DesignCheckType.UlsBending)
     {
         List<(DesignCheckType, DesignCheckStatus, RowUtilization)>? seen = null;
         Assert.True(SpinWait.SpinUntil(() =>

@@ -150,20 +150,8 @@ public class PageTests
         fire.Exposure = BeamFireExposure.AllSides;
         fire.Member.BucklingLengthInFire = 3;
 
-        // The run goes off the UI thread; the beam's axis distance (EN 1992-1-2 Table 5.5) is read for R 90. The page lays
-        // its rows on the run's thread here, so a read that its update cut short counts as none.
-        Assert.True(SpinWait.SpinUntil(() =>
-        {
-            try
-            {
-                return results.AllChecks.Any(r => r.CheckType == DesignCheckType.FireBeamAxisDistance
-                    && r.Status != DesignCheckStatus.NotCalculated);
-            }
-            catch (InvalidOperationException)
-            {
-                return false;
-            }
-        }, TimeSpan.FromMinutes(1)));
+        // The run goes off the UI thread; the beam's axis distance (EN 1992-1-2 Table 5.5) is read for R 90.
+        GeometryPageTests.Rows(results, DesignCheckType.FireBeamAxisDistance);
     }
 
     internal sealed class Screen : IScreen
