@@ -111,7 +111,7 @@ internal static class BeamTopBarSeed
     {
         // A base of two bars tries 2 then 4 bars; any other base tries 4 then 6. Diameters rise
         // from 12 mm, and the base count at 12 mm is left out because it has already been tried.
-        foreach (var count in baseCount is 2 ? [2, 4] : (int[])[4, 6])
+        foreach (var count in baseCount is 2 ? (int[])[2, 4] : (int[])[4, 6])
             foreach (var diameter in
                 ReinforcementBarCatalog.LongitudinalDiametersMm
                     .Where(d => d >= BaseDiameter_mm && (count != baseCount || d != BaseDiameter_mm))
