@@ -4,6 +4,7 @@ using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Combinations;
+using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
 using ZalroNo.Section.DesignCodes.Eurocode2.Parameters;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Fire;
@@ -160,6 +161,20 @@ public class SectionCheckEngineTests
 
         // §8.2(2): clear spacing ≥ max(k1·φ = 20, dg + k2 = 16 + 5, 20) = 21 mm; the bars sit at 50/150/250 mm, 80 mm clear.
         Assert.Equal(21.0 / (100 - 20), rows.Row(DesignCheckType.DetailingBarSpacing).Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void Eccentric_tension_minimum_takes_the_mean_stress_over_the_gross_section()
+    {
+        // 100 kN tension with bending on the beam, the lower half in tension: A_ct = 75 000 mm², A_c = b·h = 150 000 mm².
+        double fctm = 0.3 * Pow(fck, 2.0 / 3), act = b * h / 2;
+        var arm = EC2DetailingChecker.BuildEccentricTensionMinReinforcement(act, b * h, fyk, fctm, new Const(1.0), h, 100e3,
+            Expr.Step("A_s", (Expr)As, "provided", UnitConversion.SquareMillimeters), PerMetreUnits.Total);
+
+        // Eq. 7.4: σ_c = N_Ed/A_c = −0.667 MPa; Eq. 7.2: k_c = 0.4·(1 − σ_c/(k_1·(h/h*)·f_ct,eff)), k_1 = 2/3, h/h* = 1;
+        // Eq. 7.1: A_s,min = k_c·k·f_ct,eff·A_ct/σ_s = 234 mm².
+        double kc = Min(0.4 * (1 + 100e3 / (b * h) / (2.0 / 3 * fctm)), 1);
+        Assert.Equal(kc * fctm * act / fyk / As, arm.UtilizationRatio, 1e-6);
     }
 
     [Fact]

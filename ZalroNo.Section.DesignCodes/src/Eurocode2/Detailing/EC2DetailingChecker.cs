@@ -357,7 +357,7 @@ public static class EC2DetailingChecker
     /// with the stress distribution coefficient of expression (7.2).
     /// </summary>
     public static DirectMinReinforcement BuildEccentricTensionMinReinforcement(
-        double Act_mm2, double sigma_s_MPa, double fct_eff_MPa, Expr k, double h_mm, double N_tension_N,
+        double Act_mm2, double Ac_mm2, double sigma_s_MPa, double fct_eff_MPa, Expr k, double h_mm, double N_tension_N,
         StepExpr asProvided, PerMetreUnits units)
     {
         // N_tension_N is positive in tension, while EC2 7.3.2(2) takes N_Ed positive in
@@ -368,7 +368,7 @@ public static class EC2DetailingChecker
         double hStar_mm = Math.Min(h_mm, 1000.0);
         var nEd = Expr.Var("N_Ed", nEd_N, "N") with { Label = "design axial force" };
         var act = Expr.Var("A_ct", Act_mm2, units.AreaLabel) with { Label = "concrete area in tension" };
-        var ac = Expr.Var("A_c", Act_mm2, units.AreaLabel) with { Label = "concrete area" };
+        var ac = Expr.Var("A_c", Ac_mm2, units.AreaLabel) with { Label = "concrete area" };
         var sigmaC = Expr.Step("σ_c", nEd / ac, "Mean axial stress over the gross section",
                                UnitConversion.Megapascals) with
         {
