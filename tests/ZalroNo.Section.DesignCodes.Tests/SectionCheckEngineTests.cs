@@ -4,6 +4,7 @@ using ZalroNo.DesignCodes.Eurocode2.NationalAnnexes;
 using ZalroNo.Section.DesignCodes.Checks;
 using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Combinations;
+using ZalroNo.Section.DesignCodes.EN1168;
 using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
 using ZalroNo.Section.DesignCodes.Eurocode2.Parameters;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
@@ -192,6 +193,19 @@ public class SectionCheckEngineTests
         double vRdc = 0.8 * i * 300 / s * (2.7 / 1.5) / 1e3;
         Assert.Equal(DesignCheckStatus.Pass, row.Status);
         Assert.Equal(40 / vRdc, row.Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void Hollow_core_general_web_shear_ranks_only_the_combinations_uncracked_in_bending()
+    {
+        // The general method tests each combination at its own moment: 50 kNm cracks the unit (f_ctd·I/(h/2) = 1.8·6.7e6 mm³
+        // ≈ 12 kNm), 5 kNm does not, so the row ranks the 5 kNm combination alone and leaves the other to the Shear row.
+        static ProjectFacts General(ProjectFacts f) => f with { HollowCoreWebShearMethod = HollowCoreWebShearMethod.En1168General };
+        var uncracked = new Case("ULS 1", LimitState.ULS, Mx_kNm: 5, Vy_kN: 40);
+        var both = HollowCore.Run([uncracked, new Case("ULS 2", LimitState.ULS, Mx_kNm: 50, Vy_kN: 60)], General);
+
+        Assert.Equal(HollowCore.Run([uncracked], General).Row(DesignCheckType.HollowCoreWebShear).Ratio(),
+            both.Row(DesignCheckType.HollowCoreWebShear).Ratio(), 1e-9);
     }
 
     [Fact]
