@@ -144,8 +144,8 @@ public static class PropertyCalculator
                 iyyVar, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
             I_xy_g: new CalcInput<UnitsNet.AreaMomentOfInertia>(
                 ixymVar, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
-            y_c: new CalcInput<UnitsNet.Length>(ycVar, UnitsNet.Units.LengthUnit.Meter),
-            x_c: new CalcInput<UnitsNet.Length>(xcVar, UnitsNet.Units.LengthUnit.Meter),
+            y_c: new CalcInput<UnitsNet.Length>(ycVar, UnitsNet.Units.LengthUnit.Millimeter),
+            x_c: new CalcInput<UnitsNet.Length>(xcVar, UnitsNet.Units.LengthUnit.Millimeter),
             S_x: new CalcValue<UnitsNet.Volume>(sx_naExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
             S_y: new CalcValue<UnitsNet.Volume>(sy_naExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
             I_xx: new CalcValue<UnitsNet.AreaMomentOfInertia>(ixx_naExpr, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
@@ -157,10 +157,10 @@ public static class PropertyCalculator
                 i22Var, UnitsNet.Units.AreaMomentOfInertiaUnit.MillimeterToTheFourth),
             Phi:   new CalcInput<UnitsNet.Angle>(anglevar, UnitsNet.Units.AngleUnit.Radian),
             
-            c_top: new CalcInput<UnitsNet.Length>(cyTopVarExpr, UnitsNet.Units.LengthUnit.Meter),
-            c_bot: new CalcInput<UnitsNet.Length>(cyBotVarExpr, UnitsNet.Units.LengthUnit.Meter),
-            c_right: new CalcInput<UnitsNet.Length>(cxRightVarExpr, UnitsNet.Units.LengthUnit.Meter),
-            c_left: new CalcInput<UnitsNet.Length>(cxLeftVarExpr, UnitsNet.Units.LengthUnit.Meter),
+            c_top: new CalcInput<UnitsNet.Length>(cyTopVarExpr, UnitsNet.Units.LengthUnit.Millimeter),
+            c_bot: new CalcInput<UnitsNet.Length>(cyBotVarExpr, UnitsNet.Units.LengthUnit.Millimeter),
+            c_right: new CalcInput<UnitsNet.Length>(cxRightVarExpr, UnitsNet.Units.LengthUnit.Millimeter),
+            c_left: new CalcInput<UnitsNet.Length>(cxLeftVarExpr, UnitsNet.Units.LengthUnit.Millimeter),
 
             W_xx_pos: new CalcValue<UnitsNet.Volume>(wxxposExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
             W_xx_neg: new CalcValue<UnitsNet.Volume>(wxxnegExpr, UnitsNet.Units.VolumeUnit.CubicMillimeter),
@@ -442,9 +442,9 @@ public static class PropertyCalculator
             EI_yy_g: new CalcExpr(eiyyVarExpr, NM2_TO_KNMM2),
             EI_xy_g: new CalcExpr(eixyVarExpr, NM2_TO_KNMM2),
             y_c: new CalcInput<UnitsNet.Length>(
-                yrefVar, UnitsNet.Units.LengthUnit.Meter),
+                yrefVar, UnitsNet.Units.LengthUnit.Millimeter),
             x_c: new CalcInput<UnitsNet.Length>(
-                xrefVar, UnitsNet.Units.LengthUnit.Meter),
+                xrefVar, UnitsNet.Units.LengthUnit.Millimeter),
             EA: new CalcInput<UnitsNet.Force>(
                 eaVarExpr, UnitsNet.Units.ForceUnit.Kilonewton),
             ES_x: new CalcValue<UnitsNet.Torque>(
@@ -457,13 +457,13 @@ public static class PropertyCalculator
             EI_11: new CalcExpr(eI11Var, NM2_TO_KNMM2),
             EI_22: new CalcExpr(eI22Var, NM2_TO_KNMM2),
             c_top: new CalcInput<UnitsNet.Length>(
-                cyTopVarExpr, UnitsNet.Units.LengthUnit.Meter),
+                cyTopVarExpr, UnitsNet.Units.LengthUnit.Millimeter),
             c_bot: new CalcInput<UnitsNet.Length>(
-                cyBotVarExpr, UnitsNet.Units.LengthUnit.Meter),
+                cyBotVarExpr, UnitsNet.Units.LengthUnit.Millimeter),
             c_right: new CalcInput<UnitsNet.Length>(
-                cxRightVarExpr, UnitsNet.Units.LengthUnit.Meter),
+                cxRightVarExpr, UnitsNet.Units.LengthUnit.Millimeter),
             c_left: new CalcInput<UnitsNet.Length>(
-                cxLeftVarExpr, UnitsNet.Units.LengthUnit.Meter),
+                cxLeftVarExpr, UnitsNet.Units.LengthUnit.Millimeter),
             EW_xx_pos: new CalcValue<UnitsNet.Torque>(
                 wxxposExpr, UnitsNet.Units.TorqueUnit.KilonewtonMillimeter),
             EW_xx_neg: new CalcValue<UnitsNet.Torque>(

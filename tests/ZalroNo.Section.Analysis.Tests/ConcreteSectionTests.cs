@@ -97,6 +97,17 @@ public class ConcreteSectionTests
     }
 
     [Fact]
+    public void Reference_point_and_fibre_distances_are_read_as_the_section_lengths()
+    {
+        // The fibre distances span the 500 × 300 mm beam, and x_c, y_c are the reference point itself.
+        var (geometric, elastic) = (Beam.Value.GeometricProps, Beam.Value.ElasticProps);
+        Assert.Equal(H, (geometric.c_top.Value + geometric.c_bot.Value).Meters, 1e-9);
+        Assert.Equal(B, (elastic.c_left.Value + elastic.c_right.Value).Meters, 1e-9);
+        Assert.Equal(geometric.ReferencePoint.Y.Meters, geometric.y_c.Value.Meters, 1e-9);
+        Assert.Equal(elastic.ReferencePoint.X.Meters, elastic.x_c.Value.Meters, 1e-9);
+    }
+
+    [Fact]
     public void Mesh_of_a_section_with_a_hole_covers_its_net_area()
     {
         // 300 × 500 mm with a 100 × 200 mm hole in the middle: 0.15 − 0.02 = 0.13 m².
