@@ -88,7 +88,7 @@ public partial class ConcreteSection
             if (extreme is null || state.Strain < extreme.Value.Strain)
                 extreme = state;
             // Among bars that have reached their limit, prefer the least extended.
-            if (state.AtStrainLimit && (yieldMember is null || state.Strain < yieldMember.Value.Strain))
+            if (state.AtStrainLimit && (yieldMember is null || state.Strain > yieldMember.Value.Strain))
                 yieldMember = state;
         }
 
