@@ -1,3 +1,4 @@
+using BeamEC2.Core.Domain.Geometry.CrossSection;
 using BeamEC2.Utilities;
 using UnitsNet;
 
@@ -27,5 +28,24 @@ public class ModelServiceTests
         app.Trigger.TriggerValidation();
         Assert.NotSame(before, app.Model.Calculation);
         Assert.Same(heavier, app.Model.Calculation!.Beam);
+    }
+
+    // A slab strip dries from two sides; changing its height keeps that setting, and only a change
+    // away from a slab strip brings back all four sides.
+    [Fact]
+    public void A_slab_strip_keeps_its_drying_sides_when_its_height_changes()
+    {
+        var app = new Program();
+        app.Model.BeamModel = Program.TwoSpanBeam();
+        DryingExposed Drying() => app.Model.BeamModel.ConcreteMaterial.CreepShrinkageParameters.DryingExposed;
+
+        app.Model.UpdateCrossSection(new SlabStripSection(Length.FromMillimeters(200)));
+        Assert.Equal(DryingExposed.TwoSided, Drying());
+
+        app.Model.UpdateCrossSection(((SlabStripSection)app.Model.BeamModel.CrossSection).UpdateWith(height: Length.FromMillimeters(250)));
+        Assert.Equal(DryingExposed.TwoSided, Drying());
+
+        app.Model.UpdateCrossSection(Program.Section);
+        Assert.Equal(DryingExposed.FourSided, Drying());
     }
 }

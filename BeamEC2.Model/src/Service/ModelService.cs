@@ -220,7 +220,7 @@ public class ModelService : ReactiveObject
         {
             creepShrinkageParameters = creepShrinkageParameters with { DryingExposed = DryingExposed.TwoSided};
         }
-        else if (BeamModel.CrossSection is SlabStripSection && creepShrinkageParameters.DryingExposed != DryingExposed.FourSided)
+        else if (newConcreteSection is not SlabStripSection && BeamModel.CrossSection is SlabStripSection && creepShrinkageParameters.DryingExposed != DryingExposed.FourSided)
         {
             creepShrinkageParameters = creepShrinkageParameters with { DryingExposed = DryingExposed.FourSided};
         }
