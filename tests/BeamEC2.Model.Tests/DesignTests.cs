@@ -53,4 +53,24 @@ public class DesignTests
         Assert.False(result.LongitudinalReinforcementCalculation.IsSuccess);
         Assert.Contains("overreinforced", string.Join(" ", result.LongitudinalReinforcementCalculation.Errors.Select(e => e.Message)));
     }
+
+    // Two 6 m spans, 300×600, permanent 55 kN/m, designed for ULS and SLS together. At the inner
+    // support the top bars (φ16 at 37 mm centres, side cover 30) fit between the φ8 stirrups
+    // (300 − 2·30 − 2·8 − 16)/37 + 1 = 6 to a layer; without the stirrups it would be 7.
+    [Fact]
+    public void A_combined_design_keeps_the_top_layer_between_the_stirrups()
+    {
+        var app = new Program();
+        app.Model.BeamModel = FluentBeamModel.CreateBeam().AddSpan(Length.FromMeters(6)).AddSpan(Length.FromMeters(6))
+            .WithRectangularSection(Length.FromMillimeters(300), Length.FromMillimeters(600)).WithDefaultConcreteMaterial()
+            .AddLoadCase(LoadCaseDuration.Permanent).AddUniformLoad(ForcePerLength.FromKilonewtonsPerMeter(55))
+            .Add610abCombination().WithDefaultCalculationSettings().Create();
+
+        var result = app.Design.Design(app.Model.BeamModel, app.Model.Validation, app.Model.DesignSections!, 1.0,
+            designULS: true, designSLS: true);
+
+        Assert.True(result.LongitudinalReinforcementCalculation.IsSuccess);
+        var top = app.Model.BeamModel.LongitudinalReinforcementOption!.UpperEdgeReinforcementGroups;
+        Assert.Equal(6, top.Where(g => g.DistanceToEdge.Millimeters < 50).Sum(g => g.NumberOfBars));
+    }
 }

@@ -77,7 +77,7 @@ public class LongReinfDesigner
                                                  w_max: _modelService.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_UpperEdge.MaximumCrackWidth ?? Length.FromMeters(double.MaxValue),
                                                  crackSafetyFactor: _modelService.BeamModel.ConcreteMaterial.ExposureClassOutputParameters_UpperEdge.CrackSafetyFactor,
                                                  sideCover: _modelService.BeamModel.ConcreteMaterial.Side_ActualCover,
-                                                 shearDiameter: (designSection.ShearReinforcementGroup as ReinforcementGroupBase)?.Diameter ?? 0.m(),
+                                                 shearDiameter: (designSection.ShearReinforcementGroup as ReinforcementGroupBase)?.Diameter ?? _modelService.BeamModel.ConcreteMaterial.Shear_Diameter,
                                                  isSlabStripSection: _modelService.BeamModel.CrossSection is SlabStripSection,
                                                  As_min_732: designSection.As_min732_ue,
                                                  considerShrinkageInStressCalcs: _modelService.BeamModel.CalculationSettings.ConsiderShrinkageInStressCalculations,
