@@ -83,6 +83,21 @@ public class CalculatorTests
         Assert.Equal(842.5, MRd.Result.KilonewtonMeters, 1);
     }
 
+    // Two φ16 half anchored (bond factor 0.5) beside three fully anchored φ16: the effective area
+    // is 0.5·402 + 1·603 = 804 mm², and the reported sum holds both layers.
+    [Fact]
+    public void The_effective_area_report_adds_the_fully_anchored_layers()
+    {
+        var reinforcement = new CrossSectionReinforcement(Length.FromMillimeters(600), Length.FromMillimeters(300), Length.Zero, Length.Zero,
+            [new ReinforcementLayer(2, Length.FromMillimeters(16), Length.FromMillimeters(50), 0.5),
+             new ReinforcementLayer(3, Length.FromMillimeters(16), Length.FromMillimeters(50), 1)], false);
+
+        Assert.Equal(804, reinforcement.Area.Result.SquareMillimeters, 6);
+        var line = reinforcement.Area.LatexEquationLine.NormalLatex;
+        Assert.Contains(@"\cdot 402 ", line);
+        Assert.Contains(@"\cdot 603 ", line);
+    }
+
     // Slab strip 1000 mm wide, h = 200, φ10 at sx = 150 (6.67 bars per metre), cover 30: As = 300 mm²
     // is 3.82 bars, less than one row, so all of them lie in the first layer at 30 + 5 mm: d = 165 mm.
     [Fact]

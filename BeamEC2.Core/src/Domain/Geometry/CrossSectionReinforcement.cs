@@ -315,7 +315,7 @@ public class CrossSectionReinforcement
         // bond factor. For example, 3 bars of 16 mm give 3·π·256/4 = 603.2 mm².
         var totalArea = (reinforcementLayers.Sum(layer => layer.NumberOfBars * Math.PI * layer.Diameter.Millimeters * layer.Diameter.Millimeters / 4)).Round(1).SquareMillimeters();
         // Only layers with a bond factor below 1 contribute fractions to the shown equation. Fully
-        // anchored layers are covered by the nominal area line.
+        // anchored layers enter it with their whole area.
         var partialAnchored = reinforcementLayers.Where(layer => layer.BondFactor.Result < 1).ToList();
         // No partial anchoring - simple case
         if (partialAnchored.Count == 0)
@@ -327,8 +327,8 @@ public class CrossSectionReinforcement
                 customText: reinfStr.Replace("ϕ", @"}\phi\text{"));
         }
 
-        // Case 1: Single partially anchored layer
-        if (partialAnchored.Count == 1)
+        // Case 1: a single layer, partially anchored
+        if (partialAnchored.Count == 1 && reinforcementLayers.Count() == 1)
         {
             var layer = partialAnchored.First();
 
@@ -396,21 +396,21 @@ public class CrossSectionReinforcement
             );
         }
 
-        // Case 2: Multiple partially anchored layers - sum their effective areas
+        // Case 2: several layers, some partially anchored - sum their effective areas
         var nominalAreaCalc2 = LatexEquationLine.Custom(
             symbol: $"A{"sl,nom".Sub()}",
             value: totalArea.ToUnitValue(),
             customText: reinfStr.Replace("ϕ", @"}\phi\text{"));
 
-        // Each partially anchored layer contributes one term. These are joined with " + " to form
-        // the numeric part of the sum equation.
-        var resultParts = partialAnchored.Select(layer =>
+        // Each layer contributes one term, a fully anchored one with its bond factor of 1. These are
+        // joined with " + " to form the numeric part of the sum equation.
+        var resultParts = reinforcementLayers.Select(layer =>
         {
             // Each layer's nominal area is rounded to whole mm² for display. This can differ
             // slightly from the 0.1 mm² total above.
             var layerArea = (layer.NumberOfBars * Math.PI * layer.Diameter * layer.Diameter / 4).SquareMillimeters.Round(0).SquareMillimeters();
 
-            if (layer.XCoordCalc != null && layer.X0Calc != null && layer.X1Calc != null && layer.BondLengthCalc != null)
+            if (layer.BondFactor.Result < 1 && layer.XCoordCalc != null && layer.X0Calc != null && layer.X1Calc != null && layer.BondLengthCalc != null)
             {
                 // The shorter distance to either bar end governs. For example, x = 300 with x0 = 0
                 // and x1 = 1000 gives 300 mm.
