@@ -343,11 +343,12 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
                 sb.AppendLine("         (function(){");
                 sb.AppendLine("           const tbody = document.querySelector('#metadata tbody');");
                 sb.AppendLine();
-                sb.AppendLine("           // template for one row");
+                sb.AppendLine("           // template for one row; label and value go in as text, not markup");
+                sb.AppendLine("           const esc = s => String(s).replace(/&/g,'&amp;').replace(/</g,'&lt;').replace(/>/g,'&gt;');");
                 sb.AppendLine("           const rowTemplate = (l,v) =>");
                 sb.AppendLine("             `<tr>` +");
-                sb.AppendLine("               `<td contenteditable style=\"padding:4px;border:1px solid #ccc;\">${l}</td>` +");
-                sb.AppendLine("               `<td contenteditable style=\"padding:4px;border:1px solid #ccc;\">${v}</td>` +");
+                sb.AppendLine("               `<td contenteditable style=\"padding:4px;border:1px solid #ccc;\">${esc(l)}</td>` +");
+                sb.AppendLine("               `<td contenteditable style=\"padding:4px;border:1px solid #ccc;\">${esc(v)}</td>` +");
                 sb.AppendLine("               `<td style=\"padding:4px;border:1px solid #ccc;text-align:center;\"><button class='remove-meta-btn'>–</button></td>` +");
                 sb.AppendLine("             `</tr>`;");
                 sb.AppendLine();
