@@ -206,9 +206,9 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
             .SelectGuarded(
             markdownText =>
             {
-                // The metadata is serialized as an array of Label/Value objects and inlined as the
-                // page's initial table data.
-                string json = JsonSerializer.Serialize(_reportService.Settings.Metadata.Select(x => new { Label = x.Label, Value = x.Value }));
+                // The metadata is serialized as an array of label/value objects, the names the page
+                // script reads and posts back, and inlined as the page's initial table data.
+                string json = JsonSerializer.Serialize(_reportService.Settings.Metadata.Select(x => new { label = x.Label, value = x.Value }));
 
                 var pipeline = new MarkdownPipelineBuilder()
                                 .UseAdvancedExtensions()
