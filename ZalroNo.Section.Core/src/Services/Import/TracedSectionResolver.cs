@@ -230,9 +230,8 @@ public static class TracedSectionResolver
             .FirstOrDefault();
 
     /// <summary>
-    /// Each declared ring, on its centre in the drawing's own frame — the frame the rings are
-    /// declared and the blockouts drawn in, which is why the outline alone is taken to the
-    /// bottom-left origin and these are not.
+    /// Each declared ring, placed through the region it was read with, so it moves to the
+    /// bottom-left origin by the same amount as the outline and the drawing's holes.
     /// </summary>
     private static List<(CadBar Bar, RingDeclaration Declaration)> Placed(CadRegion region, IReadOnlyList<DeclaredRing> rings)
     {
