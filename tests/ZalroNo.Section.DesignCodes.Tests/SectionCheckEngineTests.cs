@@ -6,6 +6,7 @@ using ZalroNo.Section.DesignCodes.Checks.Engine;
 using ZalroNo.Section.DesignCodes.Combinations;
 using ZalroNo.Section.DesignCodes.EN1168;
 using ZalroNo.Section.DesignCodes.Eurocode2.Detailing;
+using ZalroNo.Section.DesignCodes.Eurocode2;
 using ZalroNo.Section.DesignCodes.Eurocode2.Parameters;
 using ZalroNo.Section.DesignCodes.Eurocode2.SLS;
 using ZalroNo.Section.DesignCodes.Fire;
@@ -37,6 +38,16 @@ public class SectionCheckEngineTests
         double x = As * fyd / (0.8 * b * fcd), mRd = As * fyd * (d - 0.4 * x) / 1e6;
         Assert.Equal(DesignCheckStatus.Pass, row.Status);
         Assert.Equal(120 / mRd, row.Ratio(), 1e-3);
+    }
+
+    [Fact]
+    public void The_codes_alpha1_is_the_block_strength_factor_and_beta1_its_depth_factor()
+    {
+        var code = Eurocode2DesignCode.CreateGeneral();
+
+        // §3.1.7(3), fck = 60 MPa: η = 1 − (60 − 50)/200 = 0.95, λ = 0.8 − (60 − 50)/400 = 0.775.
+        Assert.Equal(0.95, code.GetAlpha1(60), 1e-9);
+        Assert.Equal(0.775, code.GetBeta1(60), 1e-9);
     }
 
     [Fact]

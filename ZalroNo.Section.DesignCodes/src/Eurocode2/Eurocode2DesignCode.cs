@@ -694,17 +694,17 @@ public class Eurocode2DesignCode
     /// Get the alpha coefficient for concrete stress distribution
     /// </summary>
     /// <param name="fck">Characteristic cylinder compressive strength in MPa</param>
-    /// <returns>Alpha coefficient for concrete stress distribution</returns>
+    /// <returns>Alpha coefficient for concrete stress distribution: the block's strength factor η</returns>
     public double GetAlpha1(double fck)
-        => Version.GetLambda(Pressure.FromMegapascals(fck));
+        => Version.GetEta(Pressure.FromMegapascals(fck));
 
     /// <summary>
     /// Get the beta coefficient for concrete stress distribution
     /// </summary>
     /// <param name="fck">Characteristic cylinder compressive strength in MPa</param>
-    /// <returns>Beta coefficient for concrete stress distribution</returns>
+    /// <returns>Beta coefficient for concrete stress distribution: the block's depth factor λ</returns>
     public double GetBeta1(double fck)
-        => Version.GetEta(Pressure.FromMegapascals(fck));
+        => Version.GetLambda(Pressure.FromMegapascals(fck));
 
     /// <summary>
     /// The design strength of the reinforcement grade f_yk at this code's steel safety factor
