@@ -102,16 +102,19 @@ public class SectionCheckEngineTests
     [Fact]
     public void Torsion_reads_the_thin_walled_section()
     {
-        // Only a hollow-core member's design actions keep T (beams and slabs drop it, DesignActions.For), so the solid
-        // 300 × 500 section is run under that member type.
-        var rows = Beam.Run([new Case("ULS", LimitState.ULS, Mx_kNm: 50, Vy_kN: 30, T_kNm: 10)],
-            f => f with { MemberType = MemberType.HollowCoreSlab });
+        // A section run takes the torsion rows only for a member beyond one-way actions (RunSection), so the solid
+        // 300 × 500 section is run under the hollow-core member type.
+        var uls = new Case("ULS", LimitState.ULS, Mx_kNm: 50, Vy_kN: 30, T_kNm: 10);
+        var rows = Beam.Run([uls], f => f with { MemberType = MemberType.HollowCoreSlab });
 
         // §6.3.2: t_ef = max(A/u, 2·a_l) = max(150000/1600, 2·50) = 100 mm, the bars' centres 50 mm from the faces;
         // A_k = (b − t_ef)(h − t_ef) = 80 000 mm², ν = 0.6(1 − fck/250) = 0.528, cot θ = 2.5: T_Rd,max = 2·ν·fcd·A_k·t_ef·sin θ cos θ = 58.3 kNm.
         double tef = Max(b * h / (2 * (b + h)), 2 * 50), ak = (b - tef) * (h - tef), nu = 0.6 * (1 - fck / 250);
         double tRdMax = 2 * nu * fcd * ak * tef * (2.5 / (1 + 2.5 * 2.5)) / 1e6;
         Assert.Equal(10 / tRdMax, rows.Row(DesignCheckType.UlsTorsion).Ratio(), 1e-3);
+        // Along a member a beam takes the torsion row, and its case keeps the same torque.
+        var alongTheBeam = SectionCheckEngine.RunRowsTheLinksResist(Beam.Input([uls]), new RichResultsBuilder(), CancellationToken.None);
+        Assert.Equal(10 / tRdMax, alongTheBeam.Row(DesignCheckType.UlsTorsion).Ratio(), 1e-3);
 
         // Eq. (6.31): T_Ed/T_Rd,c + V_Ed/V_Rd,c with T_Rd,c = fctd·2·A_k·t_ef, fctd = fctk,0.05/γc = 2.0/1.5 = 1.333 MPa.
         double tRdc = 2.0 / 1.5 * 2 * ak * tef / 1e6;

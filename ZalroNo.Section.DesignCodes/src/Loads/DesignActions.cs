@@ -5,7 +5,7 @@ namespace ZalroNo.Section.DesignCodes.Loads;
 
 /// <summary>
 ///     The design actions the Annex-J interaction expressions consume, shaped from a case's forces by member type:
-///     a slab or beam carries moments and shear (N, M, V) but torque is absent; the hollow-core rule also carries
+///     a slab carries moments and shear (N, M, V) but torque is absent; a beam and the hollow-core rule also carry
 ///     torque (N, M, V, T).
 /// </summary>
 /// <remarks>
@@ -19,8 +19,8 @@ namespace ZalroNo.Section.DesignCodes.Loads;
 public sealed record DesignActions
 {
     /// <summary>
-    ///     The design actions for a case’s forces on the given member: torque is carried only by the
-    ///     singly-reinforced hollow-core slab; otherwise torque is absent (held at zero).
+    ///     The design actions for a case’s forces on the given member: torque is carried by a member that
+    ///     <see cref="CarriesTorque" />; otherwise torque is absent (held at zero).
     /// </summary>
     public static DesignActions For<TForces>(TForces f, MemberType m) where TForces : IForceComponents
     {
@@ -32,18 +32,20 @@ public sealed record DesignActions
 
     /// <summary>
     ///     The components of a case's forces in native units for the given member: a member carrying only one-way
-    ///     actions keeps N, Mx and Vy and holds My, Vx and T at zero; otherwise all six are kept.
+    ///     actions keeps N, Mx and Vy, and T where it carries torque, and holds the rest at zero; otherwise all six
+    ///     are kept.
     /// </summary>
     internal static Components ComponentsOf<TForces>(TForces f, MemberType m) where TForces : IForceComponents
     {
-        // A slab or beam takes this branch, so the case's My, Vx and T are dropped even when
-        // non-zero.
+        // A slab or beam takes this branch, so the case's My and Vx are dropped even when non-zero,
+        // and T too unless the member carries torque.
         if (CarriesOnlyOneWayActions(m))
         {
-            // For example, a beam case with T_kNm = 5 and Vx_kN = 12 yields T = 0 and Vx = 0; N,
-            // Mx and Vy pass through converted from kN and kNm.
+            // For example, a beam case with T_kNm = 5 and Vx_kN = 12 yields T = 5 kNm and Vx = 0, a
+            // slab case T = 0 too; N, Mx and Vy pass through converted from kN and kNm.
             return new Components(UnitsNet.Force.FromKilonewtons(f.N_kN), UnitsNet.Torque.FromKilonewtonMeters(f.Mx_kNm),
-                UnitsNet.Torque.Zero, UnitsNet.Force.Zero, UnitsNet.Force.FromKilonewtons(f.Vy_kN), UnitsNet.Torque.Zero);
+                UnitsNet.Torque.Zero, UnitsNet.Force.Zero, UnitsNet.Force.FromKilonewtons(f.Vy_kN),
+                CarriesTorque(m) ? UnitsNet.Torque.FromKilonewtonMeters(f.T_kNm) : UnitsNet.Torque.Zero);
         }
 
         // Only the hollow-core slab reaches here, and all six components are kept as given.
@@ -66,9 +68,8 @@ public sealed record DesignActions
         UnitsNet.Force Vx, UnitsNet.Force Vy, UnitsNet.Torque T);
 
     /// <summary>
-    ///     Whether the member carries torque, so its Annex-J interaction compares V with V
-    ///     <sub>Ed,T</sub> and can fall to an alternate arm: only the singly-reinforced hollow-core rule
-    ///     (J.8(3)).
+    ///     Whether the member carries torque, so its torsion is checked and, under the singly-reinforced hollow-core
+    ///     rule, its Annex-J interaction compares V with V<sub>Ed,T</sub> and can fall to an alternate arm (J.8(3)).
     /// </summary>
     public bool CarriesTorsion()
     {
@@ -103,8 +104,8 @@ public sealed record DesignActions
     }
 
     /// <summary>
-    ///     Whether the member carries only these one-way actions (N, Mx, Vʏ), so its case torque and minor-axis
-    ///     moment are the record’s "not carried" zeros and a slab’s Mʏ is its excluded direct-punching term
+    ///     Whether the member carries only these one-way actions (N, Mx, Vʏ), so its case minor-axis moment, and its
+    ///     torque unless it <see cref="CarriesTorque" />, are the record’s "not carried" zeros and a slab’s Mʏ is its excluded direct-punching term
     ///     (§6.2.3/§6.3; J.3(1), J.4, J.5(1), J.7 all carry just N, Mx, Vʏ, T≡0).
     /// </summary>
     public static bool CarriesOnlyOneWayActions(MemberType m)
