@@ -27,9 +27,8 @@ public static class OutOfScopeForcesNotice
         if (after.Cause != EditCause.UserEdit)
             return null;
         var memberType = after.State.MemberType;
-        // Re-selecting the same member type clears nothing, and a type that keeps every action,
-        // such as a beam, is out of scope. This guard also keeps Designed's beam arm from being
-        // reached.
+        // Re-selecting the same member type clears nothing, and neither does the one type that
+        // keeps every action, the hollow-core slab.
         if (memberType == before.State.MemberType
             || !DesignActions.CarriesOnlyOneWayActions(memberType))
             return null;
@@ -79,13 +78,12 @@ public static class OutOfScopeForcesNotice
     }
 
     /// <summary>
-    /// The beam arm throws because For returns early for any member type that keeps all actions.
+    /// The member whose design scope the removed forces fall outside of.
     /// </summary>
     private static string Designed(MemberType memberType) => memberType switch
     {
         MemberType.Slab => "a slab strip's",
         MemberType.HollowCoreSlab => "a hollow core slab's",
-        MemberType.Beam => throw new InvalidOperationException(
-            "A beam is designed for every action, so no out-of-scope forces notice describes one."),
+        MemberType.Beam => "a beam's",
     };
 }
