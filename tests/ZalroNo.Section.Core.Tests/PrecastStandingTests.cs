@@ -21,4 +21,14 @@ public sealed class PrecastStandingTests
         var gap = Assert.Single(MemberGap.DidNotRun([(sag, null, Stage.FinalLong)], 1));
         Assert.Equal(new GapCause.Stated(Why), gap.Cause);
     }
+
+    /// <summary>A family whose only measured check failed reads as failing.</summary>
+    [Fact]
+    public void AFamilyWhoseOnlyMeasuredCheckFailedFails()
+    {
+        var sag = new DesignCheckResult(DesignCheckType.MemberSag, DesignCheckCategory.SLS, "Sag", "7.4.1(4)",
+            DesignCheckStatus.Fail, new RowUtilization.Measured(1.2), "-", Guid.Empty, true, null);
+
+        Assert.True(FamilyWorst.Of([sag]).Stresses!.Fails);
+    }
 }

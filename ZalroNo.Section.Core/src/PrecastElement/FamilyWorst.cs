@@ -173,7 +173,8 @@ public sealed record FamilyWorst(
             // beside it.
             return overLimit is null
                 ? (underLimit is null ? null : new FamilyReading(underLimit, false, null))
-                : new FamilyReading(overLimit, false, underLimit);
+                : new FamilyReading(overLimit,
+                    pastLimit.Any(check => check.Status is DesignCheckStatus.Fail), underLimit);
         }
 
         return new FamilyReading(underLimitAfterALimit,
