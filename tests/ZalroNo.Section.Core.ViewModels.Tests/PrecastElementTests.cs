@@ -215,6 +215,35 @@ public sealed class PrecastElementTests
         Assert.Equal("For P1, Shear fails at x 0.05 m with 50 mm link spacing. Increase the web width.", Assert.Single(errors).TrimEnd());
     }
 
+    /// <summary>
+    /// A 100 mm wide prestressed beam with two strands stacked in one column, the upper debonded for 0.5 m at the left end:
+    /// its layer holds no strand at that end, and the member is calculated.
+    /// </summary>
+    [Fact]
+    public void ABeamWhoseUpperStrandIsDebondedAtItsLeftEndIsCalculated()
+    {
+        using var pages = new Pages();
+        var window = Window(pages, PrecastWindowOpening.First(Shipped, starterLeft: false));
+        pages.Settle();
+        var tab = Assert.Single(window.Tabs.OfType<MemberTabViewModel>());
+        pages.Run(window.PickProfileCommand, tab);
+        pages.Run(window.Picker.HighlightCommand, window.Picker.Listing.Choices.Single(c => c is ParametricSectionChoice { Shape: SectionShape.Rectangular }));
+        window.Picker.Parameters.Single(row => row.Label == "Width").Value = 100;
+        pages.Run(window.Picker.UseHighlightedCommand, Unit.Default);
+        pages.Run(tab.ConcreteGradePicker.SelectGradeCommand, pages.Get<ConcreteGradeCatalog>().Find("ec2-c50-60")!);
+        tab.OwnStrandSize = OwnStrandSizeOption.Of(12.5);
+        pages.Run(tab.AddOwnStrandCommand, Unit.Default);
+        pages.Run(tab.AddOwnStrandCommand, Unit.Default);
+        tab.InitialStressValue = 1200;
+        tab.TransferStrengthValue = 35;
+        tab.ShowsOwnStrandDebonding = true;
+        tab.OwnStrandRows[^1].DebondedLeft_m = 0.5;
+
+        pages.Run(window.CalculateCommand, Unit.Default);
+        pages.Until(() => !window.IsInFlight);
+        Assert.Equal(0, Assert.IsType<MemberRunState.Ran>(Assert.Single(window.Runs.Current.States.Values)).FailedStationCount);
+    }
+
     /// <summary>An error dialog throws, unless the test keeps the errors shown.</summary>
     private sealed class NoErrorDialogs(List<string>? shown) : IErrorDialogService
     {

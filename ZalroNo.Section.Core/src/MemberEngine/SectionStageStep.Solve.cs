@@ -226,13 +226,13 @@ namespace ZalroNo.Section.Core.MemberEngine
             var sigma_pd = EC2StrandAnchorage.DevelopedStress(EC2PrestressingSteel.DesignLaw(_grade));
 
             // The origins an anchorage runs from: every slab layer at both member ends, and the layers a partial block cuts at
-            // both of that block's ends.
+            // both of that block's ends, each where the layer holds a strand of the section there.
             var layers = _slab.Layers.SelectMany(layer => new[] { (layer, x_m: 0d, side: 1) })
                 .Concat(_slab.Layers.SelectMany(layer => new[] { (layer, x_m: _length_m, side: -1) }))
                 .Concat(_plan.Partial.SelectMany(block => _slab.Layers
                     .Where(layer => layer.TendonIds.Any(id => block.Cuts(_slab.AcrossOf(id), _plan.StrandFootprint_m)))
-                    .SelectMany(layer => new[] { (layer, x_m: block.FromX_m, side: -1), (layer, x_m: block.ToX_m, side: 1) }))
-                    .Where(origin => !origin.layer.TendonIds.IsEmpty));
+                    .SelectMany(layer => new[] { (layer, x_m: block.FromX_m, side: -1), (layer, x_m: block.ToX_m, side: 1) })))
+                .Where(origin => origin.layer.TendonIds.Any(VariantAt(origin.x_m).LevelIds.Contains));
 
             // Origins are solved in parallel, so uncheckedAt must bear concurrent calls. AsOrdered
             // keeps the stations in origin order. OfType drops origins whose first composite stage
