@@ -51,6 +51,9 @@ public sealed class PrecastElementTests
         pages.Until(() => !window.IsInFlight);
         // Every section solved, the member's ends included.
         Assert.All(window.Runs.Current.States.Values, s => Assert.Equal(0, Assert.IsType<MemberRunState.Ran>(s).FailedStationCount));
+        // The example is symmetric about its midspan, and so are its sections: an anchorage length is read from either end.
+        var xs = window.Runs.Current.States.Values.Cast<MemberRunState.Ran>().Single().Result.Member.Sections.Select(s => s.X_m).ToList();
+        Assert.All(xs, x => Assert.Contains(xs, y => Math.Abs(xs.Max() - x - y) < 1e-6));
         // Bending at the unloaded ends has nothing to check and the bearing length passes; what fails is the placeholder's shear
         // where the tension face carries no steel (a solid rectangle, cracked at transfer, strands only at the soffit).
         var rows = window.Runs.Current.States.Values.Cast<MemberRunState.Ran>().SelectMany(r => r.Result.Member.Sections)

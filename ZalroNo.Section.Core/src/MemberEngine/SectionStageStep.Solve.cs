@@ -218,7 +218,7 @@ namespace ZalroNo.Section.Core.MemberEngine
             var other => throw new System.Runtime.CompilerServices.SwitchExpressionException(other),
         };
 
-        /// <summary>The anchorage lengths of the strand layers from the member's ends and from the ends of each partial cut block.</summary>
+        /// <summary>The stations at the strand layers' anchorage lengths from the member's ends, inward, and from the ends of each partial cut block, outward.</summary>
         public ImmutableArray<double> AnchorageStations(Func<double, SectionResult<SectionStageState>> uncheckedAt, System.Threading.CancellationToken cancellation)
         {
             // The developed design stress depends only on the grade, so it is computed once for
@@ -238,7 +238,7 @@ namespace ZalroNo.Section.Core.MemberEngine
             // keeps the stations in origin order. OfType drops origins whose first composite stage
             // did not solve, so the result can be shorter than the list of origins.
             return layers.AsParallel().AsOrdered().WithCancellation(cancellation)
-                .Select(origin => MembersAnchorageLength_m(origin.layer, origin.x_m, uncheckedAt(origin.x_m), sigma_pd)).OfType<double>().ToArray().ToImmutableArray();
+                .Select(origin => origin.x_m + origin.side * MembersAnchorageLength_m(origin.layer, origin.x_m, uncheckedAt(origin.x_m), sigma_pd)).OfType<double>().ToArray().ToImmutableArray();
         }
 
         /// <summary>
