@@ -165,6 +165,7 @@ public sealed record FamilyWorst(
         var underLimitAfterALimit = pastLimit
             .Where(check => check.Status is DesignCheckStatus.Pass)
             .MaxBy(check => check.Utilization);
+        var anyFailed = pastLimit.Any(check => check.Status is DesignCheckStatus.Fail);
         if (underLimitAfterALimit is null)
         {
             var overLimit = pastLimit.MaxBy(check => check.Utilization);
@@ -173,12 +174,10 @@ public sealed record FamilyWorst(
             // beside it.
             return overLimit is null
                 ? (underLimit is null ? null : new FamilyReading(underLimit, false, null))
-                : new FamilyReading(overLimit,
-                    pastLimit.Any(check => check.Status is DesignCheckStatus.Fail), underLimit);
+                : new FamilyReading(overLimit, anyFailed, underLimit);
         }
 
-        return new FamilyReading(underLimitAfterALimit,
-            pastLimit.Any(check => check.Status is DesignCheckStatus.Fail), underLimit);
+        return new FamilyReading(underLimitAfterALimit, anyFailed, underLimit);
     }
 
     /// <summary>
