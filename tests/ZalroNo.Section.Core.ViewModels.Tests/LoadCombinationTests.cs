@@ -4,9 +4,9 @@ using ZalroNo.Section.Core.Projections;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.Tests;
+using ZalroNo.Section.Core.ViewModels.LoadCases;
 using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.Geometry;
-using ZalroNo.Section.Core.ViewModels.LoadCases;
 using ZalroNo.Section.DomainObjects.LoadCases;
 
 namespace ZalroNo.Section.Core.ViewModels.Tests;
