@@ -224,13 +224,13 @@ namespace ZalroNo.Section.WPF.Controls
             return null;
         }
 
-        // Hidden containers are collapsed, not removed; the label is shown only
-        // while something is hidden.
+        // Hidden containers are hidden, not collapsed or removed, so the next pass still measures
+        // their full width; the label is shown only while something is hidden.
         private void Apply(int drawn, int hidden, UIElement label)
         {
             for (int i = 0; i < _containers.Count; i++)
             {
-                var visibility = i < drawn ? Visibility.Visible : Visibility.Collapsed;
+                var visibility = i < drawn ? Visibility.Visible : Visibility.Hidden;
                 if (_containers[i].Visibility != visibility)
                     _containers[i].Visibility = visibility;
             }
@@ -255,7 +255,7 @@ namespace ZalroNo.Section.WPF.Controls
                 var size = child.DesiredSize;
                 if (i >= _drawnCount)
                 {
-                    // Arrange even a collapsed member, so it does not keep its
+                    // Arrange even a hidden member, so it does not keep its
                     // previous bounds.
                     child.Arrange(new Rect(0, 0, size.Width, size.Height));
                     continue;
