@@ -81,6 +81,8 @@ public sealed class UpdateService : IUpdateService, IDisposable
 
             if (updateInfo == null)
             {
+                // A check that finds an update resets the count only once its download completes.
+                _consecutiveFailureCount = 0;
                 _status.OnNext(UpdateStatus.Idle);
                 _logger.LogInformation("No updates available");
                 return false;
@@ -93,9 +95,6 @@ public sealed class UpdateService : IUpdateService, IDisposable
             _availableUpdate.OnNext(info);
             _status.OnNext(UpdateStatus.Available);
             _logger.LogInformation("Update available: {Version}", info.Version);
-
-            // A reachable feed resets the failure count even if the following download fails.
-            _consecutiveFailureCount = 0;
 
             // Download starts automatically; a true result means an update was found, not that it
             // downloaded.
