@@ -8,6 +8,7 @@ using BeamEC2.WPF.ViewModels.Material;
 using BeamEC2.WPF.ViewModels.Reinforcement;
 using BeamEC2.WPF.ViewModels.Results;
 using BeamEC2.WPF.ViewModels.Tables;
+using ReactiveUI;
 using UnitsNet;
 
 namespace BeamEC2.WPF.Tests;
@@ -115,6 +116,23 @@ public class ProjectTests(BeamEC2Fixture app)
         exposure.ExposureClass_UpperEdge = ConcreteExposureClass.XC4;
         Assert.Equal(ConcreteExposureClass.XC4, app.Model.BeamModel.ConcreteMaterial.ExposureClass_UpperEdge);
         Assert.Equal(ConcreteExposureClass.XC3, app.Model.BeamModel.ConcreteMaterial.ExposureClass_LowerEdge);
+    }
+
+    [Fact]
+    public void ExposureClass_TheStructuralClassShownFollowsTheModel()
+    {
+        NewProject();
+        var exposure = BeamEC2Fixture.Get<ExposureClassViewModel>();
+        var shown = StructuralClass.S1;
+        using var subscription = exposure.WhenAnyValue(x => x.StructuralClass).Subscribe(s => shown = s);
+
+        exposure.StructuralClass = StructuralClass.S3;
+        Assert.Equal(StructuralClass.S3, shown);
+
+        // A new project replaces the material, and with it the structural class.
+        NewProject();
+        Assert.Equal(app.Model.BeamModel.ConcreteMaterial.ExposureClassInputParameters.StructuralClass, shown);
+        Assert.NotEqual(StructuralClass.S3, shown);
     }
 
     [Fact]

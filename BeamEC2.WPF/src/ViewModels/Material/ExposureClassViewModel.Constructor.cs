@@ -48,7 +48,7 @@ namespace BeamEC2.WPF.ViewModels.Material
             ModelService.WhenAnyValue(x => x.BeamModel.ConcreteMaterial)
                 .Do(_ => { })
                 .Subscribe(
-                    concreteMaterial => { },
+                    concreteMaterial => OnMaterialChanged(concreteMaterial),
                     ex => { });
 
             // These locals live only inside the constructor and are captured by the setter lambdas
