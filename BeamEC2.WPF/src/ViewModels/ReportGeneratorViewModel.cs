@@ -732,6 +732,8 @@ public class ReportGeneratorViewModel : WindowViewModelBase, Splat.IEnableLogger
             markdownBuilder.AppendLine($"| Concrete Tensile Strength (Mean) | $f_{{ctm}}={crossSectionViewModel.Concrete.fctm.ToUnitValue().ToMathJax(true)}$ |");
             markdownBuilder.AppendLine($"| Concrete Elastic Modulus | $E_{{cm}}={crossSectionViewModel.Concrete.Ecm.ToUnitValue().ToMathJax(true)}$ |");
             markdownBuilder.AppendLine();
+            markdownBuilder.AppendLine("| Variable | Value |");
+            markdownBuilder.AppendLine("|---------:|---------:|");
 
 
             markdownBuilder.AppendLine($"| Longitudinal Reinforcement Yield Strength | $f_{{yk}}={beamModel.ConcreteMaterial.LongitudinalReinforcementQuality.fyk.ToUnitValue().ToMathJax(true)}$ |");
