@@ -1,8 +1,10 @@
 using BeamEC2.Core.Domain.Enums;
 using BeamEC2.Core.Domain.LoadCombination;
 using BeamEC2.Core.Domain.Loads;
+using BeamEC2.Core.Eurocode.NationalAnnex;
 using BeamEC2.Model.Serialization;
 using BeamEC2.Utilities;
+using BeamEC2.Utilities.Helpers;
 using Newtonsoft.Json.Linq;
 using UnitsNet;
 
@@ -32,11 +34,14 @@ public class ProjectTests : IDisposable
     }
 
     /// <summary>
-    /// What ProjectManager.LoadProject does, less the Windows shell's recent-documents list.
+    /// What ProjectManager.LoadProject does, less the Windows shell's recent-documents list; the
+    /// open model may first be put on another annex.
     /// </summary>
-    private static Program Open(string file)
+    private static Program Open(string file, INationalAnnex? currentAnnex = null)
     {
         var app = new Program();
+        if (currentAnnex is not null)
+            app.Model.RefreshModel(concrete: app.Model.BeamModel.ConcreteMaterial.UpdateWith(nationalAnnex: new Optional<INationalAnnex>(currentAnnex)));
         var project = new DeserializationService().Deserialize(file);
         app.Adapter.FromDto(project);
         app.Bus.Publish(project);
@@ -60,6 +65,19 @@ public class ProjectTests : IDisposable
         Assert.Equal(-161.60, opened.Model.Calculation!.BeamCalculation.UltimateModelResults
             .GetSectionalResult(XKey.Left(Length.FromMeters(6)), model.LoadCombinations.Single(c => c.Name == "6.10b"))
             .Mmin.KilonewtonMeters, 1);
+    }
+
+    // The project's own annex (Swedish, γd = 0.91 for security class 2) sets its factors even when
+    // the open model is on the general annex (no γd): 6.10b G = 0.89·1.35·0.91 = 1.0934.
+    [Fact]
+    public void A_project_opens_with_the_partial_factors_of_its_own_annex()
+    {
+        Build().Projects.SaveProject(_file);
+
+        var model = Open(_file, GeneralNationalAnnex.Instance).Model.BeamModel;
+
+        Assert.Equal(1.0934, model.LoadCombinations.Single(c => c.Name == "6.10b").LoadFactorPairs
+            .Single(p => p.LoadCase.Duration == LoadCaseDuration.Permanent).SuperiorFactor, 4);
     }
 
     // A file written before calculation settings version 3 kept the pure-tension flag under its old

@@ -119,11 +119,10 @@ public class ProjectAdapter
         // Missing settings fall back to the low security class and RC1 when picking the factor.
         double securityClassFactor =
             AutoLoadCombineService.GetSecurityClassFactor(
-                _modelService.BeamModel.ConcreteMaterial.NationalAnnex, proj.DraveVanSettings?.SecurityClass ?? SecurityClass.One,
+                proj.Material.NationalAnnex, proj.DraveVanSettings?.SecurityClass ?? SecurityClass.One,
                 proj.DraveVanSettings?.ReliabilityClass ?? ReliabilityClass.One);
 
-        // The factor above uses the current model's national annex while generation below uses the
-        // loaded project's annex; these can differ if they disagree.
+        // The factor above and the generation below both use the loaded project's annex.
         var na = proj.Material.NationalAnnex;
 
         // All combination sets are generated and stored even when not requested, so they are
