@@ -100,7 +100,7 @@ public class EurocodeDesignSection
         #region UtilizationRatio Shear
 
         // The ULS and accidental shear ratios are built by the same helper. A failed resistance
-        // comes back as an error valued at zero, not at infinity.
+        // comes back as an error valued at infinity, as for the moment.
         var etaULS = GetEta(ds.VmaxAbsULS, ds.VmaxAbsULS_Red_Design, ds.ShearCalcsULS, xKey);
         var etaACC = GetEta(ds.VmaxAbsACC, ds.VmaxAbsACC_Red_Design, ds.ShearCalcsACC, xKey);
 
@@ -1227,11 +1227,11 @@ public class EurocodeDesignSection
 
         if (v1 > v2)
         {
-            // A failed resistance is returned as an error valued at 0, reporting VRd's message
-            // first and VRd,c's otherwise.
+            // A failed resistance is returned as an error valued at infinity, reporting VRd's
+            // message first and VRd,c's otherwise.
             if (!vRd.WasSuccessful || !vRdC.WasSuccessful)
             {
-                return Calculation<double>.Error(0, vRd.WasSuccessful ? vRdC.ErrorMessage : vRd.ErrorMessage);
+                return Calculation<double>.Error(double.PositiveInfinity, vRd.WasSuccessful ? vRdC.ErrorMessage : vRd.ErrorMessage);
             }
 
             return Calculation<double>.Success(
@@ -1249,10 +1249,10 @@ public class EurocodeDesignSection
                 ]);
         }
 
-        // The VRd,max branch also returns failures valued at 0.
+        // The VRd,max branch also returns failures valued at infinity.
         if (!vRdMax.WasSuccessful)
         {
-            return Calculation<double>.Error(0, vRdMax.ErrorMessage);
+            return Calculation<double>.Error(double.PositiveInfinity, vRdMax.ErrorMessage);
         }
 
         return Calculation<double>.Success(
