@@ -25,7 +25,7 @@ public sealed partial class MemberTabViewModel : PrecastTabViewModel, IDisposabl
     public EnvelopeStrip Envelope =>
         Reading is { } reading && Member is { } member ? EnvelopeStrip.Of(member, reading) : EnvelopeStrip.Empty;
 
-    public double LengthMaximum => StatedStrengthBeforeAnyIsTyped_MPa;
+    public double LengthMaximum => double.MaxValue;
     public string? RaisedCompressionCondition =>
         "The compressive stress at transfer is capped at 0.6·$f_{ck}$(t). A pretensioned element may use 0.7·$f_{ck}$(t) where tests or experience show that longitudinal cracking is prevented.";
 
