@@ -1,14 +1,19 @@
 using System.Reactive;
 using ZalroNo.Desktop.Notifications;
 using ZalroNo.Persistence;
+using ZalroNo.Section.Core.PrecastElement;
+using ZalroNo.Section.Core.SectionPicker;
 using ZalroNo.Section.Core.Services;
 using ZalroNo.Section.Core.State;
 using ZalroNo.Section.Core.StrandPatterns;
+using ZalroNo.Section.Core.Tests;
 using ZalroNo.Section.Core.Validation;
 using ZalroNo.Section.Core.ViewModels.Prestress;
 using ZalroNo.Section.Core.ViewModels.Results;
 using ZalroNo.Section.DesignCodes.Checks;
+using ZalroNo.Section.DesignCodes.Loads;
 using ZalroNo.Section.DomainObjects.LoadCases;
+using ZalroNo.Section.PrefabCatalog;
 
 namespace ZalroNo.Section.Core.ViewModels.Tests;
 
@@ -84,5 +89,23 @@ public sealed class PrestressingTests
         var strands = Assert.IsType<DiscreteStrands>(pages.Store.CurrentState.Prestressing.Layout).Strands;
         Assert.Equal(50, strands[0].X - strands[1].X, 9);
         Assert.Equal(31.4 / 34.3, Assert.IsType<RowUtilization.Measured>(Row()!.Utilization).Ratio, 9);
+    }
+
+    [Fact]
+    public void TheNoStrandsRungClearsTheCataloguePatternAndItsStrands()
+    {
+        using var pages = new Pages();
+        // A hollow-core slab on the catalogue's HD/F 27 with its F3 under Ø12.5 drawn on it.
+        var profile = HollowCoreProfileCatalog.Find(GenericMember.ProfileId);
+        var state = MemberTypeTransition.To(SectionCore.RectangularReinforced().WithGeometry(HollowCoreProfileResolver.Resolve(profile)), MemberType.HollowCoreSlab);
+        pages.Store.LoadState(state with { Prestressing = StrandPatternPick.Resolve(profile, GenericMember.Strands)!.ApplyTo(state.Prestressing) },
+            new SessionOrigin.NewProject());
+        var page = Page(pages);
+        pages.Settle();
+        Assert.NotNull(pages.Store.CurrentState.Prestressing.StrandPattern);
+
+        pages.Run(page.PickStrandRungCommand, new StrandRungRow(null, "No strands", false, new RungStanding.NotAppraised()));
+        Assert.Null(pages.Store.CurrentState.Prestressing.StrandPattern);
+        Assert.Empty(Assert.IsType<DiscreteStrands>(pages.Store.CurrentState.Prestressing.Layout).Strands);
     }
 }

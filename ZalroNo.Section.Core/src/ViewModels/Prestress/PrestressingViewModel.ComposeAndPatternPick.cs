@@ -135,7 +135,7 @@ public partial class PrestressingViewModel : ValidatableViewModelBase, IStrandRo
                 return;
             }
 
-            ApplicationState EmptyStrands(ApplicationState x) => x with { Prestressing = WithDiscreteDiameter(x.Prestressing, null) };
+            ApplicationState EmptyStrands(ApplicationState x) => x with { Prestressing = WithDiscreteStrands(x.Prestressing, strands => strands.Clear()) with { StrandPattern = null } };
             _stateStore.DispatchImmediate(
                 EditDescriptors.RemoveAllStrands(), EmptyStrands);
             return;
