@@ -86,6 +86,24 @@ public sealed class ReinforcementTests
     }
 
     [Fact]
+    public void TheQuickPatternsDialogReopensOnTheTopBarsItsSimpleBeamLastLaid()
+    {
+        using var pages = new Pages();
+        var page = Page(pages);
+        pages.Settle();
+        // The simple beam was last laid with Ø25 below and six Ø12 on top: six Ø12 fit across the
+        // 300 mm rectangle, six Ø25 would not.
+        var settings = pages.Get<IAppSettingsService>();
+        settings.SetQuickPatterns(settings.QuickPatterns with { SelectedPattern = "SimpleBeam", Diameter = 25, TopDiameter = 12, TopBars = 6 });
+
+        var quick = page.QuickPatterns;
+        using var dialog = new QuickPatternsDialogViewModel(quick.CurrentGeometry, quick.Seat,
+            quick.CurrentReinforcement.Bars, quick.Faces, settings);
+        pages.Settle();
+        Assert.Equal(("SimpleBeam", 6), (dialog.SelectedPattern, dialog.TopBars));
+    }
+
+    [Fact]
     public void ASlabStripPatternLaysItsBarsNoFurtherApartThanItsSpacing()
     {
         // A run of 228 mm between the outer bar centres of a 300 mm wide strip holds no whole

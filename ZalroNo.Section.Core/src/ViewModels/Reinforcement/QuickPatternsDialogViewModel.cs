@@ -477,8 +477,14 @@ public partial class QuickPatternsDialogViewModel : ReactiveObject, IDisposable
                 // No remembered cover, or a link cover — take the seat's
                 // cover for the diameter.
                 Cover = s.Cover > 0 && !CoverIsTheLinks ? s.Cover : seat.CoverForDiameter(s.Diameter);
-                // Counts are set after Cover and Diameter, so any clamp measures them against the
-                // maxima for the loaded cover and diameter, not the previous ones.
+                // The remembered pattern applies only when this section
+                // type offers it — otherwise the geometry's default pattern.
+                SelectedPattern = IsPatternAvailable(s.SelectedPattern)
+                    ? s.SelectedPattern
+                    : GetDefaultPattern();
+                // Counts are set after Cover, Diameter and the pattern, so any clamp measures them
+                // against the maxima for the loaded ones, not the previous ones: the pattern decides
+                // whether the top row takes TopDiameter or Diameter.
                 TopBars = s.TopBars;
                 BottomBars = s.BottomBars;
                 SlabBottomBars = s.SlabBottomBars;
@@ -491,12 +497,6 @@ public partial class QuickPatternsDialogViewModel : ReactiveObject, IDisposable
                 ShowDimensionLines = s.ShowDimensionLines;
                 ShowBarLabels = s.ShowBarLabels;
                 ReplaceMode = s.ReplaceMode;
-
-                // The remembered pattern applies only when this section
-                // type offers it — otherwise the geometry's default pattern.
-                SelectedPattern = IsPatternAvailable(s.SelectedPattern)
-                    ? s.SelectedPattern
-                    : GetDefaultPattern();
             },
             () => new QuickPatternSettings
             {
