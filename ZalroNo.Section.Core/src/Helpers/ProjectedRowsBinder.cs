@@ -39,8 +39,8 @@ public static class ProjectedRowsBinder
         where TRow : class
     {
         // The comparer reads the map at comparison time, so the order holds only for sorts run
-        // after the Do step for that snapshot.
-        var ordered = InSourceOrder(source, keySelector, rowKeySelector);
+        // after the Do step for that snapshot: both run on the scheduler, one snapshot at a time.
+        var ordered = InSourceOrder(source, keySelector, rowKeySelector, scheduler);
         return new ProjectedRowsBinder<TState, TRow>(
             ordered.Source,
             keySelector,
@@ -48,7 +48,7 @@ public static class ProjectedRowsBinder
             updateAction,
             resetThreshold,
             onChangeset,
-            scheduler,
+            Scheduler.Immediate,
             true,
             ordered.Order);
     }
@@ -63,7 +63,7 @@ public static class ProjectedRowsBinder
         IScheduler? scheduler = null)
         where TRow : class
     {
-        var ordered = InSourceOrder(source, keySelector, keySelector);
+        var ordered = InSourceOrder(source, keySelector, keySelector, scheduler);
         // Rows are their own snapshots, so the transform returns the item unchanged and updates do
         // nothing.
         return new ProjectedRowsBinder<TRow, TRow>(
@@ -73,7 +73,7 @@ public static class ProjectedRowsBinder
             static (_, _) => { },
             resetThreshold,
             onChangeset,
-            scheduler,
+            Scheduler.Immediate,
             false,
             ordered.Order);
     }
@@ -84,11 +84,15 @@ public static class ProjectedRowsBinder
         InSourceOrder<TState, TRow>(
             IObservable<IReadOnlyList<TState>> source,
             Func<TState, Guid> keySelector,
-            Func<TRow, Guid> rowKeySelector)
+            Func<TRow, Guid> rowKeySelector,
+            IScheduler? scheduler)
     {
         var order = new Dictionary<Guid, int>();
         return (
-            source.Do(items =>
+            // The hop to the scheduler comes before the map, and the binder runs on from there
+            // without another, so the map is rebuilt on the thread that sorts, just before the sort
+            // of its own snapshot.
+            source.ObserveOn(scheduler ?? ReactiveUI.RxSchedulers.MainThreadScheduler).Do(items =>
             {
                 // The map is rebuilt from each snapshot before downstream sees it, so the comparer
                 // always ranks rows by the list being bound. All subscriptions to the returned
@@ -120,7 +124,7 @@ public static class ProjectedRowsBinder
     {
         // The editable binder gets the same source-order comparer, so edits dispatched by index
         // match the order the view shows.
-        var ordered = InSourceOrder(source, keySelector, rowKeySelector);
+        var ordered = InSourceOrder(source, keySelector, rowKeySelector, scheduler);
         return new EditableProjectedRowsBinder<TState, TRow>(
             new ProjectedRowsBinder<TState, TRow>(
                 ordered.Source,
@@ -129,7 +133,7 @@ public static class ProjectedRowsBinder
                 updateAction,
                 resetThreshold,
                 onChangeset,
-                scheduler,
+                Scheduler.Immediate,
                 true,
                 sortComparer: ordered.Order),
             keySelector,
