@@ -47,6 +47,18 @@ public class LoadTests(BeamEC2Fixture app)
         Assert.Equal((1.2, 0.9), Factors(combination, LoadService.SelfWeightLoadCase.Id));
 
         BeamEC2Fixture.Get<AutoLoadCombineService>().Is610Requested = false;
+
+        // A Swedish annex chosen after Norway's (reliability class, no γd) scales 6.10b by its own
+        // γd, 0.91 for security class 2: G = 0.89·1.35·0.91.
+        var autoCombine = BeamEC2Fixture.Get<AutoLoadCombineService>();
+        var securityClass = autoCombine.SecurityClass;
+        autoCombine.SecurityClass = BeamEC2.Core.Design.SecurityClass.Two;
+        autoCombine.Is610abRequested = true;
+        app.Main.SelectedNationalAnnex = app.Main.NationalAnnexes.Single(n => n.Country == "Sweden, EKS 10");
+        combination = app.Model.BeamModel.LoadCombinations.Single(c => c.Name == "6.10b");
+        Assert.Equal(1.0934, Factors(combination, LoadService.SelfWeightLoadCase.Id).Item1, 4);
+        autoCombine.Is610abRequested = false;
+        autoCombine.SecurityClass = securityClass;
     }
 
     [Fact]

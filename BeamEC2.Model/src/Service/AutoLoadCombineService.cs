@@ -232,9 +232,8 @@ public class AutoLoadCombineService : ReactiveObject
         IReadOnlyCollection<LoadCase> loadCases,
         INationalAnnex nationalAnnex)
     {
-        // The factor is read from the model's annex, not the nationalAnnex argument, which only
-        // drives the generators.
-        double securityClassFactor = GetSecurityClassFactor(_modelService.BeamModel.ConcreteMaterial.NationalAnnex, _securityClass, _reliabilityClass);
+        // The factor is read from the nationalAnnex argument, which also drives the generators.
+        double securityClassFactor = GetSecurityClassFactor(nationalAnnex, _securityClass, _reliabilityClass);
         HashSet<string> ulsCombinations = _modelService.BeamModel.UlsCombinations.Select(x => x.Name).ToHashSet();
         HashSet<string> slsCombinationsCrackWidth = _modelService.BeamModel.SlsCombinationsCrackWidth.Select(x => x.Name).ToHashSet();
         HashSet<string> slsCombinationsDeflection = _modelService.BeamModel.SlsCombinationsDeflection.Select(x => x.Name).ToHashSet();
