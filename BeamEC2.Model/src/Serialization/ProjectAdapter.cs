@@ -116,14 +116,14 @@ public class ProjectAdapter
             }).ToList();
         }
 
+        // The factor and the generation below both use the loaded project's annex.
+        var na = proj.Material.NationalAnnex;
+
         // Missing settings fall back to the low security class and RC1 when picking the factor.
         double securityClassFactor =
             AutoLoadCombineService.GetSecurityClassFactor(
-                proj.Material.NationalAnnex, proj.DraveVanSettings?.SecurityClass ?? SecurityClass.One,
+                na, proj.DraveVanSettings?.SecurityClass ?? SecurityClass.One,
                 proj.DraveVanSettings?.ReliabilityClass ?? ReliabilityClass.One);
-
-        // The factor above and the generation below both use the loaded project's annex.
-        var na = proj.Material.NationalAnnex;
 
         // All combination sets are generated and stored even when not requested, so they are
         // available if a flag is turned on later.
