@@ -81,7 +81,8 @@ public sealed class UpdateService : IUpdateService, IDisposable
 
             if (updateInfo == null)
             {
-                // A check that finds an update resets the count only once its download completes.
+                // A check that finds no update resets the count here; one that finds an update resets
+                // it only once its download completes.
                 _consecutiveFailureCount = 0;
                 _status.OnNext(UpdateStatus.Idle);
                 _logger.LogInformation("No updates available");

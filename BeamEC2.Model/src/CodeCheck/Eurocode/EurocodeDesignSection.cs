@@ -100,7 +100,7 @@ public class EurocodeDesignSection
         #region UtilizationRatio Shear
 
         // The ULS and accidental shear ratios are built by the same helper. A failed resistance
-        // comes back as an error valued at infinity, as for the moment.
+        // comes back as an error valued at infinity, as a failed moment resistance does.
         var etaULS = GetEta(ds.VmaxAbsULS, ds.VmaxAbsULS_Red_Design, ds.ShearCalcsULS, xKey);
         var etaACC = GetEta(ds.VmaxAbsACC, ds.VmaxAbsACC_Red_Design, ds.ShearCalcsACC, xKey);
 
