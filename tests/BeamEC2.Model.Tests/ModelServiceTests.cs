@@ -1,4 +1,8 @@
+using BeamEC2.Core.Domain.Enums;
+using BeamEC2.Core.Domain.Geometry;
 using BeamEC2.Core.Domain.Geometry.CrossSection;
+using BeamEC2.Core.Domain.LoadCombination;
+using BeamEC2.Core.Domain.Loads;
 using BeamEC2.Utilities;
 using UnitsNet;
 
@@ -47,5 +51,23 @@ public class ModelServiceTests
 
         app.Model.UpdateCrossSection(Program.Section);
         Assert.Equal(DryingExposed.FourSided, Drying());
+    }
+
+    // A point load at the free end of a 6 m span with a 2 m cantilever belongs to the cantilever,
+    // and stays at the end, 1 m further out, when the first span grows to 7 m.
+    [Fact]
+    public void A_point_load_at_the_beam_end_belongs_to_the_last_span()
+    {
+        var app = new Program();
+        app.Spans.AddMultipleSpans([Length.FromMeters(6), Length.FromMeters(2)]);
+        app.Spans.UpdateSupport(app.Model.BeamModel.Supports.Last(), supportType: SupportType.Free);
+        var load = new PointLoad(Force.FromKilonewtons(10), Length.FromMeters(8), LoadCoordinates.LocalAbsolute);
+        app.Loads.AddLoadCase(new LoadCase("Q", LoadCaseDuration.VariableFree, LoadCaseType.Liveload_B, "#0000FF", [load]));
+
+        Assert.Same(app.Model.BeamModel.Spans.Last(), app.Spans.GetSpan(load));
+        app.Spans.ChangeSpanLength(app.Model.BeamModel.Spans.First(), Length.FromMeters(7));
+        var moved = app.Model.BeamModel.LoadCases.SelectMany(c => c.PointLoads).Single();
+        Assert.Equal(9, moved.X_Global.Meters, 6);
+        Assert.False(moved.IsInactivated);
     }
 }

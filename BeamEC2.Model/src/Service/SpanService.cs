@@ -433,8 +433,8 @@ namespace BeamEC2.Model.Service
 			{
 				var newPointLoads = lc.PointLoads.Select(load =>
 				{
-					var oldSpan = GetSpan(XKey.Right(load.X_Global), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X_Global), newSpans);
+					var oldSpan = GetSpan(XKey.Right(load.X_Global), oldSpans) ?? GetSpan(XKey.Left(load.X_Global), oldSpans) ?? oldSpans.FirstOrDefault();
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X_Global), newSpans) ?? newSpans.FirstOrDefault();
 
 					// The flag is true when the load was past the end of the old beam.
 					var isOutsideOldBeamLength = load.X_Global > oldBeamLength;
@@ -472,8 +472,8 @@ namespace BeamEC2.Model.Service
 
 				var newPointMoments = lc.PointMoments.Select(load =>
 				{
-					var oldSpan = GetSpan(XKey.Right(load.X_Global), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X_Global), newSpans);
+					var oldSpan = GetSpan(XKey.Right(load.X_Global), oldSpans) ?? GetSpan(XKey.Left(load.X_Global), oldSpans) ?? oldSpans.FirstOrDefault();
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X_Global), newSpans) ?? newSpans.FirstOrDefault();
 
 					var isOutsideOldBeamLength = load.X_Global > oldBeamLength;
 
@@ -504,7 +504,7 @@ namespace BeamEC2.Model.Service
 					// The span is chosen from the start point on its right side, so a load that
 					// starts on a support belongs to the span after that support.
 					var oldSpan = GetSpan(XKey.Right(load.X0_Global), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X0_Global), newSpans);
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X0_Global), newSpans) ?? newSpans.FirstOrDefault();
 
 					// This only happens when there were no old spans. The new span is then used on
 					// both sides, so the offset is zero.
@@ -556,7 +556,7 @@ namespace BeamEC2.Model.Service
 				var newTrapezoidalLoads = lc.TrapezoidalLoads.Select(load =>
 				{
 					var oldSpan = GetSpan(XKey.Right(load.X0_Global), oldSpans) ?? oldSpans.FirstOrDefault();
-					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X0_Global), newSpans);
+					var newSpan = newSpans.FirstOrDefault(s => s.Id == oldSpan?.Id) ?? oldSpan ?? GetSpan(XKey.Right(load.X0_Global), newSpans) ?? newSpans.FirstOrDefault();
 
 					oldSpan ??= newSpan;
 
@@ -642,9 +642,8 @@ namespace BeamEC2.Model.Service
 				}
 			}
 
-			// A point that matches no span falls back to the first span. The result is null only
-			// when there are no spans.
-			return spans.FirstOrDefault();
+			// A point that matches no span gives null, so a caller can try the other side.
+			return null;
 		}
 
 		/// <summary>
