@@ -70,4 +70,22 @@ public class ModelServiceTests
         Assert.Equal(9, moved.X_Global.Meters, 6);
         Assert.False(moved.IsInactivated);
     }
+
+    // Releasing a hinge gives back the rigidity ratio the span had before it; a ratio the user
+    // sets afterwards is kept when that support is moved.
+    [Fact]
+    public void A_rigidity_ratio_set_after_a_hinge_is_released_stays_when_the_support_moves()
+    {
+        var app = new Program();
+        app.Model.BeamModel = Program.TwoSpanBeam();
+        Support Middle() => app.Model.BeamModel.Supports.ElementAt(1);
+        Span First() => app.Model.BeamModel.Spans.First();
+
+        app.Spans.UpdateSupport(Middle(), supportType: SupportType.Hinge);
+        app.Spans.UpdateSupport(Middle(), supportType: SupportType.Simple);
+        Assert.Equal(1, First().RightEndConnectionRigidityRatio);
+        app.Spans.UpdateSpan(First().UpdateWith(rightEndConnectionRigidityRatio: 0.5));
+        app.Spans.UpdateSupport(Middle(), x: Length.FromMeters(5));
+        Assert.Equal(0.5, First().RightEndConnectionRigidityRatio);
+    }
 }

@@ -396,14 +396,14 @@ namespace BeamEC2.Model.Service
 				{
 					if (span == leftSpan)
 					{
-						// A hinge forces the rigidity ratio at that end to 0. Otherwise the stored
-						// ratio is used, if one exists. The span's own length is recomputed from
-						// the moved support.
+						// A hinge forces the rigidity ratio at that end to 0. A support that stops
+						// being a hinge takes the stored ratio, if one exists. The span's own length
+						// is recomputed from the moved support.
 						return span.UpdateWith(
 							length: (newSupport.X - span.LeftSupport.X).ToUnit(_settingsService.LengthUnit),
 							rightSupport: newSupport,
 							rightEndConnectionRigidityRatio: newSupport.SupportType == SupportType.Hinge ? 0
-								: _lastSpan.TryGetValue(leftSpan.Id, out var rSpan) ? rSpan.RightEndConnectionRigidityRatio : leftSpan.RightEndConnectionRigidityRatio);
+								: oldSupport.SupportType == SupportType.Hinge && _lastSpan.TryGetValue(leftSpan.Id, out var rSpan) ? rSpan.RightEndConnectionRigidityRatio : leftSpan.RightEndConnectionRigidityRatio);
 					}
 
 					if (span == rightSpan)
@@ -412,7 +412,7 @@ namespace BeamEC2.Model.Service
 							length: (span.RightSupport.X - newSupport.X).ToUnit(_settingsService.LengthUnit),
 							leftSupport: newSupport,
 							leftEndConnectionRigidityRatio: newSupport.SupportType == SupportType.Hinge ? 0
-								: _lastSpan.TryGetValue(rightSpan.Id, out var lSpan) ? lSpan.LeftEndConnectionRigidityRatio : rightSpan.LeftEndConnectionRigidityRatio);
+								: oldSupport.SupportType == SupportType.Hinge && _lastSpan.TryGetValue(rightSpan.Id, out var lSpan) ? lSpan.LeftEndConnectionRigidityRatio : rightSpan.LeftEndConnectionRigidityRatio);
 					}
 
 					return span;
