@@ -173,7 +173,7 @@ public static class PropertyCalculator
     /// Builds the gross mass expression m (kg/m).
     /// Areas are converted to square metres, so the densities multiply directly.
     /// A single concrete group yields A · ρ_c plus factorised surcharges A · (ρ − ρ_c); several
-    /// concrete groups sum plain density terms A · ρ.
+    /// concrete groups, or none, sum plain density terms A · ρ.
     /// </summary>
     private static NamedExpr BuildMassExpr(
         IReadOnlyCollection<CPGeom> geometries)
@@ -248,9 +248,9 @@ public static class PropertyCalculator
             return new NamedExpr("m", Combine(concreteTerm, s), "kg/m");
         }
 
-        // With several concrete groups there is no single ρ_c to subtract. Each concrete area is
-        // therefore charged at its own density, and the steel at full density rather than as a
-        // surcharge.
+        // With several concrete groups, or none, there is no single ρ_c to subtract. Each concrete
+        // area is therefore charged at its own density, and the steel at full density rather than
+        // as a surcharge.
         Expr mCore = BuildPlainSum(concreteGroups
             .Select((g, i) => (SymbolDef.Natural("A_c").Indexed(concreteGroups.Count == 1 ? null : i + 1),
                 SymbolDef.Natural("ρ_c").Indexed(concreteGroups.Count == 1 ? null : i + 1),
@@ -357,9 +357,8 @@ public static class PropertyCalculator
             acc = i == 0 ? term : acc + term;
         }
 
-        // acc is null when terms is empty. BuildPlainSurchargeStep returns before it would pass an
-        // empty list.
-        return acc!;
+        // With no terms, as for the concrete of a section without concrete, the sum is zero.
+        return acc ?? new Const(0.0, null);
     }
     
     /// <summary>

@@ -128,6 +128,17 @@ public class ConcreteSectionTests
         Assert.Equal(triangles.Count, mesh.TriangleCount);
     }
 
+    [Fact]
+    public void Mass_of_a_section_without_concrete_is_its_steel()
+    {
+        // A 200 × 10 mm steel plate alone: 0.002 m² · 7850 kg/m³ = 15.7 kg/m.
+        var factory = new GeometryFactory();
+        var steel = StandardMaterials.Reinforcement.Create(new StandardMaterials.SteelUlsModel.ElasticPlastic(
+            StandardMaterials.Reinforcement.Default), ColdWorkedCompressionSource.En1992, 1.15);
+        var plate = new CPGeom(factory.CreatePolygon([new(0, 0), new(0.2, 0), new(0.2, 0.01), new(0, 0.01), new(0, 0)]), steel);
+        Assert.Equal(15.7, new ConcreteSection(new CompoundGeometry([plate])).GeometricProps.Mass.Value.KilogramsPerMeter, 1e-9);
+    }
+
     // Squash: f_cd·(A_c − A_s) + A_s·f_yd = 2981 + 410 = 3391 kN; pure tension A_s·f_yd = 410 kN.
     [Theory]
     [InlineData(-3500, AxialSense.Compression)]
