@@ -115,8 +115,9 @@ namespace BeamEC2.StructuralAnalysis
         }
 
         /// <summary>
-        /// Splits a single element into two halves joined by a new free node with no springs. End
-        /// restraints and springs are copied, and the DOF indices are renumbered from 0 to 5.
+        /// Splits a single element into two halves joined rigidly by a new free node with no springs.
+        /// End restraints, springs and end connection ratios are copied to the outer ends, and the
+        /// DOF indices are renumbered from 0 to 5.
         /// </summary>
         private static List<Element> AddFictiveNodeInFirstElementMidSpan(IReadOnlyCollection<Element> elements)
         {
@@ -132,7 +133,7 @@ namespace BeamEC2.StructuralAnalysis
             // The node is placed at the element midpoint, LeftNode.X + Length / 2.
             var node1 = new Node(element.LeftNode.X + 0.5 * element.Length, new TranslationalDegreeOfFreedom(index++, true, ForcePerLength.Zero), new RotationalDegreeOfFreedom(index++, true, RotationalStiffness.Zero));
             var node2 = new Node(element.RightNode.X, new TranslationalDegreeOfFreedom(index++, element.RightNode.VerticalDof.IsFree, element.RightNode.VerticalDof.SpringStiffness), new RotationalDegreeOfFreedom(index++, element.RightNode.RotationalDof.IsFree, element.RightNode.RotationalDof.RotationalStiffness));
-            return new List<Element> { new(node0, node1, element.EI, element.LeftEndConnectionRigidityRatio, element.RightEndConnectionRigidityRatio), new(node1, node2, element.EI, element.LeftEndConnectionRigidityRatio, element.RightEndConnectionRigidityRatio) }.Concat(elements.Skip(1)).ToList();
+            return new List<Element> { new(node0, node1, element.EI, element.LeftEndConnectionRigidityRatio, 1.0), new(node1, node2, element.EI, 1.0, element.RightEndConnectionRigidityRatio) }.Concat(elements.Skip(1)).ToList();
         }
 
         private Matrix<double> AssembleGlobalStiffnessMatrix(IEnumerable<Element> elements)

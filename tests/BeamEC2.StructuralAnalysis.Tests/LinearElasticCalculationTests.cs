@@ -66,6 +66,24 @@ public class LinearElasticCalculationTests
     }
 
     [Fact]
+    public void AClampedBeamHingedAtItsRightEndGivesWL2Over8AtTheLeftEnd()
+    {
+        // Both supports clamped, the right end connection hinged (ratio 0), 6 m, w = 10 kN/m: a propped
+        // cantilever, once indeterminate, with M = wL²/8 = 45 kNm at the left end. The calculation's own
+        // midspan node must join the halves rigidly, not carry the end hinge.
+        var index = 0;
+        Node Clamped(double xMeters) => new(Length.FromMeters(xMeters),
+            new TranslationalDegreeOfFreedom(index++, false, ForcePerLength.Zero),
+            new RotationalDegreeOfFreedom(index++, false, RotationalStiffness.Zero));
+        var calculation = new LinearElasticCalculation([new Element(Clamped(0), Clamped(6), 1e7, 1, 0)]);
+        var load = new UniformLoad(Length.Zero, Length.FromMeters(6), ForcePerLength.FromKilonewtonsPerMeter(10));
+        var result = calculation.Solve(new LoadSet([load], Guid.NewGuid()));
+
+        Assert.False(calculation.IsStaticallyDeterminate);
+        Assert.Equal(45, Math.Abs(result.GetMoment(XKey.Right(Length.Zero)).KilonewtonMeters), 1);
+    }
+
+    [Fact]
     public void ABeamWithOneSupportIsRefusedAsUnstable()
     {
         var index = 0;
