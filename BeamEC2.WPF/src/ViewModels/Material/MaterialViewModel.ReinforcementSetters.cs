@@ -32,10 +32,9 @@ public partial class MaterialViewModel : ValidatableViewModelBase
     {
         ModelService.RefreshModel(
             concreteMaterial: ModelService.BeamModel.ConcreteMaterial.UpdateWith(
-                default,
-                ((ReinforcementCustom)ModelService
+                shearReinforcementQuality: ((ReinforcementCustom)ModelService
                         .BeamModel.ConcreteMaterial
-                        .LongitudinalReinforcementQuality)
-                    .UpdateWith(default, Pressure.From(value, _settingsService.PressureUnit))));
+                        .ShearReinforcementQuality)
+                    .UpdateWith(Pressure.From(value, _settingsService.PressureUnit))));
     }
 }
