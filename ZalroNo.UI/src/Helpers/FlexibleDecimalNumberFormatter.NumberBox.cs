@@ -13,7 +13,8 @@ namespace ZalroNo.UI.Helpers;
 ///
 /// Parsing strategy:
 ///   1. Try current culture first so locale-native input (grouping, nl-NL)
-///      is handled exactly as typed.
+///      is handled exactly as typed, except a lone separator that is the culture's
+///      group separator (e.g. "1,5" in an English-US locale), which is a decimal one.
 ///   2. Fall back to invariant (dot) culture for mixed-separator input that the
 ///      current culture rejects (e.g. "1.234,56" pasted into an English-US locale).
 /// </summary>
@@ -84,8 +85,11 @@ public sealed class FlexibleDecimalNumberFormatter : INumberFormatter, INumberPa
         // parse.
         string v = value.Trim();
 
-        // First try the current culture (respects locale-native grouping and decimal separators)
-        if (double.TryParse(v, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out double result))
+        // First try the current culture (respects locale-native grouping and decimal separators),
+        // unless the text's only '.' or ',' is the culture's group separator, as in "1,5" in an
+        // English-US locale: a single separator is the decimal one, which the fallback reads.
+        if (string.Concat(v.Where(c => c is '.' or ',')) != CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator
+            && double.TryParse(v, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out double result))
             return result;
 
         // Fall back to invariant culture with mixed-separator handling
