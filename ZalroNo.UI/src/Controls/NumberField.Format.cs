@@ -27,7 +27,8 @@ public sealed partial class NumberField
 
     /// <summary>
     /// The number in text shown through <see cref="Format"/>: its quoted literals and the group
-    /// separators taken out, so "1,200 mm" reads 1200.
+    /// separators before three digits taken out, so "1,200 mm" reads 1200, while "1,5 m" keeps
+    /// its decimal comma and reads 1.5.
     /// </summary>
     private string Unformatted(string text)
     {
@@ -41,6 +42,6 @@ public sealed partial class NumberField
                 text = text.Replace(part.Trim(), string.Empty, StringComparison.Ordinal);
         }
 
-        return text.Replace(CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator, string.Empty).Trim();
+        return Regex.Replace(text, Regex.Escape(CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator) + @"(?=\d{3}(?!\d))", string.Empty).Trim();
     }
 }
