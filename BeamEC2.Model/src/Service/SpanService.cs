@@ -642,8 +642,9 @@ namespace BeamEC2.Model.Service
 				}
 			}
 
-			// A point that matches no span gives null, so a caller can try the other side.
-			return null;
+			// A Left or Right point that matches no span gives null, so a caller can try the other
+			// side. A Middle point that matches none (one on a support) falls back to the first span.
+			return xKey.SectionSide == SectionSide.Middle ? spans.FirstOrDefault() : null;
 		}
 
 		/// <summary>
